@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using System.IO;
+
+public class FightCardRewardsDataManager : DataManager<FightCardRewardsDataManager, FightCardRewardsData>
+{
+    protected override string BuildFilePath()
+    {
+        return Path.Combine("Blueprints", "db_FightCardRewards.json");
+    }
+
+    /// <summary>
+    /// Several tier rows share one ID. They are returned in database order, which is the order
+    /// GetRewardTier checks them in.
+    /// </summary>
+    public List<FightCardRewardsData> GetRewardsForID(string id)
+    {
+        List<FightCardRewardsData> retList = new List<FightCardRewardsData>();
+
+        for (int i = 0; i < this.DatabaseArray.Length; i++)
+        {
+            if (this.DatabaseArray[i].ID == id)
+            {
+                retList.Add(this.DatabaseArray[i]);
+            }
+        }
+
+        return retList;
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component kept so scenes and prefabs that reference this type still resolve.
+/// </summary>
+public class PVEMapNodeRewardTileScript : MonoBehaviour
+{
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Scroller row holding one leaderboard entry.
+/// </summary>
+public class PVPLeaderboardTileCell : ScrollerDataBase
+{
+    public WPLeaderboardEntry Entry;
+}

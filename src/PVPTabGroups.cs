@@ -1,0 +1,9 @@
+using UnityEngine;
+using MisaFen;
+
+/// <summary>
+/// Has no members.
+/// </summary>
+public class PVPTabGroups
+{
+}

@@ -1,0 +1,16 @@
+using UnityEngine;
+using MisaFen;
+using TMPro;
+using UI.Extensions;
+
+/// <summary>
+/// Holds the scene references a reward tile uses: where the reward attaches, its reveal tween and a
+/// highlight object.
+/// </summary>
+public class SimRewardTileScript : MonoBehaviour{
+
+    public Transform rewardAttachNode;
+    public UITweenController revealTween;
+    public GameObject findItemHighlight;
+
+}
