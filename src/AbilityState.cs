@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using System.Collections;
 using MisaFen;
-using MisaFen.WP;
 using System.Reflection;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;

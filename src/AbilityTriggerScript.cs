@@ -2628,7 +2628,7 @@ public class AbilityTriggerScript
         }
         else
         {
-            Singleton<WPGame>.Instance.SetGameState(ownerPlayerIndex == 1 ? WPGame.GameState.selectGridCellOpponent : WPGame.GameState.selectGridCellPlayer);
+            Singleton<WPGame>.Instance.SetGameState(ownerPlayerIndex == 1 ? GameState.selectGridCellOpponent : GameState.selectGridCellPlayer);
             PZGame.Instance.SelectGridCell(callback, updateCallback);
         }
     }

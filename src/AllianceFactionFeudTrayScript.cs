@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using MisaFen;
-using MisaFen.MiniJSON;
 using System.Collections.Generic;
 using System.Collections;
 using TMPro;

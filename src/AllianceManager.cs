@@ -5,7 +5,6 @@ using System.Collections;
 
 using MisaFen;
 using Multiplayer;
-using Multiplayer.MPNetJson;
 
 using UnityEngine;
 

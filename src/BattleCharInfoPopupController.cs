@@ -193,8 +193,8 @@ public class BattleCharInfoPopupController : MonoBehaviour
 
         // With a live player, battle HP is used so damage taken this match shows; a preview reads
         // the wrestler's own values.
-        var currentHp = player == null ? wrestler.GetCurrentHP() : player.HP;
-        var maxHp = player == null ? wrestler.HP : player.MaxHP;
+        var currentHp = player == null ? wrestler.GetCurrentHP() : (int)player.HP;
+        var maxHp = player == null ? wrestler.HP : (int)player.MaxHP;
 
         // turn bool into int
         var hpBarIndex = isOpponent ? 1 : 0;

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 
 using TMPro;
 
-using GachaCore;
 
 using EnhancedUI.EnhancedScroller;
 

@@ -1,4 +1,3 @@
-using GachaCore;
 using MisaFen;
 using MiniJSON;
 using System.Collections.Generic;

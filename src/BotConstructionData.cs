@@ -6,7 +6,7 @@ using UnityEngine;
 /// One row of a bot construction table, giving a talent score band and the rarity and modifiers
 /// used in that band.
 /// </summary>
-public class BotConstructionData : MisaFen.LoadableData
+public class BotConstructionData : LoadableData
 {
 
 	public int TalentScoreMin { get; private set; }

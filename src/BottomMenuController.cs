@@ -1,10 +1,5 @@
-using I2.Loc;
 using LORNETIA;
 using MisaFen;
-using MisaFen.Analytics.Data;
-using MisaFen.Macros;
-using LORNETIAProfilingExtensions;
-using Privetor.CSharpLib;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,13 +14,16 @@ public class BottomMenuController : Singleton<BottomMenuController>
 	{
 		Show,
 		Hide,
-		HideAll
+		HideAll,
+		ShowExpanded = Show,
+		START
 	}
 
 	public enum ChatTab
 	{
 		Global,
-		Alliance
+		Alliance,
+		None
 	}
 
 	public enum MapExperienceType
@@ -330,14 +328,14 @@ public class BottomMenuController : Singleton<BottomMenuController>
 	private void Start()
 	{
 		chatScrollerController.OnLoadStatusChanged += SetLoadingSpinnerActive;
-		Singleton<StackCountManager>.Instance.SubscribeToChanged(StackCountType.Alliance_Base, OnAllianceStackCountChanged);
+		Singleton<StackCountManager>.Instance.SubscribeToChanged((int)(StackCountType.Stack_AllianceChat | StackCountType.Stack_AllianceHelp), OnAllianceStackCountChanged);
 		Singleton<StackCountManager>.Instance.SubscribeToChanged(StackCountType.stack_GlobalChat, OnGlobalChatStackCountChanged);
 		Singleton<StackCountManager>.Instance.SubscribeToChanged(StackCountType.Stack_Roster, OnRosterStackCountChanged);
 		Singleton<StackCountManager>.Instance.SubscribeToChanged(StackCountType.Stack_Loot, OnLootStackCountChanged);
 		Singleton<StackCountManager>.Instance.SubscribeToChanged(StackCountType.Stack_PVP, OnPVPStackCountChanged);
 		Singleton<StackCountManager>.Instance.SubscribeToChanged(StackCountType.Stack_StoreOffer, OnStoreOfferStackCountChanged);
 		Singleton<StackCountManager>.Instance.SubscribeToChanged(StackCountType.Stack_Battle, OnBattleStackCountChanged);
-		Singleton<StackCountManager>.Instance.SubscribeToChanged(StackCountType.Stack_Events, OnEventsStackCountChanged);
+		Singleton<StackCountManager>.Instance.SubscribeToChanged((int)(StackCountType.Stack_Invasion | StackCountType.Stack_LTPVE), OnEventsStackCountChanged);
 		if (Singleton<UIManager>.HasInstance)
 		{
 			Singleton<UIManager>.Instance.onScreenPostUpdate += OnScreenPostUpdateProcess;
@@ -386,14 +384,14 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		chatScrollerController.OnLoadStatusChanged -= SetLoadingSpinnerActive;
 		if (Singleton<StackCountManager>.HasInstance)
 		{
-			Singleton<StackCountManager>.Instance.UnsubscribeFromChanged(StackCountType.Alliance_Base, OnAllianceStackCountChanged);
+			Singleton<StackCountManager>.Instance.UnsubscribeFromChanged((int)(StackCountType.Stack_AllianceChat | StackCountType.Stack_AllianceHelp), OnAllianceStackCountChanged);
 			Singleton<StackCountManager>.Instance.UnsubscribeFromChanged(StackCountType.stack_GlobalChat, OnGlobalChatStackCountChanged);
 			Singleton<StackCountManager>.Instance.UnsubscribeFromChanged(StackCountType.Stack_Roster, OnRosterStackCountChanged);
 			Singleton<StackCountManager>.Instance.UnsubscribeFromChanged(StackCountType.Stack_Loot, OnLootStackCountChanged);
 			Singleton<StackCountManager>.Instance.UnsubscribeFromChanged(StackCountType.Stack_PVP, OnPVPStackCountChanged);
 			Singleton<StackCountManager>.Instance.UnsubscribeFromChanged(StackCountType.Stack_StoreOffer, OnStoreOfferStackCountChanged);
 			Singleton<StackCountManager>.Instance.UnsubscribeFromChanged(StackCountType.Stack_Battle, OnBattleStackCountChanged);
-			Singleton<StackCountManager>.Instance.UnsubscribeFromChanged(StackCountType.Stack_Events, OnEventsStackCountChanged);
+			Singleton<StackCountManager>.Instance.UnsubscribeFromChanged((int)(StackCountType.Stack_Invasion | StackCountType.Stack_LTPVE), OnEventsStackCountChanged);
 			if (Singleton<UIManager>.Instance.DevSkin_Active)
 			{
 				Singleton<NewSkinsStackManager>.Instance.UnsubscribeFromNewSkinCountChanged(OnRosterStackCountChanged);

@@ -49,6 +49,7 @@ public class BuffData
 		GemDestroyLine,
 		MoveModGemEffectImprove,
 		GemDamageAndMoveEffectImprove,
+		NONE = None,
 	}
 
 	public enum BuffParamType

@@ -5,7 +5,6 @@ using System.Collections;
 using Multiplayer;
 using MiniJSON;
 using MisaFen;
-using Debug = TFDebug;
 
 /// <summary>
 /// Holds one subscribed channel's entries oldest first, with entries carrying no time token kept at
@@ -434,19 +433,19 @@ public class ChatChannel : ChatChannelLoadMoreMessages
     /// History is replayed from its last item to its first; once it is loaded the start counts as
     /// reached, so no backward paging follows.
     /// </summary>
-    public void OnGetChatCallback(bool isSuccess, Dictionary<string, object> data)
+    public void OnGetChatCallback(bool isSuccess, Dictionary<string, object> chatHistoryData)
     {
         isGettingChat = false;
 
         if (isSuccess)
         {
-            channelName = TFUtils.LoadString(data, "key");
+            channelName = TFUtils.LoadString(chatHistoryData, "key");
 
             isInitialMessagesLoaded = true;
 
             PubNubManager.Instance.Subscribe(channelName, MessageHandler, ConnectHandler, 0, UnsubscribeHandler);
 
-            List<string> history = TFUtils.LoadList<string>(data, "history");
+            List<string> history = TFUtils.LoadList<string>(chatHistoryData, "history");
 
             for (int idx = history.Count - 1; idx >= 0; idx--)
             {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using Text = UnityEngine.UI.Text;
 using UnityEngine.UI;
-using TFShaders;
 using MisaFen;
 
 public class ChatChannelDataManager : DataManager<ChatChannelDataManager, ChatChannelData>

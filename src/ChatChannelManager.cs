@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using MisaFen;
-using Debug = TFDebug;
 
 public class ChatChannelManager : Singleton<ChatChannelManager>
 {

@@ -33,7 +33,8 @@ public class ChatEntryInfo
 		FactionFeud_Ending,
 		FactionFeud_Ended,
 		TrainerBuilds_v2,
-		AllianceHelpUpdate
+		AllianceHelpUpdate,
+		Public = Chat
 	}
 	public enum PolarityType
 	{

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using MisaFen;
-using Debug = TFDebug;
 
 /// <summary>
 /// Chat screen pushed with optional info keys: hideBottomOnClose and tab.

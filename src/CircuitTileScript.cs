@@ -1,4 +1,3 @@
-using CommonData;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,6 +5,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using MisaFen;
 
 public class CircuitTileScript : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using MisaFen;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using MisaFen.KAU;
 
 /// <summary>
 /// One consumable slot or inventory entry; TileMode decides how the amount is read and how clicks

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using MisaFen;
 using TMPro;
-using MisaFen.Diagnostics;
 
 public class ConsumablesWrestlerItemScript : MonoBehaviour {
     public Image wrestlerPortrait;

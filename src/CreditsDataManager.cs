@@ -1,4 +1,3 @@
-using SimpleJSON;
 using System.IO;
 
 public class CreditsDataManager : DataManager<CreditsDataManager, CreditsData>

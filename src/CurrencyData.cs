@@ -8,6 +8,30 @@ public class CurrencyData : LoadableData {
 
     public const string currencySpriteCache = "currency";
 
+    /// <summary>
+    /// Category column of a currency row, parsed by name; unknown names fall back to NormalCurrency.
+    /// DirectPurchase and SoftCurrency name the category of the hard and soft currencies.
+    /// </summary>
+    public enum CurrencyCategoryEnum
+    {
+        NormalCurrency,
+        CharacterShard,
+        SkinShardToken,
+        CharacterXPCurrency,
+        PlayerRankXP,
+        HealthPack,
+        AbilityToken,
+        BagToken,
+        GachaToken,
+        FightCardToken,
+        CashContractToken,
+        Consumable,
+        Gear,
+        Faction,
+        DirectPurchase = NormalCurrency,
+        SoftCurrency = NormalCurrency,
+    }
+
     private LORNETIALocalizedString  _CurrencyName;
     public string CurrencyNameUnlocalized { get { return _CurrencyName.key; } }
     public string CurrencyName { get { return _CurrencyName.localized; } }

@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Multiplayer;
-using Spine;
-using TFTools;
 using UnityEngine;
 using UnityEngine.Serialization;
 using MisaFen;

@@ -1,5 +1,4 @@
 using Multiplayer;
-using TFTools;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;

@@ -1,8 +1,6 @@
 using UnityEngine;
 using TMPro;
 using MisaFen;
-using MisaFen.WWW;
-using Fabric;
 
 /// <summary>
 /// Debug overlay; its Update only checks for the battle scene and returns, and never writes mText.

@@ -1,8 +1,6 @@
 using UnityEngine;
 using TMPro;
 using MisaFen;
-using MisaFen.WWW;
-using Fabric;
 
 /// <summary>
 /// Holds debug display fields; the static clip names are shared across every instance.

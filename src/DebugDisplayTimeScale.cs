@@ -1,8 +1,6 @@
 using UnityEngine;
 using TMPro;
 using MisaFen;
-using MisaFen.WWW;
-using Fabric;
 using UnityEngine.UI;
 
 /// <summary>

@@ -2,8 +2,8 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
-using DG.Tweening;
 using UnityEngine.UI;
+using MisaFen;
 
 /// <summary>
 /// Samples frame rate every `frequency` seconds; a click records samples until ten seconds are

@@ -1,6 +1,5 @@
 using UnityEngine;
 using MisaFen;
-using MisaFen.WWW;
 
 /// <summary>
 /// Toggles the listed objects for clean captures.

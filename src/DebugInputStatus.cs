@@ -1,8 +1,6 @@
 using UnityEngine;
 using TMPro;
 using MisaFen;
-using MisaFen.WWW;
-using Fabric;
 
 /// <summary>
 /// Holds a label and an image for input status; both Start and Update are empty.

@@ -1,4 +1,3 @@
-using Dest;
 using MisaFen;
 using UnityEngine;
 using UnityEngine.UI;

@@ -16,12 +16,18 @@ public enum GemType
 	/// Rainbow is 0x7F (127), which sets every bit above including Loot, so ANDing it with any
 	/// single type gives a non-zero result.
 	/// </summary>
-	Rainbow = 0x7F
+	Rainbow = 0x7F,
+	/// <summary>
+	/// Drawn with the board's NormalTextureGemSprites; outside Rainbow's bits, so it matches no
+	/// colour.
+	/// </summary>
+	NormalTexture = 0x80
 }
 public enum GemSelectionType
 {
 	Manual,
-	Random
+	Random,
+	Choose = Manual
 }
 /// <summary>
 /// Values are implicit, counting from None at zero to Submission at 19.
@@ -353,7 +359,15 @@ public enum GameState
 	P2TagSwitch,
 	UpdateStatusDisplay,
 	P1ForceTag,
-	P2ForceTag
+	P2ForceTag,
+	ChoosingBlock,
+	AIChoosingBlock,
+	SwappingBlocks,
+	AnimationListEffectsBlocking,
+	PLAYER_ABILITY_ACTIVATING,
+	OPPONENT_ABILITY_ACTIVATING,
+	selectGridCellPlayer,
+	selectGridCellOpponent
 }
 /// <summary>
 /// Store is zero and so is the value of an unassigned field.
@@ -377,5 +391,9 @@ public enum GearSlotState
 	GEAR_LOCKED_EQUIP,
 	GEAR_LOCKED_FIND,
 	GEAR_LOCKED_CRAFT,
-	GEAR_EQUIPPED
+	GEAR_EQUIPPED,
+	/// <summary>
+	/// A free slot that gear can be equipped into.
+	/// </summary>
+	Unequipped = GEAR_EQUIP
 }

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using MisaFen;
+using Data;
 using TMPro;
 using UnityEngine.UI;
 

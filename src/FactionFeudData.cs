@@ -134,10 +134,10 @@ public class FactionFeudData : LoadableData
                 case "BattleHubOTAArt": battleHubOTAArt = (string.IsNullOrEmpty(val)) ? null : "UI/FactionFeuds/" + val; break;
                 case "BackgroundOTAArt": backgroundOTAArt = (string.IsNullOrEmpty(val)) ? null : "UI/FactionFeuds/" + val; break;
                 case "BattleHubTileODLArt": battleHubTileODLArt = (string.IsNullOrEmpty(val)) ? null : "UI/FactionFeuds/" + val; break;
-                case "PrimaryColor_1": primaryColor1 = MisaFen.UnityUtils.ColorFromLORNETIAString(val); break;
-                case "PrimaryColor_2": primaryColor2 = MisaFen.UnityUtils.ColorFromLORNETIAString(val); break;
-                case "SecondaryColor_1": secondaryColor1 = MisaFen.UnityUtils.ColorFromLORNETIAString(val); break;
-                case "SecondaryColor_2": secondaryColor2 = MisaFen.UnityUtils.ColorFromLORNETIAString(val); break;
+                case "PrimaryColor_1": primaryColor1 = UnityUtils.ColorFromLORNETIAString(val); break;
+                case "PrimaryColor_2": primaryColor2 = UnityUtils.ColorFromLORNETIAString(val); break;
+                case "SecondaryColor_1": secondaryColor1 = UnityUtils.ColorFromLORNETIAString(val); break;
+                case "SecondaryColor_2": secondaryColor2 = UnityUtils.ColorFromLORNETIAString(val); break;
                 // Slot keys are 1-based and map to indexes 0 to 2; a blank or missing slot stays
                 // null in slotIDs.
                 case "FightCardSlot_1": if( !string.IsNullOrEmpty(val) ) slotIDs[0] = val; break;

@@ -1,5 +1,4 @@
 using MisaFen;
-using LORNETIALogic.Core.Models;
 using UnityEngine;
 
 /// <summary>

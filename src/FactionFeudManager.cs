@@ -1275,7 +1275,10 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
         Upcoming,
         Searching,
         Active,
-        Brawling
+        Brawling,
+        None = Inactive,
+        Off = Inactive,
+        FEUD_ENDED = Inactive
     }
 
 	#region Anims

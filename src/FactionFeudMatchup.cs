@@ -406,7 +406,7 @@ public class FactionFeudMatchup
     /// Applies claim and per-wrestler data keyed by member ID. Members with neither are left
     /// untouched. Afterwards it checks whether this side is knocked out.
     /// </summary>
-    public void UpdateMatchupProgress(Dictionary<string, object> brawlDict, bool isOpponent)
+    public void UpdateMatchupProgress(Dictionary<string, object> brawlDict, bool isOpponent = false)
     {
         var claimData = brawlDict.ContainsKey("claim_data") ? TFUtils.LoadDict(brawlDict,"claim_data") : null;
         foreach (var member in members)

@@ -3,13 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Data;
-using DATracker;
 using EnhancedUI.EnhancedScroller;
-using InfernoCommon.Caching;
 using MisaFen;
 using Multiplayer;
 using TMPro;
-using TMPro.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -357,7 +354,7 @@ public class FactionHomeController : UIScreen
 	public void OnClickStore()
 	{
 		var info = new UIScreen.ScreenInfo();
-		UIManager.Instance.QueuePush( Store.prefabName, info );
+		UIManager.Instance.QueuePush( FactionStoreController.prefabName, info );
 	}
 
 	public void OnClickSend()

@@ -5,10 +5,7 @@ using UnityEngine;
 using System;
 using UnityEngine.UI;
 using TMPro;
-using DataCentral;
 using MisaFen;
-using LORNETIAServer;
-using TimerObjects;
 
 #pragma warning disable 0649
 

@@ -2,7 +2,6 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using MisaFen;
-using TFWebClientLib;
 using System;
 using TMPro;
 using UnityEngine;

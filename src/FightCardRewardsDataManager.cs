@@ -16,7 +16,7 @@ public class FightCardRewardsDataManager : DataManager<FightCardRewardsDataManag
     {
         List<FightCardRewardsData> retList = new List<FightCardRewardsData>();
 
-        for (int i = 0; i < this.DatabaseArray.Length; i++)
+        for (int i = 0; i < this.DatabaseArray.Count; i++)
         {
             if (this.DatabaseArray[i].ID == id)
             {

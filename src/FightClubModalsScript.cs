@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using TMPro;
 
 /// <summary>
 /// Single pop-up prefab for all fight-card confirmations. PushRoutine reads the mode and payload

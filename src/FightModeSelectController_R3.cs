@@ -485,7 +485,7 @@ public class FightModeSelectController_R3 : UIScreen {
 	void PopulateDaily() {
 		if(dailyTile == null) {
 			// The tile is created once and reused on every later populate.
-			View vView = UnityExtensions.InstantiateAsChild(fightCardRoot, fightCardTemplate);
+			GameObject vView = UnityExtensions.InstantiateAsChild(fightCardRoot, fightCardTemplate);
 			dailyTile = vView.GetComponent<FightCardSelectTile>();
 		}
 

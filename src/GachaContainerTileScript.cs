@@ -1,5 +1,4 @@
 using MisaFen;
-using MisaFen.Analytics;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 using TMPro;
 using MisaFen;
-using DORTEDEX.DataManagement;
 
 public class GachaDetailController : UIScreen
 {

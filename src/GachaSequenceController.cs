@@ -1350,7 +1350,7 @@ public class GachaSequenceController : Singleton<GachaSequenceController>
 
 	private void DisableGachaMainPanel(bool disable)
     {
-		MisaFen.Screen scrn = Singleton<UIManager>.Instance.TryGetScreen<GachaMainController>();
+		UIScreen scrn = Singleton<UIManager>.Instance.TryGetScreen<GachaMainController>();
 
 		if (scrn != null)
 		{

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using MisaFen;
+using Data;
 using UnityEngine;
 
 public class GameAchievementDataDataManager : DataManager<GameAchievementDataDataManager, GameAchievementData>

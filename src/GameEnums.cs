@@ -19,7 +19,10 @@ public enum ScriptTriggerType
     PassiveAbility,
     Countdown,
     Trap,
-    Consumable
+    Consumable,
+    ACTIVATED = Ability,
+    PASSIVE_ENABLED = PassiveAbility,
+    CONSUMABLE_ACTIVATED = Consumable
 }
 
 /// <summary>
@@ -63,7 +66,8 @@ public enum SkinStackType
 {
     Locked,
     New,
-    None
+    None,
+    Unlocked
 }
 
 public enum SortType
@@ -213,7 +217,9 @@ public enum WPAdsPlacementType
     Carousel,
     Store,
     Bulletin,
-    Interstitial
+    Interstitial,
+    None = Invalid,
+    unknown = Invalid
 }
 
 public enum WrestlerCamMode
@@ -246,25 +252,22 @@ public enum WrestlerDisplayStatus
     Count
 }
 
+/// <summary>
+/// Animator layer per pair of body sizes (own size, then LEFT = smaller or RIGHT = larger
+/// opponent); layer 0 is the medium/medium base layer and the last one is not a size layer.
+/// </summary>
 public enum WrestlerLayerIndex
 {
-    medium_to_medium,
-    small_to_small,
-    small_to_medium,
-    small_to_large,
-    medium_to_small,
-    medium_to_large,
-    large_to_small,
-    large_to_medium,
-    large_to_large,
-    face
-}
-
-public enum WrestlerSlotMode
-{
-    PrepScreen,
-    DefensiveSS,
-    OffensiveSS
+    SIZE_MEDIUM,
+    SIZE_SMALL,
+    SIZE_SMALL_LEFT,
+    SIZE_SMALL_RIGHT,
+    SIZE_MEDIUM_LEFT,
+    SIZE_MEDIUM_RIGHT,
+    SIZE_LARGE_LEFT,
+    SIZE_LARGE_RIGHT,
+    SIZE_LARGE,
+    UNUSED
 }
 
 public enum WrestlerSortDisplayType
@@ -379,7 +382,8 @@ public enum exclusion_type
 {
     stand,
     corner,
-    ground
+    ground,
+    combo
 }
 
 public enum idle_state_position

@@ -4,11 +4,15 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using MisaFen;
-using MisaFen.Utility;
-using Bezier;
-using WPData;
 
 public class GemMatch {
+    /// <summary>
+    /// Match lengths passed as PZGameBoard.FillListWithMatches' matchCount.
+    /// </summary>
+    public static class MatchLengthFilter
+    {
+        public const int ExactLength3 = 3;
+    }
     // May exclude gem types if they are contained within the gemType!  Special care must be used.
     public List<PZGameGridCell> matches = new List<PZGameGridCell>();   // Needs to remain a PZGameGridCell List for cross-compatibility with the GemMatch class!
     /// <summary>

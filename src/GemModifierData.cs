@@ -525,6 +525,7 @@ public class GemModifierData : LoadableData
         Both,
         Owner,
         Opponent,
-        Custom
+        Custom,
+        Everyone = Both
     }
 }

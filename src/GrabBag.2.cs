@@ -1,5 +1,4 @@
 using MisaFen;
-using MisaFen.Data;
 using System;
 using System.Collections.Generic;
 

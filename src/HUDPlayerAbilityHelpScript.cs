@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityStandardAssets.ImageEffects;
-using Wyrmtale;
 
 public class HUDPlayerAbilityHelpScript : MonoBehaviour 
 {

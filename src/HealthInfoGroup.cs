@@ -2,6 +2,7 @@ using MisaFen;
 using Multiplayer;
 using System.Collections;
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 

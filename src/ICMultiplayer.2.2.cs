@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using IC.Dispatcher;
 
 public partial class ICMultiplayer
 {

@@ -3,9 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Multiplayer;
-using Multiplayer.Data;
-using Bank;
-using Bank.Data;
 using MisaFen;
 using MiniJSON;
 
@@ -645,7 +642,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>{
     /// Server error codes are reported to analytics under a fixed event name, with the code and
     /// message type as text.
     /// </summary>
-    void LogErrorToConsole(ICMessageResponse response, ICMPMessageType messageType)
+    static void LogErrorToConsole(ICMessageResponse response, ICMPMessageType messageType)
     {
         WPAnalyticsManager.Instance.TrackErrorNotification("server_response_with_errorcode",
                                                             response.errorCode.ToString(),

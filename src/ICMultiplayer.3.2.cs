@@ -9,13 +9,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using MisaFen;
-using IC;
-using IC.Dispatcher;
 using IC.MiniJSON;
-using IC.Logger;
-using VeltaTo.Rotation;
-using DORTEDEX.Database;
-using DORTEDEX.SeasonPass;
 
 public partial class ICMultiplayer : Singleton<ICMultiplayer>
 {

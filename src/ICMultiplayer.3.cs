@@ -2,13 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using MisaFen.Crypto;
 using UnityEngine;
 using MisaFen;
 using TMPro;
 using System.Text;
 using System.Security.Cryptography.X509Certificates;
-using MisaFen.Net;
 
 public partial class ICMultiplayer : MisaFen.Singleton<ICMultiplayer> {
 
@@ -60,7 +58,7 @@ public partial class ICMultiplayer : MisaFen.Singleton<ICMultiplayer> {
             {
                 MissionTileCell cell = new MissionTileCell();
 
-                RBEEventData rbeData = DataManager<RBEEventDataManager, RBEEventData>.Instance.GetData(eventsWithProgress[index], ignoreDataFilter: true);
+                RBEEventData rbeData = DataManager<RBEEventDataManager, RBEEventData>.Instance.GetData(eventsWithProgress[index], true);
 
                 if (rbeData != null)
                 {

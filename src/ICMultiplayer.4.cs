@@ -7,11 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using MisaFen;
-using IC;
-using IC.Dispatcher;
-using IC.MiniJSON;
-using IC.Logger;
-using DORTEDEX.Database;
 
 public partial class ICMultiplayer : Singleton<ICMultiplayer>
 {

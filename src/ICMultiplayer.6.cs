@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 
 using MisaFen;
-using LORNETIATools;
 
 using MiniJSON;
 
-using TFUtils;
-using TFNetworking;
-using LORNETIASocial;
+using static MisaFen.TFUtils;
 
 using Multiplayer;
 

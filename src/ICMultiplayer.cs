@@ -5,9 +5,6 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using MisaFen;
 using UnityEngine;
 
-using Amazon;
-using Amazon.CognitoIdentity;
-using Amazon.MobileAnalytics;
 using MiniJSON;
 
 public partial class ICMultiplayer : Singleton<ICMultiplayer>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MiniJSON;
 using MisaFen;
 using CodeStage.AntiCheat.ObscuredTypes;
-using HTTP;
 using Ionic.Zlib;
 using JsonFx.Json;
 

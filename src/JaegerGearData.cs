@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using DLC;
 using System.Collections.Generic;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using MisaFen;
-using DLC;
 using System.Collections.Generic;
 
 /// <summary>

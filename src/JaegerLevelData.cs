@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using TFBrite;
-using TFDebug;
 using UnityEngine;
 using MisaFen;
 

@@ -1,4 +1,3 @@
-using DLC;
 using MisaFen;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using DLC;
 using System.Collections.Generic;
 using UnityEngine;
 using MisaFen;

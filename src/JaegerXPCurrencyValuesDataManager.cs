@@ -1,7 +1,6 @@
 using MisaFen;
 using System.IO;
 using UnityEngine;
-using DLC;
 
 public class JaegerXPCurrencyValuesDataManager : DataManager< JaegerXPCurrencyValuesDataManager, JaegerXPCurrencyValues >
 {

@@ -28,6 +28,14 @@ public class LeagueDataManager : DataManager<LeagueDataManager, LeagueData>
         return leagues.Count > 0 ? leagues[0] : null;
     }
 
+    /// <summary>
+    /// Active limited-time leagues of every quest line, optionally one per book.
+    /// </summary>
+    public static List<LeagueData> GetActiveLTEEvents(bool oneEntryPerBook = true)
+    {
+        return Instance.GetActiveEvents(true, oneEntryPerBook);
+    }
+
     public List<LeagueData> GetActiveEvents()
     {
         List<LeagueData> leagues = new List<LeagueData>();

@@ -6,6 +6,7 @@ using UnityEngine.SceneManagement;
 using LORNETIA;
 using LeanplumSDK;
 using System.Linq;
+using MisaFen;
 
 public class LeanplumVars
 {

@@ -1,12 +1,10 @@
 using MisaFen;
-using MisaFen.UI;
 using Multiplayer;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using TMPro;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -521,7 +521,7 @@ public class MPDebug : DetachedSingleton<MPDebug>
             if(wrestData.SSGroup == null)
             { continue; }
 
-            if (wrestData.SSGroup.InventoryPortraitState != InventoryPortraitState.Active)
+            if (wrestData.SSGroup.InventoryPortraitState != SSGroupData.PortraitState.Grey)
             { continue; } // this one only gets active ones. no more unfinished, inactive, want-listed characters.
 
             if (wrestData.SSGroup.CharacterType == CharacterType.Kaiju)

@@ -1,4 +1,3 @@
-using DataObject;
 using UnityEngine;
 
 public class MailBaseCell : ScrollerDataBase

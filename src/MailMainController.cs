@@ -5,13 +5,8 @@ using EnhancedUI.EnhancedScroller;
 using Multiplayer;
 using LORNETIA;
 using MisaFen;
-using TFBase;
-using TFUtils;
-using LORNETIAMenu;
-using TFMenu;
-using LORNETIAHelper;
+using static MisaFen.TFUtils;
 using System;
-using PXPComponent;
 
 public class MailMainController : UIScreen
 {
@@ -102,7 +97,7 @@ public class MailMainController : UIScreen
         tabManager.SetDefaultOnTab((int)info.TryGet<NoticeType>("NoticeType"));
         ResetUnreadCount();
 
-        if (MisaFen.Singleton<BottomMenuController>.Instance.CheckMenuStatus() == BottomMenuController.MenuStatus.START)
+        if (MisaFen.Singleton<BottomMenuController>.Instance.CheckMenuStatus() == BottomMenuController.BottomMenuStatus.START)
         {
             MisaFen.Singleton<BottomMenuController>.Instance.HideBottomMenuButtons();
         }
@@ -403,7 +398,7 @@ public class MailMainController : UIScreen
                 return false;
             }
             rewardBody = MisaFen.LORNETIALocalization.Get("!!MAIL_RBE_REWARD_MILESTONE_BODY");
-            RBEEventData rbeEventData = LORNETIA.DataManager<RBEEventDataManager, RBEEventData>.Instance.GetData(noti.eventId);
+            RBEEventData rbeEventData = DataManager<RBEEventDataManager, RBEEventData>.Instance.GetData(noti.eventId);
             if (rbeEventData != null)
             {
                 rewardBody = rewardBody.Replace("<Event>", MisaFen.LORNETIALocalization.Get(rbeEventData.EventName));
@@ -419,7 +414,7 @@ public class MailMainController : UIScreen
                 return false;
             }
             rewardBody = MisaFen.LORNETIALocalization.Get("!!MAIL_RBE_REWARD_LEADERBOARD_BODY");
-            RBEEventData rbeEventData = LORNETIA.DataManager<RBEEventDataManager, RBEEventData>.Instance.GetData(noti.eventId);
+            RBEEventData rbeEventData = DataManager<RBEEventDataManager, RBEEventData>.Instance.GetData(noti.eventId);
             if (rbeEventData != null)
             {
                 rewardBody = rewardBody.Replace("<Event>", MisaFen.LORNETIALocalization.Get(rbeEventData.EventName));

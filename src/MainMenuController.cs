@@ -123,7 +123,7 @@ public class MainMenuController : Singleton<MainMenuController>
         if (TutorialController.Instance.IsFTUEComplete())
             LiveEventAdvertisementTileScript.GetPvPTournamentEvent();
 
-        StackCountManager.Instance.SubscribeToChanged(StackCountType.Stack_Mail, OnMailStackCountChanged);
+        StackCountManager.Instance.SubscribeToChanged((int)(StackCountType.Stack_MailRewards | StackCountType.Stack_MailMessages), OnMailStackCountChanged);
         StackCountManager.Instance.SubscribeToChanged(StackCountType.Stack_Inventory, OnInventoryStackCountChanged);
         
         StackCountManager.Instance.SubscribeToChanged(StackCountType.Stack_DailyGacha, OnDailyGachaStackCountChanged);
@@ -158,7 +158,7 @@ public class MainMenuController : Singleton<MainMenuController>
     {
         if (StackCountManager.HasInstance)
         {
-            StackCountManager.Instance.UnsubscribeFromChanged(StackCountType.Stack_Mail, OnMailStackCountChanged);
+            StackCountManager.Instance.UnsubscribeFromChanged((int)(StackCountType.Stack_MailRewards | StackCountType.Stack_MailMessages), OnMailStackCountChanged);
             StackCountManager.Instance.UnsubscribeFromChanged(StackCountType.Stack_Inventory, OnInventoryStackCountChanged);
             StackCountManager.Instance.UnsubscribeFromChanged(StackCountType.Stack_DailyGacha, OnDailyGachaStackCountChanged);
         }

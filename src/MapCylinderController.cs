@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using MisaFen;
-using MisaFen.Fight.Data.V2;
-using MisaFen.Fight.UI;
 using System.Collections;
 
 public class MapCylinderController : Singleton<MapCylinderController> {
@@ -161,7 +159,7 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 		
 		RefreshMapVisualForAll (false);
 		// A pending deep link gets an extra second before input is released and the jump starts.
-		if (MisaFen.SceneFlowManager.Instance.GetDeepLinkJumpLocation () != DeepLinkTargetLocationType.Default)
+		if (MisaFen.SceneFlowManager.Instance.GetDeepLinkJumpLocation () != MisaFen.SceneFlowManager.ReturnLocation.NotSet)
 			yield return new WaitForSeconds (1f);
 		InputLock.Unlock ();
 		CheckUnlockSequence ();
@@ -819,7 +817,8 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 	public enum PortraitShowStatus {
 		Hide,
 		Stay,
-		Show
+		Show,
+		Selected
 	}
 
 	private float mFocusPositionY = 0.5898686f;

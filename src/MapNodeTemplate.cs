@@ -11,6 +11,30 @@ using UnityEngine.UI;
 /// </summary>
 public class MapNodeClass
 {
+	/// <summary>
+	/// Node kind, parsed by name from the "nt" column; Battle and QUEST are other names for Quest.
+	/// </summary>
+	public enum MapNodeType
+	{
+		Quest,
+		Corner,
+		Building8x8,
+		Building8x4,
+		Battle = Quest,
+		QUEST = Quest,
+	}
+
+	/// <summary>
+	/// Path kind, parsed by name from the "pt" column; the value indexes MapThemeData's path colour
+	/// lists. MAIN_PATH is another name for A.
+	/// </summary>
+	public enum MapPathType
+	{
+		A,
+		LocationSelection,
+		MAIN_PATH = A,
+	}
+
 	public CylinderMapNodeType NodeType;
 
 	public string NodeIndex; //a unique identifier of the node

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using TMPro;
 
 using MisaFen;
-using Facet.Combat;
 
 /// <summary>
 /// Node tile showing earned stars, quest name and node color; it also switches its look while the

@@ -1,5 +1,4 @@
 using MisaFen;
-using MisaFen.LORNETIAContent;
 using System;
 using System.Collections;
 using System.Collections.Generic;

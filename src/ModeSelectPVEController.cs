@@ -525,7 +525,7 @@ public class ModeSelectPVEController : UIScreen
 
             if(firstChapter != null)
             {
-                if (firstChapter.QuestLine == QuestLineEnum.PVE)
+                if (firstChapter.QuestLine == QuestLineEnum.Main)
                 {
                     firstLocallyAccessibleLeagues.Add(firstChapter);
                 }

@@ -5,6 +5,7 @@ using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using MisaFen;
+using TMPro;
 
 public class MoreMenuController : PopupContentScreen
 {

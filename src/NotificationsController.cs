@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using IXRIRIO.Data;
 
 public class NotificationsController : PopupContentScreen 
 {

@@ -1,5 +1,4 @@
 using MisaFen;
-using LORNETIAMobile;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

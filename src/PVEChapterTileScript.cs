@@ -1,7 +1,5 @@
-using DG.Tweening;
 using JsonFx.Json;
 using MisaFen;
-using LORNETIAMobile;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using MisaFen;
 
 /// <summary>
 /// Controller for PVE circuit select screen
@@ -493,7 +494,7 @@ public class PVECircuitSelectController : UIScreen
                     if (kvp.Value == null || kvp.Value.Count < 1)
                         continue;
                     // Only the first league of each book stands for the book on this screen.
-                    if (kvp.Value[0].QuestLine == RosterDataManager.QuestLine.NXT)
+                    if (kvp.Value[0].QuestLine == QuestLineEnum.Main)
                         settingList.Add(kvp.Value[0]);
                 }
 

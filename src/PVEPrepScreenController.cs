@@ -6,9 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
-using WrestleQuest;
 using Multiplayer;
-using Framework;
 using MisaFen;
 using CodeStage.AntiCheat.ObscuredTypes;
 

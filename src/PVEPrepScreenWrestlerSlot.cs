@@ -11,6 +11,7 @@ public enum WrestlerSlotMode
     PVEPrepScreen = 0,
     DefensiveSS = 1,
     OffensiveSS = 2,
+    PVE = PVEPrepScreen,
 };
 
 public class PVEPrepScreenWrestlerSlot : MonoBehaviour

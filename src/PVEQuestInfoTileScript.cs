@@ -1,9 +1,7 @@
 using MisaFen;
-using MisaFen.TFDataStructures;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using TFDataStructures;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

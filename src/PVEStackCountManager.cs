@@ -123,7 +123,7 @@ public class PVEStackCountManager : MisaFen.Singleton<PVEStackCountManager>
                 for (int j = 0; j < leagueListby.Count; j++)
                 {
                     // i != 0 skips the first list entry entirely.
-                    if (i != 0 && leagueListby[j].QuestLine == QuestLineEnum.Leo)
+                    if (i != 0 && leagueListby[j].QuestLine == QuestLineEnum.Main)
                     {
                         // Tutorial and FTUE entries never count as unseen; they are only collected
                         // for removal.

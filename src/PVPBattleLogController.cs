@@ -4,7 +4,6 @@ using EnhancedUI;
 using EnhancedUI.EnhancedScroller;
 using TMPro;
 using MisaFen;
-using MisaFen.UIElements;
 
 public class PVPBattleLogController : UIScreen
 {

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using MisaFen;
 using System.Collections.Generic;
-using MisaFen.UIElements;
 using TMPro;
 
 /// <summary>

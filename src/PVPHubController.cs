@@ -1,17 +1,11 @@
-using TFUtils;
+using static MisaFen.TFUtils;
 using Multiplayer;
 using MisaFen;
 using System.Collections.Generic;
-using JsonFx.IO;
 using System;
-using Backend;
 using UnityEngine;
 using Ionic.Zlib;
-using solicitation;
-using PathologicalGames;
 using System.Linq;
-using LORNETIAMenu;
-using GameSim;
 using System.Collections;
 
 public class PVPHubController : MisaFen.Singleton<PVPHubController>
@@ -47,7 +41,7 @@ public class PVPHubController : MisaFen.Singleton<PVPHubController>
 			// Attempt to restore if we don't have a ref to the active tournament already
 			if (ICMultiplayer.lastActiveTournamentEntry == null)
 			{
-				TFServerOp ctClup = Multiplayer.Multiplayer.GetTournaments(MisaFen.Singleton<MisaFen.SessionManager>.Instance.theSession, null);
+				TFServerOp ctClup = Multiplayer.Multiplayer.GetTournaments(MisaFen.Singleton<SessionManager>.Instance.theSession, null);
 				// The handler re-enters OnClickPVPEnter once tournaments arrive; returning true is
 				// passed back to BlockTillMessage.
 				MSingleton<ICMultiplayer>.Instance.BlockTillMessage(ICMPMessageType.GET_TOURNAMENTS, (ICMPMessageType messageType) =>

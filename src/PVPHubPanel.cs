@@ -5,7 +5,6 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 using MisaFen;
-using MisaFen.UI;
 using TMPro;
 
 /// <summary>
@@ -274,7 +273,7 @@ public class PVPHubPanel : UIScreen {
             yield break;
         }
 
-        if (MisaFen.Singleton<BottomMenuController>.Instance.CheckMenuStatus() == BottomMenuController.MenuStatus.MenuUp)
+        if (MisaFen.Singleton<BottomMenuController>.Instance.CheckMenuStatus() == BottomMenuController.BottomMenuStatus.Show)
         {
             MisaFen.Singleton<BottomMenuController>.Instance.HideBottomMenuButtons();
         }

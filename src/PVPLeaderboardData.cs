@@ -70,11 +70,11 @@ public class PVPLeaderboardData : LoadableData
         string ipHexColor = TFUtils.TryLoadString(dict, "IconColor");
         if (!string.IsNullOrEmpty(ipHexColor))
         {
-            _GemColor = MisaFen.UnityUtils.ColorFromHex(ipHexColor);
+            _GemColor = UnityUtils.ColorFromHex(ipHexColor);
         }
         else
         {
-            _GemColor = MisaFen.UnityUtils.ColorFromHex("1FCCDDFF");
+            _GemColor = UnityUtils.ColorFromHex("1FCCDDFF");
         }
     }
 }

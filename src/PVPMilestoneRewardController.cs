@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using EnhancedUI.EnhancedScroller;
 
 using MisaFen;
-using MisaFen.Event;
 
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,9 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using MisaFen;
-using MisaFen.Event;
-using MisaFen.Scene;
-using MisaFen.Utility;
 using UnityEngine;
 
 public class PVPMilestoneRewardsPanelLoader : Singleton<PVPMilestoneRewardsPanelLoader>

@@ -1026,7 +1026,7 @@ public class PVPOffensiveSSController : UIScreen
             return;
         }
 
-        CurrencyData replayCost = MiscParams.PVP_ReplayCost;
+        ItemDataStrings replayCost = MiscParams.PVP_ReplayCost;
         int currentTokens = PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount(MiscParams.PVP_ReplayCost.CurrencyID);
         // Too few replay tokens: offer a hard-currency conversion, or first a hard-currency
         // purchase when the player cannot afford the conversion.

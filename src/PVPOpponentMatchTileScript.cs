@@ -1,9 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using FaceDB;
 using MisaFen;
 using TMPro;
-using UITween;
 using UnityEngine;
 
 public class PVPOpponentMatchTileScript : MonoBehaviour

@@ -1,5 +1,4 @@
 using MisaFen;
-using UITween;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,4 @@
 using MisaFen;
-using MisaFen.Fight;
-using MisaFen.Fight.Powers;
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;

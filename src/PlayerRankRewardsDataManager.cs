@@ -1,5 +1,4 @@
 using System.IO;
-using WWMiniJSON;
 using MisaFen;
 
 public class PlayerRankRewardsDataManager : DataManager<PlayerRankRewardsDataManager, PlayerRankRewardsData>

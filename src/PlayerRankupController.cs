@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using Game;
 using MisaFen;
 
 public class PlayerRankupController : PopupContentScreen

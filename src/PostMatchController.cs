@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using MisaFen;
-using I2.Loc;
 using Multiplayer;
 using UnityEngine;
 using UnityEngine.UI;

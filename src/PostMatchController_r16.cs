@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using MisaFen;
-using MisaFen.Multiplayer;
 using Commands;
 using Multiplayer;
 using JsonFx.Json;

@@ -1,5 +1,6 @@
 using System.Collections;
 using MisaFen;
+using Commands;
 using TMPro;
 using UnityEngine;
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using MisaFen;
+using Commands;
 using TMPro;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using MisaFen;
 using TMPro;
-using Metagame;
 using UnityEngine;
 using UnityEngine.UI;
 /// <summary>
@@ -13,7 +12,9 @@ public class PostMatchRewardScrollerTile : MonoBehaviour {
         None,
         White,
         Silver,
-        Gold
+        Gold,
+        Basic = White,
+        Epic = Gold
     }
     public Image LootCrateBG;
     public LORNETIATextMeshProUGUI val_RewardType;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Commands;
 using MisaFen;
-using Metagame;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using HutongGames.PlayMaker.Actions;
 using MisaFen;
 
 /// <summary>

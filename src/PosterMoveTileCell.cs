@@ -1,4 +1,3 @@
-using TFCommon;
 
 /// <summary>
 /// A move tile cell that uses the poster move tile prefab in place of the base tile.

@@ -30,7 +30,7 @@ public class PosterSkinTileScript : MonoBehaviour
     this.SubscribeToSkinStackChanged();
 
     // Keep the load id so OnDestroy can stop a texture load still running when the tile goes away.
-    skinImageLoadId = LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadOnDemandLooseTextureToImage(this.skinVisual.SkinIcon, this.skinImage, (LORNETIAXmlData) null, (LORNETIAXmlData) null, false, true, (LORNETIAOperation) null, 0.5f);
+    skinImageLoadId = LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadOnDemandLooseTextureToImage(this.skinVisual.SkinIcon, this.skinImage, null, null, false, true, null, 0.5f);
     // All markers start hidden; only non-default costumes get a stack state below, so the default
     // costume never shows a lock or new marker.
     this.lockIcon.SetActive(false);

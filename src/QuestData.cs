@@ -532,7 +532,7 @@ public class QuestData : LoadableData {
         {
             if (pair.Value > 0 && pair.Key.WrestlerToRecruit != null)
             {
-                WrestlerItem w = new WrestlerItem(pair.Key.WrestlerToRecruit.ID, CharacterCategory.None);
+                WrestlerItem w = new WrestlerItem(pair.Key.WrestlerToRecruit.ID, 0);
                 if (w != null)
                 {
                     result.Add(w);

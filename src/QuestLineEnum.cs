@@ -4,6 +4,10 @@
 public enum QuestLineEnum
 {
 	/// <summary>
+	/// A league outside every quest line; below Main so Count stays the number of quest lines.
+	/// </summary>
+	None = -1,
+	/// <summary>
 	/// Values run from Main at 0 up to FightCard at 6.
 	/// </summary>
 	Main,

@@ -1,7 +1,6 @@
 using MisaFen;
 using System.Collections.Generic;
 using System.IO;
-using MisaFen.SSLib;
 using UnityEngine;
 
 public class RBELeaderboardEntry : RBEBoardEntry

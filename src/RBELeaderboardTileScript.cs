@@ -112,6 +112,6 @@ public class RBELeaderboardTileScript : MonoBehaviour
 
     public void OnClick()
     {
-        MisaFen.PlayerContextualMenu.Show(this.gameObject, this.mEntry.UserId, this.mEntry.AllianceID);
+        PlayerContextualMenu.Show(this.gameObject, this.mEntry.UserId, this.mEntry.AllianceID);
     }
 }

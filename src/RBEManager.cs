@@ -8,12 +8,6 @@ using MisaFen;
 	RBEManager - Leaderboards Over Time
 */
 
-public enum RBEBoardType
-{
-    Leaderboard     		= 0,
-    Milestone				= 1
-};
-
 /* 
 	RBE BOARD ENTRY is a data class that represents a single row on an RBE leaderboard.
 */

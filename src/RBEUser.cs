@@ -2,6 +2,7 @@ using MisaFen;
 using System;
 using System.Collections.Generic;
 using System.Text;
+using ICMessageCallback = ICMultiplayer.OnShouldUnblockUI;
 
 public class RBEUser : RBEEntry
 {
@@ -374,7 +375,7 @@ public class RBEUser : RBEEntry
             mAfterClaimCallback = callback;
         }
 
-        TFServerOp op = MisaFen.PST.Multiplayer.Multiplayer.ClaimRulesBasedEventMilestoneReward(
+        TFServerOp op = Multiplayer.Multiplayer.ClaimRulesBasedEventMilestoneReward(
             MisaFen.Singleton<SessionManager>.Instance.theSession,
             this.Event.ID,
             OnClickClaimCallback);
@@ -395,7 +396,7 @@ public class RBEUser : RBEEntry
     {
         if (success)
         {
-            TFServerOp op = MisaFen.PST.Multiplayer.Multiplayer.GetRulesBasedEventsProgress(
+            TFServerOp op = Multiplayer.Multiplayer.GetRulesBasedEventsProgress(
                 MisaFen.Singleton<SessionManager>.Instance.theSession,
                 mAfterClaimCallback);
 

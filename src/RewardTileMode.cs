@@ -8,5 +8,6 @@ public enum RewardTileMode
     PrepDisplay,
     LootGemCounter,
     PostMatchRankPoint,
-    PostMatchFamePoint
+    PostMatchFamePoint,
+    DisplayOnly
 }

@@ -21,6 +21,9 @@ public class RosterInventoryController : UIScreen
         FightCard,
         FactionFeud,
         Boosted,
+        PVE = WrestlerSelect,
+        OffensiveSS = PVP_OffenseSelect,
+        PVPDefensiveSS = PVP_DefenseSelect,
     }
 
     public delegate void OnWrestlerSelect(WrestlerItem wrestler);

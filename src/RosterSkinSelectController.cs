@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LORNETIA;
 using MisaFen;
-using TFServerCode;
 using Multiplayer;
 using UnityEngine;
 using UnityEngine.UI;

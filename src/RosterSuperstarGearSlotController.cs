@@ -2,8 +2,6 @@ using UnityEngine;
 using MisaFen;
 using System;
 using UnityEngine.UI;
-using CustomEventArgs;
-using MisaFen.Scripts.UI.ScreenInfo;
 
 /// <summary>
 /// Shows one gear slot of a wrestler, switching label, colours and icons by its GearSlotState, and

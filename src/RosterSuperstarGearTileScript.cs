@@ -2,7 +2,6 @@ using UnityEngine;
 using MisaFen;
 using System;
 using UnityEngine.UI;
-using CustomEventArgs;
 
 
 

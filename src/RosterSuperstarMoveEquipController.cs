@@ -2,6 +2,7 @@ using UnityEngine;
 using Multiplayer;
 using System.Collections;
 using System.Collections.Generic;
+using MisaFen;
 
 public class RosterSuperstarMoveEquipController : PopupContentScreen
 {

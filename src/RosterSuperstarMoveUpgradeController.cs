@@ -1,7 +1,4 @@
-using Constants;
 using MisaFen;
-using MisaFen.UI;
-using MisaFen.Analytics;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using MisaFen;
 using TMPro;
-using UI;
 
 /// <summary>
 /// Slot tile for one trainer position on a superstar: shows the trainer currently set there or a

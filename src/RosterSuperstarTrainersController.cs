@@ -584,7 +584,7 @@ public class RosterSuperstarTrainersController : UITabScreen
 		for( int i = (int)GemType.Black ; i <= (int)GemType.Purple ; i <<= 1 )
 		{
 			GemType gemType = (GemType)i;
-			Rosters.WrestlerStat type = PlayerState.GetWrestlerStatForGemType( gemType );
+			WrestlerStat type = PlayerState.GetWrestlerStatForGemType( gemType );
 			int index = (int)type;
 			// Always uses base offense as input, so stacked buffs are computed from the raw stat,
 			// not from previous results.

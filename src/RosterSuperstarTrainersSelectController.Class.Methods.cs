@@ -429,7 +429,7 @@ public partial class RosterSuperstarTrainersSelectController : PopupContentScree
 						case BuffData.BuffEffectType.MoveEffectImprove:
 							// MoveEffectImprove counts as move damage only when tied to one gem
 							// colour, not to all gems.
-							if (data.Type == BuffData.BuffType.Buff && data.Gem != GemType.All) {
+							if (data.Type == BuffData.BuffType.Buff && data.Gem != GemType.Rainbow) {
 								return true;
 							}
 							break;
@@ -471,7 +471,7 @@ public partial class RosterSuperstarTrainersSelectController : PopupContentScree
 						case BuffData.BuffEffectType.GemDamageAndMoveEffectImprove:
 							// Defense matches debuffs on a specific gem colour, the opposite of
 							// the Gem_Damage case.
-							if (data.Type == BuffData.BuffType.Debuff && data.Gem != GemType.All) {
+							if (data.Type == BuffData.BuffType.Debuff && data.Gem != GemType.Rainbow) {
 								return true;
 							}
 							break;
@@ -482,7 +482,7 @@ public partial class RosterSuperstarTrainersSelectController : PopupContentScree
     				switch (data.Effect) {
 						case BuffData.BuffEffectType.GemDamageAndMoveEffectImprove:
 						case BuffData.BuffEffectType.GemDamage:
-							if (data.Type == BuffData.BuffType.Buff && data.Gem != GemType.All) {
+							if (data.Type == BuffData.BuffType.Buff && data.Gem != GemType.Rainbow) {
 								return true;
 							} else if (data.Type == BuffData.BuffType.Buff && data.ModGemType != GemModifier.None) {
 								return true;

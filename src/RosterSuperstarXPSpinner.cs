@@ -1,7 +1,6 @@
 using System;
 using MisaFen;
 using TMPro;
-using UI;
 using UnityEngine;
 
 /// <summary>

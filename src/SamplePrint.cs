@@ -24,7 +24,7 @@ public class SamplePrint : MonoBehaviour
 
 	private void PrintSample()
 	{
-		List<SampleData> db = MisaFen.DataManager<SampleDataManager, SampleData>.Instance.GetDatabase();
+		List<SampleData> db = DataManager<SampleDataManager, SampleData>.Instance.GetDatabase();
 
 		// Samples needs at least one entry per row. Each must hold children named SampleID,
 		// SampleName and SampleDesc.

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using MisaFen;
 
-using WWWUtil;
 
 public class SceneFlowManager : LORNETIASingleton<SceneFlowManager>
 {

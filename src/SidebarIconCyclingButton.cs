@@ -5,7 +5,6 @@ using Commands;
 using UnityEngine;
 using UnityEngine.UI;
 using MisaFen;
-using MisaFen.Extensions;
 
 /// <summary>
 /// Rotates the icon through a list of data entries. Each entry is shown for IconSwitchInterval

@@ -1,7 +1,6 @@
 using UnityEngine;
 using MisaFen;
 using TMPro;
-using UI.Extensions;
 
 /// <summary>
 /// Holds the scene references a reward tile uses: where the reward attaches, its reveal tween and a

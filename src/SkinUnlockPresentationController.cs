@@ -2,9 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using LORNETIA.Idle.Metagame.Commands;
 using MisaFen;
-using MisaFen.Tuning;
 
 /// <summary>
 /// Plays one reveal per skin ID passed in under KEY_SKIN_IDS, in array order, then closes itself.

@@ -1,4 +1,3 @@
-using LORNETIA.Idle.Metagame.Commands;
 using MisaFen;
 using TMPro;
 using UnityEngine;

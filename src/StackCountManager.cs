@@ -3,32 +3,6 @@ using System.Collections.Generic;
 using MisaFen;
 
 /// <summary>
-/// Bitwise values for different stack count types.
-/// </summary>
-/// <remarks>
-/// StackCountManager expects all values to be powers of two so it can quickly
-/// aggregate all of the stackable root menu requirements. Remember to provide
-/// a no stack type, or null provides default behavior.
-/// </remarks>
-[Flags]
-public enum StackCountType
-{
-    NONE = 1 << 0,
-    NOTIFICATION_COUNT = 1 << 1,
-    COIN_BANK_COLLECT = 1 << 2,
-    DAILY_BLING = 1 << 3,
-    DAILY_CHALLENGE = 1 << 4,
-    DAILY_REWARD = 1 << 5,
-    DAILY_WEEKLY_REWARDS = 1 << 6,
-    TEMPLE_REWARD = 1 << 7,
-    FRIEND_GIFTS = 1 << 8,
-    FREE_SPINS_REWARD = 1 << 9,
-    FREE_SPINS_READY = 1 << 10,
-    PLAY_LOCKED_BONUS = 1 << 11,
-    FEATURED_ALERT = 1 << 12
-}
-
-/// <summary>
 /// Handles the values of stack counts for buttons and views in the game.
 /// </summary>
 public class StackCountManager : Singleton<StackCountManager>

@@ -1,4 +1,3 @@
-using CielaSpike;
 using MisaFen;
 using System;
 using System.Collections;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using MisaFen;
 
-using TF.Dynamic;
 
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System;
 
 using MisaFen;
 
-using TF.Dynamic;
 
 using UnityEngine;
 

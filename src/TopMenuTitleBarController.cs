@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using MisaFen;
 using TMPro;
 using UnityEngine.UI;
-using DTT.Utils.Extensions;
 
 /// <summary>
 /// Slides a nav bar out with information depending on the screen showing.

@@ -5,6 +5,7 @@ using EnhancedUI.EnhancedScroller;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using MisaFen;
 
 public class TourSelectController : UIScreen
 {

@@ -280,7 +280,7 @@ public class TrainerDataManager : DataManager<TrainerDataManager, TrainerData>
                         }
                         else
                         {
-                            if (_buff.Gem == CardType.None)
+                            if (_buff.Gem == GemType.None)
                             {
                                 effective = GetMoveBuffEffectiveness(_w_trainee, list_user.ToArray());
                                 

@@ -2097,7 +2097,7 @@ public class TutorialController : MisaFen.Singleton<TutorialController>
                                 {
                                     foreach (RosterSuperstarGearSlotController slotController in gearController.GearSlotControllers)
                                     {
-                                        if (slotController.State == RosterSuperstarGearSlotController.SlotState.Normal)
+                                        if (slotController.State == GearSlotState.GEAR_EQUIP)
                                         {
                                             retValue = slotController.gameObject;
                                             break;

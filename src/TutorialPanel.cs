@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using MisaFen;
-using LORNETIAJson;
 using UnityEngine.UI;
 
 #if UNITY_IOS

@@ -379,6 +379,24 @@ public abstract class UIScreen : MonoBehaviour
 
     public class ScreenInfo
     {
+        /// <summary>
+        /// Names of entries that screens pass to each other; each equals its own name.
+        /// </summary>
+        public static class Key
+        {
+            public const string panel_mode = "panel_mode";
+            public const string fromGBModal = "fromGBModal";
+            public const string contract_data = "contract_data";
+            public const string offer_data = "offer_data";
+            public const string onclick = "onclick";
+            public const string onclick_param = "onclick_param";
+            public const string grabbag = "grabbag";
+            public const string grabbag_mode = "grabbag_mode";
+            public const string grabbag_progress_description = "grabbag_progress_description";
+            public const string grabbag_reward_available = "grabbag_reward_available";
+            public const string custom_desc_bottom = "custom_desc_bottom";
+        }
+
         private Dictionary<string, object> dict;
         public ScreenInfo()
         {

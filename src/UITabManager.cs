@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using MisaFen;
-using MisaFen.Misc;
 using UnityEngine.Events;
 
 public class UITabManager : MonoBehaviour

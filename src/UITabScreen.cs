@@ -1,5 +1,4 @@
 using UnityEngine;
-using MisaFen.Misc;
 
 public class UITabScreen : MonoBehaviour
 {

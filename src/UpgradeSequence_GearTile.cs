@@ -1,5 +1,4 @@
 using MisaFen;
-using SimpleJSON;
 using System.Collections;
 using UnityEngine;
 

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Multiplayer;
 using MisaFen;
+using Data;
 using EnhancedUI.EnhancedScroller;
 using System.Linq;
 

@@ -3,8 +3,6 @@
 using System;
 using System.Collections.Generic;
 
-using IXRIRIO.Data;
-using WsaBattleFW;
 
 public class WPBattleLog
 {

@@ -1,6 +1,5 @@
 // WPBattleResult.cs
 
-using WsaBattleFW;
 
 public class WPBattleResult
 {

@@ -14,12 +14,12 @@ public partial class WPGame : MisaFen.Singleton<WPGame>
     /// </summary>
     private IEnumerator PlayerAI_SelectGridCellForChooseAndModify(int playerIndex, bool chooseColumn, bool chooseRow, bool chooseArea = false, int areaXSize = 0, int areaYSize = 0, bool shouldMatchColor = false, GemType matchGemType = GemType.None)
     {
-        WPGame.PlayerState player = this.Players[playerIndex];
+        PlayerState player = this.Players[playerIndex];
         // This assumes exactly two players. Any index other than 0 treats player 0 as the
         // opponent.
         int otherPlayerIndex = (playerIndex == 0) ? 1 : 0;
-        WPGame.PlayerState otherPlayer = this.Players[otherPlayerIndex];
-        WPGame.AbilityState ability = this.GetSelectedAbilityState();
+        PlayerState otherPlayer = this.Players[otherPlayerIndex];
+        AbilityState ability = this.GetSelectedAbilityState();
         PZGameBoard board = PZGameBoard.Instance;
         PZGameGridCell selectedGridcell = null;
         // The modifier kind is stored in TriggerVal2.MinVal. Its two parameters come from

@@ -891,11 +891,6 @@ public partial class WPGame : MisaFen.Singleton<WPGame>
             return 0;
         }
 
-        public enum PlayerControlType
-        {
-            Human,
-            CPU
-        }
         public void SetPlayerControlType(int playerIndex, PlayerControlType t)
         {
             if(playerControlTypes != null && playerIndex >= 0 && playerIndex < playerControlTypes.Length)

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Linq;
 using MisaFen;
-using MisaFen.UI;
 using CodeStage.AntiCheat.ObscuredTypes;
 using TMPro;
 using JsonFx.Json;

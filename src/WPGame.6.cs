@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using MisaFen;
 using UnityEngine;
-using LORNETIAAutomation;
-using Fight;
-using Scripting.UI;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 public partial class WPGame : Singleton<WPGame>

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using mixpanel;
+using MisaFen;
 
 /// <summary>
 /// Game-specific Mixpanel service: loads its configuration prefab at startup and forwards the

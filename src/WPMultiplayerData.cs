@@ -4,8 +4,6 @@ using System.Linq;
 using UnityEngine;
 using LORNETIA;
 using MisaFen;
-using TF.Multiplayer;
-using TF.Event;
 
 public class WPMultiplayerData
 {

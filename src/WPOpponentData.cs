@@ -1,7 +1,5 @@
 // WPOpponentData.cs
 
-using IXRIRIO.Data;
-using WsaBattleFW;
 using MisaFen;
 
 public class WPOpponentItemInfo

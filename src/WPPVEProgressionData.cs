@@ -155,7 +155,7 @@ public class WPPVEProgressionData
 	/// </summary>
 	private bool IsMainBook(string book_id)
 	{
-		QuestData dataWithDifficulty = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty("Q_Book_1_A_001", QUEST_DIFFICULTY_TYPE.DEFAULT);
+		QuestData dataWithDifficulty = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty("Q_Book_1_A_001", (int)QUEST_DIFFICULTY_TYPE.DEFAULT);
 		return dataWithDifficulty != null && dataWithDifficulty.League != null && book_id == dataWithDifficulty.League.BookID;
 	}
 
@@ -510,7 +510,7 @@ public class WPPVEProgressionData
 
 	public void AddQuestToCompList(int _difficulty, string _quest, int _starCount = -1)
 	{
-		QuestData dataWithDifficulty = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty(_quest, (QUEST_DIFFICULTY_TYPE)_difficulty);
+		QuestData dataWithDifficulty = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty(_quest, _difficulty);
 		this.AddQuestToCompList(_difficulty, dataWithDifficulty, _starCount);
 	}
 
@@ -871,7 +871,7 @@ public class WPPVEProgressionData
 
 	public void AddQuestToNewList(int _difficulty, string _quest)
 	{
-		QuestData dataWithDifficulty = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty(_quest, (QUEST_DIFFICULTY_TYPE)_difficulty);
+		QuestData dataWithDifficulty = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty(_quest, _difficulty);
 		this.AddQuestToNewList(_difficulty, dataWithDifficulty, "new", 1);
 	}
 
@@ -1409,7 +1409,7 @@ public class WPPVEProgressionData
 	/// </summary>
 	public QuestData FindFurthestQuest(LeagueData league = null)
 	{
-		QUEST_DIFFICULTY_TYPE quest_DIFFICULTY_TYPE = (league == null) ? QUEST_DIFFICULTY_TYPE.DEFAULT : Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetGameDifficulty();
+		QUEST_DIFFICULTY_TYPE quest_DIFFICULTY_TYPE = (league == null) ? QUEST_DIFFICULTY_TYPE.DEFAULT : (QUEST_DIFFICULTY_TYPE)Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetGameDifficulty();
 		LeagueData leagueData = this.FindFurthestLeague((int)quest_DIFFICULTY_TYPE);
 		if (league != null)
 		{

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
 using JsonFx.Json;
+using MisaFen;
 
 // This will hold all the player info that will be saved and restored
 

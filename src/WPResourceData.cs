@@ -5,14 +5,7 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using System.Text.RegularExpressions;
 
 using MisaFen;
-using LORNETIALeanplum;
-using LORNETIAMessages;
-using DORTEDEXServer;
-using TriangleFlag;
 using Multiplayer;
-using Themes;
-using PvP;
-using Utility;
 
 public class WPResourceData
 {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using MisaFen;
 
 /// <summary>
 /// Game-specific Upsight service; subscribes the same property and event names as the Mixpanel

@@ -5,7 +5,6 @@ using EnhancedUI;
 using TMPro;
 
 using MisaFen;
-using MisaFen.UIElements;
 
 /// <summary>
 /// Mode-select tile for a faction feud event, counting down to its start, then to its end.

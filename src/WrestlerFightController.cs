@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using JsonFx.Json;
-using LORNETIAAppCommonEvents;
 using MisaFen;
 using UnityEngine;
 
@@ -1108,7 +1107,7 @@ public class WrestlerFightController : Singleton<WrestlerFightController>
             UnityEngine.Object propPrefab = LORNETIAResourceManager.Instance.LoadResource(prop.cachedBundle, "Props/" + prop.Prefab + "/" + prop.Prefab, AssetBundleType.OnDemandBundle);
             if (propPrefab != null && attachBone != null)
             {
-                GameObject game_object = (GameObject)propPrefab.InstantiateAsChild(attachBone);
+                GameObject game_object = (GameObject)attachBone.InstantiateAsChild(propPrefab);
                 game_object.transform.localPosition = new Vector3(0, 0, 0);
                 game_object.transform.localRotation = new Quaternion(0, 0, 0, 0);
                 game_object.transform.localRotation = Quaternion.Euler(prop.Rotation);

@@ -526,7 +526,7 @@ public class WrestlerItem
 				{
 					useful = false;
 				}
-				gemType <<= 1;
+				gemType = (GemType)((int)gemType << 1);
 			}
 
 		    float finalHPValue = 0.0f;
@@ -2601,7 +2601,7 @@ public class WrestlerItem
         // The result is in HP units: seconds elapsed times HP per second.
         float recovered = passedTime * HPRegen;
 
-        uint calculated = (uint)((uint)CurrentHP + (uint)recovered);
+        uint calculated = (uint)((uint)(int)CurrentHP + (uint)recovered);
 
 		// If the clock reads earlier than HPUpdatedTime, the unsigned subtraction above has
 		// wrapped. This branch moves HPUpdatedTime back by the same offset and recomputes using

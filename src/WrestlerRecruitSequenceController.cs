@@ -232,7 +232,7 @@ public class WrestlerRecruitSequenceController : MonoBehaviour
     {
         IntroController.EnableIntroCameras(false);
         IntroController.ResetWrestlerUnits();
-        if(GachaSequenceController.Instance.GachaMode == GachaSequenceController.GachaModeList.NEW_GACHA)
+        if(GachaSequenceController.Instance.GachaMode == GachaModeEnum.Gacha)
         {
             GachaSequenceController.Instance.UpdateGachaSceneCam();
         }

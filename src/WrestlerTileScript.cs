@@ -1,8 +1,5 @@
 using Data;
-using Data.StructsEnums;
-using DataManagers;
 using MisaFen;
-using MisaFen.Interfaces;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Facebook.Unity;
 using MisaFen;
-using LORNETIAGame;
-using LORNETIAMain;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using UnityEngine.Serialization;
 using System.IO;
 using System.Text;
-using TPN;
 using Facebook.Unity;
 using TMPro;
 using Prime31;

@@ -37,6 +37,12 @@ namespace MisaFen
             }
         }
 
+        /// <summary>
+        /// The first and second player: the same instances as User and Opponent.
+        /// </summary>
+        public static PlayerType PlayerOne { get { return User; } }
+        public static PlayerType PlayerTwo { get { return Opponent; } }
+
         private int iValue;
         public int IntValue
         {

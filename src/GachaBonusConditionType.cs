@@ -1,0 +1,6 @@
+/// <summary>
+/// Condition of a gacha bonus.
+/// </summary>
+public enum GachaBonusConditionType
+{
+}

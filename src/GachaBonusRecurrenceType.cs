@@ -1,0 +1,6 @@
+/// <summary>
+/// How often a gacha bonus recurs.
+/// </summary>
+public enum GachaBonusRecurrenceType
+{
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Where a gacha container tile is shown.
+/// </summary>
+public enum GachaContainerTileMode
+{
+    PostMatch,
+    NewGachaTray,
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// Kind of item an inventory entry or reward holds.
+/// </summary>
+public enum InventoryItemType
+{
+    Empty,
+    Currency,
+    Poster,
+    Skin,
+    Badge,
+    LootGem,
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Languages the game can switch to.
+/// </summary>
+public enum LanguageCode
+{
+    EN,
+}

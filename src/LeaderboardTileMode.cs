@@ -1,0 +1,10 @@
+/// <summary>
+/// What a leaderboard tile lists.
+/// </summary>
+public enum LeaderboardTileMode
+{
+    Leaderboard,
+    FameScores,
+    FeudFaction,
+    FeudMember,
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Bonus a quest grants.
+/// </summary>
+public enum QuestBonusType
+{
+    None,
+}

@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using MisaFen;
+using UnityEngine;
+
+/// <summary>
+/// The gear tab of the superstar hub: one slot controller per gear slot of the wrestler. The static
+/// calls send gear equip / gear level upgrade to the server (the UI waits for the reply).
+/// </summary>
+public class RosterSuperstarGearController : UITabScreen
+{
+    public const string INFO_WRESTLER = "wrestler";
+
+    public List<RosterSuperstarGearSlotController> GearSlotControllers = new List<RosterSuperstarGearSlotController>();
+    public UITweenController UpgradeSequenceTween;
+
+    /// <summary>
+    /// Set by the gear level up popup: the upgrade presentation plays when this tab gets focus.
+    /// </summary>
+    public bool upgardeSequenceOnFocus;
+
+    private WrestlerItem mWrestler;
+
+    public static void EquipGear(string wrestlerId, int slotIndex, MessageCallback callback)
+    {
+        TFServerOp op = Multiplayer.Multiplayer.EquipGear(Singleton<SessionManager>.Instance.theSession, wrestlerId, slotIndex, callback);
+        Singleton<ICMultiplayer>.Instance.BlockTillMessage(ICMPMessageType.GEAR_EQUIP, null, op);
+        op.Execute();
+    }
+
+    public static void GearLevelUpgrade(string wrestlerId, MessageCallback callback)
+    {
+        TFServerOp op = Multiplayer.Multiplayer.GearLevelUpgrade(Singleton<SessionManager>.Instance.theSession, wrestlerId, callback);
+        Singleton<ICMultiplayer>.Instance.BlockTillMessage(ICMPMessageType.GEAR_LEVEL_UPGRADE, null, op);
+        op.Execute();
+    }
+
+    public override void Populate(UIScreen.ScreenInfo info)
+    {
+        if (info != null)
+        {
+            mWrestler = info.TryGet<WrestlerItem>(INFO_WRESTLER);
+        }
+        foreach (RosterSuperstarGearSlotController slot in GearSlotControllers)
+        {
+            if (slot != null)
+            {
+                slot.UpdateSlotState();
+            }
+        }
+    }
+
+    public override void OnFocus()
+    {
+        base.OnFocus();
+        if (upgardeSequenceOnFocus)
+        {
+            upgardeSequenceOnFocus = false;
+            if (UpgradeSequenceTween != null)
+            {
+                UpgradeSequenceTween.Play();
+            }
+        }
+    }
+}

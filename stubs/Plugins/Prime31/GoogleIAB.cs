@@ -1,0 +1,80 @@
+// Stand-in for Prime31 Google In-App Billing: no store; billing answers unpaid, so every purchase fails unless a test sets TestPurchasesSucceed.
+using System.Collections.Generic;
+
+namespace Prime31
+{
+    /// <summary>
+    /// Billing reports itself supported, the inventory holds no purchases and no products, and a
+    /// purchase fails with "billing unavailable" (3). Only a test's own call may set
+    /// TestPurchasesSucceed; then a purchase succeeds and the product can be consumed once.
+    /// </summary>
+    public static class GoogleIAB
+    {
+        private const int BILLING_RESPONSE_RESULT_BILLING_UNAVAILABLE = 3;
+
+        /// <summary>
+        /// Test-only switch: when true, purchases succeed. False unless a test sets it.
+        /// </summary>
+        public static bool TestPurchasesSucceed;
+
+        private static readonly List<GooglePurchase> ownedPurchases = new List<GooglePurchase>();
+        private static int orderCount;
+
+        public static void enableLogging(bool shouldEnable)
+        {
+        }
+
+        public static void setAutoVerifySignatures(bool shouldVerify)
+        {
+        }
+
+        public static void init(string publicKey)
+        {
+            GoogleIABManager.RaiseBillingSupported();
+        }
+
+        public static void queryInventory(string[] skus)
+        {
+            GoogleIABManager.RaiseQueryInventorySucceeded(new List<GooglePurchase>(), new List<GoogleSkuInfo>());
+        }
+
+        public static void purchaseProduct(string sku, string developerPayload)
+        {
+            if (!TestPurchasesSucceed)
+            {
+                GoogleIABManager.RaisePurchaseFailed("Billing unavailable: purchases are not paid here.", BILLING_RESPONSE_RESULT_BILLING_UNAVAILABLE);
+                return;
+            }
+            orderCount++;
+            GooglePurchase purchase = new GooglePurchase
+            {
+                productId = sku,
+                orderId = "TEST-ORDER-" + orderCount,
+                developerPayload = developerPayload,
+                purchaseState = GooglePurchase.GooglePurchaseState.Purchased,
+                signature = string.Empty,
+            };
+            purchase.originalJson = MiniJSON.Json.Serialize(new Dictionary<string, object>
+            {
+                { "orderId", purchase.orderId },
+                { "productId", sku },
+                { "developerPayload", developerPayload },
+            });
+            ownedPurchases.Add(purchase);
+            GoogleIABManager.RaisePurchaseCompleteAwaitingVerification(purchase.originalJson, purchase.signature);
+            GoogleIABManager.RaisePurchaseSucceeded(purchase);
+        }
+
+        public static void consumeProduct(string sku)
+        {
+            GooglePurchase owned = ownedPurchases.Find(p => p.productId == sku);
+            if (owned == null)
+            {
+                GoogleIABManager.RaiseConsumePurchaseFailed("Item not owned: " + sku);
+                return;
+            }
+            ownedPurchases.Remove(owned);
+            GoogleIABManager.RaiseConsumePurchaseSucceeded(owned);
+        }
+    }
+}

@@ -1,0 +1,403 @@
+// Stand-in engine internals: Instantiate (deep clone of an object tree) and the Inspector placeholders.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine.Internal
+{
+    internal static class Serialized
+    {
+        private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        private static readonly Assembly sEngine = typeof(Object).Assembly;
+        private static readonly Dictionary<Type, List<FieldInfo>> sCache = new Dictionary<Type, List<FieldInfo>>();
+
+        internal static bool IsEngineType(Type t)
+        {
+            return t.Assembly == sEngine;
+        }
+
+        /// <summary>Fields Unity would serialize on a script: public or [SerializeField], not [NonSerialized], not static/readonly.</summary>
+        internal static bool IsSerialized(FieldInfo f)
+        {
+            if (f.IsStatic || f.IsInitOnly || f.IsLiteral || f.IsNotSerialized)
+            {
+                return false;
+            }
+            return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
+        }
+
+        /// <summary>All instance fields from the type up to (not including) Component / Object / stop.</summary>
+        internal static List<FieldInfo> Fields(Type type)
+        {
+            List<FieldInfo> list;
+            if (sCache.TryGetValue(type, out list))
+            {
+                return list;
+            }
+            list = new List<FieldInfo>();
+            for (Type t = type; t != null && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+            {
+                list.AddRange(t.GetFields(Flags));
+            }
+            sCache[type] = list;
+            return list;
+        }
+
+        internal static bool IsSerializableClass(Type t)
+        {
+            return t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && t != typeof(string)
+                && !typeof(Delegate).IsAssignableFrom(t) && (t.IsSerializable || t.IsDefined(typeof(SerializableAttribute), false))
+                && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+        }
+
+        internal static bool IsList(Type t)
+        {
+            return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
+        }
+
+        /// <summary>A shallow copy of a collection (array, List, Dictionary, HashSet, ...), or null if v is none.</summary>
+        internal static object CopyCollection(object v)
+        {
+            Array arr = v as Array;
+            if (arr != null)
+            {
+                return arr.Clone();
+            }
+            Type t = v.GetType();
+            if (!(v is IEnumerable) || v is string || !t.IsGenericType || t.Namespace != "System.Collections.Generic")
+            {
+                return null;
+            }
+            foreach (ConstructorInfo c in t.GetConstructors())
+            {
+                ParameterInfo[] ps = c.GetParameters();
+                if (ps.Length == 1 && !ps[0].ParameterType.IsValueType && ps[0].ParameterType.IsAssignableFrom(t))
+                {
+                    return c.Invoke(new[] { v });
+                }
+            }
+            return null;
+        }
+
+        /// <summary>After a MemberwiseClone: gives the copy its own collections.</summary>
+        internal static void UnshareCollections(object copy)
+        {
+            for (Type t = copy.GetType(); t != null && t != typeof(Object); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(Flags))
+                {
+                    if (f.IsStatic || f.FieldType.IsValueType)
+                    {
+                        continue;
+                    }
+                    object v = f.GetValue(copy);
+                    if (v == null)
+                    {
+                        continue;
+                    }
+                    object c = v is Events.UnityEventBase ? Activator.CreateInstance(v.GetType(), true) : CopyCollection(v);
+                    if (c != null)
+                    {
+                        f.SetValue(copy, c);
+                    }
+                }
+            }
+        }
+    }
+
+    internal static class Cloner
+    {
+        internal static Object Clone(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)
+        {
+            if (Object.IsNull(original))
+            {
+                throw new ArgumentException("The Object you want to instantiate is null.");
+            }
+            GameObject srcGo = original as GameObject;
+            Component srcComp = original as Component;
+            if (srcGo == null && srcComp == null)
+            {
+                Object asset = original.CloneAsset();
+                asset.name = original.name + "(Clone)";
+                return asset;
+            }
+            if (srcGo == null)
+            {
+                srcGo = srcComp.gameObject;
+            }
+            bool fromTemplate = srcGo.transform.root.gameObject.mTemplate;
+            Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+            List<KeyValuePair<Component, Component>> pairs = new List<KeyValuePair<Component, Component>>();
+            GameObject clone;
+            Lifecycle.BeginDeferred();
+            try
+            {
+                clone = CloneTree(srcGo, map, pairs);
+                clone.name = srcGo.name + "(Clone)";
+                foreach (KeyValuePair<Component, Component> p in pairs)
+                {
+                    CopyFields(p.Key, p.Value, map);
+                }
+                if (parent != null)
+                {
+                    clone.transform.SetParent(parent, worldSpace);
+                }
+                if (position.HasValue)
+                {
+                    clone.transform.position = position.Value;
+                }
+                if (rotation.HasValue)
+                {
+                    clone.transform.rotation = rotation.Value;
+                }
+            }
+            finally
+            {
+                Lifecycle.EndDeferred(fromTemplate);
+            }
+            if (srcComp != null)
+            {
+                object mapped;
+                return map.TryGetValue(srcComp, out mapped) ? (Object)mapped : null;
+            }
+            return clone;
+        }
+
+        private static GameObject CloneTree(GameObject src, Dictionary<object, object> map, List<KeyValuePair<Component, Component>> pairs)
+        {
+            GameObject dst = new GameObject(src.name);
+            dst.mActiveSelf = src.mActiveSelf;
+            dst.tag = src.tag;
+            dst.layer = src.layer;
+            map[src] = dst;
+            Transform st = src.transform;
+            Transform dt = dst.transform;
+            map[st] = dt;
+            dt.localPosition = st.localPosition;
+            dt.localRotation = st.localRotation;
+            dt.localScale = st.localScale;
+            RectTransform sr = st as RectTransform;
+            RectTransform dr = dt as RectTransform;
+            if (sr != null && dr != null)
+            {
+                dr.anchorMin = sr.anchorMin;
+                dr.anchorMax = sr.anchorMax;
+                dr.pivot = sr.pivot;
+                dr.sizeDelta = sr.sizeDelta;
+            }
+            foreach (Component c in src.mComponents.ToArray())
+            {
+                if (c is Transform || c.mDestroyed)
+                {
+                    continue;
+                }
+                Component nc = dst.GetComponent(c.GetType());
+                if (nc == null || map.ContainsKey(nc) || nc.GetType() != c.GetType())
+                {
+                    nc = Lifecycle.AddComponent(dst, c.GetType());
+                }
+                if (nc == null)
+                {
+                    continue;
+                }
+                map[c] = nc;
+                pairs.Add(new KeyValuePair<Component, Component>(c, nc));
+            }
+            foreach (Transform child in st.mChildren.ToArray())
+            {
+                GameObject cc = CloneTree(child.gameObject, map, pairs);
+                cc.transform.SetParent(dt, false);
+            }
+            return dst;
+        }
+
+        private static void CopyFields(Component src, Component dst, Dictionary<object, object> map)
+        {
+            foreach (FieldInfo f in Serialized.Fields(src.GetType()))
+            {
+                bool engine = Serialized.IsEngineType(f.DeclaringType);
+                if (f.IsStatic || f.IsLiteral || (!engine && !Serialized.IsSerialized(f)))
+                {
+                    continue;
+                }
+                if (f.IsInitOnly && !engine)
+                {
+                    continue;
+                }
+                if (f.FieldType == typeof(bool) && engine && f.DeclaringType == typeof(Behaviour))
+                {
+                    continue;
+                }
+                object v = f.GetValue(src);
+                f.SetValue(dst, CopyValue(v, map, engine, 0));
+            }
+            Behaviour sb = src as Behaviour;
+            Behaviour db = dst as Behaviour;
+            if (sb != null && db != null && !sb.enabled)
+            {
+                db.enabled = false;
+            }
+        }
+
+        private static object CopyValue(object v, Dictionary<object, object> map, bool engineField, int depth)
+        {
+            if (v == null)
+            {
+                return null;
+            }
+            Object o = v as Object;
+            if (!ReferenceEquals(o, null))
+            {
+                object mapped;
+                return map.TryGetValue(o, out mapped) ? mapped : v;
+            }
+            Type t = v.GetType();
+            if (t.IsValueType || v is string || depth > 6)
+            {
+                return v;
+            }
+            if (v is Events.UnityEventBase)
+            {
+                return Activator.CreateInstance(t, true);
+            }
+            Array arr = v as Array;
+            if (arr != null)
+            {
+                Array copy = Array.CreateInstance(t.GetElementType(), arr.Length);
+                for (int i = 0; i < arr.Length; i++)
+                {
+                    copy.SetValue(CopyValue(arr.GetValue(i), map, engineField, depth + 1), i);
+                }
+                return copy;
+            }
+            if (Serialized.IsList(t))
+            {
+                IList copy = (IList)Activator.CreateInstance(t);
+                foreach (object item in (IList)v)
+                {
+                    copy.Add(CopyValue(item, map, engineField, depth + 1));
+                }
+                return copy;
+            }
+            if (engineField)
+            {
+                return Serialized.CopyCollection(v) ?? v;
+            }
+            if (Serialized.IsSerializableClass(t))
+            {
+                object copy = Activator.CreateInstance(t, true);
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    if (!f.IsNotSerialized && !f.IsInitOnly)
+                    {
+                        f.SetValue(copy, CopyValue(f.GetValue(v), map, false, depth + 1));
+                    }
+                }
+                return copy;
+            }
+            return v;
+        }
+    }
+
+    /// <summary>
+    /// What the Inspector would have set: a serialized field of a script type left null points to a script of that
+    /// type built in the same batch (scene or prefab); else it, a GameObject or an engine component field gets a blank object (a child
+    /// named after the field, with the component added), one level deep; arrays and lists come empty, strings
+    /// empty, [Serializable] classes (UnityEvents too) a new instance.
+    /// </summary>
+    internal static class Placeholders
+    {
+        internal static void Fill(Component c, List<Component> batch)
+        {
+            if (Object.IsNull(c) || Serialized.IsEngineType(c.GetType()))
+            {
+                return;
+            }
+            foreach (FieldInfo f in Serialized.Fields(c.GetType()))
+            {
+                if (Serialized.IsEngineType(f.DeclaringType) || !Serialized.IsSerialized(f))
+                {
+                    continue;
+                }
+                object v = f.GetValue(c);
+                Type t = f.FieldType;
+                if (typeof(Object).IsAssignableFrom(t))
+                {
+                    if (!Object.IsNull((Object)v) || f.IsDefined(typeof(HideInInspector), true))
+                    {
+                        continue;
+                    }
+                    Object made = null;
+                    if (typeof(Component).IsAssignableFrom(t) && !Serialized.IsEngineType(t))
+                    {
+                        made = batch.Find(b => !ReferenceEquals(b, c) && !b.mDestroyed && t.IsInstanceOfType(b));
+                    }
+                    if (Object.IsNull(made))
+                    {
+                        made = Make(t, f.Name, c);
+                    }
+                    if (!ReferenceEquals(made, null))
+                    {
+                        f.SetValue(c, made);
+                    }
+                    continue;
+                }
+                if (v != null)
+                {
+                    continue;
+                }
+                if (t == typeof(string))
+                {
+                    f.SetValue(c, string.Empty);
+                }
+                else if (t.IsArray && t.GetArrayRank() == 1)
+                {
+                    f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
+                }
+                else if (Serialized.IsList(t))
+                {
+                    f.SetValue(c, Activator.CreateInstance(t));
+                }
+                else if (Serialized.IsSerializableClass(t))
+                {
+                    try
+                    {
+                        f.SetValue(c, Activator.CreateInstance(t, true));
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+        }
+
+        private static Object Make(Type t, string fieldName, Component owner)
+        {
+            if (t == typeof(GameObject))
+            {
+                GameObject go = new GameObject(fieldName);
+                go.transform.SetParent(owner.transform, false);
+                return go;
+            }
+            if (typeof(Transform).IsAssignableFrom(t))
+            {
+                GameObject go = new GameObject(fieldName);
+                go.transform.SetParent(owner.transform, false);
+                return go.transform;
+            }
+            if (typeof(Component).IsAssignableFrom(t))
+            {
+                if (t.IsAbstract)
+                {
+                    return null;
+                }
+                GameObject go = new GameObject(fieldName);
+                go.transform.SetParent(owner.transform, false);
+                Component added = go.AddComponent(t);
+                return added == null ? null : added;
+            }
+            return null;
+        }
+    }
+}

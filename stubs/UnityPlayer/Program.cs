@@ -1,0 +1,142 @@
+// Console host of the Unity stand-in: sets the run folders, registers the scenes, loads StartUpScene and runs the frames.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Internal;
+using UnityEngine.SceneManagement;
+
+namespace UnityPlayer
+{
+    public static class Program
+    {
+        /// <summary>
+        /// The scenes: scene name -> its root objects, each written "ObjectName: Component, Component"
+        /// (component types by class name). This is the one table of what each scene holds.
+        /// </summary>
+        public static readonly Dictionary<string, string[]> SceneRoots = new Dictionary<string, string[]>
+        {
+            { "AssetLoaderScene", new[] { "WPAssetBundleDownloader: WPAssetBundleDownloader", "WPAssetBundleDownloaderUI: WPAssetBundleDownloaderUI", "WPAssetBundleDownloaderBackground: WPAssetBundleDownloaderBackground" } },
+            { "AppReloadScene", new[] { "DestroyAndReload: DestroyAndReload" } },
+            { "StartUpScene", new[] { "StartupSceneController: StartupSceneController" } },
+            { "ConnectScene", new[] { "ConnectScreenController: ConnectScreenController", "CompanyLogoTweenController: CompanyLogoTweenController" } },
+            { "LoadingScreen", new[] { "LoadingScreenController: LoadingScreenController" } },
+            { "FrontEndScene", new[] { "MainMenuController: MainMenuController" } },
+            { "BattleScene", new[] { "WPGame: WPGame", "PZGame: PZGame", "PZGameBoard: PZGameBoard", "PZGameCamera: PZGameCamera", "BattleHudController: BattleHudController" } },
+        };
+
+        public const string FirstScene = "StartUpScene";
+
+        public static int Main(string[] args)
+        {
+            int frames = 300;
+            float seconds = -1f;
+            bool paced = true;
+            for (int i = 0; i < args.Length; i++)
+            {
+                string a = args[i];
+                if (a == "--seconds" && i + 1 < args.Length)
+                {
+                    seconds = float.Parse(args[++i], CultureInfo.InvariantCulture);
+                }
+                else if (a == "--frames" && i + 1 < args.Length)
+                {
+                    frames = int.Parse(args[++i], CultureInfo.InvariantCulture);
+                }
+                else if (a == "--fast")
+                {
+                    paced = false;
+                }
+                else if (int.TryParse(a, NumberStyles.Integer, CultureInfo.InvariantCulture, out int n))
+                {
+                    frames = n;
+                }
+                else
+                {
+                    Console.Error.WriteLine("usage: UnityPlayer [frames | --frames N | --seconds N] [--fast]");
+                    return 2;
+                }
+            }
+
+            string root = FindRepoRoot();
+            string run = Path.Combine(root, "run");
+            Directory.CreateDirectory(run);
+            Application.dataPath = Path.Combine(root, "src");
+            Application.streamingAssetsPath = Path.Combine(root, "src", "StreamingAssets");
+            Application.persistentDataPath = Path.Combine(run, "persistent");
+            Application.temporaryCachePath = Path.Combine(run, "cache");
+            Resources.RootPath = Path.Combine(root, "src", "Resources");
+            PlayerPrefs.FilePath = Path.Combine(run, "PlayerPrefs.json");
+            Player.RealTimePacing = paced;
+
+            Assembly.Load(new AssemblyName("Assembly-CSharp"));
+            foreach (KeyValuePair<string, string[]> scene in SceneRoots)
+            {
+                string[] objects = scene.Value;
+                Player.Scenes[scene.Key] = () => BuildScene(objects);
+            }
+
+            Console.WriteLine("[player] repo " + root + ", loading " + FirstScene + (seconds > 0f ? ", " + seconds + " s" : ", " + frames + " frames"));
+            SceneManager.LoadScene(FirstScene);
+            if (seconds > 0f)
+            {
+                Player.RunSeconds(seconds);
+            }
+            else
+            {
+                Player.RunFrames(frames);
+            }
+            bool quitByGame = Application.QuitRequested;
+            // as a player that exits: OnApplicationQuit, then PlayerPrefs are written
+            Application.Quit();
+            Console.WriteLine("[player] stopped after frame " + Time.frameCount + " (" + Time.time.ToString("F1", CultureInfo.InvariantCulture) + " s), scene " + SceneManager.GetActiveScene().name + (quitByGame ? ", quit by the game" : string.Empty));
+            return 0;
+        }
+
+        /// <summary>Creates the root objects of a scene from its "ObjectName: Component, ..." lines.</summary>
+        private static void BuildScene(string[] objects)
+        {
+            foreach (string line in objects)
+            {
+                int colon = line.IndexOf(':');
+                string name = (colon < 0 ? line : line.Substring(0, colon)).Trim();
+                GameObject go = new GameObject(name);
+                if (colon < 0)
+                {
+                    continue;
+                }
+                foreach (string part in line.Substring(colon + 1).Split(','))
+                {
+                    string typeName = part.Trim();
+                    if (typeName.Length > 0 && go.AddComponent(typeName) == null)
+                    {
+                        Debug.LogWarning("[player] scene object " + name + ": no component type " + typeName);
+                    }
+                }
+            }
+        }
+
+        /// <summary>The checkout: env REPO_ROOT, else the first folder upwards holding src/Assembly-CSharp.csproj.</summary>
+        private static string FindRepoRoot()
+        {
+            string env = Environment.GetEnvironmentVariable("REPO_ROOT");
+            if (!string.IsNullOrEmpty(env))
+            {
+                return Path.GetFullPath(env);
+            }
+            foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+            {
+                for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)
+                {
+                    if (File.Exists(Path.Combine(d.FullName, "src", "Assembly-CSharp.csproj")))
+                    {
+                        return d.FullName;
+                    }
+                }
+            }
+            return Directory.GetCurrentDirectory();
+        }
+    }
+}
