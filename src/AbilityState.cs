@@ -170,7 +170,7 @@ public class AbilityState
 		PZGame.Instance.DecrementDestroyBlockCount();
 	}
 
-	public static AbilityState Create(PlayerType player, string charGroupId, AbilityItem item, bool isConsumable, Func<GemType, int> getAbilityLevelBonusCallback)
+	public static AbilityState Create(PlayerType player, string charGroupId, AbilityItem item, bool isConsumable, Func<GemType, int> getAbilityLevelBonusCallback = null)
 	{
 		AbilityState state = new AbilityState();
 		state.Init(player, charGroupId, item, isConsumable);

@@ -109,7 +109,7 @@ public class AbilityTrayScript : MonoBehaviour
             return;
         }
 
-        if (!game.CanAcceptUserInput(checkCoroutine: true, checkGameStatus: true, checkUIScreens: false))
+        if (!game.CanAcceptUserInput(true, true, false))
             return;
 
         IgnoreButtonInput ignoreButtonInput = null;

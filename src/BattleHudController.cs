@@ -825,10 +825,8 @@ public class BattleHudController : Singleton<BattleHudController>
 				HealthBarNotchIcon icon = healthCountdownLootIconParent.InstantiateAsChild(healthCountdownLootIconPrefab) as HealthBarNotchIcon;
 				if (icon != null)
 				{
-					// Only the first loot icon pulses, marking the next slot to fill.
-					bool show_pulse = (i == 0);
-					icon.Init(activeByDefault: false, specialTrailEffect: false,
-								station2: false, keyIcon: false, owner: null, showPulse: show_pulse);
+					icon.Init(iconVisible: false, greyIcon: false,
+								maxVisible: false, launchFX: false, _owner: null);
 					healthCountdownLootIcons.Add(icon);
 				}
 			}
@@ -4338,7 +4336,7 @@ public class BattleHudController : Singleton<BattleHudController>
 		HealthBarNotchIcon icon = (HealthBarNotchIcon)param;
 		if (icon != null)
 		{
-			icon.Init(true, false, false, false, owner: icon.owner, showPulse: false);
+			icon.Init(true, false, false, false, icon.owner);
 		}
 
 	}

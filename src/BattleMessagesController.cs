@@ -76,7 +76,7 @@ public class BattleMessagesController : Singleton<BattleMessagesController>
 		}
 	}
 
-	public void ShowBannerPowerMove(bool hide)
+	public void ShowBannerPowerMove(bool hide = false)
 	{
 		if (BannerPowerMoveShow != null)
 		{

@@ -235,10 +235,10 @@ public class BattleSuperstarInfoPopupController : MonoBehaviour {
         }
         else {
             if (isOpponent) {
-                health = (int)(Singleton<BoostController>.Instance.GetWrestlerHealthBoost(Wrestler, false, isOpponent: isOpponent, isTrainerBoost: true) * healthFactor);
+                health = (int)(Singleton<BoostController>.Instance.GetWrestlerHealthBoost(Wrestler, false, isOpponent: isOpponent) * healthFactor);
             }
             else {
-                health = (int)Singleton<BoostController>.Instance.GetWrestlerHealthBoost(Wrestler, false, isOpponent: isOpponent, isTrainerBoost: true);
+                health = (int)Singleton<BoostController>.Instance.GetWrestlerHealthBoost(Wrestler, false, isOpponent: isOpponent);
             }
         }
 

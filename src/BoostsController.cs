@@ -705,7 +705,7 @@ public class BoostsController : MonoBehaviour
 
                 // Each tile gets a fresh empty BoostData; item content comes from index only.
                 var cardData = new BoostData();
-                scrollerTile.Populate(cardData, TileType.Boosts, mClickCallback);
+                scrollerTile.Populate(cardData, 0, mClickCallback);
 
                 if(mRefreshIndexCallback != null)
                     mRefreshIndexCallback(scrollerTile);

@@ -283,7 +283,7 @@ public class BottomMenuController : Singleton<BottomMenuController>
 			// when HandleButtonNavigation focuses them.
 			if (item != null && item.MenuType != MenuType.Main && item.MenuType != MenuType.Home)
 			{
-				item.EnableRaycaster(enabled: false);
+				item.EnableRaycaster(show: false);
 			}
 		}
 		// Newest history entry is always kept at index 0, and the list starts with Main so back
@@ -415,7 +415,7 @@ public class BottomMenuController : Singleton<BottomMenuController>
 				Singleton<FactionFeudManager>.Instance.OnFactionFeudUnifiedUpdate -= OnFactionFeudUpdate;
 			}
 		}
-		Destroy();
+		base.OnDestroy();
 	}
 
 	/// <summary>
@@ -1142,7 +1142,7 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		Singleton<TopMenuController>.Instance.UpdateTopIconSprite(menu_type);
 		if (menu_type == MenuType.Main)
 		{
-			Singleton<TopMenuTitleBarController>.Instance.HideTitleBar(useTransition: true, "frontEnd_main_menu_root");
+			Singleton<TopMenuTitleBarController>.Instance.HideTitleBar(goBackward: true, "frontEnd_main_menu_root");
 		}
 		// When another screen is above the main menu root, that screen gets to play its
 		// menu-change animation before the stack is popped back to the root.
@@ -1288,12 +1288,12 @@ public class BottomMenuController : Singleton<BottomMenuController>
 			MenuBaseScript menuBase = GetMenuBase(CurrentForcusedMenu);
 			if (menuBase != null)
 			{
-				menuBase.EnableRaycaster(enabled: false);
+				menuBase.EnableRaycaster(show: false);
 			}
 			MenuBaseScript menuBase2 = GetMenuBase(temp_menu_type);
 			if (menuBase2 != null)
 			{
-				menuBase2.EnableRaycaster(enabled: true);
+				menuBase2.EnableRaycaster(show: true);
 			}
 			int num = (int)temp_menu_type;
 			MenuBaseScript menuBaseScript = mMenus[num];

@@ -353,7 +353,7 @@ public class CharacterBladeScript : MonoBehaviour
                     else
                     {
                         characterPortraitImageLoadId = LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(Wrestler.PortraitTextureODL, CharacterPortraitImage,
-                            onLoadComplete: PortraitLoaded, backgroundLoad: true);
+                            loadTextureCallback: PortraitLoaded, disableProgressBar: true);
                     }
                 }
             }
@@ -406,7 +406,7 @@ public class CharacterBladeScript : MonoBehaviour
                         ODLBackgroundImage.color = SharedSpritesHolder.Instance.GetGemColor(wrestler.GetMainGemType());
                     }
                     backgroundImageLoadId = LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(
-                        background, ODLBackgroundImage, onLoadComplete: BackgroundLoaded, backgroundLoad: true);
+                        background, ODLBackgroundImage, loadTextureCallback: BackgroundLoaded, disableProgressBar: true);
                 }
                 CharacterPortraitImage.color = Color.white;
                 if (loadedPortraitTextureName != Wrestler.PortraitTextureBig)
@@ -415,7 +415,7 @@ public class CharacterBladeScript : MonoBehaviour
                     isPortraitLoaded = false;
                     tintState = TintState.Normal;
                     characterPortraitImageLoadId = LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(Wrestler.PortraitTextureBig, CharacterPortraitImage,
-                        onLoadComplete: PortraitLoaded, backgroundLoad: true);
+                        loadTextureCallback: PortraitLoaded, disableProgressBar: true);
                 }
             }
             if (RarityStarGroup != null)
@@ -895,7 +895,7 @@ public class CharacterBladeScript : MonoBehaviour
         screenInfo.Add("wrestler", Wrestler);
         screenInfo.Add("panelFrom", PanelFromEnum.PVE);
         Singleton<UIManager>.Instance.QueuePush(UIPrefabs.GetPrefab<UIScreen>("frontEnd_roster_ss"), info: screenInfo);
-        Singleton<GlobalBGScreenFadeController>.Instance.DarkenPanel(endCallback: null);
+        Singleton<GlobalBGScreenFadeController>.Instance.DarkenPanel(callback: null);
     }
 
     public void OnClickReplace()

@@ -93,10 +93,11 @@ public class CircuitTileScript : MonoBehaviour
 		LockedGroup.SetActive(!Cell.Unlocked);
 
         CircuitTileInfo circuitTileInfo = Cell.info;
+        int difficulty = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.SelectedDifficulty;
 
         // int.MaxValue and int.MinValue mean no talent range was found, so the range is hidden
         // unless both bounds were set.
-        if (circuitTileInfo != null && circuitTileInfo.talentMin != int.MaxValue && circuitTileInfo.talentMax != int.MinValue)
+        if (circuitTileInfo != null && difficulty < circuitTileInfo.talentMin.Length && circuitTileInfo.talentMin[difficulty] != int.MaxValue && circuitTileInfo.talentMax[difficulty] != int.MinValue)
         {
             if (RecommendedTalentObject)
             {
@@ -105,12 +106,12 @@ public class CircuitTileScript : MonoBehaviour
 
             if (TalentMinText)
             {
-                TalentMinText.text = circuitTileInfo.talentMin.ToString();
+                TalentMinText.text = circuitTileInfo.talentMin[difficulty].ToString();
             }
 
             if (TalentMaxText)
             {
-                TalentMaxText.text = circuitTileInfo.talentMax.ToString();
+                TalentMaxText.text = circuitTileInfo.talentMax[difficulty].ToString();
             }
         }
         else if (RecommendedTalentObject)

@@ -25,6 +25,7 @@ public class DeepLinkManager : Singleton<DeepLinkManager>
     public bool mShouldSkipFactionHealTutorial;
 
     private bool mJumpActive;
+    private bool mJumpQueued;
     private bool mOpenAllianceChat;
     private AllianceData mFactionToOpen;
 
@@ -34,7 +35,8 @@ public class DeepLinkManager : Singleton<DeepLinkManager>
     }
 
     /// <summary>
-    /// Keeps the link as the pending target; with jumpNow it is followed at once.
+    /// Keeps the link as the pending target. It is followed at once in the front end (or when
+    /// jumpNow is set); elsewhere (battle, loading) it waits until the front end starts the jump.
     /// </summary>
     public void HandleOnDeepLinkRequested(Uri uri, bool jumpNow = false)
     {
@@ -43,7 +45,7 @@ public class DeepLinkManager : Singleton<DeepLinkManager>
             return;
         }
         CachedTargetURI = uri;
-        if (jumpNow)
+        if (jumpNow || (LORNETIASingleton<SceneFlowManager>.HasInstance && LORNETIASingleton<SceneFlowManager>.Instance.InFrontEnd()))
         {
             StartDeepLinkJump();
         }
@@ -160,53 +162,67 @@ public class DeepLinkManager : Singleton<DeepLinkManager>
         {
             return;
         }
-        mJumpActive = true;
-        StartCoroutine(JumpRoutine());
+        // A jump already running takes the new target after its own.
+        mJumpQueued = true;
+        if (!mJumpActive)
+        {
+            mJumpActive = true;
+            StartCoroutine(JumpRoutine());
+        }
     }
 
     private IEnumerator JumpRoutine()
     {
-        yield return WaitForIdleUI();
-
-        if (mFactionToOpen != null)
+        while (mJumpQueued)
         {
-            UIScreen.ScreenInfo info = new UIScreen.ScreenInfo();
-            info.Add("faction", mFactionToOpen);
-            mFactionToOpen = null;
-            Singleton<UIManager>.Instance.QueuePush("frontEnd_allianceDetail", info);
-        }
-        else if (CachedTargetURI != null)
-        {
-            Uri uri = CachedTargetURI;
-            Redirect redirect = Redirect.CreateFromUri(uri);
-            if (redirect == null)
-            {
-                Debug.Log("DeepLinkManager: no target for " + uri);
-            }
-            else
-            {
-                bool done = false;
-                bool queued = false;
-                redirect.Go(success =>
-                {
-                    queued = success;
-                    done = true;
-                });
-                while (!done)
-                {
-                    yield return null;
-                }
-                if (queued && mOpenAllianceChat && Singleton<BottomMenuController>.HasInstance)
-                {
-                    yield return WaitForIdleUI();
-                    Singleton<BottomMenuController>.Instance.ShowChatMenu(false, BottomMenuController.ChatTab.Alliance);
-                }
-            }
-        }
+            mJumpQueued = false;
+            yield return WaitForIdleUI();
 
-        yield return WaitForIdleUI();
-        CachedTargetURI = null;
-        mOpenAllianceChat = false;
+            if (mFactionToOpen != null)
+            {
+                UIScreen.ScreenInfo info = new UIScreen.ScreenInfo();
+                info.Add("faction", mFactionToOpen);
+                mFactionToOpen = null;
+                Singleton<UIManager>.Instance.QueuePush("frontEnd_allianceDetail", info);
+            }
+            else if (CachedTargetURI != null)
+            {
+                Uri uri = CachedTargetURI;
+                bool openChat = mOpenAllianceChat;
+                mOpenAllianceChat = false;
+                Redirect redirect = Redirect.CreateFromUri(uri);
+                if (redirect == null)
+                {
+                    Debug.Log("DeepLinkManager: no target for " + uri);
+                }
+                else
+                {
+                    bool done = false;
+                    bool queued = false;
+                    redirect.Go(success =>
+                    {
+                        queued = success;
+                        done = true;
+                    });
+                    while (!done)
+                    {
+                        yield return null;
+                    }
+                    if (queued && openChat && Singleton<BottomMenuController>.HasInstance)
+                    {
+                        yield return WaitForIdleUI();
+                        Singleton<BottomMenuController>.Instance.ShowChatMenu(false, BottomMenuController.ChatTab.Alliance);
+                    }
+                }
+                // A link that came in meanwhile stays for the next pass.
+                if (CachedTargetURI == uri)
+                {
+                    CachedTargetURI = null;
+                }
+            }
+
+            yield return WaitForIdleUI();
+        }
         mJumpActive = false;
     }
 

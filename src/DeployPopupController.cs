@@ -34,7 +34,7 @@ public class DeployPopupController : UIScreen
 
     public override IEnumerator PushRoutine(ScreenInfo info)
     {
-        yield return StartCoroutine(base.PushRoutine(info));
+        yield return base.PushRoutine(info);
         mPlayerType = info != null ? info.TryGet<int>(INFO_PLAYER_TYPE) : PlayerType.User.IntValue;
         mFromElimination = info != null && info.TryGet<bool>(INFO_FROM_ELIMINATION);
         mSelected = null;

@@ -102,7 +102,7 @@ public class DropDownControllerScript : MonoBehaviour
 		this.DropDownDataList.Clear();
 	}
 
-	public void DefineDropDownDataItem(int index, string key, string textA, string textB, bool isSelected, int stackCount)
+	public void DefineDropDownDataItem(int index, string key, string textA, string textB, bool isSelected, int stackCount = 0)
 	{
 		this.DropDownDataList.Add(new DropDownData(index, key, textA, textB, isSelected, stackCount));
 	}

@@ -122,7 +122,7 @@ public class FactionChooseLogoController : PopupContentScreen
 			string message = LORNETIALocalization.Get("!!CURRENCY_CASH_FACTION_LOGO_PURCHASE");
 			StorePackOfferPopup.ShowCashPackOffer(cost - credits, message, () => {
 				Buy();
-			}, analyticsContext: new WPAnalyticsManager.ProposalContext(WPAnalyticsManager.ProposalLocationType.faction, "purchase_logo"), item: null);
+			}, actionContext: new WPAnalyticsManager.ProposalContext(WPAnalyticsManager.ProposalLocationType.faction, "purchase_logo"), closeAction: null);
 		}
 		else
 		{

@@ -39,7 +39,7 @@ public class FactionFeudController : UIScreen
 
     public override IEnumerator PushRoutine(ScreenInfo info)
     {
-        yield return StartCoroutine(base.PushRoutine(info));
+        yield return base.PushRoutine(info);
         RedrawFactionFeudData(true);
     }
 

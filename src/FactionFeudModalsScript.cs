@@ -30,7 +30,7 @@ public class FactionFeudModalsScript : UIScreen
 
     public override IEnumerator PushRoutine(ScreenInfo info)
     {
-        yield return StartCoroutine(base.PushRoutine(info));
+        yield return base.PushRoutine(info);
         modalMode = info != null ? info.TryGet<modalModes>(infoModalMode) : modalModes.feudRules;
         string reqString = info != null ? info.TryGet<string>(infoReqString) : null;
 

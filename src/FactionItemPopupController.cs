@@ -7,4 +7,8 @@ public class FactionItemPopupController : UIScreen
 {
 	[Header("Faction Item Popup")]
 	public const string prefabName = "";
+
+	public override void Setup()
+	{
+	}
 }

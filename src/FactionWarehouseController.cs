@@ -13,4 +13,8 @@ public class FactionWarehouseController : UIScreen
 
 	[Header("Faction Warehouse")]
 	public const string prefabName = "";
+
+	public override void Setup()
+	{
+	}
 }

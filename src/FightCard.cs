@@ -522,7 +522,7 @@ public class FightCard
         return t1.CompareTo(t2);
     }
 
-    public int GetOpponentTalent(string questId, bool totalElseAverage)
+    public int GetOpponentTalent(string questId, bool totalElseAverage = false)
     {
         int total = 0;
         if (this.Opponents != null && this.Opponents.ContainsKey(questId))

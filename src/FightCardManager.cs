@@ -250,7 +250,7 @@ public class FightCardManager : Singleton<FightCardManager>
     /// <summary>
     /// Only one results coroutine runs at a time; a new call stops the earlier one.
     /// </summary>
-    public void DisplayResultsScreen(FightCard card, bool isQuit)
+    public void DisplayResultsScreen(FightCard card, bool isQuit = false)
     {
         if (card != null)
         {

@@ -79,7 +79,7 @@ public class FightClubController : UIScreen
 
     public override IEnumerator PushRoutine(ScreenInfo info)
     {
-        yield return StartCoroutine(base.PushRoutine(info));
+        yield return base.PushRoutine(info);
         if (info != null)
         {
             currentFightCard = info.TryGet<FightCard>(INFO_FIGHT_CARD);

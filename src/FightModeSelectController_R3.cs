@@ -264,7 +264,7 @@ public class FightModeSelectController_R3 : UIScreen {
 				// Skips the load while the same art is already loading into this image, which
 				// avoids duplicate requests on repeated focus.
 				if (!string.IsNullOrEmpty(sTEntryArt) && !LORNETIAResourceManager.Instance.IsODLLoading(sTEntryArt, PvPTournamentArt)) {
-					LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(sTEntryArt, PvPTournamentArt, onLoaded: null);
+					LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(sTEntryArt, PvPTournamentArt, loadTextureCallback: null);
 				}
 			}
 		}
@@ -277,7 +277,7 @@ public class FightModeSelectController_R3 : UIScreen {
 			}
 			
 			if(PvPTournamentArt != null) {
-				LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage("UI/PVPOTA/FrontEnd_Fight_Panel_NoTournament_PVP", PvPTournamentArt, onLoaded: null);
+				LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage("UI/PVPOTA/FrontEnd_Fight_Panel_NoTournament_PVP", PvPTournamentArt, loadTextureCallback: null);
 			}
 		}
 
@@ -363,7 +363,7 @@ public class FightModeSelectController_R3 : UIScreen {
 		}
 
 		if (PVETileImage != null && mQuickNavQuest != null && !string.IsNullOrEmpty(mQuickNavQuest.League.BookTexture)) { 
-			LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(mQuickNavQuest.League.BookTexture, PVETileImage, onLoaded: null);
+			LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(mQuickNavQuest.League.BookTexture, PVETileImage, loadTextureCallback: null);
 		}
 
 		if (this.CompRateRoadStarsText != null) {

@@ -38,7 +38,7 @@ public class FindItemController : UIScreen
 
     public override IEnumerator PushRoutine(ScreenInfo info)
     {
-        yield return StartCoroutine(base.PushRoutine(info));
+        yield return base.PushRoutine(info);
         TargetItems = info != null ? info.TryGet<List<RewardEntry>>("target_currencyList") : null;
         TargetItem = info != null ? info.TryGet<RewardEntry>("target_currency") : null;
         if (TargetItem == null && TargetItems != null && TargetItems.Count > 0)

@@ -336,7 +336,7 @@ public class FrontEndWrestlerController : Singleton<FrontEndWrestlerController> 
 			// Try loading wrestler on entrance first
 			LoadResourceCallbackParam param = new LoadResourceCallbackParam();
 			AssetBundleType assetBundleType = LORNETIAResourceManager.Instance.LoadSSFromODB() == true ? AssetBundleType.ODB : AssetBundleType.NONE;
-			int loadId = LORNETIAResourceManager.Instance.StartLoadResourceCoroutine("Characters/" + wrestler.EntrancePrefab, null, wrestler.EquipedSkinVisual.GetCharacterAssetBundleName(), LoadResourceCallback, param, synchronous: true, assetBundleType, addToCache: true);
+			int loadId = LORNETIAResourceManager.Instance.StartLoadResourceCoroutine("Characters/" + wrestler.EntrancePrefab, null, wrestler.EquipedSkinVisual.GetCharacterAssetBundleName(), LoadResourceCallback, param, retryOnError: true, assetBundleType, cacheAssetBundle: true);
 			yield return LORNETIAResourceManager.Instance.EnumerateLoadResourceCoroutine(loadId);
 
 			// if loading Entrance fails, try load wrestler normally.
@@ -345,7 +345,7 @@ public class FrontEndWrestlerController : Singleton<FrontEndWrestlerController> 
 			// with the plain prefab name.
 			if(asset == null) 
 			{
-				loadId = LORNETIAResourceManager.Instance.StartLoadResourceCoroutine("Characters/" + wrestler.Prefab, null, wrestler.EquipedSkinVisual.GetCharacterAssetBundleName(), LoadResourceCallback, param, synchronous: true, assetBundleType, addToCache: true);
+				loadId = LORNETIAResourceManager.Instance.StartLoadResourceCoroutine("Characters/" + wrestler.Prefab, null, wrestler.EquipedSkinVisual.GetCharacterAssetBundleName(), LoadResourceCallback, param, retryOnError: true, assetBundleType, cacheAssetBundle: true);
 				yield return LORNETIAResourceManager.Instance.EnumerateLoadResourceCoroutine(loadId);
 
 				asset = param.loadedResource;

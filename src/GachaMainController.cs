@@ -36,7 +36,7 @@ public class GachaMainController : UIScreen
 
     public override IEnumerator PushRoutine(ScreenInfo info)
     {
-        yield return StartCoroutine(base.PushRoutine(info));
+        yield return base.PushRoutine(info);
         PopulateTiles();
     }
 

@@ -888,8 +888,8 @@ public class GachaSequenceController : Singleton<GachaSequenceController>
 				isPortraitLoaded = false;
 
 				// Preload image
-				LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(revealItem.currentWrestlerData.PortraitTextureBig, JaegerPortrait, image: null,
-				callback: PortraitLoaded);
+				LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(revealItem.currentWrestlerData.PortraitTextureBig, JaegerPortrait, loadAssetBundleCallback: null,
+				loadTextureCallback: PortraitLoaded);
 
 				DisplayShardAttachRoot.transform.DestroyAllChildren();
 				var item = new InventoryItem(DataManager<CurrencyDataManager, CurrencyData>.Instance.GetData(revealItem.currentWrestlerData.ShardType.ID, true));
@@ -1585,7 +1585,7 @@ public class GachaSequenceController : Singleton<GachaSequenceController>
     {
 		// Makes the next CounterSequence skip its own icon load once.
 		isIconPreloaded = true;
-		LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(awardedCurrency.IconTexture, CounterCurrencyIcon, image: null, callback: null);
+		LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(awardedCurrency.IconTexture, CounterCurrencyIcon, loadAssetBundleCallback: null, loadTextureCallback: null);
 	}
 
 	void DisplayCounter(CurrencyData awardedCurrency, int awardedValue)
@@ -1631,7 +1631,7 @@ public class GachaSequenceController : Singleton<GachaSequenceController>
 	{
 		if (!isIconPreloaded)
 		{
-			LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(curIconPath, CounterCurrencyIcon, image: null, callback: null);
+			LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(curIconPath, CounterCurrencyIcon, loadAssetBundleCallback: null, loadTextureCallback: null);
 		}
 		isIconPreloaded = false;
 		val_CounterCurrencyTotal.text = startingValue.ToString();

@@ -174,7 +174,7 @@ public class GearLevelUpController : PopupContentScreen {
 
 
 			// gear image
-            RewardEntry temp = new RewardEntry(gear_data.Slots[i].GearCurrency.CurrencyID, gear_data.Slots[i].GearCurrency.CurrencyAmount);
+            temp = new RewardEntry(gear_data.Slots[i].GearCurrency.CurrencyID, gear_data.Slots[i].GearCurrency.CurrencyAmount);
 
 			if( temp != null && i < val_GearImg.Length && val_GearImg[i] != null ) {
 					temp.LoadItemTextureToImage(val_GearImg[i]);

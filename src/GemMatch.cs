@@ -725,7 +725,7 @@ public class GemMatch {
                         int curRow = row;
                         int newCol = -1;
                         int newRow = -1;
-                        while (board.GetEmptyGridCellBelow(0, block, curRow, curCol, out newRow, out newCol)) {
+                        while (board.GetEmptyGridCellBelow(0, block, curRow, curCol, ref newRow, ref newCol)) {
                             PZGameGridCell newCell = board.GetGridCell(newCol, newRow);
                             curRow = newRow;
                             curCol = newCol;

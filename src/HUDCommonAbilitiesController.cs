@@ -62,7 +62,7 @@ public class HUDCommonAbilitiesController : MonoBehaviour {
 		}
 	}
 
-	public virtual void ExpandDefensive(bool doExpand, bool animate = true, bool forceCollapse = false) {
+	public virtual void ExpandDefensive(bool doExpand = false, bool animate = true, bool forceCollapse = false) {
 		foreach(var t in TileScripts) {
 			if(t.Ability.IsDefensive()) {
 				// Expands only usable defensive tiles; collapses unusable ones, or all of them

@@ -25,7 +25,7 @@ public class HealthBarNotchIcon : MonoBehaviour
 
 	public PlayerState owner { get; set; }
 
-	public void Init(bool iconVisible, bool greyIcon, bool maxVisible, bool launchFX, PlayerState _owner, bool hideConnector = false)
+	public void Init(bool iconVisible, bool greyIcon, bool maxVisible, bool launchFX, PlayerState _owner = null, bool hideConnector = false)
 	{
 		owner = _owner;
 		// 0 is hidden, 1 is shown and 2 is maxed; a visible grey icon gives 2.

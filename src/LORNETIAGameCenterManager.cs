@@ -138,7 +138,7 @@ public class LORNETIAGameCenterManager : LORNETIASingleton<LORNETIAGameCenterMan
     /// <summary>
     /// checkJailBreak is ignored.
     /// </summary>
-    public bool IsSignedIn(bool checkJailBreak)
+    public bool IsSignedIn(bool checkJailBreak = false)
     {
         return PlayGameServices.isSignedIn();
     }

@@ -172,7 +172,7 @@ public class LootQuadrantTileScript : MonoBehaviour
 				{
 					return;
 				}
-				AbilityItem abilityItem = new AbilityItem(abilityData, init_form: false);
+				AbilityItem abilityItem = new AbilityItem(abilityData, ispassive: false);
 				if (abilityItem != null)
 				{
 					TitleText.text = LORNETIALocalization.Get(abilityItem.Form.Name);

@@ -878,7 +878,7 @@ public class MailMainController : UIScreen
         {
             // finished claiming all rewards
             SelectAllOff();
-            UIScreen screen = UIPrefabs.GetPrefab<UIScreen>("frontEnd_mailRewardEarned");
+            string screen = UIPrefabs.GetPrefab<UIScreen>("frontEnd_mailRewardEarned");
             MisaFen.Singleton<UIManager>.Instance.QueuePush(screen, null);
         }
     }

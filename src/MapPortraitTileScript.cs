@@ -125,7 +125,7 @@ public class MapPortraitTileScript : MonoBehaviour
 			GameObject wrestlerObj = PortraitBladeGroup.InstantiateAsChild(prefabToSpawn);
 
 			CharacterBladeScript wrestlerBlade = wrestlerObj.GetComponent<CharacterBladeScript>();
-			wrestlerBlade.Populate(wrestlerToPopulate);
+			wrestlerBlade.Populate(wrestlerToPopulate, true);
 
 
 

@@ -358,7 +358,7 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 	/// shown, with _depth - 1. Depth 0 is the leaf: it picks the default tab and records history. A
 	/// negative depth only marks the menu active and initialises it.
 	/// </summary>
-	public void ShowMenuWithLayerDepth(int _depth)
+	public void ShowMenuWithLayerDepth(int _depth = 0)
 	{
 		EnableRaycaster(true);
 		this.mActive = true;
@@ -516,7 +516,7 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 	/// Like ShowMenuWithLayerDepth, but it always plays the show tweens, even when the root is
 	/// visible. It also skips the tab and raycaster handling.
 	/// </summary>
-	public void ShowMenuWithLayerDepthForceTween(int _depth)
+	public void ShowMenuWithLayerDepthForceTween(int _depth = 0)
 	{
 		this.mActive = true;
 		if (this.mRoot == null)

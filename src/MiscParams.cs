@@ -58,7 +58,7 @@ public class MiscParams : DataManager<MiscParams, DummyData>
     public static int AutoAbilityChargeUpAmount = 0;
     public static bool AutoAbilityChargeUpFinisherOnly = false;
     public static int FiveMatchAIPriority = 0;
-    public static float PinBarMovementMultiplierNoHealth = 1f;
+    public static int PinBarMovementMultiplierNoHealth = 1;
     public static float HighHealthDamageMultiplierThreshold = 0.75f;
     public static float MedHealthDamageMultiplierThreshold = 0.5f;
     public static float LowHealthDamageMultiplierThreshold = 0.25f;
@@ -308,7 +308,7 @@ public class MiscParams : DataManager<MiscParams, DummyData>
         AutoAbilityChargeUpAmount = values.LoadInt("AutoAbilityChargeUpAmount", AutoAbilityChargeUpAmount);
         AutoAbilityChargeUpFinisherOnly = values.LoadBool("AutoAbilityChargeUpFinisherOnly", AutoAbilityChargeUpFinisherOnly);
         FiveMatchAIPriority = values.LoadInt("FiveMatchAIPriority", FiveMatchAIPriority);
-        PinBarMovementMultiplierNoHealth = values.LoadFloat("PinBarMovementMultiplierNoHealth", PinBarMovementMultiplierNoHealth);
+        PinBarMovementMultiplierNoHealth = values.LoadInt("PinBarMovementMultiplierNoHealth", PinBarMovementMultiplierNoHealth);
         HighHealthDamageMultiplierThreshold = values.LoadFloat("HighHealthDamageMultiplierThreshold", HighHealthDamageMultiplierThreshold);
         MedHealthDamageMultiplierThreshold = values.LoadFloat("MedHealthDamageMultiplierThreshold", MedHealthDamageMultiplierThreshold);
         LowHealthDamageMultiplierThreshold = values.LoadFloat("LowHealthDamageMultiplierThreshold", LowHealthDamageMultiplierThreshold);

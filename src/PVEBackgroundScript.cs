@@ -51,7 +51,7 @@ public class PVEBackgroundScript : MonoBehaviour
 
         if (OTALogoImage != null && !string.IsNullOrEmpty(currentFightCard.Data.BattleHubImageOTA))
         {
-            LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(currentFightCard.Data.BattleHubImageOTA, OTALogoImage, null, null, autoScale: false, true, background: null, unitConvert: 0.5f);
+            LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(currentFightCard.Data.BattleHubImageOTA, OTALogoImage, null, null, retryOnError: false, true, loadTextureCallbackParam: null, fadeInTime: 0.5f);
         }
         else if (OTALogoImage != null)
         {
@@ -63,7 +63,7 @@ public class PVEBackgroundScript : MonoBehaviour
         {
             if (!string.IsNullOrEmpty(currentFightCard.Data.CardHubImageOTA))
             {
-                LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(currentFightCard.Data.CardHubImageOTA, OTAEdge1, null, null, autoScale: false, true, background: null, unitConvert: 0.5f);
+                LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(currentFightCard.Data.CardHubImageOTA, OTAEdge1, null, null, retryOnError: false, true, loadTextureCallbackParam: null, fadeInTime: 0.5f);
                 OTAEdge1.gameObject.SetActive(true);
             }
             else
@@ -76,7 +76,7 @@ public class PVEBackgroundScript : MonoBehaviour
         {
             if (!string.IsNullOrEmpty(currentFightCard.Data.CardHubImageOTA))
             {
-                LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(currentFightCard.Data.CardHubImageOTA, OTAEdge2, null, null, autoScale: false, true, background: null, unitConvert: 0.5f);
+                LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(currentFightCard.Data.CardHubImageOTA, OTAEdge2, null, null, retryOnError: false, true, loadTextureCallbackParam: null, fadeInTime: 0.5f);
                 OTAEdge2.gameObject.SetActive(true);
             }
             else
@@ -103,19 +103,19 @@ public class PVEBackgroundScript : MonoBehaviour
         // avoids a repeat download when the screen is repopulated with the same feud.
         if (OTALogoImage != null && factionFeud != null && !string.IsNullOrEmpty(factionFeud.battleHubOTAArt) && CheckIfTextureNamesDifferent(factionFeud.battleHubOTAArt, OTALogoImage.sprite.texture.name))
         {
-            LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(factionFeud.battleHubOTAArt, OTALogoImage, null, null, autoScale: false, true, background: null, unitConvert: 0.5f);
+            LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(factionFeud.battleHubOTAArt, OTALogoImage, null, null, retryOnError: false, true, loadTextureCallbackParam: null, fadeInTime: 0.5f);
             OTALogoImage.gameObject.SetActive(true);
         }
 
         if (OTAEdge1 != null && !string.IsNullOrEmpty(factionFeud.backgroundOTAArt) && CheckIfTextureNamesDifferent(factionFeud.backgroundOTAArt, OTAEdge1.sprite.texture.name))
         {
-            LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(factionFeud.backgroundOTAArt, OTAEdge1, null, null, autoScale: false, true, background: null, unitConvert: 0.5f);
+            LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(factionFeud.backgroundOTAArt, OTAEdge1, null, null, retryOnError: false, true, loadTextureCallbackParam: null, fadeInTime: 0.5f);
             OTAEdge1.gameObject.SetActive(true);
         }
 
         if (OTAEdge2 != null && !string.IsNullOrEmpty(factionFeud.backgroundOTAArt) && CheckIfTextureNamesDifferent(factionFeud.backgroundOTAArt, OTAEdge2.sprite.texture.name))
         {
-            LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(factionFeud.backgroundOTAArt, OTAEdge2, null, null, autoScale: false, true, background: null, unitConvert: 0.5f);
+            LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(factionFeud.backgroundOTAArt, OTAEdge2, null, null, retryOnError: false, true, loadTextureCallbackParam: null, fadeInTime: 0.5f);
             OTAEdge2.gameObject.SetActive(true);
         }
     }

@@ -568,7 +568,6 @@ public class PVECircuitSelectController : UIScreen
             CircuitTileCell NewCell = new CircuitTileCell();
             NewCell.League = _data;
             NewCell.DataPopulateCallback = PopulateCircuitTile;
-            NewCell.Book = string.IsNullOrEmpty(_data.BookID) == false;
 
             Singleton<MainMenuController>.Instance.GetStarProgress(NewCell);
 
@@ -655,7 +654,7 @@ public class PVECircuitSelectController : UIScreen
         PVEQuestInfoTileScript pvEQuestInfoTileScript = Singleton<UIManager>.Instance.TryGetScreen<PVEQuestInfoTileScript>();
         if (pvEQuestInfoTileScript != null)
         {
-            pvEQuestInfoTileScript.CloseEventInfo(false);
+            pvEQuestInfoTileScript.CloseEventInfo();
         }
     }
 

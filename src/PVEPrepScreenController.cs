@@ -2914,7 +2914,7 @@ public class PVEPrepScreenController : UIScreen
         }
     }
 
-    public void ReOrderPlayerBlades(int slotToTop, bool isDeactivating)
+    public void ReOrderPlayerBlades(int slotToTop = -1, bool isDeactivating = false)
     {
         // The layout group is switched off while a blade is raised, so moving that blade last in
         // sibling order brings it to the front without re-laying the row. Re-enabling the group

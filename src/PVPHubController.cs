@@ -71,7 +71,7 @@ public class PVPHubController : MisaFen.Singleton<PVPHubController>
 		}
 	}
 
-	public void OnClickLeaderboard(bool deeplink)
+	public void OnClickLeaderboard(bool deeplink = false)
 	{
 		deepLink_Leaderboard = deeplink;
 
@@ -102,7 +102,7 @@ public class PVPHubController : MisaFen.Singleton<PVPHubController>
 		}
 	}
 
-	public void OnClickLeaderboardReward(bool deeplink)
+	public void OnClickLeaderboardReward(bool deeplink = false)
 	{
 		deepLink_LeaderboardReward = deeplink;
 		// Get PVP lastRankOne

@@ -115,7 +115,7 @@ public class PVPOpponentMatchTileScript : MonoBehaviour
 			GameObject gameObject = OpponentCharacterBladeGrid.InstantiateAsChild(UIPrefabs.GetPrefab("frontEnd_characterBlade_opponent"));
 			CharacterBladeScript component = gameObject.GetComponent<CharacterBladeScript>();
 			opponentBlades.Add(component);
-			component.Populate(opponentItems[i], showStatsText: true, i);
+			component.Populate(opponentItems[i], isOpponent: true, i);
 			component.onClickRPS = component.ShowRPSPopup;
 		}
 		if ((bool)OpponentName)
@@ -183,7 +183,7 @@ public class PVPOpponentMatchTileScript : MonoBehaviour
 		PVPOffensiveSSController screen = Singleton<UIManager>.Instance.GetScreen<PVPOffensiveSSController>();
 		if (screen != null)
 		{
-			screen.ShowSSInfo(0);
+			screen.ShowSSInfo(0, true);
 		}
 	}
 

@@ -506,7 +506,7 @@ public class PZGame : MonoBehaviour
         MisaFen.Singleton<WPGame>.Instance.UpdateDropRate(false);
     }
 
-	public void DestroyBlock( PZGameBlock block, GemMatch match, PZGameBlock.BlockDestroyedCallback callback, PZGameBlock.DestroyType destroyType, float delay1, float delay2, bool silent, int matchIndex = -1, bool canMatchMultipleColors = false ) {
+	public void DestroyBlock( PZGameBlock block, GemMatch match, PZGameBlock.BlockDestroyedCallback callback, PZGameBlock.DestroyType destroyType, float delay1 = 0, float delay2 = 0, bool silent = false, int matchIndex = -1, bool canMatchMultipleColors = false ) {
 		StartCoroutine( DestroyBlockCoroutine( block, match, callback, destroyType, delay1, delay2, silent, matchIndex, canMatchMultipleColors ) );
 	}
 

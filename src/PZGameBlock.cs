@@ -251,7 +251,7 @@ public class PZGameBlock : MonoBehaviour
         }
     }
 
-    public bool SetGemModifier(GemModifier value, object param1, object param2, AbilityState abilityState, int ownerplayerindex = -1, bool setupSprite = true)
+    public bool SetGemModifier(GemModifier value, object param1, object param2 = null, AbilityState abilityState = null, int ownerplayerindex = -1, bool setupSprite = true)
     {
         if (!CanReceiveGemModifier(value))
         {

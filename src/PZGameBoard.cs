@@ -1832,7 +1832,7 @@ public class PZGameBoard : MonoBehaviour
 		
 		ResetHintDelay();
 	}
-	public void OnEndTurn(bool matched)
+	public void OnEndTurn(bool matched = false)
 	{
 		List<PZGameBlock> copyBlocks = new List<PZGameBlock>();
 		foreach (PZGameGridCell pzGameGridCell in gridCells)
@@ -3488,7 +3488,7 @@ public class PZGameBoard : MonoBehaviour
 		yield return StartCoroutine(EndUsingAbility(changedState));
 	}
 
-	public void AddToCountdownGems(GemModifierData.AffectedPlayer affectedPlayer, int count, bool isAbility)
+	public void AddToCountdownGems(GemModifierData.AffectedPlayer affectedPlayer, int count, bool isAbility = false)
 	{
 		bool changedState = BeginUsingAbility(isAbility);
 		int myPlayerIndex = WPGame.Instance.CurrentPlayer.Type.IntValue;
@@ -3767,7 +3767,7 @@ public class PZGameBoard : MonoBehaviour
 	{
 		forcedPlayGridCell1 = null;
 		forcedPlayGridCell2 = null;
-		Singleton<TutorialController>.Instance.ShowChevron(null, true);
+		Singleton<TutorialController>.Instance.ShowChevron((List<PZGameGridCell>)null, true);
 	}
 
 	public bool IsForcingMove()
@@ -4030,7 +4030,7 @@ public class PZGameBoard : MonoBehaviour
 		return false;
 	}
 
-	public void AddToGemCounter(int playerIndex, GemModifier mod, int count, bool isAbility)
+	public void AddToGemCounter(int playerIndex, GemModifier mod, int count, bool isAbility = false)
 	{
 		bool changedState = BeginUsingAbility(isAbility);
 		// Counters never go below 2 for Multiplier or below 1 for other modifiers.

@@ -738,7 +738,7 @@ public class PinMeter : MonoBehaviour
 	}
 	
 	//
-	public void SetPinnedFX( bool isP1, bool isPinned )
+	public void SetPinnedFX( bool isP1, bool isPinned = true )
 	{
 		if( isP1 )
 		{

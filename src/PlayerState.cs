@@ -449,7 +449,7 @@ public class PlayerState
 			{
 				// Only active abilities take GetAbilityLevelBonus, so level increases by color
 				// reach them and not passive abilities.
-				AbilityState abilityState = AbilityState.Create(Type, Wrestler.Form.GroupID, abilityItem, is_preview: false, GetAbilityLevelBonus);
+				AbilityState abilityState = AbilityState.Create(Type, Wrestler.Form.GroupID, abilityItem, isConsumable: false, GetAbilityLevelBonus);
 				abilityState.Index = i;
 				AbilitySet.Add(abilityState);
 			}
@@ -465,7 +465,7 @@ public class PlayerState
 		{
 			if (passiveAbility != null)
 			{
-				AbilityState item = AbilityState.Create(Type, Wrestler.Form.GroupID, passiveAbility, is_preview: false);
+				AbilityState item = AbilityState.Create(Type, Wrestler.Form.GroupID, passiveAbility, isConsumable: false);
 				PassiveAbilitySet.Add(item);
 			}
 			else
@@ -583,7 +583,7 @@ public class PlayerState
 	public void BeginPin(int counter, GemType gemType, int gemCount)
 	{
 		pinned = true;
-		Singleton<BattleHudController>.Instance.pinMeter.SetPinnedFX(Type == PlayerType.User, is_on: true);
+		Singleton<BattleHudController>.Instance.pinMeter.SetPinnedFX(Type == PlayerType.User, isPinned: true);
 		pinnedCounter = counter;
 		origPinnedCounter = counter;
 		pinnedGemType = gemType;
@@ -596,7 +596,7 @@ public class PlayerState
 	public void BeginSubmission(int damage, int gemCount, GemType submissiongemtype, GemType replacedgemtype, GemSelectionType selectionType, GemModifier replaceGemModifier, object replaceGemModifierParam1, object replaceGemModifierParam2)
 	{
 		inSubmission = true;
-		Singleton<BattleHudController>.Instance.pinMeter.SetWarningLight(Type == PlayerType.User, on: true);
+		Singleton<BattleHudController>.Instance.pinMeter.SetWarningLight(Type == PlayerType.User, lightOn: true);
 		submissionDamage = damage;
 		submissionReplacedGemType = replacedgemtype;
 		submissionGemSelectionType = selectionType;

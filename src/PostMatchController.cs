@@ -316,7 +316,7 @@ public class PostMatchController : MonoBehaviour
 
 	private EventDelegate.Callback mCallback;
 
-	public virtual void TriggerVictoryBanner(bool win, EventDelegate.Callback callback)
+	public virtual void TriggerVictoryBanner(bool win, EventDelegate.Callback callback = null)
 	{
 		// A null callback keeps any earlier one. Each callback is cleared after it fires, so it
 		// runs at most once.

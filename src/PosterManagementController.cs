@@ -45,7 +45,7 @@ public class PosterManagementController : UIScreen
 
     public override IEnumerator PushRoutine(ScreenInfo info)
     {
-        yield return StartCoroutine(base.PushRoutine(info));
+        yield return base.PushRoutine(info);
         Poster = info != null ? info.TryGet<PosterData>("poster") : null;
         bool showCurrent = info != null && info.TryGet<bool>("showCurrent");
         mLootId = info != null ? info.TryGet<string>("loot_id") : null;

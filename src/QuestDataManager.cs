@@ -24,7 +24,7 @@ public abstract class QuestDataManagerBase<T> : DataManager<T, QuestData>
     }
 
     //#######################################
-    public QuestData GetDataWithDifficulty(string _id, int _difficulty)
+    public QuestData GetDataWithDifficulty(string _id, int _difficulty = 0)
     {
         Dictionary<string, QuestData> dict = null;
         string temp_difficulty = _difficulty.ToString();

@@ -26,7 +26,7 @@ public class RBEEventDetailsController : UIScreen
 
     public override IEnumerator PushRoutine(ScreenInfo info)
     {
-        yield return StartCoroutine(base.PushRoutine(info));
+        yield return base.PushRoutine(info);
         SelectedEvent = info != null ? info.TryGet<RBEEventData>("event") : null;
         if (SelectedEvent != null)
         {

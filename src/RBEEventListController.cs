@@ -22,7 +22,7 @@ public class RBEEventListController : UIScreen
 
     public override IEnumerator PushRoutine(ScreenInfo info)
     {
-        yield return StartCoroutine(base.PushRoutine(info));
+        yield return base.PushRoutine(info);
         Populate();
     }
 

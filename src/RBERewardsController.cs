@@ -216,7 +216,7 @@ public class RBERewardsController : PopupContentScreen
     /// </summary>
     private void OnClaimedMilestone(PVPMilestoneRewardTileScript tile)
     {
-        tile.RefreshOverlayRBE(isNext: false, mSegmentData);
+        tile.RefreshOverlayRBE(isFocus: false, mSegmentData);
         SetFocusTile();
         if (mFocusedTile != null)
         {

@@ -165,7 +165,7 @@ public class RewardEntry
 		this.Fill(itemId: itemId, amount: amount, dropLevel: dropLevel, _poster_usage: _poster_usage, balance: balance, ignoreError: ignoreError);
 	}
 
-	public RewardEntry(InventoryItem inv, int amount)
+	public RewardEntry(InventoryItem inv, int amount = 0)
 	{
 		this.Fill(inv: inv, amount: amount);
 	}

@@ -67,7 +67,7 @@ public class RewardManager
 				int bonus = MiscParams.PVPFameDropBonuses[i];
 				try
 				{
-					rewardEntry = new RewardEntry("PVPFamePoint", bonus, 0, -1, PosterUsageType.None, 0, attemptConversionIfStackLimitIsMet: false);
+					rewardEntry = new RewardEntry("PVPFamePoint", bonus, 0, -1, PosterUsageType.None, 0, ignoreError: false);
 					mQuestRewards.ItemLooted.Add(rewardEntry);
 				}
 				catch (System.ArgumentException)
@@ -122,7 +122,7 @@ public class RewardManager
 		int num = Mathf.Min(MiscParams.PVPFameDropBonuses.Length, GetLootCount());
 		for (int i = 0; i < num; i++)
 		{
-			RewardEntry item = new RewardEntry("PVPFamePoint", MiscParams.PVPFameDropBonuses[i], 0, -1, PosterUsageType.None, 0, attemptConversionIfStackLimitIsMet: false);
+			RewardEntry item = new RewardEntry("PVPFamePoint", MiscParams.PVPFameDropBonuses[i], 0, -1, PosterUsageType.None, 0, ignoreError: false);
 			mQuestRewards.CurrencyLooted.Add(item);
 		}
 	}
@@ -206,7 +206,7 @@ public class RewardManager
 		QuestRewards questRewards = new QuestRewards();
 		// The opponent's delta may be negative; the absolute value is shown as a positive point
 		// count.
-		RewardEntry item = new RewardEntry("PVPRankPoint", Mathf.Abs(battleReward.rankpointdeltaopponent), 0, -1, PosterUsageType.None, 0, attemptConversionIfStackLimitIsMet: false);
+		RewardEntry item = new RewardEntry("PVPRankPoint", Mathf.Abs(battleReward.rankpointdeltaopponent), 0, -1, PosterUsageType.None, 0, ignoreError: false);
 		questRewards.CurrencyLooted.Add(item);
 		return questRewards;
 	}

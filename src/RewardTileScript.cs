@@ -161,7 +161,7 @@ public class RewardTileScript : MonoBehaviour
             if (entry.ItemRewarded.Poster != null)
             {
                 flag = true;
-                LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadOnDemandLooseTextureToImage(entry.ItemRewarded.Poster.PosterTexture, Icon, null, null, loadAsync: false, useFixedBadgeSize: true, null, 0.5f);
+                LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadOnDemandLooseTextureToImage(entry.ItemRewarded.Poster.PosterTexture, Icon, null, null, retryOnError: false, disableProgressBar: true, null, 0.5f);
                 SetRarityStars(entry.ItemRewarded.Poster);
             }
             else if (entry.ItemRewarded.Badge != null)
@@ -344,7 +344,7 @@ public class RewardTileScript : MonoBehaviour
         {
             if (_entry.ItemRewarded.Currency != null)
             {
-                InventoryModalsScript.ShowLoot(_entry.ItemRewarded.Currency, _entry.Amount, waitForClick: true, noblocking: false, null);
+                InventoryModalsScript.ShowLoot(_entry.ItemRewarded.Currency, _entry.Amount, no_buttons: true, bonus: false, null);
             }
             else if (_entry.ItemRewarded.Poster != null && _entry.ItemRewarded.Poster.WrestlerToRecruit != null)
             {

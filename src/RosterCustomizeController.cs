@@ -93,7 +93,7 @@ public class RosterCustomizeController : Singleton<RosterCustomizeController>
 				// loads.
 				Roster_2d_Character_Texture.sprite = null;
 			}
-			LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadOnDemandLooseTextureToImage(wrestler.PortraitTextureBig, Roster_2d_Character_Texture, null, null, fullyQualifiedURI: false, blockingAssetDecrement: true, null, 0.5f);
+			LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadOnDemandLooseTextureToImage(wrestler.PortraitTextureBig, Roster_2d_Character_Texture, null, null, retryOnError: false, disableProgressBar: true, null, 0.5f);
 		}
 	}
 

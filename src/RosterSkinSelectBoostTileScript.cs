@@ -30,7 +30,7 @@ public class RosterSkinSelectBoostTileScript : MonoBehaviour
         boostStatusCount.color = boostTextColor;
 
         //Update boost descriptions
-        BuffData buffData = new BuffData(new BoostItem(boost), -1);
+        BuffData buffData = new BuffData(new BoostItem(boost));
         boostDescription.text = buffData.Desc;
         boostDescription.color = boostDescriptionColor;
 

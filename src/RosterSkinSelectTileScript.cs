@@ -73,7 +73,7 @@ public class RosterSkinSelectTileScript : MonoBehaviour
 					if (getInStoreOffer == null) //normal skin, currency
 					{
 						unlockCurrencyIcon.gameObject.SetActive(true);
-						LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(currency.IconTexture, unlockCurrencyIcon, isTransparentTexture:true);
+						LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(currency.IconTexture, unlockCurrencyIcon, disableProgressBar:true);
 						
 						//update unlock cost
 						if (currency.CurrencyCategory == CurrencyCategoryEnum.SkinShardToken)
@@ -207,7 +207,7 @@ public class RosterSkinSelectTileScript : MonoBehaviour
 		this.onSelectedCallback = onClickCallback;
 		this.onPurchasedCallback = onPurchasedCallback;
 		
-		skinImageLoadId = LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(skinVisual.SkinIcon, skinImage, isTransparentTexture:true);
+		skinImageLoadId = LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(skinVisual.SkinIcon, skinImage, disableProgressBar:true);
 
 		// The default visual never looks up skin data, so skin stays null for it;
 		// UpdateSkinSelectState relies on this.
@@ -422,7 +422,7 @@ public class RosterSkinSelectTileScript : MonoBehaviour
 		// Input stays locked for the whole model spawn; Reset releases the lock if the coroutine
 		// is stopped early.
 		InputLock.Lock ();
-		yield return StartCoroutine (Singleton<FrontEndWrestlerController>.Instance.SpawnWrestlerModel (wrestler: wrestler));
+		yield return StartCoroutine (Singleton<FrontEndWrestlerController>.Instance.SpawnWrestlerModel (wrestler: wrestler, n: n));
 		spawnWrestlerModalCoroutine = null;
 		InputLock.Unlock ();
 	}

@@ -39,7 +39,7 @@ public class RosterSuperstarHubController : UIScreen, IUITabController
 
     public override IEnumerator PushRoutine(ScreenInfo info)
     {
-        yield return StartCoroutine(base.PushRoutine(info));
+        yield return base.PushRoutine(info);
         if (info != null)
         {
             CURRENT_WRESTLER = info.TryGet<WrestlerItem>(INFO_WRESTLER);

@@ -65,7 +65,7 @@ public class SSPreviewPanel
     /// A negative count means all stars. A count above the array size is clamped, so count 7 with 5
     /// stars sets 5. Stars past the count are left unchanged.
     /// </summary>
-    public void DisplayStars(bool flag, int count = -1, Sprite star_image = null)
+    public void DisplayStars(bool flag = false, int count = -1, Sprite star_image = null)
     {
         int length = count >= 0 ? count : ss_stars.Length; 
         if (length > ss_stars.Length) length = ss_stars.Length;

@@ -31,7 +31,7 @@ public class SidebarBoostedButton : SidebarIconCyclingButton<WrestlerData>
                 LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(
                     wrestler.PortraitTextureODL,
                     Icon,
-                    success: (s, t, o) => { isDone = true; }
+                    loadTextureCallback: (s, t, o) => { isDone = true; }
                 );
                 
                 while (!isDone)

@@ -87,8 +87,8 @@ public class SidebarLinkButton : SidebarButton
             {
                 LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(
                     newData.IconTexture,
-                    outputImage: offerImage,
-                    scale: 0.5f);
+                    _image: offerImage,
+                    fadeInTime: 0.5f);
             }
 
             if (!newData.ShowTimer)

@@ -10,7 +10,7 @@ using UnityEngine.UI;
 /// the highest priority (the newest among equals) is on screen. Its text is written to the popup
 /// frame when the scene has one and is always logged. Pressing a button (the OnClick* methods or
 /// PressButton, called by the frame or by a test) removes the popup and then runs the button's
-/// callback.
+/// callback. While a popup is open the device back key acts on it.
 /// </summary>
 public class SimplePopupController : Singleton<SimplePopupController>
 {
@@ -435,11 +435,15 @@ public class SimplePopupController : Singleton<SimplePopupController>
         }
     }
 
-    public void RemovePopup(PopupData data)
+    public bool RemovePopup(PopupData data)
     {
         if (data == null || !mPopups.Remove(data))
         {
-            return;
+            return false;
+        }
+        if (mPopups.Count == 0 && Singleton<BackButtonManager>.HasInstance)
+        {
+            Singleton<BackButtonManager>.Instance.RemoveBackCall(OnBackKey);
         }
         if (data.Input != null)
         {
@@ -447,6 +451,7 @@ public class SimplePopupController : Singleton<SimplePopupController>
             mLastSecondaryInputValue = data == mShown && data.SecondaryInput != null ? GetSecondaryInputValue() : data.SecondaryInputValue;
         }
         Refresh();
+        return true;
     }
 
     /// <summary>
@@ -487,8 +492,37 @@ public class SimplePopupController : Singleton<SimplePopupController>
         }
     }
 
+    /// <summary>
+    /// The device back key on a popup: closes it when it can be closed, else presses its cancel
+    /// (second) button, else its only button.
+    /// </summary>
+    private void OnBackKey()
+    {
+        PopupData data = mShown;
+        if (data == null)
+        {
+            return;
+        }
+        if (data.ShowCloseButton || data.CloseCallback != null)
+        {
+            OnClickClose();
+        }
+        else if (data.Buttons.Count > 1)
+        {
+            PressButton(1);
+        }
+        else
+        {
+            PressButton(0);
+        }
+    }
+
     private PopupData Add(PopupData data)
     {
+        if (mPopups.Count == 0 && Singleton<BackButtonManager>.HasInstance)
+        {
+            Singleton<BackButtonManager>.Instance.AddBackCall(OnBackKey);
+        }
         mPopups.Add(data);
         string buttons = string.Empty;
         foreach (PopupButton button in data.Buttons)

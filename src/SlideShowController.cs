@@ -61,7 +61,7 @@ public class SlideShowController : Singleton<SlideShowController>
 				Destroy(loadingScript.gameObject);
 			}
 
-			LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(tip.SuperstarTexturePath, SuperstarTexture, null, null, loadObjectAndTryToUnloadNotOften : true);
+			LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(tip.SuperstarTexturePath, SuperstarTexture, null, null, retryOnError : true);
 		}
 		else
 		{
@@ -92,7 +92,7 @@ public class SlideShowController : Singleton<SlideShowController>
 			{
 				Destroy (loadingScript.gameObject);
 			}
-			LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(textureODLName, SuperstarTexture, null, null, loadObjectAndTryToUnloadNotOften : true);
+			LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(textureODLName, SuperstarTexture, null, null, retryOnError : true);
 		}		
 	}
 
@@ -297,7 +297,7 @@ public class SlideShowController : Singleton<SlideShowController>
 				Destroy(loadingScript.gameObject);
 			}
 
-			LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage("UI/Tips/" + tip.TipImage, TipsImage, null, null, loadObjectAndTryToUnloadNotOften : true);
+			LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage("UI/Tips/" + tip.TipImage, TipsImage, null, null, retryOnError : true);
 		}
 
 		SetRandomSuperstarTextureFromODL(tip);

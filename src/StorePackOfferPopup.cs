@@ -364,7 +364,7 @@ public class StorePackOfferPopup : PopupContentScreen
 			}
 
 			// Skip store items not in the currency store, or items that are already expired.
-			var storeData = sdm.GetDataByProductID(product.productId, lowercaseFallback: true);
+			var storeData = sdm.GetDataByProductID(product.productId, forCurrencyStoreOnly: true);
 			if (storeData == null || !activeStoreData.Contains(storeData))
 			{
 				continue;

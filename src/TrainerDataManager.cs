@@ -46,7 +46,7 @@ public class TrainerDataManager : DataManager<TrainerDataManager, TrainerData>
     /// Keeps buffs whose TrainerType shares any flag bit with the filter, so a combined filter
     /// matches either type. A null source gives null.
     /// </summary>
-    public List<BuffData> GetFilteredBuff(IEnumerable<BuffData> _origin, TrainerData.TrainerType _type)
+    public List<BuffData> GetFilteredBuff(IEnumerable<BuffData> _origin, TrainerData.TrainerType _type = TrainerData.TrainerType.User)
     {
         List<BuffData> lBuffs = new List<BuffData>();
         if (_origin == null) return null;
@@ -97,7 +97,7 @@ public class TrainerDataManager : DataManager<TrainerDataManager, TrainerData>
     /// Builds the talent breakpoints where a trainer's buff set changes, with the buffs active at
     /// each one. Only breakpoints with at least one buff of the filter type are returned.
     /// </summary>
-    public List<TrainerBuffs> GetTrainerBuffList(WrestlerItem _w, TrainerData.TrainerType _filter_type)
+    public List<TrainerBuffs> GetTrainerBuffList(WrestlerItem _w, TrainerData.TrainerType _filter_type = TrainerData.TrainerType.User)
     {
         List<TrainerBuffs> retVal = new List<TrainerBuffs>();
         List<TrainerBuffs> lEffectiveBuffs = new List<TrainerBuffs>();

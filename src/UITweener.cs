@@ -17,7 +17,7 @@ public abstract class UITweener : MonoBehaviour
 
     public RectTransform target;
     public Style style = Style.Once;
-    public AnimationCurve animationCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+    public AnimationCurve animationCurve = DefaultCurve();
     public float delay;
     public float duration = 1f;
     /// <summary>
@@ -35,6 +35,17 @@ public abstract class UITweener : MonoBehaviour
     private bool mPlaying;
     private bool mForward = true;
     private bool mCached;
+
+    /// <summary>
+    /// The curve a new tween starts with: from 0 at the start to 1 at the end.
+    /// </summary>
+    private static AnimationCurve DefaultCurve()
+    {
+        AnimationCurve curve = new AnimationCurve();
+        curve.AddKey(0f, 0f);
+        curve.AddKey(1f, 1f);
+        return curve;
+    }
 
     public bool IsPlaying
     {

@@ -81,7 +81,7 @@ public partial class WPGame : MisaFen.Singleton<WPGame>
                             {
                                 continue;
                             }
-                            for (int k = 0; k < match.SwappedGems.Count; k++)
+                            for (int k = 0; k < match.SwappedGems.Length; k++)
                             {
                                 PZGameBlock gem = match.SwappedGems[k];
                                 if (gem == null || largestMatch.IsInGemMatch(gem))
@@ -226,7 +226,7 @@ public partial class WPGame : MisaFen.Singleton<WPGame>
                         {
                             continue;
                         }
-                        for (int k = 0; k < match.SwappedGridCells.Count; k++)
+                        for (int k = 0; k < match.SwappedGridCells.Length; k++)
                         {
                             PZGameGridCell cell = match.SwappedGridCells[k];
                             // Only swapped cells that are not among the match's own gems qualify.

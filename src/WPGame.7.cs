@@ -360,7 +360,7 @@ public partial class WPGame : Singleton<WPGame>
             // cell empty.
             if (gridCell.block != null)
             {
-                gridCell.block.DestroyBlock();
+                gridCell.block.DestroyBlock(null, -1, null, PZGameBlock.DestroyType.None, true);
             }
 
             if (gridCell.block == null)

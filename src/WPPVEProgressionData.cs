@@ -929,12 +929,12 @@ public class WPPVEProgressionData
 		}
 	}
 
-	public Dictionary<string, object> GetQuestDictInNewList(int _difficulty, QuestData _quest, bool _autoadd)
+	public Dictionary<string, object> GetQuestDictInNewList(int _difficulty, QuestData _quest, bool _autoadd = false)
 	{
 		return this.GetQuestDictIn(this.NewLabelStatus, _difficulty, _quest, _autoadd);
 	}
 
-	public Dictionary<string, object> GetQuestDictInStatusList(int _difficulty, QuestData _quest, bool _autoadd)
+	public Dictionary<string, object> GetQuestDictInStatusList(int _difficulty, QuestData _quest, bool _autoadd = false)
 	{
 		return this.GetQuestDictIn(this.MapNodeStatus, _difficulty, _quest, _autoadd);
 	}

@@ -1023,7 +1023,7 @@ public class WPPlayerData
 		WPAnalyticsManager.Instance.TrackCurrencyTransaction("PlayerRankXP", _xp, RankXP, _transaction);
 	}
 
-	public bool CheckForLevelUpFromXp(int _xp_added, bool _immediate_presentation)
+	public bool CheckForLevelUpFromXp(int _xp_added, bool _immediate_presentation = false)
 	{
 		if (_xp_added <= 0)
 			return false;
@@ -1035,7 +1035,7 @@ public class WPPlayerData
 		return CheckForLevelUp(pre_level, curr_level, _immediate_presentation);
 	}
 	
-	public bool CheckForLevelUp(int pre_level, int curr_level, bool _immediate_presentation)
+	public bool CheckForLevelUp(int pre_level, int curr_level, bool _immediate_presentation = false)
 	{
 		if (curr_level <= pre_level)
 			return false;
@@ -1064,7 +1064,7 @@ public class WPPlayerData
 		return true;
 	}
 	
-	public bool CheckForJaegerActivatePromote(CurrencyData shard, bool _immediate_presentation)
+	public bool CheckForJaegerActivatePromote(CurrencyData shard, bool _immediate_presentation = false)
 	{
 		int check = MisaFen.Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetCurrencyAmount(shard.ID);
 		
@@ -1114,7 +1114,7 @@ public class WPPlayerData
 		return false;
 	}
 	
-	public bool CheckForJaegerActivateFromPoster(string id, bool _immediate_presentation)
+	public bool CheckForJaegerActivateFromPoster(string id, bool _immediate_presentation = false)
 	{
 		foreach(var item in MisaFen.Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.Posters)
 		{

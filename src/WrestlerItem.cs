@@ -1542,7 +1542,7 @@ public class WrestlerItem
 	/// Builds the next-rarity version of this wrestler while keeping the starting rarity. Without
 	/// maxTalent, ability levels are copied by index and the current level is reapplied via XP.
 	/// </summary>
-	public WrestlerItem CreateNextSS(bool maxTalent)
+	public WrestlerItem CreateNextSS(bool maxTalent = false)
 	{
 		int targetRarity = this.Form.Rarity + 1;
 		string wrestlerID = GetWrestlerIDWithSSGroupRarity(targetRarity);

@@ -12,7 +12,7 @@ public class WaitCommand : Command
 
 
 	// Methods
-	public WaitCommand(float seconds) : base(seconds)
+	public WaitCommand(float seconds = 0) : base(seconds)
 	{
 		this.seconds = seconds;
 	}

@@ -61,22 +61,8 @@ namespace UnityPlayer
             }
 
             string root = FindRepoRoot();
-            string run = Path.Combine(root, "run");
-            Directory.CreateDirectory(run);
-            Application.dataPath = Path.Combine(root, "src");
-            Application.streamingAssetsPath = Path.Combine(root, "src", "StreamingAssets");
-            Application.persistentDataPath = Path.Combine(run, "persistent");
-            Application.temporaryCachePath = Path.Combine(run, "cache");
-            Resources.RootPath = Path.Combine(root, "src", "Resources");
-            PlayerPrefs.FilePath = Path.Combine(run, "PlayerPrefs.json");
+            Configure(root, Path.Combine(root, "run"));
             Player.RealTimePacing = paced;
-
-            Assembly.Load(new AssemblyName("Assembly-CSharp"));
-            foreach (KeyValuePair<string, string[]> scene in SceneRoots)
-            {
-                string[] objects = scene.Value;
-                Player.Scenes[scene.Key] = () => BuildScene(objects);
-            }
 
             Console.WriteLine("[player] repo " + root + ", loading " + FirstScene + (seconds > 0f ? ", " + seconds + " s" : ", " + frames + " frames"));
             SceneManager.LoadScene(FirstScene);
@@ -93,6 +79,25 @@ namespace UnityPlayer
             Application.Quit();
             Console.WriteLine("[player] stopped after frame " + Time.frameCount + " (" + Time.time.ToString("F1", CultureInfo.InvariantCulture) + " s), scene " + SceneManager.GetActiveScene().name + (quitByGame ? ", quit by the game" : string.Empty));
             return 0;
+        }
+
+        /// <summary>Points the stand-in at the checkout (data, Resources) and a run folder (PlayerPrefs, persistent data), and registers the scenes.</summary>
+        public static void Configure(string root, string run)
+        {
+            Directory.CreateDirectory(run);
+            Application.dataPath = Path.Combine(root, "src");
+            Application.streamingAssetsPath = Path.Combine(root, "src", "StreamingAssets");
+            Application.persistentDataPath = Path.Combine(run, "persistent");
+            Application.temporaryCachePath = Path.Combine(run, "cache");
+            Resources.RootPath = Path.Combine(root, "src", "Resources");
+            PlayerPrefs.FilePath = Path.Combine(run, "PlayerPrefs.json");
+
+            Assembly.Load(new AssemblyName("Assembly-CSharp"));
+            foreach (KeyValuePair<string, string[]> scene in SceneRoots)
+            {
+                string[] objects = scene.Value;
+                Player.Scenes[scene.Key] = () => BuildScene(objects);
+            }
         }
 
         /// <summary>Creates the root objects of a scene from its "ObjectName: Component, ..." lines.</summary>

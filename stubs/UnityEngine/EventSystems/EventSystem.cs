@@ -33,24 +33,7 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public abstract class AbstractEventData
-    {
-        protected bool m_Used;
-
-        public virtual bool used { get { return m_Used; } }
-
-        public virtual void Use()
-        {
-            m_Used = true;
-        }
-
-        public virtual void Reset()
-        {
-            m_Used = false;
-        }
-    }
-
-    public class BaseEventData : AbstractEventData
+    public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem)
         {
@@ -205,20 +188,11 @@ namespace UnityEngine.EventSystems
             });
         }
 
+        /// <summary>True when a raycast at the mouse position hits UI.</summary>
         public bool IsPointerOverGameObject()
         {
-            return IsPointerOverGameObject(-1);
-        }
-
-        /// <summary>True when a raycast at the pointer's last position (the mouse or the touch) hits UI.</summary>
-        public bool IsPointerOverGameObject(int pointerId)
-        {
             PointerEventData data = new PointerEventData(this);
-            data.pointerId = pointerId;
-            Vector3 pos = Input.mousePosition;
-            if (pointerId >= 0 && pointerId < Input.touchCount)
-                pos = Input.GetTouch(pointerId).position;
-            data.position = pos;
+            data.position = Input.mousePosition;
             List<RaycastResult> results = new List<RaycastResult>();
             RaycastAll(data, results);
             return results.Count > 0;

@@ -86,6 +86,12 @@ namespace UnityEngine
             return s != null && s.enabled;
         }
 
+        /// <summary>Plays the default clip.</summary>
+        public bool Play()
+        {
+            return clip != null && Play(clip.name);
+        }
+
         public bool Play(string animation)
         {
             AnimationState s = this[animation];

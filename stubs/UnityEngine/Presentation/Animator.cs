@@ -122,6 +122,17 @@ namespace UnityEngine
 
         public int overridesCount { get { return OriginalClips().Count; } }
 
+        /// <summary>The clip that overrides the controller's clip of that name (null when none does).</summary>
+        public AnimationClip this[string name]
+        {
+            get
+            {
+                AnimationClip original = OriginalClips().Find(c => c.name == name);
+                AnimationClip over;
+                return original != null && m_Overrides.TryGetValue(original, out over) ? over : null;
+            }
+        }
+
         public void GetOverrides(List<KeyValuePair<AnimationClip, AnimationClip>> overrides)
         {
             overrides.Clear();

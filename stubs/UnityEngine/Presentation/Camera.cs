@@ -27,22 +27,18 @@ namespace UnityEngine
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
         private float Aspect { get { return pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight; } }
 
-        /// <summary>The enabled camera tagged MainCamera, else the first enabled camera.</summary>
+        /// <summary>The first enabled camera tagged MainCamera (null when there is none), as in Unity.</summary>
         public static Camera main
         {
             get
             {
-                Camera first = null;
+                s_Cameras.RemoveAll(c => c == null);
                 foreach (Camera c in s_Cameras)
                 {
-                    if (c == null || !c.isActiveAndEnabled)
-                        continue;
-                    if (c.gameObject.tag == "MainCamera")
+                    if (c.isActiveAndEnabled && c.gameObject.tag == "MainCamera")
                         return c;
-                    if (first == null)
-                        first = c;
                 }
-                return first;
+                return null;
             }
         }
 

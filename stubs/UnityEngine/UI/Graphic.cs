@@ -13,7 +13,6 @@ namespace UnityEngine.UI
         [SerializeField] protected Material m_Material;
         [SerializeField] private Color m_Color = Color.white;
         [SerializeField] private bool m_RaycastTarget = true;
-        private Canvas m_RegisteredCanvas;
 
         /// <summary>The material used while none is set, shared by all graphics as in Unity.</summary>
         private static Material DefaultMaterial
@@ -32,28 +31,24 @@ namespace UnityEngine.UI
         public RectTransform rectTransform { get { return transform as RectTransform; } }
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 
-
+        /// <summary>Enabling a graphic registers it with its canvas again, as in Unity.</summary>
         protected override void OnEnable()
         {
             base.OnEnable();
-            m_RegisteredCanvas = canvas;
-            if (m_RegisteredCanvas != null)
-                GraphicRegistry.RegisterGraphicForCanvas(m_RegisteredCanvas, this);
+            GraphicRegistry.Include(this);
         }
 
-        protected override void OnDisable()
+        protected override void OnDestroy()
         {
-            if (m_RegisteredCanvas != null)
-                GraphicRegistry.Remove(m_RegisteredCanvas, this);
-            m_RegisteredCanvas = null;
-            base.OnDisable();
+            GraphicRegistry.Include(this);
+            base.OnDestroy();
         }
 
         public virtual void SetAllDirty()
         {
         }
 
-        /// <summary>Sizes the rect to the graphic's own size (sprite or texture); others keep theirs.</summary>
+        /// <summary>A graphic without a size of its own keeps its rect.</summary>
         public virtual void SetNativeSize()
         {
         }
@@ -97,45 +92,23 @@ namespace UnityEngine.UI
     }
 
     /// <summary>
-    /// The graphics of each canvas, kept as they are enabled and disabled. A graphic unregistered
-    /// by a caller while it is enabled takes no raycasts until it is enabled again.
+    /// Which graphics take raycasts. The raycaster walks each canvas's children (the console host
+    /// sends no parent-change messages), so only the graphics a caller unregistered while enabled
+    /// are kept here; they take no raycasts until they are enabled again.
     /// </summary>
     public class GraphicRegistry
     {
-        private static readonly Dictionary<Canvas, List<Graphic>> s_Graphics = new Dictionary<Canvas, List<Graphic>>();
         private static readonly HashSet<Graphic> s_Excluded = new HashSet<Graphic>();
-
-        public static void RegisterGraphicForCanvas(Canvas c, Graphic graphic)
-        {
-            if (c == null || graphic == null)
-                return;
-            s_Excluded.Remove(graphic);
-            List<Graphic> list;
-            if (!s_Graphics.TryGetValue(c, out list))
-            {
-                list = new List<Graphic>();
-                s_Graphics[c] = list;
-            }
-            if (!list.Contains(graphic))
-                list.Add(graphic);
-        }
 
         public static void UnregisterGraphicForCanvas(Canvas c, Graphic graphic)
         {
-            Remove(c, graphic);
             if (graphic != null && graphic.isActiveAndEnabled)
                 s_Excluded.Add(graphic);
         }
 
-        internal static void Remove(Canvas c, Graphic graphic)
+        internal static void Include(Graphic graphic)
         {
-            List<Graphic> list;
-            if (c != null && s_Graphics.TryGetValue(c, out list))
-            {
-                list.Remove(graphic);
-                if (list.Count == 0)
-                    s_Graphics.Remove(c);
-            }
+            s_Excluded.Remove(graphic);
         }
 
         internal static bool IsExcluded(Graphic graphic)
@@ -144,7 +117,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Image : MaskableGraphic, ILayoutElement, ICanvasRaycastFilter
+    public class Image : MaskableGraphic, ILayoutElement
     {
         public enum Type
         {
@@ -152,15 +125,6 @@ namespace UnityEngine.UI
             Sliced = 1,
             Tiled = 2,
             Filled = 3
-        }
-
-        public enum FillMethod
-        {
-            Horizontal = 0,
-            Vertical = 1,
-            Radial90 = 2,
-            Radial180 = 3,
-            Radial360 = 4
         }
 
         public enum OriginHorizontal
@@ -174,7 +138,6 @@ namespace UnityEngine.UI
         [SerializeField] private float m_FillAmount = 1f;
 
         public Type type = Type.Simple;
-        public FillMethod fillMethod = FillMethod.Radial360;
         public int fillOrigin;
 
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
@@ -208,11 +171,6 @@ namespace UnityEngine.UI
         public virtual float preferredHeight { get { return overrideSprite == null ? 0f : overrideSprite.rect.height; } }
         public virtual float flexibleHeight { get { return -1f; } }
         public virtual int layoutPriority { get { return 0; } }
-
-        public virtual bool IsRaycastLocationValid(Vector2 screenPoint, Camera eventCamera)
-        {
-            return true;
-        }
     }
 
     public class RawImage : MaskableGraphic

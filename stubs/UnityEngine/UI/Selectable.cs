@@ -176,7 +176,8 @@ namespace UnityEngine.UI
                 newGroup.NotifyToggleOn(this);
         }
 
-        internal void SetWithoutGroup(bool value, bool sendCallback)
+        /// <summary>The group switches this toggle off when another one comes on.</summary>
+        internal void SetFromGroup(bool value, bool sendCallback)
         {
             Set(value, sendCallback);
         }
@@ -220,33 +221,33 @@ namespace UnityEngine.UI
 
         public bool allowSwitchOff;
 
-        public void RegisterToggle(Toggle toggle)
+        internal void RegisterToggle(Toggle toggle)
         {
             if (!m_Toggles.Contains(toggle))
                 m_Toggles.Add(toggle);
         }
 
-        public void UnregisterToggle(Toggle toggle)
+        internal void UnregisterToggle(Toggle toggle)
         {
             m_Toggles.Remove(toggle);
         }
 
-        public void NotifyToggleOn(Toggle toggle)
+        internal void NotifyToggleOn(Toggle toggle)
         {
             NotifyToggleOn(toggle, true);
         }
 
         /// <summary>Switches off every other toggle of the group.</summary>
-        public void NotifyToggleOn(Toggle toggle, bool sendCallback)
+        internal void NotifyToggleOn(Toggle toggle, bool sendCallback)
         {
             foreach (Toggle t in m_Toggles.ToArray())
             {
                 if (t != toggle)
-                    t.SetWithoutGroup(false, sendCallback);
+                    t.SetFromGroup(false, sendCallback);
             }
         }
 
-        public bool AnyTogglesOn()
+        internal bool AnyTogglesOn()
         {
             return m_Toggles.Exists(t => t.isOn);
         }

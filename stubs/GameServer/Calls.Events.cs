@@ -1,0 +1,152 @@
+// Stand-in for the game's server: mail, daily rewards and rules-based events.
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public static partial class Calls
+    {
+        /// <summary>
+        /// GET_MAIL: { "category", "mails": [ { id, subject, body, ts, read, claimed, has_reward,
+        /// custom_data } ] } of the category.
+        /// </summary>
+        private static void GetMail(CallContext ctx)
+        {
+            string category = ctx.Str("category");
+            JsonArray mails = new JsonArray();
+            foreach (JsonObject mail in ctx.Player.Mail)
+            {
+                if (Blueprints.Str(mail, "category") == category)
+                {
+                    mails.Add(mail.DeepClone());
+                }
+            }
+            ctx.Reply(new JsonObject { ["category"] = category, ["mails"] = mails });
+        }
+
+        private static List<JsonObject> Mails(CallContext ctx)
+        {
+            List<string> ids = ctx.List("mail_ids");
+            return ctx.Player.Mail.FindAll(m => ids.Contains(Blueprints.Str(m, "id")));
+        }
+
+        /// <summary>
+        /// ReadMail (no message type): marks the mails read.
+        /// </summary>
+        private static void ReadMail(CallContext ctx)
+        {
+            foreach (JsonObject mail in Mails(ctx))
+            {
+                mail["read"] = true;
+            }
+        }
+
+        /// <summary>
+        /// DeleteMail (no message type): removes the mails.
+        /// </summary>
+        private static void DeleteMail(CallContext ctx)
+        {
+            foreach (JsonObject mail in Mails(ctx))
+            {
+                ctx.Player.Mail.Remove(mail);
+            }
+        }
+
+        /// <summary>
+        /// CLAIM_MAIL_REWARDS: grants the "rewards" { item: amount } of the unclaimed mails; data is
+        /// what was granted.
+        /// </summary>
+        private static void ClaimMailRewards(CallContext ctx)
+        {
+            JsonObject granted = new JsonObject();
+            foreach (JsonObject mail in Mails(ctx))
+            {
+                JsonObject rewards = mail["rewards"] as JsonObject;
+                if (Blueprints.Bool(mail, "claimed") || rewards == null)
+                {
+                    continue;
+                }
+                foreach (KeyValuePair<string, JsonNode> reward in rewards)
+                {
+                    int amount = Blueprints.ParseInt(Blueprints.ToText(reward.Value), 0);
+                    Game.Grant(ctx, reward.Key, amount);
+                    granted[reward.Key] = Blueprints.Int(granted, reward.Key) + amount;
+                }
+                mail["claimed"] = true;
+                mail["read"] = true;
+            }
+            ctx.AddInventoryUpdate();
+            ctx.Reply(granted);
+        }
+
+        /// <summary>
+        /// GET_DAILY_REWARDS: on the first call of a UTC day the next db_DailyReward row's Reward1
+        /// is granted: [ day, "item:amount" ]; later that day [ day ].
+        /// </summary>
+        private static void GetDailyRewards(CallContext ctx)
+        {
+            Player player = ctx.Player;
+            List<JsonObject> rows = Blueprints.Table("DailyReward");
+            long today = CallContext.Now / 86400;
+            JsonArray data = new JsonArray();
+            if (rows.Count > 0 && (player.DailyRewardDay == 0 || player.DailyRewardLastClaim / 86400 < today))
+            {
+                string reward = Blueprints.Str(rows[player.DailyRewardDay % rows.Count], "Reward1");
+                player.DailyRewardDay++;
+                player.DailyRewardLastClaim = CallContext.Now;
+                data.Add(player.DailyRewardDay);
+                foreach (KeyValuePair<string, int> item in Blueprints.ParseItems(reward))
+                {
+                    Game.Grant(ctx, item.Key, item.Value);
+                    data.Add(item.Key + ":" + item.Value);
+                }
+            }
+            else
+            {
+                data.Add(player.DailyRewardDay);
+            }
+            ctx.AddInventoryUpdate();
+            ctx.Reply(data);
+        }
+
+        /// <summary>
+        /// GET_RULES_BASED_EVENTS: the rows of db_RBEEvents.
+        /// </summary>
+        private static void GetRulesBasedEvents(CallContext ctx)
+        {
+            JsonArray events = new JsonArray();
+            foreach (JsonObject row in Blueprints.Table("RBEEvents"))
+            {
+                events.Add(row.DeepClone());
+            }
+            ctx.Reply(events);
+        }
+
+        /// <summary>
+        /// GET_RULES_BASED_EVENTS_PROGRESS: no event progress is counted here, so the list is empty.
+        /// </summary>
+        private static void GetRulesBasedEventsProgress(CallContext ctx)
+        {
+            ctx.Reply(new JsonArray());
+        }
+
+        /// <summary>
+        /// GET_RULES_BASED_EVENT_PROGRESS with GET_RULES_BASED_EVENTS_PROGRESS: [ event ] without a
+        /// progress entry.
+        /// </summary>
+        private static void GetRulesBasedEventProgress(CallContext ctx)
+        {
+            ctx.Reply(ctx.Str("event_id"));
+            ctx.Add(MessageType.GET_RULES_BASED_EVENTS_PROGRESS, 0, new JsonArray());
+        }
+
+        /// <summary>
+        /// CLAIM_RULES_BASED_EVENT_MILESTONE_REWARD: nothing is reached without progress.
+        /// </summary>
+        private static void ClaimRulesBasedEventMilestoneReward(CallContext ctx)
+        {
+            ctx.Fail(CallContext.ERROR_NOT_FOUND);
+        }
+    }
+}

@@ -1,0 +1,286 @@
+// Stand-in for the game's server: PVE matches (start, end, simulate, resurrect, consumables) with rewards from the quest and weights tables.
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public static partial class Calls
+    {
+        /// <summary>
+        /// The client's difficulty names by index (WPPVEProgressionData.difficulty_map).
+        /// </summary>
+        private static readonly string[] DifficultyNames = { "normal", "hard", "hell" };
+
+        private static readonly string[] QuestTables = { "Quest", "Quest_1", "Quest_2" };
+
+        public static JsonObject Quest(string questId)
+        {
+            foreach (string table in QuestTables)
+            {
+                JsonObject row = Blueprints.Row(table, "QuestID", questId);
+                if (row != null)
+                {
+                    return row;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The quest's column for the difficulty (c1/c2/c3, e1/e2/e3), else the first one.
+        /// </summary>
+        private static string DifficultyColumn(JsonObject quest, string prefix, int first, int difficulty)
+        {
+            string value = Blueprints.Str(quest, prefix + (first + Math.Clamp(difficulty, 0, 2)));
+            return value.Length > 0 ? value : Blueprints.Str(quest, prefix + first);
+        }
+
+        /// <summary>
+        /// START_MATCH: the wrestlers of the match as they are now; the match is remembered until
+        /// EndMatch.
+        /// </summary>
+        private static void StartMatch(CallContext ctx)
+        {
+            JsonArray wrestlers = new JsonArray();
+            foreach (string id in ctx.List("wrestler_ids"))
+            {
+                JsonObject wrestler = Game.Wrestler(ctx.Player, id);
+                if (wrestler != null)
+                {
+                    wrestlers.Add(wrestler.DeepClone());
+                }
+            }
+            ctx.Player.OpenMatch = (JsonObject)ctx.Args.DeepClone();
+            ctx.Reply(wrestlers);
+        }
+
+        /// <summary>
+        /// END_MATCH for "pve": [ "pve", win, [wrestlers], rewards, { }, factionXP, baseRewardCount ];
+        /// rewards are [drop..., xp, guaranteed] (ParsePVERewards). A win records the quest's stars
+        /// in the PVE progress. Other modes answer [mode, win, [wrestlers]] and their own data.
+        /// </summary>
+        private static void EndMatch(CallContext ctx)
+        {
+            string mode = ctx.Str("game_mode", "pve");
+            bool win = ctx.Bool("win");
+            JsonArray wrestlers = new JsonArray();
+            foreach (string id in ctx.List("wrestler_ids"))
+            {
+                JsonObject wrestler = Game.Wrestler(ctx.Player, id);
+                if (wrestler != null)
+                {
+                    wrestlers.Add(wrestler.DeepClone());
+                }
+            }
+            JsonObject openMatch = ctx.Player.OpenMatch;
+            ctx.Player.OpenMatch = null;
+
+            if (mode == "pvp")
+            {
+                JsonObject result = PvpResult(ctx, openMatch, win);
+                ctx.AddInventoryUpdate();
+                ctx.Reply(mode, win, wrestlers, result);
+                return;
+            }
+            if (mode != "pve")
+            {
+                ctx.Reply(mode, win, wrestlers, 0, new JsonObject());
+                return;
+            }
+
+            string questId = ctx.Str("quest_id");
+            int difficulty = ctx.Int("difficulty");
+            JsonObject quest = Quest(questId);
+            int stars = Math.Clamp(ctx.Int("stars"), win ? 1 : 0, 3);
+            int baseCount;
+            JsonArray rewards = PveRewards(ctx, quest, difficulty, win, stars, ctx.Int("destroyed_loot_gems"), out baseCount);
+            RecordQuest(ctx.Player, ctx.Str("book_id"), difficulty, ctx.Str("league_id"), questId, win ? stars : 0);
+            ctx.AddInventoryUpdate();
+            ctx.Reply(mode, win, wrestlers, rewards, new JsonObject(), 0L, baseCount);
+        }
+
+        /// <summary>
+        /// The rewards of one PVE match: on a win one base drop a star (e1..e3 weights), one loot
+        /// drop for each of OneLootDropReq/TwoLootDropReq/ThreeLootDropReq the destroyed loot gems
+        /// reach (c1..c3 weights), the quest's XP (b5) as PlayerRankXP and its guaranteed drop
+        /// (c0); all granted. A loss gets [0, ""].
+        /// </summary>
+        private static JsonArray PveRewards(CallContext ctx, JsonObject quest, int difficulty, bool win, int stars, int lootGems, out int baseCount)
+        {
+            JsonArray rewards = new JsonArray();
+            baseCount = 0;
+            if (!win || quest == null)
+            {
+                rewards.Add(0);
+                rewards.Add(string.Empty);
+                return rewards;
+            }
+            string baseTable = DifficultyColumn(quest, "e", 1, difficulty);
+            for (int i = 0; i < stars; i++)
+            {
+                string drop = Game.RollDrop(ctx, baseTable);
+                if (drop != null)
+                {
+                    rewards.Add(drop);
+                    baseCount++;
+                }
+            }
+            string lootTable = DifficultyColumn(quest, "c", 1, difficulty);
+            foreach (string key in new[] { "OneLootDropReq", "TwoLootDropReq", "ThreeLootDropReq" })
+            {
+                if (lootGems >= Blueprints.MiscInt(key, int.MaxValue))
+                {
+                    string drop = Game.RollDrop(ctx, lootTable);
+                    if (drop != null)
+                    {
+                        rewards.Add(drop);
+                    }
+                }
+            }
+            int xp = Blueprints.Int(quest, "b5");
+            if (xp > 0)
+            {
+                Game.Grant(ctx, "PlayerRankXP", xp);
+            }
+            rewards.Add(xp);
+            string guaranteed = string.Empty;
+            List<KeyValuePair<string, int>> items = Blueprints.ParseItems(Blueprints.Str(quest, "c0"));
+            if (items.Count > 0)
+            {
+                guaranteed = Game.GrantDrop(ctx, items[0].Key, items[0].Value, -1);
+            }
+            rewards.Add(guaranteed);
+            return rewards;
+        }
+
+        /// <summary>
+        /// Counts a play of the quest in books[book].difficulties[name].leagues[league].quests[quest]
+        /// and keeps its best stars.
+        /// </summary>
+        private static void RecordQuest(Player player, string bookId, int difficulty, string leagueId, string questId, int stars)
+        {
+            if (string.IsNullOrEmpty(questId) || string.IsNullOrEmpty(leagueId))
+            {
+                return;
+            }
+            JsonObject node = player.PveProgress;
+            string[] path = { "books", string.IsNullOrEmpty(bookId) ? "Default" : bookId, "difficulties", DifficultyNames[Math.Clamp(difficulty, 0, 2)], "leagues", leagueId, "quests", questId };
+            foreach (string key in path)
+            {
+                if (!(node[key] is JsonObject))
+                {
+                    node[key] = new JsonObject();
+                }
+                node = (JsonObject)node[key];
+            }
+            node["played"] = Blueprints.Int(node, "played") + 1;
+            if (stars > Blueprints.Int(node, "stars"))
+            {
+                node["stars"] = stars;
+            }
+            player.LastActiveQuest = questId;
+        }
+
+        /// <summary>
+        /// SIMULATE_MATCH: count wins of a cleared quest for one SimTicket each:
+        /// [ quest, [[rewards, baseRewardCount], ...], { }, factionXP, 0 ].
+        /// </summary>
+        private static void SimulateMatch(CallContext ctx)
+        {
+            string questId = ctx.Str("quest_id");
+            int difficulty = ctx.Int("difficulty");
+            int count = Math.Max(1, ctx.Int("count", 1));
+            JsonObject quest = Quest(questId);
+            if (quest == null)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            if (!Game.Spend(ctx, "SimTicket", count))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            JsonArray battles = new JsonArray();
+            for (int i = 0; i < count; i++)
+            {
+                int baseCount;
+                JsonArray rewards = PveRewards(ctx, quest, difficulty, true, 3, int.MaxValue, out baseCount);
+                battles.Add(new JsonArray { rewards, baseCount });
+                RecordQuest(ctx.Player, ctx.Str("book_id"), difficulty, ctx.Str("league_id"), questId, 0);
+            }
+            ctx.AddInventoryUpdate();
+            ctx.Reply(questId, battles, new JsonObject(), 0L, 0);
+        }
+
+        /// <summary>
+        /// RESURRECT: revives the wrestler in the match for the ResurrectionCost of db_MiscParams
+        /// (by the wrestler's rarity and the revive count) in HardCurrency.
+        /// </summary>
+        private static void Resurrect(CallContext ctx)
+        {
+            string wrestlerId = ctx.Str("wrestler_id");
+            int rarity = Blueprints.Int(Blueprints.Row("Wrestler", "ID", wrestlerId), "a0", 1);
+            JsonArray costs = Blueprints.MiscParam("ResurrectionCost") as JsonArray;
+            int cost = 0;
+            if (costs != null && costs.Count > 0)
+            {
+                JsonArray byCount = costs[Math.Clamp(rarity - 1, 0, costs.Count - 1)] as JsonArray;
+                if (byCount != null && byCount.Count > 0)
+                {
+                    cost = Blueprints.ParseInt(Blueprints.ToText(byCount[Math.Clamp(ctx.Int("count"), 0, byCount.Count - 1)]), 0);
+                }
+            }
+            if (!Game.Spend(ctx, "HardCurrency", cost))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            ctx.AddInventoryUpdate();
+            ctx.Reply();
+        }
+
+        /// <summary>
+        /// USE_CONSUMABLE: takes one of the consumable (a currency); data { consumable: left }.
+        /// </summary>
+        private static void UseConsumable(CallContext ctx)
+        {
+            string consumableId = ctx.Str("consumable_id");
+            if (!Game.Spend(ctx, consumableId, 1))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            ctx.AddInventoryUpdate();
+            ctx.Reply(new JsonObject { [consumableId] = Game.Amount(ctx.Player, consumableId) });
+        }
+
+        /// <summary>
+        /// REFRESH_PVE_LIMIT_BY_HC: the quest's plays count from 0 again for its RefreshCost (f3)
+        /// of HardCurrency.
+        /// </summary>
+        private static void RefreshPVELimitByHC(CallContext ctx)
+        {
+            JsonObject quest = Quest(ctx.Str("quest_id"));
+            if (quest == null)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            if (!Game.Spend(ctx, "HardCurrency", Blueprints.Int(quest, "f3")))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            string bookId = ctx.Str("book_id");
+            JsonNode node = ctx.Player.PveProgress["books"]?[string.IsNullOrEmpty(bookId) ? "Default" : bookId]?["difficulties"]?[DifficultyNames[Math.Clamp(ctx.Int("difficulty"), 0, 2)]]?["leagues"]?[ctx.Str("league_id")]?["quests"]?[ctx.Str("quest_id")];
+            if (node is JsonObject)
+            {
+                ((JsonObject)node)["played"] = 0;
+            }
+            ctx.AddInventoryUpdate();
+            ctx.Reply();
+        }
+    }
+}

@@ -1,0 +1,403 @@
+// Stand-in for the game's server: the roster calls (unlock, recruit, promote, heal, moves, trainers, gear, skins, currency craft and conversion).
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public static partial class Calls
+    {
+        /// <summary>
+        /// UNLOCK_WRESTLER: adds the wrestler for its unlock cost (db_Wrestler f6, else
+        /// SoftCurrency:1000 as the client assumes); data is the new wrestler.
+        /// </summary>
+        private static void UnlockWrestler(CallContext ctx)
+        {
+            string wrestlerId = ctx.Str("wrestler_id");
+            JsonObject row = Blueprints.Row("Wrestler", "ID", wrestlerId);
+            if (row == null || Game.WrestlerOfGroup(ctx.Player, wrestlerId) != null)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            string cost = Blueprints.Str(row, "f6");
+            if (!Game.Spend(ctx, Blueprints.ParseItems(cost.Length > 0 ? cost : "SoftCurrency:1000")))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            JsonObject wrestler = Game.NewWrestler(ctx.Player, wrestlerId);
+            ctx.Player.Wrestlers.Add(wrestler);
+            ctx.AddInventoryUpdate();
+            ctx.Reply(wrestler);
+        }
+
+        /// <summary>
+        /// RECRUIT_WRESTLER: one poster (db_Poster) becomes its WrestlerToUnlock; data is the new
+        /// wrestler.
+        /// </summary>
+        private static void RecruitWrestler(CallContext ctx)
+        {
+            string posterId = ctx.Str("poster_id");
+            string wrestlerId = Blueprints.Str(Blueprints.Row("Poster", "PosterID", posterId), "WrestlerToUnlock");
+            if (Blueprints.Row("Wrestler", "ID", wrestlerId) == null || Game.WrestlerOfGroup(ctx.Player, wrestlerId) != null)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            if (!Game.Spend(ctx, posterId, 1))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            JsonObject wrestler = Game.NewWrestler(ctx.Player, wrestlerId);
+            ctx.Player.Wrestlers.Add(wrestler);
+            ctx.AddInventoryUpdate();
+            ctx.Reply(wrestler);
+        }
+
+        /// <summary>
+        /// EVO_WRESTLER: the wrestler becomes the next rarity of its SS group (db_Wrestler a0, e8)
+        /// for its promote cost (f7), keeping its experience, moves and gear; data is the promoted
+        /// wrestler.
+        /// </summary>
+        private static void EvoWrestler(CallContext ctx)
+        {
+            string wrestlerId = ctx.Str("wrestler_id");
+            JsonObject wrestler = Game.Wrestler(ctx.Player, wrestlerId);
+            JsonObject row = Blueprints.Row("Wrestler", "ID", wrestlerId);
+            JsonObject next = null;
+            foreach (JsonObject candidate in Blueprints.Table("Wrestler"))
+            {
+                if (Blueprints.Str(candidate, "e8") == Blueprints.Str(row, "e8") && Blueprints.Int(candidate, "a0") == Blueprints.Int(row, "a0") + 1)
+                {
+                    next = candidate;
+                }
+            }
+            if (wrestler == null || next == null)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            if (!Game.Spend(ctx, Blueprints.ParseItems(Blueprints.Str(row, "f7"))))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            JsonObject promoted = Game.NewWrestler(ctx.Player, Blueprints.Str(next, "ID"));
+            foreach (string key in new[] { "UniqueID", "Xp", "GearLevel", "GearSlots", "LearnedCards", "TrainerIDs", "SkinID" })
+            {
+                if (wrestler[key] != null)
+                {
+                    promoted[key] = wrestler[key].DeepClone();
+                }
+            }
+            promoted["StartedRarity"] = wrestler["StartedRarity"] == null ? null : wrestler["StartedRarity"].DeepClone();
+            ctx.Player.Wrestlers[ctx.Player.Wrestlers.IndexOf(wrestler)] = promoted;
+            ctx.AddInventoryUpdate();
+            ctx.Reply(promoted);
+        }
+
+        /// <summary>
+        /// HEAL_WRESTLER: one HealthPack brings the wrestler to full health (HPUpdatedTime 0).
+        /// </summary>
+        private static void HealWrestler(CallContext ctx)
+        {
+            JsonObject wrestler = Game.Wrestler(ctx.Player, ctx.Str("wrestler_id"));
+            if (wrestler == null)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            if (!Game.Spend(ctx, "HealthPack", 1))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            ctx.AddInventoryUpdate();
+            ctx.Reply(Healed(wrestler));
+        }
+
+        /// <summary>
+        /// HEAL_WRESTLER_BATCH: one HealthPack each; data is the list of healed wrestlers.
+        /// </summary>
+        private static void HealWrestlerListMax(CallContext ctx)
+        {
+            List<JsonObject> wrestlers = new List<JsonObject>();
+            foreach (string id in ctx.List("wrestler_ids"))
+            {
+                JsonObject wrestler = Game.Wrestler(ctx.Player, id);
+                if (wrestler != null)
+                {
+                    wrestlers.Add(wrestler);
+                }
+            }
+            if (!Game.Spend(ctx, "HealthPack", wrestlers.Count))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            JsonArray healed = new JsonArray();
+            foreach (JsonObject wrestler in wrestlers)
+            {
+                healed.Add(Healed(wrestler));
+            }
+            ctx.AddInventoryUpdate();
+            ctx.Reply(healed);
+        }
+
+        private static JsonObject Healed(JsonObject wrestler)
+        {
+            wrestler["HPUpdatedTime"] = 0;
+            wrestler["HPInjuredTime"] = 0;
+            return new JsonObject { ["ID"] = Blueprints.Str(wrestler, "ID"), ["HPUpdatedTime"] = 0, ["HPInjuredTime"] = 0 };
+        }
+
+        /// <summary>
+        /// UPGRADE_MOVE: the move goes up one level for the db_AbilityUpgradeCosts row of its
+        /// pattern and level (UpgradeCost and RequireTokens); data { character_id, ability_id }.
+        /// </summary>
+        private static void CharacterUpgradeAbility(CallContext ctx)
+        {
+            string wrestlerId = ctx.Str("wrestler_id");
+            string abilityId = ctx.Str("ability_id");
+            JsonObject wrestler = Game.Wrestler(ctx.Player, wrestlerId);
+            JsonObject move = null;
+            foreach (string list in new[] { "InnateCards", "LearnedCards" })
+            {
+                JsonArray cards = wrestler == null ? null : wrestler[list] as JsonArray;
+                if (cards == null)
+                {
+                    continue;
+                }
+                foreach (JsonNode card in cards)
+                {
+                    if (card is JsonObject && Blueprints.Str((JsonObject)card, "ID") == abilityId)
+                    {
+                        move = (JsonObject)card;
+                    }
+                }
+            }
+            JsonObject ability = Blueprints.Row("Abilities", "AbilityID", abilityId);
+            int level = Blueprints.Int(move, "Level", 1);
+            if (move == null || level >= Blueprints.Int(ability, "MaxLevel", int.MaxValue))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            JsonObject cost = null;
+            foreach (JsonObject row in Blueprints.Table("AbilityUpgradeCosts"))
+            {
+                if (Blueprints.Str(row, "Pattern") == Blueprints.Str(ability, "Pattern") && Blueprints.Int(row, "Level") == level)
+                {
+                    cost = row;
+                }
+            }
+            List<KeyValuePair<string, int>> costs = Blueprints.ParseItems(Blueprints.Str(cost, "UpgradeCost"));
+            costs.AddRange(Blueprints.ParseItems(Blueprints.Str(cost, "RequireTokens")));
+            if (!Game.Spend(ctx, costs))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            move["Level"] = level + 1;
+            ctx.AddInventoryUpdate();
+            ctx.Reply(new JsonObject { ["character_id"] = wrestlerId, ["ability_id"] = abilityId });
+        }
+
+        /// <summary>
+        /// ASSIGN_MOVES: the wrestler's loadout; data { ID, Loadout }.
+        /// </summary>
+        private static void WrestlerAssignActiveMoves(CallContext ctx)
+        {
+            JsonObject wrestler = Game.Wrestler(ctx.Player, ctx.Str("wrestler_id"));
+            if (wrestler == null)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            JsonArray loadout = new JsonArray();
+            foreach (string id in ctx.List("ability_ids"))
+            {
+                loadout.Add(id);
+            }
+            wrestler["Loadout"] = loadout;
+            ctx.Reply(new JsonObject { ["ID"] = Blueprints.Str(wrestler, "ID"), ["Loadout"] = loadout.DeepClone() });
+        }
+
+        /// <summary>
+        /// UPDATE_TRAINERS: each trainee's trainers (TrainerIDs, TrainerSlotsMax long); data is the
+        /// list of updated trainees.
+        /// </summary>
+        private static void UpdateTrainers(CallContext ctx)
+        {
+            JsonObject trainers = ctx.Args["trainers"] as JsonObject;
+            JsonArray updated = new JsonArray();
+            int slots = Blueprints.MiscInt("TrainerSlotsMax", 3);
+            if (trainers != null)
+            {
+                foreach (KeyValuePair<string, JsonNode> pair in trainers)
+                {
+                    JsonObject trainee = Game.Wrestler(ctx.Player, pair.Key);
+                    if (trainee == null)
+                    {
+                        continue;
+                    }
+                    JsonArray ids = new JsonArray();
+                    JsonArray given = pair.Value as JsonArray;
+                    for (int i = 0; i < slots; i++)
+                    {
+                        ids.Add(given != null && i < given.Count && given[i] != null ? Blueprints.ToText(given[i]) : string.Empty);
+                    }
+                    trainee["TrainerIDs"] = ids;
+                    updated.Add(new JsonObject { ["ID"] = pair.Key, ["TrainerIDs"] = ids.DeepClone(), ["TrainingID"] = string.Empty });
+                }
+            }
+            ctx.Reply(updated);
+        }
+
+        /// <summary>
+        /// The db_JaegerGear row of the wrestler's SS group at its gear level.
+        /// </summary>
+        private static JsonObject GearRow(JsonObject wrestler)
+        {
+            string group = Blueprints.Str(Blueprints.Row("Wrestler", "ID", Blueprints.Str(wrestler, "ID")), "e8");
+            int level = Blueprints.Int(wrestler, "GearLevel", 1);
+            foreach (JsonObject row in Blueprints.Table("JaegerGear"))
+            {
+                if (Blueprints.Str(row, "gid") == group && Blueprints.Int(row, "a0") == level)
+                {
+                    return row;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// GEAR_EQUIP: the slot's gear item (db_JaegerGear b{slot}) goes into the slot; data
+        /// { ID, Slot }.
+        /// </summary>
+        private static void EquipGear(CallContext ctx)
+        {
+            JsonObject wrestler = Game.Wrestler(ctx.Player, ctx.Str("wrestler_id"));
+            int slot = ctx.Int("slot_index", -1);
+            JsonObject gear = GearRow(wrestler);
+            JsonArray slots = wrestler == null ? null : wrestler["GearSlots"] as JsonArray;
+            if (gear == null || slots == null || slot < 0 || slot >= slots.Count || Blueprints.Str(gear, "b" + slot).Length == 0)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            if (!Game.Spend(ctx, Blueprints.ParseItems(Blueprints.Str(gear, "b" + slot))))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            slots[slot] = true;
+            ctx.AddInventoryUpdate();
+            ctx.Reply(new JsonObject { ["ID"] = Blueprints.Str(wrestler, "ID"), ["Slot"] = slot });
+        }
+
+        /// <summary>
+        /// GEAR_LEVEL_UPGRADE: with every gear slot of the level filled, its cost raises the gear
+        /// level and empties the slots; data { ID, GearLevel } (the client adds the empty slots).
+        /// </summary>
+        private static void GearLevelUpgrade(CallContext ctx)
+        {
+            JsonObject wrestler = Game.Wrestler(ctx.Player, ctx.Str("wrestler_id"));
+            JsonObject gear = GearRow(wrestler);
+            JsonArray slots = wrestler == null ? null : wrestler["GearSlots"] as JsonArray;
+            if (gear == null || slots == null)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            for (int i = 0; i < slots.Count; i++)
+            {
+                if (Blueprints.Str(gear, "b" + i).Length > 0 && !(slots[i] != null && slots[i].GetValue<bool>()))
+                {
+                    ctx.Fail(CallContext.ERROR_FAILED);
+                    return;
+                }
+            }
+            if (!Game.Spend(ctx, Blueprints.ParseItems(Blueprints.Str(gear, "cost"))))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            int level = Blueprints.Int(wrestler, "GearLevel", 1) + 1;
+            wrestler["GearLevel"] = level;
+            for (int i = 0; i < slots.Count; i++)
+            {
+                slots[i] = false;
+            }
+            ctx.AddInventoryUpdate();
+            ctx.Reply(new JsonObject { ["ID"] = Blueprints.Str(wrestler, "ID"), ["GearLevel"] = level });
+        }
+
+        /// <summary>
+        /// SET_SKIN: the wrestler wears the skin (no data).
+        /// </summary>
+        private static void SetSkin(CallContext ctx)
+        {
+            JsonObject wrestler = Game.Wrestler(ctx.Player, ctx.Str("wrestler_id"));
+            if (wrestler == null)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            wrestler["SkinID"] = ctx.Str("skin_id");
+            ctx.Reply();
+        }
+
+        /// <summary>
+        /// CURRENCY_CRAFT: the db_Recipes recipe's "in" becomes its "out"; the reply carries the
+        /// inventory update first.
+        /// </summary>
+        private static void CurrencyCraft(CallContext ctx)
+        {
+            JsonObject recipe = Blueprints.Row("Recipes", "ID", ctx.Str("recipe_id"));
+            if (recipe == null)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            if (!Game.Spend(ctx, Blueprints.ParseItems(Blueprints.Str(recipe, "in"))))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            foreach (KeyValuePair<string, int> item in Blueprints.ParseItems(Blueprints.Str(recipe, "out")))
+            {
+                Game.Grant(ctx, item.Key, item.Value);
+            }
+            ctx.AddInventoryUpdate();
+            ctx.Reply();
+        }
+
+        /// <summary>
+        /// CONVERT_CURRENCY: a db_StoreData conversion package (CurrencyCountFrom of
+        /// Convert_Currency_From to CurrencyCountTo, or override_to_amount, of Convert_Currency_To);
+        /// data [ [ ], package ].
+        /// </summary>
+        private static void ConvertCurrency(CallContext ctx)
+        {
+            string packageId = ctx.Str("package_id");
+            JsonObject package = Blueprints.Row("StoreData", "PackageID", packageId);
+            if (package == null || !Blueprints.Bool(package, "Conversion"))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            if (!Game.Spend(ctx, Blueprints.Str(package, "Convert_Currency_From"), Blueprints.Int(package, "CurrencyCountFrom")))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            int amount = ctx.Int("override_to_amount");
+            Game.Grant(ctx, Blueprints.Str(package, "Convert_Currency_To"), amount > 0 ? amount : Blueprints.Int(package, "CurrencyCountTo"));
+            ctx.AddInventoryUpdate();
+            ctx.Reply(new JsonArray(), packageId);
+        }
+    }
+}

@@ -1,0 +1,290 @@
+// Stand-in for the game's server: the store (items for currency, receipts refused unless a test allows them, offers, gacha, daily token, grab bags).
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public static partial class Calls
+    {
+        /// <summary>
+        /// PURCHASE_ITEM: item_id (one) for cost of currency_id.
+        /// </summary>
+        private static void PurchaseItem(CallContext ctx)
+        {
+            string itemId = ctx.Str("item_id");
+            int cost = Blueprints.ParseInt(ctx.Str("cost"), -1);
+            if (itemId.Length == 0 || cost < 0)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            if (!Game.Spend(ctx, ctx.Str("currency_id"), cost))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            Game.Grant(ctx, itemId, 1);
+            ctx.AddInventoryUpdate();
+            ctx.Reply();
+        }
+
+        /// <summary>
+        /// VERIFY_AND_AWARD_PURCHASE: refused ({ "result": "rejected" }, error) unless
+        /// Server.AcceptPurchases; then the db_StoreData package's CurrencyCountTo of HardCurrency
+        /// is awarded ({ "result": "okay" }).
+        /// </summary>
+        private static void VerifyAndAwardPurchase(CallContext ctx)
+        {
+            if (!Server.AcceptPurchases)
+            {
+                ctx.Add(ctx.Type, CallContext.ERROR_PURCHASE_REFUSED, new JsonObject { ["result"] = "rejected" });
+                return;
+            }
+            JsonObject package = Blueprints.Row("StoreData", "PackageID", ctx.Str("package_id"));
+            if (package != null && !Blueprints.Bool(package, "Conversion"))
+            {
+                Game.Grant(ctx, "HardCurrency", Blueprints.Int(package, "CurrencyCountTo"));
+            }
+            ctx.AddInventoryUpdate();
+            ctx.Reply(new JsonObject { ["result"] = "okay" });
+        }
+
+        /// <summary>
+        /// GET_OFFERS: the rows of db_Offers (empty when the blueprints have none).
+        /// </summary>
+        private static void GetOffers(CallContext ctx)
+        {
+            JsonArray offers = new JsonArray();
+            foreach (JsonObject row in Blueprints.Table("Offers"))
+            {
+                offers.Add(row.DeepClone());
+            }
+            ctx.Reply(offers);
+        }
+
+        private static bool IsCurrent(JsonObject row, string startColumn, string endColumn)
+        {
+            DateTime now = DateTime.UtcNow;
+            DateTime start;
+            DateTime end;
+            if (DateTime.TryParse(Blueprints.Str(row, startColumn), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal, out start) && now < start)
+            {
+                return false;
+            }
+            if (DateTime.TryParse(Blueprints.Str(row, endColumn), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal, out end) && now > end)
+            {
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// GET_GACHA_DETAILS: one entry for each current db_GachaEvents event, with no spin
+        /// milestone: { ID, New, Available, Value, Timestamp, Claimed, Rewards }.
+        /// </summary>
+        private static void GetGachaDetails(CallContext ctx)
+        {
+            JsonArray details = new JsonArray();
+            foreach (JsonObject row in Blueprints.Table("GachaEvents"))
+            {
+                details.Add(new JsonObject
+                {
+                    ["ID"] = Blueprints.Str(row, "ID"),
+                    ["New"] = 0,
+                    ["Available"] = IsCurrent(row, "Start", "End") ? 1 : 0,
+                    ["Value"] = 0,
+                    ["Timestamp"] = 0,
+                    ["Claimed"] = 0,
+                    ["Rewards"] = new JsonArray(),
+                });
+            }
+            ctx.Reply(details);
+        }
+
+        /// <summary>
+        /// OPEN_GACHA: amount rolls of the event's WeightsTable (and amount_guaranteed of its
+        /// GuaranteedDropWeightsTable), for one daily gacha token a roll when use_token, else the
+        /// event's Cost of its Currency a roll less the discount of the matching pull option; data
+        /// is the list of drops as JSON text.
+        /// </summary>
+        private static void OpenGacha(CallContext ctx)
+        {
+            JsonObject gacha = Blueprints.Row("GachaEvents", "ID", ctx.Str("event_id"));
+            int amount = Math.Max(1, ctx.Int("amount", 1));
+            int guaranteed = Math.Max(0, ctx.Int("amount_guaranteed"));
+            if (gacha == null || !IsCurrent(gacha, "Start", "End"))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            bool paid;
+            if (ctx.Bool("use_token"))
+            {
+                paid = Game.Spend(ctx, Blueprints.MiscString("DailyGachaCurrencyName", "GachaToken_Daily"), amount);
+            }
+            else
+            {
+                float discount = 0f;
+                for (int i = 1; i <= 3; i++)
+                {
+                    if (Blueprints.Int(gacha, "GachaPullOption_" + i) == amount)
+                    {
+                        discount = Blueprints.Float(gacha, "GachaPullOption_" + i + "_Discount");
+                    }
+                }
+                int cost = (int)Math.Round(Blueprints.Int(gacha, "Cost") * amount * (1f - discount));
+                paid = Game.Spend(ctx, Blueprints.Str(gacha, "Currency"), cost);
+            }
+            if (!paid)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            JsonArray drops = new JsonArray();
+            for (int i = 0; i < amount + guaranteed; i++)
+            {
+                string table = i < amount ? Blueprints.Str(gacha, "WeightsTable") : Blueprints.Str(gacha, "GuaranteedDropWeightsTable");
+                string drop = Game.RollDrop(ctx, table);
+                if (drop != null)
+                {
+                    drops.Add(drop);
+                }
+            }
+            ctx.AddInventoryUpdate();
+            ctx.Reply(drops);
+        }
+
+        /// <summary>
+        /// GET_DAILY_GACHA_TOKEN: the daily token regenerates as its db_Currency row says; data is
+        /// [ the Unix time its regeneration counts from ].
+        /// </summary>
+        private static void GetDailyGachaToken(CallContext ctx)
+        {
+            Regenerate(ctx.Player);
+            string token = Blueprints.MiscString("DailyGachaCurrencyName", "GachaToken_Daily");
+            long since;
+            ctx.Player.RegenTimers.TryGetValue(token, out since);
+            ctx.ChangedCurrencies[token] = Game.Amount(ctx.Player, token);
+            ctx.AddInventoryUpdate();
+            ctx.Reply(new JsonArray { since });
+        }
+
+        /// <summary>
+        /// The token currency of a grab bag: BagToken_{name} for Bag_{name}.
+        /// </summary>
+        private static string BagToken(string bagId)
+        {
+            return "BagToken_" + (bagId.StartsWith("Bag_") ? bagId.Substring(4) : bagId);
+        }
+
+        /// <summary>
+        /// GRABBAG_PURCHASABLE: the current bags of db_GrabBags as JSON text { bag_id,
+        /// remaining_stock, is_token, start, end }: with token, those the player has tokens for;
+        /// with store, those shown in the store.
+        /// </summary>
+        private static void GrabBagPurchasable(CallContext ctx)
+        {
+            bool tokens = ctx.Bool("token");
+            JsonArray bags = new JsonArray();
+            foreach (JsonObject row in Blueprints.Table("GrabBags"))
+            {
+                string bagId = Blueprints.Str(row, "BagID");
+                if (!IsCurrent(row, "Start", "End"))
+                {
+                    continue;
+                }
+                if (tokens ? Game.Amount(ctx.Player, BagToken(bagId)) <= 0 : (ctx.Bool("store") && !Blueprints.Bool(row, "ShowInStore")))
+                {
+                    continue;
+                }
+                bags.Add(new JsonObject
+                {
+                    ["bag_id"] = bagId,
+                    ["remaining_stock"] = Blueprints.Int(row, "BagStock"),
+                    ["is_token"] = tokens,
+                    ["start"] = Blueprints.Str(row, "Start"),
+                    ["end"] = Blueprints.Str(row, "End"),
+                }.ToJsonString());
+            }
+            ctx.Reply(bags);
+        }
+
+        /// <summary>
+        /// GRABBAG_OPEN: count bags (a token each when use_token, else BagCost each); each bag pulls
+        /// PullCount_n items (weighted by PullCountWeight_n) from its BagPool_1 column of
+        /// db_BagPools; data is the list of items as JSON text { bag_id, is_token, item_id, amount,
+        /// balance, remaining_stock }.
+        /// </summary>
+        private static void GrabBagOpen(CallContext ctx)
+        {
+            string bagId = ctx.Str("bag_id");
+            JsonObject bag = Blueprints.Row("GrabBags", "BagID", bagId);
+            int count = Math.Max(1, ctx.Int("count", 1));
+            bool useToken = ctx.Bool("use_token");
+            if (bag == null || !IsCurrent(bag, "Start", "End"))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            List<KeyValuePair<string, int>> costs = new List<KeyValuePair<string, int>>();
+            if (useToken)
+            {
+                costs.Add(new KeyValuePair<string, int>(BagToken(bagId), count));
+            }
+            else
+            {
+                foreach (KeyValuePair<string, int> cost in Blueprints.ParseItems(Blueprints.Str(bag, "BagCost")))
+                {
+                    costs.Add(new KeyValuePair<string, int>(cost.Key, cost.Value * count));
+                }
+            }
+            if (!Game.Spend(ctx, costs))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            JsonArray items = new JsonArray();
+            for (int n = 0; n < count; n++)
+            {
+                int total = 0;
+                for (int i = 1; i <= 3; i++)
+                {
+                    total += Math.Max(0, Blueprints.Int(bag, "PullCountWeight_" + i));
+                }
+                int pulls = Blueprints.Int(bag, "PullCount_1", 1);
+                int pick = total > 0 ? Game.Random.Next(total) : 0;
+                for (int i = 1; i <= 3 && total > 0; i++)
+                {
+                    pick -= Math.Max(0, Blueprints.Int(bag, "PullCountWeight_" + i));
+                    if (pick < 0)
+                    {
+                        pulls = Blueprints.Int(bag, "PullCount_" + i);
+                        break;
+                    }
+                }
+                for (int p = 0; p < pulls; p++)
+                {
+                    JsonObject row = Blueprints.RollColumn(Blueprints.Table("BagPools"), Blueprints.Str(bag, "BagPool_1"), Game.Random);
+                    if (row == null)
+                    {
+                        continue;
+                    }
+                    string itemId = Blueprints.Str(row, "ItemID");
+                    int amount = Blueprints.Int(row, "Amount", 1);
+                    items.Add(new JsonObject
+                    {
+                        ["bag_id"] = bagId,
+                        ["is_token"] = useToken,
+                        ["item_id"] = itemId,
+                        ["amount"] = amount,
+                        ["balance"] = Game.Grant(ctx, itemId, amount),
+                        ["remaining_stock"] = Blueprints.Int(bag, "BagStock"),
+                    }.ToJsonString());
+                }
+            }
+            ctx.AddInventoryUpdate();
+            ctx.Reply(items);
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Stand-in for the game's server: the numbers of the client's message types that replies add besides the call's own.
+namespace GameServer
+{
+    /// <summary>
+    /// Values of the client's ICMPMessageType enum (src/Enums.cs). A reply's own message takes the
+    /// type the request names; these are the other messages a reply carries.
+    /// </summary>
+    public static class MessageType
+    {
+        public const int GET_PLAYER_ALLIANCE = 201;
+        public const int NONE = 2000;
+        public const int GET_RULES_BASED_EVENTS_PROGRESS = 3401;
+        public const int INVENTORY_UPDATE_PARTIAL = 9000;
+    }
+}

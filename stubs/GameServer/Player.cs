@@ -1,0 +1,50 @@
+// Stand-in for the game's server: one player's account and game state, kept by the server.
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    /// <summary>
+    /// One player's account and state. Wrestlers are kept in the form the client's WrestlerItem
+    /// reads (ID, UniqueID, Xp, InnateCards [{ID, Level}], Loadout, GearLevel, GearSlots, ...).
+    /// </summary>
+    public class Player
+    {
+        public string Id;
+        public string Name;
+        public string MultiplayerName;
+        public string Session;
+        public long SessionTime;
+        public long CreatedAt;
+        /// <summary>The client's own save (SetClientData), returned at login; null until set.</summary>
+        public string ClientData;
+        public int RankXP;
+        public Dictionary<string, int> Currencies = new Dictionary<string, int>();
+        /// <summary>Currency id to the Unix time its regeneration last counted from.</summary>
+        public Dictionary<string, long> RegenTimers = new Dictionary<string, long>();
+        public Dictionary<string, int> Posters = new Dictionary<string, int>();
+        public List<JsonObject> Wrestlers = new List<JsonObject>();
+        public int NextUniqueId = 1;
+        /// <summary>In the form GET_PVE_PROGRESS carries: { "books": { book: { "difficulties": ... } } }.</summary>
+        public JsonObject PveProgress = new JsonObject { ["books"] = new JsonObject() };
+        public string LastActiveQuest;
+        /// <summary>The PVE/PVP match started and not yet ended: its match type, quest and wrestlers.</summary>
+        public JsonObject OpenMatch;
+        public int DailyRewardDay;
+        public long DailyRewardLastClaim;
+        public int PvpBattles;
+        public int PvpAttackWins;
+        public int PvpWinStreak;
+        public int PvpElo = 1000;
+        public int PvpFame;
+        public long PvpCooldownUntil;
+        public bool PvpJoined;
+        public string PvpDefensiveLoadout = string.Empty;
+        public int PvpTotalTalent;
+        public List<JsonObject> BattleLog = new List<JsonObject>();
+        public List<JsonObject> Mail = new List<JsonObject>();
+        public string AllianceId;
+        public List<JsonObject> Notifications = new List<JsonObject>();
+    }
+}
