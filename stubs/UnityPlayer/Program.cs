@@ -61,7 +61,7 @@ namespace UnityPlayer
             }
 
             string root = FindRepoRoot();
-            Configure(root, Path.Combine(root, "run"));
+            Configure(root, Environment.GetEnvironmentVariable("RUN_DIR") ?? Path.Combine(root, "run"));
             Player.RealTimePacing = paced;
 
             Console.WriteLine("[player] repo " + root + ", loading " + FirstScene + (seconds > 0f ? ", " + seconds + " s" : ", " + frames + " frames"));

@@ -303,8 +303,9 @@ namespace UnityEngine.Internal
     /// <summary>
     /// What the Inspector would have set: a serialized field of a script type left null points to a script of that
     /// type built in the same batch (scene or prefab); else it, a GameObject or an engine component field gets a blank object (a child
-    /// named after the field, with the component added), one level deep; arrays and lists come empty, strings
-    /// empty, [Serializable] classes (UnityEvents too) a new instance.
+    /// named after the field, with the component added), one level deep; an engine asset field (sprite, material,
+    /// clip, mixer, ...) a blank asset; arrays and lists come empty, strings empty, [Serializable] classes
+    /// (UnityEvents too) a new instance.
     /// </summary>
     internal static class Placeholders
     {
@@ -396,6 +397,11 @@ namespace UnityEngine.Internal
                 go.transform.SetParent(owner.transform, false);
                 Component added = go.AddComponent(t);
                 return added == null ? null : added;
+            }
+            if (Serialized.IsEngineType(t))
+            {
+                // an asset the Inspector would have set (sprite, material, clip, mixer, font, ...): blank, as Resources gives art that is not there
+                return Resources.MakePlaceholder(t, fieldName);
             }
             return null;
         }
