@@ -141,8 +141,8 @@ public class PlayerInfoScript : Singleton<PlayerInfoScript>
 
     protected override void Awake()
     {
-        SaveData.PlayerData.ShowKickPopup = false;
         InitSaveData();
+        SaveData.PlayerData.ShowKickPopup = false;
         base.Awake();
     }
 

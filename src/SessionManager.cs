@@ -349,25 +349,26 @@ public class SessionManager : Singleton<SessionManager>
         }
         mUserLoadProgress = 2;
 
-        int answered = 0;
-        bool allSucceeded = true;
+        // One read at a time, in order.
         foreach (Func<Session, MessageCallback, TFServerOp> makeOp in UserLoadOps)
         {
+            bool answered = false;
+            bool succeeded = false;
             makeOp(theSession, (success, dict) =>
             {
-                allSucceeded &= success;
-                answered++;
-                mUserLoadProgress++;
+                succeeded = success;
+                answered = true;
             }).Execute();
-        }
-        while (answered < UserLoadOps.Length)
-        {
-            yield return null;
-        }
-        if (!allSucceeded)
-        {
-            LoginFailed();
-            yield break;
+            while (!answered)
+            {
+                yield return null;
+            }
+            if (!succeeded)
+            {
+                LoginFailed();
+                yield break;
+            }
+            mUserLoadProgress++;
         }
 
         ICMultiplayer.Instance.SubscribePlayerChannel();

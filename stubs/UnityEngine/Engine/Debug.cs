@@ -101,9 +101,23 @@ namespace UnityEngine
         public static void LogException(Exception exception, Object context)
         {
             Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
+            if (exception.StackTrace == null)
+            {
+                return;
+            }
+            // the game's frames only: the trace stops where the stand-in's loop called in
+            System.Text.StringBuilder trace = new System.Text.StringBuilder();
+            foreach (string line in exception.StackTrace.Split('\n'))
+            {
+                if (line.Contains(" System.Reflection.") || line.Contains(" UnityEngine.Internal."))
+                {
+                    break;
+                }
+                trace.Append(line.TrimEnd('\r')).Append('\n');
+            }
             lock (sLock)
             {
-                Console.Out.WriteLine(exception.StackTrace);
+                Console.Out.Write(trace.ToString());
             }
         }
 
