@@ -7,7 +7,7 @@ public class CompanyLogoTweenController : Singleton<CompanyLogoTweenController>
 
     void Start()
     {
-
+        ShowLORNETIATween.PlayWithCallback(OnTweenComplete);
     }
 
     /// <summary>

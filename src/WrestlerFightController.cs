@@ -484,7 +484,7 @@ public class WrestlerFightController : Singleton<WrestlerFightController>
         GameObject anim_obj = null;
         if (anim_prefab != null)
         {
-            anim_obj = anim_prefab.InstantiateAsChild(gameObject);
+            anim_obj = gameObject.InstantiateAsChild(anim_prefab);
             VictoryAnimationPackage anim_package = anim_obj.GetComponent<VictoryAnimationPackage>();
             if (anim_package != null)
             {
@@ -571,7 +571,7 @@ public class WrestlerFightController : Singleton<WrestlerFightController>
         GameObject anim_prefab = (GameObject)LORNETIAResourceManager.Instance.LoadResource("Idles/" + prefab);
         if (anim_prefab != null)
         {
-            anim_obj = anim_prefab.InstantiateAsChild(gameObject);
+            anim_obj = gameObject.InstantiateAsChild(anim_prefab);
             IdleAnimationPackage anim_package = anim_obj.GetComponent<IdleAnimationPackage>();
             if (anim_package != null)
             {

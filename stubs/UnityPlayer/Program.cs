@@ -14,17 +14,18 @@ namespace UnityPlayer
     {
         /// <summary>
         /// The scenes: scene name -> its root objects, each written "ObjectName: Component, Component"
-        /// (component types by class name). This is the one table of what each scene holds.
+        /// (component types by class name), or "ObjectName: @Prefabs/Path" for an object made from that
+        /// prefab (so that it carries serialized values). This is the one table of what each scene holds.
         /// </summary>
         public static readonly Dictionary<string, string[]> SceneRoots = new Dictionary<string, string[]>
         {
             { "AssetLoaderScene", new[] { "WPAssetBundleDownloader: WPAssetBundleDownloader", "WPAssetBundleDownloaderUI: WPAssetBundleDownloaderUI", "WPAssetBundleDownloaderBackground: WPAssetBundleDownloaderBackground" } },
             { "AppReloadScene", new[] { "DestroyAndReload: DestroyAndReload" } },
             { "StartUpScene", new[] { "StartupSceneController: StartupSceneController" } },
-            { "ConnectScene", new[] { "ConnectScreenController: ConnectScreenController", "CompanyLogoTweenController: CompanyLogoTweenController" } },
-            { "LoadingScreen", new[] { "LoadingScreenController: LoadingScreenController" } },
-            { "FrontEndScene", new[] { "MainMenuController: MainMenuController" } },
-            { "BattleScene", new[] { "WPGame: WPGame", "PZGame: PZGame", "PZGameBoard: PZGameBoard", "PZGameCamera: PZGameCamera", "BattleHudController: BattleHudController" } },
+            { "ConnectScene", new[] { "ConnectScreenController: ConnectScreenController", "CompanyLogoTweenController: CompanyLogoTweenController", "EventSystem: UnityEngine.EventSystems.EventSystem", "ICWaitIndicator: ICWaitIndicator", "TutorialPopupLoader: @Prefabs/Scenes/TutorialPopupLoader" } },
+            { "LoadingScreen", new[] { "LoadingScreenController: LoadingScreenController", "ICWaitIndicator: ICWaitIndicator" } },
+            { "FrontEndScene", new[] { "MainMenuController: @Prefabs/Scenes/FrontEndScene/MainMenuController", "BottomMenuController: @Prefabs/Scenes/FrontEndScene/BottomMenuController", "FrontEndWrestlerController: @Prefabs/Scenes/FrontEndScene/FrontEndWrestlerController", "TutorialPopupLoader: @Prefabs/Scenes/TutorialPopupLoader", "TopMenuController: TopMenuController", "TopMenuTitleBarController: TopMenuTitleBarController", "ICWaitIndicator: ICWaitIndicator", "ScreenFadeController: ScreenFadeController", "GlobalBGScreenFadeController: GlobalBGScreenFadeController", "EventSystem: UnityEngine.EventSystems.EventSystem" } },
+            { "BattleScene", new[] { "WPGame: @Battle/Scene/WPGame", "PZGame: PZGame, AudioSource", "PZGameBoard: @Battle/Scene/PZGameBoard", "PZGameCamera: Camera, PZGameCamera", "UI_Battle_HUD: @Battle/Scene/UI_Battle_HUD", "Battle_WrestlerFight: @Battle/Scene/Battle_WrestlerFight", "Battle_FightCamera: @Battle/Scene/Battle_FightCamera", "VFXManager: @Battle/Scene/VFXManager", "BattlePauseController: @Battle/Scene/BattlePauseController", "PostMatchPanelLoader: @Battle/Scene/PostMatchPanelLoader", "BattleMessagesController: BattleMessagesController", "ParticleCanvasController: ParticleCanvasController", "AbilityHelp: AbilityHelp", "SharedSpritesHolder: SharedSpritesHolder", "BattleHudAbilityEffectsController: BattleHudAbilityEffectsController", "StatusDisplayController: StatusDisplayController", "BattleInputNotification: Canvas, BattleInputNotification", "EventSystem: UnityEngine.EventSystems.EventSystem", "ICWaitIndicator: ICWaitIndicator", "ScreenFadeController: ScreenFadeController", "TutorialPopupLoader: @Prefabs/Scenes/TutorialPopupLoader" } },
         };
 
         public const string FirstScene = "StartUpScene";
@@ -107,6 +108,18 @@ namespace UnityPlayer
             {
                 int colon = line.IndexOf(':');
                 string name = (colon < 0 ? line : line.Substring(0, colon)).Trim();
+                string rest = colon < 0 ? string.Empty : line.Substring(colon + 1).Trim();
+                if (rest.StartsWith("@", StringComparison.Ordinal))
+                {
+                    GameObject prefab = Resources.Load<GameObject>(rest.Substring(1));
+                    if (prefab == null)
+                    {
+                        Debug.LogWarning("[player] scene object " + name + ": no prefab " + rest.Substring(1));
+                        continue;
+                    }
+                    UnityEngine.Object.Instantiate(prefab).name = name;
+                    continue;
+                }
                 GameObject go = new GameObject(name);
                 if (colon < 0)
                 {

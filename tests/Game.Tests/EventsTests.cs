@@ -19,6 +19,7 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("GAME_SERVER_PORT", server.Port.ToString());
             try
             {
+                new UnityEngine.GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
                 SessionManager mgr = Singleton<SessionManager>.Instance;
                 mgr.Login("pf_one", string.Empty, "pf-device", string.Empty);
                 DateTime end = DateTime.UtcNow.AddSeconds(20);

@@ -40,11 +40,12 @@ namespace Game.Tests
             try
             {
                 GameHost.Reset();
+                new UnityEngine.GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
                 SessionManager.Instance.Login("fe-test", string.Empty, string.Empty, string.Empty);
                 bool ready = RunWall(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed, 20);
                 mOut.WriteLine("ready " + ready + " state " + SessionManager.Instance.State);
                 SceneManager.LoadScene("FrontEndScene");
-                RunWall(() => false, 3);
+                RunWall(() => false, 5);
                 UIScreen top = UIManager.Instance.TopScreen();
                 mOut.WriteLine("top " + (top == null ? "null" : top.m_PrefabShortName));
             }

@@ -11,6 +11,8 @@ namespace UnityEngine
         internal bool mAwoken;
         internal bool mStarted;
         internal bool mEnabledCalled;
+        /// <summary>Reference fields that a prefab sets to none (they get no Inspector placeholder).</summary>
+        internal System.Collections.Generic.HashSet<string> mPrefabNulls;
 
         public GameObject gameObject
         {

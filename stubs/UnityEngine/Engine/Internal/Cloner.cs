@@ -232,6 +232,7 @@ namespace UnityEngine.Internal
                 object v = f.GetValue(src);
                 f.SetValue(dst, CopyValue(v, map, engine, 0));
             }
+            dst.mPrefabNulls = src.mPrefabNulls;
             Behaviour sb = src as Behaviour;
             Behaviour db = dst as Behaviour;
             if (sb != null && db != null && !sb.enabled)
@@ -305,11 +306,12 @@ namespace UnityEngine.Internal
     /// type built in the same batch (scene or prefab); else it, a GameObject or an engine component field gets a blank object (a child
     /// named after the field, with the component added), one level deep; an engine asset field (sprite, material,
     /// clip, mixer, ...) a blank asset; arrays and lists come empty, strings empty, [Serializable] classes
-    /// (UnityEvents too) a new instance.
+    /// (UnityEvents too) a new instance. A script added at run time gets only the values (no object references), as
+    /// Unity's serializer gives it.
     /// </summary>
     internal static class Placeholders
     {
-        internal static void Fill(Component c, List<Component> batch)
+        internal static void Fill(Component c, List<Component> batch, bool valuesOnly = false)
         {
             if (Object.IsNull(c) || Serialized.IsEngineType(c.GetType()))
             {
@@ -325,7 +327,7 @@ namespace UnityEngine.Internal
                 Type t = f.FieldType;
                 if (typeof(Object).IsAssignableFrom(t))
                 {
-                    if (!Object.IsNull((Object)v) || f.IsDefined(typeof(HideInInspector), true))
+                    if (valuesOnly || !Object.IsNull((Object)v) || f.IsDefined(typeof(HideInInspector), true) || (c.mPrefabNulls != null && c.mPrefabNulls.Contains(f.Name)))
                     {
                         continue;
                     }

@@ -65,6 +65,7 @@ namespace UnityEngine.Internal
                 sDeferredSet.Add(c);
                 return c;
             }
+            Placeholders.Fill(c, null, true);
             Wake(c);
             return c;
         }

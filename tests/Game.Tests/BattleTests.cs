@@ -1,0 +1,73 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using MisaFen;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Game.Tests
+{
+    public class BattleTests
+    {
+        private readonly ITestOutputHelper mOut;
+
+        public BattleTests(ITestOutputHelper output)
+        {
+            mOut = output;
+        }
+
+        private static bool RunWall(Func<bool> cond, double seconds)
+        {
+            System.Diagnostics.Stopwatch w = System.Diagnostics.Stopwatch.StartNew();
+            while (!cond() && w.Elapsed.TotalSeconds < seconds)
+            {
+                UnityEngine.Internal.Player.RunFrame();
+                System.Threading.Thread.Sleep(1);
+            }
+            return cond();
+        }
+
+        [Fact]
+        public void ExploreBattle()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            GameServer.PlayerStore.StatePath = null;
+            GameServer.ServerHandle server = GameServer.Server.Start(port);
+            Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port.ToString());
+            try
+            {
+                GameHost.Reset();
+                new UnityEngine.GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+                SessionManager.Instance.Login("battle-test", string.Empty, string.Empty, string.Empty);
+                bool ready = RunWall(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed, 20);
+                mOut.WriteLine("ready " + ready + " state " + SessionManager.Instance.State + " pi " + PlayerInfoScript.Instance.IsInitialized);
+                SceneManager.LoadScene("BattleScene");
+                GameState last = (GameState)(-1);
+                System.Diagnostics.Stopwatch w = System.Diagnostics.Stopwatch.StartNew();
+                int f = 0;
+                while (w.Elapsed.TotalSeconds < 20)
+                {
+                    UnityEngine.Internal.Player.RunFrame();
+                    f++;
+                    if (WPGame.HasInstance)
+                    {
+                        GameState s = WPGame.Instance.GetCurrentGameState();
+                        if (s != last)
+                        {
+                            mOut.WriteLine(f + " state " + s);
+                            last = s;
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+    }
+}
