@@ -153,7 +153,7 @@ public class FactionSearchController : UIScreen
 	void GetAllAlliancesByName( string name )
 	{
 		TFServerOp request = Multiplayer.Multiplayer.GetAllAlliancesByName( SessionManager.Instance.theSession, name, GetAllAlliancesByNameCallback );
-		ICMultiplayer.Instance.BlockTillMessage( ICMPMessageType.GET_OPEN_ALLIANCES_BY_NAME, null, request );
+		ICMultiplayer.Instance.BlockTillMessage( ICMPMessageType.GET_ALL_ALLIANCES_BY_NAME, null, request );
 		request.Execute();
 	}
 

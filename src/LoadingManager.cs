@@ -202,6 +202,7 @@ public class LoadingManager : Singleton<LoadingManager>
         }
 
         Add(TrainerBuffDescDataManager.Instance);        
+        Add(TrainerDataManager.Instance);
         Add(TriggerScriptBuffTableDataManager.Instance);        
 
         if (UIManager.Instance.FactionWars_r14_Active)

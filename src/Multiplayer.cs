@@ -512,6 +512,15 @@ namespace Multiplayer
             return Call(session, "GetPlayerAlliance", ICMPMessageType.GET_PLAYER_ALLIANCE, callback);
         }
 
+        /// <summary>
+        /// The player founds a faction and leads it; the reply's ALLIANCE_CREATED carries it as the
+        /// player's faction, as GET_PLAYER_ALLIANCE does (error -16: the name is taken).
+        /// </summary>
+        public static TFServerOp CreateAlliance(Session session, string name, string description, string logoId, string recruitmentStatus, MessageCallback callback)
+        {
+            return Call(session, "CreateAlliance", ICMPMessageType.ALLIANCE_CREATED, callback, "name", name, "description", description, "logo_id", logoId, "recruitment_status", recruitmentStatus);
+        }
+
         public static TFServerOp GetAlliance(Session session, string allianceId, MessageCallback callback)
         {
             return Call(session, "GetAlliance", ICMPMessageType.GET_ALLIANCE, callback, "alliance_id", allianceId);
@@ -529,7 +538,7 @@ namespace Multiplayer
 
         public static TFServerOp GetAllAlliancesByName(Session session, string name, MessageCallback callback)
         {
-            return Call(session, "GetAllAlliancesByName", ICMPMessageType.GET_OPEN_ALLIANCES_BY_NAME, callback, "name", name);
+            return Call(session, "GetAllAlliancesByName", ICMPMessageType.GET_ALL_ALLIANCES_BY_NAME, callback, "name", name);
         }
 
         public static TFServerOp DoesAllianceExist(Session session, string allianceId, MessageCallback callback)

@@ -288,9 +288,15 @@ public class SessionManager : Singleton<SessionManager>
         }
         mInitProgress = 2;
 
-        // Game data: the blueprint zip of the server, then every data manager.
+        // Game data: the blueprint zip of the server, then every data manager. The feature gates
+        // and blueprint variants of the segmentation come first, as the data load reads them.
         State = States.LOAD_DATA;
         IsDataLoadingStarted = true;
+        DetachedSingleton<GameSegmentationManager>.Instance.Initialize();
+        while (!DetachedSingleton<GameSegmentationManager>.Instance.IsReady)
+        {
+            yield return null;
+        }
         Reply blueprints = new Reply();
         theSession.Server.GetBlueprints((bytes, status) => Answer(blueprints, null, bytes, status));
         while (!blueprints.done)

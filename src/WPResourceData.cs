@@ -120,7 +120,7 @@ public class WPResourceData
             Wrestlers.Clear();
             foreach (object obj in wrestlerArray)
             {
-                WrestlerItem wrestler = new WrestlerItem(obj as Dictionary<string, object>);
+                WrestlerItem wrestler = new WrestlerItem(obj as Dictionary<string, object>, true);
                 Wrestlers.Add(wrestler);
 
                 if (onWrestlerUpdated != null) {
@@ -537,7 +537,7 @@ public class WPResourceData
 
     public WrestlerItem ProcessUnlockWrestler(Dictionary<string, object> data, WPAnalyticsTransaction transaction)
     {
-        var wrestler = new WrestlerItem(data);
+        var wrestler = new WrestlerItem(data, true);
         Wrestlers.Add(wrestler);
 
         GameAchievementDataDataManager.Instance.CheckRosterSize_FactionMS(Wrestlers.Count);
@@ -564,7 +564,7 @@ public class WPResourceData
 
     public WrestlerItem ProcessRecruitWrestler(Dictionary<string, object> data, WPAnalyticsTransaction transaction)
     {
-        var wrestler = new WrestlerItem(data);
+        var wrestler = new WrestlerItem(data, true);
         Wrestlers.Add(wrestler);
         WPAnalyticsManager.Instance.TrackWrestlerRecruitGameTransaction(wrestler.Form.ID, wrestler.Form.Name, 1, transaction);
         WPAnalyticsManager.Instance.TrackLeanPlumLastRecruite(wrestler.GetMainGemType().ToString(), wrestler.Form.Rarity);

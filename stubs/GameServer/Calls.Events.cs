@@ -55,7 +55,7 @@ namespace GameServer
 
         /// <summary>
         /// CLAIM_MAIL_REWARDS: grants the "rewards" { item: amount } of the unclaimed mails; data is
-        /// what was granted.
+        /// what was granted (nothing for a mail claimed before).
         /// </summary>
         private static void ClaimMailRewards(CallContext ctx)
         {
@@ -76,13 +76,14 @@ namespace GameServer
                 mail["claimed"] = true;
                 mail["read"] = true;
             }
-            ctx.AddInventoryUpdate();
+            // No inventory update: the claiming screen credits the rewards itself (MailManager.AddRewards).
             ctx.Reply(granted);
         }
 
         /// <summary>
         /// GET_DAILY_REWARDS: on the first call of a UTC day the next db_DailyReward row's Reward1
-        /// is granted: [ day, "item:amount" ]; later that day [ day ].
+        /// is granted: [ day, "item:amount" ] (day the 0-based row, the ID the client looks up);
+        /// later that day [ day ] of the last row granted.
         /// </summary>
         private static void GetDailyRewards(CallContext ctx)
         {
@@ -93,9 +94,9 @@ namespace GameServer
             if (rows.Count > 0 && (player.DailyRewardDay == 0 || player.DailyRewardLastClaim / 86400 < today))
             {
                 string reward = Blueprints.Str(rows[player.DailyRewardDay % rows.Count], "Reward1");
+                data.Add(player.DailyRewardDay % rows.Count);
                 player.DailyRewardDay++;
                 player.DailyRewardLastClaim = CallContext.Now;
-                data.Add(player.DailyRewardDay);
                 foreach (KeyValuePair<string, int> item in Blueprints.ParseItems(reward))
                 {
                     Game.Grant(ctx, item.Key, item.Value);
@@ -104,7 +105,7 @@ namespace GameServer
             }
             else
             {
-                data.Add(player.DailyRewardDay);
+                data.Add(Math.Max(0, player.DailyRewardDay - 1) % Math.Max(1, rows.Count));
             }
             ctx.AddInventoryUpdate();
             ctx.Reply(data);

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: factions (player's faction, search, join, leave, kick, ranks, headline, description, logo, leaderboard).
+// Stand-in for the game's server: factions (player's faction, create, search, join, leave, kick, ranks, headline, description, logo, leaderboard).
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -11,6 +11,16 @@ namespace GameServer
         /// The client's MPStatus.ERROR_DATABASE_QUERY_FACTION_IS_FULL.
         /// </summary>
         public const int ERROR_FACTION_IS_FULL = -1201;
+
+        /// <summary>
+        /// The client's error for a faction name that is taken (ALLIANCE_CREATED).
+        /// </summary>
+        public const int ERROR_FACTION_NAME_TAKEN = -16;
+
+        /// <summary>
+        /// Members a new faction has room for.
+        /// </summary>
+        public const int FACTION_MAX_MEMBERS = 30;
 
         /// <summary>
         /// The player's faction; null when none.
@@ -121,6 +131,49 @@ namespace GameServer
                     list.RemoveAt(i);
                 }
             }
+        }
+
+        /// <summary>
+        /// ALLIANCE_CREATED: the player (in no faction) founds a faction of a name not taken (any
+        /// case) and leads it; data [ faction as JSON text, join time ], as GET_PLAYER_ALLIANCE.
+        /// </summary>
+        private static void CreateAlliance(CallContext ctx)
+        {
+            string name = ctx.Str("name").Trim();
+            if (ctx.Player.AllianceId != null || name.Length == 0)
+            {
+                ctx.Fail(CallContext.ERROR_FAILED);
+                return;
+            }
+            foreach (JsonObject other in PlayerStore.Alliances.Values)
+            {
+                if (string.Equals(Blueprints.Str(other, "syndicate_name"), name, StringComparison.OrdinalIgnoreCase))
+                {
+                    ctx.Fail(ERROR_FACTION_NAME_TAKEN);
+                    return;
+                }
+            }
+            string id = Guid.NewGuid().ToString("N");
+            JsonObject alliance = new JsonObject
+            {
+                ["syndicate_id"] = id,
+                ["syndicate_name"] = name,
+                ["syndicate_display_name"] = name,
+                ["syndicate_description"] = ctx.Str("description"),
+                ["syndicate_headline"] = string.Empty,
+                ["syndicate_symbol"] = ctx.Str("logo_id"),
+                ["recruitment_status"] = ctx.Str("recruitment_status", "open"),
+                ["owner_id"] = ctx.Player.Id,
+                ["member_count"] = 0,
+                ["max_count"] = FACTION_MAX_MEMBERS,
+                ["member_ids"] = new JsonArray(),
+                ["user_data"] = new JsonArray(),
+                ["pending_join_user_ids"] = new JsonArray(),
+            };
+            PlayerStore.Alliances[id] = alliance;
+            AddMember(alliance, ctx.Player);
+            Member(alliance, ctx.Player.Id)["role"] = "Leader";
+            ctx.Reply(alliance.ToJsonString(), CallContext.Now);
         }
 
         /// <summary>

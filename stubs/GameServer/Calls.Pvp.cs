@@ -40,11 +40,17 @@ namespace GameServer
         }
 
         /// <summary>
-        /// GET_PVP: the player's standing (match_cooldown in milliseconds).
+        /// GET_PVP: the player's standing (match_cooldown in milliseconds); not found until the
+        /// player has sent a defensive team (the client then sets up its PVP profile).
         /// </summary>
         private static void GetPVPData(CallContext ctx)
         {
             Player player = ctx.Player;
+            if (string.IsNullOrEmpty(player.PvpDefensiveLoadout))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
             ctx.Reply(new JsonObject
             {
                 ["player_name"] = player.MultiplayerName,

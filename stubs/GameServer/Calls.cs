@@ -85,6 +85,7 @@ namespace GameServer
             { "ClaimRulesBasedEventMilestoneReward", ClaimRulesBasedEventMilestoneReward },
             // Factions.
             { "GetPlayerAlliance", GetPlayerAlliance },
+            { "CreateAlliance", CreateAlliance },
             { "GetAlliance", GetAlliance },
             { "GetOtherAlliances", GetOtherAlliances },
             { "GetOpenAlliances", GetOpenAlliances },

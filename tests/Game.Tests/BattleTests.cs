@@ -45,7 +45,15 @@ namespace Game.Tests
                 SessionManager.Instance.Login("battle-test", string.Empty, string.Empty, string.Empty);
                 bool ready = RunWall(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed, 20);
                 mOut.WriteLine("ready " + ready + " state " + SessionManager.Instance.State + " pi " + PlayerInfoScript.Instance.IsInitialized);
-                SceneManager.LoadScene("BattleScene");
+                mOut.WriteLine("wrestlers " + PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers.Count);
+                TutorialController.Instance.DebugCompleteAllTutorials();
+                mOut.WriteLine("ftue " + TutorialController.Instance.IsFTUEComplete());
+                QuestData quest = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty("Q_Book_1_A_001", PlayerInfoScript.Instance.SaveData.PlayerData.GetGameDifficulty());
+                PlayerInfoScript.Instance.StateData.SetActiveQuest(quest, quest.League);
+                PVEPrepScreenController.sLoadBattleScene(quest);
+                bool inBattle = RunWall(() => GameHost.ActiveScene == "BattleScene" || WPGame.HasInstance, 20);
+                mOut.WriteLine("battle " + inBattle + " scene " + GameHost.ActiveScene);
+                bool aivsai = false;
                 GameState last = (GameState)(-1);
                 System.Diagnostics.Stopwatch w = System.Diagnostics.Stopwatch.StartNew();
                 int f = 0;
@@ -55,6 +63,11 @@ namespace Game.Tests
                     f++;
                     if (WPGame.HasInstance)
                     {
+                        if (!aivsai)
+                        {
+                            WPGame.Instance.SetAIvsAI(true);
+                            aivsai = true;
+                        }
                         GameState s = WPGame.Instance.GetCurrentGameState();
                         if (s != last)
                         {

@@ -1,39 +1,176 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
+using System.Threading;
 using MisaFen;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests
 {
-    public class EventsTests
+    /// <summary>
+    /// PVP, leaderboards, mail, daily rewards and ranked events, each through the game's own calls and
+    /// handlers against the in-process server stand-in.
+    /// </summary>
+    public class EventsTests : IDisposable
     {
-        [Fact]
-        public void Scratch()
+        private readonly GameServer.ServerHandle mServer;
+
+        public EventsTests()
         {
-            GameHost.Reset();
-            System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             GameServer.PlayerStore.StatePath = null;
-            GameServer.ServerHandle server = GameServer.Server.Start(port);
-            Environment.SetEnvironmentVariable("GAME_SERVER_PORT", server.Port.ToString());
-            try
+            mServer = GameServer.Server.Start(port);
+            Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port.ToString());
+        }
+
+        public void Dispose()
+        {
+            mServer.Stop();
+            Environment.SetEnvironmentVariable("GAME_SERVER_PORT", null);
+        }
+
+        /// <summary>
+        /// A fresh client logged in as name (the account is made at its first login); the scene's
+        /// EventSystem is there as ConnectScene has it.
+        /// </summary>
+        private static GameServer.Player Login(string name)
+        {
+            GameHost.Reset();
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            SessionManager session = Singleton<SessionManager>.Instance;
+            session.Login(name, string.Empty, name + "-device", string.Empty);
+            Assert.True(Pump(() => session.IsReady() || session.UserLoginFailed), "login of " + name + ": " + session.State + " " + (LoadingManager.HasInstance ? LoadingManager.Instance.CurrentLoadingJson : "-"));
+            Assert.True(session.IsReady(), "login of " + name + ": " + session.State);
+            return GameServer.PlayerStore.ById(session.PlayerID);
+        }
+
+        /// <summary>
+        /// Runs frames until the condition holds (server replies arrive on worker threads).
+        /// </summary>
+        private static bool Pump(Func<bool> condition, double seconds = 10)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
             {
-                new UnityEngine.GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-                SessionManager mgr = Singleton<SessionManager>.Instance;
-                mgr.Login("pf_one", string.Empty, "pf-device", string.Empty);
-                DateTime end = DateTime.UtcNow.AddSeconds(20);
-                while (!(mgr.IsReady() || mgr.UserLoginFailed) && DateTime.UtcNow < end)
+                if (watch.Elapsed.TotalSeconds > seconds)
                 {
-                    UnityEngine.Internal.Player.RunFrame();
-                    System.Threading.Thread.Sleep(2);
+                    return false;
                 }
-                Assert.True(mgr.IsReady(), "state " + mgr.State);
+                UnityEngine.Internal.Player.RunFrame();
+                Thread.Sleep(1);
             }
-            finally
+            return true;
+        }
+
+        /// <summary>
+        /// Executes the op and runs frames until its callback has run; the callback's success.
+        /// </summary>
+        private static bool Run(Func<MessageCallback, TFServerOp> makeOp)
+        {
+            bool? result = null;
+            makeOp((success, dict) => result = success).Execute();
+            Assert.True(Pump(() => result.HasValue), "no reply");
+            return result.Value;
+        }
+
+        private static Session TheSession
+        {
+            get { return Singleton<SessionManager>.Instance.theSession; }
+        }
+
+        [Fact]
+        public void ClaimingAMailRewardCreditsItOnce()
+        {
+            GameServer.Player player = Login("pf_mail");
+            player.Mail.Add(new JsonObject
             {
-                server.Stop();
-            }
+                ["id"] = "m1",
+                ["category"] = "PVP",
+                ["subject"] = "!!REWARD",
+                ["read"] = false,
+                ["claimed"] = false,
+                ["has_reward"] = true,
+                ["rewards"] = new JsonObject { ["SoftCurrency"] = 250 },
+            });
+            MailManager mail = Singleton<MailManager>.Instance;
+            Assert.True(Run(cb => mail.FetchMailbox("PVP", cb)));
+            MailData claimed = Assert.Single(mail.GetMailBox("PVP").List);
+            Assert.True(claimed.HasReward);
+            Assert.False(claimed.IsClaimed);
+            int before = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency;
+
+            // As the reward tile claims: the claim's reply fills RewardsDict, which is credited.
+            mail.RewardsDict = null;
+            Assert.True(Run(cb => Multiplayer.Multiplayer.ClaimMailRewards(TheSession, new string[] { claimed.Id }, cb)));
+            Assert.NotNull(mail.RewardsDict);
+            mail.AddRewards();
+            Assert.Equal(before + 250, PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
+
+            // A second claim of the same mail brings nothing more.
+            mail.RewardsDict = null;
+            Assert.True(Run(cb => Multiplayer.Multiplayer.ClaimMailRewards(TheSession, new string[] { claimed.Id }, cb)));
+            Assert.Empty(mail.RewardsDict);
+            Assert.True(Run(cb => mail.FetchMailbox("PVP", cb)));
+            Assert.True(Assert.Single(mail.GetMailBox("PVP").List).IsClaimed);
+        }
+
+        [Fact]
+        public void TheDailyRewardIsOfferedOnceADayAndItsDayIsKeptWhenClaimed()
+        {
+            Login("pf_daily");
+            List<GameNoticeNode> notices = PlayerInfoScript.Instance.SaveData.PlayerData.Notices;
+            int soft = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency;
+
+            Assert.True(Run(cb => CurrencyManager.Instance.GetDailyRewards(cb)));
+            DailyRewardNoticeNode notice = (DailyRewardNoticeNode)Assert.Single(notices, n => n is DailyRewardNoticeNode);
+            // The first day's reward (db_DailyReward row "0", SoftCurrency:500) came with the reply.
+            Assert.Equal(soft + 500, PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
+            notice.PopulateAndStart();
+            Assert.True(notice.IsActive());
+
+            notice.GiveReward();
+            Assert.Equal(0, PlayerInfoScript.Instance.SaveData.PlayerData.DailyRewardNotificationProgress);
+            Assert.DoesNotContain(notices, n => n is DailyRewardNoticeNode);
+
+            // Later the same day: no new notice, nothing granted.
+            Assert.True(Run(cb => CurrencyManager.Instance.GetDailyRewards(cb)));
+            Assert.DoesNotContain(notices, n => n is DailyRewardNoticeNode);
+            Assert.Equal(soft + 500, PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
+        }
+
+        [Fact]
+        public void TheLeaderboardRanksPlayersByEloAndShowsRankMovement()
+        {
+            GameServer.Player rival = Login("pf_rival");
+            GameServer.Player me = Login("pf_me");
+            rival.PvpJoined = true;
+            rival.PvpElo = 1200;
+            me.PvpElo = 1100;
+            List<WPLeaderboard> boards = new List<WPLeaderboard>();
+            ICMultiplayer.Instance.onProcessLeaderboard += (type, board) => boards.Add(board);
+
+            Multiplayer.Multiplayer.GetUserLeaderboard(TheSession).Execute();
+            Assert.True(Pump(() => boards.Count == 1));
+            Assert.Equal(2, boards[0].myrank);
+            Assert.Equal(new[] { "pf_rival", "pf_me" }, boards[0].leaderboard.ConvertAll(e => e.playername));
+            Assert.Equal(new[] { 1200, 1100 }, boards[0].leaderboard.ConvertAll(e => e.rankpoint));
+
+            // The names seen before get their rank movement on the next fetch.
+            me.PvpElo = 1300;
+            Multiplayer.Multiplayer.GetUserLeaderboard(TheSession).Execute();
+            Assert.True(Pump(() => boards.Count == 2));
+            Assert.Equal(1, boards[1].myrank);
+            WPLeaderboardEntry mine = boards[1].leaderboard.Find(e => e.playername == "pf_me");
+            Assert.Equal(1, mine.rank);
+            Assert.Equal(-1, mine.rankpointdelta);
         }
     }
 }

@@ -1,52 +1,153 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using MisaFen;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
-    public class RosterTests
+    /// <summary>
+    /// Roster rules (level up, promote, move upgrade costs) and the upgrade calls through the
+    /// in-process server: a returning player (FTUE done) logs in through SessionManager.
+    /// </summary>
+    public class RosterTests : IDisposable
     {
-        private readonly ITestOutputHelper mOut;
+        private const string WRESTLER = "W_Horizon_Brave_3";
 
-        public RosterTests(ITestOutputHelper output)
+        private readonly GameServer.ServerHandle mServer;
+
+        public RosterTests()
         {
-            mOut = output;
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            GameServer.PlayerStore.StatePath = null;
+            mServer = GameServer.Server.Start(port);
+            Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port.ToString());
+        }
+
+        public void Dispose()
+        {
+            mServer.Stop();
+        }
+
+        private static bool RunWall(Func<bool> condition, double seconds = 10)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed.TotalSeconds < seconds)
+            {
+                UnityEngine.Internal.Player.RunFrame();
+                System.Threading.Thread.Sleep(1);
+            }
+            return condition();
+        }
+
+        /// <summary>
+        /// Logs in as an account the server already keeps (its state set by setup), past the
+        /// FTUE, and reads the roster as the front end does.
+        /// </summary>
+        private static GameServer.Player LogIn(Action<GameServer.Player> setup)
+        {
+            GameServer.Player account = GameServer.Game.NewPlayer("roster-" + Guid.NewGuid().ToString("N"));
+            setup(account);
+            GameServer.PlayerStore.Add(account);
+
+            GameHost.Reset();
+            // The scene's event system, which UIManager.Init reads.
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            SessionManager.Instance.Login(account.Name, string.Empty, string.Empty, string.Empty);
+            Assert.True(RunWall(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed), "login");
+            Assert.True(SessionManager.Instance.IsReady(), "state " + SessionManager.Instance.State);
+
+            // A save past the FTUE: the roster of GET_ALL_WRESTLERS is taken only then.
+            DataManager<TutorialDataManager, TutorialState>.Instance.Deserialize(new object[] { "Backstage4" });
+            bool answered = false;
+            Multiplayer.Multiplayer.GetWrestlers(SessionManager.Instance.theSession, (success, dict) => answered = true).Execute();
+            Assert.True(RunWall(() => answered), "roster");
+            return account;
+        }
+
+        private static WPResourceData Resources
+        {
+            get { return PlayerInfoScript.Instance.SaveData.ResourcesData; }
+        }
+
+        private static WrestlerItem Wrestler
+        {
+            get { return Resources.GetWrestler(WRESTLER); }
         }
 
         [Fact]
-        public void Scratch()
+        public void LevelUpNeedsXPItemsWorthTheNextLevelUpToTheRankCap()
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            GameServer.PlayerStore.StatePath = null;
-            GameServer.ServerHandle server = GameServer.Server.Start(port);
-            Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port.ToString());
-            try
-            {
-                GameHost.Reset();
-                new UnityEngine.GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-                SessionManager.Instance.Login("roster-test", string.Empty, string.Empty, string.Empty);
-                System.Diagnostics.Stopwatch w = System.Diagnostics.Stopwatch.StartNew();
-                while (!(SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed) && w.Elapsed.TotalSeconds < 20)
-                {
-                    UnityEngine.Internal.Player.RunFrame();
-                    System.Threading.Thread.Sleep(1);
-                }
-                mOut.WriteLine("state " + SessionManager.Instance.State + " in " + w.Elapsed.TotalSeconds);
-                foreach (WrestlerItem wr in PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers)
-                {
-                    mOut.WriteLine(wr.Form.ID + " lvl " + wr.Level + " xp " + wr.Xp + " gear " + wr.GearLevel + " canPromote " + wr.CanPromote() + " canLevel " + wr.CanLevelup());
-                }
-            }
-            finally
-            {
-                server.Stop();
-            }
+            // Rank level 2 caps wrestlers at level 2; level 2 takes 100 XP, an XP_Jaeger_4 is 50.
+            LogIn(p => p.RankXP = 100);
+            Assert.Equal(1, Wrestler.Level);
+
+            Resources.SetCurrencyToInventoryLocal("XP_Jaeger_4", 1, null);
+            Assert.False(Wrestler.CanLevelup());
+            Resources.SetCurrencyToInventoryLocal("XP_Jaeger_4", 2, null);
+            Assert.True(Wrestler.CanLevelup());
+
+            // At rank level 1 no amount of XP lifts the wrestler past level 1.
+            LogIn(p => p.RankXP = 99);
+            Resources.SetCurrencyToInventoryLocal("XP_Jaeger_4", 100, null);
+            Assert.False(Wrestler.CanLevelup());
+        }
+
+        [Fact]
+        public void PromoteNeedsThePromotionShardsBelowTheEvoMaxRarity()
+        {
+            LogIn(p => { });
+            Assert.True(Wrestler.CanPromote());
+
+            // db_Wrestler f4: 10 shards.
+            Resources.SetCurrencyToInventoryLocal("Shard_Horizon_Brave", 9, null);
+            Assert.False(Wrestler.CanPromoteNow());
+            Resources.SetCurrencyToInventoryLocal("Shard_Horizon_Brave", 10, null);
+            Assert.True(Wrestler.CanPromoteNow());
+        }
+
+        [Fact]
+        public void MoveUpgradeNeedsBothTheCostAndTheTokens()
+        {
+            // db_AbilityUpgradeCosts Standard level 1: SoftCurrency:500 and AbilityToken_Black:1.
+            LogIn(p => { });
+            Resources.SetCurrencyToInventoryLocal("SoftCurrency", 500, null);
+            Assert.Equal(-1, Wrestler.CanUpgradeAbilityNow());
+            Resources.SetCurrencyToInventoryLocal("AbilityToken_Black", 1, null);
+            Assert.Equal(0, Wrestler.CanUpgradeAbilityNow());
+            Resources.SetCurrencyToInventoryLocal("SoftCurrency", 499, null);
+            Assert.Equal(-1, Wrestler.CanUpgradeAbilityNow());
+        }
+
+        [Fact]
+        public void GearEquipGoesThroughTheServerIntoTheWrestler()
+        {
+            // db_JaegerGear JG_Horizon_Brave_1: slot 0 takes Gear_Armor_1:1.
+            GameServer.Player account = LogIn(p => p.Currencies["Gear_Armor_1"] = 1);
+            Assert.Equal(1, Resources.GetCurrencyAmount("Gear_Armor_1"));
+            Assert.False(Wrestler.GearSlotState[0]);
+
+            bool? result = null;
+            RosterSuperstarGearController.EquipGear(WRESTLER, 0, (success, dict) => result = success);
+            Assert.True(RunWall(() => result.HasValue), "reply");
+
+            Assert.True(result.Value);
+            Assert.True(Wrestler.GearSlotState[0]);
+            Assert.Equal(0, Resources.GetCurrencyAmount("Gear_Armor_1"));
+            Assert.Equal(true, GameServer.Game.Wrestler(account, WRESTLER)["GearSlots"][0].GetValue<bool>());
+
+            // With the item spent the server refuses, and nothing changes.
+            result = null;
+            RosterSuperstarGearController.EquipGear(WRESTLER, 0, (success, dict) => result = success);
+            Assert.True(RunWall(() => result.HasValue), "second reply");
+            Assert.False(result.Value);
         }
     }
 }

@@ -30,8 +30,9 @@ namespace Game.Tests
             GameServer.ServerHandle server = GameServer.Server.Start(port);
             Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port.ToString());
             GameHost.Reset();
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             SessionManager.Instance.Login(name, string.Empty, string.Empty, string.Empty);
-            Assert.True(Wait(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed, 30));
+            Wait(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed, 30);
             Assert.True(SessionManager.Instance.IsReady(), "state " + SessionManager.Instance.State);
             return server;
         }
@@ -55,25 +56,102 @@ namespace Game.Tests
             return condition();
         }
 
-        [Fact]
-        public void Explore()
+        private static WPResourceData Resources
         {
-            GameServer.ServerHandle server = LoginNewPlayer("store-" + Guid.NewGuid().ToString("N"));
+            get { return Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData; }
+        }
+
+        [Fact]
+        public void GachaOpenedWithTheDailyTokenPutsItsRewardsInThePlayersData()
+        {
+            string name = "gacha-" + Guid.NewGuid().ToString("N");
+            GameServer.ServerHandle server = LoginNewPlayer(name);
             try
             {
-                GachaEventData gacha = DataManager<GachaEventDataManager, GachaEventData>.Instance.GetData("GE_Basic", true);
-                mOut.WriteLine("gacha " + (gacha == null ? "null" : gacha.ID));
+                Assert.Equal(1, Resources.GetCurrencyAmount("GachaToken_Daily"));
                 GachaEventStatus status = new GachaEventStatus();
-                status.Event = gacha;
+                status.Event = DataManager<GachaEventDataManager, GachaEventData>.Instance.GetData("GE_Basic", true);
                 status.Active = true;
                 bool answered = false;
-                bool ok = false;
-                Singleton<GachaManager>.Instance.OpenGacha(status, true, 1, 0, (success, dict) => { answered = true; ok = success; });
-                Wait(() => answered, 10);
-                mOut.WriteLine("answered " + answered + " ok " + ok + " rewards " + (Singleton<GachaManager>.Instance.RewardEntries == null ? -1 : Singleton<GachaManager>.Instance.RewardEntries.Count));
-                foreach (RewardEntry e in Singleton<GachaManager>.Instance.RewardEntries)
+                bool succeeded = false;
+
+                Singleton<GachaManager>.Instance.OpenGacha(status, true, 1, 0, (success, dict) => { answered = true; succeeded = success; });
+
+                Assert.True(Wait(() => answered, 10));
+                Assert.True(succeeded);
+                Assert.Single(Singleton<GachaManager>.Instance.RewardEntries);
+                RewardEntry reward = Singleton<GachaManager>.Instance.RewardEntries[0];
+                GameServer.Player account = GameServer.PlayerStore.ByName(name);
+                Assert.Equal(account.Currencies[reward.ItemRewarded.GetItemID()], Resources.GetCurrencyAmount(reward.ItemRewarded.GetItemID()));
+                Assert.True(Resources.GetCurrencyAmount(reward.ItemRewarded.GetItemID()) >= reward.Amount);
+                Assert.Equal(0, Resources.GetCurrencyAmount("GachaToken_Daily"));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void RealMoneyPurchaseIsRefusedByTheServerAndThePlayerIsToldSo()
+        {
+            GameServer.ServerHandle server = LoginNewPlayer("iap-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                StoreData package = DataManager<StoreDataManager, StoreData>.Instance.GetData("HC_Pack_Small", true);
+                int hardCurrency = Resources.GetCurrencyAmount("HardCurrency");
+                KFFIAPManager.TransactionResultType? result = null;
+                WPIAPManager.Init();
+                WPIAPManager.Instance.onPurchaseRequestComplete += r => result = r;
+
+                Assert.True(WPIAPManager.Instance.PurchaseProduct(package.ProductID, package.ID));
+
+                Assert.True(Wait(() => result != null, 10));
+                Assert.Equal(KFFIAPManager.TransactionResultType.InvalidReceipt, result);
+                SimplePopupController.PopupData popup = Singleton<SimplePopupController>.Instance.CurrentPopup;
+                Assert.NotNull(popup);
+                Assert.Equal(LORNETIALocalization.Get("!!PURCHASE_FAILURE_TITLE"), popup.Title);
+                Assert.Equal(LORNETIALocalization.Get("!!PURCHASE_FAILURE_TRY_AGAIN"), popup.Body);
+                Assert.Equal(hardCurrency, Resources.GetCurrencyAmount("HardCurrency"));
+                Assert.Equal(0, KFFIAPManager.Instance.IncompletePurchaseCount);
+                Assert.DoesNotContain("m_ProductID", PlayerPrefs.GetString("pendingPurchases", string.Empty));
+                Assert.False(WPIAPManager.Instance.isPurchasing);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void GrabBagIsBoughtWithHardCurrencyAndOpensIntoItsItems()
+        {
+            string name = "bag-" + Guid.NewGuid().ToString("N");
+            GameServer.ServerHandle server = LoginNewPlayer(name);
+            try
+            {
+                GameServer.PlayerStore.ByName(name).Currencies["HardCurrency"] = 80;
+                bool? listed = null;
+                Singleton<GrabBagManager>.Instance.RequestPurchasableBags(GrabBagManager.RequestBagsFilter.Currency, ok => listed = ok, true);
+                Assert.True(Wait(() => listed != null, 10));
+                Assert.True(listed.Value);
+                Assert.True(Singleton<GrabBagManager>.Instance.purchaseableGrabBags.ContainsKey("Bag_Basic"));
+
+                List<GrabBagOpenData> opened = null;
+                ICMultiplayer.Instance.onProcessGrabBagOpen += (items, transaction) => opened = items;
+                Singleton<GrabBagManager>.Instance.RequestGrabBagBuyOpen("Bag_Basic", 1, true, null);
+
+                Assert.True(Wait(() => opened != null, 10));
+                Assert.Equal(3, opened.Count);
+                Assert.Equal(30, Resources.GetCurrencyAmount("HardCurrency"));
+                Dictionary<string, int> balances = new Dictionary<string, int>();
+                foreach (GrabBagOpenData item in opened)
                 {
-                    mOut.WriteLine(" " + e.ItemRewarded.GetItemID() + " x" + e.Amount);
+                    balances[item.itemID] = item.balance;
+                }
+                foreach (KeyValuePair<string, int> balance in balances)
+                {
+                    Assert.Equal(balance.Value, Resources.GetCurrencyAmount(balance.Key));
                 }
             }
             finally

@@ -1,4 +1,4 @@
-// Stand-in for the Leanplum SDK: reads the variable values from StreamingAssets/leanplum_variables.json.
+// Stand-in for the Leanplum SDK: reads the variable values from StreamingAssets/leanplum_variables.json (or the file named by LEANPLUM_VARIABLES_FILE).
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -9,10 +9,12 @@ namespace LeanplumSDK
     /// The file holds "variables" (name to value) and "gates" (gate name to true/false). The
     /// "FeatureGate" variable is the comma list of the gates set to true, or "None" when there is
     /// none. A name missing from the file keeps the default its Var was defined with.
+    /// The environment variable LEANPLUM_VARIABLES_FILE names another file to read instead.
     /// </summary>
     internal static class LeanplumVariables
     {
         public const string FileName = "leanplum_variables.json";
+        public const string FileEnv = "LEANPLUM_VARIABLES_FILE";
         private const string FeatureGateVariable = "FeatureGate";
 
         private static Dictionary<string, object> values;
@@ -32,7 +34,11 @@ namespace LeanplumSDK
         public static void Load()
         {
             values = new Dictionary<string, object>();
-            string path = Path.Combine(Application.streamingAssetsPath, FileName);
+            string path = System.Environment.GetEnvironmentVariable(FileEnv);
+            if (string.IsNullOrEmpty(path))
+            {
+                path = Path.Combine(Application.streamingAssetsPath, FileName);
+            }
             if (!File.Exists(path))
             {
                 Debug.LogWarning("Leanplum: no " + path + "; every variable keeps its default.");
