@@ -30,8 +30,9 @@ public class BoostController : Singleton<BoostController>
     /// </summary>
     private List<Dictionary<string, Dictionary<string, BuffData>>> preview_buffs;
 
-    void Start()
+    protected override void Awake()
     {
+        base.Awake();
         legal_boosts = new List<BoostItem>();
         fightcard_boosts = new List<BoostItem>();
         buffs = new List<Dictionary<string, Dictionary<string, BuffData>>>();

@@ -47,7 +47,7 @@ namespace Game.Tests
             new GameObject("EventSystem").AddComponent<EventSystem>();
             SessionManager session = Singleton<SessionManager>.Instance;
             session.Login(name, string.Empty, name + "-device", string.Empty);
-            Assert.True(Pump(() => session.IsReady() || session.UserLoginFailed), "login of " + name + ": " + session.State + " " + (LoadingManager.HasInstance ? LoadingManager.Instance.CurrentLoadingJson : "-"));
+            Assert.True(Pump(() => session.IsReady() || session.UserLoginFailed, 25), "login of " + name + ": " + session.State + " " + (LoadingManager.HasInstance ? LoadingManager.Instance.CurrentLoadingJson : "-") + " ui " + UIManager.Instance.InitDone);
             Assert.True(session.IsReady(), "login of " + name + ": " + session.State);
             return GameServer.PlayerStore.ById(session.PlayerID);
         }
@@ -84,6 +84,37 @@ namespace Game.Tests
         private static Session TheSession
         {
             get { return Singleton<SessionManager>.Instance.theSession; }
+        }
+
+        /// <summary>
+        /// Enters PVP as the Rivalries button does (tournament, PVP profile with the default
+        /// defence, join, battle log) and waits for the hub.
+        /// </summary>
+        private static PVPHubPanel EnterPvpHub(string multiplayerName)
+        {
+            PlayerInfoScript.Instance.SaveData.PlayerData.MultiplayerPlayerName = multiplayerName;
+            bool? entered = null;
+            PVPHubController.Instance.OnClickRivalries(success => entered = success);
+            Assert.True(Pump(() => UIManager.Instance.TopScreen() is PVPHubPanel && !UIManager.Instance.isScreenBusy), "PVP hub");
+            return (PVPHubPanel)UIManager.Instance.TopScreen();
+        }
+
+        [Fact]
+        public void ThePvpHubListsAnotherPlayersDefenceAndStartsAMatchAgainstIt()
+        {
+            GameServer.Player rival = Login("pf_pvp_rival");
+            EnterPvpHub("Rival");
+            Assert.NotEmpty(rival.PvpDefensiveLoadout);
+
+            GameServer.Player me = Login("pf_pvp_me");
+            PVPHubPanel hub = EnterPvpHub("Me");
+            hub.OnClickOffensiveSS();
+            Assert.True(Pump(() => UIManager.Instance.TopScreen() is PVPOffensiveSSController && !UIManager.Instance.isScreenBusy), "offensive screen");
+            PVPOffensiveSSController offensive = (PVPOffensiveSSController)UIManager.Instance.TopScreen();
+            Assert.True(Pump(() => offensive.GetComponentsInChildren<PVPOpponentMatchTileScript>().Length > 0), "opponent tiles");
+            PVPOpponentMatchTileScript tile = Assert.Single(offensive.GetComponentsInChildren<PVPOpponentMatchTileScript>());
+            Assert.Equal(rival.Id, tile.data.ID);
+            Assert.Equal("Rival", tile.OpponentName.text);
         }
 
         [Fact]
@@ -133,10 +164,15 @@ namespace Game.Tests
             DailyRewardNoticeNode notice = (DailyRewardNoticeNode)Assert.Single(notices, n => n is DailyRewardNoticeNode);
             // The first day's reward (db_DailyReward row "0", SoftCurrency:500) came with the reply.
             Assert.Equal(soft + 500, PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
+            // As GameNoticeManager shows it: the daily reward popup opens on that day's tiles and
+            // its claim keeps the day.
             notice.PopulateAndStart();
             Assert.True(notice.IsActive());
-
-            notice.GiveReward();
+            Assert.True(Pump(() => UIManager.Instance.TopScreen() is DailyRewardController && !UIManager.Instance.isScreenBusy));
+            DailyRewardController popup = (DailyRewardController)UIManager.Instance.TopScreen();
+            Assert.Equal(8, popup.GetComponentsInChildren<DailyRewardTileScript>().Length);
+            popup.OnClickClaim();
+            Assert.True(Pump(() => !(UIManager.Instance.TopScreen() is DailyRewardController)));
             Assert.Equal(0, PlayerInfoScript.Instance.SaveData.PlayerData.DailyRewardNotificationProgress);
             Assert.DoesNotContain(notices, n => n is DailyRewardNoticeNode);
 

@@ -34,6 +34,12 @@ namespace Game.Tests
             return condition();
         }
 
+        private static string Top()
+        {
+            UIScreen top = UIManager.Instance.TopScreen();
+            return top == null ? "-" : top.m_PrefabShortName;
+        }
+
         [Fact]
         public void Explore()
         {
@@ -46,19 +52,25 @@ namespace Game.Tests
             try
             {
                 GameHost.Reset();
+                new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
                 GameObject pn = new GameObject("PubNubManagerManager");
                 pn.AddComponent<PubNubManagerManager>();
                 pn.AddComponent<PersistentObject>();
-                new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-                string leader = "leader-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-                SessionManager.Instance.Login(leader, string.Empty, string.Empty, string.Empty);
+                SessionManager.Instance.Login("leader-" + Guid.NewGuid().ToString("N"), string.Empty, string.Empty, string.Empty);
                 bool ready = Wait(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed, 30);
+                string leader = SessionManager.Instance.PlayerID.Substring(0, 8);
                 mOut.WriteLine("ready " + ready + " state " + SessionManager.Instance.State);
-                Wait(() => false, 1);
-                mOut.WriteLine("pubnub " + (PubNubManager.Instance != null) + " init " + (PubNubManager.Instance != null && PubNubManager.Instance.Initialized) + " sub " + ICMultiplayer.Instance.subscribedPlayerChannel);
-                UIManager.Instance.QueuePush(FactionEditController.PREFAB_NAME);
+                SceneManager.LoadScene("FrontEndScene");
+                Wait(() => false, 3);
+                mOut.WriteLine("pubnub " + (PubNubManager.Instance != null) + " init " + (PubNubManager.Instance != null && PubNubManager.Instance.Initialized) + " sub " + ICMultiplayer.Instance.subscribedPlayerChannel + " top " + Top());
+                BottomMenuController.Instance.OnClickAllianceMenu();
+                Wait(() => UIManager.Instance.TopScreen() is FactionSearchController, 5);
+                mOut.WriteLine("top " + Top());
+                FactionSearchController search = (FactionSearchController)UIManager.Instance.TopScreen();
+                Wait(() => !ICMultiplayer.Instance.IsBlocked(), 5);
+                search.OnClickCreate();
                 Wait(() => UIManager.Instance.TopScreen() is FactionEditController, 5);
-                mOut.WriteLine("top " + (UIManager.Instance.TopScreen() == null ? "-" : UIManager.Instance.TopScreen().m_PrefabShortName));
+                mOut.WriteLine("top " + Top());
                 FactionEditController edit = (FactionEditController)UIManager.Instance.TopScreen();
                 edit.transform.Find("Name").GetComponent<UnityEngine.UI.InputField>().text = "Test Faction " + leader;
                 edit.transform.Find("Description").GetComponent<UnityEngine.UI.InputField>().text = "we are badword people";
@@ -66,17 +78,22 @@ namespace Game.Tests
                 Wait(() => AllianceManager.Instance.PlayerAlliance.hasRealAllianceName(), 10);
                 mOut.WriteLine("alliance " + AllianceManager.Instance.PlayerAlliance.Name + " / " + AllianceManager.Instance.PlayerAlliance.Description + " id " + AllianceManager.Instance.PlayerAlliance.ID);
                 Wait(() => false, 1);
-                mOut.WriteLine("top " + (UIManager.Instance.TopScreen() == null ? "-" : UIManager.Instance.TopScreen().m_PrefabShortName) + " subscribed faction " + ChatChannelManager.Instance.IsSubscribedToFaction());
+                mOut.WriteLine("top " + Top() + " subscribed faction " + ChatChannelManager.Instance.IsSubscribedToFaction());
 
-                UIManager.Instance.QueuePush(FactionSearchController.PREFAB_NAME);
-                Wait(() => UIManager.Instance.TopScreen() is FactionSearchController, 5);
-                mOut.WriteLine("top " + (UIManager.Instance.TopScreen() == null ? "-" : UIManager.Instance.TopScreen().m_PrefabShortName));
-                FactionSearchController search = (FactionSearchController)UIManager.Instance.TopScreen();
-                Wait(() => !ICMultiplayer.Instance.IsBlocked(), 5);
                 search.transform.Find("Search").GetComponent<UnityEngine.UI.InputField>().text = "test faction " + leader;
                 search.OnClickSearch();
                 Wait(() => AllianceManager.Instance.LastSearchResult.Count > 0, 5);
                 mOut.WriteLine("found " + AllianceManager.Instance.LastSearchResult.Count + " blocked " + ICMultiplayer.Instance.IsBlocked());
+
+                BottomMenuController.Instance.OnClickAllianceMenu();
+                Wait(() => UIManager.Instance.TopScreen() is FactionHomeController, 5);
+                mOut.WriteLine("top " + Top());
+                FactionHomeController home = (FactionHomeController)UIManager.Instance.TopScreen();
+                home.transform.Find("ChatInput").GetComponent<UnityEngine.UI.InputField>().text = "hello badword";
+                home.OnClickSend();
+                FactionChatChannel channel = (FactionChatChannel)ChatChannelManager.Instance.GetChannel(ChatChannelType.FACTION);
+                Wait(() => channel.chatEntries.Count > 0, 5);
+                foreach (ChatEntryInfo e in channel.chatEntries) mOut.WriteLine("chat " + e.UserName + ": " + e.Message);
             }
             catch (Exception e)
             {

@@ -33,6 +33,12 @@ namespace Game.Tests
             return UIManager.Instance.QueueCount == 0 && !UIManager.Instance.isScreenBusy && !InputLock.IsLocked();
         }
 
+        private static string State()
+        {
+            return "top " + TopName() + ", queue " + UIManager.Instance.QueueCount + ", busy " + UIManager.Instance.isScreenBusy + ", lock " + InputLock.mLockInputCount
+                + ", stack " + string.Join(",", UIManager.Instance.ScreenList.ConvertAll(x => x.m_PrefabShortName));
+        }
+
         private static string TopName()
         {
             UIScreen top = UIManager.Instance.TopScreen();
@@ -43,7 +49,7 @@ namespace Game.Tests
         /// A veteran player (tutorials done) logged in against the in-process server, then on to
         /// the front end as the game goes there (SceneFlowManager through the loading screen).
         /// </summary>
-        private static GameServer.ServerHandle EnterFrontEnd()
+        private static GameServer.ServerHandle EnterFrontEnd(Action beforeFrontEnd = null)
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -52,14 +58,24 @@ namespace Game.Tests
             GameServer.ServerHandle server = GameServer.Server.Start(port);
             Environment.SetEnvironmentVariable(SessionManager.SERVER_PORT_ENV, port.ToString());
             GameHost.Reset();
+            // statics a fresh process starts with
+            MainMenuController.IsMainInitDone = false;
+            InputLock.mLockInputCount = 0;
             // ConnectScene holds the EventSystem that UIManager.Init (run by the data load) needs
             new UnityEngine.GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             SessionManager.Instance.Login("front-end-" + Guid.NewGuid().ToString("N"), string.Empty, string.Empty, string.Empty);
             Assert.True(RunUntil(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed), "session not ready");
             Assert.True(SessionManager.Instance.IsReady(), "login failed");
             DataManager<TutorialDataManager, TutorialState>.Instance.DebugCompleteAllTutorials(false);
+            if (beforeFrontEnd != null)
+            {
+                beforeFrontEnd();
+            }
             SceneFlowManager.Instance.LoadFrontEndScene();
-            Assert.True(RunUntil(() => GameHost.ActiveScene == "FrontEndScene" && MainMenuController.IsMainInitDone && Settled()), "front end not reached, top " + (UIManager.HasInstance ? TopName() : "-"));
+            // the notices (e.g. the daily reward) are queued once the loading screen has gone
+            Assert.True(RunUntil(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && !LoadingScreenController.HasInstance), "main menu not set up: init " + MainMenuController.IsMainInitDone + ", loading " + LoadingScreenController.HasInstance + ", jump " + DeepLinkManager.Instance.JumpActive + ", " + State());
+            Player.RunFrames(2);
+            Assert.True(RunUntil(Settled), State());
             return server;
         }
 
@@ -69,12 +85,65 @@ namespace Game.Tests
             GameServer.ServerHandle server = EnterFrontEnd();
             try
             {
-                Assert.IsType<MainMenuStackRoot>(UIManager.Instance.TopScreen());
+                // the main menu root is the bottom of the stack (notices such as the daily reward may sit on it)
+                Assert.IsType<MainMenuStackRoot>(UIManager.Instance.ScreenList[UIManager.Instance.ScreenCount - 1]);
                 Assert.Equal(MenuType.Main, BottomMenuController.Instance.ActivatedMenu);
 
                 Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.More));
-                Assert.True(RunUntil(() => TopName() == "frontEnd_more_menu" && Settled()), "top " + TopName());
+                Assert.True(RunUntil(() => TopName() == "frontEnd_more_menu" && Settled()), State());
                 Assert.NotNull(UIManager.Instance.GetScreen<MoreMenuController>());
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+    
+        [Fact]
+        public void ScreenStackPushesPopsAndPopsToAScreenType()
+        {
+            GameServer.ServerHandle server = EnterFrontEnd();
+            try
+            {
+                UIManager ui = UIManager.Instance;
+                // a type that is not on the stack pops nothing
+                Assert.Null(ui.QueuePop(typeof(PowerOptionsScreen)));
+                Assert.Equal(0, ui.QueueCount);
+
+                ui.QueuePush("frontEnd_more_menu");
+                Assert.True(RunUntil(() => TopName() == "frontEnd_more_menu" && Settled()), State());
+                ui.QueuePush("frontEnd_powerOptions");
+                Assert.True(RunUntil(() => TopName() == "frontEnd_powerOptions" && Settled()), State());
+                Assert.Same(ui.TopScreen(), ui.GetScreen<PowerOptionsScreen>());
+                Assert.Equal("frontEnd_more_menu", ui.UnderTopScreen().m_PrefabShortName);
+
+                // the device back key closes the newest screen only
+                BackButtonManager.Instance.OnBackPressed();
+                Assert.True(RunUntil(() => TopName() == "frontEnd_more_menu" && Settled()), State());
+                Assert.Null(ui.GetScreen<PowerOptionsScreen>());
+
+                ui.QueuePush("frontEnd_powerOptions");
+                Assert.True(RunUntil(() => TopName() == "frontEnd_powerOptions" && Settled()), State());
+                ui.QueuePopToScreen<MainMenuStackRoot>();
+                Assert.True(RunUntil(() => Settled() && ui.TopScreen() is MainMenuStackRoot), State());
+                Assert.Equal(1, ui.ScreenCount);
+                Assert.Empty(ui.frontEndScreenStack);
+                Assert.Null(ui.GetScreen<MoreMenuController>());
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void MenuJumpFollowsThePendingDeepLinkIntoItsScreen()
+        {
+            GameServer.ServerHandle server = EnterFrontEnd(() => DeepLinkManager.Instance.StartMenuTransition(MenuType.Roster, false));
+            try
+            {
+                Assert.True(RunUntil(() => UIManager.Instance.GetScreen("frontEnd_roster_default") != null && Settled()), State());
+                Assert.Null(DeepLinkManager.CachedTargetURI);
             }
             finally
             {

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.Internal;
 using UnityEngine.SceneManagement;
@@ -33,6 +34,13 @@ namespace Game.Tests
         public static void Reset()
         {
             Player.ResetAll();
+            // as in a new process: the segmentation's plain singleton (subscribed to the provider
+            // objects just destroyed) and the Leanplum stand-in's started state and handlers
+            typeof(MisaFen.DetachedSingleton<GameSegmentationManager>).GetField("the_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            foreach (FieldInfo field in typeof(LeanplumSDK.Leanplum).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+            {
+                field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+            }
             string run = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
             UnityPlayer.Program.Configure(Root, run);
             Player.RealTimePacing = false;

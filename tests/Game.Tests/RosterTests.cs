@@ -61,7 +61,7 @@ namespace Game.Tests
             // The scene's event system, which UIManager.Init reads.
             new GameObject("EventSystem").AddComponent<EventSystem>();
             SessionManager.Instance.Login(account.Name, string.Empty, string.Empty, string.Empty);
-            Assert.True(RunWall(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed), "login");
+            Assert.True(RunWall(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed), "login " + SessionManager.Instance.State);
             Assert.True(SessionManager.Instance.IsReady(), "state " + SessionManager.Instance.State);
 
             // A save past the FTUE: the roster of GET_ALL_WRESTLERS is taken only then.
@@ -148,6 +148,31 @@ namespace Game.Tests
             RosterSuperstarGearController.EquipGear(WRESTLER, 0, (success, dict) => result = success);
             Assert.True(RunWall(() => result.HasValue), "second reply");
             Assert.False(result.Value);
+        }
+            [Fact]
+        public void ScratchFrontEnd()
+        {
+            LogIn(p => { });
+            UnityEngine.SceneManagement.SceneManager.LoadScene("FrontEndScene");
+            RunWall(() => false, 3);
+            UIScreen top = UIManager.Instance.TopScreen();
+            Console.WriteLine("SCRATCH top " + (top == null ? "null" : top.m_PrefabShortName));
+            Console.WriteLine("SCRATCH click " + BottomMenuController.Instance.OnClickButtonScreenInfo("Roster", null));
+            RunWall(() => false, 3);
+            top = UIManager.Instance.TopScreen();
+            Console.WriteLine("SCRATCH top " + (top == null ? "null" : top.m_PrefabShortName));
+            RosterInventoryController roster = UIManager.Instance.TryGetScreen<RosterInventoryController>();
+            Console.WriteLine("SCRATCH roster " + (roster != null));
+            WrestlerTileScript tile = null;
+            foreach (WrestlerTileScript t in UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>())
+            {
+                Console.WriteLine("SCRATCH tile " + (t.Wrestler == null ? "null" : t.Wrestler.Form.ID) + " mode " + t.TileMode + " active " + t.gameObject.activeInHierarchy);
+                if (t.Wrestler != null && t.Wrestler.Form.ID == WRESTLER) tile = t;
+            }
+            tile.OnClickPortrait();
+            RunWall(() => false, 3);
+            top = UIManager.Instance.TopScreen();
+            Console.WriteLine("SCRATCH top " + (top == null ? "null" : top.m_PrefabShortName));
         }
     }
 }

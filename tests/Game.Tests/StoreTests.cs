@@ -30,10 +30,15 @@ namespace Game.Tests
             GameServer.ServerHandle server = GameServer.Server.Start(port);
             Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port.ToString());
             GameHost.Reset();
-            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            // What ConnectScene holds that the session's screens use: the event system and the wait indicator.
+            UnityEngine.Internal.Player.Build(() =>
+            {
+                new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+                new GameObject("ICWaitIndicator").AddComponent<ICWaitIndicator>();
+            });
             SessionManager.Instance.Login(name, string.Empty, string.Empty, string.Empty);
             Wait(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed, 30);
-            Assert.True(SessionManager.Instance.IsReady(), "state " + SessionManager.Instance.State);
+            Assert.True(SessionManager.Instance.IsReady(), "state " + SessionManager.Instance.State + " uiInit " + UIManager.Instance.InitDone + " json " + LoadingManager.Instance.CurrentLoadingJson + " busy " + LoadingManager.Instance.isBusy);
             return server;
         }
 
@@ -133,7 +138,8 @@ namespace Game.Tests
                 GameServer.PlayerStore.ByName(name).Currencies["HardCurrency"] = 80;
                 bool? listed = null;
                 Singleton<GrabBagManager>.Instance.RequestPurchasableBags(GrabBagManager.RequestBagsFilter.Currency, ok => listed = ok, true);
-                Assert.True(Wait(() => listed != null, 10));
+                Wait(() => listed != null, 10);
+                Assert.True(listed != null, "init " + Singleton<GrabBagManager>.Instance.isInit + " blocked " + ICMultiplayer.Instance.IsBlocked() + " gb " + DataManager<GrabBagDataManager, GrabBagData>.Instance.IsLoaded + " pool " + DataManager<GrabBagPoolDataManager, GrabBagPoolData>.Instance.IsLoaded);
                 Assert.True(listed.Value);
                 Assert.True(Singleton<GrabBagManager>.Instance.purchaseableGrabBags.ContainsKey("Bag_Basic"));
 
@@ -158,6 +164,139 @@ namespace Game.Tests
             {
                 server.Stop();
             }
+        }
+
+        private const string LISTED = "Offer_Listed";
+
+        /// <summary>
+        /// The engine reset, with the server's offer segmentation listing LISTED only (set as the
+        /// game's own override does) and server time now.
+        /// </summary>
+        private static void OffersSetup()
+        {
+            GameHost.Reset();
+            TFUtils.ServerTimeDiff = TimeSpan.Zero;
+            GameSegmentationManager segmentation = DetachedSingleton<GameSegmentationManager>.Instance;
+            segmentation.SetOffers(new Dictionary<string, string[]> { { "OfferGroup_Test", new[] { LISTED } } }, true);
+            segmentation.Initialize();
+            Assert.True(GameHost.RunUntil(() => segmentation.IsReady, 60));
+            segmentation.Reload();
+            Assert.True(GameHost.RunUntil(() => segmentation.IsReady && segmentation.allOfferIds.Contains(LISTED), 60));
+        }
+
+        private static string Date(TimeSpan fromNow)
+        {
+            return (DateTime.UtcNow + fromNow).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        private static long SecondsAgo(TimeSpan ago)
+        {
+            return DateTimeOffset.UtcNow.ToUnixTimeSeconds() - (long)ago.TotalSeconds;
+        }
+
+        /// <summary>
+        /// An offer row as GET_OFFERS carries it: id, package, stock 1, and the given columns.
+        /// </summary>
+        private static OffersData Offer(string id, params object[] columns)
+        {
+            Dictionary<string, object> row = new Dictionary<string, object>
+            {
+                { "OffersID", id },
+                { "HardCurrencyPackageID", "HC_Pack_Small" },
+                { "StockQuantity", 1 },
+            };
+            for (int i = 0; i + 1 < columns.Length; i += 2)
+            {
+                row[(string)columns[i]] = columns[i + 1];
+            }
+            OffersData offer = new OffersData();
+            offer.Populate(row);
+            return offer;
+        }
+
+        [Fact]
+        public void OfferIsActiveOnlyBetweenItsStartAndEndDates()
+        {
+            OffersSetup();
+            TimeSpan day = TimeSpan.FromDays(1);
+
+            Assert.True(Offer(LISTED, "StartDate", Date(-day), "EndDate", Date(day)).IsActive());
+            Assert.False(Offer(LISTED, "StartDate", Date(day), "EndDate", Date(day + day)).IsActive());
+            Assert.False(Offer(LISTED, "StartDate", Date(-day - day), "EndDate", Date(-day)).IsActive());
+        }
+
+        [Fact]
+        public void OfferWithoutStockIsInactiveAndBuyingTheLastOneEndsIt()
+        {
+            OffersSetup();
+            Assert.False(Offer(LISTED, "StockQuantity", 0).IsActive());
+
+            OffersDataManager manager = DataManager<OffersDataManager, OffersData>.Instance;
+            manager.SetOffers(new List<object>
+            {
+                new Dictionary<string, object> { { "OffersID", LISTED }, { "HardCurrencyPackageID", "HC_Pack_Small" }, { "StockQuantity", 1 } },
+            });
+            Assert.True(manager.GetData(LISTED).IsActive());
+            manager.DecrementStock(LISTED);
+            Assert.False(manager.GetData(LISTED).IsActive());
+        }
+
+        [Fact]
+        public void OfferTheServerSegmentationDoesNotListIsInactive()
+        {
+            OffersSetup();
+            Assert.True(Offer(LISTED).IsActive());
+            Assert.False(Offer("Offer_Unlisted").IsActive());
+        }
+
+        [Fact]
+        public void LimitedTimeOfferRunsOnItsOwnTimerOnceSeen()
+        {
+            OffersSetup();
+            TimeSpan hour = TimeSpan.FromHours(1);
+
+            // Not yet seen: it needs the segmentation list like any offer.
+            Assert.False(Offer("Offer_Unlisted", "Duration", 120).IsActive());
+            // Seen an hour ago with two hours to run: active though unlisted, ends at seen + duration.
+            OffersData running = Offer("Offer_Unlisted", "Duration", 120, "SeenTime", SecondsAgo(hour));
+            Assert.True(running.IsActive());
+            Assert.Equal(running.OfferInteractedDate.Value.AddMinutes(120), running.GetExpirationTime());
+            // Seen three hours ago: its two hours are over.
+            Assert.False(Offer(LISTED, "Duration", 120, "SeenTime", SecondsAgo(hour + hour + hour)).IsActive());
+        }
+
+        [Fact]
+        public void MagnetOfferOutsideItsDatesStaysActiveWhileItsTimerRuns()
+        {
+            OffersSetup();
+            TimeSpan day = TimeSpan.FromDays(1);
+            TimeSpan hour = TimeSpan.FromHours(1);
+
+            Assert.True(Offer("Offer_Unlisted", "Magnet", true, "Duration", 120, "StartDate", Date(-day - day), "EndDate", Date(-day), "SeenTime", SecondsAgo(hour)).IsActive());
+            Assert.False(Offer("Offer_Unlisted", "Magnet", true, "Duration", 120, "StartDate", Date(-day - day), "EndDate", Date(-day), "SeenTime", SecondsAgo(hour + hour + hour)).IsActive());
+            Assert.False(Offer("Offer_Unlisted", "Magnet", true, "Duration", 120, "StartDate", Date(-day - day), "EndDate", Date(-day)).IsActive());
+        }
+
+        [Fact]
+        public void OfferScheduleSetsTheDatesFromTheFirstValidWindowRunningNow()
+        {
+            OffersSetup();
+            TimeSpan day = TimeSpan.FromDays(1);
+            List<object> schedules = new List<object>
+            {
+                // End before start: dropped.
+                new List<object> { Date(-day), Date(-day - day) },
+                // Over: kept but not running.
+                new List<object> { Date(-day - day - day), Date(-day - day) },
+                new List<object> { Date(-day), Date(day) },
+            };
+
+            OffersData offer = Offer(LISTED, "schedules", schedules);
+
+            Assert.True(offer.IsActive());
+            Assert.Equal(DateTime.Parse(Date(day)), offer.EndDate);
+            Assert.Equal(DateTime.Parse(Date(day)), offer.GetExpirationTime());
+            Assert.False(Offer(LISTED, "schedules", new List<object> { new List<object> { Date(day), Date(day + day) } }, "StartDate", Date(day)).IsActive());
         }
     }
 }

@@ -253,7 +253,11 @@ namespace UnityEngine
 
         public static Object[] FindObjectsOfType(Type type)
         {
-            return Internal.ObjectRegistry.FindAll(type, false).ToArray();
+            // as Unity: the array's element type is the asked type, so callers may cast it
+            Object[] found = Internal.ObjectRegistry.FindAll(type, false).ToArray();
+            Object[] typed = (Object[])Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), found.Length);
+            Array.Copy(found, typed, found.Length);
+            return typed;
         }
     }
 
