@@ -1090,10 +1090,12 @@ public class BottomMenuController : Singleton<BottomMenuController>
 
 	/// <summary>
 	/// Every exit path must clear mChangeMenuRout, otherwise OnClickButtonScreenInfo rejects all
-	/// later clicks.
+	/// later clicks. It starts a frame later, so that DoChangeMenuRout has stored the handle that
+	/// the exits clear.
 	/// </summary>
 	private IEnumerator DoMenuChange(MenuType menu_type, UIScreen.ScreenInfo inf, string _screen_name_to_wait = null)
 	{
+		yield return null;
 		if (menu_type != MenuType.Gacha)
 		{
 			DisableGachaActorCam(false);

@@ -912,7 +912,7 @@ public partial class WPGame : Singleton<WPGame>
   private WrestlerModel LoadWrestler(WrestlerItem currentWrestler, int teamIndex, int playerIndex)
   {  
     LoadWrestlerResult result = new LoadWrestlerResult();
-    IEnumerator e = LoadWrestlerCoroutine(currentWrestler, teamIndex, playerIndex, result);
+    IEnumerator e = LoadWrestlerCoroutine(currentWrestler, teamIndex, playerIndex, result, null, null, false);
     while (e.MoveNext()) ;
     return result.wrestler;
   }

@@ -169,6 +169,7 @@ namespace GameServer
                 ["member_ids"] = new JsonArray(),
                 ["user_data"] = new JsonArray(),
                 ["pending_join_user_ids"] = new JsonArray(),
+                ["purchased_colors"] = new JsonArray(),
             };
             PlayerStore.Alliances[id] = alliance;
             AddMember(alliance, ctx.Player);

@@ -54,7 +54,7 @@ namespace GameServer
             ctx.Reply(new JsonObject
             {
                 ["player_name"] = player.MultiplayerName,
-                ["league_id"] = string.Empty,
+                ["league_id"] = League(player.PvpElo),
                 ["battles"] = player.PvpBattles,
                 ["atk_wins"] = player.PvpAttackWins,
                 ["def_wins"] = 0,
@@ -65,6 +65,21 @@ namespace GameServer
                 ["current_rank"] = Rank(player),
                 ["match_cooldown"] = Math.Max(0, player.PvpCooldownUntil - CallContext.Now) * 1000,
             });
+        }
+
+        /// <summary>
+        /// The db_PVPLeaderboard league whose RankPointRangeStart..End holds the elo; empty when none does.
+        /// </summary>
+        private static string League(int elo)
+        {
+            foreach (JsonObject row in Blueprints.Table("PVPLeaderboard"))
+            {
+                if (elo >= Blueprints.Int(row, "RankPointRangeStart") && elo <= Blueprints.Int(row, "RankPointRangeEnd"))
+                {
+                    return Blueprints.Str(row, "ID");
+                }
+            }
+            return string.Empty;
         }
 
         /// <summary>
@@ -106,7 +121,7 @@ namespace GameServer
                 ["player_name"] = other.MultiplayerName,
                 ["talent"] = other.PvpTotalTalent,
                 ["elo"] = other.PvpElo,
-                ["league_id"] = string.Empty,
+                ["league_id"] = League(other.PvpElo),
                 ["elos_expected"] = new JsonObject { ["p1_win_delta"] = EloStep, ["p1_lose_delta"] = -EloStep },
                 ["loadout"] = other.PvpDefensiveLoadout,
             };
@@ -218,7 +233,7 @@ namespace GameServer
                 ["defender"] = defender,
                 ["current_elo"] = owner.PvpElo,
                 ["opponent_name"] = opponent.MultiplayerName,
-                ["opponent_league_id"] = string.Empty,
+                ["opponent_league_id"] = League(opponent.PvpElo),
                 ["opponent_talent"] = opponent.PvpTotalTalent,
                 ["opponent_id"] = opponent.Id,
                 ["opponent_data"] = string.IsNullOrEmpty(opponent.PvpDefensiveLoadout) ? "[]" : opponent.PvpDefensiveLoadout,
@@ -281,7 +296,7 @@ namespace GameServer
                     ["name"] = players[i].MultiplayerName,
                     ["rank"] = i + 1,
                     ["elo"] = players[i].PvpElo,
-                    ["league"] = string.Empty,
+                    ["league"] = League(players[i].PvpElo),
                     ["user_id"] = players[i].Id,
                 });
             }

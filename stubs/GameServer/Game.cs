@@ -183,7 +183,8 @@ namespace GameServer
 
         /// <summary>
         /// One drop in the form the client's GachaResultToRewardEntry reads (as JSON text):
-        /// { item_id, amount, drop_level, balance }, after granting it.
+        /// { item_id, amount, drop_level, balance, converted_to (none: empty), converted_to_amount },
+        /// after granting it.
         /// </summary>
         public static string GrantDrop(CallContext ctx, string itemId, int amount, int dropLevel)
         {
@@ -194,6 +195,8 @@ namespace GameServer
                 ["amount"] = amount,
                 ["drop_level"] = dropLevel,
                 ["balance"] = balance,
+                ["converted_to"] = string.Empty,
+                ["converted_to_amount"] = 0,
             };
             return drop.ToJsonString();
         }

@@ -78,6 +78,15 @@ namespace Game.Tests
                         if (s != last)
                         {
                             mOut.WriteLine(f + " state " + s);
+                            if (s == GameState.WrestlerEntrance)
+                            {
+                                foreach (PlayerState p in WPGame.Instance.AllPlayers)
+                                {
+                                    mOut.WriteLine("  player " + p.Type + " " + p.Wrestler.Form.ID + " prefab " + p.Wrestler.Prefab + " hp " + p.HP);
+                                }
+                                WrestlerFightController wfc = WrestlerFightController.Instance;
+                                mOut.WriteLine("  wrestlers " + wfc.AllWrestlers.Count + " [0] " + (wfc.Wrestlers[0] == null ? "null" : wfc.Wrestlers[0].name) + " [1] " + (wfc.Wrestlers[1] == null ? "null" : wfc.Wrestlers[1].name));
+                            }
                             last = s;
                         }
                     }

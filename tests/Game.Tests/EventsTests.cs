@@ -41,15 +41,30 @@ namespace Game.Tests
         /// A fresh client logged in as name (the account is made at its first login); the scene's
         /// EventSystem is there as ConnectScene has it.
         /// </summary>
-        private static GameServer.Player Login(string name)
+        private static GameServer.Player Login(string name, bool frontEnd = false)
         {
             GameHost.Reset();
+            MainMenuController.IsMainInitDone = false;
+            InputLock.mLockInputCount = 0;
             new GameObject("EventSystem").AddComponent<EventSystem>();
             SessionManager session = Singleton<SessionManager>.Instance;
             session.Login(name, string.Empty, name + "-device", string.Empty);
             Assert.True(Pump(() => session.IsReady() || session.UserLoginFailed, 25), "login of " + name + ": " + session.State + " " + (LoadingManager.HasInstance ? LoadingManager.Instance.CurrentLoadingJson : "-") + " ui " + UIManager.Instance.InitDone);
             Assert.True(session.IsReady(), "login of " + name + ": " + session.State);
+            if (frontEnd)
+            {
+                // A returning player: past the tutorial, into the main menu as FrontEndTests enter it.
+                DataManager<TutorialDataManager, TutorialState>.Instance.DebugCompleteAllTutorials(false);
+                SceneFlowManager.Instance.LoadFrontEndScene();
+                Assert.True(Pump(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && !LoadingScreenController.HasInstance, 20), "main menu");
+                Assert.True(Pump(Settled), "main menu settled");
+            }
             return GameServer.PlayerStore.ById(session.PlayerID);
+        }
+
+        private static bool Settled()
+        {
+            return UIManager.Instance.QueueCount == 0 && !UIManager.Instance.isScreenBusy && !InputLock.IsLocked();
         }
 
         /// <summary>
@@ -93,23 +108,22 @@ namespace Game.Tests
         private static PVPHubPanel EnterPvpHub(string multiplayerName)
         {
             PlayerInfoScript.Instance.SaveData.PlayerData.MultiplayerPlayerName = multiplayerName;
-            bool? entered = null;
-            PVPHubController.Instance.OnClickRivalries(success => entered = success);
-            Assert.True(Pump(() => UIManager.Instance.TopScreen() is PVPHubPanel && !UIManager.Instance.isScreenBusy), "PVP hub");
+            PVPHubController.Instance.OnClickRivalries(null);
+            Assert.True(Pump(() => UIManager.Instance.TopScreen() is PVPHubPanel && Settled()), "PVP hub");
             return (PVPHubPanel)UIManager.Instance.TopScreen();
         }
 
         [Fact]
         public void ThePvpHubListsAnotherPlayersDefenceAndStartsAMatchAgainstIt()
         {
-            GameServer.Player rival = Login("pf_pvp_rival");
+            GameServer.Player rival = Login("pf_pvp_rival", true);
             EnterPvpHub("Rival");
             Assert.NotEmpty(rival.PvpDefensiveLoadout);
 
-            GameServer.Player me = Login("pf_pvp_me");
+            GameServer.Player me = Login("pf_pvp_me", true);
             PVPHubPanel hub = EnterPvpHub("Me");
             hub.OnClickOffensiveSS();
-            Assert.True(Pump(() => UIManager.Instance.TopScreen() is PVPOffensiveSSController && !UIManager.Instance.isScreenBusy), "offensive screen");
+            Assert.True(Pump(() => UIManager.Instance.TopScreen() is PVPOffensiveSSController && Settled()), "offensive screen");
             PVPOffensiveSSController offensive = (PVPOffensiveSSController)UIManager.Instance.TopScreen();
             Assert.True(Pump(() => offensive.GetComponentsInChildren<PVPOpponentMatchTileScript>().Length > 0), "opponent tiles");
             PVPOpponentMatchTileScript tile = Assert.Single(offensive.GetComponentsInChildren<PVPOpponentMatchTileScript>());

@@ -1,103 +1,249 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json.Nodes;
 using MisaFen;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
+    /// <summary>
+    /// Factions and their chat as the Alliance tab reaches them, against the server stand-in: create,
+    /// search, a second account joining, a faction chat message through PubNub with the profanity
+    /// filter; and the permission rules these rest on.
+    /// </summary>
     public class FactionTests
     {
-        private readonly ITestOutputHelper mOut;
+        private static readonly HttpClient sHttp = new HttpClient();
 
-        public FactionTests(ITestOutputHelper output)
+        /// <summary>
+        /// Starts the server stand-in and logs a new player in, with the scene objects that
+        /// ConnectScene gives the session (event system, PubNub manager).
+        /// </summary>
+        private static GameServer.ServerHandle LoginNewPlayer()
         {
-            mOut = output;
+            int port = SessionTests.FreePort();
+            GameServer.ServerHandle server = GameServer.Server.Start(port);
+            Environment.SetEnvironmentVariable(SessionManager.SERVER_PORT_ENV, port.ToString());
+            GameHost.Reset();
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            GameObject pubnub = new GameObject("PubNubManagerManager");
+            pubnub.AddComponent<PubNubManagerManager>();
+            pubnub.AddComponent<PersistentObject>();
+            SessionManager.Instance.Login("faction-" + Guid.NewGuid().ToString("N"), string.Empty, string.Empty, string.Empty);
+            Assert.True(SessionTests.RunWall(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed, 30));
+            Assert.True(SessionManager.Instance.IsReady(), "state " + SessionManager.Instance.State);
+            Assert.True(SessionTests.RunWall(() => PubNubManager.Instance != null && PubNubManager.Instance.Initialized, 5));
+            return server;
         }
 
-        private static bool Wait(Func<bool> condition, double seconds)
+        private static T Top<T>() where T : UIScreen
         {
-            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-            while (DateTime.UtcNow < end)
+            return UIManager.Instance.TopScreen() as T;
+        }
+
+        private static void SetInput(Component screen, string child, string text)
+        {
+            screen.transform.Find(child).GetComponent<InputField>().text = text;
+        }
+
+        /// <summary>
+        /// Front end, Alliance tab (no faction yet: the search screen), Create, the new faction's
+        /// name and description, Confirm; returns the search screen under the closed edit screen.
+        /// </summary>
+        private static FactionSearchController CreateFactionFromTheAllianceTab(string name, string description)
+        {
+            SceneManager.LoadScene("FrontEndScene");
+            Assert.True(SessionTests.RunWall(() => BottomMenuController.HasInstance && UIManager.Instance.TopScreen() != null, 10));
+            BottomMenuController.Instance.OnClickAllianceMenu();
+            Assert.True(SessionTests.RunWall(() => Top<FactionSearchController>() != null && !ICMultiplayer.Instance.IsBlocked(), 10));
+            FactionSearchController search = Top<FactionSearchController>();
+            Assert.Equal("frontEnd_allianceNoAlliance", search.m_PrefabShortName);
+
+            search.OnClickCreate();
+            Assert.True(SessionTests.RunWall(() => Top<FactionEditController>() != null, 10));
+            FactionEditController edit = Top<FactionEditController>();
+            SetInput(edit, "Name", name);
+            SetInput(edit, "Description", description);
+            edit.OnClickConfirm();
+            Assert.True(SessionTests.RunWall(() => AllianceManager.Instance.PlayerAlliance.hasRealAllianceName() && Top<FactionSearchController>() == search, 10));
+            return search;
+        }
+
+        /// <summary>
+        /// A second client of the same server: logs the account in and sends Multiplayer calls in
+        /// the wire format of src/Multiplayer.cs; returns the reply's messages.
+        /// </summary>
+        private sealed class SecondClient
+        {
+            private readonly string mUrl;
+            private string mSession;
+            public string PlayerId;
+
+            public SecondClient(GameServer.ServerHandle server, string name)
             {
-                if (condition())
-                {
-                    return true;
-                }
-                UnityEngine.Internal.Player.RunFrame();
-                System.Threading.Thread.Sleep(1);
+                mUrl = server.Url.TrimEnd('/') + "/";
+                JsonObject data = Post("login", new JsonObject { ["name"] = name })["data"].AsObject();
+                mSession = data["session"].GetValue<string>();
+                PlayerId = data["player_id"].GetValue<string>();
             }
-            return condition();
-        }
 
-        private static string Top()
-        {
-            UIScreen top = UIManager.Instance.TopScreen();
-            return top == null ? "-" : top.m_PrefabShortName;
+            public JsonArray Call(string call, ICMPMessageType type, JsonObject args)
+            {
+                JsonObject body = new JsonObject { ["call"] = call, ["type"] = (int)type, ["session"] = mSession, ["player_id"] = PlayerId, ["args"] = args };
+                return Post("mp/" + call, body)["data"].AsArray();
+            }
+
+            private JsonNode Post(string path, JsonObject body)
+            {
+                HttpResponseMessage reply = sHttp.PostAsync(mUrl + path, new StringContent(body.ToJsonString(), Encoding.UTF8, "application/json")).Result;
+                return JsonNode.Parse(reply.Content.ReadAsStringAsync().Result);
+            }
         }
 
         [Fact]
-        public void Explore()
+        public void AFactionCreatedFromTheAllianceTabIsFoundBySearchAndAnotherAccountJoinsIt()
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            GameServer.ServerHandle server = GameServer.Server.Start(port);
-            Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port.ToString());
+            GameServer.ServerHandle server = LoginNewPlayer();
             try
             {
-                GameHost.Reset();
-                new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-                GameObject pn = new GameObject("PubNubManagerManager");
-                pn.AddComponent<PubNubManagerManager>();
-                pn.AddComponent<PersistentObject>();
-                SessionManager.Instance.Login("leader-" + Guid.NewGuid().ToString("N"), string.Empty, string.Empty, string.Empty);
-                bool ready = Wait(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed, 30);
-                string leader = SessionManager.Instance.PlayerID.Substring(0, 8);
-                mOut.WriteLine("ready " + ready + " state " + SessionManager.Instance.State);
-                SceneManager.LoadScene("FrontEndScene");
-                Wait(() => false, 3);
-                mOut.WriteLine("pubnub " + (PubNubManager.Instance != null) + " init " + (PubNubManager.Instance != null && PubNubManager.Instance.Initialized) + " sub " + ICMultiplayer.Instance.subscribedPlayerChannel + " top " + Top());
-                BottomMenuController.Instance.OnClickAllianceMenu();
-                Wait(() => UIManager.Instance.TopScreen() is FactionSearchController, 5);
-                mOut.WriteLine("top " + Top());
-                FactionSearchController search = (FactionSearchController)UIManager.Instance.TopScreen();
-                Wait(() => !ICMultiplayer.Instance.IsBlocked(), 5);
-                search.OnClickCreate();
-                Wait(() => UIManager.Instance.TopScreen() is FactionEditController, 5);
-                mOut.WriteLine("top " + Top());
-                FactionEditController edit = (FactionEditController)UIManager.Instance.TopScreen();
-                edit.transform.Find("Name").GetComponent<UnityEngine.UI.InputField>().text = "Test Faction " + leader;
-                edit.transform.Find("Description").GetComponent<UnityEngine.UI.InputField>().text = "we are badword people";
-                edit.OnClickConfirm();
-                Wait(() => AllianceManager.Instance.PlayerAlliance.hasRealAllianceName(), 10);
-                mOut.WriteLine("alliance " + AllianceManager.Instance.PlayerAlliance.Name + " / " + AllianceManager.Instance.PlayerAlliance.Description + " id " + AllianceManager.Instance.PlayerAlliance.ID);
-                Wait(() => false, 1);
-                mOut.WriteLine("top " + Top() + " subscribed faction " + ChatChannelManager.Instance.IsSubscribedToFaction());
+                string name = "Iron Fist " + SessionManager.Instance.PlayerID.Substring(0, 6);
+                FactionSearchController search = CreateFactionFromTheAllianceTab(name, "we badword win");
+                AllianceData faction = AllianceManager.Instance.PlayerAlliance;
+                Assert.Equal(name, faction.Name);
+                Assert.Equal("we ******* win", faction.Description);
+                Assert.Equal(SessionManager.Instance.PlayerID, faction.Owner);
+                Assert.True(ChatChannelManager.Instance.IsSubscribedToFaction());
 
-                search.transform.Find("Search").GetComponent<UnityEngine.UI.InputField>().text = "test faction " + leader;
+                SetInput(search, "Search", "  iron FIST " + SessionManager.Instance.PlayerID.Substring(0, 6));
                 search.OnClickSearch();
-                Wait(() => AllianceManager.Instance.LastSearchResult.Count > 0, 5);
-                mOut.WriteLine("found " + AllianceManager.Instance.LastSearchResult.Count + " blocked " + ICMultiplayer.Instance.IsBlocked());
+                Assert.True(SessionTests.RunWall(() => AllianceManager.Instance.LastSearchResult.Count > 0 && !ICMultiplayer.Instance.IsBlocked(), 10));
+                Assert.Equal(faction.ID, Assert.Single(AllianceManager.Instance.LastSearchResult).ID);
 
-                BottomMenuController.Instance.OnClickAllianceMenu();
-                Wait(() => UIManager.Instance.TopScreen() is FactionHomeController, 5);
-                mOut.WriteLine("top " + Top());
-                FactionHomeController home = (FactionHomeController)UIManager.Instance.TopScreen();
-                home.transform.Find("ChatInput").GetComponent<UnityEngine.UI.InputField>().text = "hello badword";
-                home.OnClickSend();
-                FactionChatChannel channel = (FactionChatChannel)ChatChannelManager.Instance.GetChannel(ChatChannelType.FACTION);
-                Wait(() => channel.chatEntries.Count > 0, 5);
-                foreach (ChatEntryInfo e in channel.chatEntries) mOut.WriteLine("chat " + e.UserName + ": " + e.Message);
+                // A second account joins through the server; the leader's next faction update lists it.
+                SecondClient member = new SecondClient(server, "member-" + Guid.NewGuid().ToString("N"));
+                JsonArray joined = member.Call("JoinAlliance", ICMPMessageType.JOIN_ALLIANCE, new JsonObject { ["alliance_id"] = faction.ID });
+                Assert.Equal(0, joined[0][1].GetValue<int>());
+                bool updated = false;
+                Multiplayer.Multiplayer.GetPlayerAlliance(SessionManager.Instance.theSession, (success, dict) => updated = success).Execute();
+                Assert.True(SessionTests.RunWall(() => updated, 10));
+                Assert.Contains(member.PlayerId, AllianceManager.Instance.PlayerAlliance.MemberIds);
+                Assert.Equal(2, AllianceManager.Instance.PlayerAlliance.MemberCount);
             }
-            catch (Exception e)
+            finally
             {
-                mOut.WriteLine(e.ToString());
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void AFactionChatMessageReachesTheChannelsSubscribersWithItsProfanityMasked()
+        {
+            GameServer.ServerHandle server = LoginNewPlayer();
+            try
+            {
+                CreateFactionFromTheAllianceTab("Chatters " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
+                string factionId = AllianceManager.Instance.PlayerAlliance.ID;
+
+                // Another member's client listens on the faction's channel.
+                List<ChatEntryInfo> received = new List<ChatEntryInfo>();
+                PubNubMessaging.Core.Pubnub otherClient = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
+                otherClient.Subscribe<string>(factionId, text =>
+                {
+                    List<object> message = (List<object>)MiniJSON.Json.Deserialize(text);
+                    received.Add(new ChatEntryInfo().Deserialize(message[0]));
+                }, null, null);
+
+                // The Alliance tab now opens the faction's home, whose chat box sends to the faction.
+                BottomMenuController.Instance.OnClickAllianceMenu();
+                Assert.True(SessionTests.RunWall(() => Top<FactionHomeController>() != null, 10));
+                FactionHomeController home = Top<FactionHomeController>();
+                SetInput(home, "ChatInput", "  good fight, BADWORDS  ");
+                home.OnClickSend();
+
+                FactionChatChannel channel = (FactionChatChannel)ChatChannelManager.Instance.GetChannel(ChatChannelType.FACTION);
+                Assert.True(SessionTests.RunWall(() => received.Count > 0 && channel.chatEntries.Count > 0, 10));
+                ChatEntryInfo entry = Assert.Single(received);
+                Assert.Equal("good fight, ********", entry.Message);
+                Assert.Equal(SessionManager.Instance.PlayerID, entry.UDID);
+                Assert.Equal(factionId, entry.AllianceId);
+                Assert.Equal("good fight, ********", Assert.Single(channel.chatEntries).Message);
+                otherClient.EndPendingRequests();
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void PromotionAndDemotionMoveOneRoleAndStopAtTheTopAndBottomRoles()
+        {
+            GameServer.ServerHandle server = LoginNewPlayer();
+            try
+            {
+                Assert.Equal("Enforcer", AllianceUserData.GetPromotedRole(new AllianceUserData("a", "1", "Recruit")));
+                Assert.Equal("Leader", AllianceUserData.GetPromotedRole(new AllianceUserData("a", "1", "Officer")));
+                Assert.Equal("Leader", AllianceUserData.GetPromotedRole(new AllianceUserData("a", "1", "Leader")));
+                Assert.Equal("Recruit", AllianceUserData.GetDemotedRole(new AllianceUserData("a", "1", "Enforcer")));
+                Assert.Equal("Request", AllianceUserData.GetDemotedRole(new AllianceUserData("a", "1", "Request")));
+                // A role the table doesn't know counts as the lowest one.
+                Assert.Equal("Request", DataManager<FactionPermissionsDataManager, FactionPermissionData>.Instance.GetTargetRole("Emperor", 1).ID);
+                Assert.Equal("Leader", DataManager<FactionPermissionsDataManager, FactionPermissionData>.Instance.GetHighestRole());
+                Assert.Equal("Request", DataManager<FactionPermissionsDataManager, FactionPermissionData>.Instance.GetLowestRole());
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void AViewerActsOnOtherMembersOfItsOwnFactionWithTheRightsOfItsOwnRole()
+        {
+            GameServer.ServerHandle server = LoginNewPlayer();
+            try
+            {
+                string me = PlayerInfoScript.Instance.SaveData.PlayerData.ID;
+                AllianceUserData officer = new AllianceUserData("me", me, "Officer");
+                AllianceUserData recruit = new AllianceUserData("other", "other-id", "Recruit");
+                AllianceManager.Instance.AddAllianceUserData(officer);
+                AllianceManager.Instance.AddAllianceUserData(recruit);
+                AllianceData mine = new AllianceData("Mine");
+                mine.MemberIds.Add(me);
+                mine.MemberIds.Add(recruit.Id);
+                AllianceData theirs = new AllianceData("Theirs");
+                theirs.MemberIds.Add(recruit.Id);
+
+                FactionPermissionData rights = FactionPermissionsDataManager.GetFactionPermission(recruit, mine);
+                Assert.Equal("Officer", rights.ID);
+                Assert.True(rights.MemberKick);
+                Assert.False(rights.EditFactionDetails);
+                // None over oneself, and none in a faction the viewer is not in.
+                Assert.Null(FactionPermissionsDataManager.GetFactionPermission(officer, mine));
+                Assert.Null(FactionPermissionsDataManager.GetFactionPermission(recruit, theirs));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheProfanityFilterMasksEveryWordHoldingAListedWordInAnyCaseAndSpacing()
+        {
+            GameServer.ServerHandle server = LoginNewPlayer();
+            try
+            {
+                ProfanityFilterDataManager filter = ProfanityFilterDataManager.Instance;
+                Assert.Equal("you ******** are ********** here", filter.ReplaceProfanity("you BadWords are worse  word here"));
+                Assert.True(filter.ContainsProfanity("so BADWORD"));
+                Assert.False(filter.ContainsProfanity("a bad word, but not listed"));
+                Assert.Equal("a bad word, but not listed", filter.ReplaceProfanity("a bad word, but not listed"));
             }
             finally
             {

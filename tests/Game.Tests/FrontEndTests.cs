@@ -49,7 +49,7 @@ namespace Game.Tests
         /// A veteran player (tutorials done) logged in against the in-process server, then on to
         /// the front end as the game goes there (SceneFlowManager through the loading screen).
         /// </summary>
-        private static GameServer.ServerHandle EnterFrontEnd(Action beforeFrontEnd = null)
+        private static GameServer.ServerHandle EnterFrontEnd(Action beforeFrontEnd = null, bool veteran = true)
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -66,7 +66,10 @@ namespace Game.Tests
             SessionManager.Instance.Login("front-end-" + Guid.NewGuid().ToString("N"), string.Empty, string.Empty, string.Empty);
             Assert.True(RunUntil(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed), "session not ready");
             Assert.True(SessionManager.Instance.IsReady(), "login failed");
-            DataManager<TutorialDataManager, TutorialState>.Instance.DebugCompleteAllTutorials(false);
+            if (veteran)
+            {
+                DataManager<TutorialDataManager, TutorialState>.Instance.DebugCompleteAllTutorials(false);
+            }
             if (beforeFrontEnd != null)
             {
                 beforeFrontEnd();
@@ -144,6 +147,35 @@ namespace Game.Tests
             {
                 Assert.True(RunUntil(() => UIManager.Instance.GetScreen("frontEnd_roster_default") != null && Settled()), State());
                 Assert.Null(DeepLinkManager.CachedTargetURI);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+    
+        [Fact]
+        public void FirstBackstageTutorialStartsInTheFrontEndAndATapAdvancesIt()
+        {
+            // a new player back from the first tutorial fight
+            GameServer.ServerHandle server = EnterFrontEnd(() =>
+            {
+                DataManager<TutorialDataManager, TutorialState>.Instance.ResetBlockCompletion();
+                DataManager<TutorialDataManager, TutorialState>.Instance.ForceCompleteBlock("Fight1");
+            }, false);
+            try
+            {
+                TutorialState state = TutorialController.GetActiveState();
+                Assert.NotNull(state);
+                Assert.Equal("Backstage1", state.Block);
+                string expected = LORNETIALocalization.Get(state.Text);
+                TutorialPanel panel = TutorialController.Instance.TutPanel;
+                Assert.True(RunUntil(() => panel.IsReady && Array.Exists(panel.GetComponentsInChildren<TMPro.LORNETIATextMeshProUGUI>(), t => t.text == expected), 5), "tutorial popup does not show " + expected);
+
+                panel.OnClickFullScreenCollider();
+                Assert.True(RunUntil(() => TutorialController.GetActiveState() != state, 5));
+                Assert.Equal(state.Index + 1, TutorialController.GetActiveState().Index);
+                Assert.True(state.Completed);
             }
             finally
             {

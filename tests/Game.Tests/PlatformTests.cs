@@ -16,6 +16,8 @@ namespace Game.Tests
     /// </summary>
     public class PlatformTests
     {
+        private const string VariablesFileEnv = "LEANPLUM_VARIABLES_FILE";
+
         /// <summary>Runs frames until the condition holds or the wall-clock time is up (the server answers in real time).</summary>
         private static bool RunUntil(Func<bool> condition, double seconds = 20)
         {
@@ -29,27 +31,38 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A copy of the shipped variables file with the given gate switched on or off, for the
-        /// Leanplum stand-in to read instead of the shipped one.
+        /// A copy of the shipped variables file with every gate off but the given one, set as
+        /// asked, for the Leanplum stand-in to read instead of the shipped one.
         /// </summary>
-        private static string VariablesFileWith(string gate, bool on)
+        private static void WriteVariablesFile(string path, string gate, bool on)
         {
             string text = File.ReadAllText(Path.Combine(GameHost.Root, "src", "StreamingAssets", "leanplum_variables.json"));
+            text = text.Replace("\": true", "\": false");
             string off = "\"" + gate + "\": false";
-            string set = "\"" + gate + "\": " + (on ? "true" : "false");
-            Assert.Contains(off, text.Replace("\"" + gate + "\": true", off));
-            text = text.Replace("\"" + gate + "\": true", off).Replace(off, set);
+            Assert.Contains(off, text);
+            File.WriteAllText(path, text.Replace(off, "\"" + gate + "\": " + (on ? "true" : "false")));
+        }
+
+        private static string VariablesFileWith(string gate, bool on)
+        {
             string path = Path.Combine(Path.GetTempPath(), "game-tests", "leanplum-" + Guid.NewGuid().ToString("N") + ".json");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, text);
+            WriteVariablesFile(path, gate, on);
+            Environment.SetEnvironmentVariable(VariablesFileEnv, path);
             return path;
         }
 
+        private static void DropVariablesFile(string path)
+        {
+            Environment.SetEnvironmentVariable(VariablesFileEnv, null);
+            File.Delete(path);
+        }
+
         /// <summary>
-        /// Starts a session against the in-process server and runs it through the data load, where
-        /// the session starts the segmentation and the loading manager reads the gates.
+        /// A fresh run against the in-process server, ready for SessionManager.Instance to start the
+        /// session: its data load starts the segmentation, and the loading manager reads the gates.
         /// </summary>
-        private static GameServer.ServerHandle StartSessionThroughDataLoad(string variablesFile)
+        private static GameServer.ServerHandle StartServerAndReset()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -57,12 +70,9 @@ namespace Game.Tests
             probe.Stop();
             GameServer.ServerHandle server = GameServer.Server.Start(port);
             Environment.SetEnvironmentVariable(SessionManager.SERVER_PORT_ENV, port.ToString());
-            Environment.SetEnvironmentVariable("LEANPLUM_VARIABLES_FILE", variablesFile);
             GameHost.Reset();
             // ConnectScene holds the EventSystem that UIManager.Init (run by the data load) needs
             new UnityEngine.GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-            SessionManager session = SessionManager.Instance;
-            Assert.True(RunUntil(() => session.State > SessionManager.States.LOAD_DATA), "data load not done, state " + session.State);
             return server;
         }
 
@@ -72,9 +82,11 @@ namespace Game.Tests
         public void SkinGateInTheVariablesFileReachesTheGameAndSwitchesTheSkinDataLoad(bool on)
         {
             string file = VariablesFileWith("gate_skin", on);
-            GameServer.ServerHandle server = StartSessionThroughDataLoad(file);
+            GameServer.ServerHandle server = StartServerAndReset();
             try
             {
+                SessionManager session = SessionManager.Instance;
+                Assert.True(RunUntil(() => session.State > SessionManager.States.LOAD_DATA), "data load not done, state " + session.State);
                 GameSegmentationManager segmentation = DetachedSingleton<GameSegmentationManager>.Instance;
                 Assert.True(segmentation.IsReady);
                 Assert.Equal(on, segmentation.IsFeatureActive("gate_skin"));
@@ -93,8 +105,38 @@ namespace Game.Tests
             finally
             {
                 server.Stop();
-                Environment.SetEnvironmentVariable("LEANPLUM_VARIABLES_FILE", null);
-                File.Delete(file);
+                DropVariablesFile(file);
+            }
+        }
+
+        [Fact]
+        public void GatesStayAsTheyWereWhileTheGameRunsAndTheNextStartReadsThemAgain()
+        {
+            string file = VariablesFileWith("gate_rbe", false);
+            try
+            {
+                GameHost.Reset();
+                // as SessionManager starts it before the data load
+                GameSegmentationManager segmentation = DetachedSingleton<GameSegmentationManager>.Instance;
+                segmentation.Initialize();
+                Assert.True(RunUntil(() => segmentation.IsReady), "segmentation not ready");
+                Assert.False(UIManager.Instance.RBE_Active);
+
+                // the provider's variables change during the game: the gates keep their values
+                WriteVariablesFile(file, "gate_rbe", true);
+                LORNETIASingleton<LORNETIASegmentationManager>.Instance.ForceContentUpdate(null);
+                Assert.Equal("gate_rbe", segmentation.FeatureGatesRaw);
+                Assert.False(UIManager.Instance.RBE_Active);
+
+                // a new start of the session (a game reload) takes them
+                segmentation.Initialize();
+                Assert.True(RunUntil(() => segmentation.IsReady), "segmentation not ready after reload");
+                Assert.True(UIManager.Instance.RBE_Active);
+                Assert.True(segmentation.IsFeatureActive("gate_rbe"));
+            }
+            finally
+            {
+                DropVariablesFile(file);
             }
         }
     }

@@ -150,29 +150,63 @@ namespace Game.Tests
             Assert.False(result.Value);
         }
             [Fact]
-        public void ScratchFrontEnd()
+        public void RosterTabOpensTheHubWhoseMovesTabUpgradesAMoveThroughTheServer()
         {
-            LogIn(p => { });
-            UnityEngine.SceneManagement.SceneManager.LoadScene("FrontEndScene");
-            RunWall(() => false, 3);
-            UIScreen top = UIManager.Instance.TopScreen();
-            Console.WriteLine("SCRATCH top " + (top == null ? "null" : top.m_PrefabShortName));
-            Console.WriteLine("SCRATCH click " + BottomMenuController.Instance.OnClickButtonScreenInfo("Roster", null));
-            RunWall(() => false, 3);
-            top = UIManager.Instance.TopScreen();
-            Console.WriteLine("SCRATCH top " + (top == null ? "null" : top.m_PrefabShortName));
-            RosterInventoryController roster = UIManager.Instance.TryGetScreen<RosterInventoryController>();
-            Console.WriteLine("SCRATCH roster " + (roster != null));
-            WrestlerTileScript tile = null;
-            foreach (WrestlerTileScript t in UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>())
+            // db_AbilityUpgradeCosts Standard level 1: SoftCurrency:500 and AbilityToken_Black:1.
+            GameServer.Player account = LogIn(p =>
             {
-                Console.WriteLine("SCRATCH tile " + (t.Wrestler == null ? "null" : t.Wrestler.Form.ID) + " mode " + t.TileMode + " active " + t.gameObject.activeInHierarchy);
-                if (t.Wrestler != null && t.Wrestler.Form.ID == WRESTLER) tile = t;
-            }
+                p.Currencies["SoftCurrency"] = 600;
+                p.Currencies["AbilityToken_Black"] = 1;
+            });
+            UnityEngine.SceneManagement.SceneManager.LoadScene("FrontEndScene");
+            bool clicked = false;
+            Assert.True(RunWall(() => clicked = clicked || (BottomMenuController.HasInstance && UIManager.Instance.TopScreen() != null && BottomMenuController.Instance.OnClickButtonScreenInfo("Roster", null))), "roster tab");
+            Assert.True(RunWall(() => UIManager.Instance.TopScreen() is RosterInventoryController), "roster screen");
+
+            WrestlerTileScript tile = null;
+            Assert.True(RunWall(() =>
+            {
+                tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler != null && t.Wrestler.Form.ID == WRESTLER);
+                return tile != null;
+            }), "tile");
             tile.OnClickPortrait();
-            RunWall(() => false, 3);
-            top = UIManager.Instance.TopScreen();
-            Console.WriteLine("SCRATCH top " + (top == null ? "null" : top.m_PrefabShortName));
+            RosterSuperstarHubController hub = null;
+            Assert.True(RunWall(() => (hub = UIManager.Instance.TopScreen() as RosterSuperstarHubController) != null && hub.CURRENT_WRESTLER != null), "hub");
+            Assert.Same(Wrestler, hub.CURRENT_WRESTLER);
+
+            hub.tabManager.OpenTab("frontEnd_roster_ss_moves");
+            Assert.True(RunWall(() => hub.tabManager.activeTabScreen is RosterSuperstarMovesController), "moves tab");
+            RosterSuperstarMovesController moves = (RosterSuperstarMovesController)hub.tabManager.activeTabScreen;
+            AbilityItem move = moves.SelectedAbilityItem;
+            Assert.Equal(1, move.AbilityLevel);
+
+            moves.UpgradeAbility(hub.CURRENT_WRESTLER, move);
+            Assert.True(RunWall(() => move.AbilityLevel == 2), "upgrade");
+            Assert.Equal(100, Resources.GetCurrencyAmount("SoftCurrency"));
+            Assert.Equal(0, Resources.GetCurrencyAmount("AbilityToken_Black"));
+            System.Text.Json.Nodes.JsonArray cards = (System.Text.Json.Nodes.JsonArray)GameServer.Game.Wrestler(account, WRESTLER)["InnateCards"];
+            Assert.Contains(cards, c => (string)c["ID"] == move.Form.ID && (int)c["Level"] == 2);
+        }
+    
+        [Fact]
+        public void SkinSelectSetsTheSkinOnTheServer()
+        {
+            GameServer.Player account = LogIn(p => { });
+            UnityEngine.SceneManagement.SceneManager.LoadScene("FrontEndScene");
+            Assert.True(RunWall(() => UIManager.Instance.TopScreen() != null), "front end");
+            UIScreen.ScreenInfo info = new UIScreen.ScreenInfo();
+            info.Add("wrestler", Wrestler);
+            UIManager.Instance.QueuePush("frontEnd_roster_skin_select", info);
+            RosterSkinSelectTileScript alt = null;
+            Assert.True(RunWall(() =>
+            {
+                alt = Array.Find(UnityEngine.Object.FindObjectsOfType<RosterSkinSelectTileScript>(), t => t.skinVisual != null && t.skinVisual.ID == "SV_Horizon_Brave_Alt");
+                return alt != null;
+            }), "skin tiles");
+
+            alt.OnClick();
+            Assert.True(RunWall(() => (string)GameServer.Game.Wrestler(account, WRESTLER)["SkinID"] == "Skin_Horizon_Brave_Alt"), "skin set");
+            Assert.Equal("SV_Horizon_Brave_Alt", Wrestler.EquipedSkinVisual.ID);
         }
     }
 }

@@ -40,7 +40,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void NewPlayerLogsInAndAfterItsSaveAReloadBringsItBackToTheFrontEnd()
+        public void NewPlayerLogsInAndItsSaveComesBackAtTheNextLoginWhichGoesOnToTheFrontEnd()
         {
             int port = FreePort();
             GameServer.ServerHandle server = GameServer.Server.Start(port);
@@ -71,15 +71,18 @@ namespace Game.Tests
                 PlayerInfoScript.Instance.SaveWPForTutorialBlockComplete(() => saved = true);
                 Assert.True(RunWall(() => saved, 10));
 
-                // Next launch on the same device: the same name logs in, the save comes back, and
-                // the connect screen goes on to the front end.
-                string run = System.IO.Path.GetDirectoryName(PlayerPrefs.FilePath);
-                Application.Quit();
-                UnityEngine.Internal.Player.ResetAll();
-                UnityPlayer.Program.Configure(GameHost.Root, run);
-                UnityEngine.Internal.Player.RealTimePacing = false;
+                // Reload: the session is torn down and the game starts again from the asset loader
+                // scene, which goes on to StartUpScene once its startup bundles are in (the bundle
+                // step is the downloader's, so the test loads StartUpScene there). The same name
+                // logs in, the save comes back, and the connect screen goes on to the front end.
+                SessionManager.Instance.theSession.ReloadGame();
+                Assert.True(RunWall(() => GameHost.ActiveScene == "AssetLoaderScene", 20), GameHost.ActiveScene);
+                Assert.False(SessionManager.HasInstance);
+                List<string> scenes = new List<string>();
+                SceneManager.sceneLoaded += (scene, mode) => scenes.Add(scene.name);
                 SceneManager.LoadScene("StartUpScene");
-                Assert.True(RunWall(() => GameHost.ActiveScene == "FrontEndScene", 40), GameHost.ActiveScene + " " + SessionManager.Instance.State + " " + (SessionManager.Instance.theSession != null && SessionManager.Instance.theSession.ThePlayer != null ? SessionManager.Instance.theSession.ThePlayer.isNew.ToString() : "-") + " " + TutorialController.Instance.IsBlockComplete("Backstage4") + " " + LoadingManager.IsDoneLoading() + " " + Singleton<SimplePopupController>.Instance.IsActive);
+                Assert.True(RunWall(() => scenes.Contains("FrontEndScene"), 40), string.Join(",", scenes));
+                Assert.DoesNotContain("BattleScene", scenes);
                 Assert.Equal(playerId, SessionManager.Instance.PlayerID);
                 Assert.False(SessionManager.Instance.theSession.ThePlayer.isNew);
                 Assert.Equal(name, PlayerInfoScript.Instance.SaveData.PlayerData.PlayerName);

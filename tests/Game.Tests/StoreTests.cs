@@ -179,9 +179,10 @@ namespace Game.Tests
             GameSegmentationManager segmentation = DetachedSingleton<GameSegmentationManager>.Instance;
             segmentation.SetOffers(new Dictionary<string, string[]> { { "OfferGroup_Test", new[] { LISTED } } }, true);
             segmentation.Initialize();
-            Assert.True(GameHost.RunUntil(() => segmentation.IsReady, 60));
+            Wait(() => segmentation.IsReady, 10);
+            Assert.True(segmentation.IsReady, "loaded " + LORNETIASingleton<LORNETIASegmentationManager>.Instance.AreVariablesLoaded + " init " + segmentation.IsInitialized);
             segmentation.Reload();
-            Assert.True(GameHost.RunUntil(() => segmentation.IsReady && segmentation.allOfferIds.Contains(LISTED), 60));
+            Assert.True(Wait(() => segmentation.IsReady && segmentation.allOfferIds.Contains(LISTED), 10));
         }
 
         private static string Date(TimeSpan fromNow)
@@ -231,14 +232,10 @@ namespace Game.Tests
             OffersSetup();
             Assert.False(Offer(LISTED, "StockQuantity", 0).IsActive());
 
-            OffersDataManager manager = DataManager<OffersDataManager, OffersData>.Instance;
-            manager.SetOffers(new List<object>
-            {
-                new Dictionary<string, object> { { "OffersID", LISTED }, { "HardCurrencyPackageID", "HC_Pack_Small" }, { "StockQuantity", 1 } },
-            });
-            Assert.True(manager.GetData(LISTED).IsActive());
-            manager.DecrementStock(LISTED);
-            Assert.False(manager.GetData(LISTED).IsActive());
+            OffersData offer = Offer(LISTED);
+            Assert.True(offer.IsActive());
+            offer.DecrementStock();
+            Assert.False(offer.IsActive());
         }
 
         [Fact]
