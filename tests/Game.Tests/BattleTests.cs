@@ -1,101 +1,154 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using MisaFen;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
-    public class BattleTests
+    /// <summary>
+    /// The battle: a returning player (FTUE done) starts quest Q_Book_1_A_001 from the front end
+    /// as the PVE prep screen does (server StartMatch, LoadingScreen, BattleScene), then the
+    /// board, the turns and the end of the match run on the stand-in.
+    /// </summary>
+    public class BattleTests : IDisposable
     {
-        private readonly ITestOutputHelper mOut;
+        private const string QUEST = "Q_Book_1_A_001";
 
-        public BattleTests(ITestOutputHelper output)
+        private readonly GameServer.ServerHandle mServer;
+
+        public BattleTests()
         {
-            mOut = output;
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            GameServer.PlayerStore.StatePath = null;
+            mServer = GameServer.Server.Start(port);
+            Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port.ToString());
         }
 
-        private static bool RunWall(Func<bool> cond, double seconds)
+        public void Dispose()
         {
-            System.Diagnostics.Stopwatch w = System.Diagnostics.Stopwatch.StartNew();
-            while (!cond() && w.Elapsed.TotalSeconds < seconds)
+            mServer.Stop();
+        }
+
+        private static bool RunWall(Func<bool> condition, double seconds = 10)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed.TotalSeconds < seconds)
             {
                 UnityEngine.Internal.Player.RunFrame();
-                System.Threading.Thread.Sleep(1);
             }
-            return cond();
+            return condition();
+        }
+
+        private static GameState State
+        {
+            get { return WPGame.HasInstance ? WPGame.Instance.GetCurrentGameState() : GameState.LoadingData; }
+        }
+
+        /// <summary>
+        /// Logs in past the FTUE with the server's starting roster, goes to the front end and
+        /// starts the quest's battle through PVEPrepScreenController.sLoadBattleScene; returns
+        /// once the battle has loaded (WPGame exists).
+        /// </summary>
+        private static GameServer.Player StartBattle()
+        {
+            GameServer.Player account = GameServer.Game.NewPlayer("battle-" + Guid.NewGuid().ToString("N"));
+            GameServer.PlayerStore.Add(account);
+
+            GameHost.Reset();
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            SessionManager.Instance.Login(account.Name, string.Empty, string.Empty, string.Empty);
+            Assert.True(RunWall(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed), "login " + SessionManager.Instance.State);
+            Assert.True(SessionManager.Instance.IsReady(), "state " + SessionManager.Instance.State);
+
+            // A save past every tutorial: the roster of GET_ALL_WRESTLERS is taken only then.
+            DataManager<TutorialDataManager, TutorialState>.Instance.DebugCompleteAllTutorials(false);
+            bool answered = false;
+            Multiplayer.Multiplayer.GetWrestlers(SessionManager.Instance.theSession, (success, dict) => answered = true).Execute();
+            Assert.True(RunWall(() => answered), "roster");
+
+            // The sound player lives from ConnectScene on and sets up on the front end's load.
+            Assert.NotNull(LORNETIASoundPlayer.Instance);
+            UnityEngine.Internal.Player.RunFrame();
+            SceneManager.LoadScene("FrontEndScene");
+            RunWall(() => false, 1);
+
+            // What the campaign map and the prep screen's start button do.
+            QuestData quest = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty(QUEST, PlayerInfoScript.Instance.SaveData.PlayerData.GetGameDifficulty());
+            PlayerInfoScript.Instance.StateData.SetActiveQuest(quest, quest.League);
+            PVEPrepScreenController.sLoadBattleScene(quest);
+            Assert.True(RunWall(() => WPGame.HasInstance, 20), "battle scene not loaded");
+            return account;
         }
 
         [Fact]
-        public void ExploreBattle()
+        public void AIVersusAIBattleRunsFromStartMatchToAKnockoutAndEndsTheMatchOnTheServer()
         {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            GameServer.PlayerStore.StatePath = null;
-            GameServer.ServerHandle server = GameServer.Server.Start(port);
-            Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port.ToString());
-            try
+            GameServer.Player account = StartBattle();
+            Assert.NotNull(account.OpenMatch);
+            WPGame game = WPGame.Instance;
+            // The game's own AI-vs-AI mode plays the user's side too.
+            game.SetAIvsAI(true);
+
+            HashSet<GameState> seen = new HashSet<GameState>();
+            Assert.True(RunWall(() =>
             {
-                GameHost.Reset();
-                new UnityEngine.GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-                SessionManager.Instance.Login("battle-test", string.Empty, string.Empty, string.Empty);
-                bool ready = RunWall(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed, 20);
-                mOut.WriteLine("ready " + ready + " state " + SessionManager.Instance.State + " pi " + PlayerInfoScript.Instance.IsInitialized);
-                DataManager<TutorialDataManager, TutorialState>.Instance.Deserialize(new object[] { "Backstage4" });
-                bool answered = false;
-                Multiplayer.Multiplayer.GetWrestlers(SessionManager.Instance.theSession, (success, dict) => answered = true).Execute();
-                RunWall(() => answered, 10);
-                mOut.WriteLine("wrestlers " + PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers.Count);
-                mOut.WriteLine("ftue " + TutorialController.Instance.IsFTUEComplete());
-                QuestData quest = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty("Q_Book_1_A_001", PlayerInfoScript.Instance.SaveData.PlayerData.GetGameDifficulty());
-                PlayerInfoScript.Instance.StateData.SetActiveQuest(quest, quest.League);
-                SceneManager.LoadScene("FrontEndScene");
-                RunWall(() => false, 2);
-                mOut.WriteLine("scene " + GameHost.ActiveScene);
-                PVEPrepScreenController.sLoadBattleScene(quest);
-                bool inBattle = RunWall(() => WPGame.HasInstance, 20);
-                mOut.WriteLine("battle " + inBattle + " scene " + GameHost.ActiveScene);
-                bool aivsai = false;
-                GameState last = (GameState)(-1);
-                System.Diagnostics.Stopwatch w = System.Diagnostics.Stopwatch.StartNew();
-                int f = 0;
-                while (w.Elapsed.TotalSeconds < 20)
-                {
-                    UnityEngine.Internal.Player.RunFrame();
-                    f++;
-                    if (WPGame.HasInstance)
-                    {
-                        if (!aivsai)
-                        {
-                            WPGame.Instance.SetAIvsAI(true);
-                            aivsai = true;
-                        }
-                        GameState s = WPGame.Instance.GetCurrentGameState();
-                        if (s != last)
-                        {
-                            mOut.WriteLine(f + " state " + s);
-                            if (s == GameState.WrestlerEntrance)
-                            {
-                                foreach (PlayerState p in WPGame.Instance.AllPlayers)
-                                {
-                                    mOut.WriteLine("  player " + p.Type + " " + p.Wrestler.Form.ID + " prefab " + p.Wrestler.Prefab + " hp " + p.HP);
-                                }
-                                WrestlerFightController wfc = WrestlerFightController.Instance;
-                                mOut.WriteLine("  wrestlers " + wfc.AllWrestlers.Count + " [0] " + (wfc.Wrestlers[0] == null ? "null" : wfc.Wrestlers[0].name) + " [1] " + (wfc.Wrestlers[1] == null ? "null" : wfc.Wrestlers[1].name));
-                            }
-                            last = s;
-                        }
-                    }
-                }
-            }
-            finally
-            {
-                server.Stop();
-            }
+                seen.Add(State);
+                return State == GameState.P1Victory || State == GameState.P2Victory;
+            }, 60), "no winner, state " + State);
+
+            Assert.Contains(GameState.P1PlayingMove, seen);
+            Assert.Contains(GameState.P2PlayingMove, seen);
+            Assert.Equal(QUEST, PlayerInfoScript.Instance.StateData.CurrentActiveQuest.ID);
+            PlayerState loser = State == GameState.P1Victory ? game.Players[1] : game.Players[0];
+            PlayerState winner = State == GameState.P1Victory ? game.Players[0] : game.Players[1];
+            Assert.Equal(0, (int)loser.HP);
+            Assert.True(winner.HP > 0);
+
+            // EndMatch reaches the server (which closes the open match) and its answer opens the
+            // post-match screen.
+            Assert.True(RunWall(() => account.OpenMatch == null && UnityEngine.Object.FindObjectOfType<PostMatchController>() != null, 15), "no EndMatch / post-match screen");
+        }
+
+        [Fact]
+        public void APlayersSwapOnTheBoardMatchesDestroysRefillsAndDamagesTheOpponent()
+        {
+            StartBattle();
+            WPGame game = WPGame.Instance;
+            Assert.True(RunWall(() => State == GameState.P1Turn, 20), "no user turn, state " + State);
+            PZGameBoard board = PZGameBoard.Instance;
+            int cells = board.GetFillableGridCellCount();
+            Assert.Equal(cells, board.GetBlockCount());
+            int opponentHP = game.Players[1].HP;
+
+            // The board's own search gives a move that matches; the player drags one gem onto the
+            // other through the cell's pointer events.
+            Assert.True(board.AreThereAnyPotentialMatches(true, true));
+            GemMatch move = board.GetPossibleMatchList()[0][0];
+            PZGameGridCell from = move.SwappedGridCells[0];
+            PZGameGridCell to = move.SwappedGridCells[1];
+            PZGameBlock movedIn = from.block;
+            PointerEventData data = new PointerEventData(EventSystem.current);
+            data.pointerId = 0;
+            from.OnPointerDown(data);
+            data.pointerCurrentRaycast = new RaycastResult { gameObject = to.block.gameObject };
+            from.OnDrag(data);
+
+            Assert.True(RunWall(() => State != GameState.P1Turn, 5), "the swap was not taken");
+            Assert.True(RunWall(() => State == GameState.P2Turn || State == GameState.P2AI || State == GameState.P2PlayingMove, 20), "no opponent turn, state " + State);
+            Assert.True(game.MatchList.Count >= 1 || game.Players[1].HP < opponentHP);
+            // The matched gem was destroyed and the board refilled from above.
+            Assert.True(movedIn == null || movedIn.gridCell != to);
+            Assert.Equal(cells, board.GetBlockCount());
+            Assert.True(game.Players[1].HP < opponentHP, "no damage: " + game.Players[1].HP);
         }
     }
 }

@@ -129,6 +129,16 @@ namespace Game.Tests
             PVPOpponentMatchTileScript tile = Assert.Single(offensive.GetComponentsInChildren<PVPOpponentMatchTileScript>());
             Assert.Equal(rival.Id, tile.data.ID);
             Assert.Equal("Rival", tile.OpponentName.text);
+
+            // The player picks a team (as in the roster's offence select), then the fight button
+            // starts the match against the opponent shown.
+            List<WrestlerItem> roster = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers;
+            Assert.NotEmpty(roster);
+            PlayerInfoScript.Instance.SaveData.MultiplayerData.SetOffensiveSS(roster[0], 0);
+            offensive.OnClickMatchMake();
+            Assert.True(Pump(() => me.OpenMatch != null), "match start");
+            Assert.Equal(rival.Id, (string)me.OpenMatch["opponent_id"]);
+            Assert.True(Pump(() => GameHost.ActiveScene == "Battle"), "battle scene: " + GameHost.ActiveScene);
         }
 
         [Fact]

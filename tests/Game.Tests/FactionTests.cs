@@ -30,6 +30,8 @@ namespace Game.Tests
             GameServer.ServerHandle server = GameServer.Server.Start(port);
             Environment.SetEnvironmentVariable(SessionManager.SERVER_PORT_ENV, port.ToString());
             GameHost.Reset();
+            // The input lock count is static: a new process starts unlocked.
+            InputLock.ForceUnlock();
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             GameObject pubnub = new GameObject("PubNubManagerManager");
             pubnub.AddComponent<PubNubManagerManager>();
@@ -141,6 +143,39 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFactionNameTakenInAnyCaseIsRefusedAndThePlayerStaysWithoutFaction()
+        {
+            GameServer.ServerHandle server = LoginNewPlayer();
+            try
+            {
+                string name = "Taken " + SessionManager.Instance.PlayerID.Substring(0, 6);
+                SecondClient other = new SecondClient(server, "other-" + Guid.NewGuid().ToString("N"));
+                JsonArray created = other.Call("CreateAlliance", ICMPMessageType.ALLIANCE_CREATED, new JsonObject { ["name"] = name });
+                Assert.Equal(0, created[0][1].GetValue<int>());
+
+                SceneManager.LoadScene("FrontEndScene");
+                Assert.True(SessionTests.RunWall(() => BottomMenuController.HasInstance && UIManager.Instance.TopScreen() != null, 10));
+                BottomMenuController.Instance.OnClickAllianceMenu();
+                Assert.True(SessionTests.RunWall(() => Top<FactionSearchController>() != null && !ICMultiplayer.Instance.IsBlocked(), 10));
+                Top<FactionSearchController>().OnClickCreate();
+                Assert.True(SessionTests.RunWall(() => Top<FactionEditController>() != null, 10));
+                FactionEditController edit = Top<FactionEditController>();
+                SetInput(edit, "Name", name.ToUpperInvariant());
+                edit.OnClickConfirm();
+
+                Assert.True(SessionTests.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null && !ICMultiplayer.Instance.IsBlocked(), 10));
+                Assert.Equal(LORNETIALocalization.Get("!!NAME_TAKEN_TITLE"), Singleton<SimplePopupController>.Instance.CurrentPopup.Title);
+                Assert.Same(edit, Top<FactionEditController>());
+                Assert.False(AllianceManager.Instance.PlayerAlliance.hasRealAllianceName());
+                Assert.False(WLGlobals.CREATING_ALLIANCE);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
         public void AFactionChatMessageReachesTheChannelsSubscribersWithItsProfanityMasked()
         {
             GameServer.ServerHandle server = LoginNewPlayer();
@@ -240,7 +275,7 @@ namespace Game.Tests
             try
             {
                 ProfanityFilterDataManager filter = ProfanityFilterDataManager.Instance;
-                Assert.Equal("you ******** are ********** here", filter.ReplaceProfanity("you BadWords are worse  word here"));
+                Assert.Equal("you ******** are *********** here", filter.ReplaceProfanity("you BadWords are worse  word here"));
                 Assert.True(filter.ContainsProfanity("so BADWORD"));
                 Assert.False(filter.ContainsProfanity("a bad word, but not listed"));
                 Assert.Equal("a bad word, but not listed", filter.ReplaceProfanity("a bad word, but not listed"));

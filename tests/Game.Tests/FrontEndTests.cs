@@ -46,8 +46,9 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A veteran player (tutorials done) logged in against the in-process server, then on to
-        /// the front end as the game goes there (SceneFlowManager through the loading screen).
+        /// A veteran player (tutorials done) logged in against the in-process server (in place of
+        /// ConnectScene's sign-in), then on to the front end as the game goes there (SceneFlowManager
+        /// through the loading screen).
         /// </summary>
         private static GameServer.ServerHandle EnterFrontEnd(Action beforeFrontEnd = null, bool veteran = true)
         {
@@ -101,7 +102,7 @@ namespace Game.Tests
                 server.Stop();
             }
         }
-    
+
         [Fact]
         public void ScreenStackPushesPopsAndPopsToAScreenType()
         {
@@ -153,7 +154,7 @@ namespace Game.Tests
                 server.Stop();
             }
         }
-    
+
         [Fact]
         public void FirstBackstageTutorialStartsInTheFrontEndAndATapAdvancesIt()
         {
@@ -180,6 +181,44 @@ namespace Game.Tests
             finally
             {
                 server.Stop();
+            }
+        }
+
+        [Fact]
+        public void GatedScreenPathsOverrideTheDefaultWhileTheirGateIsOn()
+        {
+            GameHost.Reset();
+            // a screen list as prefabs_ui.json writes it: the last active gate wins; a gate written
+            // before the screen's name is not taken
+            string dir = Path.Combine(UnityEngine.Application.persistentDataPath, "Prefabs");
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "gated_ui.json"), @"[
+                { ""screen_a"": ""Prefabs/UI/frontEnd_more_menu"", ""gate"": [ { ""test_gate_1"": ""Prefabs/UI/frontEnd_powerOptions"" }, { ""test_gate_2"": ""Prefabs/UI/frontEnd_main_menu_root"" } ] },
+                { ""gate"": [ { ""test_gate_1"": ""Prefabs/UI/frontEnd_powerOptions"" } ], ""screen_b"": ""Prefabs/UI/frontEnd_more_menu"" }
+            ]");
+            GameSegmentationManager gates = GameSegmentationManager.Instance;
+            string[] before = gates.FeatureGates;
+            try
+            {
+                UIPrefabs.Initialize(new[] { "Prefabs/gated_ui.json" });
+                UIPrefabs.UpdatePathsByGates();
+                Assert.IsType<MoreMenuController>(UIPrefabs.GetPrefabComponent<UIScreen>("screen_a"));
+
+                gates.SetFeatureGates(new[] { "test_gate_1" }, true);
+                UIPrefabs.Initialize(new[] { "Prefabs/gated_ui.json" });
+                UIPrefabs.UpdatePathsByGates();
+                Assert.IsType<PowerOptionsScreen>(UIPrefabs.GetPrefabComponent<UIScreen>("screen_a"));
+                Assert.IsType<MoreMenuController>(UIPrefabs.GetPrefabComponent<UIScreen>("screen_b"));
+
+                gates.SetFeatureGates(new[] { "test_gate_2", "test_gate_1" }, true);
+                UIPrefabs.Initialize(new[] { "Prefabs/gated_ui.json" });
+                UIPrefabs.UpdatePathsByGates();
+                Assert.IsType<MainMenuStackRoot>(UIPrefabs.GetPrefabComponent<UIScreen>("screen_a"));
+            }
+            finally
+            {
+                gates.SetFeatureGates(before, false);
+                UIPrefabs.Reset();
             }
         }
     }

@@ -94,12 +94,13 @@ namespace Game.Tests
                 Assert.Equal(on, UIManager.Instance.DevSkin_Active);
                 Assert.False(UIManager.Instance.RBE_Active);
 
-                // LoadingManager.InitDataManagers adds the skin tables only behind the gate
-                Assert.Equal(on, LoadingManager.Instance.GetLoadableList().Contains(SkinVisualDataManager.Instance));
+                // LoadingManager.InitDataManagers adds the skin tables only behind the gate (the
+                // visuals also come in as a dependency of the groups, fixed when that manager is
+                // first made in the process, so the boosts tell the branch)
                 Assert.Equal(on, LoadingManager.Instance.GetLoadableList().Contains(SkinBoostsDataManager.Instance));
                 if (on)
                 {
-                    Assert.True(SkinVisualDataManager.Instance.IsLoaded);
+                    Assert.True(SkinBoostsDataManager.Instance.IsLoaded);
                 }
             }
             finally

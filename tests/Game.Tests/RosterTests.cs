@@ -60,6 +60,7 @@ namespace Game.Tests
             GameHost.Reset();
             // The scene's event system, which UIManager.Init reads.
             new GameObject("EventSystem").AddComponent<EventSystem>();
+            Console.WriteLine("SCRATCH after reset " + SessionManager.Instance.State + " ready " + SessionManager.Instance.IsReady());
             SessionManager.Instance.Login(account.Name, string.Empty, string.Empty, string.Empty);
             Assert.True(RunWall(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed), "login " + SessionManager.Instance.State);
             Assert.True(SessionManager.Instance.IsReady(), "state " + SessionManager.Instance.State);
@@ -68,7 +69,7 @@ namespace Game.Tests
             DataManager<TutorialDataManager, TutorialState>.Instance.Deserialize(new object[] { "Backstage4" });
             bool answered = false;
             Multiplayer.Multiplayer.GetWrestlers(SessionManager.Instance.theSession, (success, dict) => answered = true).Execute();
-            Assert.True(RunWall(() => answered), "roster");
+            Assert.True(RunWall(() => answered), "roster " + InputLock.IsLocked() + " " + UnityEngine.Time.frameCount + " " + SessionManager.Instance.State);
             return account;
         }
 
@@ -207,6 +208,15 @@ namespace Game.Tests
             alt.OnClick();
             Assert.True(RunWall(() => (string)GameServer.Game.Wrestler(account, WRESTLER)["SkinID"] == "Skin_Horizon_Brave_Alt"), "skin set");
             Assert.Equal("SV_Horizon_Brave_Alt", Wrestler.EquipedSkinVisual.ID);
+        }
+    
+        [Fact]
+        public void ZScratch()
+        {
+            SkinSelectSetsTheSkinOnTheServer();
+            Console.WriteLine("SCRATCH second login");
+            LogIn(p => { });
+            Console.WriteLine("SCRATCH done");
         }
     }
 }

@@ -120,6 +120,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnAppBanBlocksTheFrontEndWithAQuitPopupOnlyUntilItEnds()
+        {
+            Environment.SetEnvironmentVariable(SessionManager.SERVER_PORT_ENV, FreePort().ToString());
+            GameHost.Reset();
+            SceneManager.LoadScene("ConnectScene");
+            UnityEngine.Internal.Player.RunFrame();
+            WPPlayerData player = PlayerInfoScript.Instance.SaveData.PlayerData;
+            player.PlayerDataLoaded = true;
+            long hourAgo = TFUtils.UTCToEpochTimeMillis(TFUtils.ServerTimeUtc.AddHours(-1));
+            long inAnHour = TFUtils.UTCToEpochTimeMillis(TFUtils.ServerTimeUtc.AddHours(1));
+
+            player.LoadBanStatus(true, (int)WPPlayerData.BanType.EntireApp, hourAgo, string.Empty);
+            Assert.True(UserSuspensionManager.Instance.BlockOnlyIfPermaBanned());
+            player.LoadBanStatus(true, (int)WPPlayerData.BanType.ChatOnly, inAnHour, string.Empty);
+            Assert.True(UserSuspensionManager.Instance.BlockOnlyIfPermaBanned());
+
+            player.LoadBanStatus(true, (int)WPPlayerData.BanType.EntireApp, inAnHour, string.Empty);
+            Assert.False(UserSuspensionManager.Instance.BlockOnlyIfPermaBanned());
+            SimplePopupController.PopupData popup = Singleton<SimplePopupController>.Instance.CurrentPopup;
+            Assert.Equal(SimplePopupController.PopupPriority.QuitButton, popup.Priority);
+            Singleton<SimplePopupController>.Instance.PressButton(0);
+            Assert.True(Application.QuitRequested);
+
+            // a timestamp of 0 is a permanent ban
+            player.LoadBanStatus(true, (int)WPPlayerData.BanType.EntireApp, 0, string.Empty);
+            Assert.False(UserSuspensionManager.Instance.BlockOnlyIfPermaBanned());
+        }
+
+        [Fact]
         public void AnOlderClientMustUpdateUnlessTheLegacyServerOfItsVersionHasNotExpired()
         {
             Dictionary<string, object> json = new Dictionary<string, object>

@@ -5,19 +5,15 @@ using System.Net.Sockets;
 using MisaFen;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
+    /// <summary>
+    /// The store's jobs against the in-process server (gacha, grab bag, a refused real-money
+    /// purchase, the Store and Gacha tabs) and the offer schedule and limit rules.
+    /// </summary>
     public class StoreTests
     {
-        private readonly ITestOutputHelper mOut;
-
-        public StoreTests(ITestOutputHelper output)
-        {
-            mOut = output;
-        }
-
         /// <summary>
         /// Starts the server stand-in on a free port and logs a new player in through SessionManager.
         /// </summary>
@@ -38,7 +34,7 @@ namespace Game.Tests
             });
             SessionManager.Instance.Login(name, string.Empty, string.Empty, string.Empty);
             Wait(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed, 30);
-            Assert.True(SessionManager.Instance.IsReady(), "state " + SessionManager.Instance.State + " uiInit " + UIManager.Instance.InitDone + " json " + LoadingManager.Instance.CurrentLoadingJson + " busy " + LoadingManager.Instance.isBusy);
+            Assert.True(SessionManager.Instance.IsReady(), "state " + SessionManager.Instance.State);
             return server;
         }
 
@@ -138,8 +134,7 @@ namespace Game.Tests
                 GameServer.PlayerStore.ByName(name).Currencies["HardCurrency"] = 80;
                 bool? listed = null;
                 Singleton<GrabBagManager>.Instance.RequestPurchasableBags(GrabBagManager.RequestBagsFilter.Currency, ok => listed = ok, true);
-                Wait(() => listed != null, 10);
-                Assert.True(listed != null, "init " + Singleton<GrabBagManager>.Instance.isInit + " blocked " + ICMultiplayer.Instance.IsBlocked() + " gb " + DataManager<GrabBagDataManager, GrabBagData>.Instance.IsLoaded + " pool " + DataManager<GrabBagPoolDataManager, GrabBagPoolData>.Instance.IsLoaded);
+                Assert.True(Wait(() => listed != null, 10));
                 Assert.True(listed.Value);
                 Assert.True(Singleton<GrabBagManager>.Instance.purchaseableGrabBags.ContainsKey("Bag_Basic"));
 
@@ -179,8 +174,7 @@ namespace Game.Tests
             GameSegmentationManager segmentation = DetachedSingleton<GameSegmentationManager>.Instance;
             segmentation.SetOffers(new Dictionary<string, string[]> { { "OfferGroup_Test", new[] { LISTED } } }, true);
             segmentation.Initialize();
-            Wait(() => segmentation.IsReady, 10);
-            Assert.True(segmentation.IsReady, "loaded " + LORNETIASingleton<LORNETIASegmentationManager>.Instance.AreVariablesLoaded + " init " + segmentation.IsInitialized);
+            Assert.True(Wait(() => segmentation.IsReady, 10));
             segmentation.Reload();
             Assert.True(Wait(() => segmentation.IsReady && segmentation.allOfferIds.Contains(LISTED), 10));
         }
@@ -294,6 +288,56 @@ namespace Game.Tests
             Assert.Equal(DateTime.Parse(Date(day)), offer.EndDate);
             Assert.Equal(DateTime.Parse(Date(day)), offer.GetExpirationTime());
             Assert.False(Offer(LISTED, "schedules", new List<object> { new List<object> { Date(day), Date(day + day) } }, "StartDate", Date(day)).IsActive());
+        }
+
+        private static bool Settled()
+        {
+            return UIManager.Instance.QueueCount == 0 && !UIManager.Instance.isScreenBusy && !InputLock.IsLocked();
+        }
+
+        private static string TopName()
+        {
+            UIScreen top = UIManager.Instance.TopScreen();
+            return top == null ? null : top.m_PrefabShortName;
+        }
+
+        /// <summary>
+        /// A player past the tutorials, logged in, in the main menu as the game goes there.
+        /// </summary>
+        private static GameServer.ServerHandle EnterFrontEnd(string name)
+        {
+            MainMenuController.IsMainInitDone = false;
+            InputLock.mLockInputCount = 0;
+            GameServer.ServerHandle server = LoginNewPlayer(name);
+            DataManager<TutorialDataManager, TutorialState>.Instance.DebugCompleteAllTutorials(false);
+            SceneFlowManager.Instance.LoadFrontEndScene();
+            Assert.True(Wait(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && !LoadingScreenController.HasInstance, 20), "main menu");
+            Assert.True(Wait(Settled, 10), "settled");
+            return server;
+        }
+
+        [Fact]
+        public void StoreAndGachaTabsOpenTheirScreensAndAGachaTileOpensItsDetails()
+        {
+            GameServer.ServerHandle server = EnterFrontEnd("screens-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.Store));
+                Assert.True(Wait(() => TopName() == StoreMain.PREFAB_NAME && Settled(), 10), TopName());
+
+                Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.Gacha));
+                Assert.True(Wait(() => TopName() == GachaMainController.prefabName && Settled(), 10), TopName());
+                GachaMainController main = (GachaMainController)UIManager.Instance.TopScreen();
+                Assert.Equal(GachaMainController.GetAvailableLootEvents(true).Count, main.tileRoot.childCount);
+                Assert.True(main.tileRoot.childCount > 0);
+
+                main.tileRoot.GetChild(0).GetComponent<GachaTileScript>().OnClick();
+                Assert.True(Wait(() => TopName() == GachaDetailController.PREFAB_NAME && Settled(), 10), TopName());
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
     }
 }
