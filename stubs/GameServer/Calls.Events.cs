@@ -125,21 +125,93 @@ namespace GameServer
         }
 
         /// <summary>
-        /// GET_RULES_BASED_EVENTS_PROGRESS: no event progress is counted here, so the list is empty.
+        /// Counts one completion of condition (db_RBEPointMethods CompletionCondition, e.g. "win")
+        /// for each current db_RBEEvents event whose point method group has such a method.
         /// </summary>
-        private static void GetRulesBasedEventsProgress(CallContext ctx)
+        public static void CountRbePoints(Player player, string condition)
         {
-            ctx.Reply(new JsonArray());
+            foreach (JsonObject row in Blueprints.Table("RBEEvents"))
+            {
+                if (!IsCurrent(row, "StartTime", "EndTime"))
+                {
+                    continue;
+                }
+                string eventId = Blueprints.Str(row, "EventID");
+                foreach (JsonObject member in Blueprints.Table("RBEPointMethodGroupEvent"))
+                {
+                    if (Blueprints.Str(member, "PointMethodGroup") != Blueprints.Str(row, "PointMethodGroup"))
+                    {
+                        continue;
+                    }
+                    string pointType = Blueprints.Str(member, "PointType");
+                    JsonObject method = Blueprints.Table("RBEPointMethods").Find(m => Blueprints.Str(m, "PointType") == pointType);
+                    if (method == null || Blueprints.Str(method, "CompletionCondition") != condition)
+                    {
+                        continue;
+                    }
+                    Dictionary<string, int> points;
+                    if (!player.RbePoints.TryGetValue(eventId, out points))
+                    {
+                        points = new Dictionary<string, int>();
+                        player.RbePoints[eventId] = points;
+                    }
+                    points[pointType] = (points.TryGetValue(pointType, out int count) ? count : 0) + 1;
+                }
+            }
         }
 
         /// <summary>
-        /// GET_RULES_BASED_EVENT_PROGRESS with GET_RULES_BASED_EVENTS_PROGRESS: [ event ] without a
-        /// progress entry.
+        /// The progress entry RBEUser reads: { eventID, score, event_points { type: completions } };
+        /// score is the sum of completions times the method's Score.
+        /// </summary>
+        private static JsonObject RbeProgress(string eventId, Dictionary<string, int> points)
+        {
+            JsonObject eventPoints = new JsonObject();
+            int score = 0;
+            foreach (KeyValuePair<string, int> point in points)
+            {
+                JsonObject method = Blueprints.Table("RBEPointMethods").Find(m => Blueprints.Str(m, "PointType") == point.Key);
+                score += point.Value * (method == null ? 0 : Blueprints.Int(method, "Score"));
+                eventPoints[point.Key] = point.Value;
+            }
+            return new JsonObject { ["eventID"] = eventId, ["score"] = score, ["event_points"] = eventPoints };
+        }
+
+        /// <summary>
+        /// GET_RULES_BASED_EVENTS_PROGRESS: a progress entry for each event the player has points in.
+        /// </summary>
+        private static void GetRulesBasedEventsProgress(CallContext ctx)
+        {
+            JsonArray progress = new JsonArray();
+            foreach (KeyValuePair<string, Dictionary<string, int>> entry in ctx.Player.RbePoints)
+            {
+                progress.Add(RbeProgress(entry.Key, entry.Value));
+            }
+            ctx.Reply(progress);
+        }
+
+        /// <summary>
+        /// GET_RULES_BASED_EVENT_PROGRESS: [ event, progress ] (just the event without points),
+        /// followed by the whole GET_RULES_BASED_EVENTS_PROGRESS list.
         /// </summary>
         private static void GetRulesBasedEventProgress(CallContext ctx)
         {
-            ctx.Reply(ctx.Str("event_id"));
-            ctx.Add(MessageType.GET_RULES_BASED_EVENTS_PROGRESS, 0, new JsonArray());
+            string eventId = ctx.Str("event_id");
+            Dictionary<string, int> points;
+            if (ctx.Player.RbePoints.TryGetValue(eventId, out points))
+            {
+                ctx.Reply(eventId, RbeProgress(eventId, points));
+            }
+            else
+            {
+                ctx.Reply(eventId);
+            }
+            JsonArray progress = new JsonArray();
+            foreach (KeyValuePair<string, Dictionary<string, int>> entry in ctx.Player.RbePoints)
+            {
+                progress.Add(RbeProgress(entry.Key, entry.Value));
+            }
+            ctx.Add(MessageType.GET_RULES_BASED_EVENTS_PROGRESS, 0, progress);
         }
 
         /// <summary>

@@ -64,6 +64,10 @@ namespace GameServer
         {
             string mode = ctx.Str("game_mode", "pve");
             bool win = ctx.Bool("win");
+            if (win)
+            {
+                CountRbePoints(ctx.Player, "win");
+            }
             JsonArray wrestlers = new JsonArray();
             foreach (string id in ctx.List("wrestler_ids"))
             {

@@ -44,6 +44,8 @@ namespace GameServer
         public int PvpTotalTalent;
         public List<JsonObject> BattleLog = new List<JsonObject>();
         public List<JsonObject> Mail = new List<JsonObject>();
+        /// <summary>Rules-based event id to point type to completions counted.</summary>
+        public Dictionary<string, Dictionary<string, int>> RbePoints = new Dictionary<string, Dictionary<string, int>>();
         public string AllianceId;
         public List<JsonObject> Notifications = new List<JsonObject>();
     }

@@ -125,7 +125,7 @@ namespace Game.Tests
             WPGame game = WPGame.Instance;
             Assert.True(RunWall(() => State == GameState.P1Turn, 20), "no user turn, state " + State);
             PZGameBoard board = PZGameBoard.Instance;
-            int cells = board.GetFillableGridCellCount();
+            int cells = board.GetGridCellCount();
             Assert.Equal(cells, board.GetBlockCount());
             int opponentHP = game.Players[1].HP;
 

@@ -142,6 +142,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RankedEventProgressScoresEachMethodsCompletionsAndSortsMissionsApart()
+        {
+            GameServer.Player me = Login("pf_rbe");
+            me.RbePoints["RBE_Event_1"] = new Dictionary<string, int> { { "PM_Win", 3 }, { "PM_Gacha", 2 } };
+            me.RbePoints["RBE_Mission_Win"] = new Dictionary<string, int> { { "PM_Win", 1 } };
+
+            Assert.True(Run(cb => Multiplayer.Multiplayer.GetRulesBasedEvents(TheSession, cb)));
+            Assert.True(Run(cb => Multiplayer.Multiplayer.GetRulesBasedEventsProgress(TheSession, cb)));
+
+            RBEManager rbe = RBEManager.Instance;
+            Assert.Contains(rbe.lastMissions, e => e.ID == "RBE_Mission_Win");
+            Assert.DoesNotContain(rbe.lastRBEEvents, e => e.ID == "RBE_Mission_Win");
+            RBEUser ranked = rbe.GetRBEUser("RBE_Event_1");
+            // PM_Win scores 10 a completion, PM_Gacha 5.
+            Assert.Equal(40, ranked.Score);
+            RBEPointMethodEntry win = ranked.GetAllMethodList().Find(m => m.PointMethodID == "PM_Win");
+            Assert.Equal(30, ranked.GetProgressScore(win));
+            Assert.Equal(3, ranked.GetEventCompletedCount(win));
+            RBEUser mission = Assert.Single(rbe.lastMissionsUserData);
+            Assert.Equal("RBE_Mission_Win", mission.EventID);
+            Assert.Null(rbe.GetRBEUser("RBE_Mission_Win"));
+        }
+
+        [Fact]
         public void ClaimingAMailRewardCreditsItOnce()
         {
             GameServer.Player player = Login("pf_mail");

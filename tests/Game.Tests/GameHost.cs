@@ -34,6 +34,8 @@ namespace Game.Tests
         public static void Reset()
         {
             Player.ResetAll();
+            // a test that ends mid-transition leaves the static input lock counted
+            InputLock.ForceUnlock();
             // as in a new process: the segmentation's plain singleton (subscribed to the provider
             // objects just destroyed) and the Leanplum stand-in's started state and handlers
             typeof(MisaFen.DetachedSingleton<GameSegmentationManager>).GetField("the_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);

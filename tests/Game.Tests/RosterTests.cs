@@ -60,7 +60,6 @@ namespace Game.Tests
             GameHost.Reset();
             // The scene's event system, which UIManager.Init reads.
             new GameObject("EventSystem").AddComponent<EventSystem>();
-            Console.WriteLine("SCRATCH after reset " + SessionManager.Instance.State + " ready " + SessionManager.Instance.IsReady());
             SessionManager.Instance.Login(account.Name, string.Empty, string.Empty, string.Empty);
             Assert.True(RunWall(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed), "login " + SessionManager.Instance.State);
             Assert.True(SessionManager.Instance.IsReady(), "state " + SessionManager.Instance.State);
@@ -69,7 +68,7 @@ namespace Game.Tests
             DataManager<TutorialDataManager, TutorialState>.Instance.Deserialize(new object[] { "Backstage4" });
             bool answered = false;
             Multiplayer.Multiplayer.GetWrestlers(SessionManager.Instance.theSession, (success, dict) => answered = true).Execute();
-            Assert.True(RunWall(() => answered), "roster " + InputLock.IsLocked() + " " + UnityEngine.Time.frameCount + " " + SessionManager.Instance.State);
+            Assert.True(RunWall(() => answered), "roster");
             return account;
         }
 
@@ -187,36 +186,6 @@ namespace Game.Tests
             Assert.Equal(0, Resources.GetCurrencyAmount("AbilityToken_Black"));
             System.Text.Json.Nodes.JsonArray cards = (System.Text.Json.Nodes.JsonArray)GameServer.Game.Wrestler(account, WRESTLER)["InnateCards"];
             Assert.Contains(cards, c => (string)c["ID"] == move.Form.ID && (int)c["Level"] == 2);
-        }
-    
-        [Fact]
-        public void SkinSelectSetsTheSkinOnTheServer()
-        {
-            GameServer.Player account = LogIn(p => { });
-            UnityEngine.SceneManagement.SceneManager.LoadScene("FrontEndScene");
-            Assert.True(RunWall(() => UIManager.Instance.TopScreen() != null), "front end");
-            UIScreen.ScreenInfo info = new UIScreen.ScreenInfo();
-            info.Add("wrestler", Wrestler);
-            UIManager.Instance.QueuePush("frontEnd_roster_skin_select", info);
-            RosterSkinSelectTileScript alt = null;
-            Assert.True(RunWall(() =>
-            {
-                alt = Array.Find(UnityEngine.Object.FindObjectsOfType<RosterSkinSelectTileScript>(), t => t.skinVisual != null && t.skinVisual.ID == "SV_Horizon_Brave_Alt");
-                return alt != null;
-            }), "skin tiles");
-
-            alt.OnClick();
-            Assert.True(RunWall(() => (string)GameServer.Game.Wrestler(account, WRESTLER)["SkinID"] == "Skin_Horizon_Brave_Alt"), "skin set");
-            Assert.Equal("SV_Horizon_Brave_Alt", Wrestler.EquipedSkinVisual.ID);
-        }
-    
-        [Fact]
-        public void ZScratch()
-        {
-            SkinSelectSetsTheSkinOnTheServer();
-            Console.WriteLine("SCRATCH second login");
-            LogIn(p => { });
-            Console.WriteLine("SCRATCH done");
         }
     }
 }

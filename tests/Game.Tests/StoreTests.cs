@@ -96,6 +96,8 @@ namespace Game.Tests
         [Fact]
         public void RealMoneyPurchaseIsRefusedByTheServerAndThePlayerIsToldSo()
         {
+            // The server's default: receipts are refused.
+            GameServer.Server.AcceptPurchases = false;
             GameServer.ServerHandle server = LoginNewPlayer("iap-" + Guid.NewGuid().ToString("N"));
             try
             {

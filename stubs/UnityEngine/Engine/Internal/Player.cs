@@ -178,11 +178,15 @@ namespace UnityEngine.Internal
         /// <summary>For tests: destroys every object (DontDestroyOnLoad ones too) and clears the stand-in's state.</summary>
         public static void ResetAll()
         {
-            foreach (Transform root in ObjectRegistry.Roots.ToArray())
+            // objects that an OnDisable/OnDestroy creates on the way (a singleton's Instance) go too
+            for (int pass = 0; pass < 10 && ObjectRegistry.Roots.Exists(root => !root.mDestroyed); pass++)
             {
-                if (!root.mDestroyed)
+                foreach (Transform root in ObjectRegistry.Roots.ToArray())
                 {
-                    Lifecycle.DestroyNow(root.gameObject);
+                    if (!root.mDestroyed)
+                    {
+                        Lifecycle.DestroyNow(root.gameObject);
+                    }
                 }
             }
             ObjectRegistry.Roots.Clear();
