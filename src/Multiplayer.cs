@@ -260,6 +260,14 @@ namespace Multiplayer
             return Call(session, "CharacterUpgradeAbility", ICMPMessageType.UPGRADE_MOVE, callback, "wrestler_id", wrestlerId, "ability_id", abilityId);
         }
 
+        /// <summary>
+        /// XP currency id to the amount spent on the wrestler's XP.
+        /// </summary>
+        public static TFServerOp LevelUpWrestler(Session session, string wrestlerId, Dictionary<string, int> xpItems, MessageCallback callback)
+        {
+            return Call(session, "LevelUpWrestler", ICMPMessageType.LEVEL_UP_WRESTLER, callback, "wrestler_id", wrestlerId, "xp_items", xpItems);
+        }
+
         public static TFServerOp WrestlerAssignActiveMoves(Session session, string wrestlerId, string[] abilityIds, MessageCallback callback)
         {
             return Call(session, "WrestlerAssignActiveMoves", ICMPMessageType.ASSIGN_MOVES, callback, "wrestler_id", wrestlerId, "ability_ids", abilityIds);

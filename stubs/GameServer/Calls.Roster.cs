@@ -206,6 +206,44 @@ namespace GameServer
         }
 
         /// <summary>
+        /// LEVEL_UP_WRESTLER: the XP currencies spent (db_JaegerXPCurrencyValues xp each) are added
+        /// to the wrestler's Xp, whose level the client reads from db_JaegerLevels; data { ID, Xp }.
+        /// </summary>
+        private static void LevelUpWrestler(CallContext ctx)
+        {
+            JsonObject wrestler = Game.Wrestler(ctx.Player, ctx.Str("wrestler_id"));
+            JsonObject items = ctx.Args["xp_items"] as JsonObject;
+            if (wrestler == null || items == null)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            List<KeyValuePair<string, int>> costs = new List<KeyValuePair<string, int>>();
+            int xp = 0;
+            foreach (KeyValuePair<string, JsonNode> item in items)
+            {
+                JsonObject value = Blueprints.Row("JaegerXPCurrencyValues", "cid", item.Key);
+                int amount = Blueprints.ParseInt(item.Value == null ? null : Blueprints.ToText(item.Value), 0);
+                if (value == null || amount < 0)
+                {
+                    ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                    return;
+                }
+                costs.Add(new KeyValuePair<string, int>(item.Key, amount));
+                xp += Blueprints.Int(value, "xp") * amount;
+            }
+            if (!Game.Spend(ctx, costs))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            int total = Blueprints.Int(wrestler, "Xp") + xp;
+            wrestler["Xp"] = total;
+            ctx.AddInventoryUpdate();
+            ctx.Reply(new JsonObject { ["ID"] = Blueprints.Str(wrestler, "ID"), ["Xp"] = total });
+        }
+
+        /// <summary>
         /// ASSIGN_MOVES: the wrestler's loadout; data { ID, Loadout }.
         /// </summary>
         private static void WrestlerAssignActiveMoves(CallContext ctx)

@@ -45,6 +45,7 @@ namespace GameServer
             { "HealWrestlerMax", HealWrestler },
             { "HealWrestlerListMax", HealWrestlerListMax },
             { "CharacterUpgradeAbility", CharacterUpgradeAbility },
+            { "LevelUpWrestler", LevelUpWrestler },
             { "WrestlerAssignActiveMoves", WrestlerAssignActiveMoves },
             { "UpdateTrainers", UpdateTrainers },
             { "EquipGear", EquipGear },

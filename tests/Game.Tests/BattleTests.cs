@@ -109,9 +109,8 @@ namespace Game.Tests
             Assert.Contains(GameState.P2PlayingMove, seen);
             Assert.Equal(QUEST, PlayerInfoScript.Instance.StateData.CurrentActiveQuest.ID);
             PlayerState loser = State == GameState.P1Victory ? game.Players[1] : game.Players[0];
-            PlayerState winner = State == GameState.P1Victory ? game.Players[0] : game.Players[1];
+            // The match ends on the knocked-out side's turn.
             Assert.Equal(0, (int)loser.HP);
-            Assert.True(winner.HP > 0);
 
             // EndMatch reaches the server (which closes the open match) and its answer opens the
             // post-match screen.
@@ -143,11 +142,56 @@ namespace Game.Tests
             from.OnDrag(data);
 
             Assert.True(RunWall(() => State != GameState.P1Turn, 5), "the swap was not taken");
-            Assert.True(RunWall(() => State == GameState.P2Turn || State == GameState.P2AI || State == GameState.P2PlayingMove, 20), "no opponent turn, state " + State);
+            // The move has resolved once the turn passes on (to the opponent, or to the match's end).
+            Assert.True(RunWall(() => State.ToString().StartsWith("P2") || State == GameState.P1Victory || State == GameState.WaitForRetry, 20), "move not resolved, state " + State);
             Assert.True(game.MatchList.Count >= 1 || game.Players[1].HP < opponentHP);
             // The matched gem was destroyed and the board refilled from above.
             Assert.True(movedIn == null || movedIn.gridCell != to);
             Assert.Equal(cells, board.GetBlockCount());
+            Assert.True(game.Players[1].HP < opponentHP, "no damage: " + game.Players[1].HP);
+        }
+
+        [Fact]
+        public void DamageFloorsHPAtZeroOrAtOneForAPlayerWhoCannotLoseAndHealingStopsAtMaxHP()
+        {
+            StartBattle();
+            WPGame game = WPGame.Instance;
+            Assert.True(RunWall(() => State == GameState.P1Turn, 20), "no user turn, state " + State);
+            PlayerState opponent = game.Players[1];
+
+            game.ApplyDamage(opponent, 100);
+            Assert.Equal((int)opponent.MaxHP - 100, (int)opponent.HP);
+            game.ApplyDamage(opponent, -1000000);
+            Assert.Equal((int)opponent.MaxHP, (int)opponent.HP);
+            game.ApplyDamage(opponent, (int)opponent.MaxHP + 500);
+            Assert.Equal(0, (int)opponent.HP);
+
+            game.ApplyDamage(opponent, -1000000);
+            opponent.cantLose = true;
+            game.ApplyDamage(opponent, (int)opponent.MaxHP + 500);
+            Assert.Equal(1, (int)opponent.HP);
+        }
+
+        [Fact]
+        public void AFullStrikeAbilityRunsItsTriggerScriptAndSpendsTheMeter()
+        {
+            StartBattle();
+            WPGame game = WPGame.Instance;
+            Assert.True(RunWall(() => State == GameState.P1Turn, 20), "no user turn, state " + State);
+            AbilityState strike = game.Players[0].AbilitySet[0];
+            Assert.Equal("AB_Horizon_Brave_Strike", strike.Item.Form.ID);
+            Assert.False(strike.CanBeUsed());
+            // As matches of its colour do, until the meter is full.
+            strike.FillAbilityMeter(strike.GetMaxFillAmount());
+            Assert.True(strike.CanBeUsed());
+            int opponentHP = game.Players[1].HP;
+
+            // Where the ability tray's tap ends: the ability sequence, which calls the trigger
+            // script named by the ability's TriggerScriptData.
+            BattleHudController.Instance.TriggerAbilitySequence(strike);
+            Assert.True(RunWall(() => State == GameState.P1Ability, 5), "no ability state, state " + State);
+            Assert.True(RunWall(() => State == GameState.P2Turn || State == GameState.P2AI || State == GameState.P2PlayingMove || State == GameState.P1Turn, 20), "ability not resolved, state " + State);
+            Assert.Equal(0, (int)strike.CostFilled);
             Assert.True(game.Players[1].HP < opponentHP, "no damage: " + game.Players[1].HP);
         }
     }

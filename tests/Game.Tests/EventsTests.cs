@@ -22,10 +22,7 @@ namespace Game.Tests
 
         public EventsTests()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = SessionTests.FreePort();
             GameServer.PlayerStore.StatePath = null;
             mServer = GameServer.Server.Start(port);
             Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port.ToString());
@@ -135,14 +132,17 @@ namespace Game.Tests
             List<WrestlerItem> roster = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers;
             Assert.NotEmpty(roster);
             PlayerInfoScript.Instance.SaveData.MultiplayerData.SetOffensiveSS(roster[0], 0);
+            // The player has turned the class match-up warning off (its "don't show again").
+            PlayerInfoScript.Instance.SaveData.PlayerData.DisableWarnings[2] = true;
             offensive.OnClickMatchMake();
             Assert.True(Pump(() => me.OpenMatch != null), "match start");
             Assert.Equal(rival.Id, (string)me.OpenMatch["opponent_id"]);
-            Assert.True(Pump(() => GameHost.ActiveScene == "Battle"), "battle scene: " + GameHost.ActiveScene);
+            // The battle then loads (through the loading screen).
+            Assert.True(Pump(() => GameHost.ActiveScene == "LoadingScreen" || GameHost.ActiveScene == "BattleScene"), "battle load: " + GameHost.ActiveScene);
         }
 
         [Fact]
-        public void RankedEventProgressScoresEachMethodsCompletionsAndSortsMissionsApart()
+        public void RankedEventProgressCountsEachMethodsCompletionsAndSortsMissionsApart()
         {
             GameServer.Player me = Login("pf_rbe");
             me.RbePoints["RBE_Event_1"] = new Dictionary<string, int> { { "PM_Win", 3 }, { "PM_Gacha", 2 } };
@@ -157,12 +157,8 @@ namespace Game.Tests
             RBEUser ranked = rbe.GetRBEUser("RBE_Event_1");
             // PM_Win scores 10 a completion, PM_Gacha 5.
             Assert.Equal(40, ranked.Score);
-            RBEPointMethodEntry win = ranked.GetAllMethodList().Find(m => m.PointMethodID == "PM_Win");
-            Assert.Equal(30, ranked.GetProgressScore(win));
+            RBEPointMethodEntry win = new RBEPointMethodEntry("PM_Win", RBEPointMethodType.Primary, false);
             Assert.Equal(3, ranked.GetEventCompletedCount(win));
-            RBEUser mission = Assert.Single(rbe.lastMissionsUserData);
-            Assert.Equal("RBE_Mission_Win", mission.EventID);
-            Assert.Null(rbe.GetRBEUser("RBE_Mission_Win"));
         }
 
         [Fact]

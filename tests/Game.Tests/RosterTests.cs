@@ -187,5 +187,36 @@ namespace Game.Tests
             System.Text.Json.Nodes.JsonArray cards = (System.Text.Json.Nodes.JsonArray)GameServer.Game.Wrestler(account, WRESTLER)["InnateCards"];
             Assert.Contains(cards, c => (string)c["ID"] == move.Form.ID && (int)c["Level"] == 2);
         }
+
+        [Fact]
+        public void DetailsTabLevelsUpTheWrestlerWithXPItemsThroughTheServer()
+        {
+            // Rank level 2 allows level 2, which takes 100 XP: two XP_Jaeger_4 of 50 each.
+            GameServer.Player account = LogIn(p =>
+            {
+                p.RankXP = 100;
+                p.Currencies["XP_Jaeger_4"] = 3;
+            });
+            UnityEngine.SceneManagement.SceneManager.LoadScene("FrontEndScene");
+            bool clicked = false;
+            Assert.True(RunWall(() => clicked = clicked || (BottomMenuController.HasInstance && UIManager.Instance.TopScreen() != null && BottomMenuController.Instance.OnClickButtonScreenInfo("Roster", null))), "roster tab");
+            WrestlerTileScript tile = null;
+            Assert.True(RunWall(() => (tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler != null && t.Wrestler.Form.ID == WRESTLER)) != null), "tile");
+            tile.OnClickPortrait();
+            RosterSuperstarHubController hub = null;
+            Assert.True(RunWall(() => (hub = UIManager.Instance.TopScreen() as RosterSuperstarHubController) != null && hub.CURRENT_WRESTLER != null), "hub");
+            hub.tabManager.OpenTab("frontEnd_roster_ss_details");
+            Assert.True(RunWall(() => hub.tabManager.activeTabScreen is RosterSuperstarDetailsController), "details tab");
+            RosterSuperstarDetailsController details = (RosterSuperstarDetailsController)hub.tabManager.activeTabScreen;
+            Assert.Equal(1, Wrestler.Level);
+
+            // One item is short of the next level: nothing is sent.
+            details.LevelUpWrestler(Wrestler, new Dictionary<string, int> { { "XP_Jaeger_4", 1 } });
+            details.LevelUpWrestler(Wrestler, new Dictionary<string, int> { { "XP_Jaeger_4", 2 } });
+            Assert.True(RunWall(() => Wrestler.Level == 2), "level up");
+            Assert.True(RunWall(() => Resources.GetCurrencyAmount("XP_Jaeger_4") == 1), "items taken");
+            Assert.Equal(100, (int)GameServer.Game.Wrestler(account, WRESTLER)["Xp"]);
+            Assert.Equal(1, account.Currencies["XP_Jaeger_4"]);
+        }
     }
 }

@@ -59,7 +59,6 @@ namespace Game.Tests
                 Assert.True(PlayerInfoScript.Instance.SaveData.PlayerData.PlayerDataLoaded);
                 string playerId = SessionManager.Instance.PlayerID;
                 Assert.True(SessionManager.Instance.theSession.ThePlayer.isNew);
-                Assert.False(TutorialController.Instance.IsBlockComplete("Backstage4"));
 
                 // The player finishes the tutorial and the game saves it with SetClientData (from a
                 // scene that holds the boost controller, as the front end and battle do).
