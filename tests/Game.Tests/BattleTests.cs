@@ -31,11 +31,24 @@ namespace Game.Tests
             GameServer.PlayerStore.StatePath = null;
             mServer = GameServer.Server.Start(port);
             Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port.ToString());
+
+            // The battle loads each wrestler through its skin visual (WPGame.LoadWrestlerCoroutine,
+            // UnloadWrestlers), which only the skin gate sets up: the shipped settings with gate_skin on.
+            string shipped = System.IO.File.ReadAllText(System.IO.Path.Combine(GameHost.Root, "src", "StreamingAssets", "leanplum_variables.json"));
+            Assert.Contains("\"gate_skin\": false", shipped);
+            mVariablesFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", "leanplum-battle-" + Guid.NewGuid().ToString("N") + ".json");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(mVariablesFile));
+            System.IO.File.WriteAllText(mVariablesFile, shipped.Replace("\"gate_skin\": false", "\"gate_skin\": true"));
+            Environment.SetEnvironmentVariable("LEANPLUM_VARIABLES_FILE", mVariablesFile);
         }
+
+        private readonly string mVariablesFile;
 
         public void Dispose()
         {
             mServer.Stop();
+            Environment.SetEnvironmentVariable("LEANPLUM_VARIABLES_FILE", null);
+            System.IO.File.Delete(mVariablesFile);
         }
 
         private static bool RunWall(Func<bool> condition, double seconds = 10)
