@@ -147,7 +147,11 @@ namespace Game.Tests
             GemMatch move = board.GetPossibleMatchList()[0][0];
             PZGameGridCell from = move.SwappedGridCells[0];
             PZGameGridCell to = move.SwappedGridCells[1];
-            PZGameBlock movedIn = from.block;
+            HashSet<PZGameBlock> before = new HashSet<PZGameBlock>();
+            foreach (PZGameGridCell cell in board.GetGridCells())
+            {
+                before.Add(cell.block);
+            }
             PointerEventData data = new PointerEventData(EventSystem.current);
             data.pointerId = 0;
             from.OnPointerDown(data);
@@ -158,8 +162,16 @@ namespace Game.Tests
             // The move has resolved once the turn passes on (to the opponent, or to the match's end).
             Assert.True(RunWall(() => State.ToString().StartsWith("P2") || State == GameState.P1Victory || State == GameState.WaitForRetry, 20), "move not resolved, state " + State);
             Assert.True(game.MatchList.Count >= 1 || game.Players[1].HP < opponentHP);
-            // The matched gem was destroyed and the board refilled from above.
-            Assert.True(movedIn == null || movedIn.gridCell != to);
+            // The matched gems were destroyed and the board refilled from above with new ones.
+            int spawned = 0;
+            foreach (PZGameGridCell cell in board.GetGridCells())
+            {
+                if (cell.block != null && !before.Contains(cell.block))
+                {
+                    spawned++;
+                }
+            }
+            Assert.True(spawned >= 3, "new gems " + spawned);
             Assert.Equal(cells, board.GetBlockCount());
             Assert.True(game.Players[1].HP < opponentHP, "no damage: " + game.Players[1].HP);
         }
