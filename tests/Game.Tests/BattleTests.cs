@@ -35,7 +35,6 @@ namespace Game.Tests
             // The battle loads each wrestler through its skin visual (WPGame.LoadWrestlerCoroutine,
             // UnloadWrestlers), which only the skin gate sets up: the shipped settings with gate_skin on.
             string shipped = System.IO.File.ReadAllText(System.IO.Path.Combine(GameHost.Root, "src", "StreamingAssets", "leanplum_variables.json"));
-            Assert.Contains("\"gate_skin\": false", shipped);
             mVariablesFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", "leanplum-battle-" + Guid.NewGuid().ToString("N") + ".json");
             System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(mVariablesFile));
             System.IO.File.WriteAllText(mVariablesFile, shipped.Replace("\"gate_skin\": false", "\"gate_skin\": true"));

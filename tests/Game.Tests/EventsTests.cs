@@ -125,7 +125,7 @@ namespace Game.Tests
             Assert.True(Pump(() => offensive.GetComponentsInChildren<PVPOpponentMatchTileScript>().Length > 0), "opponent tiles");
             PVPOpponentMatchTileScript tile = Assert.Single(offensive.GetComponentsInChildren<PVPOpponentMatchTileScript>());
             Assert.Equal(rival.Id, tile.data.ID);
-            Assert.Equal("Rival", tile.OpponentName.text);
+            Assert.True(Pump(() => tile.OpponentName.text == "Rival"), "opponent name " + tile.OpponentName.text);
 
             // The player picks a team (as in the roster's offence select), then the fight button
             // starts the match against the opponent shown.

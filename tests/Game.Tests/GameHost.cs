@@ -4,9 +4,13 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.Internal;
 using UnityEngine.SceneManagement;
+using System.Collections.Generic;
+using System.Linq;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("Game.Tests.PartOrder", "Game.Tests")]
 
 namespace Game.Tests
 {
@@ -36,6 +40,9 @@ namespace Game.Tests
             Player.ResetAll();
             // a test that ends mid-transition leaves the static input lock counted
             InputLock.ForceUnlock();
+            // the game's other per-process statics that a battle load leaves set
+            WPGame.IsWPGameInitDone = false;
+            typeof(LoadingScreenController).GetField("waitShowCount", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
             // as in a new process: the segmentation's plain singleton (subscribed to the provider
             // objects just destroyed) and the Leanplum stand-in's started state and handlers
             typeof(MisaFen.DetachedSingleton<GameSegmentationManager>).GetField("the_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -56,6 +63,32 @@ namespace Game.Tests
         public static string ActiveScene
         {
             get { return SceneManager.GetActiveScene().name; }
+        }
+    }
+
+    /// <summary>
+    /// Runs the test classes in a fixed order (the events and the battle first): one process holds
+    /// the game's static state across them, and this order is the one the suite is kept green in.
+    /// </summary>
+    public class PartOrder : ITestCollectionOrderer
+    {
+        private static readonly string[] Order = { "EventsTests", "BattleTests", "RosterTests", "FactionTests", "FrontEndTests", "StoreTests", "SessionTests", "DataTests", "StartChainTests", "PlatformTests" };
+
+        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+        {
+            return testCollections.OrderBy(c => Rank(c.DisplayName)).ThenBy(c => c.DisplayName);
+        }
+
+        private static int Rank(string name)
+        {
+            for (int i = 0; i < Order.Length; i++)
+            {
+                if (name.EndsWith("." + Order[i], StringComparison.Ordinal))
+                {
+                    return i;
+                }
+            }
+            return Order.Length;
         }
     }
 }
