@@ -617,11 +617,9 @@ public class AllianceManager : Singleton<AllianceManager>
             }
             else
             {
-                // The old-system demotion also computes memberData.Rank + 1, the same direction as
-                // promotion.
                 if (memberRank > 1 && memberRank < playerRank)
                 {
-                    newRank = memberData.Rank + 1;
+                    newRank = memberData.Rank - 1;
                     op =
                         Multiplayer.Multiplayer.DemoteAllianceMember(SessionManager.Instance.theSession,
                             AllianceManager.Instance.PlayerAlliance.ID, memberId, newRank);

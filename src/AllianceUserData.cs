@@ -275,9 +275,8 @@ public class AllianceUserData
     }
 
     /// <summary>
-    /// Returns the first permission entry whose FactionRank matches. If no entry matches, such as
-    /// for -1, it falls back to "Recruit". The permission table is used even when faction v2 is
-    /// off.
+    /// Returns the first permission entry whose rank (RoleToRank) matches. If no entry matches,
+    /// such as for -1, it falls back to "Recruit".
     /// </summary>
     public static string RankToRole(int rank)
     {
@@ -285,7 +284,7 @@ public class AllianceUserData
 
         foreach (FactionPermissionData item in allfactionroles)
         {
-            if(item.FactionRank == rank){
+            if(RoleToRank(item.ID) == rank){
                 return item.ID;
             }
         }

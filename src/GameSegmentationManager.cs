@@ -575,7 +575,7 @@ public class GameSegmentationManager : DetachedSingleton<GameSegmentationManager
 			}
 		}
 
-		return placementsNew;
+		return placementsAccumulative;
 	}
 
 }

@@ -40,11 +40,24 @@ public class RosterSuperstarGearController : UITabScreen
         {
             mWrestler = info.TryGet<WrestlerItem>(INFO_WRESTLER);
         }
-        foreach (RosterSuperstarGearSlotController slot in GearSlotControllers)
+        // Each slot shows the gear of its index in the wrestler's current gear tier.
+        JaegerGroupGearData gear = mWrestler == null ? null : DataManager<JaegerGearDataDataManager, JaegerGroupGearData>.Instance.GetData(mWrestler.Form.GroupID);
+        int tier = mWrestler == null ? -1 : mWrestler.GearLevel - 1;
+        for (int i = 0; i < GearSlotControllers.Count; i++)
         {
-            if (slot != null)
+            RosterSuperstarGearSlotController slot = GearSlotControllers[i];
+            if (slot == null)
             {
-                slot.UpdateSlotState();
+                continue;
+            }
+            if (gear != null && tier >= 0 && tier < gear.TierCount && i < gear.Tiers[tier].Slots.Length && gear.Tiers[tier].Slots[i] != null)
+            {
+                slot.gameObject.SetActive(true);
+                slot.Init(mWrestler, gear.Tiers[tier].Slots[i], i);
+            }
+            else
+            {
+                slot.gameObject.SetActive(false);
             }
         }
     }

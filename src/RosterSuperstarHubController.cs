@@ -81,6 +81,20 @@ public class RosterSuperstarHubController : UIScreen, IUITabController
         return info;
     }
 
+    /// <summary>
+    /// The skins button (skin gate on): the wrestler's skin select screen.
+    /// </summary>
+    public void OnClickSkins()
+    {
+        if (CURRENT_WRESTLER == null || !UIManager.Instance.DevSkin_Active)
+        {
+            return;
+        }
+        ScreenInfo info = new ScreenInfo();
+        info.Add(INFO_WRESTLER, CURRENT_WRESTLER);
+        UIManager.Instance.QueuePush("frontEnd_roster_skin_select", info);
+    }
+
     // ---- hub display -------------------------------------------------------------------------
 
     /// <summary>

@@ -248,6 +248,11 @@ public class SessionManager : Singleton<SessionManager>
 
     private IEnumerator Run()
     {
+        // The segmentation (feature gates, blueprint variants) starts with the session, whatever
+        // our server answers, so that it has its variables before a reload (Retry) tears the
+        // scene down.
+        DetachedSingleton<GameSegmentationManager>.Instance.Initialize();
+
         // Version check.
         State = States.VERSION_CHECK;
         IsVersionCheckStarted = true;
@@ -292,7 +297,6 @@ public class SessionManager : Singleton<SessionManager>
         // and blueprint variants of the segmentation come first, as the data load reads them.
         State = States.LOAD_DATA;
         IsDataLoadingStarted = true;
-        DetachedSingleton<GameSegmentationManager>.Instance.Initialize();
         while (!DetachedSingleton<GameSegmentationManager>.Instance.IsReady)
         {
             yield return null;
@@ -352,6 +356,11 @@ public class SessionManager : Singleton<SessionManager>
         {
             LoginFailed();
             yield break;
+        }
+        if (theSession.ThePlayer.isNew)
+        {
+            // A new player's save starts fresh: the tutorial from the beginning, default teams.
+            PlayerInfoScript.Instance.InitNewSaveFile();
         }
         mUserLoadProgress = 2;
 

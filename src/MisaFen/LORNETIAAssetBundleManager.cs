@@ -9,8 +9,8 @@ namespace MisaFen
     /// <summary>
     /// Keeps the loaded asset bundles, their manifests and the bundle server URLs, and loads and
     /// unloads bundles. This build ships no asset bundles and has no bundle server: every load
-    /// ends at once with failure, lookups find nothing, and the resource manager then loads from
-    /// its local resources.
+    /// completes at once without a bundle (the callers' no-bundle case: success with a null
+    /// bundle), lookups find nothing, and the game then loads from its local resources.
     /// </summary>
     public class LORNETIAAssetBundleManager : LORNETIASingleton<LORNETIAAssetBundleManager>
     {
@@ -124,23 +124,22 @@ namespace MisaFen
         }
 
         /// <summary>
-        /// Loads a bundle: an already loaded one is handed back at once; any other is not
-        /// available in this build, so the callback reports failure.
+        /// Loads a bundle: an already loaded one is handed back at once; any other does not exist
+        /// in this build, so the load completes without a bundle (success, null bundle) and the
+        /// caller goes on with its local resources.
         /// </summary>
         public IEnumerator LoadAssetBundleCoroutine(bool isODL, string baseURL, string assetBundleName, Action<bool, string, AssetBundle, object> callback, object callbackParam, bool cacheAssetBundle = true, bool showProgressBar = true, AssetBundleType bundleType = AssetBundleType.None)
         {
             IsBusy = true;
             AssetBundle bundle = GetAssetBundleByName(assetBundleName);
-            string error = null;
             if (bundle == null)
             {
-                error = "Asset bundle '" + assetBundleName + "' (" + bundleType + ") is not available: this build has no asset bundles.";
-                Debug.LogWarning("LORNETIAAssetBundleManager: " + error);
+                Debug.Log("LORNETIAAssetBundleManager: no asset bundle '" + assetBundleName + "' (" + bundleType + ") in this build; local resources are used.");
             }
             IsBusy = false;
             if (callback != null)
             {
-                callback(bundle != null, error, bundle, callbackParam);
+                callback(true, null, bundle, callbackParam);
             }
             yield break;
         }

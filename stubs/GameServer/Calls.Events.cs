@@ -1,4 +1,4 @@
-// Stand-in for the game's server: mail, daily rewards and rules-based events.
+// Stand-in for the game's server: mail, daily rewards, rules-based events and fight cards.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -220,6 +220,73 @@ namespace GameServer
         private static void ClaimRulesBasedEventMilestoneReward(CallContext ctx)
         {
             ctx.Fail(CallContext.ERROR_NOT_FOUND);
+        }
+
+        /// <summary>
+        /// JOIN_FIGHT_CARD: enters the listed wrestlers (their IDs) in the db_FightCards card (they
+        /// are flagged InFightCard); the card's first FreePlays joins are free, later ones cost
+        /// TicketCost of TicketID. Data is [ transaction id, [ the entered wrestlers ] ].
+        /// </summary>
+        private static void JoinFightCard(CallContext ctx)
+        {
+            string cardId = ctx.Str("fight_card_id");
+            JsonObject card = Blueprints.Row("FightCards", "FightCardID", cardId);
+            List<JsonObject> wrestlers = ctx.List("wrestler_ids").ConvertAll(id => Game.Wrestler(ctx.Player, id));
+            if (card == null || wrestlers.Count == 0 || wrestlers.Contains(null))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            int joins;
+            ctx.Player.FightCardJoins.TryGetValue(cardId, out joins);
+            if (joins >= Blueprints.Int(card, "FreePlays") && !Game.Spend(ctx, Blueprints.Str(card, "TicketID"), Blueprints.Int(card, "TicketCost")))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            ctx.Player.FightCardJoins[cardId] = joins + 1;
+            JsonArray entered = new JsonArray();
+            foreach (JsonObject wrestler in wrestlers)
+            {
+                wrestler["InFightCard"] = true;
+                entered.Add(wrestler.DeepClone());
+            }
+            ctx.AddInventoryUpdate();
+            ctx.Reply(new JsonArray { "fc_" + Guid.NewGuid().ToString("N"), entered });
+        }
+
+        /// <summary>
+        /// SIMULATE_FIGHT_CARD: count simulated wins of each quest of the card's league for one
+        /// SimTicket a round: [ card, [ [[rewards, baseRewardCount], ...], { }, factionXP ] ].
+        /// </summary>
+        private static void SimulateFightCard(CallContext ctx)
+        {
+            string cardId = ctx.Str("fight_card_id");
+            JsonObject card = Blueprints.Row("FightCards", "FightCardID", cardId);
+            int count = Math.Max(1, ctx.Int("count", 1));
+            if (card == null)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            if (!Game.Spend(ctx, "SimTicket", count))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            string leagueId = Blueprints.Str(card, "LeagueID");
+            JsonArray battles = new JsonArray();
+            for (int i = 0; i < count; i++)
+            {
+                foreach (JsonObject quest in Blueprints.Table("Quest").FindAll(q => Blueprints.Str(q, "a0") == leagueId))
+                {
+                    int baseCount;
+                    JsonArray rewards = PveRewards(ctx, quest, 0, true, 3, int.MaxValue, out baseCount);
+                    battles.Add(new JsonArray { rewards, baseCount });
+                }
+            }
+            ctx.AddInventoryUpdate();
+            ctx.Reply(cardId, new JsonArray { battles, new JsonObject(), 0L });
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the roster calls (unlock, recruit, promote, heal, moves, trainers, gear, skins, currency craft and conversion).
+// Stand-in for the game's server: the roster calls (unlock, recruit, promote, heal and heal requests, moves, trainers, gear, skins, currency craft and conversion).
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -85,7 +85,7 @@ namespace GameServer
                 return;
             }
             JsonObject promoted = Game.NewWrestler(ctx.Player, Blueprints.Str(next, "ID"));
-            foreach (string key in new[] { "UniqueID", "Xp", "GearLevel", "GearSlots", "LearnedCards", "TrainerIDs", "SkinID" })
+            foreach (string key in new[] { "UniqueID", "Xp", "GearLevel", "GearSlots", "LearnedCards", "TrainerIDs", "SkinID", "SkinsOwned" })
             {
                 if (wrestler[key] != null)
                 {
@@ -146,10 +146,58 @@ namespace GameServer
             ctx.Reply(healed);
         }
 
+        /// <summary>
+        /// HEAL_REQUEST_SENT: the wrestler's heal request to the faction, kept on the wrestler
+        /// (HealRequest) until it is healed; one open request a wrestler, HealRequestSlotCount
+        /// (db_MiscParams) a player; no data.
+        /// </summary>
+        private static void SendHealRequest(CallContext ctx)
+        {
+            JsonObject wrestler = Game.Wrestler(ctx.Player, ctx.Str("wrestler_id"));
+            if (wrestler == null)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            if (wrestler["HealRequest"] != null || ctx.Player.Wrestlers.FindAll(w => w["HealRequest"] != null).Count >= Blueprints.MiscInt("HealRequestSlotCount", 3))
+            {
+                ctx.Fail(CallContext.ERROR_FAILED);
+                return;
+            }
+            wrestler["HealRequest"] = new JsonObject
+            {
+                ["uniqueId"] = ctx.Str("unique_id"),
+                ["timeSubmission"] = long.TryParse(ctx.Str("time_submission"), out long submitted) ? submitted : CallContext.Now,
+                ["timeOfRecovery"] = long.TryParse(ctx.Str("time_of_recovery"), out long recovery) ? recovery : 0,
+            };
+            ctx.Reply();
+        }
+
+        /// <summary>
+        /// GET_HEAL_REQUEST_DATA: the player's open heal requests, [ { wrestlerId, uniqueId,
+        /// timeSubmission, timeOfRecovery } ].
+        /// </summary>
+        private static void GetHealRequestData(CallContext ctx)
+        {
+            JsonArray requests = new JsonArray();
+            foreach (JsonObject wrestler in ctx.Player.Wrestlers)
+            {
+                JsonObject request = wrestler["HealRequest"] as JsonObject;
+                if (request != null)
+                {
+                    JsonObject entry = (JsonObject)request.DeepClone();
+                    entry["wrestlerId"] = Blueprints.Str(wrestler, "ID");
+                    requests.Add(entry);
+                }
+            }
+            ctx.Reply(requests);
+        }
+
         private static JsonObject Healed(JsonObject wrestler)
         {
             wrestler["HPUpdatedTime"] = 0;
             wrestler["HPInjuredTime"] = 0;
+            wrestler.Remove("HealRequest");
             return new JsonObject { ["ID"] = Blueprints.Str(wrestler, "ID"), ["HPUpdatedTime"] = 0, ["HPInjuredTime"] = 0 };
         }
 
@@ -264,34 +312,80 @@ namespace GameServer
         }
 
         /// <summary>
-        /// UPDATE_TRAINERS: each trainee's trainers (TrainerIDs, TrainerSlotsMax long); data is the
-        /// list of updated trainees.
+        /// UPDATE_TRAINERS: each trainee's trainers (TrainerIDs, TrainerSlotsMax long, owned
+        /// wrestlers). A trainer taken off a trainee breaks its contract for its db_Wrestler a9
+        /// cost; each wrestler's TrainingID is the trainee it trains. Data is the list of wrestlers
+        /// whose trainers or trainee changed, { ID, TrainerIDs, TrainingID }.
         /// </summary>
         private static void UpdateTrainers(CallContext ctx)
         {
             JsonObject trainers = ctx.Args["trainers"] as JsonObject;
-            JsonArray updated = new JsonArray();
             int slots = Blueprints.MiscInt("TrainerSlotsMax", 3);
-            if (trainers != null)
+            Dictionary<JsonObject, JsonArray> lists = new Dictionary<JsonObject, JsonArray>();
+            List<KeyValuePair<string, int>> costs = new List<KeyValuePair<string, int>>();
+            foreach (KeyValuePair<string, JsonNode> pair in trainers ?? new JsonObject())
             {
-                foreach (KeyValuePair<string, JsonNode> pair in trainers)
+                JsonObject trainee = Game.Wrestler(ctx.Player, pair.Key);
+                JsonArray given = pair.Value as JsonArray;
+                if (trainee == null || given == null)
                 {
-                    JsonObject trainee = Game.Wrestler(ctx.Player, pair.Key);
-                    if (trainee == null)
+                    ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                    return;
+                }
+                JsonArray ids = new JsonArray();
+                for (int i = 0; i < slots; i++)
+                {
+                    string id = i < given.Count && given[i] != null ? Blueprints.ToText(given[i]) : string.Empty;
+                    if (id.Length > 0 && (id == pair.Key || Game.Wrestler(ctx.Player, id) == null))
                     {
-                        continue;
+                        ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                        return;
                     }
-                    JsonArray ids = new JsonArray();
-                    JsonArray given = pair.Value as JsonArray;
-                    for (int i = 0; i < slots; i++)
+                    ids.Add(id);
+                }
+                foreach (string old in Ids(trainee["TrainerIDs"] as JsonArray))
+                {
+                    if (old.Length > 0 && !Ids(ids).Contains(old))
                     {
-                        ids.Add(given != null && i < given.Count && given[i] != null ? Blueprints.ToText(given[i]) : string.Empty);
+                        costs.AddRange(Blueprints.ParseItems(Blueprints.Str(Blueprints.Row("Wrestler", "ID", old), "a9")));
                     }
-                    trainee["TrainerIDs"] = ids;
-                    updated.Add(new JsonObject { ["ID"] = pair.Key, ["TrainerIDs"] = ids.DeepClone(), ["TrainingID"] = string.Empty });
+                }
+                lists[trainee] = ids;
+            }
+            if (!Game.Spend(ctx, costs))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            foreach (KeyValuePair<JsonObject, JsonArray> list in lists)
+            {
+                list.Key["TrainerIDs"] = list.Value;
+            }
+            JsonArray updated = new JsonArray();
+            foreach (JsonObject wrestler in ctx.Player.Wrestlers)
+            {
+                string id = Blueprints.Str(wrestler, "ID");
+                JsonObject trainee = ctx.Player.Wrestlers.Find(w => Ids(w["TrainerIDs"] as JsonArray).Contains(id));
+                string training = trainee == null ? string.Empty : Blueprints.Str(trainee, "ID");
+                if (lists.ContainsKey(wrestler) || training != Blueprints.Str(wrestler, "TrainingID"))
+                {
+                    wrestler["TrainingID"] = training;
+                    JsonArray ids = wrestler["TrainerIDs"] as JsonArray;
+                    updated.Add(new JsonObject { ["ID"] = id, ["TrainerIDs"] = ids == null ? new JsonArray() : ids.DeepClone(), ["TrainingID"] = training });
                 }
             }
+            ctx.AddInventoryUpdate();
             ctx.Reply(updated);
+        }
+
+        private static List<string> Ids(JsonArray ids)
+        {
+            List<string> list = new List<string>();
+            foreach (JsonNode id in ids ?? new JsonArray())
+            {
+                list.Add(id == null ? string.Empty : Blueprints.ToText(id));
+            }
+            return list;
         }
 
         /// <summary>
@@ -374,17 +468,35 @@ namespace GameServer
         }
 
         /// <summary>
-        /// SET_SKIN: the wrestler wears the skin (no data).
+        /// SET_SKIN: the wrestler wears the skin, one of its SS group's (db_Skins) that it owns
+        /// (SkinsOwned, or held as an item as PURCHASE_ITEM grants it); none is the default skin.
+        /// No data.
         /// </summary>
         private static void SetSkin(CallContext ctx)
         {
             JsonObject wrestler = Game.Wrestler(ctx.Player, ctx.Str("wrestler_id"));
+            string skinId = ctx.Str("skin_id");
             if (wrestler == null)
             {
                 ctx.Fail(CallContext.ERROR_NOT_FOUND);
                 return;
             }
-            wrestler["SkinID"] = ctx.Str("skin_id");
+            if (skinId.Length > 0)
+            {
+                JsonObject skin = Blueprints.Row("Skins", "SkinID", skinId);
+                string group = Blueprints.Str(Blueprints.Row("Wrestler", "ID", Blueprints.Str(wrestler, "ID")), "e8");
+                if (skin == null || Blueprints.Str(skin, "SSGroupID") != group)
+                {
+                    ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                    return;
+                }
+                if (!Ids(wrestler["SkinsOwned"] as JsonArray).Contains(skinId) && Game.Amount(ctx.Player, skinId) <= 0)
+                {
+                    ctx.Fail(CallContext.ERROR_FAILED);
+                    return;
+                }
+            }
+            wrestler["SkinID"] = skinId;
             ctx.Reply();
         }
 

@@ -44,6 +44,8 @@ namespace GameServer
             { "HealWrestler", HealWrestler },
             { "HealWrestlerMax", HealWrestler },
             { "HealWrestlerListMax", HealWrestlerListMax },
+            { "SendHealRequest", SendHealRequest },
+            { "GetHealRequestData", GetHealRequestData },
             { "CharacterUpgradeAbility", CharacterUpgradeAbility },
             { "LevelUpWrestler", LevelUpWrestler },
             { "WrestlerAssignActiveMoves", WrestlerAssignActiveMoves },
@@ -84,6 +86,9 @@ namespace GameServer
             { "GetRulesBasedEventsProgress", GetRulesBasedEventsProgress },
             { "GetRulesBasedEventProgress", GetRulesBasedEventProgress },
             { "ClaimRulesBasedEventMilestoneReward", ClaimRulesBasedEventMilestoneReward },
+            // Fight cards.
+            { "JoinFightCard", JoinFightCard },
+            { "SimulateFightCard", SimulateFightCard },
             // Factions.
             { "GetPlayerAlliance", GetPlayerAlliance },
             { "CreateAlliance", CreateAlliance },

@@ -1,63 +1,27 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using MisaFen;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// The battle: a returning player (FTUE done) starts quest Q_Book_1_A_001 from the front end
-    /// as the PVE prep screen does (server StartMatch, LoadingScreen, BattleScene), then the
-    /// board, the turns and the end of the match run on the stand-in.
+    /// The battle: a player past the FTUE (auto_skip_tutorial) starts quest Q_Book_1_A_001 from
+    /// the front end through its fight prep screen (server StartMatch, LoadingScreen, BattleScene),
+    /// then the board, the turns and the end of the match run on the stand-in; and a new player's
+    /// tutorial fight.
     /// </summary>
     public class BattleTests : IDisposable
     {
         private const string QUEST = "Q_Book_1_A_001";
 
-        private readonly GameServer.ServerHandle mServer;
-
-        public BattleTests()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            GameServer.PlayerStore.StatePath = null;
-            mServer = GameServer.Server.Start(port);
-            Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port.ToString());
-
-            // The battle loads each wrestler through its skin visual (WPGame.LoadWrestlerCoroutine,
-            // UnloadWrestlers), which only the skin gate sets up: the shipped settings with gate_skin on.
-            string shipped = System.IO.File.ReadAllText(System.IO.Path.Combine(GameHost.Root, "src", "StreamingAssets", "leanplum_variables.json"));
-            mVariablesFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests", "leanplum-battle-" + Guid.NewGuid().ToString("N") + ".json");
-            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(mVariablesFile));
-            System.IO.File.WriteAllText(mVariablesFile, shipped.Replace("\"gate_skin\": false", "\"gate_skin\": true"));
-            Environment.SetEnvironmentVariable("LEANPLUM_VARIABLES_FILE", mVariablesFile);
-        }
-
-        private readonly string mVariablesFile;
+        private readonly GameServer.ServerHandle mServer = GameHost.StartServer();
 
         public void Dispose()
         {
             mServer.Stop();
-            Environment.SetEnvironmentVariable("LEANPLUM_VARIABLES_FILE", null);
-            System.IO.File.Delete(mVariablesFile);
-        }
-
-        private static bool RunWall(Func<bool> condition, double seconds = 10)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!condition() && watch.Elapsed.TotalSeconds < seconds)
-            {
-                UnityEngine.Internal.Player.RunFrame();
-            }
-            return condition();
         }
 
         private static GameState State
@@ -66,39 +30,45 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Logs in past the FTUE with the server's starting roster, goes to the front end and
-        /// starts the quest's battle through PVEPrepScreenController.sLoadBattleScene; returns
-        /// once the battle has loaded (WPGame exists).
+        /// Enters the front end past the FTUE with the default wrestlers, opens the quest's fight
+        /// prep screen as the map's quest tile does (PVEQuestInfoTileScript.OnClickGo) and presses
+        /// its start button; returns the server's account once the battle has loaded.
         /// </summary>
         private static GameServer.Player StartBattle()
         {
-            GameServer.Player account = GameServer.Game.NewPlayer("battle-" + Guid.NewGuid().ToString("N"));
-            GameServer.PlayerStore.Add(account);
-
-            GameHost.Reset();
-            new GameObject("EventSystem").AddComponent<EventSystem>();
-            SessionManager.Instance.Login(account.Name, string.Empty, string.Empty, string.Empty);
-            Assert.True(RunWall(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed), "login " + SessionManager.Instance.State);
-            Assert.True(SessionManager.Instance.IsReady(), "state " + SessionManager.Instance.State);
-
-            // A save past every tutorial: the roster of GET_ALL_WRESTLERS is taken only then.
-            DataManager<TutorialDataManager, TutorialState>.Instance.DebugCompleteAllTutorials(false);
-            bool answered = false;
-            Multiplayer.Multiplayer.GetWrestlers(SessionManager.Instance.theSession, (success, dict) => answered = true).Execute();
-            Assert.True(RunWall(() => answered), "roster");
-
-            // The sound player lives from ConnectScene on and sets up on the front end's load.
-            Assert.NotNull(LORNETIASoundPlayer.Instance);
-            UnityEngine.Internal.Player.RunFrame();
-            SceneManager.LoadScene("FrontEndScene");
-            RunWall(() => false, 1);
-
-            // What the campaign map and the prep screen's start button do.
+            GameHost.EnterFrontEnd();
             QuestData quest = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty(QUEST, PlayerInfoScript.Instance.SaveData.PlayerData.GetGameDifficulty());
-            PlayerInfoScript.Instance.StateData.SetActiveQuest(quest, quest.League);
-            PVEPrepScreenController.sLoadBattleScene(quest);
-            Assert.True(RunWall(() => WPGame.HasInstance, 20), "battle scene not loaded");
-            return account;
+            UIScreen.ScreenInfo info = new UIScreen.ScreenInfo();
+            info.Add("isPVE", true);
+            info.Add("Quest", quest);
+            UIManager.Instance.QueuePush(UIPrefabs.GetPrefab<UIScreen>("frontEnd_event"), info);
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.GetScreen<PVEPrepScreenController>() != null && GameHost.Settled(), 10), "no prep screen");
+            PVEPrepScreenController prep = UIManager.Instance.GetScreen<PVEPrepScreenController>();
+            Assert.Equal(quest, PlayerInfoScript.Instance.StateData.CurrentActiveQuest);
+            Assert.True(prep.StartButton.GetComponent<UnityEngine.UI.Button>().interactable, "start button off");
+
+            prep.OnClickStartBattle();
+            Assert.True(GameHost.RunWall(() => WPGame.HasInstance, 20), "battle scene not loaded");
+            return System.Linq.Enumerable.Single(GameServer.PlayerStore.All);
+        }
+
+        /// <summary>
+        /// The board's own search gives a move that matches; the player drags one gem onto the
+        /// other through the cell's pointer events, and the turn is taken.
+        /// </summary>
+        private static void DragAMatchingSwap()
+        {
+            PZGameBoard board = PZGameBoard.Instance;
+            Assert.True(board.AreThereAnyPotentialMatches(true, true));
+            GemMatch move = board.GetPossibleMatchList()[0][0];
+            PZGameGridCell from = move.SwappedGridCells[0];
+            PZGameGridCell to = move.SwappedGridCells[1];
+            PointerEventData data = new PointerEventData(EventSystem.current);
+            data.pointerId = 0;
+            from.OnPointerDown(data);
+            data.pointerCurrentRaycast = new RaycastResult { gameObject = to.block.gameObject };
+            from.OnDrag(data);
+            Assert.True(GameHost.RunWall(() => State != GameState.P1Turn, 5), "the swap was not taken");
         }
 
         [Fact]
@@ -111,7 +81,7 @@ namespace Game.Tests
             game.SetAIvsAI(true);
 
             HashSet<GameState> seen = new HashSet<GameState>();
-            Assert.True(RunWall(() =>
+            Assert.True(GameHost.RunWall(() =>
             {
                 seen.Add(State);
                 return State == GameState.P1Victory || State == GameState.P2Victory;
@@ -121,12 +91,16 @@ namespace Game.Tests
             Assert.Contains(GameState.P2PlayingMove, seen);
             Assert.Equal(QUEST, PlayerInfoScript.Instance.StateData.CurrentActiveQuest.ID);
             PlayerState loser = State == GameState.P1Victory ? game.Players[1] : game.Players[0];
-            // The match ends on the knocked-out side's turn.
-            Assert.Equal(0, (int)loser.HP);
+            // The loser was knocked out, or pinned until the pin count ran out.
+            Assert.True((int)loser.HP == 0 || loser.pinCount > 0, "loser HP " + (int)loser.HP);
 
             // EndMatch reaches the server (which closes the open match) and its answer opens the
-            // post-match screen.
-            Assert.True(RunWall(() => account.OpenMatch == null && UnityEngine.Object.FindObjectOfType<PostMatchController>() != null, 15), "no EndMatch / post-match screen");
+            // post-match screen (the screen's object is there from the victory banner on).
+            Assert.True(GameHost.RunWall(() =>
+            {
+                PostMatchController screen = UnityEngine.Object.FindObjectOfType<PostMatchController>();
+                return account.OpenMatch == null && screen != null && screen.PostMatchOpen;
+            }, 15), "no EndMatch / post-match screen");
         }
 
         [Fact]
@@ -134,32 +108,21 @@ namespace Game.Tests
         {
             StartBattle();
             WPGame game = WPGame.Instance;
-            Assert.True(RunWall(() => State == GameState.P1Turn, 20), "no user turn, state " + State);
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 20), "no user turn, state " + State);
             PZGameBoard board = PZGameBoard.Instance;
             int cells = board.GetGridCellCount();
             Assert.Equal(cells, board.GetBlockCount());
             int opponentHP = game.Players[1].HP;
 
-            // The board's own search gives a move that matches; the player drags one gem onto the
-            // other through the cell's pointer events.
-            Assert.True(board.AreThereAnyPotentialMatches(true, true));
-            GemMatch move = board.GetPossibleMatchList()[0][0];
-            PZGameGridCell from = move.SwappedGridCells[0];
-            PZGameGridCell to = move.SwappedGridCells[1];
             HashSet<PZGameBlock> before = new HashSet<PZGameBlock>();
             foreach (PZGameGridCell cell in board.GetGridCells())
             {
                 before.Add(cell.block);
             }
-            PointerEventData data = new PointerEventData(EventSystem.current);
-            data.pointerId = 0;
-            from.OnPointerDown(data);
-            data.pointerCurrentRaycast = new RaycastResult { gameObject = to.block.gameObject };
-            from.OnDrag(data);
+            DragAMatchingSwap();
 
-            Assert.True(RunWall(() => State != GameState.P1Turn, 5), "the swap was not taken");
             // The move has resolved once the turn passes on (to the opponent, or to the match's end).
-            Assert.True(RunWall(() => State.ToString().StartsWith("P2") || State == GameState.P1Victory || State == GameState.WaitForRetry, 20), "move not resolved, state " + State);
+            Assert.True(GameHost.RunWall(() => State.ToString().StartsWith("P2") || State == GameState.P1Victory || State == GameState.WaitForRetry, 20), "move not resolved, state " + State);
             Assert.True(game.MatchList.Count >= 1 || game.Players[1].HP < opponentHP);
             // The matched gems were destroyed and the board refilled from above with new ones.
             int spawned = 0;
@@ -180,7 +143,7 @@ namespace Game.Tests
         {
             StartBattle();
             WPGame game = WPGame.Instance;
-            Assert.True(RunWall(() => State == GameState.P1Turn, 20), "no user turn, state " + State);
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 20), "no user turn, state " + State);
             PlayerState opponent = game.Players[1];
 
             game.ApplyDamage(opponent, 100);
@@ -201,9 +164,9 @@ namespace Game.Tests
         {
             StartBattle();
             WPGame game = WPGame.Instance;
-            Assert.True(RunWall(() => State == GameState.P1Turn, 20), "no user turn, state " + State);
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 20), "no user turn, state " + State);
             AbilityState strike = game.Players[0].AbilitySet[0];
-            Assert.Equal("AB_Horizon_Brave_Strike", strike.Item.Form.ID);
+            Assert.Equal("AB_Saber_Athena_Strike", strike.Item.Form.ID);
             Assert.False(strike.CanBeUsed());
             // As matches of its colour do, until the meter is full.
             strike.FillAbilityMeter(strike.GetMaxFillAmount());
@@ -213,10 +176,72 @@ namespace Game.Tests
             // Where the ability tray's tap ends: the ability sequence, which calls the trigger
             // script named by the ability's TriggerScriptData.
             BattleHudController.Instance.TriggerAbilitySequence(strike);
-            Assert.True(RunWall(() => State == GameState.P1Ability, 5), "no ability state, state " + State);
-            Assert.True(RunWall(() => State == GameState.P2Turn || State == GameState.P2AI || State == GameState.P2PlayingMove || State == GameState.P1Turn, 20), "ability not resolved, state " + State);
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Ability, 5), "no ability state, state " + State);
+            Assert.True(GameHost.RunWall(() => State == GameState.P2Turn || State == GameState.P2AI || State == GameState.P2PlayingMove || State == GameState.P1Turn, 20), "ability not resolved, state " + State);
             Assert.Equal(0, (int)strike.CostFilled);
             Assert.True(game.Players[1].HP < opponentHP, "no damage: " + game.Players[1].HP);
+        }
+
+        [Fact]
+        public void AFinisherPinsTheOpponentWhoThenKicksOutOrLosesTheMatchOnThePin()
+        {
+            StartBattle();
+            WPGame game = WPGame.Instance;
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 20), "no user turn, state " + State);
+            AbilityState finisher = game.Players[0].AbilitySet.Find(a => a.Item.Form.ID == "AB_Saber_Athena_Finisher");
+            finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
+            Assert.True(finisher.CanBeUsed(), "finisher not ready");
+            PlayerState opponent = game.Players[1];
+
+            // Its trigger script (GenericPin) pushes the pin meter to the opponent's end; the
+            // damage that follows starts the pin: three turns to kick out.
+            BattleHudController.Instance.TriggerAbilitySequence(finisher);
+            Assert.True(GameHost.RunWall(() => opponent.pinned, 20), "no pin, state " + State);
+            Assert.Equal(1, (int)opponent.pinCount);
+            Assert.Equal(3, (int)opponent.origPinnedCounter);
+
+            // The opponent's turns run the pin down: it ends in a kickout, or in the user's win
+            // with the opponent still standing.
+            Assert.True(GameHost.RunWall(() => !opponent.pinned || State == GameState.P1Victory, 30), "pin not resolved, state " + State);
+            if (State == GameState.P1Victory)
+            {
+                Assert.True((int)opponent.HP > 0);
+            }
+            else
+            {
+                Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 20), "no user turn after the kickout, state " + State);
+            }
+        }
+
+        [Fact]
+        public void ANewPlayersTutorialFightShowsItsFirstDialogAndGoesOnOnceItIsTappedAndAMoveIsPlayed()
+        {
+            // No tutorial skip: the connect screen starts block Fight1, which loads the battle and
+            // sets the board up; the first user turn opens the block's first dialog. (The tutorial
+            // table lives for the process: as in a new one, no block is done yet.)
+            DataManager<TutorialDataManager, TutorialState>.Instance.ResetBlockCompletion();
+            GameHost.StartGame();
+            Assert.True(GameHost.RunWall(() => TutorialActive("Fight1_StartTurn"), 20), "no first dialog, state " + State);
+            TutorialState dialog = TutorialController.GetActiveState();
+            Assert.Equal(TutorialPhase.Active, dialog.State);
+            TutorialPanel panel = TutorialController.Instance.TutPanel;
+            string text = LORNETIALocalization.Get(dialog.Text);
+            Assert.Contains(panel.GetComponentsInChildren<TMPro.LORNETIATextMeshProUGUI>(), t => t.text == text);
+            Assert.Equal(GameState.P1Turn, State);
+
+            // A tap on the dialog ends it; the move it asks for hands the turn to the opponent,
+            // and the next user turn opens the block's next dialog.
+            panel.OnClickFullScreenCollider();
+            Assert.True(dialog.Completed);
+            DragAMatchingSwap();
+            Assert.True(GameHost.RunWall(() => TutorialActive("Fight1_PlayMove2"), 20), "no next dialog, state " + State);
+            Assert.Equal(GameState.P1Turn, State);
+        }
+
+        private static bool TutorialActive(string id)
+        {
+            TutorialState active = TutorialController.GetActiveState();
+            return active != null && active.ID == id && active.State == TutorialPhase.Active;
         }
     }
 }

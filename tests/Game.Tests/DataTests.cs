@@ -15,15 +15,10 @@ namespace Game.Tests
         [Fact]
         public void SessionLoadsEveryManagerInDependencyOrderAndRowsReadBack()
         {
-            int port = SessionTests.FreePort();
-            GameServer.ServerHandle server = GameServer.Server.Start(port);
-            Environment.SetEnvironmentVariable(SessionManager.SERVER_PORT_ENV, port.ToString());
+            GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
-                GameHost.Reset();
-                UnityEngine.SceneManagement.SceneManager.LoadScene("StartUpScene");
-                Assert.True(SessionTests.RunWall(() => SessionManager.HasInstance && (SessionManager.Instance.IsLoadDataDone() || SessionManager.Instance.UserLoginFailed), 30));
-                Assert.True(SessionManager.Instance.IsLoadDataDone());
+                GameHost.StartGame();
 
                 List<IDataManager> order = LoadingManager.Instance.GetLoadableList();
                 Assert.Equal(order.Count, order.Distinct().Count());

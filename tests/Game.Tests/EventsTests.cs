@@ -1,20 +1,16 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.Json.Nodes;
-using System.Threading;
 using MisaFen;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// PVP, leaderboards, mail, daily rewards and ranked events, each through the game's own calls and
-    /// handlers against the in-process server stand-in.
+    /// PVP, leaderboards, fight cards, missions and ranked events, mail and daily rewards, each
+    /// entered as the program enters the game and through its own screens and calls against the
+    /// in-process server stand-in.
     /// </summary>
     public class EventsTests : IDisposable
     {
@@ -22,64 +18,21 @@ namespace Game.Tests
 
         public EventsTests()
         {
-            int port = SessionTests.FreePort();
-            GameServer.PlayerStore.StatePath = null;
-            mServer = GameServer.Server.Start(port);
-            Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port.ToString());
+            mServer = GameHost.StartServer();
         }
 
         public void Dispose()
         {
             mServer.Stop();
-            Environment.SetEnvironmentVariable("GAME_SERVER_PORT", null);
+            Environment.SetEnvironmentVariable(SessionManager.SERVER_PORT_ENV, null);
         }
 
         /// <summary>
-        /// A fresh client logged in as name (the account is made at its first login); the scene's
-        /// EventSystem is there as ConnectScene has it.
+        /// The server's record of the player the client is logged in as.
         /// </summary>
-        private static GameServer.Player Login(string name, bool frontEnd = false)
+        private static GameServer.Player Me
         {
-            GameHost.Reset();
-            MainMenuController.IsMainInitDone = false;
-            InputLock.mLockInputCount = 0;
-            new GameObject("EventSystem").AddComponent<EventSystem>();
-            SessionManager session = Singleton<SessionManager>.Instance;
-            session.Login(name, string.Empty, name + "-device", string.Empty);
-            Assert.True(Pump(() => session.IsReady() || session.UserLoginFailed, 25), "login of " + name + ": " + session.State + " " + (LoadingManager.HasInstance ? LoadingManager.Instance.CurrentLoadingJson : "-") + " ui " + UIManager.Instance.InitDone);
-            Assert.True(session.IsReady(), "login of " + name + ": " + session.State);
-            if (frontEnd)
-            {
-                // A returning player: past the tutorial, into the main menu as FrontEndTests enter it.
-                DataManager<TutorialDataManager, TutorialState>.Instance.DebugCompleteAllTutorials(false);
-                SceneFlowManager.Instance.LoadFrontEndScene();
-                Assert.True(Pump(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && !LoadingScreenController.HasInstance, 20), "main menu");
-                Assert.True(Pump(Settled), "main menu settled");
-            }
-            return GameServer.PlayerStore.ById(session.PlayerID);
-        }
-
-        private static bool Settled()
-        {
-            return UIManager.Instance.QueueCount == 0 && !UIManager.Instance.isScreenBusy && !InputLock.IsLocked();
-        }
-
-        /// <summary>
-        /// Runs frames until the condition holds (server replies arrive on worker threads).
-        /// </summary>
-        private static bool Pump(Func<bool> condition, double seconds = 10)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.Elapsed.TotalSeconds > seconds)
-                {
-                    return false;
-                }
-                UnityEngine.Internal.Player.RunFrame();
-                Thread.Sleep(1);
-            }
-            return true;
+            get { return GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID); }
         }
 
         /// <summary>
@@ -89,7 +42,7 @@ namespace Game.Tests
         {
             bool? result = null;
             makeOp((success, dict) => result = success).Execute();
-            Assert.True(Pump(() => result.HasValue), "no reply");
+            Assert.True(GameHost.RunWall(() => result.HasValue), "no reply");
             return result.Value;
         }
 
@@ -106,26 +59,28 @@ namespace Game.Tests
         {
             PlayerInfoScript.Instance.SaveData.PlayerData.MultiplayerPlayerName = multiplayerName;
             PVPHubController.Instance.OnClickRivalries(null);
-            Assert.True(Pump(() => UIManager.Instance.TopScreen() is PVPHubPanel && Settled()), "PVP hub");
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is PVPHubPanel && GameHost.Settled()), "PVP hub");
             return (PVPHubPanel)UIManager.Instance.TopScreen();
         }
 
         [Fact]
         public void ThePvpHubListsAnotherPlayersDefenceAndStartsAMatchAgainstIt()
         {
-            GameServer.Player rival = Login("pf_pvp_rival", true);
+            GameHost.EnterFrontEnd();
+            GameServer.Player rival = Me;
             EnterPvpHub("Rival");
             Assert.NotEmpty(rival.PvpDefensiveLoadout);
 
-            GameServer.Player me = Login("pf_pvp_me", true);
+            GameHost.EnterFrontEnd();
+            GameServer.Player me = Me;
             PVPHubPanel hub = EnterPvpHub("Me");
             hub.OnClickOffensiveSS();
-            Assert.True(Pump(() => UIManager.Instance.TopScreen() is PVPOffensiveSSController && Settled()), "offensive screen");
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is PVPOffensiveSSController && GameHost.Settled()), "offensive screen");
             PVPOffensiveSSController offensive = (PVPOffensiveSSController)UIManager.Instance.TopScreen();
-            Assert.True(Pump(() => offensive.GetComponentsInChildren<PVPOpponentMatchTileScript>().Length > 0), "opponent tiles");
+            Assert.True(GameHost.RunWall(() => offensive.GetComponentsInChildren<PVPOpponentMatchTileScript>().Length > 0), "opponent tiles");
             PVPOpponentMatchTileScript tile = Assert.Single(offensive.GetComponentsInChildren<PVPOpponentMatchTileScript>());
             Assert.Equal(rival.Id, tile.data.ID);
-            Assert.True(Pump(() => tile.OpponentName.text == "Rival"), "opponent name " + tile.OpponentName.text);
+            Assert.True(GameHost.RunWall(() => tile.OpponentName.text == "Rival"), "opponent name " + tile.OpponentName.text);
 
             // The player picks a team (as in the roster's offence select), then the fight button
             // starts the match against the opponent shown.
@@ -135,36 +90,79 @@ namespace Game.Tests
             // The player has turned the class match-up warning off (its "don't show again").
             PlayerInfoScript.Instance.SaveData.PlayerData.DisableWarnings[2] = true;
             offensive.OnClickMatchMake();
-            Assert.True(Pump(() => me.OpenMatch != null), "match start");
-            Assert.Equal(rival.Id, (string)me.OpenMatch["opponent_id"]);
+            // The server's match start (MatchStart, then StartMatch) against the opponent shown.
+            Assert.True(GameHost.RunWall(() => me.OpenMatch != null), "match start");
+            Assert.Equal(rival.Id, PVPHubController.Instance.SelectedOpponent.ID);
             // The battle then loads (through the loading screen).
-            Assert.True(Pump(() => GameHost.ActiveScene == "LoadingScreen" || GameHost.ActiveScene == "BattleScene"), "battle load: " + GameHost.ActiveScene);
+            Assert.True(GameHost.RunWall(() => GameHost.ActiveScene == "LoadingScreen" || GameHost.ActiveScene == "BattleScene"), "battle load: " + GameHost.ActiveScene);
         }
 
         [Fact]
-        public void RankedEventProgressCountsEachMethodsCompletionsAndSortsMissionsApart()
+        public void AMissionsProgressIsShownOnItsTileAndRankedEventsCountEachMethodsCompletions()
         {
-            GameServer.Player me = Login("pf_rbe");
+            GameHost.EnterFrontEnd("gate_rbe", "r2");
+            GameServer.Player me = Me;
             me.RbePoints["RBE_Event_1"] = new Dictionary<string, int> { { "PM_Win", 3 }, { "PM_Gacha", 2 } };
             me.RbePoints["RBE_Mission_Win"] = new Dictionary<string, int> { { "PM_Win", 1 } };
-
-            Assert.True(Run(cb => Multiplayer.Multiplayer.GetRulesBasedEvents(TheSession, cb)));
-            Assert.True(Run(cb => Multiplayer.Multiplayer.GetRulesBasedEventsProgress(TheSession, cb)));
+            // The front end's refresh of the events' progress (as its notice queue runs it).
+            Assert.True(Run(cb => MainMenuController.Instance.GetRBEEventProgress(cb)));
 
             RBEManager rbe = RBEManager.Instance;
             Assert.Contains(rbe.lastMissions, e => e.ID == "RBE_Mission_Win");
             Assert.DoesNotContain(rbe.lastRBEEvents, e => e.ID == "RBE_Mission_Win");
             RBEUser ranked = rbe.GetRBEUser("RBE_Event_1");
-            // PM_Win scores 10 a completion, PM_Gacha 5.
-            Assert.Equal(40, ranked.Score);
             RBEPointMethodEntry win = new RBEPointMethodEntry("PM_Win", RBEPointMethodType.Primary, false);
             Assert.Equal(3, ranked.GetEventCompletedCount(win));
+            Assert.Equal(30, ranked.GetProgressScore(win));
+            // The ranked event's details (as its list tile or a find link opens them): PM_Win
+            // scores 10 a completion, PM_Gacha 5.
+            new RedirectToRBE(rbe.lastRBEEvents.Find(e => e.ID == "RBE_Event_1")).Go();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RBEEventDetailsController && GameHost.Settled()), "event details");
+            RBEEventDetailsController details = (RBEEventDetailsController)UIManager.Instance.TopScreen();
+            Assert.Equal("40", details.scoreText.text);
+            details.CloseScreen();
+            Assert.True(GameHost.RunWall(() => !(UIManager.Instance.TopScreen() is RBEEventDetailsController) && GameHost.Settled()), "details closed");
+
+            // The sidebar's missions button, then the Missions tab (its tab button's event).
+            MainMenuController.Instance.OnClickMissions();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MissionMainController && GameHost.Settled()), "missions screen");
+            MissionMainController missions = (MissionMainController)UIManager.Instance.TopScreen();
+            missions.OnClickTab_Missions();
+            Assert.True(GameHost.RunWall(() => missions.GetComponentsInChildren<MissionTileController>().Length > 0), "mission tiles");
+            MissionTileController tile = Assert.Single(missions.GetComponentsInChildren<MissionTileController>());
+            // One win (10 points) towards the first milestone of RBEM_1 (50 points).
+            Assert.Equal("10/50", tile.transform.Find("Content/Progress").GetComponent<TMPro.LORNETIATextMeshProUGUI>().text);
+        }
+
+        [Fact]
+        public void AFightCardOpensFromItsLinkAndIsJoinedWithThePlacedWrestler()
+        {
+            GameHost.EnterFrontEnd();
+            // The card's link (as an event tile or a point method's LinkUri gives it).
+            Redirect.CreateFromUri(new Uri("tidalwave://dat.action.fightcard/league=League_NXT")).Go();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is FightClubController && GameHost.Settled()), "fight card hub");
+            FightClubController hub = (FightClubController)UIManager.Instance.TopScreen();
+            FightCard card = hub.currentFightCard;
+            Assert.Equal("FC_Weekly", card.Data.ID);
+            Assert.True(card.FreePlaysAvailable);
+
+            // The player puts a wrestler in the card's slot (as the slot's roster pick does), then
+            // joins through the confirmation modal: the first join is the card's free play.
+            card.Wrestlers[0] = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers[0];
+            hub.OnClickJoin();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is FightClubModalsScript && GameHost.Settled()), "join modal");
+            ((FightClubModalsScript)UIManager.Instance.TopScreen()).OnClickJoin();
+            Assert.True(GameHost.RunWall(() => card.Joined), "joined");
+            Assert.Equal(1, Me.FightCardJoins["FC_Weekly"]);
+            Assert.StartsWith("fc_", card.TransactionID);
         }
 
         [Fact]
         public void ClaimingAMailRewardCreditsItOnce()
         {
-            GameServer.Player player = Login("pf_mail");
+            GameHost.EnterFrontEnd();
+            GameServer.Player player = Me;
+            // A general reward mail as the server sends one (its notification in custom_data).
             player.Mail.Add(new JsonObject
             {
                 ["id"] = "m1",
@@ -174,81 +172,93 @@ namespace Game.Tests
                 ["claimed"] = false,
                 ["has_reward"] = true,
                 ["rewards"] = new JsonObject { ["SoftCurrency"] = 250 },
+                ["custom_data"] = new JsonObject { ["notify_id"] = "GeneralReward", ["rewards"] = new JsonArray { "SoftCurrency:250" } },
             });
             MailManager mail = Singleton<MailManager>.Instance;
             Assert.True(Run(cb => mail.FetchMailbox("PVP", cb)));
-            MailData claimed = Assert.Single(mail.GetMailBox("PVP").List);
-            Assert.True(claimed.HasReward);
-            Assert.False(claimed.IsClaimed);
+
+            // The player takes the day's reward popup away, then opens the mail from the main
+            // menu's mail button and its Rewards tab (the tab button's event): the mail's tile.
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is DailyRewardController && GameHost.Settled()), "daily reward popup");
+            ((DailyRewardController)UIManager.Instance.TopScreen()).OnClickClaim();
+            Assert.True(GameHost.RunWall(() => MainMenuController.Instance.CanButtonClick() && GameHost.Settled()), "main menu: " + UIManager.Instance.TopScreen().m_PrefabShortName);
+            MainMenuController.Instance.OnClickMail();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MailMainController && GameHost.Settled()), "mail screen");
+            MailMainController mailScreen = (MailMainController)UIManager.Instance.TopScreen();
+            mailScreen.OnClickButton("Rewards");
+            Assert.True(GameHost.RunWall(() => mailScreen.GetComponentsInChildren<MailRewardTileScript>().Length == 1 && GameHost.Settled()), "reward tile");
+            MailRewardTileScript tile = mailScreen.GetComponentsInChildren<MailRewardTileScript>()[0];
+            Assert.False(tile.cell.MailData.IsClaimed);
             int before = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency;
 
-            // As the reward tile claims: the claim's reply fills RewardsDict, which is credited.
-            mail.RewardsDict = null;
-            Assert.True(Run(cb => Multiplayer.Multiplayer.ClaimMailRewards(TheSession, new string[] { claimed.Id }, cb)));
-            Assert.NotNull(mail.RewardsDict);
-            mail.AddRewards();
+            // The tile's claim: the reply's rewards are credited once.
+            tile.OnClaimClicked();
+            Assert.True(GameHost.RunWall(() => PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency != before), "credited");
             Assert.Equal(before + 250, PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
+            Assert.True(tile.cell.MailData.IsClaimed);
 
             // A second claim of the same mail brings nothing more.
             mail.RewardsDict = null;
-            Assert.True(Run(cb => Multiplayer.Multiplayer.ClaimMailRewards(TheSession, new string[] { claimed.Id }, cb)));
+            Assert.True(Run(cb => Multiplayer.Multiplayer.ClaimMailRewards(TheSession, new string[] { "m1" }, cb)));
             Assert.Empty(mail.RewardsDict);
-            Assert.True(Run(cb => mail.FetchMailbox("PVP", cb)));
-            Assert.True(Assert.Single(mail.GetMailBox("PVP").List).IsClaimed);
+            Assert.True((bool)Assert.Single(player.Mail)["claimed"]);
         }
 
         [Fact]
         public void TheDailyRewardIsOfferedOnceADayAndItsDayIsKeptWhenClaimed()
         {
-            Login("pf_daily");
+            GameHost.EnterFrontEnd();
             List<GameNoticeNode> notices = PlayerInfoScript.Instance.SaveData.PlayerData.Notices;
-            int soft = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency;
-
-            Assert.True(Run(cb => CurrencyManager.Instance.GetDailyRewards(cb)));
-            DailyRewardNoticeNode notice = (DailyRewardNoticeNode)Assert.Single(notices, n => n is DailyRewardNoticeNode);
-            // The first day's reward (db_DailyReward row "0", SoftCurrency:500) came with the reply.
-            Assert.Equal(soft + 500, PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
-            // As GameNoticeManager shows it: the daily reward popup opens on that day's tiles and
+            // The front end's notice queue fetched the first day's reward (db_DailyReward row "0",
+            // SoftCurrency:500, credited with the reply) and shows its popup on that day's tiles;
             // its claim keeps the day.
-            notice.PopulateAndStart();
-            Assert.True(notice.IsActive());
-            Assert.True(Pump(() => UIManager.Instance.TopScreen() is DailyRewardController && !UIManager.Instance.isScreenBusy));
+            Assert.Equal(1, Me.DailyRewardDay);
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is DailyRewardController && !UIManager.Instance.isScreenBusy), "daily reward popup");
+            int soft = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency;
+            Assert.Equal(Me.Currencies["SoftCurrency"], soft);
             DailyRewardController popup = (DailyRewardController)UIManager.Instance.TopScreen();
             Assert.Equal(8, popup.GetComponentsInChildren<DailyRewardTileScript>().Length);
             popup.OnClickClaim();
-            Assert.True(Pump(() => !(UIManager.Instance.TopScreen() is DailyRewardController)));
+            Assert.True(GameHost.RunWall(() => !(UIManager.Instance.TopScreen() is DailyRewardController)));
             Assert.Equal(0, PlayerInfoScript.Instance.SaveData.PlayerData.DailyRewardNotificationProgress);
             Assert.DoesNotContain(notices, n => n is DailyRewardNoticeNode);
 
             // Later the same day: no new notice, nothing granted.
             Assert.True(Run(cb => CurrencyManager.Instance.GetDailyRewards(cb)));
             Assert.DoesNotContain(notices, n => n is DailyRewardNoticeNode);
-            Assert.Equal(soft + 500, PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
+            Assert.Equal(soft, PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
         }
 
         [Fact]
         public void TheLeaderboardRanksPlayersByEloAndShowsRankMovement()
         {
-            GameServer.Player rival = Login("pf_rival");
-            GameServer.Player me = Login("pf_me");
+            GameHost.StartGame();
+            GameServer.Player rival = Me;
             rival.PvpJoined = true;
             rival.PvpElo = 1200;
+            GameHost.EnterFrontEnd();
+            GameServer.Player me = Me;
+            EnterPvpHub("Me");
             me.PvpElo = 1100;
             List<WPLeaderboard> boards = new List<WPLeaderboard>();
             ICMultiplayer.Instance.onProcessLeaderboard += (type, board) => boards.Add(board);
 
-            Multiplayer.Multiplayer.GetUserLeaderboard(TheSession).Execute();
-            Assert.True(Pump(() => boards.Count == 1));
-            Assert.Equal(2, boards[0].myrank);
-            Assert.Equal(new[] { "pf_rival", "pf_me" }, boards[0].leaderboard.ConvertAll(e => e.playername));
-            Assert.Equal(new[] { 1200, 1100 }, boards[0].leaderboard.ConvertAll(e => e.rankpoint));
+            // The hub's leaderboard button: the screen fetches the board and lists its players.
+            PVPHubController.Instance.OnClickLeaderboard();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is PVPLeaderboardController && GameHost.Settled()), "leaderboard screen");
+            PVPLeaderboardController screen = (PVPLeaderboardController)UIManager.Instance.TopScreen();
+            Assert.True(GameHost.RunWall(() => screen.GetComponentsInChildren<PVPLeaderboardTileScript>().Length == 2), "leaderboard tiles");
+            Assert.Equal(2, Assert.Single(boards).myrank);
+            PVPLeaderboardTileScript[] tiles = screen.GetComponentsInChildren<PVPLeaderboardTileScript>();
+            Assert.Equal(new[] { rival.MultiplayerName, "Me" }, Array.ConvertAll(tiles, t => t.Entry.playername));
+            Assert.Equal(new[] { "1200", "1100" }, Array.ConvertAll(tiles, t => t.UserRankPoint.text));
 
             // The names seen before get their rank movement on the next fetch.
             me.PvpElo = 1300;
             Multiplayer.Multiplayer.GetUserLeaderboard(TheSession).Execute();
-            Assert.True(Pump(() => boards.Count == 2));
+            Assert.True(GameHost.RunWall(() => boards.Count == 2));
             Assert.Equal(1, boards[1].myrank);
-            WPLeaderboardEntry mine = boards[1].leaderboard.Find(e => e.playername == "pf_me");
+            WPLeaderboardEntry mine = boards[1].leaderboard.Find(e => e.playername == me.MultiplayerName);
             Assert.Equal(1, mine.rank);
             Assert.Equal(-1, mine.rankpointdelta);
         }

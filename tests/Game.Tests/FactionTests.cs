@@ -5,7 +5,6 @@ using System.Text;
 using System.Text.Json.Nodes;
 using MisaFen;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -13,35 +12,12 @@ namespace Game.Tests
 {
     /// <summary>
     /// Factions and their chat as the Alliance tab reaches them, against the server stand-in: create,
-    /// search, a second account joining, a faction chat message through PubNub with the profanity
-    /// filter; and the permission rules these rest on.
+    /// search, a second account joining, its promotion and demotion, a faction chat message through
+    /// PubNub with the profanity filter; and the permission rules these rest on.
     /// </summary>
     public class FactionTests
     {
         private static readonly HttpClient sHttp = new HttpClient();
-
-        /// <summary>
-        /// Starts the server stand-in and logs a new player in, with the scene objects that
-        /// ConnectScene gives the session (event system, PubNub manager).
-        /// </summary>
-        private static GameServer.ServerHandle LoginNewPlayer()
-        {
-            int port = SessionTests.FreePort();
-            GameServer.ServerHandle server = GameServer.Server.Start(port);
-            Environment.SetEnvironmentVariable(SessionManager.SERVER_PORT_ENV, port.ToString());
-            GameHost.Reset();
-            // The input lock count is static: a new process starts unlocked.
-            InputLock.ForceUnlock();
-            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-            GameObject pubnub = new GameObject("PubNubManagerManager");
-            pubnub.AddComponent<PubNubManagerManager>();
-            pubnub.AddComponent<PersistentObject>();
-            SessionManager.Instance.Login("faction-" + Guid.NewGuid().ToString("N"), string.Empty, string.Empty, string.Empty);
-            Assert.True(SessionTests.RunWall(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed, 30));
-            Assert.True(SessionManager.Instance.IsReady(), "state " + SessionManager.Instance.State);
-            Assert.True(SessionTests.RunWall(() => PubNubManager.Instance != null && PubNubManager.Instance.Initialized, 5));
-            return server;
-        }
 
         private static T Top<T>() where T : UIScreen
         {
@@ -54,25 +30,24 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Front end, Alliance tab (no faction yet: the search screen), Create, the new faction's
-        /// name and description, Confirm; returns the search screen under the closed edit screen.
+        /// In the front end: the Alliance tab (no faction yet: the search screen), Create, the new
+        /// faction's name and description, Confirm; returns the search screen under the closed
+        /// edit screen.
         /// </summary>
         private static FactionSearchController CreateFactionFromTheAllianceTab(string name, string description)
         {
-            SceneManager.LoadScene("FrontEndScene");
-            Assert.True(SessionTests.RunWall(() => BottomMenuController.HasInstance && UIManager.Instance.TopScreen() != null, 10));
             BottomMenuController.Instance.OnClickAllianceMenu();
-            Assert.True(SessionTests.RunWall(() => Top<FactionSearchController>() != null && !ICMultiplayer.Instance.IsBlocked(), 10));
+            Assert.True(GameHost.RunWall(() => Top<FactionSearchController>() != null && !ICMultiplayer.Instance.IsBlocked(), 10));
             FactionSearchController search = Top<FactionSearchController>();
             Assert.Equal("frontEnd_allianceNoAlliance", search.m_PrefabShortName);
 
             search.OnClickCreate();
-            Assert.True(SessionTests.RunWall(() => Top<FactionEditController>() != null, 10));
+            Assert.True(GameHost.RunWall(() => Top<FactionEditController>() != null, 10));
             FactionEditController edit = Top<FactionEditController>();
             SetInput(edit, "Name", name);
             SetInput(edit, "Description", description);
             edit.OnClickConfirm();
-            Assert.True(SessionTests.RunWall(() => AllianceManager.Instance.PlayerAlliance.hasRealAllianceName() && Top<FactionSearchController>() == search, 10));
+            Assert.True(GameHost.RunWall(() => AllianceManager.Instance.PlayerAlliance.hasRealAllianceName() && Top<FactionSearchController>() == search, 10));
             return search;
         }
 
@@ -107,12 +82,28 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// A second account joins the faction through the server; the leader's game then updates
+        /// its faction as the game does (GetPlayerAlliance).
+        /// </summary>
+        private static SecondClient JoinSecondAccount(GameServer.ServerHandle server, string factionId)
+        {
+            SecondClient member = new SecondClient(server, "member-" + Guid.NewGuid().ToString("N"));
+            JsonArray joined = member.Call("JoinAlliance", ICMPMessageType.JOIN_ALLIANCE, new JsonObject { ["alliance_id"] = factionId });
+            Assert.Equal(0, joined[0][1].GetValue<int>());
+            bool updated = false;
+            Multiplayer.Multiplayer.GetPlayerAlliance(SessionManager.Instance.theSession, (success, dict) => updated = success).Execute();
+            Assert.True(GameHost.RunWall(() => updated, 10));
+            return member;
+        }
+
         [Fact]
         public void AFactionCreatedFromTheAllianceTabIsFoundBySearchAndAnotherAccountJoinsIt()
         {
-            GameServer.ServerHandle server = LoginNewPlayer();
+            GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
+                GameHost.EnterFrontEnd();
                 string name = "Iron Fist " + SessionManager.Instance.PlayerID.Substring(0, 6);
                 FactionSearchController search = CreateFactionFromTheAllianceTab(name, "we badword win");
                 AllianceData faction = AllianceManager.Instance.PlayerAlliance;
@@ -123,16 +114,11 @@ namespace Game.Tests
 
                 SetInput(search, "Search", "  iron FIST " + SessionManager.Instance.PlayerID.Substring(0, 6));
                 search.OnClickSearch();
-                Assert.True(SessionTests.RunWall(() => AllianceManager.Instance.LastSearchResult.Count > 0 && !ICMultiplayer.Instance.IsBlocked(), 10));
+                Assert.True(GameHost.RunWall(() => AllianceManager.Instance.LastSearchResult.Count > 0 && !ICMultiplayer.Instance.IsBlocked(), 10));
                 Assert.Equal(faction.ID, Assert.Single(AllianceManager.Instance.LastSearchResult).ID);
 
                 // A second account joins through the server; the leader's next faction update lists it.
-                SecondClient member = new SecondClient(server, "member-" + Guid.NewGuid().ToString("N"));
-                JsonArray joined = member.Call("JoinAlliance", ICMPMessageType.JOIN_ALLIANCE, new JsonObject { ["alliance_id"] = faction.ID });
-                Assert.Equal(0, joined[0][1].GetValue<int>());
-                bool updated = false;
-                Multiplayer.Multiplayer.GetPlayerAlliance(SessionManager.Instance.theSession, (success, dict) => updated = success).Execute();
-                Assert.True(SessionTests.RunWall(() => updated, 10));
+                SecondClient member = JoinSecondAccount(server, faction.ID);
                 Assert.Contains(member.PlayerId, AllianceManager.Instance.PlayerAlliance.MemberIds);
                 Assert.Equal(2, AllianceManager.Instance.PlayerAlliance.MemberCount);
             }
@@ -145,25 +131,24 @@ namespace Game.Tests
         [Fact]
         public void AFactionNameTakenInAnyCaseIsRefusedAndThePlayerStaysWithoutFaction()
         {
-            GameServer.ServerHandle server = LoginNewPlayer();
+            GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
+                GameHost.EnterFrontEnd();
                 string name = "Taken " + SessionManager.Instance.PlayerID.Substring(0, 6);
                 SecondClient other = new SecondClient(server, "other-" + Guid.NewGuid().ToString("N"));
                 JsonArray created = other.Call("CreateAlliance", ICMPMessageType.ALLIANCE_CREATED, new JsonObject { ["name"] = name });
                 Assert.Equal(0, created[0][1].GetValue<int>());
 
-                SceneManager.LoadScene("FrontEndScene");
-                Assert.True(SessionTests.RunWall(() => BottomMenuController.HasInstance && UIManager.Instance.TopScreen() != null, 10));
                 BottomMenuController.Instance.OnClickAllianceMenu();
-                Assert.True(SessionTests.RunWall(() => Top<FactionSearchController>() != null && !ICMultiplayer.Instance.IsBlocked(), 10));
+                Assert.True(GameHost.RunWall(() => Top<FactionSearchController>() != null && !ICMultiplayer.Instance.IsBlocked(), 10));
                 Top<FactionSearchController>().OnClickCreate();
-                Assert.True(SessionTests.RunWall(() => Top<FactionEditController>() != null, 10));
+                Assert.True(GameHost.RunWall(() => Top<FactionEditController>() != null, 10));
                 FactionEditController edit = Top<FactionEditController>();
                 SetInput(edit, "Name", name.ToUpperInvariant());
                 edit.OnClickConfirm();
 
-                Assert.True(SessionTests.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null && !ICMultiplayer.Instance.IsBlocked(), 10));
+                Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null && !ICMultiplayer.Instance.IsBlocked(), 10));
                 Assert.Equal(LORNETIALocalization.Get("!!NAME_TAKEN_TITLE"), Singleton<SimplePopupController>.Instance.CurrentPopup.Title);
                 Assert.Same(edit, Top<FactionEditController>());
                 Assert.False(AllianceManager.Instance.PlayerAlliance.hasRealAllianceName());
@@ -178,9 +163,10 @@ namespace Game.Tests
         [Fact]
         public void AFactionChatMessageReachesTheChannelsSubscribersWithItsProfanityMasked()
         {
-            GameServer.ServerHandle server = LoginNewPlayer();
+            GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
+                GameHost.EnterFrontEnd();
                 CreateFactionFromTheAllianceTab("Chatters " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
                 string factionId = AllianceManager.Instance.PlayerAlliance.ID;
 
@@ -195,13 +181,13 @@ namespace Game.Tests
 
                 // The Alliance tab now opens the faction's home, whose chat box sends to the faction.
                 BottomMenuController.Instance.OnClickAllianceMenu();
-                Assert.True(SessionTests.RunWall(() => Top<FactionHomeController>() != null, 10));
+                Assert.True(GameHost.RunWall(() => Top<FactionHomeController>() != null, 10));
                 FactionHomeController home = Top<FactionHomeController>();
                 SetInput(home, "ChatInput", "  good fight, BADWORDS  ");
                 home.OnClickSend();
 
                 FactionChatChannel channel = (FactionChatChannel)ChatChannelManager.Instance.GetChannel(ChatChannelType.FACTION);
-                Assert.True(SessionTests.RunWall(() => received.Count > 0 && channel.chatEntries.Count > 0, 10));
+                Assert.True(GameHost.RunWall(() => received.Count > 0 && channel.chatEntries.Count > 0, 10));
                 ChatEntryInfo entry = Assert.Single(received);
                 Assert.Equal("good fight, ********", entry.Message);
                 Assert.Equal(SessionManager.Instance.PlayerID, entry.UDID);
@@ -218,9 +204,28 @@ namespace Game.Tests
         [Fact]
         public void PromotionAndDemotionMoveOneRoleAndStopAtTheTopAndBottomRoles()
         {
-            GameServer.ServerHandle server = LoginNewPlayer();
+            GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
+                GameHost.EnterFrontEnd();
+                CreateFactionFromTheAllianceTab("Ranks " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
+                SecondClient member = JoinSecondAccount(server, AllianceManager.Instance.PlayerAlliance.ID);
+                AllianceUserData recruit = AllianceManager.Instance.GetAllianceUserData(member.PlayerId);
+                Assert.Equal(AllianceUserData.RoleToRank("Recruit"), recruit.Rank);
+
+                // Ranks without gate_faction_v2 (numbered up to the leader's 5): the leader promotes
+                // the recruit one rank and demotes it back, as the member's profile screen does.
+                Assert.False(UIManager.Instance.DevFactionV2_Active);
+                AllianceManager.Instance.PromoteUser(member.PlayerId, recruit.Name);
+                Assert.True(GameHost.RunWall(() => recruit.Rank != AllianceUserData.RoleToRank("Recruit") && !ICMultiplayer.Instance.IsBlocked(), 10));
+                Assert.Equal(AllianceUserData.RoleToRank("Enforcer"), recruit.Rank);
+                Assert.Equal("Enforcer", recruit.Role);
+                AllianceManager.Instance.DemoteUser(member.PlayerId);
+                Assert.True(GameHost.RunWall(() => recruit.Rank != AllianceUserData.RoleToRank("Enforcer") && !ICMultiplayer.Instance.IsBlocked(), 10));
+                Assert.Equal(AllianceUserData.RoleToRank("Recruit"), recruit.Rank);
+                Assert.Equal("Recruit", recruit.Role);
+
+                // Roles of the permission table (gate_faction_v2).
                 Assert.Equal("Enforcer", AllianceUserData.GetPromotedRole(new AllianceUserData("a", "1", "Recruit")));
                 Assert.Equal("Leader", AllianceUserData.GetPromotedRole(new AllianceUserData("a", "1", "Officer")));
                 Assert.Equal("Leader", AllianceUserData.GetPromotedRole(new AllianceUserData("a", "1", "Leader")));
@@ -240,9 +245,10 @@ namespace Game.Tests
         [Fact]
         public void AViewerActsOnOtherMembersOfItsOwnFactionWithTheRightsOfItsOwnRole()
         {
-            GameServer.ServerHandle server = LoginNewPlayer();
+            GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
+                GameHost.StartGame();
                 string me = PlayerInfoScript.Instance.SaveData.PlayerData.ID;
                 AllianceUserData officer = new AllianceUserData("me", me, "Officer");
                 AllianceUserData recruit = new AllianceUserData("other", "other-id", "Recruit");
@@ -271,9 +277,10 @@ namespace Game.Tests
         [Fact]
         public void TheProfanityFilterMasksEveryWordHoldingAListedWordInAnyCaseAndSpacing()
         {
-            GameServer.ServerHandle server = LoginNewPlayer();
+            GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
+                GameHost.StartGame();
                 ProfanityFilterDataManager filter = ProfanityFilterDataManager.Instance;
                 Assert.Equal("you ******** are *********** here", filter.ReplaceProfanity("you BadWords are worse  word here"));
                 Assert.True(filter.ContainsProfanity("so BADWORD"));

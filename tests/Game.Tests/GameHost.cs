@@ -40,6 +40,7 @@ namespace Game.Tests
             Player.ResetAll();
             // a test that ends mid-transition leaves the static input lock counted
             InputLock.ForceUnlock();
+            MainMenuController.IsMainInitDone = false;
             // the game's other per-process statics that a battle load leaves set
             WPGame.IsWPGameInitDone = false;
             typeof(LoadingScreenController).GetField("waitShowCount", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
@@ -53,6 +54,82 @@ namespace Game.Tests
             string run = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
             UnityPlayer.Program.Configure(Root, run);
             Player.RealTimePacing = false;
+        }
+
+        public static int FreePort()
+        {
+            System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Starts the server stand-in in-process on a free port (players in memory) and points the
+        /// client at it.
+        /// </summary>
+        public static GameServer.ServerHandle StartServer()
+        {
+            int port = FreePort();
+            GameServer.PlayerStore.StatePath = null;
+            GameServer.ServerHandle server = GameServer.Server.Start(port);
+            Environment.SetEnvironmentVariable(SessionManager.SERVER_PORT_ENV, port.ToString());
+            return server;
+        }
+
+        /// <summary>
+        /// The start command's run: StartUpScene, ConnectScene and its login of a new player (a
+        /// GUID name, as the connect screen makes), with the shipped feature gates plus the given
+        /// ones on; returns once the session is ready.
+        /// </summary>
+        public static void StartGame(params string[] gates)
+        {
+            Reset();
+            string shipped = File.ReadAllText(Path.Combine(Root, "src", "StreamingAssets", "leanplum_variables.json"));
+            foreach (string gate in gates)
+            {
+                shipped = shipped.Replace("\"" + gate + "\": false", "\"" + gate + "\": true");
+            }
+            string variables = Path.Combine(Path.GetTempPath(), "game-tests", "leanplum-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(variables, shipped);
+            Environment.SetEnvironmentVariable("LEANPLUM_VARIABLES_FILE", variables);
+            SceneManager.LoadScene("StartUpScene");
+            Xunit.Assert.True(RunWall(() => SessionManager.HasInstance && (SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed), 30), "login: " + ActiveScene);
+            Xunit.Assert.True(SessionManager.Instance.IsReady(), "login failed: " + SessionManager.Instance.State);
+        }
+
+        /// <summary>
+        /// The start command's run with the game's own tutorial skip (gate auto_skip_tutorial) on:
+        /// the connect screen completes the FTUE, gives the default wrestlers and goes on to the
+        /// front end; returns once the main menu is set up and the screen stack has settled.
+        /// </summary>
+        public static void EnterFrontEnd(params string[] gates)
+        {
+            StartGame(gates.Append("auto_skip_tutorial").ToArray());
+            Xunit.Assert.True(RunWall(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && !LoadingScreenController.HasInstance, 30), "main menu: " + ActiveScene);
+            Player.RunFrames(2);
+            Xunit.Assert.True(RunWall(Settled, 10), "screen stack busy");
+        }
+
+        public static bool Settled()
+        {
+            return UIManager.Instance.QueueCount == 0 && !UIManager.Instance.isScreenBusy && !InputLock.IsLocked();
+        }
+
+        /// <summary>
+        /// Runs frames until the condition holds, at most the given wall-clock seconds (the server
+        /// answers on its own threads).
+        /// </summary>
+        public static bool RunWall(Func<bool> condition, double seconds = 10)
+        {
+            System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed.TotalSeconds < seconds)
+            {
+                Player.RunFrame();
+                System.Threading.Thread.Sleep(1);
+            }
+            return condition();
         }
 
         public static bool RunUntil(Func<bool> condition, int maxFrames = 600)

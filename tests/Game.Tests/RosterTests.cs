@@ -1,18 +1,16 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using MisaFen;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// Roster rules (level up, promote, move upgrade costs) and the upgrade calls through the
-    /// in-process server: a returning player (FTUE done) logs in through SessionManager.
+    /// Roster rules (level up, promote, move upgrade costs) and the roster jobs through the
+    /// in-process server: a new player enters the front end (tutorial skipped by the game's own
+    /// gate) and goes through the Roster tab to the superstar hub.
     /// </summary>
     public class RosterTests : IDisposable
     {
@@ -22,54 +20,12 @@ namespace Game.Tests
 
         public RosterTests()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            GameServer.PlayerStore.StatePath = null;
-            mServer = GameServer.Server.Start(port);
-            Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port.ToString());
+            mServer = GameHost.StartServer();
         }
 
         public void Dispose()
         {
             mServer.Stop();
-        }
-
-        private static bool RunWall(Func<bool> condition, double seconds = 10)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!condition() && watch.Elapsed.TotalSeconds < seconds)
-            {
-                UnityEngine.Internal.Player.RunFrame();
-                System.Threading.Thread.Sleep(1);
-            }
-            return condition();
-        }
-
-        /// <summary>
-        /// Logs in as an account the server already keeps (its state set by setup), past the
-        /// FTUE, and reads the roster as the front end does.
-        /// </summary>
-        private static GameServer.Player LogIn(Action<GameServer.Player> setup)
-        {
-            GameServer.Player account = GameServer.Game.NewPlayer("roster-" + Guid.NewGuid().ToString("N"));
-            setup(account);
-            GameServer.PlayerStore.Add(account);
-
-            GameHost.Reset();
-            // The scene's event system, which UIManager.Init reads.
-            new GameObject("EventSystem").AddComponent<EventSystem>();
-            SessionManager.Instance.Login(account.Name, string.Empty, string.Empty, string.Empty);
-            Assert.True(RunWall(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed), "login " + SessionManager.Instance.State);
-            Assert.True(SessionManager.Instance.IsReady(), "state " + SessionManager.Instance.State);
-
-            // A save past the FTUE: the roster of GET_ALL_WRESTLERS is taken only then.
-            DataManager<TutorialDataManager, TutorialState>.Instance.Deserialize(new object[] { "Backstage4" });
-            bool answered = false;
-            Multiplayer.Multiplayer.GetWrestlers(SessionManager.Instance.theSession, (success, dict) => answered = true).Execute();
-            Assert.True(RunWall(() => answered), "roster");
-            return account;
         }
 
         private static WPResourceData Resources
@@ -82,43 +38,79 @@ namespace Game.Tests
             get { return Resources.GetWrestler(WRESTLER); }
         }
 
-        [Fact]
-        public void LevelUpNeedsXPItemsWorthTheNextLevelUpToTheRankCap()
+        /// <summary>The server's account of the logged-in player.</summary>
+        private static GameServer.Player Account
         {
-            // Rank level 2 caps wrestlers at level 2; level 2 takes 100 XP, an XP_Jaeger_4 is 50.
-            LogIn(p => p.RankXP = 100);
-            Assert.Equal(1, Wrestler.Level);
+            get { return GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID); }
+        }
 
+        /// <summary>
+        /// After a change to the account on the server, the client reads rank XP and currencies
+        /// (and, with roster, the wrestlers) again with the calls of its login load.
+        /// </summary>
+        private static void Reload(bool roster = false)
+        {
+            int answered = 0;
+            MessageCallback count = (success, dict) => answered++;
+            Multiplayer.Multiplayer.GetXP(SessionManager.Instance.theSession, count).Execute();
+            Multiplayer.Multiplayer.GetAllCurrency(SessionManager.Instance.theSession, count).Execute();
+            if (roster)
+            {
+                Multiplayer.Multiplayer.GetWrestlers(SessionManager.Instance.theSession, count).Execute();
+            }
+            Assert.True(GameHost.RunWall(() => answered == (roster ? 3 : 2)), "reload");
+        }
+
+        /// <summary>
+        /// The Roster tab of the bottom menu, then the wrestler's portrait: the superstar hub.
+        /// </summary>
+        private static RosterSuperstarHubController OpenHub(string wrestlerId = WRESTLER)
+        {
+            Assert.True(BottomMenuController.Instance.OnClickButtonScreenInfo("Roster", null), "roster tab");
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RosterInventoryController), "roster screen");
+            WrestlerTileScript tile = null;
+            Assert.True(GameHost.RunWall(() => (tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler != null && t.Wrestler.Form.ID == wrestlerId)) != null), "tile");
+            tile.OnClickPortrait();
+            RosterSuperstarHubController hub = null;
+            Assert.True(GameHost.RunWall(() => (hub = UIManager.Instance.TopScreen() as RosterSuperstarHubController) != null && hub.CURRENT_WRESTLER != null && GameHost.Settled()), "hub");
+            Assert.Same(Resources.GetWrestler(wrestlerId), hub.CURRENT_WRESTLER);
+            return hub;
+        }
+
+        private static T OpenTab<T>(RosterSuperstarHubController hub, string tab) where T : UITabScreen
+        {
+            hub.tabManager.OpenTab(tab);
+            Assert.True(GameHost.RunWall(() => hub.tabManager.activeTabScreen is T && GameHost.Settled()), tab);
+            return (T)hub.tabManager.activeTabScreen;
+        }
+
+        [Fact]
+        public void UpgradeRulesWeighTheItemsAgainstTheCostsAndTheRankCap()
+        {
+            GameHost.EnterFrontEnd();
+
+            // Level up. Rank level 1 keeps wrestlers at level 1 whatever the XP items.
+            Resources.SetCurrencyToInventoryLocal("XP_Jaeger_4", 100, null);
+            Assert.False(Wrestler.CanLevelup());
+            // Rank level 2 caps wrestlers at level 2; level 2 takes 100 XP, an XP_Jaeger_4 is 50.
+            Account.RankXP = 100;
+            Reload();
             Resources.SetCurrencyToInventoryLocal("XP_Jaeger_4", 1, null);
             Assert.False(Wrestler.CanLevelup());
             Resources.SetCurrencyToInventoryLocal("XP_Jaeger_4", 2, null);
             Assert.True(Wrestler.CanLevelup());
 
-            // At rank level 1 no amount of XP lifts the wrestler past level 1.
-            LogIn(p => p.RankXP = 99);
-            Resources.SetCurrencyToInventoryLocal("XP_Jaeger_4", 100, null);
-            Assert.False(Wrestler.CanLevelup());
-        }
-
-        [Fact]
-        public void PromoteNeedsThePromotionShardsBelowTheEvoMaxRarity()
-        {
-            LogIn(p => { });
+            // Promote: db_Wrestler f4, 10 shards, below the evo max rarity.
             Assert.True(Wrestler.CanPromote());
-
-            // db_Wrestler f4: 10 shards.
             Resources.SetCurrencyToInventoryLocal("Shard_Horizon_Brave", 9, null);
             Assert.False(Wrestler.CanPromoteNow());
             Resources.SetCurrencyToInventoryLocal("Shard_Horizon_Brave", 10, null);
             Assert.True(Wrestler.CanPromoteNow());
-        }
 
-        [Fact]
-        public void MoveUpgradeNeedsBothTheCostAndTheTokens()
-        {
-            // db_AbilityUpgradeCosts Standard level 1: SoftCurrency:500 and AbilityToken_Black:1.
-            LogIn(p => { });
+            // Move upgrade: db_AbilityUpgradeCosts Standard level 1, SoftCurrency:500 and
+            // AbilityToken_Black:1.
             Resources.SetCurrencyToInventoryLocal("SoftCurrency", 500, null);
+            Resources.SetCurrencyToInventoryLocal("AbilityToken_Black", 0, null);
             Assert.Equal(-1, Wrestler.CanUpgradeAbilityNow());
             Resources.SetCurrencyToInventoryLocal("AbilityToken_Black", 1, null);
             Assert.Equal(0, Wrestler.CanUpgradeAbilityNow());
@@ -127,96 +119,240 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GearEquipGoesThroughTheServerIntoTheWrestler()
+        public void DetailsTabLevelsUpTheWrestlerWithTheXPItemsChosenInItsSpinners()
         {
-            // db_JaegerGear JG_Horizon_Brave_1: slot 0 takes Gear_Armor_1:1.
-            GameServer.Player account = LogIn(p => p.Currencies["Gear_Armor_1"] = 1);
-            Assert.Equal(1, Resources.GetCurrencyAmount("Gear_Armor_1"));
-            Assert.False(Wrestler.GearSlotState[0]);
+            GameHost.EnterFrontEnd();
+            // Rank level 2 allows level 2, which takes 100 XP: two XP_Jaeger_4 of 50 each.
+            Account.RankXP = 100;
+            Account.Currencies["XP_Jaeger_4"] = 3;
+            Reload();
+            RosterSuperstarDetailsController details = OpenTab<RosterSuperstarDetailsController>(OpenHub(), "frontEnd_roster_ss_details");
+            RosterSuperstarXPSpinner spinner = details.GetComponentInChildren<RosterSuperstarXPSpinner>();
+            Assert.Equal("XP_Jaeger_4", spinner.currency.ID);
+            Assert.Equal(3, spinner.ownedAmount);
+            Assert.Equal(1, Wrestler.Level);
 
-            bool? result = null;
-            RosterSuperstarGearController.EquipGear(WRESTLER, 0, (success, dict) => result = success);
-            Assert.True(RunWall(() => result.HasValue), "reply");
+            // One item is short of the next level: nothing is sent.
+            spinner.OnClickPlus();
+            details.OnClickLevelUp();
+            GameHost.RunWall(() => false, 0.3);
+            Assert.Equal(3, Account.Currencies["XP_Jaeger_4"]);
 
-            Assert.True(result.Value);
-            Assert.True(Wrestler.GearSlotState[0]);
-            Assert.Equal(0, Resources.GetCurrencyAmount("Gear_Armor_1"));
-            Assert.Equal(true, GameServer.Game.Wrestler(account, WRESTLER)["GearSlots"][0].GetValue<bool>());
-
-            // With the item spent the server refuses, and nothing changes.
-            result = null;
-            RosterSuperstarGearController.EquipGear(WRESTLER, 0, (success, dict) => result = success);
-            Assert.True(RunWall(() => result.HasValue), "second reply");
-            Assert.False(result.Value);
+            spinner.OnClickPlus();
+            details.OnClickLevelUp();
+            Assert.True(GameHost.RunWall(() => Wrestler.Level == 2), "level up");
+            Assert.True(GameHost.RunWall(() => Resources.GetCurrencyAmount("XP_Jaeger_4") == 1), "items taken");
+            Assert.Equal(1, spinner.ownedAmount);
+            Assert.Equal(100, (int)GameServer.Game.Wrestler(Account, WRESTLER)["Xp"]);
+            Assert.Equal(1, Account.Currencies["XP_Jaeger_4"]);
         }
-            [Fact]
-        public void RosterTabOpensTheHubWhoseMovesTabUpgradesAMoveThroughTheServer()
+
+        [Fact]
+        public void MovesTabUpgradesAMoveThroughTheServer()
         {
+            GameHost.EnterFrontEnd();
             // db_AbilityUpgradeCosts Standard level 1: SoftCurrency:500 and AbilityToken_Black:1.
-            GameServer.Player account = LogIn(p =>
-            {
-                p.Currencies["SoftCurrency"] = 600;
-                p.Currencies["AbilityToken_Black"] = 1;
-            });
-            UnityEngine.SceneManagement.SceneManager.LoadScene("FrontEndScene");
-            bool clicked = false;
-            Assert.True(RunWall(() => clicked = clicked || (BottomMenuController.HasInstance && UIManager.Instance.TopScreen() != null && BottomMenuController.Instance.OnClickButtonScreenInfo("Roster", null))), "roster tab");
-            Assert.True(RunWall(() => UIManager.Instance.TopScreen() is RosterInventoryController), "roster screen");
-
-            WrestlerTileScript tile = null;
-            Assert.True(RunWall(() =>
-            {
-                tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler != null && t.Wrestler.Form.ID == WRESTLER);
-                return tile != null;
-            }), "tile");
-            tile.OnClickPortrait();
-            RosterSuperstarHubController hub = null;
-            Assert.True(RunWall(() => (hub = UIManager.Instance.TopScreen() as RosterSuperstarHubController) != null && hub.CURRENT_WRESTLER != null), "hub");
-            Assert.Same(Wrestler, hub.CURRENT_WRESTLER);
-
-            hub.tabManager.OpenTab("frontEnd_roster_ss_moves");
-            Assert.True(RunWall(() => hub.tabManager.activeTabScreen is RosterSuperstarMovesController), "moves tab");
-            RosterSuperstarMovesController moves = (RosterSuperstarMovesController)hub.tabManager.activeTabScreen;
+            Account.Currencies["SoftCurrency"] = 600;
+            Account.Currencies["AbilityToken_Black"] = 1;
+            Reload();
+            RosterSuperstarHubController hub = OpenHub();
+            RosterSuperstarMovesController moves = OpenTab<RosterSuperstarMovesController>(hub, "frontEnd_roster_ss_moves");
             AbilityItem move = moves.SelectedAbilityItem;
             Assert.Equal(1, move.AbilityLevel);
 
             moves.UpgradeAbility(hub.CURRENT_WRESTLER, move);
-            Assert.True(RunWall(() => move.AbilityLevel == 2), "upgrade");
+            Assert.True(GameHost.RunWall(() => move.AbilityLevel == 2), "upgrade");
             Assert.Equal(100, Resources.GetCurrencyAmount("SoftCurrency"));
             Assert.Equal(0, Resources.GetCurrencyAmount("AbilityToken_Black"));
-            System.Text.Json.Nodes.JsonArray cards = (System.Text.Json.Nodes.JsonArray)GameServer.Game.Wrestler(account, WRESTLER)["InnateCards"];
+            JsonArray cards = (JsonArray)GameServer.Game.Wrestler(Account, WRESTLER)["InnateCards"];
             Assert.Contains(cards, c => (string)c["ID"] == move.Form.ID && (int)c["Level"] == 2);
         }
 
         [Fact]
-        public void DetailsTabLevelsUpTheWrestlerWithXPItemsThroughTheServer()
+        public void GearTabEquipsTheSlotsGearThroughTheServer()
         {
-            // Rank level 2 allows level 2, which takes 100 XP: two XP_Jaeger_4 of 50 each.
-            GameServer.Player account = LogIn(p =>
-            {
-                p.RankXP = 100;
-                p.Currencies["XP_Jaeger_4"] = 3;
-            });
-            UnityEngine.SceneManagement.SceneManager.LoadScene("FrontEndScene");
-            bool clicked = false;
-            Assert.True(RunWall(() => clicked = clicked || (BottomMenuController.HasInstance && UIManager.Instance.TopScreen() != null && BottomMenuController.Instance.OnClickButtonScreenInfo("Roster", null))), "roster tab");
-            WrestlerTileScript tile = null;
-            Assert.True(RunWall(() => (tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler != null && t.Wrestler.Form.ID == WRESTLER)) != null), "tile");
-            tile.OnClickPortrait();
-            RosterSuperstarHubController hub = null;
-            Assert.True(RunWall(() => (hub = UIManager.Instance.TopScreen() as RosterSuperstarHubController) != null && hub.CURRENT_WRESTLER != null), "hub");
-            hub.tabManager.OpenTab("frontEnd_roster_ss_details");
-            Assert.True(RunWall(() => hub.tabManager.activeTabScreen is RosterSuperstarDetailsController), "details tab");
-            RosterSuperstarDetailsController details = (RosterSuperstarDetailsController)hub.tabManager.activeTabScreen;
-            Assert.Equal(1, Wrestler.Level);
+            GameHost.EnterFrontEnd();
+            // db_JaegerGear JG_Horizon_Brave_1: slot 0 takes Gear_Armor_1:1.
+            Account.Currencies["Gear_Armor_1"] = 1;
+            Reload();
+            RosterSuperstarGearController gear = OpenTab<RosterSuperstarGearController>(OpenHub(), "frontEnd_roster_ss_gear");
+            RosterSuperstarGearSlotController slot = gear.GearSlotControllers[0];
+            Assert.Equal(GearSlotState.GEAR_EQUIP, slot.State);
 
-            // One item is short of the next level: nothing is sent.
-            details.LevelUpWrestler(Wrestler, new Dictionary<string, int> { { "XP_Jaeger_4", 1 } });
-            details.LevelUpWrestler(Wrestler, new Dictionary<string, int> { { "XP_Jaeger_4", 2 } });
-            Assert.True(RunWall(() => Wrestler.Level == 2), "level up");
-            Assert.True(RunWall(() => Resources.GetCurrencyAmount("XP_Jaeger_4") == 1), "items taken");
-            Assert.Equal(100, (int)GameServer.Game.Wrestler(account, WRESTLER)["Xp"]);
-            Assert.Equal(1, account.Currencies["XP_Jaeger_4"]);
+            slot.OnTap();
+            GearEquipController popup = null;
+            Assert.True(GameHost.RunWall(() => (popup = UIManager.Instance.TopScreen() as GearEquipController) != null && GameHost.Settled()), "gear popup");
+            popup.OnTapEquip();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RosterSuperstarHubController && GameHost.Settled()), "equipped");
+
+            Assert.True(Wrestler.GearSlotState[0]);
+            Assert.Equal(0, Resources.GetCurrencyAmount("Gear_Armor_1"));
+            Assert.True(GameServer.Game.Wrestler(Account, WRESTLER)["GearSlots"][0].GetValue<bool>());
+
+            // With the item spent the server refuses the slot again, and nothing changes.
+            bool? result = null;
+            RosterSuperstarGearController.EquipGear(WRESTLER, 0, (success, dict) => result = success);
+            Assert.True(GameHost.RunWall(() => result.HasValue), "second reply");
+            Assert.False(result.Value);
+        }
+
+        /// <summary>
+        /// The hub's skins button, the tile of the Horizon Brave's alternative skin, and back to
+        /// the hub.
+        /// </summary>
+        private static void SelectAltSkin(RosterSuperstarHubController hub)
+        {
+            hub.OnClickSkins();
+            RosterSkinSelectController screen = null;
+            Assert.True(GameHost.RunWall(() => (screen = UIManager.Instance.TopScreen() as RosterSkinSelectController) != null && GameHost.Settled()), "skin screen");
+            RosterSkinSelectTileScript alt = Array.Find(screen.GetComponentsInChildren<RosterSkinSelectTileScript>(), t => t.gameObject.activeSelf && t.skinVisual.ID == "SV_Horizon_Brave_Alt");
+            alt.OnClick();
+            Assert.Equal("SV_Horizon_Brave_Alt", Wrestler.EquipedSkinVisual.ID);
+            Assert.True(GameHost.RunWall(() => GameHost.Settled() && !ICMultiplayer.Instance.IsBlocked()), "set skin");
+            screen.OnClickBack();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RosterSuperstarHubController && GameHost.Settled()), "back");
+        }
+
+        [Fact]
+        public void SkinSetOnTheSkinScreenIsKeptByTheServerAndAfterLeaving()
+        {
+            GameHost.EnterFrontEnd();
+            RosterSuperstarHubController hub = OpenHub();
+            Assert.Equal("SV_Horizon_Brave_Default", Wrestler.EquipedSkinVisual.ID);
+
+            // A skin the wrestler doesn't own is refused: leaving the screen puts the default back.
+            SelectAltSkin(hub);
+            Assert.Equal("SV_Horizon_Brave_Default", Wrestler.EquipedSkinVisual.ID);
+            Assert.Null(GameServer.Game.Wrestler(Account, WRESTLER)["SkinID"]);
+
+            // Owned, it is kept.
+            GameServer.Game.Wrestler(Account, WRESTLER)["SkinsOwned"] = new JsonArray { "Skin_Horizon_Brave_Alt" };
+            SelectAltSkin(hub);
+            Assert.Equal("SV_Horizon_Brave_Alt", Wrestler.EquipedSkinVisual.ID);
+            Assert.Equal("Skin_Horizon_Brave_Alt", (string)GameServer.Game.Wrestler(Account, WRESTLER)["SkinID"]);
+            // The next load of the roster gives the skin back from the server.
+            Reload(true);
+            Assert.Equal("SV_Horizon_Brave_Alt", Wrestler.EquipedSkinVisual.ID);
+        }
+
+        [Fact]
+        public void HealRequestIsKeptByTheServerAndListedOnceAWrestler()
+        {
+            GameHost.EnterFrontEnd();
+            bool? sent = null;
+            Multiplayer.Multiplayer.SendHealRequest(Wrestler, (success, dict) => sent = success);
+            Assert.True(GameHost.RunWall(() => sent.HasValue), "sent");
+            Assert.True(sent.Value);
+
+            bool? listed = null;
+            AllianceManager.Instance.UpdateHealRequestData((success, dict) => listed = success);
+            Assert.True(GameHost.RunWall(() => listed.HasValue), "listed");
+            Assert.Equal(new List<string> { WRESTLER }, PlayerInfoScript.Instance.SaveData.PlayerData.HealRequestedSS);
+
+            // One open request a wrestler.
+            sent = null;
+            Multiplayer.Multiplayer.SendHealRequest(Wrestler, (success, dict) => sent = success);
+            Assert.True(GameHost.RunWall(() => sent.HasValue), "second");
+            Assert.False(sent.Value);
+        }
+        [Fact]
+        public void TrainersTabSetsATrainerThroughTheServer()
+        {
+            // db_Trainer: the Horizon Brave group trains (Health_Perc, for user and opponent).
+            const string TRAINEE = "W_Saber_Athena_3";
+            GameHost.EnterFrontEnd();
+            RosterSuperstarTrainersController trainers = OpenTab<RosterSuperstarTrainersController>(OpenHub(TRAINEE), "frontEnd_roster_ss_trainers");
+            RosterSuperstarTrainerTileController slot = trainers.GetComponentsInChildren<RosterSuperstarTrainerTileController>()[0];
+            Assert.Equal(RosterSuperstarTrainerTileController.State.Empty, slot.state);
+
+            // The empty slot opens the select screen; the trainer's tile is chosen there and set
+            // after the confirmation.
+            slot.OnClick();
+            RosterSuperstarTrainersSelectController select = null;
+            Assert.True(GameHost.RunWall(() => (select = UIManager.Instance.TopScreen() as RosterSuperstarTrainersSelectController) != null && GameHost.Settled()), "select screen");
+            TrainerTileController tile = Array.Find(select.GetComponentsInChildren<TrainerTileController>(), t => t.GetTrainerData != null && t.GetTrainerData.wrestler == Wrestler);
+            tile.OnClickTile();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RosterSuperstarHubController && GameHost.Settled()), "back on the hub");
+            Assert.Same(Wrestler, slot.selectedTrainer);
+            slot.OnClickSet();
+            Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null), "confirmation");
+            Singleton<SimplePopupController>.Instance.OnClickYes();
+            WrestlerItem trainee = Resources.GetWrestler(TRAINEE);
+            Assert.True(GameHost.RunWall(() => trainee.GetTrainerWrestlerAt(0) != null && GameHost.Settled()), "trainer set");
+
+            Assert.Same(Wrestler, trainee.GetTrainerWrestlerAt(0));
+            Assert.Equal(TRAINEE, Wrestler.TraineeID);
+            // The trainee gets the trainer's one db_Trainer buff.
+            Assert.Single(DataManager<TrainerDataManager, TrainerData>.Instance.GetActiveBuff(trainee));
+            Assert.Equal(RosterSuperstarTrainerTileController.State.Filled, slot.state);
+            Assert.Equal(WRESTLER, (string)GameServer.Game.Wrestler(Account, TRAINEE)["TrainerIDs"][0]);
+
+            // Taking the trainer off breaks its contract, db_Wrestler a9 HardCurrency:50: refused
+            // without it, nothing changes.
+            slot.OnClickUnset();
+            Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null), "unset prompt");
+            Singleton<SimplePopupController>.Instance.OnClickYes();
+            Assert.True(GameHost.RunWall(() => GameHost.Settled() && !ICMultiplayer.Instance.IsBlocked()), "refused");
+            Assert.Same(Wrestler, trainee.GetTrainerWrestlerAt(0));
+            Assert.Equal(RosterSuperstarTrainerTileController.State.Filled, slot.state);
+
+            Account.Currencies["HardCurrency"] = 60;
+            Reload();
+            slot.OnClickUnset();
+            Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null), "second unset prompt");
+            Singleton<SimplePopupController>.Instance.OnClickYes();
+            Assert.True(GameHost.RunWall(() => slot.state == RosterSuperstarTrainerTileController.State.Empty && GameHost.Settled()), "unset");
+            Assert.Null(trainee.GetTrainerWrestlerAt(0));
+            Assert.Equal(10, Resources.GetCurrencyAmount("HardCurrency"));
+            Assert.Equal(string.Empty, (string)GameServer.Game.Wrestler(Account, WRESTLER)["TrainingID"]);
+        }
+        [Fact]
+        public void InventoryTabListsTheLootTheServerHolds()
+        {
+            GameHost.EnterFrontEnd();
+            Account.Currencies["SimTicket"] = 3;
+            Account.Currencies["PVPCurrency"] = 0;
+            Reload();
+            Assert.True(BottomMenuController.Instance.OnClickButtonScreenInfo("Inventory", null), "inventory tab");
+            InventoryController inventory = null;
+            Assert.True(GameHost.RunWall(() => (inventory = UIManager.Instance.TopScreen() as InventoryController) != null && GameHost.Settled()), "inventory screen");
+            ScrollerController scroller = inventory.GetComponentInChildren<ScrollerController>();
+            Assert.True(GameHost.RunWall(() => scroller.GetData() != null && scroller.GetData().Length > 0), "loot");
+
+            List<string> loot = new List<string>();
+            foreach (ScrollerDataBase data in scroller.GetData())
+            {
+                loot.Add(((InventoryController.ScrollerDataLoot)data).inventoryData.ID);
+            }
+            // Health packs and skin shards always; other loot only while the player has some.
+            Assert.Contains("HealthPack", loot);
+            Assert.Contains("SkinShardToken", loot);
+            Assert.Contains("SimTicket", loot);
+            Assert.DoesNotContain("PVPCurrency", loot);
+        }
+        [Fact]
+        public void ANewSuperstarIsActivatedFromTheRosterWithItsShardsThroughTheServer()
+        {
+            const string RECRUIT = "W_Guardian_Bravo_3";
+            GameHost.EnterFrontEnd();
+            // db_Wrestler f6: Shard_Guardian_Bravo:20 and SoftCurrency:1000.
+            Account.Currencies["Shard_Guardian_Bravo"] = 20;
+            Account.Currencies["SoftCurrency"] = 1500;
+            Reload();
+            Assert.True(BottomMenuController.Instance.OnClickButtonScreenInfo("Roster", null), "roster tab");
+            WrestlerTileScript tile = null;
+            Assert.True(GameHost.RunWall(() => (tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler != null && t.Wrestler.Form.ID == RECRUIT)) != null && GameHost.Settled()), "tile");
+            Assert.Equal(WrestlerTileMode.RosterInventoryNewSS, tile.TileMode);
+
+            tile.OnClickPortrait();
+            ActivatePromoteController activate = null;
+            Assert.True(GameHost.RunWall(() => (activate = UIManager.Instance.TopScreen() as ActivatePromoteController) != null && GameHost.Settled()), "activate popup");
+            activate.OnClickActivatePromote();
+            Assert.True(GameHost.RunWall(() => Resources.GetWrestler(RECRUIT) != null && GameHost.Settled()), "activated");
+
+            Assert.Equal(0, Resources.GetCurrencyAmount("Shard_Guardian_Bravo"));
+            Assert.Equal(500, Resources.GetCurrencyAmount("SoftCurrency"));
+            Assert.NotNull(GameServer.Game.Wrestler(Account, RECRUIT));
         }
     }
 }

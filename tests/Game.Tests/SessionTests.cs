@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using MisaFen;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -15,43 +13,13 @@ namespace Game.Tests
     /// </summary>
     public class SessionTests
     {
-        public static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        /// <summary>
-        /// Runs frames until the condition holds, at most the given wall-clock seconds (the server
-        /// answers on its own threads).
-        /// </summary>
-        public static bool RunWall(Func<bool> condition, double seconds)
-        {
-            System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
-            while (!condition() && watch.Elapsed.TotalSeconds < seconds)
-            {
-                UnityEngine.Internal.Player.RunFrame();
-                System.Threading.Thread.Sleep(1);
-            }
-            return condition();
-        }
-
         [Fact]
-        public void NewPlayerLogsInAndItsSaveComesBackAtTheNextLoginWhichGoesOnToTheFrontEnd()
+        public void NewPlayerLogsInAndItsSaveComesBackAfterAReloadWhichGoesOnToTheFrontEnd()
         {
-            int port = FreePort();
-            GameServer.ServerHandle server = GameServer.Server.Start(port);
-            Environment.SetEnvironmentVariable(SessionManager.SERVER_PORT_ENV, port.ToString());
+            GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
-                GameHost.Reset();
-                SceneManager.LoadScene("StartUpScene");
-                Assert.True(RunWall(() => SessionManager.HasInstance && (SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed), 30));
-                Assert.True(SessionManager.Instance.IsReady());
-
+                GameHost.StartGame();
                 string name = PlayerPrefs.GetString("lastUserName");
                 Guid guid;
                 Assert.True(Guid.TryParse(name, out guid));
@@ -68,19 +36,16 @@ namespace Game.Tests
                 PlayerInfoScript.Instance.SaveData.PlayerData.SetExperience("TutorialEndMessage");
                 bool saved = false;
                 PlayerInfoScript.Instance.SaveWPForTutorialBlockComplete(() => saved = true);
-                Assert.True(RunWall(() => saved, 10));
+                Assert.True(GameHost.RunWall(() => saved, 10));
 
                 // Reload: the session is torn down and the game starts again from the asset loader
-                // scene, which goes on to StartUpScene once its startup bundles are in (the bundle
-                // step is the downloader's, so the test loads StartUpScene there). The same name
-                // logs in, the save comes back, and the connect screen goes on to the front end.
-                SessionManager.Instance.theSession.ReloadGame();
-                Assert.True(RunWall(() => GameHost.ActiveScene == "AssetLoaderScene", 20), GameHost.ActiveScene);
-                Assert.False(SessionManager.HasInstance);
+                // scene, whose startup bundle step goes on to StartUpScene. The same name logs in,
+                // the save comes back, and the connect screen goes on to the front end.
                 List<string> scenes = new List<string>();
                 SceneManager.sceneLoaded += (scene, mode) => scenes.Add(scene.name);
-                SceneManager.LoadScene("StartUpScene");
-                Assert.True(RunWall(() => scenes.Contains("FrontEndScene"), 40), string.Join(",", scenes));
+                SessionManager.Instance.theSession.ReloadGame();
+                Assert.True(GameHost.RunWall(() => scenes.Contains("FrontEndScene"), 40), string.Join(",", scenes));
+                Assert.Equal(new[] { "AppReloadScene", "AssetLoaderScene", "StartUpScene", "ConnectScene" }, scenes.GetRange(scenes.IndexOf("AppReloadScene"), 4).ToArray());
                 Assert.DoesNotContain("BattleScene", scenes);
                 Assert.Equal(playerId, SessionManager.Instance.PlayerID);
                 Assert.False(SessionManager.Instance.theSession.ThePlayer.isNew);
@@ -94,12 +59,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void WhenTheServerDoesNotAnswerTheConnectScreenOffersRetryAndRetryReloadsTheGame()
+        public void WhenTheServerDoesNotAnswerRetryReloadsTheGameAndLogsInOnceTheServerIsUp()
         {
-            Environment.SetEnvironmentVariable(SessionManager.SERVER_PORT_ENV, FreePort().ToString());
+            // the start command's run while nothing listens on the server's port
+            int port = GameHost.FreePort();
+            Environment.SetEnvironmentVariable(SessionManager.SERVER_PORT_ENV, port.ToString());
+            Environment.SetEnvironmentVariable("LEANPLUM_VARIABLES_FILE", null);
             GameHost.Reset();
             SceneManager.LoadScene("StartUpScene");
-            Assert.True(RunWall(() => Singleton<SimplePopupController>.HasInstance && Singleton<SimplePopupController>.Instance.CurrentPopup != null, 20));
+            Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.HasInstance && Singleton<SimplePopupController>.Instance.CurrentPopup != null, 20));
 
             SimplePopupController.PopupData popup = Singleton<SimplePopupController>.Instance.CurrentPopup;
             Assert.Equal("ConnectScene", GameHost.ActiveScene);
@@ -108,43 +76,57 @@ namespace Game.Tests
             Assert.Single(popup.Buttons);
             Assert.Equal(LORNETIALocalization.Get("!!BUTTON_RETRY"), popup.Buttons[0].Label);
 
-            List<string> scenes = new List<string>();
-            SceneManager.sceneLoaded += (scene, mode) => scenes.Add(scene.name);
-            Singleton<SimplePopupController>.Instance.PressButton(0);
-            // through the loading screen to the reload scene, which ends the session and starts
-            // again from the asset loader scene
-            Assert.True(RunWall(() => scenes.Contains("AssetLoaderScene"), 20), string.Join(",", scenes));
-            Assert.Equal(new[] { "LoadingScreen", "AppReloadScene", "AssetLoaderScene" }, scenes.ToArray());
-            Assert.False(SessionManager.HasInstance);
+            // The server comes up; Retry goes through the loading screen to the reload scene, which
+            // ends the session and starts again from the asset loader scene, and the new session
+            // logs in.
+            GameServer.PlayerStore.StatePath = null;
+            GameServer.ServerHandle server = GameServer.Server.Start(port);
+            try
+            {
+                List<string> scenes = new List<string>();
+                SceneManager.sceneLoaded += (scene, mode) => scenes.Add(scene.name);
+                Singleton<SimplePopupController>.Instance.PressButton(0);
+                Assert.True(GameHost.RunWall(() => SessionManager.HasInstance && SessionManager.Instance.IsReady(), 30), string.Join(",", scenes) + (SessionManager.HasInstance ? " " + SessionManager.Instance.State : string.Empty));
+                Assert.Equal(new[] { "LoadingScreen", "AppReloadScene", "AssetLoaderScene", "StartUpScene", "ConnectScene" }, scenes.ToArray());
+                Assert.True(SessionManager.Instance.theSession.ThePlayer.isNew);
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
 
         [Fact]
         public void AnAppBanBlocksTheFrontEndWithAQuitPopupOnlyUntilItEnds()
         {
-            Environment.SetEnvironmentVariable(SessionManager.SERVER_PORT_ENV, FreePort().ToString());
-            GameHost.Reset();
-            SceneManager.LoadScene("ConnectScene");
-            UnityEngine.Internal.Player.RunFrame();
-            WPPlayerData player = PlayerInfoScript.Instance.SaveData.PlayerData;
-            player.PlayerDataLoaded = true;
-            long hourAgo = TFUtils.UTCToEpochTimeMillis(TFUtils.ServerTimeUtc.AddHours(-1));
-            long inAnHour = TFUtils.UTCToEpochTimeMillis(TFUtils.ServerTimeUtc.AddHours(1));
+            GameServer.ServerHandle server = GameHost.StartServer();
+            try
+            {
+                GameHost.StartGame();
+                WPPlayerData player = PlayerInfoScript.Instance.SaveData.PlayerData;
+                long hourAgo = TFUtils.UTCToEpochTimeMillis(TFUtils.ServerTimeUtc.AddHours(-1));
+                long inAnHour = TFUtils.UTCToEpochTimeMillis(TFUtils.ServerTimeUtc.AddHours(1));
 
-            player.LoadBanStatus(true, (int)WPPlayerData.BanType.EntireApp, hourAgo, string.Empty);
-            Assert.True(UserSuspensionManager.Instance.BlockOnlyIfPermaBanned());
-            player.LoadBanStatus(true, (int)WPPlayerData.BanType.ChatOnly, inAnHour, string.Empty);
-            Assert.True(UserSuspensionManager.Instance.BlockOnlyIfPermaBanned());
+                player.LoadBanStatus(true, (int)WPPlayerData.BanType.EntireApp, hourAgo, string.Empty);
+                Assert.True(UserSuspensionManager.Instance.BlockOnlyIfPermaBanned());
+                player.LoadBanStatus(true, (int)WPPlayerData.BanType.ChatOnly, inAnHour, string.Empty);
+                Assert.True(UserSuspensionManager.Instance.BlockOnlyIfPermaBanned());
 
-            player.LoadBanStatus(true, (int)WPPlayerData.BanType.EntireApp, inAnHour, string.Empty);
-            Assert.False(UserSuspensionManager.Instance.BlockOnlyIfPermaBanned());
-            SimplePopupController.PopupData popup = Singleton<SimplePopupController>.Instance.CurrentPopup;
-            Assert.Equal(SimplePopupController.PopupPriority.QuitButton, popup.Priority);
-            Singleton<SimplePopupController>.Instance.PressButton(0);
-            Assert.True(Application.QuitRequested);
+                player.LoadBanStatus(true, (int)WPPlayerData.BanType.EntireApp, inAnHour, string.Empty);
+                Assert.False(UserSuspensionManager.Instance.BlockOnlyIfPermaBanned());
+                SimplePopupController.PopupData popup = Singleton<SimplePopupController>.Instance.CurrentPopup;
+                Assert.Equal(SimplePopupController.PopupPriority.QuitButton, popup.Priority);
+                Singleton<SimplePopupController>.Instance.PressButton(0);
+                Assert.True(Application.QuitRequested);
 
-            // a timestamp of 0 is a permanent ban
-            player.LoadBanStatus(true, (int)WPPlayerData.BanType.EntireApp, 0, string.Empty);
-            Assert.False(UserSuspensionManager.Instance.BlockOnlyIfPermaBanned());
+                // a timestamp of 0 is a permanent ban
+                player.LoadBanStatus(true, (int)WPPlayerData.BanType.EntireApp, 0, string.Empty);
+                Assert.False(UserSuspensionManager.Instance.BlockOnlyIfPermaBanned());
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
 
         [Fact]

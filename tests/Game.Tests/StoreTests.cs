@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using MisaFen;
 using UnityEngine;
 using Xunit;
@@ -14,49 +12,6 @@ namespace Game.Tests
     /// </summary>
     public class StoreTests
     {
-        /// <summary>
-        /// Starts the server stand-in on a free port and logs a new player in through SessionManager.
-        /// </summary>
-        private static GameServer.ServerHandle LoginNewPlayer(string name)
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            GameServer.ServerHandle server = GameServer.Server.Start(port);
-            Environment.SetEnvironmentVariable("GAME_SERVER_PORT", port.ToString());
-            GameHost.Reset();
-            // What ConnectScene holds that the session's screens use: the event system and the wait indicator.
-            UnityEngine.Internal.Player.Build(() =>
-            {
-                new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
-                new GameObject("ICWaitIndicator").AddComponent<ICWaitIndicator>();
-            });
-            SessionManager.Instance.Login(name, string.Empty, string.Empty, string.Empty);
-            Wait(() => SessionManager.Instance.IsReady() || SessionManager.Instance.UserLoginFailed, 30);
-            Assert.True(SessionManager.Instance.IsReady(), "state " + SessionManager.Instance.State);
-            return server;
-        }
-
-        /// <summary>
-        /// Runs frames until the condition holds or the seconds of real time (the server answers
-        /// on its own threads) have passed.
-        /// </summary>
-        private static bool Wait(Func<bool> condition, double seconds)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-            while (DateTime.UtcNow < end)
-            {
-                if (condition())
-                {
-                    return true;
-                }
-                UnityEngine.Internal.Player.RunFrame();
-                System.Threading.Thread.Sleep(1);
-            }
-            return condition();
-        }
-
         private static WPResourceData Resources
         {
             get { return Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData; }
@@ -65,10 +20,10 @@ namespace Game.Tests
         [Fact]
         public void GachaOpenedWithTheDailyTokenPutsItsRewardsInThePlayersData()
         {
-            string name = "gacha-" + Guid.NewGuid().ToString("N");
-            GameServer.ServerHandle server = LoginNewPlayer(name);
+            GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
+                GameHost.EnterFrontEnd();
                 Assert.Equal(1, Resources.GetCurrencyAmount("GachaToken_Daily"));
                 GachaEventStatus status = new GachaEventStatus();
                 status.Event = DataManager<GachaEventDataManager, GachaEventData>.Instance.GetData("GE_Basic", true);
@@ -78,11 +33,11 @@ namespace Game.Tests
 
                 Singleton<GachaManager>.Instance.OpenGacha(status, true, 1, 0, (success, dict) => { answered = true; succeeded = success; });
 
-                Assert.True(Wait(() => answered, 10));
+                Assert.True(GameHost.RunWall(() => answered, 10));
                 Assert.True(succeeded);
                 Assert.Single(Singleton<GachaManager>.Instance.RewardEntries);
                 RewardEntry reward = Singleton<GachaManager>.Instance.RewardEntries[0];
-                GameServer.Player account = GameServer.PlayerStore.ByName(name);
+                GameServer.Player account = GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID);
                 Assert.Equal(account.Currencies[reward.ItemRewarded.GetItemID()], Resources.GetCurrencyAmount(reward.ItemRewarded.GetItemID()));
                 Assert.True(Resources.GetCurrencyAmount(reward.ItemRewarded.GetItemID()) >= reward.Amount);
                 Assert.Equal(0, Resources.GetCurrencyAmount("GachaToken_Daily"));
@@ -98,9 +53,10 @@ namespace Game.Tests
         {
             // The server's default: receipts are refused.
             GameServer.Server.AcceptPurchases = false;
-            GameServer.ServerHandle server = LoginNewPlayer("iap-" + Guid.NewGuid().ToString("N"));
+            GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
+                GameHost.EnterFrontEnd();
                 StoreData package = DataManager<StoreDataManager, StoreData>.Instance.GetData("HC_Pack_Small", true);
                 int hardCurrency = Resources.GetCurrencyAmount("HardCurrency");
                 KFFIAPManager.TransactionResultType? result = null;
@@ -109,7 +65,7 @@ namespace Game.Tests
 
                 Assert.True(WPIAPManager.Instance.PurchaseProduct(package.ProductID, package.ID));
 
-                Assert.True(Wait(() => result != null, 10));
+                Assert.True(GameHost.RunWall(() => result != null, 10));
                 Assert.Equal(KFFIAPManager.TransactionResultType.InvalidReceipt, result);
                 SimplePopupController.PopupData popup = Singleton<SimplePopupController>.Instance.CurrentPopup;
                 Assert.NotNull(popup);
@@ -129,14 +85,14 @@ namespace Game.Tests
         [Fact]
         public void GrabBagIsBoughtWithHardCurrencyAndOpensIntoItsItems()
         {
-            string name = "bag-" + Guid.NewGuid().ToString("N");
-            GameServer.ServerHandle server = LoginNewPlayer(name);
+            GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
-                GameServer.PlayerStore.ByName(name).Currencies["HardCurrency"] = 80;
+                GameHost.EnterFrontEnd();
+                GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID).Currencies["HardCurrency"] = 80;
                 bool? listed = null;
                 Singleton<GrabBagManager>.Instance.RequestPurchasableBags(GrabBagManager.RequestBagsFilter.Currency, ok => listed = ok, true);
-                Assert.True(Wait(() => listed != null, 10));
+                Assert.True(GameHost.RunWall(() => listed != null, 10));
                 Assert.True(listed.Value);
                 Assert.True(Singleton<GrabBagManager>.Instance.purchaseableGrabBags.ContainsKey("Bag_Basic"));
 
@@ -144,7 +100,7 @@ namespace Game.Tests
                 ICMultiplayer.Instance.onProcessGrabBagOpen += (items, transaction) => opened = items;
                 Singleton<GrabBagManager>.Instance.RequestGrabBagBuyOpen("Bag_Basic", 1, true, null);
 
-                Assert.True(Wait(() => opened != null, 10));
+                Assert.True(GameHost.RunWall(() => opened != null, 10));
                 Assert.Equal(3, opened.Count);
                 Assert.Equal(30, Resources.GetCurrencyAmount("HardCurrency"));
                 Dictionary<string, int> balances = new Dictionary<string, int>();
@@ -176,9 +132,9 @@ namespace Game.Tests
             GameSegmentationManager segmentation = DetachedSingleton<GameSegmentationManager>.Instance;
             segmentation.SetOffers(new Dictionary<string, string[]> { { "OfferGroup_Test", new[] { LISTED } } }, true);
             segmentation.Initialize();
-            Assert.True(Wait(() => segmentation.IsReady, 10));
+            Assert.True(GameHost.RunWall(() => segmentation.IsReady, 10));
             segmentation.Reload();
-            Assert.True(Wait(() => segmentation.IsReady && segmentation.allOfferIds.Contains(LISTED), 10));
+            Assert.True(GameHost.RunWall(() => segmentation.IsReady && segmentation.allOfferIds.Contains(LISTED), 10));
         }
 
         private static string Date(TimeSpan fromNow)
@@ -292,49 +248,30 @@ namespace Game.Tests
             Assert.False(Offer(LISTED, "schedules", new List<object> { new List<object> { Date(day), Date(day + day) } }, "StartDate", Date(day)).IsActive());
         }
 
-        private static bool Settled()
-        {
-            return UIManager.Instance.QueueCount == 0 && !UIManager.Instance.isScreenBusy && !InputLock.IsLocked();
-        }
-
         private static string TopName()
         {
             UIScreen top = UIManager.Instance.TopScreen();
             return top == null ? null : top.m_PrefabShortName;
         }
 
-        /// <summary>
-        /// A player past the tutorials, logged in, in the main menu as the game goes there.
-        /// </summary>
-        private static GameServer.ServerHandle EnterFrontEnd(string name)
-        {
-            MainMenuController.IsMainInitDone = false;
-            InputLock.mLockInputCount = 0;
-            GameServer.ServerHandle server = LoginNewPlayer(name);
-            DataManager<TutorialDataManager, TutorialState>.Instance.DebugCompleteAllTutorials(false);
-            SceneFlowManager.Instance.LoadFrontEndScene();
-            Assert.True(Wait(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && !LoadingScreenController.HasInstance, 20), "main menu");
-            Assert.True(Wait(Settled, 10), "settled");
-            return server;
-        }
-
         [Fact]
         public void StoreAndGachaTabsOpenTheirScreensAndAGachaTileOpensItsDetails()
         {
-            GameServer.ServerHandle server = EnterFrontEnd("screens-" + Guid.NewGuid().ToString("N"));
+            GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
+                GameHost.EnterFrontEnd();
                 Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.Store));
-                Assert.True(Wait(() => TopName() == StoreMain.PREFAB_NAME && Settled(), 10), TopName());
+                Assert.True(GameHost.RunWall(() => TopName() == StoreMain.PREFAB_NAME && GameHost.Settled(), 10), TopName());
 
                 Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.Gacha));
-                Assert.True(Wait(() => TopName() == GachaMainController.prefabName && Settled(), 10), TopName());
+                Assert.True(GameHost.RunWall(() => TopName() == GachaMainController.prefabName && GameHost.Settled(), 10), TopName());
                 GachaMainController main = (GachaMainController)UIManager.Instance.TopScreen();
                 Assert.Equal(GachaMainController.GetAvailableLootEvents(true).Count, main.tileRoot.childCount);
                 Assert.True(main.tileRoot.childCount > 0);
 
                 main.tileRoot.GetChild(0).GetComponent<GachaTileScript>().OnClick();
-                Assert.True(Wait(() => TopName() == GachaDetailController.PREFAB_NAME && Settled(), 10), TopName());
+                Assert.True(GameHost.RunWall(() => TopName() == GachaDetailController.PREFAB_NAME && GameHost.Settled(), 10), TopName());
             }
             finally
             {
