@@ -38,7 +38,7 @@ namespace GameServer
 
         /// <summary>
         /// START_MATCH: the wrestlers of the match as they are now; the match is remembered until
-        /// EndMatch.
+        /// EndMatch (with the PVP opponent MatchStart recorded).
         /// </summary>
         private static void StartMatch(CallContext ctx)
         {
@@ -51,12 +51,19 @@ namespace GameServer
                     wrestlers.Add(wrestler.DeepClone());
                 }
             }
+            JsonNode opponent = ctx.Player.OpenMatch == null ? null : ctx.Player.OpenMatch["opponent_id"];
             ctx.Player.OpenMatch = (JsonObject)ctx.Args.DeepClone();
+            // a PVP match keeps the opponent that MatchStart (or MATCH_REVENGE) recorded
+            if (opponent != null)
+            {
+                ctx.Player.OpenMatch["opponent_id"] = opponent.DeepClone();
+            }
             ctx.Reply(wrestlers);
         }
 
         /// <summary>
-        /// END_MATCH for "pve": [ "pve", win, [wrestlers], rewards, { }, factionXP, baseRewardCount ];
+        /// END_MATCH for "pve": [ "pve", win, [wrestlers], rewards, { }, factionXP, baseRewardCount ],
+        /// the wrestlers with the match's damage taken off their HP;
         /// rewards are [drop..., xp, guaranteed] (ParsePVERewards). A win records the quest's stars
         /// in the PVE progress. Other modes answer [mode, win, [wrestlers]] and their own data.
         /// </summary>
@@ -68,12 +75,16 @@ namespace GameServer
             {
                 CountRbePoints(ctx.Player, "win");
             }
+            // Each wrestler keeps the damage the client reports for it (wrestler_damage, by index).
             JsonArray wrestlers = new JsonArray();
-            foreach (string id in ctx.List("wrestler_ids"))
+            List<string> ids = ctx.List("wrestler_ids");
+            List<string> damage = ctx.List("wrestler_damage");
+            for (int i = 0; i < ids.Count; i++)
             {
-                JsonObject wrestler = Game.Wrestler(ctx.Player, id);
+                JsonObject wrestler = Game.Wrestler(ctx.Player, ids[i]);
                 if (wrestler != null)
                 {
+                    Damage(wrestler, i < damage.Count ? Blueprints.ParseInt(damage[i], 0) : 0, CallContext.Now);
                     wrestlers.Add(wrestler.DeepClone());
                 }
             }

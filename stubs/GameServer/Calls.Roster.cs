@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the roster calls (unlock, recruit, promote, heal and heal requests, moves, trainers, gear, skins, currency craft and conversion).
+// Stand-in for the game's server: the roster calls (unlock, recruit, promote, wrestler health, heal and heal requests, moves, trainers, gear, skins, currency craft and conversion).
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -99,7 +99,9 @@ namespace GameServer
         }
 
         /// <summary>
-        /// HEAL_WRESTLER: one HealthPack brings the wrestler to full health (HPUpdatedTime 0).
+        /// HEAL_WRESTLER (HealWrestler): one HealthPack, as the client's heal popup shows (an
+        /// injured wrestler takes its HealthPackRemoveInjuryCost), healed as HealPacks says; data
+        /// is the wrestler's health (Health).
         /// </summary>
         private static void HealWrestler(CallContext ctx)
         {
@@ -109,30 +111,63 @@ namespace GameServer
                 ctx.Fail(CallContext.ERROR_NOT_FOUND);
                 return;
             }
-            if (!Game.Spend(ctx, "HealthPack", 1))
+            long now = CallContext.Now;
+            int packs = CurrentHp(wrestler, now) == 0 ? Math.Max(1, HealthPackRemoveInjuryCost) : 1;
+            if (!Game.Spend(ctx, "HealthPack", packs))
             {
                 ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
                 return;
             }
+            JsonObject health = HealPacks(wrestler, packs, now);
             ctx.AddInventoryUpdate();
-            ctx.Reply(Healed(wrestler));
+            ctx.Reply(health);
         }
 
         /// <summary>
-        /// HEAL_WRESTLER_BATCH: one HealthPack each; data is the list of healed wrestlers.
+        /// HEAL_WRESTLER (HealWrestlerMax): the packs to full HP by the client's rule
+        /// (FullHealPacks), as many of them as the player holds (the heal popup's max heal is
+        /// capped so); data is the wrestler's health.
+        /// </summary>
+        private static void HealWrestlerMax(CallContext ctx)
+        {
+            JsonObject wrestler = Game.Wrestler(ctx.Player, ctx.Str("wrestler_id"));
+            if (wrestler == null)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            long now = CallContext.Now;
+            int packs = Math.Min(FullHealPacks(wrestler, now), Game.Amount(ctx.Player, "HealthPack"));
+            if (FullHealPacks(wrestler, now) > 0 && (packs == 0 || (CurrentHp(wrestler, now) == 0 && packs < HealthPackRemoveInjuryCost)))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
+                return;
+            }
+            Game.Spend(ctx, "HealthPack", packs);
+            JsonObject health = HealPacks(wrestler, packs, now);
+            ctx.AddInventoryUpdate();
+            ctx.Reply(health);
+        }
+
+        /// <summary>
+        /// HEAL_WRESTLER_BATCH: every wrestler to full HP for the sum of their FullHealPacks; data
+        /// is the list of their health.
         /// </summary>
         private static void HealWrestlerListMax(CallContext ctx)
         {
+            long now = CallContext.Now;
             List<JsonObject> wrestlers = new List<JsonObject>();
+            int packs = 0;
             foreach (string id in ctx.List("wrestler_ids"))
             {
                 JsonObject wrestler = Game.Wrestler(ctx.Player, id);
                 if (wrestler != null)
                 {
                     wrestlers.Add(wrestler);
+                    packs += FullHealPacks(wrestler, now);
                 }
             }
-            if (!Game.Spend(ctx, "HealthPack", wrestlers.Count))
+            if (!Game.Spend(ctx, "HealthPack", packs))
             {
                 ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
                 return;
@@ -140,7 +175,7 @@ namespace GameServer
             JsonArray healed = new JsonArray();
             foreach (JsonObject wrestler in wrestlers)
             {
-                healed.Add(Healed(wrestler));
+                healed.Add(HealPacks(wrestler, FullHealPacks(wrestler, now), now));
             }
             ctx.AddInventoryUpdate();
             ctx.Reply(healed);
@@ -193,12 +228,168 @@ namespace GameServer
             ctx.Reply(requests);
         }
 
-        private static JsonObject Healed(JsonObject wrestler)
+        private static int HealthPackHealAmount
         {
-            wrestler["HPUpdatedTime"] = 0;
-            wrestler["HPInjuredTime"] = 0;
+            get { return Math.Max(1, Blueprints.MiscInt("HealthPackHealAmount", 100)); }
+        }
+
+        private static int HealthPackRemoveInjuryCost
+        {
+            get { return Blueprints.MiscInt("HealthPackRemoveInjuryCost", 1); }
+        }
+
+        /// <summary>
+        /// The client's HealingManager.GetTotalNumHealthPacksRequiredForFullHP: none at full HP,
+        /// else ceil(missing / HealthPackHealAmount), and at 0 HP HealthPackRemoveInjuryCost plus
+        /// ceil((max + 1) / HealthPackHealAmount).
+        /// </summary>
+        private static int FullHealPacks(JsonObject wrestler, long now)
+        {
+            int max = HpBase(wrestler);
+            int current = CurrentHp(wrestler, now);
+            if (current >= max)
+            {
+                return 0;
+            }
+            int missing = max - current;
+            int packs = 0;
+            if (current == 0)
+            {
+                packs = HealthPackRemoveInjuryCost;
+                missing++;
+            }
+            return packs + (missing + HealthPackHealAmount - 1) / HealthPackHealAmount;
+        }
+
+        /// <summary>
+        /// Heals the wrestler with the packs by the rule FullHealPacks counts by: at 0 HP the
+        /// first HealthPackRemoveInjuryCost packs lift the injury and each further pack heals
+        /// HealthPackHealAmount from -1 (at least 1 HP, as the client's own injury recovery
+        /// gives), otherwise each pack heals HealthPackHealAmount; the heal ends the wrestler's
+        /// heal request. Returns its health.
+        /// </summary>
+        private static JsonObject HealPacks(JsonObject wrestler, int packs, long now)
+        {
+            int current = CurrentHp(wrestler, now);
+            int hp = current == 0
+                ? Math.Max(1, (packs - HealthPackRemoveInjuryCost) * HealthPackHealAmount - 1)
+                : current + packs * HealthPackHealAmount;
             wrestler.Remove("HealRequest");
-            return new JsonObject { ["ID"] = Blueprints.Str(wrestler, "ID"), ["HPUpdatedTime"] = 0, ["HPInjuredTime"] = 0 };
+            return SetHp(wrestler, Math.Min(hp, HpBase(wrestler)), now);
+        }
+
+        /// <summary>
+        /// The client's WrestlerItem.HP_BASE: db_Wrestler b0 + (b1 - b0) * growth at the level its
+        /// Xp reaches in db_JaegerLevels (capped at a7 and the table), growth = e + (p - e) * b14
+        /// with p the level's share of a7 and e = 2^p - 1. Persistent boosts (gear, trainers) and
+        /// the player's rank cap are not counted.
+        /// </summary>
+        private static int HpBase(JsonObject wrestler)
+        {
+            JsonObject row = Blueprints.Row("Wrestler", "ID", Blueprints.Str(wrestler, "ID"));
+            List<JsonObject> levels = Blueprints.Table("JaegerLevels");
+            int maxLevel = Blueprints.Int(row, "a7", 2);
+            int xp = Blueprints.Int(wrestler, "Xp");
+            int level = 1;
+            int total = 0;
+            for (int i = 0; i < levels.Count && level < Math.Min(maxLevel, levels.Count); i++)
+            {
+                total += Blueprints.Int(levels[i], "xp");
+                if (xp < total)
+                {
+                    break;
+                }
+                level++;
+            }
+            float pct = (float)(level - 1) / (float)(maxLevel - 1);
+            float exp = (float)(Math.Pow(2, pct) - 1);
+            float growth = exp + (pct - exp) * Blueprints.Float(row, "b14");
+            int minHp = Blueprints.Int(row, "b0");
+            return minHp + (int)((Blueprints.Int(row, "b1") - minHp) * growth);
+        }
+
+        /// <summary>
+        /// The client's regeneration: db_Wrestler e4 HP a second (times HP_BASE / b1 with
+        /// HPRecoveryScalingWithHP), none on a fight card or in a faction feud.
+        /// </summary>
+        private static float HpRegenRate(JsonObject wrestler)
+        {
+            if (Blueprints.Bool(wrestler, "InFightCard") || Blueprints.Bool(wrestler, "InFactionFeud"))
+            {
+                return 0f;
+            }
+            JsonObject row = Blueprints.Row("Wrestler", "ID", Blueprints.Str(wrestler, "ID"));
+            float rate = Blueprints.Float(row, "e4");
+            if (Blueprints.MiscString("HPRecoveryScalingWithHP", "false").ToLowerInvariant() == "true" && Blueprints.Int(row, "b1") != 0)
+            {
+                rate *= (float)HpBase(wrestler) / Blueprints.Int(row, "b1");
+            }
+            return rate;
+        }
+
+        /// <summary>
+        /// The wrestler's HP now (HP_BASE scale), as the client's GetCurrentHP works it out from
+        /// CurrentHP, HPUpdatedTime and HPInjuredTime: 0 while injured (InjuryMinutes of
+        /// db_MiscParams by rarity), then at least 1 HP plus what regenerates after; full when
+        /// HPUpdatedTime is 0; else CurrentHP plus regeneration since HPUpdatedTime.
+        /// </summary>
+        private static int CurrentHp(JsonObject wrestler, long now)
+        {
+            int max = HpBase(wrestler);
+            long injured;
+            long.TryParse(Blueprints.Str(wrestler, "HPInjuredTime"), out injured);
+            if (injured != 0)
+            {
+                JsonArray minutes = Blueprints.MiscParam("InjuryMinutes") as JsonArray;
+                int rarity = Blueprints.Int(Blueprints.Row("Wrestler", "ID", Blueprints.Str(wrestler, "ID")), "a0", 1);
+                float injuryMinutes = minutes == null || minutes.Count == 0 ? 0f : float.Parse(Blueprints.ToText(minutes[Math.Clamp(rarity - 1, 0, minutes.Count - 1)]), System.Globalization.CultureInfo.InvariantCulture);
+                long recovery = injured + (int)(injuryMinutes * 60);
+                if (now < recovery)
+                {
+                    return 0;
+                }
+                return Math.Min(max, Math.Max(1, (int)((now - recovery) * HpRegenRate(wrestler))));
+            }
+            long updated;
+            long.TryParse(Blueprints.Str(wrestler, "HPUpdatedTime"), out updated);
+            if (updated == 0)
+            {
+                return max;
+            }
+            return Math.Min(max, Blueprints.Int(wrestler, "CurrentHP") + (int)(Math.Max(0, now - updated) * HpRegenRate(wrestler)));
+        }
+
+        /// <summary>
+        /// Keeps the wrestler's HP as the client's SetCurrentHP does: 0 or less injures it now,
+        /// full clears both times, anything between regenerates from now. Returns { ID, CurrentHP,
+        /// HPUpdatedTime, HPInjuredTime }, the keys the client's UpdateWrestler reads.
+        /// </summary>
+        private static JsonObject SetHp(JsonObject wrestler, int hp, long now)
+        {
+            hp = Math.Max(0, hp);
+            bool full = hp >= HpBase(wrestler);
+            wrestler["CurrentHP"] = hp;
+            wrestler["HPUpdatedTime"] = full ? 0 : now;
+            wrestler["HPInjuredTime"] = hp == 0 ? now : 0;
+            return new JsonObject
+            {
+                ["ID"] = Blueprints.Str(wrestler, "ID"),
+                ["CurrentHP"] = hp,
+                ["HPUpdatedTime"] = wrestler["HPUpdatedTime"].DeepClone(),
+                ["HPInjuredTime"] = wrestler["HPInjuredTime"].DeepClone(),
+            };
+        }
+
+        /// <summary>
+        /// Takes the damage (HP_BASE scale, as the client's END_MATCH reports it) off the
+        /// wrestler's HP now; none leaves it untouched.
+        /// </summary>
+        private static void Damage(JsonObject wrestler, int damage, long now)
+        {
+            if (damage > 0)
+            {
+                SetHp(wrestler, CurrentHp(wrestler, now) - damage, now);
+            }
         }
 
         /// <summary>

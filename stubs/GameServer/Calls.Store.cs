@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the store (items for currency, receipts refused unless a test allows them, offers, gacha, daily token, grab bags).
+// Stand-in for the game's server: the store (items for currency, receipts refused unless a test allows them, offers, gacha, daily token, grab bags, cash contracts).
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -171,17 +171,24 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The token currency of a grab bag: BagToken_{name} for Bag_{name}.
+        /// The currency a grab bag is opened with: the first of its BagCost, as the client's
+        /// GrabBagData.Curency reads it. A bag whose currency is a BagToken is a token bag.
         /// </summary>
-        private static string BagToken(string bagId)
+        private static string BagCurrency(JsonObject bag)
         {
-            return "BagToken_" + (bagId.StartsWith("Bag_") ? bagId.Substring(4) : bagId);
+            List<KeyValuePair<string, int>> cost = Blueprints.ParseItems(Blueprints.Str(bag, "BagCost"));
+            return cost.Count > 0 ? cost[0].Key : string.Empty;
+        }
+
+        private static bool IsTokenBag(JsonObject bag)
+        {
+            return Blueprints.Str(Blueprints.Row("Currency", "CurrencyID", BagCurrency(bag)), "CurrencyCategory") == "BagToken";
         }
 
         /// <summary>
         /// GRABBAG_PURCHASABLE: the current bags of db_GrabBags as JSON text { bag_id,
-        /// remaining_stock, is_token, start, end }: with token, those the player has tokens for;
-        /// with store, those shown in the store.
+        /// remaining_stock, is_token, start, end }: with token, the token bags the player has
+        /// tokens for; with store, those shown in the store.
         /// </summary>
         private static void GrabBagPurchasable(CallContext ctx)
         {
@@ -194,7 +201,7 @@ namespace GameServer
                 {
                     continue;
                 }
-                if (tokens ? Game.Amount(ctx.Player, BagToken(bagId)) <= 0 : (ctx.Bool("store") && !Blueprints.Bool(row, "ShowInStore")))
+                if (tokens ? !IsTokenBag(row) || Game.Amount(ctx.Player, BagCurrency(row)) <= 0 : (ctx.Bool("store") && !Blueprints.Bool(row, "ShowInStore")))
                 {
                     continue;
                 }
@@ -202,7 +209,7 @@ namespace GameServer
                 {
                     ["bag_id"] = bagId,
                     ["remaining_stock"] = Blueprints.Int(row, "BagStock"),
-                    ["is_token"] = tokens,
+                    ["is_token"] = IsTokenBag(row),
                     ["start"] = Blueprints.Str(row, "Start"),
                     ["end"] = Blueprints.Str(row, "End"),
                 }.ToJsonString());
@@ -211,10 +218,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// GRABBAG_OPEN: count bags (a token each when use_token, else BagCost each); each bag pulls
-        /// PullCount_n items (weighted by PullCountWeight_n) from its BagPool_1 column of
-        /// db_BagPools; data is the list of items as JSON text { bag_id, is_token, item_id, amount,
-        /// balance, remaining_stock }.
+        /// GRABBAG_OPEN: count bags for BagCost each (a token bag's cost is its token); data is
+        /// the list of items (PullBag) as JSON text.
         /// </summary>
         private static void GrabBagOpen(CallContext ctx)
         {
@@ -228,16 +233,9 @@ namespace GameServer
                 return;
             }
             List<KeyValuePair<string, int>> costs = new List<KeyValuePair<string, int>>();
-            if (useToken)
+            foreach (KeyValuePair<string, int> cost in Blueprints.ParseItems(Blueprints.Str(bag, "BagCost")))
             {
-                costs.Add(new KeyValuePair<string, int>(BagToken(bagId), count));
-            }
-            else
-            {
-                foreach (KeyValuePair<string, int> cost in Blueprints.ParseItems(Blueprints.Str(bag, "BagCost")))
-                {
-                    costs.Add(new KeyValuePair<string, int>(cost.Key, cost.Value * count));
-                }
+                costs.Add(new KeyValuePair<string, int>(cost.Key, cost.Value * count));
             }
             if (!Game.Spend(ctx, costs))
             {
@@ -247,44 +245,163 @@ namespace GameServer
             JsonArray items = new JsonArray();
             for (int n = 0; n < count; n++)
             {
-                int total = 0;
-                for (int i = 1; i <= 3; i++)
-                {
-                    total += Math.Max(0, Blueprints.Int(bag, "PullCountWeight_" + i));
-                }
-                int pulls = Blueprints.Int(bag, "PullCount_1", 1);
-                int pick = total > 0 ? Game.Random.Next(total) : 0;
-                for (int i = 1; i <= 3 && total > 0; i++)
-                {
-                    pick -= Math.Max(0, Blueprints.Int(bag, "PullCountWeight_" + i));
-                    if (pick < 0)
-                    {
-                        pulls = Blueprints.Int(bag, "PullCount_" + i);
-                        break;
-                    }
-                }
-                for (int p = 0; p < pulls; p++)
-                {
-                    JsonObject row = Blueprints.RollColumn(Blueprints.Table("BagPools"), Blueprints.Str(bag, "BagPool_1"), Game.Random);
-                    if (row == null)
-                    {
-                        continue;
-                    }
-                    string itemId = Blueprints.Str(row, "ItemID");
-                    int amount = Blueprints.Int(row, "Amount", 1);
-                    items.Add(new JsonObject
-                    {
-                        ["bag_id"] = bagId,
-                        ["is_token"] = useToken,
-                        ["item_id"] = itemId,
-                        ["amount"] = amount,
-                        ["balance"] = Game.Grant(ctx, itemId, amount),
-                        ["remaining_stock"] = Blueprints.Int(bag, "BagStock"),
-                    }.ToJsonString());
-                }
+                PullBag(ctx, bag, useToken, items);
             }
             ctx.AddInventoryUpdate();
             ctx.Reply(items);
+        }
+
+        /// <summary>
+        /// Opens one bag: PullCount_n items (weighted by PullCountWeight_n) from its BagPool_1
+        /// column of db_BagPools, granted and added to items as JSON text { bag_id, is_token,
+        /// item_id, amount, balance, remaining_stock }.
+        /// </summary>
+        private static void PullBag(CallContext ctx, JsonObject bag, bool useToken, JsonArray items)
+        {
+            string bagId = Blueprints.Str(bag, "BagID");
+            int total = 0;
+            for (int i = 1; i <= 3; i++)
+            {
+                total += Math.Max(0, Blueprints.Int(bag, "PullCountWeight_" + i));
+            }
+            int pulls = Blueprints.Int(bag, "PullCount_1", 1);
+            int pick = total > 0 ? Game.Random.Next(total) : 0;
+            for (int i = 1; i <= 3 && total > 0; i++)
+            {
+                pick -= Math.Max(0, Blueprints.Int(bag, "PullCountWeight_" + i));
+                if (pick < 0)
+                {
+                    pulls = Blueprints.Int(bag, "PullCount_" + i);
+                    break;
+                }
+            }
+            for (int p = 0; p < pulls; p++)
+            {
+                JsonObject row = Blueprints.RollColumn(Blueprints.Table("BagPools"), Blueprints.Str(bag, "BagPool_1"), Game.Random);
+                if (row == null)
+                {
+                    continue;
+                }
+                string itemId = Blueprints.Str(row, "ItemID");
+                int amount = Blueprints.Int(row, "Amount", 1);
+                items.Add(new JsonObject
+                {
+                    ["bag_id"] = bagId,
+                    ["is_token"] = useToken,
+                    ["item_id"] = itemId,
+                    ["amount"] = amount,
+                    ["balance"] = Game.Grant(ctx, itemId, amount),
+                    ["remaining_stock"] = Blueprints.Int(bag, "BagStock"),
+                }.ToJsonString());
+            }
+        }
+
+        /// <summary>
+        /// True when every drop of the contract's db_CashContract Rewards has been claimed.
+        /// </summary>
+        private static bool IsContractFinished(JsonObject contract)
+        {
+            JsonObject row = Blueprints.Row("CashContract", "ContractID", Blueprints.Str(contract, "contract_id"));
+            JsonArray rewards = row == null ? null : row["Rewards"] as JsonArray;
+            return rewards == null || Blueprints.Int(contract, "bags_claimed") >= rewards.Count;
+        }
+
+        /// <summary>
+        /// GET_PLAYER_CASH_CONTRACT_INFO: data is the player's contract (null when none) and, unless
+        /// it is running, the contracts open to the player { contract_id: { renewal, expires } }:
+        /// every db_CashContract row, and the finished contract's NextContractID as a renewal until
+        /// NextContractTimeoutInDays after its last drop.
+        /// </summary>
+        private static void GetPlayerCashContracts(CallContext ctx)
+        {
+            JsonObject contract = ctx.Player.CashContract;
+            JsonObject offers = new JsonObject();
+            if (contract == null || IsContractFinished(contract))
+            {
+                foreach (JsonObject row in Blueprints.Table("CashContract"))
+                {
+                    offers[Blueprints.Str(row, "ContractID")] = new JsonObject { ["renewal"] = false, ["expires"] = 0 };
+                }
+                JsonObject finished = contract == null ? null : Blueprints.Row("CashContract", "ContractID", Blueprints.Str(contract, "contract_id"));
+                string next = Blueprints.Str(finished, "NextContractID");
+                if (next.Length > 0)
+                {
+                    long expires = Blueprints.Int(contract, "last_claimed") + (long)(Blueprints.Float(finished, "NextContractTimeoutInDays") * 86400);
+                    if (expires > CallContext.Now)
+                    {
+                        offers[next] = new JsonObject { ["renewal"] = true, ["expires"] = expires };
+                    }
+                }
+            }
+            ctx.Reply(contract, offers);
+        }
+
+        /// <summary>
+        /// START_CASH_CONTRACT: one token of currency_id starts the db_CashContract row of that
+        /// Currency, unless a contract is running; data is the new contract.
+        /// </summary>
+        private static void StartCashContract(CallContext ctx)
+        {
+            JsonObject row = Blueprints.Table("CashContract").Find(c => Blueprints.Str(c, "Currency") == ctx.Str("currency_id"));
+            if (row == null)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            if ((ctx.Player.CashContract != null && !IsContractFinished(ctx.Player.CashContract)) || !Game.Spend(ctx, ctx.Str("currency_id"), 1))
+            {
+                ctx.Fail(CallContext.ERROR_FAILED);
+                return;
+            }
+            ctx.Player.CashContract = new JsonObject
+            {
+                ["contract_id"] = Blueprints.Str(row, "ContractID"),
+                ["start_time"] = CallContext.Now,
+                ["last_claimed"] = 0,
+                ["bags_claimed"] = 0,
+            };
+            ctx.AddInventoryUpdate();
+            ctx.Reply(ctx.Player.CashContract);
+        }
+
+        /// <summary>
+        /// CLAIM_CASH_CONTRACT_REWARDS: the next drop of the running contract contract_id, once
+        /// DropIntervalInHours have passed since the last one (the first at once). The drop's first
+        /// Rewards entry names the bag (the db_GrabBags row of that BagCost currency), opened free
+        /// and sent as GRABBAG_OPEN; the other entries are granted as bonus items. Data is the
+        /// contract.
+        /// </summary>
+        private static void ClaimCashContractRewards(CallContext ctx)
+        {
+            JsonObject contract = ctx.Player.CashContract;
+            JsonObject row = contract == null ? null : Blueprints.Row("CashContract", "ContractID", ctx.Str("contract_id"));
+            if (row == null || Blueprints.Str(contract, "contract_id") != ctx.Str("contract_id") || IsContractFinished(contract))
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            int claimed = Blueprints.Int(contract, "bags_claimed");
+            if (claimed > 0 && CallContext.Now < Blueprints.Int(contract, "last_claimed") + (long)(Blueprints.Float(row, "DropIntervalInHours") * 3600))
+            {
+                ctx.Fail(CallContext.ERROR_FAILED);
+                return;
+            }
+            List<KeyValuePair<string, int>> drop = Blueprints.ParseItems(Blueprints.ToText(((JsonArray)row["Rewards"])[claimed]));
+            JsonObject bag = Blueprints.Table("GrabBags").Find(b => drop.Count > 0 && BagCurrency(b) == drop[0].Key);
+            JsonArray items = new JsonArray();
+            if (bag != null)
+            {
+                PullBag(ctx, bag, false, items);
+            }
+            for (int i = 1; i < drop.Count; i++)
+            {
+                Game.Grant(ctx, drop[i].Key, drop[i].Value);
+            }
+            contract["bags_claimed"] = claimed + 1;
+            contract["last_claimed"] = CallContext.Now;
+            ctx.Add(MessageType.GRABBAG_OPEN, 0, items);
+            ctx.AddInventoryUpdate();
+            ctx.Reply(contract);
         }
     }
 }

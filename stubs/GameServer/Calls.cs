@@ -42,7 +42,7 @@ namespace GameServer
             { "RecruitWrestler", RecruitWrestler },
             { "EvoWrestler", EvoWrestler },
             { "HealWrestler", HealWrestler },
-            { "HealWrestlerMax", HealWrestler },
+            { "HealWrestlerMax", HealWrestlerMax },
             { "HealWrestlerListMax", HealWrestlerListMax },
             { "SendHealRequest", SendHealRequest },
             { "GetHealRequestData", GetHealRequestData },
@@ -64,6 +64,9 @@ namespace GameServer
             { "GetDailyGachaToken", GetDailyGachaToken },
             { "GrabBagPurchasable", GrabBagPurchasable },
             { "GrabBagOpen", GrabBagOpen },
+            { "GetPlayerCashContracts", GetPlayerCashContracts },
+            { "StartCashContract", StartCashContract },
+            { "ClaimCashContractRewards", ClaimCashContractRewards },
             // PVP.
             { "GetTournaments", GetTournaments },
             { "JoinTournament", JoinTournament },

@@ -10,6 +10,7 @@ namespace GameServer
         public const int GET_PLAYER_ALLIANCE = 201;
         public const int NONE = 2000;
         public const int GET_RULES_BASED_EVENTS_PROGRESS = 3401;
+        public const int GRABBAG_OPEN = 6500;
         public const int INVENTORY_UPDATE_PARTIAL = 9000;
     }
 }

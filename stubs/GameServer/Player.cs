@@ -49,6 +49,8 @@ namespace GameServer
         /// <summary>Fight card id to the times the player joined it.</summary>
         public Dictionary<string, int> FightCardJoins = new Dictionary<string, int>();
         public string AllianceId;
+        /// <summary>The running cash contract { contract_id, start_time, last_claimed, bags_claimed }; null when none.</summary>
+        public JsonObject CashContract;
         public List<JsonObject> Notifications = new List<JsonObject>();
     }
 }

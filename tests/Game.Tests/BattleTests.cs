@@ -9,7 +9,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// The battle: a player past the FTUE (auto_skip_tutorial) starts quest Q_Book_1_A_001 from
-    /// the front end through its fight prep screen (server StartMatch, LoadingScreen, BattleScene),
+    /// the front end's Battle tab through the campaign list, the chapter's map, the quest's info
+    /// and its fight prep screen (server StartMatch, LoadingScreen, BattleScene),
     /// then the board, the turns and the end of the match run on the stand-in; and a new player's
     /// tutorial fight.
     /// </summary>
@@ -30,21 +31,40 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Enters the front end past the FTUE with the default wrestlers, opens the quest's fight
-        /// prep screen as the map's quest tile does (PVEQuestInfoTileScript.OnClickGo) and presses
-        /// its start button; returns the server's account once the battle has loaded.
+        /// Enters the front end past the FTUE with the default wrestlers and goes the player's way
+        /// into the campaign's first quest: the bottom menu's Battle tab, PVE, the book's first
+        /// chapter, its map (which selects the furthest open quest node and shows its info), Go,
+        /// and the fight prep screen's start button; returns the server's account once the battle
+        /// has loaded.
         /// </summary>
         private static GameServer.Player StartBattle()
         {
             GameHost.EnterFrontEnd();
-            QuestData quest = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty(QUEST, PlayerInfoScript.Instance.SaveData.PlayerData.GetGameDifficulty());
-            UIScreen.ScreenInfo info = new UIScreen.ScreenInfo();
-            info.Add("isPVE", true);
-            info.Add("Quest", quest);
-            UIManager.Instance.QueuePush(UIPrefabs.GetPrefab<UIScreen>("frontEnd_event"), info);
+            // As the FTUE's last fight leaves a player: its boss quest cleared, which opens the
+            // campaign's first chapter (the tutorial skip gives no quest results).
+            PlayerInfoScript.Instance.SaveData.PVEProgressionData.AddQuestToCompList(0, "Q_FTUE_003", 3);
+
+            Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.FightModal), "battle tab");
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is FightModeSelectController_R3 && GameHost.Settled()), "battle hub");
+            ((FightModeSelectController_R3)UIManager.Instance.TopScreen()).OnClickPVE();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is ModeSelectPVEController && GameHost.Settled()), "campaign list");
+            // One tile a book past the tutorial; the list opens on the player's book, expanded.
+            PVEEventTileScript book = Assert.Single(UIManager.Instance.TopScreen().GetComponentsInChildren<PVEEventTileScript>());
+            Assert.True(GameHost.RunWall(() => book.IsExpanded && !book.IsTweening), "book not expanded");
+            book.GetChapter("League_Book_1_A").OnClickTile();
+
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MapCylinderStackController && GameHost.Settled()), "map");
+            MapCylinderStackController map = (MapCylinderStackController)UIManager.Instance.TopScreen();
+            Assert.True(GameHost.RunWall(() => map.eventInfoScreen != null && map.eventInfoScreen.mInfoWindowActive && GameHost.Settled()), "no quest info");
+            // The chapter's first node is open, the rest wait for it.
+            Assert.Equal(MapProgression.Unlocked, MapCylinderController.Instance.GetQuestNode(QUEST).MapNodeData.ProgressionStatus);
+            Assert.Equal(MapProgression.Locked, MapCylinderController.Instance.GetQuestNode("Q_Book_1_A_002").MapNodeData.ProgressionStatus);
+            Assert.Equal(QUEST, map.eventInfoScreen.GetLastSelectedQuest().ID);
+            map.eventInfoScreen.OnClickGo();
+
             Assert.True(GameHost.RunWall(() => UIManager.Instance.GetScreen<PVEPrepScreenController>() != null && GameHost.Settled(), 10), "no prep screen");
             PVEPrepScreenController prep = UIManager.Instance.GetScreen<PVEPrepScreenController>();
-            Assert.Equal(quest, PlayerInfoScript.Instance.StateData.CurrentActiveQuest);
+            Assert.Equal(QUEST, PlayerInfoScript.Instance.StateData.CurrentActiveQuest.ID);
             Assert.True(prep.StartButton.GetComponent<UnityEngine.UI.Button>().interactable, "start button off");
 
             prep.OnClickStartBattle();

@@ -100,7 +100,7 @@ namespace Game.Tests
         [Fact]
         public void AMissionsProgressIsShownOnItsTileAndRankedEventsCountEachMethodsCompletions()
         {
-            GameHost.EnterFrontEnd("gate_rbe", "r2");
+            GameHost.EnterFrontEnd();
             GameServer.Player me = Me;
             me.RbePoints["RBE_Event_1"] = new Dictionary<string, int> { { "PM_Win", 3 }, { "PM_Gacha", 2 } };
             me.RbePoints["RBE_Mission_Win"] = new Dictionary<string, int> { { "PM_Win", 1 } };
@@ -114,9 +114,13 @@ namespace Game.Tests
             RBEPointMethodEntry win = new RBEPointMethodEntry("PM_Win", RBEPointMethodType.Primary, false);
             Assert.Equal(3, ranked.GetEventCompletedCount(win));
             Assert.Equal(30, ranked.GetProgressScore(win));
-            // The ranked event's details (as its list tile or a find link opens them): PM_Win
-            // scores 10 a completion, PM_Gacha 5.
-            new RedirectToRBE(rbe.lastRBEEvents.Find(e => e.ID == "RBE_Event_1")).Go();
+            // The sidebar's ranked events button lists the events running (not the missions);
+            // the event's tile opens its details: PM_Win scores 10 a completion, PM_Gacha 5.
+            MainMenuController.Instance.OnClickRBE();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RBEEventListController && GameHost.Settled()), "event list");
+            RBEEventListTileScript listTile = Assert.Single(UIManager.Instance.TopScreen().GetComponentsInChildren<RBEEventListTileScript>());
+            Assert.Equal("RBE_Event_1", listTile.EventID);
+            listTile.OnClickEventTile();
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RBEEventDetailsController && GameHost.Settled()), "event details");
             RBEEventDetailsController details = (RBEEventDetailsController)UIManager.Instance.TopScreen();
             Assert.Equal("40", details.scoreText.text);
@@ -196,6 +200,7 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency != before), "credited");
             Assert.Equal(before + 250, PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
             Assert.True(tile.cell.MailData.IsClaimed);
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen().m_PrefabShortName == "frontEnd_mailRewardEarned" && GameHost.Settled()), "reward earned popup");
 
             // A second claim of the same mail brings nothing more.
             mail.RewardsDict = null;

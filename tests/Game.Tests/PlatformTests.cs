@@ -33,15 +33,15 @@ namespace Game.Tests
             GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
-                // the shipped file has gate_skin on; gate_rbe is switched on for this run
-                GameHost.StartGame("gate_rbe");
+                // the shipped file has gate_skin on; gate_chat_access_manager is switched on for this run
+                GameHost.StartGame("gate_chat_access_manager");
 
                 GameSegmentationManager segmentation = DetachedSingleton<GameSegmentationManager>.Instance;
                 Assert.True(segmentation.IsReady);
-                Assert.True(segmentation.IsFeatureActive("gate_rbe"));
+                Assert.True(segmentation.IsFeatureActive("gate_chat_access_manager"));
                 Assert.True(segmentation.IsFeatureActive("gate_skin"));
                 Assert.False(segmentation.IsFeatureActive("gate_faction_v2"));
-                Assert.True(UIManager.Instance.RBE_Active);
+                Assert.True(UIManager.Instance.Pubnub_Access_Manager_Active);
                 Assert.True(UIManager.Instance.DevSkin_Active);
                 Assert.False(UIManager.Instance.DevFactionV2_Active);
 
@@ -64,16 +64,16 @@ namespace Game.Tests
             {
                 GameHost.StartGame();
                 GameSegmentationManager segmentation = DetachedSingleton<GameSegmentationManager>.Instance;
-                Assert.False(UIManager.Instance.RBE_Active);
+                Assert.False(UIManager.Instance.DevFactionV2_Active);
                 Assert.False(segmentation.IsAdvertPlacementActive(WPAdsPlacementType.Store));
 
                 // the provider's variables change during the game: the gates keep their values,
                 // the advert placements (store, at most two a day) apply at once
-                ChangeVariables("gate_rbe", true, "AdvertPlacements", "Store:2");
+                ChangeVariables("gate_faction_v2", true, "AdvertPlacements", "Store:2");
                 LORNETIASingleton<LORNETIASegmentationManager>.Instance.ForceContentUpdate(null);
-                Assert.Contains("gate_rbe", segmentation.FeatureGatesRaw);
-                Assert.False(UIManager.Instance.RBE_Active);
-                Assert.False(segmentation.IsFeatureActive("gate_rbe"));
+                Assert.Contains("gate_faction_v2", segmentation.FeatureGatesRaw);
+                Assert.False(UIManager.Instance.DevFactionV2_Active);
+                Assert.False(segmentation.IsFeatureActive("gate_faction_v2"));
                 Assert.True(segmentation.IsAdvertPlacementActive(WPAdsPlacementType.Store));
                 Assert.False(segmentation.IsAdvertPlacementActive(WPAdsPlacementType.Home));
                 WPPlayerData player = PlayerInfoScript.Instance.SaveData.PlayerData;
@@ -85,8 +85,8 @@ namespace Game.Tests
                 // again) takes the gates
                 segmentation.Initialize();
                 Assert.True(GameHost.RunWall(() => segmentation.IsReady, 10), "segmentation not ready after the new start");
-                Assert.True(UIManager.Instance.RBE_Active);
-                Assert.True(segmentation.IsFeatureActive("gate_rbe"));
+                Assert.True(UIManager.Instance.DevFactionV2_Active);
+                Assert.True(segmentation.IsFeatureActive("gate_faction_v2"));
             }
             finally
             {

@@ -235,6 +235,92 @@ namespace Game.Tests
             Assert.Equal("SV_Horizon_Brave_Alt", Wrestler.EquipedSkinVisual.ID);
         }
 
+        private static void EndMatch(string wrestlerId, int damage)
+        {
+            Multiplayer.Multiplayer.EndMatch(SessionManager.Instance.theSession, "fc", "", "", "", false, 0, 0, 0, new[] { wrestlerId }, new[] { damage }, 0, 0, 0, 0, 0, 0, new float[0], new string[0], "").Execute();
+        }
+
+        /// <summary>
+        /// A match's damage comes back from the server's END_MATCH on the wrestler and stays on
+        /// the account; the fight prep screen's heal popup then heals it with health packs: one
+        /// pack for HealthPackHealAmount (100) HP, then the max heal for the packs the client's
+        /// HealingManager counts to full HP.
+        /// </summary>
+        [Fact]
+        public void DamageFromAMatchIsKeptAndTheHealPopupHealsItWithTheHealthPacksTheClientCounts()
+        {
+            const string FIGHTER = "W_Saber_Athena_3";
+            GameHost.EnterFrontEnd();
+            WrestlerItem fighter = Resources.GetWrestler(FIGHTER);
+            int max = fighter.HP;
+            int packs = Resources.HealthPack;
+            // The END_MATCH a match's end sends, with 350 damage for the fighter; its mode opens no
+            // post-match screen, so the reply only updates the wrestlers.
+            EndMatch(FIGHTER, 350);
+            Assert.True(GameHost.RunWall(() => fighter.GetCurrentHP() < max), "damage");
+            Assert.InRange(fighter.GetCurrentHP(), max - 350, max - 345);
+            // The next load of the roster gives the damage back from the server.
+            Reload(true);
+            fighter = Resources.GetWrestler(FIGHTER);
+            Assert.InRange(fighter.GetCurrentHP(), max - 350, max - 345);
+            Assert.Equal(4, HealingManager.Instance.GetTotalNumHealthPacksRequiredForFullHP(fighter));
+
+            QuestData quest = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty("Q_Book_1_A_001", PlayerInfoScript.Instance.SaveData.PlayerData.GetGameDifficulty());
+            UIScreen.ScreenInfo info = new UIScreen.ScreenInfo();
+            info.Add("isPVE", true);
+            info.Add("Quest", quest);
+            UIManager.Instance.QueuePush(UIPrefabs.GetPrefab<UIScreen>("frontEnd_event"), info);
+            PVEPrepScreenController prep = null;
+            Assert.True(GameHost.RunWall(() => (prep = UIManager.Instance.GetScreen<PVEPrepScreenController>()) != null && GameHost.Settled()), "prep screen");
+            // The quest is one against one; the prep screen fields the player's current wrestler.
+            Assert.Same(fighter, prep.playerBlades[0].Wrestler);
+            HealthInfoGroup health = prep.playerBlades[0].healthInfoGroup;
+            health.OpenHealthPopup();
+            Assert.True(health.isHealthPopupOpen);
+
+            // One pack: +100 HP.
+            health.OnClickHeal();
+            Assert.True(GameHost.RunWall(() => Resources.HealthPack == packs - 1 && !health.IsAnimating() && !ICMultiplayer.Instance.IsBlocked()), "single heal");
+            Assert.InRange(fighter.GetCurrentHP(), max - 250, max - 245);
+            Assert.Equal(3, HealingManager.Instance.GetTotalNumHealthPacksRequiredForFullHP(fighter));
+
+            // The toggle to the max heal: the three packs the client counts, to full HP.
+            health.OnClickToggleHealButton();
+            Assert.True(GameHost.RunWall(() => !health.IsAnimating()), "toggle");
+            health.OnClickHeal();
+            Assert.True(GameHost.RunWall(() => Resources.HealthPack == packs - 4 && !health.IsAnimating() && !ICMultiplayer.Instance.IsBlocked()), "max heal");
+            Assert.Equal(max, fighter.GetCurrentHP());
+            Assert.Equal(packs - 4, Account.Currencies["HealthPack"]);
+            Assert.Equal(0L, (long)GameServer.Game.Wrestler(Account, FIGHTER)["HPUpdatedTime"]);
+        }
+
+        /// <summary>
+        /// A wrestler knocked out in a match comes back injured; the HealingManager's full heal
+        /// takes the injury cost and the packs for max + 1 HP (1 + ceil(3001 / 100) = 32), as the
+        /// server charges too.
+        /// </summary>
+        [Fact]
+        public void AnInjuredWrestlersFullHealTakesTheInjuryCostAndThePacksForAllItsHP()
+        {
+            GameHost.EnterFrontEnd();
+            Account.Currencies["HealthPack"] = 32;
+            Reload();
+            EndMatch(WRESTLER, 5000);
+            Assert.True(GameHost.RunWall(() => Wrestler.IsInjured()), "injured");
+            Assert.Equal(0, Wrestler.GetCurrentHP());
+            Assert.NotEqual(0L, (long)GameServer.Game.Wrestler(Account, WRESTLER)["HPInjuredTime"]);
+            Assert.Equal(32, HealingManager.Instance.GetTotalNumHealthPacksRequiredForFullHP(Wrestler));
+
+            bool? healed = null;
+            HealingManager.Instance.HealWrestlerWithHealthPacks(Wrestler, (success, dict) => healed = success);
+            Assert.True(GameHost.RunWall(() => healed.HasValue), "healed");
+            Assert.True(healed.Value);
+            Assert.False(Wrestler.IsInjured());
+            Assert.Equal(Wrestler.HP, Wrestler.GetCurrentHP());
+            Assert.Equal(0, Resources.HealthPack);
+            Assert.Equal(0, Account.Currencies["HealthPack"]);
+        }
+
         [Fact]
         public void HealRequestIsKeptByTheServerAndListedOnceAWrestler()
         {

@@ -7,8 +7,8 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The store's jobs against the in-process server (gacha, grab bag, a refused real-money
-    /// purchase, the Store and Gacha tabs) and the offer schedule and limit rules.
+    /// The store's jobs against the in-process server (gacha, grab bag, bag token, cash contract, a
+    /// refused real-money purchase, the Store and Gacha tabs) and the offer schedule and limit rules.
     /// </summary>
     public class StoreTests
     {
@@ -112,6 +112,117 @@ namespace Game.Tests
                 {
                     Assert.Equal(balance.Value, Resources.GetCurrencyAmount(balance.Key));
                 }
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        private static GameServer.Player Account
+        {
+            get { return GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID); }
+        }
+
+        /// <summary>
+        /// After a change to the account on the server, the client reads its currencies again as
+        /// its login load does.
+        /// </summary>
+        private static void ReloadCurrencies()
+        {
+            bool? loaded = null;
+            Multiplayer.Multiplayer.GetAllCurrency(SessionManager.Instance.theSession, (success, dict) => loaded = success).Execute();
+            Assert.True(GameHost.RunWall(() => loaded != null, 10));
+            Assert.True(loaded.Value);
+        }
+
+        [Fact]
+        public void BagTokenThePlayerHoldsIsListedInTheInventoryAsItsBagAndOpensIt()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            try
+            {
+                GameHost.EnterFrontEnd();
+                Account.Currencies["BagToken_Basic"] = 2;
+                ReloadCurrencies();
+                Assert.True(BottomMenuController.Instance.OnClickButtonScreenInfo("Inventory", null), "inventory tab");
+                InventoryController inventory = null;
+                Assert.True(GameHost.RunWall(() => (inventory = UIManager.Instance.TopScreen() as InventoryController) != null && GameHost.Settled()), "inventory screen");
+                ScrollerController scroller = inventory.GetComponentInChildren<ScrollerController>();
+                Assert.True(GameHost.RunWall(() => scroller.GetData() != null && scroller.GetData().Length > 0), "loot");
+
+                // db_GrabBags Bag_Token_Basic costs BagToken_Basic:1: the token is listed as that bag.
+                Assert.Contains(scroller.GetData(), d => ((InventoryController.ScrollerDataLoot)d).inventoryData.ID == "BagToken_Basic");
+                List<GrabBag> bags = Singleton<GrabBagManager>.Instance.tokenGrabBags["BagToken_Basic"];
+                Assert.Equal("Bag_Token_Basic", bags[0].Data.ID);
+                Assert.True(bags[0].useToken);
+
+                // Its tile opens the bag's screen, whose Open takes one token and reveals the items.
+                InventoryTileScript tile = null;
+                Assert.True(GameHost.RunWall(() => (tile = Array.Find(UnityEngine.Object.FindObjectsOfType<InventoryTileScript>(), t => t.data is CurrencyData c && c.ID == "BagToken_Basic")) != null), "token tile");
+                tile.OnClickItem();
+                GrabBagModalScript bagScreen = null;
+                Assert.True(GameHost.RunWall(() => (bagScreen = UIManager.Instance.TopScreen() as GrabBagModalScript) != null && GameHost.Settled()), "bag screen");
+                List<GrabBagOpenData> opened = null;
+                ICMultiplayer.Instance.onProcessGrabBagOpen += (items, transaction) => opened = items;
+                bagScreen.OnClickOpen();
+                Assert.True(GameHost.RunWall(() => opened != null, 10));
+                Assert.Equal(3, opened.Count);
+                Assert.Equal(1, Resources.GetCurrencyAmount("BagToken_Basic"));
+                Assert.Equal(1, Account.Currencies["BagToken_Basic"]);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void CashContractTokenStartsItsContractAtTheMainMenuAndItsFirstDropOpensFromThere()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            try
+            {
+                GameHost.EnterFrontEnd("gate_hc_contract");
+                WPPlayerData player = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData;
+                // The login check found no contract: every db_CashContract row is offered.
+                Assert.Null(player.CashContract);
+                Assert.NotNull(player.ValidCashContractOffers.GetOffer("CC_1"));
+
+                Account.Currencies["CashContractToken_1"] = 1;
+                ReloadCurrencies();
+                bool checkedContract = false;
+                MainMenuController.Instance.CashContractCheck(() => checkedContract = true).Execute();
+
+                Assert.True(GameHost.RunWall(() => checkedContract, 10));
+                Assert.Equal("CC_1", player.CashContract.CashContractID);
+                Assert.Equal(0, Resources.GetCurrencyAmount("CashContractToken_1"));
+                Assert.Equal(LORNETIALocalization.Get("!!CASH_CONTRACT_NEW_TITLE"), Singleton<SimplePopupController>.Instance.CurrentPopup.Title);
+                Assert.True(player.CashContract.IsBagReadyToOpen());
+
+                // The contract button opens the first drop at once: its bag (db_CashContract Rewards
+                // "CashContractToken_1:1,SoftCurrency:1000": the bag of that cost, Bag_Contract_1,
+                // two pulls) and the bonus.
+                Singleton<SimplePopupController>.Instance.OnClickOK();
+                MainMenuController.Instance.OnClickContractBag();
+                GrabBagModalScript bagScreen = null;
+                Assert.True(GameHost.RunWall(() => (bagScreen = UIManager.Instance.TopScreen() as GrabBagModalScript) != null && GameHost.Settled()), "bag screen");
+                List<GrabBagOpenData> opened = null;
+                ICMultiplayer.Instance.onProcessGrabBagOpen += (items, transaction) => opened = items;
+                bagScreen.OnClickOpen();
+                Assert.True(GameHost.RunWall(() => opened != null && player.CashContract.BagCountAlreadyClaimed == 1, 10));
+                Assert.Equal(2, opened.Count);
+                Assert.Equal("Bag_Contract_1", opened[0].bagID);
+                Assert.True(Resources.GetCurrencyAmount("SoftCurrency") >= 1000);
+
+                // The next drop waits DropIntervalInHours. Once the bag and its items are revealed
+                // (a tap each), the screen closes onto the running contract's details.
+                Assert.False(player.CashContract.IsBagReadyToOpen());
+                Assert.True(GameHost.RunWall(() =>
+                {
+                    bagScreen.OnClickNextPrize();
+                    return UIManager.Instance.TopScreen() is CashContractDetailsController && GameHost.Settled();
+                }), "contract details");
             }
             finally
             {

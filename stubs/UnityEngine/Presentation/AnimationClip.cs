@@ -151,7 +151,7 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
-        private readonly List<Keyframe> m_Keys = new List<Keyframe>();
+        private List<Keyframe> m_Keys = new List<Keyframe>();
 
 
         public int length { get { return m_Keys.Count; } }
