@@ -11,8 +11,8 @@ namespace Game.Tests
     /// The battle: a player past the FTUE (auto_skip_tutorial) starts quest Q_Book_1_A_001 from
     /// the front end's Battle tab through the campaign list, the chapter's map, the quest's info
     /// and its fight prep screen (server StartMatch, LoadingScreen, BattleScene),
-    /// then the board, the turns and the end of the match run on the stand-in; and a new player's
-    /// tutorial fight.
+    /// then the board, the turns, the resurrection offer and the end of the match run on the
+    /// stand-in; a cleared quest's quick sim from the map; and a new player's tutorial fight.
     /// </summary>
     public class BattleTests : IDisposable
     {
@@ -40,21 +40,7 @@ namespace Game.Tests
         private static GameServer.Player StartBattle()
         {
             GameHost.EnterFrontEnd();
-            // As the FTUE's last fight leaves a player: its boss quest cleared, which opens the
-            // campaign's first chapter (the tutorial skip gives no quest results).
-            PlayerInfoScript.Instance.SaveData.PVEProgressionData.AddQuestToCompList(0, "Q_FTUE_003", 3);
-
-            Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.FightModal), "battle tab");
-            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is FightModeSelectController_R3 && GameHost.Settled()), "battle hub");
-            ((FightModeSelectController_R3)UIManager.Instance.TopScreen()).OnClickPVE();
-            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is ModeSelectPVEController && GameHost.Settled()), "campaign list");
-            // One tile a book past the tutorial; the list opens on the player's book, expanded.
-            PVEEventTileScript book = Assert.Single(UIManager.Instance.TopScreen().GetComponentsInChildren<PVEEventTileScript>());
-            Assert.True(GameHost.RunWall(() => book.IsExpanded && !book.IsTweening), "book not expanded");
-            book.GetChapter("League_Book_1_A").OnClickTile();
-
-            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MapCylinderStackController && GameHost.Settled()), "map");
-            MapCylinderStackController map = (MapCylinderStackController)UIManager.Instance.TopScreen();
+            MapCylinderStackController map = OpenMap();
             Assert.True(GameHost.RunWall(() => map.eventInfoScreen != null && map.eventInfoScreen.mInfoWindowActive && GameHost.Settled()), "no quest info");
             // The chapter's first node is open, the rest wait for it.
             Assert.Equal(MapProgression.Unlocked, MapCylinderController.Instance.GetQuestNode(QUEST).MapNodeData.ProgressionStatus);
@@ -70,6 +56,31 @@ namespace Game.Tests
             prep.OnClickStartBattle();
             Assert.True(GameHost.RunWall(() => WPGame.HasInstance, 20), "battle scene not loaded");
             return System.Linq.Enumerable.Single(GameServer.PlayerStore.All);
+        }
+
+        /// <summary>
+        /// From the front end the player's way to the campaign's first chapter: the bottom menu's
+        /// Battle tab, PVE, the book's first chapter, and its map (which then selects the furthest
+        /// open quest node and shows its info).
+        /// </summary>
+        private static MapCylinderStackController OpenMap()
+        {
+            // As the FTUE's last fight leaves a player: its boss quest cleared, which opens the
+            // campaign's first chapter (the tutorial skip gives no quest results).
+            PlayerInfoScript.Instance.SaveData.PVEProgressionData.AddQuestToCompList(0, "Q_FTUE_003", 3);
+
+            Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.FightModal), "battle tab");
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is FightModeSelectController_R3 && GameHost.Settled()), "battle hub");
+            ((FightModeSelectController_R3)UIManager.Instance.TopScreen()).OnClickPVE();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is ModeSelectPVEController && GameHost.Settled()), "campaign list");
+            // One tile a book past the tutorial; the list opens on the player's book, expanded.
+            PVEEventTileScript book = Assert.Single(UIManager.Instance.TopScreen().GetComponentsInChildren<PVEEventTileScript>());
+            Assert.True(GameHost.RunWall(() => book.IsExpanded && !book.IsTweening), "book not expanded");
+            book.GetChapter("League_Book_1_A").OnClickTile();
+
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MapCylinderStackController && GameHost.Settled()), "map");
+            MapCylinderStackController map = (MapCylinderStackController)UIManager.Instance.TopScreen();
+            return map;
         }
 
         /// <summary>
@@ -237,9 +248,7 @@ namespace Game.Tests
         public void ANewPlayersTutorialFightShowsItsFirstDialogAndGoesOnOnceItIsTappedAndAMoveIsPlayed()
         {
             // No tutorial skip: the connect screen starts block Fight1, which loads the battle and
-            // sets the board up; the first user turn opens the block's first dialog. (The tutorial
-            // table lives for the process: as in a new one, no block is done yet.)
-            DataManager<TutorialDataManager, TutorialState>.Instance.ResetBlockCompletion();
+            // sets the board up; the first user turn opens the block's first dialog.
             GameHost.StartGame();
             Assert.True(GameHost.RunWall(() => TutorialActive("Fight1_StartTurn"), 20), "no first dialog, state " + State);
             TutorialState dialog = TutorialController.GetActiveState();
@@ -256,6 +265,79 @@ namespace Game.Tests
             DragAMatchingSwap();
             Assert.True(GameHost.RunWall(() => TutorialActive("Fight1_PlayMove2"), 20), "no next dialog, state " + State);
             Assert.Equal(GameState.P1Turn, State);
+        }
+
+        [Fact]
+        public void AThreeStarredQuestIsSimulatedFromItsRewardsPopupForSimTicketsAndShowsTheWins()
+        {
+            GameHost.EnterFrontEnd();
+            GameServer.Player account = System.Linq.Enumerable.Single(GameServer.PlayerStore.All);
+            account.Currencies["SimTicket"] = 2;
+            int answered = 0;
+            Multiplayer.Multiplayer.GetAllCurrency(SessionManager.Instance.theSession, (success, dict) => answered++).Execute();
+            Assert.True(GameHost.RunWall(() => answered == 1), "currency");
+            // The quest was cleared with all three stars.
+            PlayerInfoScript.Instance.SaveData.PVEProgressionData.AddQuestToCompList(0, QUEST, 3);
+            MapCylinderStackController map = OpenMap();
+
+            // The player taps the quest's node, then its rewards button: the sim is offered.
+            Assert.True(GameHost.RunWall(() => MapCylinderController.Instance.GetQuestNode(QUEST) != null && GameHost.Settled()), "no quest node");
+            MapCylinderController.Instance.GetQuestNode(QUEST).OnClickQuestNode();
+            Assert.True(GameHost.RunWall(() => map.eventInfoScreen != null && map.eventInfoScreen.mInfoWindowActive && map.eventInfoScreen.GetLastSelectedQuest().ID == QUEST && GameHost.Settled()), "quest not selected");
+            map.eventInfoScreen.OnClickShowRewards();
+            LootInfoController loot = null;
+            Assert.True(GameHost.RunWall(() => (loot = UIManager.Instance.TopScreen() as LootInfoController) != null && GameHost.Settled()), "no loot popup");
+            Assert.True(loot.simGroup.activeSelf && loot.sliderGroup.activeSelf, "no sim offered");
+            Assert.True(loot.simButton.interactable);
+            // One sim a ticket: the slider runs from 1 to the tickets held.
+            Assert.Equal(2, (int)loot.selectionSlider.maxValue);
+            loot.OnPressSliderPlus();
+            Assert.Equal(2, (int)loot.selectionSlider.value);
+
+            loot.OnPressSim();
+            Assert.True(GameHost.RunWall(() => loot.simRewardsGroup.activeSelf && loot.simAgainButton.interactable, 10), "no sim result");
+            Assert.False(loot.simGroup.activeSelf);
+            Assert.True(loot.prizeLayoutGrid.childCount > 0, "no rewards shown");
+            Assert.Equal(0, account.Currencies["SimTicket"]);
+            Assert.Equal(0, PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount("SimTicket"));
+        }
+
+        [Fact]
+        public void APlayerPinnedAtNoHPIsOfferedAResurrectionThatThePlayerBuysAndFightsOn()
+        {
+            GameServer.Player account = StartBattle();
+            WPGame game = WPGame.Instance;
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 20), "no user turn, state " + State);
+            PlayerState user = game.Players[0];
+            PlayerState opponent = game.Players[1];
+            // The user is worn down to 1 HP and the opponent's finisher is ready: the AI's next
+            // turn pins the user, who has no HP left to kick out with.
+            game.ApplyDamage(user, (int)user.HP - 1);
+            AbilityState finisher = System.Linq.Enumerable.First(opponent.AbilitySet, a => a != null && a.IsFinisher());
+            finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
+            int cost = DataManager<MiscParams, DummyData>.Instance.GetResurrectionCost(user.Wrestler.Form.Rarity, 0);
+            account.Currencies["HardCurrency"] = cost + 5;
+            int answered = 0;
+            Multiplayer.Multiplayer.GetAllCurrency(SessionManager.Instance.theSession, (success, dict) => answered++).Execute();
+            Assert.True(GameHost.RunWall(() => answered == 1), "currency");
+            DragAMatchingSwap();
+
+            ResurrectionPopup popup = null;
+            Assert.True(GameHost.RunWall(() => (popup = UIManager.Instance.TopScreen() as ResurrectionPopup) != null && GameHost.Settled(), 30),
+                "no resurrection offer, state " + State + ", user HP " + (int)user.HP + ", pinned " + user.pinned);
+            Assert.Equal(0, (int)user.HP);
+            Assert.True(user.pinCount > 0, "not pinned");
+            Assert.Equal(GameState.Idle, State);
+            Assert.Equal(cost.ToString(), popup.costLabel.text);
+
+            // Yes: the server takes the cost, the user stands up with full HP and plays on.
+            popup.YesClicked();
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 20), "no user turn after the resurrection, state " + State);
+            Assert.Equal((int)user.MaxHP, (int)user.HP);
+            Assert.False(user.pinned);
+            Assert.Equal(1, (int)game.Teams[0].resurrectCount);
+            Assert.Equal(5, account.Currencies["HardCurrency"]);
+            Assert.Equal(5, PlayerInfoScript.Instance.SaveData.ResourcesData.HardCurrency);
         }
 
         private static bool TutorialActive(string id)

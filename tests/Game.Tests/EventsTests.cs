@@ -93,8 +93,9 @@ namespace Game.Tests
             // The server's match start (MatchStart, then StartMatch) against the opponent shown.
             Assert.True(GameHost.RunWall(() => me.OpenMatch != null), "match start");
             Assert.Equal(rival.Id, PVPHubController.Instance.SelectedOpponent.ID);
-            // The battle then loads (through the loading screen).
-            Assert.True(GameHost.RunWall(() => GameHost.ActiveScene == "LoadingScreen" || GameHost.ActiveScene == "BattleScene"), "battle load: " + GameHost.ActiveScene);
+            // The battle then loads (through the loading screen), against the match the server keeps.
+            Assert.True(GameHost.RunWall(() => WPGame.HasInstance, 20), "battle load: " + GameHost.ActiveScene);
+            Assert.Equal(rival.Id, (string)me.OpenMatch["opponent_id"]);
         }
 
         [Fact]

@@ -149,7 +149,7 @@ namespace Game.Tests
     /// </summary>
     public class PartOrder : ITestCollectionOrderer
     {
-        private static readonly string[] Order = { "EventsTests", "BattleTests", "RosterTests", "FactionTests", "FrontEndTests", "StoreTests", "SessionTests", "DataTests", "StartChainTests", "PlatformTests" };
+        private static readonly string[] Order = { "EventsTests", "BattleTests", "RosterTests", "FactionTests", "FrontEndTests", "StoreTests", "SessionTests", "DataTests", "PlatformTests" };
 
         public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
         {
