@@ -851,8 +851,8 @@ public class TrainerData : LoadableData
 
 		// register trainers
 		List<TrainerData> train_list = null;
-		// Each row adds itself to the shared list for its portrait group. Loading the same row
-		// twice adds it twice.
+		// Each row adds itself to the shared list for its portrait group (cleared when the table
+		// unloads).
 		if (TrainerDataManager.TrainerBuffs.ContainsKey(SSGroup))
 		{
 			train_list = TrainerDataManager.TrainerBuffs[SSGroup];

@@ -29,6 +29,12 @@ public class TrainerDataManager : DataManager<TrainerDataManager, TrainerData>
     /// </summary>
     public static Dictionary<string, List<TrainerData>> TrainerBuffs = new Dictionary<string, List<TrainerData>>();
 
+    public override void Unload()
+    {
+        base.Unload();
+        TrainerBuffs.Clear();
+    }
+
     /// <summary>
     /// Returns null, not an empty list, when the wrestler or its trainer array is null or empty;
     /// callers must check for null.

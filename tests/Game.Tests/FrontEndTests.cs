@@ -46,6 +46,21 @@ namespace Game.Tests
             Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.More));
             Assert.True(GameHost.RunWall(() => TopName() == "frontEnd_more_menu" && GameHost.Settled(), 20), State());
             Assert.NotNull(UIManager.Instance.GetScreen<MoreMenuController>());
+
+            // More -> Blocked users: its screen shows the main menu's Blocked_Users panel, which lists
+            // the blocked players; a row's prompt unblocks its player and the row goes
+            WPPlayerData player = PlayerInfoScript.Instance.SaveData.PlayerData;
+            player.BlockUser("blocked-udid", "Rude Guy");
+            UIManager.Instance.GetScreen<MoreMenuController>().OnBlockedUsersClicked();
+            Assert.True(GameHost.RunWall(() => TopName() == "frontEnd_blocked_user" && GameHost.Settled(), 20), State());
+            UnityEngine.Transform list = BottomMenuController.Instance.GetMenuBase(MenuType.Blocked_Users).GetComponent<BlockedUserListController>().ScrollView;
+            WLUIBlockedUserItem row = Assert.Single(list.GetComponentsInChildren<WLUIBlockedUserItem>());
+            Assert.Equal("Rude Guy", row.Name.text);
+            row.OnClicked();
+            Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null, 5), "unblock prompt");
+            Singleton<SimplePopupController>.Instance.OnClickYes();
+            Assert.True(GameHost.RunWall(() => list.GetComponentsInChildren<WLUIBlockedUserItem>().Length == 0, 5), "row stays");
+            Assert.False(player.IsUserBlocked("blocked-udid"));
         }
 
         [Fact]

@@ -38,6 +38,8 @@ namespace Game.Tests
         public static void Reset()
         {
             Player.ResetAll();
+            // as the game's reload does: replies and pushes of the last session still queued go
+            ICMultiplayer.Reset();
             // a test that ends mid-transition leaves the static input lock counted
             InputLock.ForceUnlock();
             MainMenuController.IsMainInitDone = false;

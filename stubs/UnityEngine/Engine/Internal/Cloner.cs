@@ -302,16 +302,15 @@ namespace UnityEngine.Internal
     }
 
     /// <summary>
-    /// What the Inspector would have set: a serialized field of a script type left null points to a script of that
-    /// type built in the same batch (scene or prefab); else it, a GameObject or an engine component field gets a blank object (a child
-    /// named after the field, with the component added), one level deep; an engine asset field (sprite, material,
+    /// What the Inspector would have set: a serialized field of a component or GameObject type left null gets its own
+    /// blank object (a child named after the field, with the component added), one level deep; an engine asset field (sprite, material,
     /// clip, mixer, ...) a blank asset; arrays and lists come empty, strings empty, [Serializable] classes
-    /// (UnityEvents too) a new instance. A script added at run time gets only the values (no object references), as
-    /// Unity's serializer gives it.
+    /// (UnityEvents too) a new instance, and so inside [Serializable] classes and structs. A script added at run time gets only the
+    /// values (no object references), as Unity's serializer gives it.
     /// </summary>
     internal static class Placeholders
     {
-        internal static void Fill(Component c, List<Component> batch, bool valuesOnly = false)
+        internal static void Fill(Component c, bool valuesOnly = false)
         {
             if (Object.IsNull(c) || Serialized.IsEngineType(c.GetType()))
             {
@@ -331,48 +330,108 @@ namespace UnityEngine.Internal
                     {
                         continue;
                     }
-                    Object made = null;
-                    if (typeof(Component).IsAssignableFrom(t) && !Serialized.IsEngineType(t))
-                    {
-                        made = batch.Find(b => !ReferenceEquals(b, c) && !b.mDestroyed && t.IsInstanceOfType(b));
-                    }
-                    if (Object.IsNull(made))
-                    {
-                        made = Make(t, f.Name, c);
-                    }
+                    Object made = Make(t, f.Name, c);
                     if (!ReferenceEquals(made, null))
                     {
                         f.SetValue(c, made);
                     }
                     continue;
                 }
-                if (v != null)
+                object filled = Value(v, t, 0);
+                if (v == null ? filled != null : t.IsValueType)
                 {
-                    continue;
+                    f.SetValue(c, filled);
                 }
+            }
+        }
+
+        /// <summary>
+        /// A serialized value as Unity's serializer leaves it: none becomes "", an empty array or list, or a new [Serializable]
+        /// instance; the fields of [Serializable] classes and structs (also as array/list elements) likewise, down to Unity's depth limit.
+        /// </summary>
+        private static object Value(object v, Type t, int depth)
+        {
+            if (depth > 10)
+            {
+                return v;
+            }
+            if (v == null)
+            {
                 if (t == typeof(string))
                 {
-                    f.SetValue(c, string.Empty);
+                    return string.Empty;
                 }
-                else if (t.IsArray && t.GetArrayRank() == 1)
+                if (t.IsArray)
                 {
-                    f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
+                    return t.GetArrayRank() == 1 && IsElement(t.GetElementType()) ? Array.CreateInstance(t.GetElementType(), 0) : null;
                 }
-                else if (Serialized.IsList(t))
+                if (Serialized.IsList(t))
                 {
-                    f.SetValue(c, Activator.CreateInstance(t));
+                    return IsElement(t.GetGenericArguments()[0]) ? Activator.CreateInstance(t) : null;
                 }
-                else if (Serialized.IsSerializableClass(t))
+                if (!IsSerializable(t))
                 {
-                    try
+                    return null;
+                }
+                try
+                {
+                    v = Activator.CreateInstance(t, true);
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
+            }
+            IList items = v as IList;
+            if (items != null && (t.IsArray || Serialized.IsList(t)))
+            {
+                Type e = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
+                if (IsSerializable(e))
+                {
+                    for (int i = 0; i < items.Count; i++)
                     {
-                        f.SetValue(c, Activator.CreateInstance(t, true));
+                        items[i] = Value(items[i], e, depth + 1);
                     }
-                    catch (Exception)
+                }
+                return v;
+            }
+            if (IsSerializable(t))
+            {
+                foreach (FieldInfo f in Serialized.Fields(t))
+                {
+                    if (Serialized.IsSerialized(f) && !typeof(Object).IsAssignableFrom(f.FieldType))
                     {
+                        object fv = f.GetValue(v);
+                        object filled = Value(fv, f.FieldType, depth + 1);
+                        if (fv == null ? filled != null : f.FieldType.IsValueType)
+                        {
+                            f.SetValue(v, filled);
+                        }
                     }
                 }
             }
+            return v;
+        }
+
+        /// <summary>A [Serializable] class or struct that Unity serializes field by field (the engine's own, or the game's; not System types).</summary>
+        private static bool IsSerializable(Type t)
+        {
+            if (t.Assembly == typeof(object).Assembly || (t.Namespace != null && t.Namespace.StartsWith("System", StringComparison.Ordinal)))
+            {
+                return false;
+            }
+            if (t.IsValueType)
+            {
+                return !t.IsPrimitive && !t.IsEnum && !Serialized.IsEngineType(t) && t.IsDefined(typeof(SerializableAttribute), false);
+            }
+            return Serialized.IsSerializableClass(t);
+        }
+
+        /// <summary>An array or List element type that Unity serializes (no nested arrays or lists).</summary>
+        private static bool IsElement(Type e)
+        {
+            return e.IsPrimitive || e.IsEnum || e == typeof(string) || typeof(Object).IsAssignableFrom(e)
+                || (e.IsValueType && Serialized.IsEngineType(e)) || IsSerializable(e);
         }
 
         private static Object Make(Type t, string fieldName, Component owner)

@@ -65,7 +65,7 @@ namespace UnityEngine.Internal
                 sDeferredSet.Add(c);
                 return c;
             }
-            Placeholders.Fill(c, null, true);
+            Placeholders.Fill(c, true);
             Wake(c);
             return c;
         }
@@ -91,7 +91,7 @@ namespace UnityEngine.Internal
             {
                 foreach (Component c in pending)
                 {
-                    Placeholders.Fill(c, pending);
+                    Placeholders.Fill(c);
                 }
             }
             foreach (Component c in pending)
