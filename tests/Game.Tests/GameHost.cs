@@ -37,6 +37,11 @@ namespace Game.Tests
 
         public static void Reset()
         {
+            // as in a new process: no table loaded (the last test may have loaded them behind other gates)
+            if (LoadingManager.HasInstance)
+            {
+                LoadingManager.Instance.UnloadAll();
+            }
             Player.ResetAll();
             // as the game's reload does: replies and pushes of the last session still queued go
             ICMultiplayer.Reset();
