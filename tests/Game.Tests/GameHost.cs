@@ -10,7 +10,6 @@ using Xunit;
 using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
-[assembly: TestCollectionOrderer("Game.Tests.PartOrder", "Game.Tests")]
 
 namespace Game.Tests
 {
@@ -43,6 +42,18 @@ namespace Game.Tests
                 LoadingManager.Instance.UnloadAll();
             }
             Player.ResetAll();
+            // as in a new process: no table manager made yet (SSGroupDataManager takes the skin
+            // tables as dependencies only if gate_skin is on when it is first made)
+            foreach (Type type in typeof(LoadingManager).Assembly.GetTypes())
+            {
+                for (Type manager = type; manager != null && !manager.ContainsGenericParameters; manager = manager.BaseType)
+                {
+                    if (manager.IsGenericType && manager.GetGenericTypeDefinition() == typeof(DataManager<,>))
+                    {
+                        manager.GetField("the_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                    }
+                }
+            }
             // as the game's reload does: replies and pushes of the last session still queued go
             ICMultiplayer.Reset();
             // a test that ends mid-transition leaves the static input lock counted
@@ -147,32 +158,6 @@ namespace Game.Tests
         public static string ActiveScene
         {
             get { return SceneManager.GetActiveScene().name; }
-        }
-    }
-
-    /// <summary>
-    /// Runs the test classes in a fixed order (the events and the battle first): one process holds
-    /// the game's static state across them, and this order is the one the suite is kept green in.
-    /// </summary>
-    public class PartOrder : ITestCollectionOrderer
-    {
-        private static readonly string[] Order = { "EventsTests", "BattleTests", "RosterTests", "FactionTests", "FrontEndTests", "StoreTests", "SessionTests", "DataTests", "PlatformTests" };
-
-        public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
-        {
-            return testCollections.OrderBy(c => Rank(c.DisplayName)).ThenBy(c => c.DisplayName);
-        }
-
-        private static int Rank(string name)
-        {
-            for (int i = 0; i < Order.Length; i++)
-            {
-                if (name.EndsWith("." + Order[i], StringComparison.Ordinal))
-                {
-                    return i;
-                }
-            }
-            return Order.Length;
         }
     }
 }
