@@ -4,10 +4,8 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.Internal;
 using UnityEngine.SceneManagement;
-using System.Collections.Generic;
 using System.Linq;
 using Xunit;
-using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
