@@ -97,7 +97,7 @@ public class CircuitTileScript : MonoBehaviour
 
         // int.MaxValue and int.MinValue mean no talent range was found, so the range is hidden
         // unless both bounds were set.
-        if (circuitTileInfo != null && difficulty < circuitTileInfo.talentMin.Length && circuitTileInfo.talentMin[difficulty] != int.MaxValue && circuitTileInfo.talentMax[difficulty] != int.MinValue)
+        if (circuitTileInfo != null && circuitTileInfo.talentMin[difficulty] != int.MaxValue && circuitTileInfo.talentMax[difficulty] != int.MinValue)
         {
             if (RecommendedTalentObject)
             {

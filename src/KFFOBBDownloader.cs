@@ -11,14 +11,8 @@ using MisaFen;
 /// </summary>
 public class KFFOBBDownloader : LORNETIASingleton<KFFOBBDownloader>
 {
-    /// <summary>How long a started fetch may take before it counts as failed.</summary>
-    const float FETCH_TIMEOUT_SECONDS = 600f;
-
-    bool downloading;
-
     /// <summary>
     /// Checks for the expansion file and fetches it if needed; callback gets (success, error).
-    /// A call while a check is running is answered when that check ends.
     /// </summary>
     public void DownloadOBB(Action<bool, string> callback)
     {
@@ -27,12 +21,6 @@ public class KFFOBBDownloader : LORNETIASingleton<KFFOBBDownloader>
 
     IEnumerator DownloadOBBCoroutine(Action<bool, string> callback)
     {
-        while (downloading)
-        {
-            yield return null;
-        }
-        downloading = true;
-
         bool success = true;
         string error = null;
         if (GooglePlayDownloader.RunningOnAndroid())
@@ -46,21 +34,13 @@ public class KFFOBBDownloader : LORNETIASingleton<KFFOBBDownloader>
             else if (GooglePlayDownloader.GetMainOBBPath(expansionPath) == null)
             {
                 GooglePlayDownloader.FetchOBB();
-                float waited = 0f;
-                while (GooglePlayDownloader.GetMainOBBPath(expansionPath) == null && waited < FETCH_TIMEOUT_SECONDS)
+                while (GooglePlayDownloader.GetMainOBBPath(expansionPath) == null)
                 {
                     yield return new WaitForSeconds(0.5f);
-                    waited += 0.5f;
-                }
-                if (GooglePlayDownloader.GetMainOBBPath(expansionPath) == null)
-                {
-                    success = false;
-                    error = "The expansion file could not be downloaded.";
                 }
             }
         }
 
-        downloading = false;
         if (callback != null)
         {
             callback(success, error);

@@ -14,8 +14,7 @@ using UnityEngine;
 /// (the blueprint zip from the server, then LoadingManager.LoadAll), login once the player's id
 /// is known, then the player's data (PlayerInfoScript.Load and the Multiplayer reads below).
 /// The server is http://127.0.0.1:{port}/ with the one setting "port" of
-/// StreamingAssets/server_settings.json; the environment variables GAME_SERVER_PORT (port) and
-/// GAME_SERVER_URL (whole address) override it.
+/// StreamingAssets/server_settings.json; the environment variable GAME_SERVER_PORT overrides it.
 /// </summary>
 public class SessionManager : Singleton<SessionManager>
 {
@@ -32,7 +31,6 @@ public class SessionManager : Singleton<SessionManager>
         FAILED = 8,
     }
 
-    public const string SERVER_URL_ENV = "GAME_SERVER_URL";
     public const string SERVER_PORT_ENV = "GAME_SERVER_PORT";
     public const string SERVER_SETTINGS_FILE = "server_settings.json";
 
@@ -447,16 +445,10 @@ public class SessionManager : Singleton<SessionManager>
     }
 
     /// <summary>
-    /// GAME_SERVER_URL when set, else the loopback address with GAME_SERVER_PORT or the "port" of
-    /// StreamingAssets/server_settings.json.
+    /// The loopback address with GAME_SERVER_PORT or the "port" of StreamingAssets/server_settings.json.
     /// </summary>
     public static string ReadServerUrl()
     {
-        string url = Environment.GetEnvironmentVariable(SERVER_URL_ENV);
-        if (!string.IsNullOrEmpty(url))
-        {
-            return url;
-        }
         string port = Environment.GetEnvironmentVariable(SERVER_PORT_ENV);
         if (string.IsNullOrEmpty(port))
         {

@@ -1,3 +1,4 @@
+// Stand-in for the game's Android Java plug-in, which is not here: fixed answers for the device (README, stand-ins).
 using UnityEngine;
 
 namespace MisaFen
