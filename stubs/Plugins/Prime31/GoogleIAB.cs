@@ -1,11 +1,13 @@
-// Stand-in for Prime31 Google In-App Billing: no store; billing answers unpaid, so every purchase fails unless a test sets TestPurchasesSucceed.
+// Stand-in for Prime31 Google In-App Billing: no store; products and prices as the game's store data holds them; billing answers unpaid, so every purchase fails unless a test sets TestPurchasesSucceed.
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Prime31
 {
     /// <summary>
-    /// Billing reports itself supported, the inventory holds no purchases and no products, and a
-    /// purchase fails with "billing unavailable" (3). Only a test's own call may set
+    /// Billing reports itself supported, the inventory (answered on the next frame) holds no
+    /// purchases and, of the products asked for, those db_StoreData lists (name, description and
+    /// USD price from the data), and a purchase fails with "billing unavailable" (3). Only a test's own call may set
     /// TestPurchasesSucceed; then a purchase succeeds and the product can be consumed once.
     /// </summary>
     public static class GoogleIAB
@@ -35,7 +37,25 @@ namespace Prime31
 
         public static void queryInventory(string[] skus)
         {
-            GoogleIABManager.RaiseQueryInventorySucceeded(new List<GooglePurchase>(), new List<GoogleSkuInfo>());
+            List<GoogleSkuInfo> products = new List<GoogleSkuInfo>();
+            foreach (string sku in skus)
+            {
+                StoreData data = string.IsNullOrEmpty(sku) ? null : DataManager<StoreDataManager, StoreData>.Instance.GetDataByProductID(sku);
+                if (data != null && !products.Exists(p => p.productId == sku))
+                {
+                    products.Add(new GoogleSkuInfo
+                    {
+                        productId = sku,
+                        title = data.Name,
+                        description = data.Description,
+                        price = "$" + (data.PriceInUSD / 100f).ToString("F2", CultureInfo.InvariantCulture),
+                        priceCurrencyCode = "USD",
+                        priceAmountMicros = data.PriceInUSD * 10000L,
+                    });
+                }
+            }
+            // the store answers asynchronously: on the next frame
+            UnityEngine.Internal.Player.Post(() => GoogleIABManager.RaiseQueryInventorySucceeded(new List<GooglePurchase>(), products));
         }
 
         public static void purchaseProduct(string sku, string developerPayload)
