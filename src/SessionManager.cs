@@ -83,6 +83,7 @@ public class SessionManager : Singleton<SessionManager>
         Multiplayer.Multiplayer.GetAllColorTP,
         Multiplayer.Multiplayer.GetXP,
         Multiplayer.Multiplayer.GetPVEProgress,
+        Multiplayer.Multiplayer.GetOffers,
     };
 
     private int mInitProgress;

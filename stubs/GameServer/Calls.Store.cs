@@ -51,16 +51,55 @@ namespace GameServer
         }
 
         /// <summary>
-        /// GET_OFFERS: the rows of db_Offers (empty when the blueprints have none).
+        /// GET_OFFERS: the rows of db_Offers (empty when the blueprints have none), each with the
+        /// player's state of it (SeenTime, IsClicked).
         /// </summary>
         private static void GetOffers(CallContext ctx)
         {
             JsonArray offers = new JsonArray();
             foreach (JsonObject row in Blueprints.Table("Offers"))
             {
-                offers.Add(row.DeepClone());
+                JsonObject offer = (JsonObject)row.DeepClone();
+                JsonObject state;
+                if (ctx.Player.OfferStates.TryGetValue(Blueprints.Str(row, "OffersID"), out state))
+                {
+                    offer["SeenTime"] = state["SeenTime"].DeepClone();
+                    offer["IsClicked"] = state["IsClicked"].DeepClone();
+                }
+                offers.Add(offer);
             }
             ctx.Reply(offers);
+        }
+
+        /// <summary>
+        /// STORE_OFFER_STATE: offer_ids seen now (the first time counts) with their states (clicked).
+        /// </summary>
+        private static void StoreOffersState(CallContext ctx)
+        {
+            List<string> ids = ctx.List("offer_ids");
+            List<string> states = ctx.List("states");
+            for (int i = 0; i < ids.Count; i++)
+            {
+                JsonObject state;
+                if (!ctx.Player.OfferStates.TryGetValue(ids[i], out state))
+                {
+                    state = ctx.Player.OfferStates[ids[i]] = new JsonObject { ["SeenTime"] = CallContext.Now };
+                }
+                state["IsClicked"] = i < states.Count && states[i].ToLowerInvariant() == "true";
+            }
+            ctx.Reply();
+        }
+
+        /// <summary>
+        /// RESET_OFFER_STATE: offer_ids are unseen again.
+        /// </summary>
+        private static void ResetOffersState(CallContext ctx)
+        {
+            foreach (string id in ctx.List("offer_ids"))
+            {
+                ctx.Player.OfferStates.Remove(id);
+            }
+            ctx.Reply();
         }
 
         private static bool IsCurrent(JsonObject row, string startColumn, string endColumn)

@@ -59,6 +59,8 @@ namespace GameServer
             { "PurchaseItem", PurchaseItem },
             { "VerifyAndAwardPurchase", VerifyAndAwardPurchase },
             { "GetOffers", GetOffers },
+            { "StoreOffersState", StoreOffersState },
+            { "ResetOffersState", ResetOffersState },
             { "GetGachaDetails", GetGachaDetails },
             { "OpenGacha", OpenGacha },
             { "GetDailyGachaToken", GetDailyGachaToken },

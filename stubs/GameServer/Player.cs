@@ -51,6 +51,8 @@ namespace GameServer
         public string AllianceId;
         /// <summary>The running cash contract { contract_id, start_time, last_claimed, bags_claimed }; null when none.</summary>
         public JsonObject CashContract;
+        /// <summary>Offer id to the player's state of it { SeenTime, IsClicked } (StoreOffersState).</summary>
+        public Dictionary<string, JsonObject> OfferStates = new Dictionary<string, JsonObject>();
         public List<JsonObject> Notifications = new List<JsonObject>();
     }
 }
