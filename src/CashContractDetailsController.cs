@@ -187,8 +187,8 @@ public class CashContractDetailsController : PopupContentScreen {
             //buy specific handlers
             RemovePurchaseListeners();
 
-            WPIAPManager iapManager = WPIAPManager.GetInstance(false, null, true);
             WPIAPManager.Init();
+            WPIAPManager iapManager = WPIAPManager.GetInstance(false, null, true);
             iapManager.onCurrencyRewarded += CurrencyRewardedCallback;
             iapManager.onReceivedProductData += GetProductDataCallback;
         }
