@@ -143,9 +143,11 @@ namespace GameServer
 
         /// <summary>
         /// OPEN_GACHA: amount rolls of the event's WeightsTable (and amount_guaranteed of its
-        /// GuaranteedDropWeightsTable), for one daily gacha token a roll when use_token, else the
-        /// event's Cost of its Currency a roll less the discount of the matching pull option; data
-        /// is the list of drops as JSON text.
+        /// GuaranteedDropWeightsTable), charged as the client's pull button shows: with use_token
+        /// (the claim button) the event's Cost of its Currency a roll; else the AlternateCurrencyCost
+        /// of that currency's AlternateCurrency (the event's Currency if it has none) times the
+        /// Cost a roll, less the discount of the matching pull option, truncated; data is the list
+        /// of drops as JSON text.
         /// </summary>
         private static void OpenGacha(CallContext ctx)
         {
@@ -157,13 +159,16 @@ namespace GameServer
                 ctx.Fail(CallContext.ERROR_NOT_FOUND);
                 return;
             }
-            bool paid;
-            if (ctx.Bool("use_token"))
+            string currency = Blueprints.Str(gacha, "Currency");
+            int cost = Blueprints.Int(gacha, "Cost") * amount;
+            if (!ctx.Bool("use_token"))
             {
-                paid = Game.Spend(ctx, Blueprints.MiscString("DailyGachaCurrencyName", "GachaToken_Daily"), amount);
-            }
-            else
-            {
+                JsonObject currencyRow = Blueprints.Row("Currency", "CurrencyID", currency);
+                if (Blueprints.Str(currencyRow, "AlternateCurrency").Length > 0)
+                {
+                    currency = Blueprints.Str(currencyRow, "AlternateCurrency");
+                    cost *= Blueprints.Int(currencyRow, "AlternateCurrencyCost");
+                }
                 float discount = 0f;
                 for (int i = 1; i <= 3; i++)
                 {
@@ -172,10 +177,9 @@ namespace GameServer
                         discount = Blueprints.Float(gacha, "GachaPullOption_" + i + "_Discount");
                     }
                 }
-                int cost = (int)Math.Round(Blueprints.Int(gacha, "Cost") * amount * (1f - discount));
-                paid = Game.Spend(ctx, Blueprints.Str(gacha, "Currency"), cost);
+                cost -= (int)(cost * discount);
             }
-            if (!paid)
+            if (!Game.Spend(ctx, currency, cost))
             {
                 ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
                 return;

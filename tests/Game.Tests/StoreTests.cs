@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using MisaFen;
 using UnityEngine;
 using Xunit;
@@ -17,30 +18,90 @@ namespace Game.Tests
             get { return Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData; }
         }
 
+        /// <summary>
+        /// Exceptions logged from now on (the game logs those its frames and coroutines throw).
+        /// </summary>
+        private static List<string> LoggedExceptions()
+        {
+            List<string> logged = new List<string>();
+            Application.logMessageReceived += (message, stack, type) =>
+            {
+                if (type == LogType.Exception)
+                {
+                    logged.Add(message + stack);
+                }
+            };
+            return logged;
+        }
+
+        private static T Top<T>() where T : UIScreen
+        {
+            T top = null;
+            Assert.True(GameHost.RunWall(() => (top = UIManager.Instance.TopScreen() as T) != null && GameHost.Settled()), typeof(T).Name + " on top: " + UIManager.Instance.TopScreen());
+            return top;
+        }
+
+        private static GachaDetailController OpenFirstGacha()
+        {
+            Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.Gacha));
+            Top<GachaMainController>().tileRoot.GetChild(0).GetComponent<GachaTileScript>().OnClick();
+            return Top<GachaDetailController>();
+        }
+
+        /// <summary>
+        /// The claim button's pull of count boxes, then the reveal as the player goes through it: a
+        /// tap on the box, the items one by one on the trays, then Next. Returns the items.
+        /// </summary>
+        private static List<RewardEntry> PullAndReveal(GachaDetailController details, int count)
+        {
+            GachaSequenceController reveal = GachaSequenceController.Instance;
+            details.OnCurrencyGachaGetClicked(0);
+            Assert.True(GameHost.RunWall(() => reveal.GachaSequenceActive && !InputLock.IsLocked()), "box shown");
+            List<RewardEntry> rewards = Singleton<GachaManager>.Instance.RewardEntries;
+            Assert.Equal(count, rewards.Count);
+            reveal.OnTapBox();
+            Assert.True(GameHost.RunWall(() => reveal.GachaCount.text == count + "/" + count && !InputLock.IsLocked(), 30), "items revealed");
+            Assert.Equal(rewards[count - 1].GetItemID(), reveal.GachaBigAttachPoint.GetComponentInChildren<GachaTrayBigContainerScript>().Entry.GetItemID());
+            reveal.OnClickSkipTraySequence();
+            return rewards;
+        }
+
+        private static int Drops(List<RewardEntry> rewards, string itemId)
+        {
+            return rewards.FindAll(r => r.GetItemID() == itemId).ConvertAll(r => r.Amount).Sum();
+        }
+
         [Fact]
-        public void GachaOpenedWithTheDailyTokenPutsItsRewardsInThePlayersData()
+        public void GachaPullsChargeWhatTheButtonShowsAndTheRevealShowsTheItemsThenFreesTheUI()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
                 GameHost.EnterFrontEnd();
-                Assert.Equal(1, Resources.GetCurrencyAmount("GachaToken_Daily"));
-                GachaEventStatus status = new GachaEventStatus();
-                status.Event = DataManager<GachaEventDataManager, GachaEventData>.Instance.GetData("GE_Basic", true);
-                status.Active = true;
-                bool answered = false;
-                bool succeeded = false;
+                List<string> exceptions = LoggedExceptions();
+                // db_GachaEvents GE_Basic: 1000 SoftCurrency a box; the claim button pulls as many as the coins pay for.
+                SetCurrency("SoftCurrency", 1500);
+                GachaDetailController details = OpenFirstGacha();
+                List<RewardEntry> rewards = PullAndReveal(details, 1);
+                Assert.Equal("GE_Basic", Singleton<GachaManager>.Instance.GachaEvent.Event.ID);
+                Assert.Same(details, Top<GachaDetailController>());
+                Assert.False(GachaSequenceController.Instance.GachaSequenceActive);
+                Assert.Equal(500 + Drops(rewards, "SoftCurrency"), Resources.GetCurrencyAmount("SoftCurrency"));
+                Assert.Equal(Account.Currencies["SoftCurrency"], Resources.GetCurrencyAmount("SoftCurrency"));
 
-                Singleton<GachaManager>.Instance.OpenGacha(status, true, 1, 0, (success, dict) => { answered = true; succeeded = success; });
-
-                Assert.True(GameHost.RunWall(() => answered, 10));
-                Assert.True(succeeded);
-                Assert.Single(Singleton<GachaManager>.Instance.RewardEntries);
-                RewardEntry reward = Singleton<GachaManager>.Instance.RewardEntries[0];
-                GameServer.Player account = GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID);
-                Assert.Equal(account.Currencies[reward.ItemRewarded.GetItemID()], Resources.GetCurrencyAmount(reward.ItemRewarded.GetItemID()));
-                Assert.True(Resources.GetCurrencyAmount(reward.ItemRewarded.GetItemID()) >= reward.Amount);
-                Assert.Equal(0, Resources.GetCurrencyAmount("GachaToken_Daily"));
+                SetCurrency("SoftCurrency", 3500);
+                details.Back();
+                details = OpenFirstGacha();
+                rewards = PullAndReveal(details, 3);
+                // Three boxes or more end on the results, one tile per five items.
+                GachaResultController results = Top<GachaResultController>();
+                Assert.Equal(3, results.GetComponentsInChildren<ItemTileScript>().Length);
+                results.Back();
+                Assert.Same(details, Top<GachaDetailController>());
+                Assert.True(UIManager.Instance.TryGetScreen<GachaMainController>().GetComponent<UnityEngine.UI.GraphicRaycaster>().enabled);
+                Assert.Equal(500 + Drops(rewards, "SoftCurrency"), Resources.GetCurrencyAmount("SoftCurrency"));
+                Assert.Equal(Account.Currencies["SoftCurrency"], Resources.GetCurrencyAmount("SoftCurrency"));
+                Assert.Empty(exceptions);
             }
             finally
             {
@@ -48,8 +109,17 @@ namespace Game.Tests
             }
         }
 
+        private static StoreMain OpenStoreTab(string tab)
+        {
+            Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.Store));
+            StoreMain store = Top<StoreMain>();
+            store.OnClickTab(tab);
+            Assert.True(GameHost.RunWall(() => store.currentTabType.ToString() == tab && GameHost.Settled()), "tab " + tab);
+            return store;
+        }
+
         [Fact]
-        public void RealMoneyPurchaseIsRefusedByTheServerAndThePlayerIsToldSo()
+        public void CashTabListsTheDataProductsWithAnAdTileAndAPurchaseIsRefusedWithNothingGranted()
         {
             // The server's default: receipts are refused.
             GameServer.Server.AcceptPurchases = false;
@@ -57,13 +127,28 @@ namespace Game.Tests
             try
             {
                 GameHost.EnterFrontEnd();
-                StoreData package = DataManager<StoreDataManager, StoreData>.Instance.GetData("HC_Pack_Small", true);
-                int hardCurrency = Resources.GetCurrencyAmount("HardCurrency");
-                KFFIAPManager.TransactionResultType? result = null;
-                WPIAPManager.Init();
-                WPIAPManager.Instance.onPurchaseRequestComplete += r => result = r;
+                List<string> exceptions = LoggedExceptions();
+                // The Store advert placement on, as the segmentation's own override sets it.
+                DetachedSingleton<GameSegmentationManager>.Instance.SetAdvertPlacements(GameSegmentationManager.ParseAdvertPlacements("Store"), true);
+                SetCurrency("HardCurrency", 7);
+                StoreMain store = OpenStoreTab("Cash");
 
-                Assert.True(WPIAPManager.Instance.PurchaseProduct(package.ProductID, package.ID));
+                // db_StoreData's real-money packages shown in the currency store, priced from the data.
+                StoreCashTile[] tiles = store.GetComponentsInChildren<StoreCashTile>();
+                Assert.Equal(new[] { "HC_Pack_Large:$4.99", "HC_Pack_Small:$0.99" }, tiles.Select(t => t.packageID + ":" + t.CostLabel.text).OrderBy(t => t));
+                Assert.Null(Singleton<SimplePopupController>.Instance.CurrentPopup);
+
+                // The video tile asks the ads manager, which has no video: it stays off and asking says so.
+                StoreVideoTile video = store.GetComponentInChildren<StoreVideoTile>();
+                Assert.False(video.GetComponent<UnityEngine.UI.Button>().interactable);
+                List<string> logs = new List<string>();
+                Application.logMessageReceived += (message, stack, type) => logs.Add(message);
+                video.TileClicked();
+                Assert.Contains("WPAdsManager: no rewarded video shown for placement Store (no ad network in this build).", logs);
+
+                KFFIAPManager.TransactionResultType? result = null;
+                WPIAPManager.Instance.onPurchaseRequestComplete += r => result = r;
+                store.OnStoreTileClicked(tiles.First(t => t.packageID == "HC_Pack_Small"));
 
                 Assert.True(GameHost.RunWall(() => result != null, 10));
                 Assert.Equal(KFFIAPManager.TransactionResultType.InvalidReceipt, result);
@@ -71,10 +156,14 @@ namespace Game.Tests
                 Assert.NotNull(popup);
                 Assert.Equal(LORNETIALocalization.Get("!!PURCHASE_FAILURE_TITLE"), popup.Title);
                 Assert.Equal(LORNETIALocalization.Get("!!PURCHASE_FAILURE_TRY_AGAIN"), popup.Body);
-                Assert.Equal(hardCurrency, Resources.GetCurrencyAmount("HardCurrency"));
+                Assert.Equal(7, Resources.GetCurrencyAmount("HardCurrency"));
+                Assert.Equal(7, Account.Currencies["HardCurrency"]);
                 Assert.Equal(0, KFFIAPManager.Instance.IncompletePurchaseCount);
                 Assert.DoesNotContain("m_ProductID", PlayerPrefs.GetString("pendingPurchases", string.Empty));
                 Assert.False(WPIAPManager.Instance.isPurchasing);
+                Singleton<SimplePopupController>.Instance.OnClickOK();
+                Assert.Same(store, Top<StoreMain>());
+                Assert.Empty(exceptions);
             }
             finally
             {
@@ -83,35 +172,86 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GrabBagIsBoughtWithHardCurrencyAndOpensIntoItsItems()
+        public void GrabBagOnTheOffersTabIsBoughtAndTooLittleOffersTheSmallestCashPackThatCovers()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
                 GameHost.EnterFrontEnd();
-                GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID).Currencies["HardCurrency"] = 80;
-                bool? listed = null;
-                Singleton<GrabBagManager>.Instance.RequestPurchasableBags(GrabBagManager.RequestBagsFilter.Currency, ok => listed = ok, true);
-                Assert.True(GameHost.RunWall(() => listed != null, 10));
-                Assert.True(listed.Value);
-                Assert.True(Singleton<GrabBagManager>.Instance.purchaseableGrabBags.ContainsKey("Bag_Basic"));
+                List<string> exceptions = LoggedExceptions();
+                SetCurrency("HardCurrency", 20);
+                Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.Store));
+                StoreMain store = Top<StoreMain>();
+                Assert.True(GameHost.RunWall(() => store.GetComponentsInChildren<StoreOfferTile>().Length == 2 && GameHost.Settled()), "offers");
+                // The store stays on its Offers tab: db_Offers' listed offer and db_GrabBags' store bag.
+                Assert.Equal(StoreMain.TabType.Offers, store.currentTabType);
+                StoreOfferTile[] tiles = store.GetComponentsInChildren<StoreOfferTile>();
+                Assert.Contains(tiles, t => t.offersData != null && t.offersData.ID == "Offer_Starter");
+                tiles.First(t => t.grabBagID == "Bag_Basic").OnClick();
+                GrabBagModalScript bag = Top<GrabBagModalScript>();
 
+                // Bag_Basic costs HardCurrency:50; 30 short, the popup offers db_StoreData's 100 pack.
+                bag.OnClickBuy();
+                StorePackOfferPopup pack = Top<StorePackOfferPopup>();
+                Assert.Equal("$0.99", pack.BuyPrice.text);
+                Assert.Equal(LORNETIALocalization.GetFormattedNumber(100), pack.CashAmount.text);
+                pack.OnGetMoreClick();
+                Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null && GameHost.Settled()), "purchase refused");
+                Singleton<SimplePopupController>.Instance.OnClickOK();
+                Assert.Equal(20, Account.Currencies["HardCurrency"]);
+                pack.Back();
+                Assert.Same(bag, Top<GrabBagModalScript>());
+
+                SetCurrency("HardCurrency", 80);
                 List<GrabBagOpenData> opened = null;
                 ICMultiplayer.Instance.onProcessGrabBagOpen += (items, transaction) => opened = items;
-                Singleton<GrabBagManager>.Instance.RequestGrabBagBuyOpen("Bag_Basic", 1, true, null);
+                bag.OnClickBuy();
 
                 Assert.True(GameHost.RunWall(() => opened != null, 10));
                 Assert.Equal(3, opened.Count);
                 Assert.Equal(30, Resources.GetCurrencyAmount("HardCurrency"));
-                Dictionary<string, int> balances = new Dictionary<string, int>();
                 foreach (GrabBagOpenData item in opened)
                 {
-                    balances[item.itemID] = item.balance;
+                    Assert.Equal(Account.Currencies[item.itemID], Resources.GetCurrencyAmount(item.itemID));
                 }
-                foreach (KeyValuePair<string, int> balance in balances)
-                {
-                    Assert.Equal(balance.Value, Resources.GetCurrencyAmount(balance.Key));
-                }
+                Assert.Empty(exceptions);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void GoldTabConversionIsChargedAndRefusedWithTooLittle()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            try
+            {
+                GameHost.EnterFrontEnd();
+                List<string> exceptions = LoggedExceptions();
+                SetCurrency("HardCurrency", 15);
+                SetCurrency("SoftCurrency", 0);
+                StoreMain store = OpenStoreTab("Gold");
+                // db_StoreData SC_Conversion_1: 10 HardCurrency for 1000 SoftCurrency.
+                StoreGoldTile tile = store.GetComponentsInChildren<StoreGoldTile>().Single(t => t.packageID == "SC_Conversion_1");
+                store.OnCurrencyConvertTileClicked(tile);
+                Top<StoreConfirmModals>().OnClickGoldBuy();
+                Assert.True(GameHost.RunWall(() => Resources.GetCurrencyAmount("SoftCurrency") == 1000 && GameHost.Settled(), 10), "converted");
+                Assert.Equal(5, Resources.GetCurrencyAmount("HardCurrency"));
+                Assert.Equal(5, Account.Currencies["HardCurrency"]);
+                Assert.Equal(1000, Account.Currencies["SoftCurrency"]);
+
+                store.OnCurrencyConvertTileClicked(tile);
+                StoreConfirmModals modal = Top<StoreConfirmModals>();
+                modal.OnClickGoldBuy();
+                Assert.Equal(LORNETIALocalization.Get("!!SIM_GET_TICKETS_TITLE"), Singleton<SimplePopupController>.Instance.CurrentPopup.Title);
+                Singleton<SimplePopupController>.Instance.OnClickNo();
+                modal.OnClickGoldClose();
+                Assert.Same(store, Top<StoreMain>());
+                Assert.Equal(5, Account.Currencies["HardCurrency"]);
+                Assert.Equal(1000, Resources.GetCurrencyAmount("SoftCurrency"));
+                Assert.Empty(exceptions);
             }
             finally
             {
@@ -122,6 +262,12 @@ namespace Game.Tests
         private static GameServer.Player Account
         {
             get { return GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID); }
+        }
+
+        private static void SetCurrency(string id, int amount)
+        {
+            Account.Currencies[id] = amount;
+            ReloadCurrencies();
         }
 
         /// <summary>
@@ -188,6 +334,21 @@ namespace Game.Tests
                 // The login check found no contract: every db_CashContract row is offered.
                 Assert.Null(player.CashContract);
                 Assert.NotNull(player.ValidCashContractOffers.GetOffer("CC_1"));
+
+                // First thing, the main menu's contract button opens the buy screen of db_Offers'
+                // contract offer, priced by the billing from its db_StoreData package; buying is refused.
+                Assert.True(MainMenuController.Instance.contractSaleButton.ButtonParent.activeSelf);
+                MainMenuController.Instance.OnClickContractBag();
+                CashContractDetailsController buy = Top<CashContractDetailsController>();
+                Assert.True(GameHost.RunWall(() => buy.buyCostText.text == "$9.99"), buy.buyCostText.text);
+                KFFIAPManager.TransactionResultType? result = null;
+                WPIAPManager.Instance.onPurchaseRequestComplete += r => result = r;
+                buy.OnClickBuy();
+                Assert.True(GameHost.RunWall(() => result == KFFIAPManager.TransactionResultType.InvalidReceipt, 10));
+                Singleton<SimplePopupController>.Instance.OnClickOK();
+                Assert.Equal(0, Resources.GetCurrencyAmount("CashContractToken_1"));
+                buy.Back();
+                Assert.True(GameHost.RunWall(GameHost.Settled), "buy screen closed");
 
                 Account.Currencies["CashContractToken_1"] = 1;
                 ReloadCurrencies();
@@ -382,6 +543,14 @@ namespace Game.Tests
                 Assert.True(main.tileRoot.childCount > 0);
 
                 main.tileRoot.GetChild(0).GetComponent<GachaTileScript>().OnClick();
+                Assert.True(GameHost.RunWall(() => TopName() == GachaDetailController.PREFAB_NAME && GameHost.Settled(), 10), TopName());
+
+                // Its info button lists what the event can give of the kinds the table shows (db_GachaWeights
+                // WT_Gacha_Basic: coins, cash and a health pack; not the character XP).
+                ((GachaDetailController)UIManager.Instance.TopScreen()).OnClickInfoButton();
+                GachaLootTableController table = Top<GachaLootTableController>();
+                Assert.Equal(3, table.GetComponentInChildren<ScrollerController>().GetData().Length);
+                table.OnClickBack();
                 Assert.True(GameHost.RunWall(() => TopName() == GachaDetailController.PREFAB_NAME && GameHost.Settled(), 10), TopName());
             }
             finally
