@@ -324,7 +324,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CashContractTokenStartsItsContractAtTheMainMenuAndItsFirstDropOpensFromThere()
+        public void CashContractBuyScreenOpensFirstThingAndATokenStartsTheContractWhoseFirstDropOpensFromTheMainMenu()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
             try
