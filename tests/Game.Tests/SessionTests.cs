@@ -89,6 +89,11 @@ namespace Game.Tests
                 Assert.True(GameHost.RunWall(() => SessionManager.HasInstance && SessionManager.Instance.IsReady(), 30), string.Join(",", scenes) + (SessionManager.HasInstance ? " " + SessionManager.Instance.State : string.Empty));
                 Assert.Equal(new[] { "LoadingScreen", "AppReloadScene", "AssetLoaderScene", "StartUpScene", "ConnectScene" }, scenes.ToArray());
                 Assert.True(SessionManager.Instance.theSession.ThePlayer.isNew);
+
+                // the reload kept the provider's variables: the shipped gates are on again, and
+                // the new player's tutorial fight (which reads the skin visuals) comes to its turn
+                Assert.Equal(new[] { "gate_rbe", "gate_skin", "r2" }, DetachedSingleton<GameSegmentationManager>.Instance.FeatureGates);
+                Assert.True(GameHost.RunWall(() => WPGame.HasInstance && WPGame.Instance.GetCurrentGameState() == GameState.P1Turn, 30), "no battle after the reload");
             }
             finally
             {
