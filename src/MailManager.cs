@@ -109,6 +109,7 @@ public class MailManager : Singleton<MailManager>
             }
         }
         box.OverrideList(mails);
+        SetStackCounts();
         if (OnReceiveMail != null)
         {
             OnReceiveMail(box);
@@ -126,6 +127,7 @@ public class MailManager : Singleton<MailManager>
     public void ReadMail(MailData mail)
     {
         mail.IsRead = true;
+        SetStackCounts();
     }
 
     /// <summary>
@@ -137,6 +139,17 @@ public class MailManager : Singleton<MailManager>
         {
             mail.Mailbox.List.Remove(mail);
         }
+        SetStackCounts();
+    }
+
+    /// <summary>
+    /// The mail badges (the main menu's mail button, the mail screen's tabs): unread mails and
+    /// unread reward mails.
+    /// </summary>
+    private void SetStackCounts()
+    {
+        Singleton<StackCountManager>.Instance.Set(StackCountType.Stack_MailMessages, GetUnreadMailCount());
+        Singleton<StackCountManager>.Instance.Set(StackCountType.Stack_MailRewards, GetUnreadRewardCount());
     }
 
     /// <summary>

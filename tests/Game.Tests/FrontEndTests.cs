@@ -42,6 +42,25 @@ namespace Game.Tests
             Assert.Equal(MenuType.Main, BottomMenuController.Instance.ActivatedMenu);
             // the top menu shows the player's level
             Assert.Equal(PlayerInfoScript.Instance.SaveData.PlayerData.RankXpLevelData.mCurrentLevel.ToString(), TopMenuController.Instance.PlayerLevel.text);
+            // the Gacha tab's badge counts the player's gacha tokens
+            int tokens = PlayerInfoScript.Instance.SaveData.ResourcesData.GetActiveGachaTokenCount();
+            Assert.True(tokens > 0);
+            Assert.Equal(tokens.ToString(), BottomMenuController.Instance.transform.Find("GachaStack").GetComponentInChildren<StackBubbleController>().stackCounter.text);
+
+            // two unread mails: once the inbox is fetched the mail button shows 2, one read leaves 1
+            GameServer.Player me = GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID);
+            foreach (string id in new[] { "m1", "m2" })
+            {
+                me.Mail.Add(new System.Text.Json.Nodes.JsonObject { ["id"] = id, ["category"] = "Inbox", ["subject"] = "Hi", ["read"] = false });
+            }
+            bool fetched = false;
+            MailManager.Instance.FetchMailbox("Inbox", (ok, data) => fetched = ok).Execute();
+            Assert.True(GameHost.RunWall(() => fetched), "inbox");
+            SidebarButton mail = MainMenuController.Instance.mailButton;
+            Assert.True(mail.stackObject.activeSelf);
+            Assert.Equal("2", mail.stackCount.text);
+            MailManager.Instance.ReadMail(MailManager.Instance.GetMailBox("Inbox").List[0]);
+            Assert.Equal("1", mail.stackCount.text);
 
             Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.More));
             Assert.True(GameHost.RunWall(() => TopName() == "frontEnd_more_menu" && GameHost.Settled(), 20), State());

@@ -51,6 +51,13 @@ namespace UnityEngine.Internal
                 && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
         }
 
+        /// <summary>A [Serializable] struct of the game's: Unity serializes it field by field, references too.</summary>
+        internal static bool IsSerializableStruct(Type t)
+        {
+            return t.IsValueType && !t.IsPrimitive && !t.IsEnum && !IsEngineType(t) && t.Assembly != typeof(object).Assembly
+                && t.IsDefined(typeof(SerializableAttribute), false);
+        }
+
         internal static bool IsList(Type t)
         {
             return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
@@ -254,7 +261,7 @@ namespace UnityEngine.Internal
                 return map.TryGetValue(o, out mapped) ? mapped : v;
             }
             Type t = v.GetType();
-            if (t.IsValueType || v is string || depth > 6)
+            if ((t.IsValueType && !Serialized.IsSerializableStruct(t)) || v is string || depth > 6)
             {
                 return v;
             }
@@ -285,9 +292,10 @@ namespace UnityEngine.Internal
             {
                 return Serialized.CopyCollection(v) ?? v;
             }
-            if (Serialized.IsSerializableClass(t))
+            if (Serialized.IsSerializableClass(t) || Serialized.IsSerializableStruct(t))
             {
-                object copy = Activator.CreateInstance(t, true);
+                // a struct comes boxed anew by GetValue: its copy is filled in place
+                object copy = t.IsValueType ? v : Activator.CreateInstance(t, true);
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
                     if (!f.IsNotSerialized && !f.IsInitOnly)
