@@ -119,6 +119,13 @@ namespace Game.Tests
             DeepLinkManager.Instance.StartMenuTransition(MenuType.Roster, true);
             Assert.True(GameHost.RunWall(() => UIManager.Instance.GetScreen("frontEnd_roster_default") != null && GameHost.Settled(), 20), State());
             Assert.Null(DeepLinkManager.CachedTargetURI);
+
+            // the main menu's sidebar link (db_SidebarLinks) opens the gacha screen
+            UIManager.Instance.QueuePopToScreen<MainMenuStackRoot>();
+            Assert.True(GameHost.RunWall(GameHost.Settled), State());
+            SidebarLinkButtonScript link = Assert.Single(MainMenuController.Instance.GetComponentsInChildren<SidebarLinkButtonScript>(), l => l.SidebarLinkBtn.data.ID == "Sidebar_Gacha");
+            link.SidebarLinkBtn.button.onClick.Invoke();
+            Assert.True(GameHost.RunWall(() => TopName() == "frontEnd_gacha_main" && GameHost.Settled(), 20), State());
         }
 
         [Fact]
