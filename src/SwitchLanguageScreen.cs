@@ -88,13 +88,11 @@ public class SwitchLanguageScreen: PopupContentScreen
 	{
 		// Get language name of selected toggle
 		Toggle activeTgl = TglGroup.ActiveToggles().First();
-		// Compares the displayed language name against the current language's string; if these
-		// differ in form, the prompt is shown even when nothing changed.
 		LORNETIATextMeshProUGUI text = activeTgl.GetComponentInChildren<LORNETIATextMeshProUGUI>();
 		string name = text.text;
 
 		// Don't do anything if nothing changed
-		if (Language.CurrentLanguage().ToString() == name) {
+		if (Language.CurrentLanguage().ToString() == toggles.FirstOrDefault(x => x.Value == activeTgl).Key) {
 			// Go back to previous screen
 			CloseScreen();
 			return;

@@ -83,6 +83,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheLanguageScreensOKWithTheCurrentLanguageClosesItWithoutAsking()
+        {
+            GameHost.EnterFrontEnd();
+            UIManager.Instance.QueuePush("frontEnd_more_menu");
+            Assert.True(GameHost.RunWall(() => TopName() == "frontEnd_more_menu" && GameHost.Settled(), 20), State());
+            UIManager.Instance.GetScreen<MoreMenuController>().OnLanguageButtonClicked();
+            Assert.True(GameHost.RunWall(() => TopName() == "frontEnd_switchLanguage" && GameHost.Settled(), 20), State());
+            UIManager.Instance.GetScreen<SwitchLanguageScreen>().OnClickOK();
+            Assert.Null(Singleton<SimplePopupController>.Instance.CurrentPopup);
+            Assert.True(GameHost.RunWall(() => TopName() == "frontEnd_more_menu" && GameHost.Settled(), 20), State());
+        }
+
+        [Fact]
         public void ScreenStackPushesPopsAndPopsToAScreenType()
         {
             GameHost.EnterFrontEnd();
