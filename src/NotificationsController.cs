@@ -69,14 +69,12 @@ public class NotificationsController : PopupContentScreen
 
     private void UpdateDisableNotifications(WPPlayerData.DisableNotificationType type, bool isOn)
     {
-        // The value is stored as isOn even though the array holds disabled flags, so a toggle that
-        // is on marks the type disabled; this differs from how PushRoutine reads it back.
-        if (MisaFen.Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.disableNotifications[(int)type] == isOn)
+        if (MisaFen.Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.disableNotifications[(int)type] == !isOn)
         {
             return;
         }
 
-        MisaFen.Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.disableNotifications[(int)type] = isOn;
+        MisaFen.Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.disableNotifications[(int)type] = !isOn;
         isChanged = true;
     }
 

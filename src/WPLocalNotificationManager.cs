@@ -114,6 +114,7 @@ public class WPLocalNotificationManager : LORNETIALocalNotificationManager<WPLoc
 
 	protected override void OnApplicationPause(bool paused)
 	{
+		base.OnApplicationPause(paused);
 	}
 
 	public void ScheduleLocalNotification(int secondsFromNow, LocalNotificationCategory category)

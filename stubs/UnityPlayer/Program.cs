@@ -77,10 +77,20 @@ namespace UnityPlayer
                 Player.RunFrames(frames);
             }
             bool quitByGame = Application.QuitRequested;
+            PauseApplication();
             // as a player that exits: OnApplicationQuit, then PlayerPrefs are written
             Application.Quit();
             Console.WriteLine("[player] stopped after frame " + Time.frameCount + " (" + Time.time.ToString("F1", CultureInfo.InvariantCulture) + " s), active scene " + SceneManager.GetActiveScene().name + (quitByGame ? ", quit by the game" : string.Empty));
             return 0;
+        }
+
+        /// <summary>As a phone does when the player leaves the game: the scene's objects hear that it pauses.</summary>
+        public static void PauseApplication()
+        {
+            foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+            {
+                go.SendMessage("OnApplicationPause", true, SendMessageOptions.DontRequireReceiver);
+            }
         }
 
         /// <summary>Points the stand-in at the checkout (data, Resources) and a run folder (PlayerPrefs, persistent data), and registers the scenes.</summary>

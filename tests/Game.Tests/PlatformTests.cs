@@ -93,5 +93,31 @@ namespace Game.Tests
                 server.Stop();
             }
         }
+
+        [Fact]
+        public void LeavingTheGameSchedulesTheLocalNotificationsLeavingOutATypeSwitchedOff()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            try
+            {
+                // More -> Notifications: the free loot toggle is switched off
+                GameHost.EnterFrontEnd();
+                UIManager.Instance.QueuePush("frontEnd_more_menu");
+                Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MoreMenuController && GameHost.Settled(), 20), "more menu");
+                UIManager.Instance.GetScreen<MoreMenuController>().OnClickNotifications();
+                Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is NotificationsController && GameHost.Settled(), 20), "notifications screen");
+                UIManager.Instance.GetScreen<NotificationsController>().OnToggleFreeLoot(false);
+
+                // the host ends the run as a phone does when the player leaves: the game pauses
+                UnityPlayer.Program.PauseApplication();
+                System.Collections.Generic.List<string> messages = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(LORNETIA.NativeServices.Instance.ScheduledNotifications, n => n.Message));
+                Assert.Contains(MisaFen.LORNETIALocalization.Get(WPLocalNotificationManager.INACTIVE_1.locId), messages);
+                Assert.DoesNotContain(MisaFen.LORNETIALocalization.Get(WPLocalNotificationManager.FREE_LOOT.locId), messages);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
     }
 }
