@@ -253,6 +253,11 @@ public class SessionManager : Singleton<SessionManager>
         // scene down.
         DetachedSingleton<GameSegmentationManager>.Instance.Initialize();
 
+        // The popups before the data load (connection error, update required) read the shipped
+        // text table; the data load then reads the server's.
+        yield return StartCoroutine(LocalizationDataManager.Instance.Load());
+        LocalizationDataManager.Instance.Unload();
+
         // Version check.
         State = States.VERSION_CHECK;
         IsVersionCheckStarted = true;

@@ -52,5 +52,9 @@ namespace GameServer
         /// <summary>The running cash contract { contract_id, start_time, last_claimed, bags_claimed }; null when none.</summary>
         public JsonObject CashContract;
         public List<JsonObject> Notifications = new List<JsonObject>();
+        /// <summary>The ban answered at login: its type (the client's WPPlayerData.BanType number, -1 none, 0 the whole game), end (Unix ms, 0 for good) and reason.</summary>
+        public int BanType = -1;
+        public long BanUntil;
+        public string BanReason = string.Empty;
     }
 }

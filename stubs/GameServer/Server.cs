@@ -201,10 +201,10 @@ namespace GameServer
                 ["PlayerId"] = player.Id,
                 ["Name"] = player.MultiplayerName,
                 ["RankXP"] = player.RankXP,
-                ["BanHammer"] = false,
-                ["BanHammerType"] = -1,
-                ["BanHammerLength"] = 0,
-                ["BanHammerReason"] = string.Empty,
+                ["BanHammer"] = player.BanType >= 0,
+                ["BanHammerType"] = player.BanType,
+                ["BanHammerLength"] = player.BanUntil,
+                ["BanHammerReason"] = player.BanReason,
             };
             if (player.ClientData != null)
             {

@@ -90,7 +90,10 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => TopName() == "frontEnd_more_menu" && GameHost.Settled(), 20), State());
             UIManager.Instance.GetScreen<MoreMenuController>().OnLanguageButtonClicked();
             Assert.True(GameHost.RunWall(() => TopName() == "frontEnd_switchLanguage" && GameHost.Settled(), 20), State());
-            UIManager.Instance.GetScreen<SwitchLanguageScreen>().OnClickOK();
+            SwitchLanguageScreen screen = UIManager.Instance.GetScreen<SwitchLanguageScreen>();
+            // its title in English from the shipped text table
+            Assert.Equal("Change Language", screen.GetComponentInChildren<PopupFrameController>().titleBarText.text);
+            screen.OnClickOK();
             Assert.Null(Singleton<SimplePopupController>.Instance.CurrentPopup);
             Assert.True(GameHost.RunWall(() => TopName() == "frontEnd_more_menu" && GameHost.Settled(), 20), State());
         }

@@ -52,6 +52,8 @@ namespace Game.Tests
                     }
                 }
             }
+            // as in a new process: no text table
+            MisaFen.LORNETIALocalization.Load(LanguageCode.EN);
             // as the game's reload does: replies and pushes of the last session still queued go
             ICMultiplayer.Reset();
             // a test that ends mid-transition leaves the static input lock counted

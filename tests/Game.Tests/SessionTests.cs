@@ -72,9 +72,10 @@ namespace Game.Tests
             SimplePopupController.PopupData popup = Singleton<SimplePopupController>.Instance.CurrentPopup;
             Assert.Equal("ConnectScene", GameHost.ActiveScene);
             Assert.True(SessionManager.Instance.UserLoginFailed);
-            Assert.Equal(LORNETIALocalization.Get("!!WARNING_CONNECTIONERROR"), popup.Title);
+            // the shipped text table, read before the data load
+            Assert.Equal("Connection error", popup.Title);
             Assert.Single(popup.Buttons);
-            Assert.Equal(LORNETIALocalization.Get("!!BUTTON_RETRY"), popup.Buttons[0].Label);
+            Assert.Equal("Retry", popup.Buttons[0].Label);
 
             // The server comes up; Retry goes through the loading screen to the reload scene, which
             // ends the session and starts again from the asset loader scene, and the new session
@@ -108,6 +109,22 @@ namespace Game.Tests
             try
             {
                 GameHost.StartGame();
+                // the server holds a ban of the whole game, for good, on this player: the next
+                // login brings it and the connect screen shows the ban notice, whose button quits
+                GameServer.Player account = GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID);
+                account.BanType = (int)WPPlayerData.BanType.EntireApp;
+                account.BanReason = "cheating";
+                SessionManager.Instance.theSession.ReloadGame();
+                Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.HasInstance && Singleton<SimplePopupController>.Instance.CurrentPopup != null, 40), GameHost.ActiveScene);
+                SimplePopupController.PopupData banned = Singleton<SimplePopupController>.Instance.CurrentPopup;
+                Assert.Equal(SimplePopupController.PopupPriority.QuitButton, banned.Priority);
+                Assert.Contains("cheating", banned.Body);
+                Assert.Equal("ConnectScene", GameHost.ActiveScene);
+                Singleton<SimplePopupController>.Instance.PressButton(0);
+                Assert.True(Application.QuitRequested);
+
+                // the rules: an ended ban or one of the chat only lets the player in, a suspension
+                // of the whole game until its end does not
                 WPPlayerData player = PlayerInfoScript.Instance.SaveData.PlayerData;
                 long hourAgo = TFUtils.UTCToEpochTimeMillis(TFUtils.ServerTimeUtc.AddHours(-1));
                 long inAnHour = TFUtils.UTCToEpochTimeMillis(TFUtils.ServerTimeUtc.AddHours(1));
@@ -118,14 +135,6 @@ namespace Game.Tests
                 Assert.True(UserSuspensionManager.Instance.BlockOnlyIfPermaBanned());
 
                 player.LoadBanStatus(true, (int)WPPlayerData.BanType.EntireApp, inAnHour, string.Empty);
-                Assert.False(UserSuspensionManager.Instance.BlockOnlyIfPermaBanned());
-                SimplePopupController.PopupData popup = Singleton<SimplePopupController>.Instance.CurrentPopup;
-                Assert.Equal(SimplePopupController.PopupPriority.QuitButton, popup.Priority);
-                Singleton<SimplePopupController>.Instance.PressButton(0);
-                Assert.True(Application.QuitRequested);
-
-                // a timestamp of 0 is a permanent ban
-                player.LoadBanStatus(true, (int)WPPlayerData.BanType.EntireApp, 0, string.Empty);
                 Assert.False(UserSuspensionManager.Instance.BlockOnlyIfPermaBanned());
             }
             finally
