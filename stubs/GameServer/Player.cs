@@ -54,5 +54,9 @@ namespace GameServer
         /// <summary>Offer id to the player's state of it { SeenTime, IsClicked } (StoreOffersState).</summary>
         public Dictionary<string, JsonObject> OfferStates = new Dictionary<string, JsonObject>();
         public List<JsonObject> Notifications = new List<JsonObject>();
+        /// <summary>The ban answered at login: its type (the client's WPPlayerData.BanType number, -1 none, 0 the whole game), end (Unix ms, 0 for good) and reason.</summary>
+        public int BanType = -1;
+        public long BanUntil;
+        public string BanReason = string.Empty;
     }
 }

@@ -42,6 +42,25 @@ namespace Game.Tests
             Assert.Equal(MenuType.Main, BottomMenuController.Instance.ActivatedMenu);
             // the top menu shows the player's level
             Assert.Equal(PlayerInfoScript.Instance.SaveData.PlayerData.RankXpLevelData.mCurrentLevel.ToString(), TopMenuController.Instance.PlayerLevel.text);
+            // the Gacha tab's badge counts the player's gacha tokens
+            int tokens = PlayerInfoScript.Instance.SaveData.ResourcesData.GetActiveGachaTokenCount();
+            Assert.True(tokens > 0);
+            Assert.Equal(tokens.ToString(), BottomMenuController.Instance.transform.Find("GachaStack").GetComponentInChildren<StackBubbleController>().stackCounter.text);
+
+            // two unread mails: once the inbox is fetched the mail button shows 2, one read leaves 1
+            GameServer.Player me = GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID);
+            foreach (string id in new[] { "m1", "m2" })
+            {
+                me.Mail.Add(new System.Text.Json.Nodes.JsonObject { ["id"] = id, ["category"] = "Inbox", ["subject"] = "Hi", ["read"] = false });
+            }
+            bool fetched = false;
+            MailManager.Instance.FetchMailbox("Inbox", (ok, data) => fetched = ok).Execute();
+            Assert.True(GameHost.RunWall(() => fetched), "inbox");
+            SidebarButton mail = MainMenuController.Instance.mailButton;
+            Assert.True(mail.stackObject.activeSelf);
+            Assert.Equal("2", mail.stackCount.text);
+            MailManager.Instance.ReadMail(MailManager.Instance.GetMailBox("Inbox").List[0]);
+            Assert.Equal("1", mail.stackCount.text);
 
             Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.More));
             Assert.True(GameHost.RunWall(() => TopName() == "frontEnd_more_menu" && GameHost.Settled(), 20), State());
@@ -61,6 +80,22 @@ namespace Game.Tests
             Singleton<SimplePopupController>.Instance.OnClickYes();
             Assert.True(GameHost.RunWall(() => list.GetComponentsInChildren<WLUIBlockedUserItem>().Length == 0, 5), "row stays");
             Assert.False(player.IsUserBlocked("blocked-udid"));
+        }
+
+        [Fact]
+        public void TheLanguageScreensOKWithTheCurrentLanguageClosesItWithoutAsking()
+        {
+            GameHost.EnterFrontEnd();
+            UIManager.Instance.QueuePush("frontEnd_more_menu");
+            Assert.True(GameHost.RunWall(() => TopName() == "frontEnd_more_menu" && GameHost.Settled(), 20), State());
+            UIManager.Instance.GetScreen<MoreMenuController>().OnLanguageButtonClicked();
+            Assert.True(GameHost.RunWall(() => TopName() == "frontEnd_switchLanguage" && GameHost.Settled(), 20), State());
+            SwitchLanguageScreen screen = UIManager.Instance.GetScreen<SwitchLanguageScreen>();
+            // its title in English from the shipped text table
+            Assert.Equal("Change Language", screen.GetComponentInChildren<PopupFrameController>().titleBarText.text);
+            screen.OnClickOK();
+            Assert.Null(Singleton<SimplePopupController>.Instance.CurrentPopup);
+            Assert.True(GameHost.RunWall(() => TopName() == "frontEnd_more_menu" && GameHost.Settled(), 20), State());
         }
 
         [Fact]
@@ -100,6 +135,13 @@ namespace Game.Tests
             DeepLinkManager.Instance.StartMenuTransition(MenuType.Roster, true);
             Assert.True(GameHost.RunWall(() => UIManager.Instance.GetScreen("frontEnd_roster_default") != null && GameHost.Settled(), 20), State());
             Assert.Null(DeepLinkManager.CachedTargetURI);
+
+            // the main menu's sidebar link (db_SidebarLinks) opens the gacha screen
+            UIManager.Instance.QueuePopToScreen<MainMenuStackRoot>();
+            Assert.True(GameHost.RunWall(GameHost.Settled), State());
+            SidebarLinkButtonScript link = Assert.Single(MainMenuController.Instance.GetComponentsInChildren<SidebarLinkButtonScript>(), l => l.SidebarLinkBtn.data.ID == "Sidebar_Gacha");
+            link.SidebarLinkBtn.button.onClick.Invoke();
+            Assert.True(GameHost.RunWall(() => TopName() == "frontEnd_gacha_main" && GameHost.Settled(), 20), State());
         }
 
         [Fact]
