@@ -21,6 +21,10 @@ public class SkinModalController : PopupContentScreen {
     public const string KEY_MODE = "mode";
     
     int skinIconLoadId;
+    string skinCurrencyIcon;
+    string skinCost;
+    Mode modalMode;
+    RosterSkinSelectTileScript skinSelectTile;
 
     public enum Mode { Unavailable, Loot, Purchase }
 
@@ -32,10 +36,10 @@ public class SkinModalController : PopupContentScreen {
         WrestlerItem w = info.Get<WrestlerItem>(KEY_WRESTLER);
         SkinVisualData skinVis = info.Get<SkinVisualData>(KEY_SKIN_VISUAL);
         string skinDesc = info.TryGet<string>(KEY_SKIN_DESC);
-        string skinCurrencyIcon = info.TryGet<string>(KEY_SKIN_CURRENCY_ICON);
-        string skinCost = info.TryGet<string>(KEY_SKIN_COST);
-        Mode modalMode = info.TryGet<Mode>(KEY_MODE);
-        RosterSkinSelectTileScript skinSelectTile = info.TryGet<RosterSkinSelectTileScript>(KEY_SKIN_SELECT_TILE);
+        skinCurrencyIcon = info.TryGet<string>(KEY_SKIN_CURRENCY_ICON);
+        skinCost = info.TryGet<string>(KEY_SKIN_COST);
+        modalMode = info.TryGet<Mode>(KEY_MODE);
+        skinSelectTile = info.TryGet<RosterSkinSelectTileScript>(KEY_SKIN_SELECT_TILE);
 
         SetTitle(skinVis.SkinName, false);
 
@@ -53,6 +57,15 @@ public class SkinModalController : PopupContentScreen {
 
         val_SkinDesc.text = !string.IsNullOrEmpty(skinDesc) ? skinDesc : string.Empty;
 
+        return base.PushRoutine(info);
+    }
+
+    /// <summary>
+    /// The frame and its buttons are built by the base PostPush, after PushRoutine, so the mode's
+    /// button is set up here.
+    /// </summary>
+    public override void PostPush() {
+        base.PostPush();
         switch (modalMode)
         {
             case Mode.Loot:
@@ -68,9 +81,6 @@ public class SkinModalController : PopupContentScreen {
                 popupFrame.onClickPurchase += skinSelectTile.OnClickUnlockConfirmed;
                 break;
         }
-
-       
-        return base.PushRoutine(info);
     }
 
     public override IEnumerator PopRoutine() {

@@ -36,15 +36,17 @@ namespace GameServer
         /// <summary>Currencies and posters changed by the call, with their new totals.</summary>
         public readonly Dictionary<string, int> ChangedCurrencies = new Dictionary<string, int>();
         public readonly Dictionary<string, int> ChangedPosters = new Dictionary<string, int>();
+        /// <summary>Skins the call granted.</summary>
+        public readonly List<string> ChangedSkins = new List<string>();
         public bool RankXPChanged;
 
         /// <summary>
         /// Adds INVENTORY_UPDATE_PARTIAL with the totals the call changed, when it changed any:
-        /// { "Currency": { id: total }, "Poster": { id: total }, "None": { "RankXP": total } }.
+        /// { "Currency": { id: total }, "Poster": { id: total }, "Skins": { id: 1 }, "None": { "RankXP": total } }.
         /// </summary>
         public void AddInventoryUpdate()
         {
-            if (ChangedCurrencies.Count == 0 && ChangedPosters.Count == 0 && !RankXPChanged)
+            if (ChangedCurrencies.Count == 0 && ChangedPosters.Count == 0 && ChangedSkins.Count == 0 && !RankXPChanged)
             {
                 return;
             }
@@ -67,12 +69,22 @@ namespace GameServer
                 }
                 update["Poster"] = posters;
             }
+            if (ChangedSkins.Count > 0)
+            {
+                JsonObject skins = new JsonObject();
+                foreach (string skin in ChangedSkins)
+                {
+                    skins[skin] = 1;
+                }
+                update["Skins"] = skins;
+            }
             if (RankXPChanged)
             {
                 update["None"] = new JsonObject { ["RankXP"] = Player.RankXP };
             }
             ChangedCurrencies.Clear();
             ChangedPosters.Clear();
+            ChangedSkins.Clear();
             RankXPChanged = false;
             Add(MessageType.INVENTORY_UPDATE_PARTIAL, 0, update);
         }

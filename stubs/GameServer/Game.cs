@@ -1,6 +1,7 @@
 // Stand-in for the game's server: the rules it applies to a player's state (new account, wrestlers, grants, costs, loot rolls).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -117,7 +118,7 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Adds amount of an item (currency, poster of db_Poster, or PlayerRankXP) and returns the
+        /// Adds amount of an item (currency, poster of db_Poster, skin of db_Skins, or PlayerRankXP) and returns the
         /// new total; the change goes into the call's inventory update.
         /// </summary>
         public static int Grant(CallContext ctx, string itemId, int amount)
@@ -135,6 +136,20 @@ namespace GameServer
                 player.Posters[itemId] = posters;
                 ctx.ChangedPosters[itemId] = posters;
                 return posters;
+            }
+            JsonObject skin = Blueprints.Row("Skins", "SkinID", itemId);
+            JsonObject wearer = skin == null ? null : player.Wrestlers.Find(w => Blueprints.Str(Blueprints.Row("Wrestler", "ID", Blueprints.Str(w, "ID")), "e8") == Blueprints.Str(skin, "SSGroupID"));
+            if (wearer != null && amount > 0)
+            {
+                // a skin of db_Skins is owned by its SS group's wrestler, as GET_ALL_WRESTLERS gives it
+                JsonArray owned = wearer["SkinsOwned"] as JsonArray ?? new JsonArray();
+                wearer["SkinsOwned"] = owned;
+                if (!owned.Any(id => (string)id == itemId))
+                {
+                    owned.Add(itemId);
+                }
+                ctx.ChangedSkins.Add(itemId);
+                return 1;
             }
             int before = Amount(player, itemId);
             int total = Math.Max(0, before + amount);
