@@ -77,6 +77,27 @@ namespace Game.Tests
             return hub;
         }
 
+        /// <summary>
+        /// The player takes the day's reward that the front end shows on entry.
+        /// </summary>
+        private static void ClaimDailyReward()
+        {
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is DailyRewardController && GameHost.Settled()), "daily reward");
+            ((DailyRewardController)UIManager.Instance.TopScreen()).OnClickClaim();
+            Assert.True(GameHost.RunWall(() => !(UIManager.Instance.TopScreen() is DailyRewardController) && GameHost.Settled()), "claimed");
+        }
+
+        /// <summary>
+        /// The find-item popup for the item, once it has listed where the item is found.
+        /// </summary>
+        private static FindItemController FindItem(string itemId)
+        {
+            FindItemController find = null;
+            Assert.True(GameHost.RunWall(() => (find = UIManager.Instance.TopScreen() as FindItemController) != null && GameHost.Settled() && !find.redirectList.IsPopulating), "find item");
+            Assert.Equal(itemId, find.TargetItem.GetItemID());
+            return find;
+        }
+
         private static T OpenTab<T>(RosterSuperstarHubController hub, string tab) where T : UITabScreen
         {
             hub.tabManager.OpenTab(tab);
@@ -162,6 +183,8 @@ namespace Game.Tests
 
             moves.UpgradeAbility(hub.CURRENT_WRESTLER, move);
             Assert.True(GameHost.RunWall(() => move.AbilityLevel == 2), "upgrade");
+            // The presentation ends with its level-up banner gone and the input lock released.
+            Assert.True(GameHost.RunWall(() => GameHost.Settled() && UnityEngine.Object.FindObjectsOfType<BannerController>().Length == 0), "ui locked");
             Assert.Equal(100, Resources.GetCurrencyAmount("SoftCurrency"));
             Assert.Equal(0, Resources.GetCurrencyAmount("AbilityToken_Black"));
             JsonArray cards = (JsonArray)GameServer.Game.Wrestler(Account, WRESTLER)["InnateCards"];
@@ -393,9 +416,10 @@ namespace Game.Tests
             Assert.Equal(string.Empty, (string)GameServer.Game.Wrestler(Account, WRESTLER)["TrainingID"]);
         }
         [Fact]
-        public void InventoryTabListsTheLootTheServerHolds()
+        public void InventoryTabListsTheLootTheServerHoldsAndEachItemOpensItsPopup()
         {
             GameHost.EnterFrontEnd();
+            ClaimDailyReward();
             Account.Currencies["SimTicket"] = 3;
             Account.Currencies["PVPCurrency"] = 0;
             Reload();
@@ -415,6 +439,34 @@ namespace Game.Tests
             Assert.Contains("SkinShardToken", loot);
             Assert.Contains("SimTicket", loot);
             Assert.DoesNotContain("PVPCurrency", loot);
+
+            // A tap on an item opens its modal (skin shards: the way to the roster) or, for items
+            // found elsewhere such as health packs, the find-item popup at once; the modal's find
+            // button opens that popup too. Health packs are listed at the daily reward (day 1).
+            List<string> modals = new List<string>();
+            foreach (InventoryTileScript tile in inventory.GetComponentsInChildren<InventoryTileScript>())
+            {
+                string id = ((InventoryController.ScrollerDataLoot)tile.GetComponent<ScrollerTileCellView>().data).inventoryData.ID;
+                tile.OnClickItem();
+                Assert.True(GameHost.RunWall(() => !(UIManager.Instance.TopScreen() is InventoryController) && GameHost.Settled()), id);
+                InventoryModalsScript modal = UIManager.Instance.TopScreen() as InventoryModalsScript;
+                if (modal != null)
+                {
+                    modals.Add(id);
+                    modal.OnTapFind();
+                }
+                FindItemController find = FindItem(id);
+                Assert.True(id != "HealthPack" || find.redirectList.LINK_COUNT > 0, "no place to find health packs");
+                find.OnClickClose();
+                if (modal != null)
+                {
+                    Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == modal && GameHost.Settled()), "modal");
+                    modal.OnClickClose();
+                }
+                Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == inventory && GameHost.Settled()), "back to the inventory");
+            }
+            Assert.Contains("SkinShardToken", modals);
+            Assert.DoesNotContain("HealthPack", modals);
         }
         [Fact]
         public void ANewSuperstarIsActivatedFromTheRosterWithItsShardsThroughTheServer()
@@ -439,6 +491,115 @@ namespace Game.Tests
             Assert.Equal(0, Resources.GetCurrencyAmount("Shard_Guardian_Bravo"));
             Assert.Equal(500, Resources.GetCurrencyAmount("SoftCurrency"));
             Assert.NotNull(GameServer.Game.Wrestler(Account, RECRUIT));
+        }
+
+        [Fact]
+        public void TheRosterSortChosenInItsDropDownIsKeptWhenTheRosterOpensAgain()
+        {
+            GameHost.EnterFrontEnd();
+            Assert.True(BottomMenuController.Instance.OnClickButtonScreenInfo("Roster", null), "roster tab");
+            RosterInventoryController roster = null;
+            Assert.True(GameHost.RunWall(() => (roster = UIManager.Instance.TopScreen() as RosterInventoryController) != null && GameHost.Settled()), "roster screen");
+            DropDownControllerScript sort = roster.GetComponentInChildren<DropDownControllerScript>();
+            roster.OnClickSortButton();
+            Assert.True(GameHost.RunWall(GameHost.Settled), "next sort");
+            // The drop-down lists every sort (the roster's own Inventory mode keeps the collection
+            // sort); its Level row is chosen.
+            sort.OnClickButton();
+            DropDownItemScript[] rows = sort.GetComponentsInChildren<DropDownItemScript>();
+            Assert.Equal((int)RosterInventoryController.SortType.Count, rows.Length);
+            rows[(int)RosterInventoryController.SortType.Level].OnClickItemButton();
+            Assert.True(GameHost.RunWall(() => GameHost.Settled() && sort.GetComponentsInChildren<DropDownItemScript>().Length == 0), "sorted");
+
+            Assert.True(BottomMenuController.Instance.OnClickButtonScreenInfo("Inventory", null), "inventory tab");
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is InventoryController && GameHost.Settled()), "left");
+            Assert.Equal(RosterInventoryController.SortType.Level, PlayerInfoScript.Instance.SaveData.PlayerData.rosterSortType);
+            Assert.True(BottomMenuController.Instance.OnClickButtonScreenInfo("Roster", null), "roster again");
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RosterInventoryController && GameHost.Settled()), "roster again");
+            Assert.True(sort.DropDownDataList[(int)RosterInventoryController.SortType.Level].isSelected);
+        }
+
+        /// <summary>
+        /// The skin select tile of the fighter's alternative skin (db_Skins SkinShardToken:50):
+        /// short of fragments it offers them (the upsell), with enough its modal buys it on the
+        /// server, the unlock presentation plays and the skin is worn; a battle then loads the
+        /// skin's model.
+        /// </summary>
+        [Fact]
+        public void ASkinIsBoughtWithSkinFragmentsAndABattleWithItLoadsItsModel()
+        {
+            const string FIGHTER = "W_Saber_Athena_3";
+            GameHost.EnterFrontEnd();
+            ClaimDailyReward();
+            WrestlerItem fighter = Resources.GetWrestler(FIGHTER);
+            Assert.Same(fighter, Resources.GetCurrentWrestler());
+            OpenHub(FIGHTER).OnClickSkins();
+            RosterSkinSelectController screen = null;
+            Assert.True(GameHost.RunWall(() => (screen = UIManager.Instance.TopScreen() as RosterSkinSelectController) != null && GameHost.Settled()), "skin screen");
+            RosterSkinSelectTileScript alt = Array.Find(screen.GetComponentsInChildren<RosterSkinSelectTileScript>(), t => t.gameObject.activeSelf && t.skinVisual.ID == "SV_Saber_Athena_Alt");
+
+            alt.OnClickUnlock();
+            SkinUpsellController upsell = null;
+            Assert.True(GameHost.RunWall(() => (upsell = UIManager.Instance.TopScreen() as SkinUpsellController) != null && GameHost.Settled()), "upsell");
+            upsell.Back();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == screen && GameHost.Settled()), "back");
+
+            Account.Currencies["SkinShardToken"] = 60;
+            Reload();
+            alt.OnClickUnlock();
+            SkinModalController modal = null;
+            Assert.True(GameHost.RunWall(() => (modal = UIManager.Instance.TopScreen() as SkinModalController) != null && GameHost.Settled()), "skin modal");
+            modal.GetComponentInChildren<PopupFrameController>().OnClickPurchase();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == screen && fighter.EquipedSkinVisual.ID == "SV_Saber_Athena_Alt" && GameHost.Settled() && !ICMultiplayer.Instance.IsBlocked()), "bought");
+            Assert.Equal(new[] { "Skin_Saber_Athena_Alt" }, fighter.acquiredSkinIDs);
+            Assert.Equal(10, Resources.GetCurrencyAmount("SkinShardToken"));
+            Assert.Equal(10, Account.Currencies["SkinShardToken"]);
+            JsonObject kept = GameServer.Game.Wrestler(Account, FIGHTER);
+            Assert.Equal("Skin_Saber_Athena_Alt", (string)kept["SkinID"]);
+            Assert.Contains(kept["SkinsOwned"].AsArray(), id => (string)id == "Skin_Saber_Athena_Alt");
+
+            // The fight prep screen of the first quest fields the fighter; its battle loads the
+            // skin's model (db_SkinVisual Prefab).
+            UIScreen.ScreenInfo info = new UIScreen.ScreenInfo();
+            info.Add("isPVE", true);
+            info.Add("Quest", DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty("Q_Book_1_A_001", PlayerInfoScript.Instance.SaveData.PlayerData.GetGameDifficulty()));
+            UIManager.Instance.QueuePush(UIPrefabs.GetPrefab<UIScreen>("frontEnd_event"), info);
+            PVEPrepScreenController prep = null;
+            Assert.True(GameHost.RunWall(() => (prep = UIManager.Instance.GetScreen<PVEPrepScreenController>()) != null && GameHost.Settled()), "prep screen");
+            prep.OnClickStartBattle();
+            Assert.True(GameHost.RunWall(() => WPGame.HasInstance && WPGame.Instance.GetCurrentGameState() == GameState.P1Turn, 30), "battle");
+            Assert.Contains(UnityEngine.Object.FindObjectsOfType<WrestlerModel>(), m => m.gameObject.name.StartsWith("Saber_Athena_Alt(Clone)"));
+        }
+
+        /// <summary>
+        /// The promote popup, as the promote notice opens it: short of the shards (db_Wrestler f7
+        /// Shard_Horizon_Brave:10, SoftCurrency:500) it shows where to find them; with them the
+        /// server makes the wrestler its group's next rarity (W_Horizon_Brave_4).
+        /// </summary>
+        [Fact]
+        public void APromoteShortOfShardsShowsWhereToFindThemAndWithThemMakesTheNextRarity()
+        {
+            GameHost.EnterFrontEnd();
+            ClaimDailyReward();
+            ActivatePromoteController.Show(ActivatePromoteController.Mode.Promote, WRESTLER);
+            ActivatePromoteController promote = null;
+            Assert.True(GameHost.RunWall(() => (promote = UIManager.Instance.TopScreen() as ActivatePromoteController) != null && GameHost.Settled()), "promote popup");
+            promote.OnClickActivatePromote();
+            FindItem("Shard_Horizon_Brave").OnClickClose();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == promote && GameHost.Settled()), "back");
+
+            Account.Currencies["Shard_Horizon_Brave"] = 10;
+            Account.Currencies["SoftCurrency"] = 600;
+            Reload();
+            promote.OnClickActivatePromote();
+            Assert.True(GameHost.RunWall(() => Resources.GetWrestler("W_Horizon_Brave_4") != null && GameHost.Settled()), "promoted");
+            Assert.Null(Resources.GetWrestler(WRESTLER));
+            Assert.Equal(4, Resources.GetWrestler("W_Horizon_Brave_4").Form.Rarity);
+            Assert.Equal(0, Resources.GetCurrencyAmount("Shard_Horizon_Brave"));
+            Assert.Equal(100, Resources.GetCurrencyAmount("SoftCurrency"));
+            Assert.NotNull(GameServer.Game.Wrestler(Account, "W_Horizon_Brave_4"));
+            Assert.Null(GameServer.Game.Wrestler(Account, WRESTLER));
+            Assert.Equal(100, Account.Currencies["SoftCurrency"]);
         }
     }
 }
