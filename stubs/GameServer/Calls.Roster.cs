@@ -660,7 +660,7 @@ namespace GameServer
 
         /// <summary>
         /// SET_SKIN: the wrestler wears the skin, one of its SS group's (db_Skins) that it owns
-        /// (SkinsOwned, or held as an item as PURCHASE_ITEM grants it); none is the default skin.
+        /// (SkinsOwned, or held as an item as a skin of a group not owned yet is granted); none is the default skin.
         /// No data.
         /// </summary>
         private static void SetSkin(CallContext ctx)
