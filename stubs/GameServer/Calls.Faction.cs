@@ -408,7 +408,9 @@ namespace GameServer
         }
 
         /// <summary>
-        /// KICK_ALLIANCE_MEMBER (by the faction's leader): data [ faction, user ].
+        /// KICK_ALLIANCE_MEMBER (by the faction's leader): data [ faction, user ]. The faction's
+        /// channel (its members, the kicked one too) is told REMOVE_ALLIANCE_MEMBER [ faction,
+        /// leader, user, removed by others, faction power ].
         /// </summary>
         private static void KickAllianceMember(CallContext ctx)
         {
@@ -420,7 +422,9 @@ namespace GameServer
                 return;
             }
             RemoveMember(alliance, userId);
-            ctx.Reply(Blueprints.Str(alliance, "syndicate_id"), userId);
+            string id = Blueprints.Str(alliance, "syndicate_id");
+            PubNubHub.Publish(id, new JsonArray { MessageType.REMOVE_ALLIANCE_MEMBER, 0, id, ctx.Player.Id, userId, true, Blueprints.Int(alliance, "syndicate_power") }, false);
+            ctx.Reply(id, userId);
         }
 
         /// <summary>
@@ -442,7 +446,9 @@ namespace GameServer
             }
             else
             {
+                // the rank stands alone (a role kept from before would win over it at the next read)
                 member["rank"] = ctx.Int("rank");
+                member.Remove("role");
                 ctx.Reply(ctx.Str("user_id"), ctx.Int("rank"));
             }
         }

@@ -8,6 +8,7 @@ namespace GameServer
     public static class MessageType
     {
         public const int GET_PLAYER_ALLIANCE = 201;
+        public const int REMOVE_ALLIANCE_MEMBER = 223;
         public const int NONE = 2000;
         public const int GET_RULES_BASED_EVENTS_PROGRESS = 3401;
         public const int GRABBAG_OPEN = 6500;

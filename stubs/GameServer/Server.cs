@@ -11,7 +11,8 @@ namespace GameServer
 {
     /// <summary>
     /// The server: GET version, POST login, GET blueprints.zip, POST auth/check, platform_id,
-    /// chat/grant, and POST mp/{Call} (wire format in the client's src/Multiplayer.cs).
+    /// chat/grant, POST pubnub/{call} (PubNubHub), and POST mp/{Call} (wire format in the client's
+    /// src/Multiplayer.cs).
     /// </summary>
     public static class Server
     {
@@ -153,6 +154,10 @@ namespace GameServer
                     }
                 }
                 Write(context, 200, new JsonObject { ["data"] = new JsonObject() });
+            }
+            else if (method == "POST" && path.StartsWith("pubnub/"))
+            {
+                Write(context, 200, PubNubHub.Handle(path.Substring(7), body));
             }
             else if (method == "POST" && path.StartsWith("mp/"))
             {

@@ -1,7 +1,11 @@
-// Stand-in for the PubNub Unity SDK 3.x: an in-process hub; what one client publishes reaches the subscribers of that channel in this process, and history returns it.
+// Stand-in for the PubNub Unity SDK 3.x: the service is the game server stand-in's PubNub hub (POST pubnub/{call}) at the client's server address on 127.0.0.1, so what one client publishes reaches the subscribers of that channel in every client, the server's pushes reach their player, and history returns what was kept.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
 using UnityEngine;
 
 namespace PubNubMessaging.Core
@@ -10,27 +14,23 @@ namespace PubNubMessaging.Core
     /// Callbacks get the SDK's JSON texts: a message as [message, "timetoken", "channel"], a
     /// history page as [[messages], start, end, "channel"] (with includeToken each entry is
     /// {"message": ..., "timetoken": ...}), a status as [1, "text", "channel"]. Timetokens count
-    /// 100 ns units since 1970. Callbacks run during the call that causes them.
+    /// 100 ns units since 1970. Requests run in the background; callbacks run on the main loop
+    /// (from a PubnubCallbacks component on SetGameObject). Subscribed channels are polled every
+    /// PollSeconds; a channel's connect callback runs once the hub has it.
     /// </summary>
     public class Pubnub
     {
-        private sealed class StoredMessage
-        {
-            public long timetoken;
-            public object message;
-        }
+        private const float PollSeconds = 0.1f;
+        private static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 
-        private sealed class Subscription
-        {
-            public Pubnub client;
-            public Action<string> messageCallback;
-        }
-
-        private const string PresenceSuffix = "-pnpres";
-
-        private static readonly Dictionary<string, List<Subscription>> subscribers = new Dictionary<string, List<Subscription>>();
-        private static readonly Dictionary<string, List<StoredMessage>> history = new Dictionary<string, List<StoredMessage>>();
-        private static long lastTimetoken;
+        private readonly object sync = new object();
+        private readonly string url;
+        private readonly Dictionary<string, Action<string>> channels = new Dictionary<string, Action<string>>();
+        private readonly Dictionary<string, Action<string>> connecting = new Dictionary<string, Action<string>>();
+        private readonly PubnubCallbacks callbacks;
+        private long timetoken;
+        private bool polling;
+        private volatile bool ended;
 
         public static GameObject SetGameObject { get; set; }
 
@@ -48,26 +48,33 @@ namespace PubNubMessaging.Core
         {
             SessionUUID = Guid.NewGuid().ToString();
             EnableJsonEncodingForPublish = true;
+            url = SessionManager.ReadServerUrl() + "pubnub/";
+            GameObject host = SetGameObject;
+            if (host == null)
+            {
+                host = new GameObject("PubnubGameObject");
+                UnityEngine.Object.DontDestroyOnLoad(host);
+            }
+            callbacks = host.AddComponent<PubnubCallbacks>();
+            callbacks.client = this;
         }
 
         public void Time<T>(Action<T> userCallback, Action<PubnubClientError> errorCallback)
         {
-            Reply(userCallback, "[" + NextTimetoken() + "]");
+            Send("time", new Dictionary<string, object>(), reply => Reply(userCallback, "[" + reply["timetoken"] + "]"), errorCallback);
         }
 
         public void Subscribe<T>(string channel, Action<T> userCallback, Action<T> connectCallback, Action<PubnubClientError> errorCallback)
         {
-            string[] channels = SplitChannels(channel);
-            if (channels.Length == 0)
+            string[] names = SplitChannels(channel);
+            if (names.Length == 0)
             {
                 Fail(errorCallback, "Missing channel");
                 return;
             }
-            foreach (string name in channels)
+            foreach (string name in names)
             {
-                AddSubscriber(name, userCallback);
-                Reply(connectCallback, Status(1, "Connected", name));
-                SendPresence(name, "join");
+                Listen(name, userCallback, connectCallback);
             }
         }
 
@@ -75,14 +82,13 @@ namespace PubNubMessaging.Core
         {
             foreach (string name in SplitChannels(channel))
             {
-                if (!RemoveSubscriber(name))
+                if (!StopListening(name))
                 {
                     Fail(errorCallback, "Channel not subscribed: " + name);
                     continue;
                 }
                 Reply(userCallback, Status(1, "Channel Unsubscribed from " + name, name));
                 Reply(disconnectCallback, Status(0, "Unsubscribed from " + name, name));
-                SendPresence(name, "leave");
             }
         }
 
@@ -90,8 +96,7 @@ namespace PubNubMessaging.Core
         {
             foreach (string name in SplitChannels(channel))
             {
-                AddSubscriber(name + PresenceSuffix, userCallback);
-                Reply(connectCallback, Status(1, "Presence Connected", name));
+                Listen(name + "-pnpres", userCallback, connectCallback);
             }
         }
 
@@ -99,7 +104,7 @@ namespace PubNubMessaging.Core
         {
             foreach (string name in SplitChannels(channel))
             {
-                if (!RemoveSubscriber(name + PresenceSuffix))
+                if (!StopListening(name + "-pnpres"))
                 {
                     Fail(errorCallback, "Presence not subscribed: " + name);
                     continue;
@@ -110,8 +115,8 @@ namespace PubNubMessaging.Core
         }
 
         /// <summary>
-        /// Delivers the message to every subscriber of the channel and, when storeInHistory is set,
-        /// keeps it for DetailedHistory. With JSON encoding off, a string message is sent as the
+        /// Sends the message to every subscriber of the channel and, when storeInHistory is set,
+        /// has it kept for DetailedHistory. With JSON encoding off, a string message is sent as the
         /// JSON it holds (or as a JSON string when it holds none).
         /// </summary>
         public void Publish<T>(string channel, object message, bool storeInHistory, Action<T> userCallback, Action<PubnubClientError> errorCallback)
@@ -126,19 +131,8 @@ namespace PubNubMessaging.Core
             {
                 payload = ParseOrKeep((string)message);
             }
-            long timetoken = NextTimetoken();
-            if (storeInHistory)
-            {
-                List<StoredMessage> stored;
-                if (!history.TryGetValue(channel, out stored))
-                {
-                    stored = new List<StoredMessage>();
-                    history[channel] = stored;
-                }
-                stored.Add(new StoredMessage { timetoken = timetoken, message = payload });
-            }
-            Deliver(channel, payload, timetoken);
-            Reply(userCallback, MiniJSON.Json.Serialize(new List<object> { 1, "Sent", timetoken.ToString() }));
+            Dictionary<string, object> body = new Dictionary<string, object> { { "channel", channel }, { "message", payload }, { "store", storeInHistory }, { "uuid", SessionUUID } };
+            Send("publish", body, reply => Reply(userCallback, MiniJSON.Json.Serialize(new List<object> { 1, "Sent", reply["timetoken"].ToString() })), errorCallback);
         }
 
         public void DetailedHistory<T>(string channel, int count, Action<T> userCallback, Action<PubnubClientError> errorCallback)
@@ -147,7 +141,7 @@ namespace PubNubMessaging.Core
         }
 
         /// <summary>
-        /// Up to count stored messages, oldest first. start is exclusive and end inclusive; -1
+        /// Up to count kept messages, oldest first. start is exclusive and end inclusive; -1
         /// leaves a bound open, and start alone takes the messages before it. Without reverse the
         /// newest messages of the range are taken, with reverse the oldest.
         /// </summary>
@@ -158,92 +152,46 @@ namespace PubNubMessaging.Core
                 Fail(errorCallback, "Missing channel");
                 return;
             }
-            List<StoredMessage> stored;
-            IEnumerable<StoredMessage> range = history.TryGetValue(channel, out stored) ? stored : Enumerable.Empty<StoredMessage>();
-            bool hasStart = start >= 0;
-            bool hasEnd = end >= 0;
-            if (hasStart && hasEnd && start < end)
+            Dictionary<string, object> body = new Dictionary<string, object>
             {
-                range = range.Where(m => m.timetoken > start && m.timetoken <= end);
-            }
-            else
-            {
-                if (hasStart)
-                {
-                    range = range.Where(m => m.timetoken < start);
-                }
-                if (hasEnd)
-                {
-                    range = range.Where(m => m.timetoken >= end);
-                }
-            }
-            List<StoredMessage> all = range.ToList();
-            int take = count > 0 ? Math.Min(count, all.Count) : all.Count;
-            List<StoredMessage> page = reverse ? all.Take(take).ToList() : all.Skip(all.Count - take).ToList();
-
-            List<object> messages = new List<object>();
-            foreach (StoredMessage m in page)
-            {
-                if (includeToken)
-                {
-                    messages.Add(new Dictionary<string, object> { { "message", m.message }, { "timetoken", m.timetoken } });
-                }
-                else
-                {
-                    messages.Add(m.message);
-                }
-            }
-            long first = page.Count > 0 ? page[0].timetoken : 0;
-            long last = page.Count > 0 ? page[page.Count - 1].timetoken : 0;
-            Reply(userCallback, MiniJSON.Json.Serialize(new List<object> { messages, first, last, channel }));
+                { "channel", channel }, { "start", start }, { "end", end }, { "count", count }, { "reverse", reverse }, { "include_token", includeToken },
+            };
+            Send("history", body, reply => Reply(userCallback, MiniJSON.Json.Serialize(new List<object> { reply["messages"], reply["start"], reply["end"], channel })), errorCallback);
         }
 
         public void HereNow<T>(string channel, bool showUUIDList, bool includeUserState, Action<T> userCallback, Action<PubnubClientError> errorCallback)
         {
-            List<object> uuids = new List<object>();
-            List<Subscription> list;
-            if (subscribers.TryGetValue(channel, out list))
+            Send("here_now", new Dictionary<string, object> { { "channel", channel } }, reply =>
             {
-                foreach (Subscription s in list)
+                List<object> uuids = (List<object>)reply["uuids"];
+                Dictionary<string, object> result = new Dictionary<string, object>
                 {
-                    if (!uuids.Contains(s.client.SessionUUID))
-                    {
-                        uuids.Add(s.client.SessionUUID);
-                    }
+                    { "status", 200 },
+                    { "message", "OK" },
+                    { "service", "Presence" },
+                    { "occupancy", uuids.Count },
+                };
+                if (showUUIDList)
+                {
+                    result["uuids"] = uuids;
                 }
-            }
-            Dictionary<string, object> result = new Dictionary<string, object>
-            {
-                { "status", 200 },
-                { "message", "OK" },
-                { "service", "Presence" },
-                { "occupancy", uuids.Count },
-            };
-            if (showUUIDList)
-            {
-                result["uuids"] = uuids;
-            }
-            Reply(userCallback, MiniJSON.Json.Serialize(new List<object> { result, channel }));
+                Reply(userCallback, MiniJSON.Json.Serialize(new List<object> { result, channel }));
+            }, errorCallback);
         }
 
         public void WhereNow<T>(string uuid, Action<T> userCallback, Action<PubnubClientError> errorCallback)
         {
-            List<object> channels = new List<object>();
-            foreach (KeyValuePair<string, List<Subscription>> pair in subscribers)
+            Send("where_now", new Dictionary<string, object> { { "uuid", uuid } }, reply =>
             {
-                if (!pair.Key.EndsWith(PresenceSuffix) && pair.Value.Exists(s => s.client.SessionUUID == uuid))
+                Dictionary<string, object> result = new Dictionary<string, object>
                 {
-                    channels.Add(pair.Key);
-                }
-            }
-            Dictionary<string, object> result = new Dictionary<string, object>
-            {
-                { "status", 200 },
-                { "message", "OK" },
-                { "service", "Presence" },
-                { "payload", new Dictionary<string, object> { { "channels", channels } } },
-            };
-            Reply(userCallback, MiniJSON.Json.Serialize(new List<object> { result, uuid }));
+                    { "status", 200 },
+                    { "message", "OK" },
+                    { "service", "Presence" },
+                    { "payload", new Dictionary<string, object> { { "channels", reply["channels"] } } },
+                };
+                Reply(userCallback, MiniJSON.Json.Serialize(new List<object> { result, uuid }));
+            }, errorCallback);
         }
 
         public void ChangeUUID(string newUUID)
@@ -256,57 +204,159 @@ namespace PubNubMessaging.Core
         /// </summary>
         public void EndPendingRequests()
         {
-            foreach (List<Subscription> list in subscribers.Values)
+            lock (sync)
             {
-                list.RemoveAll(s => s.client == this);
+                channels.Clear();
+                connecting.Clear();
+            }
+            if (!ended)
+            {
+                ended = true;
+                Post("subscribe", new Dictionary<string, object> { { "uuid", SessionUUID }, { "channels", new List<object>() }, { "timetoken", timetoken } });
+            }
+            if (callbacks != null)
+            {
+                UnityEngine.Object.Destroy(callbacks);
             }
         }
 
-        private void AddSubscriber<T>(string channel, Action<T> callback)
+        /// <summary>The callbacks' component is gone (its object destroyed): this client ends.</summary>
+        internal void OnCallbacksDestroyed()
         {
-            List<Subscription> list;
-            if (!subscribers.TryGetValue(channel, out list))
-            {
-                list = new List<Subscription>();
-                subscribers[channel] = list;
-            }
-            list.RemoveAll(s => s.client == this);
-            list.Add(new Subscription { client = this, messageCallback = text => Reply(callback, text) });
+            ended = true;
         }
 
-        private bool RemoveSubscriber(string channel)
+        private void Listen<T>(string channel, Action<T> callback, Action<T> connectCallback)
         {
-            List<Subscription> list;
-            return subscribers.TryGetValue(channel, out list) && list.RemoveAll(s => s.client == this) > 0;
+            lock (sync)
+            {
+                channels[channel] = text => Reply(callback, text);
+                connecting[channel] = text => Reply(connectCallback, text);
+                if (polling || ended)
+                {
+                    return;
+                }
+                polling = true;
+                // the messages published from now on
+                timetoken = (DateTime.UtcNow - DateTime.UnixEpoch).Ticks;
+            }
+            Task.Run(Poll);
         }
 
-        private static void Deliver(string channel, object payload, long timetoken)
+        private bool StopListening(string channel)
         {
-            List<Subscription> list;
-            if (!subscribers.TryGetValue(channel, out list))
+            lock (sync)
             {
-                return;
-            }
-            string text = MiniJSON.Json.Serialize(new List<object> { payload, timetoken.ToString(), channel });
-            foreach (Subscription s in list.ToArray())
-            {
-                s.messageCallback(text);
+                connecting.Remove(channel);
+                return channels.Remove(channel);
             }
         }
 
-        private void SendPresence(string channel, string action)
+        /// <summary>
+        /// Asks the hub for the messages of the subscribed channels after the last timetoken, every
+        /// PollSeconds until the client ends.
+        /// </summary>
+        private async Task Poll()
         {
-            List<Subscription> list;
-            int occupancy = subscribers.TryGetValue(channel, out list) ? list.Select(s => s.client.SessionUUID).Distinct().Count() : 0;
-            long timetoken = NextTimetoken();
-            Dictionary<string, object> presence = new Dictionary<string, object>
+            while (!ended)
             {
-                { "action", action },
-                { "timestamp", timetoken / 10000000 },
-                { "uuid", SessionUUID },
-                { "occupancy", occupancy },
-            };
-            Deliver(channel + PresenceSuffix, presence, timetoken);
+                string[] names;
+                long since;
+                lock (sync)
+                {
+                    names = channels.Keys.ToArray();
+                    since = timetoken;
+                }
+                Dictionary<string, object> body = new Dictionary<string, object> { { "uuid", SessionUUID }, { "channels", names.Cast<object>().ToList() }, { "timetoken", since } };
+                Dictionary<string, object> reply = await Request("subscribe", body);
+                if (reply != null && !ended)
+                {
+                    lock (sync)
+                    {
+                        timetoken = Convert.ToInt64(reply["timetoken"]);
+                    }
+                    callbacks.Enqueue(() => Deliver(names, (List<object>)reply["messages"]));
+                }
+                await Task.Delay(TimeSpan.FromSeconds(PollSeconds));
+            }
+        }
+
+        /// <summary>
+        /// On the main loop: the connect callbacks of the channels the hub now has, then each
+        /// message to its channel's callback (if still subscribed).
+        /// </summary>
+        private void Deliver(string[] names, List<object> messages)
+        {
+            foreach (string name in names)
+            {
+                Action<string> connect;
+                lock (sync)
+                {
+                    if (!connecting.TryGetValue(name, out connect))
+                    {
+                        continue;
+                    }
+                    connecting.Remove(name);
+                }
+                connect(Status(1, name.EndsWith("-pnpres", StringComparison.Ordinal) ? "Presence Connected" : "Connected", name));
+            }
+            foreach (object item in messages)
+            {
+                Dictionary<string, object> m = (Dictionary<string, object>)item;
+                string channel = (string)m["channel"];
+                Action<string> callback;
+                lock (sync)
+                {
+                    if (!channels.TryGetValue(channel, out callback))
+                    {
+                        continue;
+                    }
+                }
+                callback(MiniJSON.Json.Serialize(new List<object> { m["message"], m["timetoken"].ToString(), channel }));
+            }
+        }
+
+        /// <summary>
+        /// Sends the call in the background; its answer (or the error) comes on the main loop.
+        /// </summary>
+        private void Send(string call, Dictionary<string, object> body, Action<Dictionary<string, object>> onReply, Action<PubnubClientError> errorCallback)
+        {
+            Task.Run(async () =>
+            {
+                Dictionary<string, object> reply = await Request(call, body);
+                callbacks.Enqueue(() =>
+                {
+                    if (reply == null || reply.ContainsKey("error"))
+                    {
+                        Fail(errorCallback, "PubNub " + call + " failed");
+                    }
+                    else
+                    {
+                        onReply(reply);
+                    }
+                });
+            });
+        }
+
+        private void Post(string call, Dictionary<string, object> body)
+        {
+            Task.Run(() => Request(call, body));
+        }
+
+        private async Task<Dictionary<string, object>> Request(string call, Dictionary<string, object> body)
+        {
+            try
+            {
+                StringContent content = new StringContent(MiniJSON.Json.Serialize(body), Encoding.UTF8, "application/json");
+                using (HttpResponseMessage response = await http.PostAsync(url + call, content))
+                {
+                    return MiniJSON.Json.Deserialize(await response.Content.ReadAsStringAsync()) as Dictionary<string, object>;
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         private static object ParseOrKeep(string text)
@@ -337,13 +387,6 @@ namespace PubNubMessaging.Core
             return channel.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(c => c.Trim()).Where(c => c.Length > 0).ToArray();
         }
 
-        private static long NextTimetoken()
-        {
-            long now = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).Ticks;
-            lastTimetoken = Math.Max(now, lastTimetoken + 1);
-            return lastTimetoken;
-        }
-
         private static void Reply<T>(Action<T> callback, string text)
         {
             if (callback != null)
@@ -357,6 +400,37 @@ namespace PubNubMessaging.Core
             if (errorCallback != null)
             {
                 errorCallback(new PubnubClientError(description));
+            }
+        }
+    }
+
+    /// <summary>
+    /// Runs a Pubnub client's callbacks on the main loop, as the SDK does from its game object.
+    /// </summary>
+    public class PubnubCallbacks : MonoBehaviour
+    {
+        internal Pubnub client;
+        private readonly ConcurrentQueue<Action> pending = new ConcurrentQueue<Action>();
+
+        internal void Enqueue(Action callback)
+        {
+            pending.Enqueue(callback);
+        }
+
+        private void Update()
+        {
+            Action callback;
+            while (pending.TryDequeue(out callback))
+            {
+                callback();
+            }
+        }
+
+        private void OnDestroy()
+        {
+            if (client != null)
+            {
+                client.OnCallbacksDestroyed();
             }
         }
     }
