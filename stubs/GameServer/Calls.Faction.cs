@@ -56,12 +56,16 @@ namespace GameServer
             return null;
         }
 
-        private static void RemoveMember(JsonObject alliance, string userId)
+        private static void RemoveMember(JsonObject alliance, string userId, bool fromMembers = true)
         {
             JsonObject member = Member(alliance, userId);
             if (member != null)
             {
                 ((JsonArray)alliance["user_data"]).Remove(member);
+            }
+            if (!fromMembers)
+            {
+                return;
             }
             JsonArray ids = alliance["member_ids"] as JsonArray;
             if (ids != null)
@@ -95,6 +99,7 @@ namespace GameServer
             ids.Add(player.Id);
             alliance["member_ids"] = ids;
             alliance["member_count"] = ids.Count;
+            RemoveMember(alliance, player.Id, false);
             JsonArray users = alliance["user_data"] as JsonArray ?? new JsonArray();
             users.Add(new JsonObject
             {
@@ -111,7 +116,22 @@ namespace GameServer
             alliance["user_data"] = users;
             player.AllianceId = Blueprints.Str(alliance, "syndicate_id");
             RemoveFrom(alliance, "pending_join_user_ids", player.Id);
+            Push(player.AllianceId, MessageType.ADD_ALLIANCE_MEMBER, player.AllianceId, player.Id, player.MultiplayerName, string.Empty, Blueprints.Int(alliance, "syndicate_power"));
             return true;
+        }
+
+        /// <summary>
+        /// Pushes the message [type, 0, data...] to a PubNub channel: the faction's id (its members)
+        /// or "player_{id}" (one player).
+        /// </summary>
+        private static void Push(string channel, int type, params JsonNode[] data)
+        {
+            JsonArray message = new JsonArray { type, 0 };
+            foreach (JsonNode value in data)
+            {
+                message.Add(value);
+            }
+            PubNubHub.Publish(channel, message, false);
         }
 
         /// <summary>
@@ -193,7 +213,33 @@ namespace GameServer
             JsonArray pending = alliance["pending_join_user_ids"] as JsonArray ?? new JsonArray();
             pending.Add(ctx.Player.Id);
             alliance["pending_join_user_ids"] = pending;
-            ctx.Reply(Blueprints.Str(alliance, "syndicate_id"), ctx.Str("message"));
+            // the applicant is listed with the role Request until answered
+            RemoveMember(alliance, ctx.Player.Id, false);
+            ((JsonArray)alliance["user_data"]).Add(new JsonObject
+            {
+                ["id"] = ctx.Player.Id,
+                ["name"] = ctx.Player.MultiplayerName,
+                ["role"] = "Request",
+                ["elo"] = ctx.Player.PvpElo,
+                ["fame"] = ctx.Player.PvpFame,
+                ["talent"] = ctx.Player.PvpTotalTalent,
+                ["last_online"] = CallContext.Now,
+            });
+            string id = Blueprints.Str(alliance, "syndicate_id");
+            Push(id, MessageType.APPLY_TO_ALLIANCE_RECEIVED, id, ctx.Player.Id);
+            // the faction's chat shows the request to its officers
+            JsonObject request = new JsonObject
+            {
+                ["UDID"] = ctx.Player.Id,
+                ["UserName"] = ctx.Player.MultiplayerName,
+                ["Message"] = ctx.Str("message"),
+                ["AllianceId"] = id,
+                ["TargetAlliance"] = Blueprints.Str(alliance, "syndicate_display_name"),
+                ["TimestampSubmissionMS"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                ["Type"] = "Request",
+            };
+            PubNubHub.Publish(id, request, true);
+            ctx.Reply(id, ctx.Str("message"));
         }
 
         /// <summary>
@@ -208,6 +254,7 @@ namespace GameServer
                 return;
             }
             RemoveFrom(alliance, "pending_join_user_ids", ctx.Player.Id);
+            RemoveMember(alliance, ctx.Player.Id, false);
             ctx.Reply(Blueprints.Str(alliance, "syndicate_id"), ctx.Player.Id);
         }
 
@@ -248,6 +295,7 @@ namespace GameServer
                 ctx.Fail(ERROR_FACTION_IS_FULL);
                 return;
             }
+            Push("player_" + applicant.Id, MessageType.APPROVE_INVITE_TO_ALLIANCE_RECEIVED, applicant.AllianceId, Blueprints.Str(alliance, "syndicate_display_name"));
             ctx.Reply(Blueprints.Str(alliance, "syndicate_id"), applicant.Id);
         }
 
@@ -263,6 +311,7 @@ namespace GameServer
                 return;
             }
             RemoveFrom(alliance, "pending_join_user_ids", ctx.Str("user_id"));
+            RemoveMember(alliance, ctx.Str("user_id"), false);
             ctx.Reply(Blueprints.Str(alliance, "syndicate_id"), ctx.Player.Id, ctx.Str("user_id"));
         }
 
@@ -404,6 +453,7 @@ namespace GameServer
             {
                 PlayerStore.Alliances.Remove(id);
             }
+            Push(id, MessageType.REMOVE_ALLIANCE_MEMBER, id, ctx.Player.Id, ctx.Player.Id, false, Blueprints.Int(alliance, "syndicate_power"));
             ctx.Reply(id);
         }
 
@@ -423,7 +473,7 @@ namespace GameServer
             }
             RemoveMember(alliance, userId);
             string id = Blueprints.Str(alliance, "syndicate_id");
-            PubNubHub.Publish(id, new JsonArray { MessageType.REMOVE_ALLIANCE_MEMBER, 0, id, ctx.Player.Id, userId, true, Blueprints.Int(alliance, "syndicate_power") }, false);
+            Push(id, MessageType.REMOVE_ALLIANCE_MEMBER, id, ctx.Player.Id, userId, true, Blueprints.Int(alliance, "syndicate_power"));
             ctx.Reply(id, userId);
         }
 

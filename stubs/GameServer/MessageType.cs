@@ -3,12 +3,16 @@ namespace GameServer
 {
     /// <summary>
     /// Values of the client's ICMPMessageType enum (src/Enums.cs). A reply's own message takes the
-    /// type the request names; these are the other messages a reply carries.
+    /// type the request names; these are the other messages a reply carries or the server pushes
+    /// over PubNub.
     /// </summary>
     public static class MessageType
     {
         public const int GET_PLAYER_ALLIANCE = 201;
+        public const int ADD_ALLIANCE_MEMBER = 222;
         public const int REMOVE_ALLIANCE_MEMBER = 223;
+        public const int APPLY_TO_ALLIANCE_RECEIVED = 211;
+        public const int APPROVE_INVITE_TO_ALLIANCE_RECEIVED = 218;
         public const int NONE = 2000;
         public const int GET_RULES_BASED_EVENTS_PROGRESS = 3401;
         public const int GRABBAG_OPEN = 6500;
