@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -124,6 +125,100 @@ namespace Game.Tests
             }
             finally
             {
+                server.Stop();
+            }
+        }
+
+        /// <summary>
+        /// Another client's PubNub listening on the channel (once connected): each message as it
+        /// arrives.
+        /// </summary>
+        private static List<object> Listen(PubNubMessaging.Core.Pubnub client, string channel)
+        {
+            List<object> received = new List<object>();
+            bool connected = false;
+            client.Subscribe<string>(channel, text => received.Add(((List<object>)MiniJSON.Json.Deserialize(text))[0]), text => connected = true, null);
+            Assert.True(GameHost.RunWall(() => connected, 10));
+            return received;
+        }
+
+        /// <summary>
+        /// The server's push of the type among the messages, as [type, error, data...]; null if none.
+        /// </summary>
+        private static List<object> Pushed(List<object> received, ICMPMessageType type)
+        {
+            return received.Find(m => m is List<object> && Convert.ToInt32(((List<object>)m)[0]) == (int)type) as List<object>;
+        }
+
+        private static T Component<T>(Component root, Func<T, bool> match) where T : Component
+        {
+            return Array.Find(root.GetComponentsInChildren<T>(), c => match(c));
+        }
+
+        [Fact]
+        public void ALeaderApprovesAJoinRequestThenPromotesAndKicksTheMemberFromItsProfileAndBothClientsSeeIt()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            PubNubMessaging.Core.Pubnub memberPubNub = null;
+            try
+            {
+                GameHost.EnterFrontEnd();
+                CreateFactionFromTheAllianceTab("Approvers " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
+                string factionId = AllianceManager.Instance.PlayerAlliance.ID;
+                BottomMenuController.Instance.OnClickAllianceMenu();
+                Assert.True(GameHost.RunWall(() => Top<FactionHomeController>() != null && GameHost.Settled(), 10));
+                FactionHomeController home = Top<FactionHomeController>();
+
+                // A second player asks to join; its client listens on its own and the faction's channel.
+                SecondClient applicant = new SecondClient(server, "applicant-" + Guid.NewGuid().ToString("N"));
+                memberPubNub = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
+                List<object> toMember = Listen(memberPubNub, "player_" + applicant.PlayerId);
+                List<object> toFaction = Listen(memberPubNub, factionId);
+                applicant.Call("ApplyToAlliance", ICMPMessageType.APPLY_TO_ALLIANCE_SENT, new JsonObject { ["alliance_id"] = factionId, ["message"] = "let me in" });
+
+                // The leader's faction chat shows the request; its tile's View opens the requester's
+                // profile (with the faction's data updated as the game does), whose Accept approves.
+                Assert.True(GameHost.RunWall(() => AllianceManager.Instance.PlayerAlliance.PendingJoinUserIds.Contains(applicant.PlayerId), 10));
+                bool updated = false;
+                Multiplayer.Multiplayer.GetPlayerAlliance(SessionManager.Instance.theSession, (success, dict) => updated = success).Execute();
+                Assert.True(GameHost.RunWall(() => updated && Component<FactionMessageTileController>(home, t => t.data != null && t.data.UDID == applicant.PlayerId) != null, 10));
+                Component<FactionMessageTileController>(home, t => t.data != null && t.data.UDID == applicant.PlayerId).OnClickChatMessage();
+                Singleton<SimplePopupController>.Instance.PressButton(0);
+                Assert.True(GameHost.RunWall(() => Top<FactionPlayerProfileController>() != null && GameHost.Settled(), 10));
+                Top<FactionPlayerProfileController>().OnAcceptButtonClicked();
+                Assert.True(GameHost.RunWall(() => AllianceManager.Instance.PlayerAlliance.MemberIds.Contains(applicant.PlayerId) && Top<FactionHomeController>() == home && GameHost.Settled(), 10));
+                Assert.True(GameHost.RunWall(() => Pushed(toMember, ICMPMessageType.APPROVE_INVITE_TO_ALLIANCE_RECEIVED) != null, 10));
+                Assert.Equal(factionId, Pushed(toMember, ICMPMessageType.APPROVE_INVITE_TO_ALLIANCE_RECEIVED)[2]);
+
+                // The faction's details list the new member; its tile opens its profile, whose
+                // Promote raises it one rank, kept by the server for the member's next read.
+                home.OpenFactionDetails();
+                Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() != null && GameHost.Settled(), 10));
+                FactionDetailsController details = Top<FactionDetailsController>();
+                Assert.True(GameHost.RunWall(() => Component<FactionMemberTileController>(details, t => t.data != null && t.data.UserData.Id == applicant.PlayerId) != null, 10));
+                Component<FactionMemberTileController>(details, t => t.data != null && t.data.UserData.Id == applicant.PlayerId).OnClick();
+                Assert.True(GameHost.RunWall(() => Top<FactionPlayerProfileController>() != null && GameHost.Settled(), 10));
+                Top<FactionPlayerProfileController>().OnPromoteButtonClicked();
+                Assert.True(GameHost.RunWall(() => AllianceManager.Instance.GetAllianceUserData(applicant.PlayerId).Role == "Enforcer" && GameHost.Settled(), 10));
+                JsonObject seenByMember = JsonNode.Parse(applicant.Call("GetPlayerAlliance", ICMPMessageType.GET_PLAYER_ALLIANCE, new JsonObject())[0][2].GetValue<string>()).AsObject();
+                JsonObject memberEntry = seenByMember["user_data"].AsArray().First(u => u["id"].GetValue<string>() == applicant.PlayerId).AsObject();
+                Dictionary<string, object> asRead = (Dictionary<string, object>)MiniJSON.Json.Deserialize(memberEntry.ToJsonString());
+                AllianceUserData.LoadRankAndRole(asRead, out int rank, out string role);
+                Assert.Equal("Enforcer", role);
+
+                // Kick: the member is told over the faction's channel and the leader's list drops it.
+                Top<FactionPlayerProfileController>().OnKickButtonClicked();
+                Assert.True(GameHost.RunWall(() => !AllianceManager.Instance.PlayerAlliance.MemberIds.Contains(applicant.PlayerId) && GameHost.Settled(), 10));
+                Assert.True(GameHost.RunWall(() => Pushed(toFaction, ICMPMessageType.REMOVE_ALLIANCE_MEMBER) != null, 10));
+                Assert.Equal(applicant.PlayerId, Pushed(toFaction, ICMPMessageType.REMOVE_ALLIANCE_MEMBER)[4]);
+                Assert.Null(Component<FactionMemberTileController>(details, t => t.data != null && t.data.UserData.Id == applicant.PlayerId));
+            }
+            finally
+            {
+                if (memberPubNub != null)
+                {
+                    memberPubNub.EndPendingRequests();
+                }
                 server.Stop();
             }
         }
