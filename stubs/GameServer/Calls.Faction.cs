@@ -280,6 +280,7 @@ namespace GameServer
 
         /// <summary>
         /// APPROVE_INVITE_TO_ALLIANCE_SENT (by the leader): the applicant joins; data [ faction, user ].
+        /// The applicant is told (its faction, then APPROVE_INVITE_TO_ALLIANCE_RECEIVED).
         /// </summary>
         private static void ApproveAllianceApplication(CallContext ctx)
         {
@@ -295,6 +296,7 @@ namespace GameServer
                 ctx.Fail(ERROR_FACTION_IS_FULL);
                 return;
             }
+            Push("player_" + applicant.Id, MessageType.GET_PLAYER_ALLIANCE, alliance.ToJsonString(), CallContext.Now);
             Push("player_" + applicant.Id, MessageType.APPROVE_INVITE_TO_ALLIANCE_RECEIVED, applicant.AllianceId, Blueprints.Str(alliance, "syndicate_display_name"));
             ctx.Reply(Blueprints.Str(alliance, "syndicate_id"), applicant.Id);
         }

@@ -156,7 +156,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ALeaderApprovesAJoinRequestThenPromotesAndKicksTheMemberFromItsProfileAndBothClientsSeeIt()
+        public void ALeaderApprovesAJoinRequestPromotesAndKicksTheMemberFromItsProfileAndEditsTheFactionAndBothClientsSeeIt()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
             PubNubMessaging.Core.Pubnub memberPubNub = null;
@@ -212,12 +212,124 @@ namespace Game.Tests
                 Assert.True(GameHost.RunWall(() => Pushed(toFaction, ICMPMessageType.REMOVE_ALLIANCE_MEMBER) != null, 10));
                 Assert.Equal(applicant.PlayerId, Pushed(toFaction, ICMPMessageType.REMOVE_ALLIANCE_MEMBER)[4]);
                 Assert.Null(Component<FactionMemberTileController>(details, t => t.data != null && t.data.UserData.Id == applicant.PlayerId));
+
+                // Edit from the details: the new description is what other players read.
+                details.OnClickEdit();
+                Assert.True(GameHost.RunWall(() => Top<FactionEditController>() != null && GameHost.Settled(), 10));
+                SetInput(Top<FactionEditController>(), "Description", "we train at dawn");
+                Top<FactionEditController>().OnClickConfirm();
+                Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() == details && GameHost.Settled(), 10));
+                Assert.Equal("we train at dawn", AllianceManager.Instance.PlayerAlliance.Description);
+                JsonNode seenByOthers = JsonNode.Parse(applicant.Call("GetAlliance", ICMPMessageType.GET_ALLIANCE, new JsonObject { ["alliance_id"] = factionId })[0][2].GetValue<string>());
+                Assert.Equal("we train at dawn", seenByOthers["syndicate_description"].GetValue<string>());
             }
             finally
             {
                 if (memberPubNub != null)
                 {
                     memberPubNub.EndPendingRequests();
+                }
+                server.Stop();
+            }
+        }
+
+        /// <summary>
+        /// In the front end without faction: the Alliance tab's search finds the faction by name and
+        /// its row opens the faction's details.
+        /// </summary>
+        private static FactionDetailsController OpenDetailsFromSearch(string name)
+        {
+            BottomMenuController.Instance.OnClickAllianceMenu();
+            Assert.True(GameHost.RunWall(() => Top<FactionSearchController>() != null && GameHost.Settled(), 10));
+            FactionSearchController search = Top<FactionSearchController>();
+            SetInput(search, "Search", name);
+            search.OnClickSearch();
+            Assert.True(GameHost.RunWall(() => search.GetComponentInChildren<ScrollerController>().GetData().Length > 0 && GameHost.Settled(), 10));
+            ((FactionTileData)search.GetComponentInChildren<ScrollerController>().GetData()[0]).OnClick();
+            Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() != null && GameHost.Settled(), 10));
+            return Top<FactionDetailsController>();
+        }
+
+        [Fact]
+        public void AFactionFoundBySearchIsJoinedFromItsDetailsAndItsLeadersKickReachesThePlayer()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            PubNubMessaging.Core.Pubnub leaderPubNub = null;
+            try
+            {
+                GameHost.EnterFrontEnd();
+                SecondClient leader = new SecondClient(server, "leader-" + Guid.NewGuid().ToString("N"));
+                string name = "Open Doors " + leader.PlayerId.Substring(0, 6);
+                string factionId = JsonNode.Parse(leader.Call("CreateAlliance", ICMPMessageType.ALLIANCE_CREATED, new JsonObject { ["name"] = name })[0][2].GetValue<string>())["syndicate_id"].GetValue<string>();
+                leaderPubNub = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
+                List<object> toFaction = Listen(leaderPubNub, factionId);
+
+                OpenDetailsFromSearch(name).OnClickJoin();
+                Assert.True(GameHost.RunWall(() => AllianceManager.Instance.PlayerAlliance.ID == factionId && ChatChannelManager.Instance.IsSubscribedToFaction() && GameHost.Settled(), 10));
+                Assert.True(GameHost.RunWall(() => Pushed(toFaction, ICMPMessageType.ADD_ALLIANCE_MEMBER) != null, 10));
+                Assert.Equal(SessionManager.Instance.PlayerID, Pushed(toFaction, ICMPMessageType.ADD_ALLIANCE_MEMBER)[3]);
+
+                // The leader kicks the player: the player's game leaves the faction and will say so.
+                leader.Call("KickAllianceMember", ICMPMessageType.KICK_ALLIANCE_MEMBER, new JsonObject { ["alliance_id"] = factionId, ["user_id"] = SessionManager.Instance.PlayerID });
+                Assert.True(GameHost.RunWall(() => !AllianceManager.Instance.PlayerAlliance.hasRealAllianceName(), 10));
+                Assert.True(PlayerInfoScript.Instance.SaveData.PlayerData.ShowKickPopup);
+                Assert.False(ChatChannelManager.Instance.IsSubscribedToFaction());
+            }
+            finally
+            {
+                if (leaderPubNub != null)
+                {
+                    leaderPubNub.EndPendingRequests();
+                }
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void AJoinRequestSentFromTheDetailsIsApprovedByTheLeaderAndThePlayerLeavesFromTheDetails()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            PubNubMessaging.Core.Pubnub leaderPubNub = null;
+            try
+            {
+                GameHost.EnterFrontEnd();
+                SecondClient leader = new SecondClient(server, "leader-" + Guid.NewGuid().ToString("N"));
+                string name = "By Request " + leader.PlayerId.Substring(0, 6);
+                string factionId = JsonNode.Parse(leader.Call("CreateAlliance", ICMPMessageType.ALLIANCE_CREATED, new JsonObject { ["name"] = name, ["recruitment_status"] = "request_only" })[0][2].GetValue<string>())["syndicate_id"].GetValue<string>();
+                leaderPubNub = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
+                List<object> toFaction = Listen(leaderPubNub, factionId);
+
+                // Request: the popup's text goes with the request; the leader's client is told.
+                FactionDetailsController details = OpenDetailsFromSearch(name);
+                details.OnClickRequest();
+                Singleton<SimplePopupController>.Instance.InputField.text = "strong and loyal";
+                Singleton<SimplePopupController>.Instance.PressButton(0);
+                Assert.True(GameHost.RunWall(() => AllianceManager.Instance.IsPendingApplication(factionId) && GameHost.Settled(), 10));
+                Assert.True(GameHost.RunWall(() => Pushed(toFaction, ICMPMessageType.APPLY_TO_ALLIANCE_RECEIVED) != null, 10));
+                Dictionary<string, object> request = (Dictionary<string, object>)toFaction.Find(m => m is Dictionary<string, object>);
+                Assert.Equal("strong and loyal", request["Message"]);
+
+                // The leader approves: the player's game is told, joins the faction and shows its home.
+                leader.Call("ApproveAllianceApplication", ICMPMessageType.APPROVE_INVITE_TO_ALLIANCE_SENT, new JsonObject { ["alliance_id"] = factionId, ["user_id"] = SessionManager.Instance.PlayerID });
+                Assert.True(GameHost.RunWall(() => Top<FactionHomeController>() != null && GameHost.Settled(), 10));
+                Assert.Equal(factionId, AllianceManager.Instance.PlayerAlliance.ID);
+                Assert.True(ChatChannelManager.Instance.IsSubscribedToFaction());
+
+                // Leave from the faction's details: the leader's client is told.
+                Top<FactionHomeController>().OpenFactionDetails();
+                Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() != null && GameHost.Settled(), 10));
+                Top<FactionDetailsController>().OnClickQuit();
+                Singleton<SimplePopupController>.Instance.PressButton(0);
+                Assert.True(GameHost.RunWall(() => !AllianceManager.Instance.PlayerAlliance.hasRealAllianceName() && GameHost.Settled(), 10));
+                Assert.True(GameHost.RunWall(() => Pushed(toFaction, ICMPMessageType.REMOVE_ALLIANCE_MEMBER) != null, 10));
+                Assert.Equal(SessionManager.Instance.PlayerID, Pushed(toFaction, ICMPMessageType.REMOVE_ALLIANCE_MEMBER)[4]);
+                Assert.False(PlayerInfoScript.Instance.SaveData.PlayerData.ShowKickPopup);
+            }
+            finally
+            {
+                if (leaderPubNub != null)
+                {
+                    leaderPubNub.EndPendingRequests();
                 }
                 server.Stop();
             }
@@ -255,24 +367,35 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// A chat message of another player, as its game publishes it.
+        /// </summary>
+        private static object ChatFrom(string playerId, string text)
+        {
+            ChatEntryInfo entry = new ChatEntryInfo();
+            entry.UDID = playerId;
+            entry.UserName = "other";
+            entry.Message = text;
+            return MiniJSON.Json.Deserialize(entry.Serialize());
+        }
+
         [Fact]
-        public void AFactionChatMessageReachesTheChannelsSubscribersWithItsProfanityMasked()
+        public void FactionAndGlobalChatMessagesPassBetweenTwoPlayersWithProfanityMasked()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
+            PubNubMessaging.Core.Pubnub otherClient = null;
             try
             {
                 GameHost.EnterFrontEnd();
                 CreateFactionFromTheAllianceTab("Chatters " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
                 string factionId = AllianceManager.Instance.PlayerAlliance.ID;
+                ChatChannel global = ChatChannelManager.Instance.GetChannel(ChatChannelType.GLOBAL);
+                Assert.True(GameHost.RunWall(() => !string.IsNullOrEmpty(global.channelName), 10));
 
-                // Another member's client listens on the faction's channel.
-                List<ChatEntryInfo> received = new List<ChatEntryInfo>();
-                PubNubMessaging.Core.Pubnub otherClient = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
-                otherClient.Subscribe<string>(factionId, text =>
-                {
-                    List<object> message = (List<object>)MiniJSON.Json.Deserialize(text);
-                    received.Add(new ChatEntryInfo().Deserialize(message[0]));
-                }, null, null);
+                // Another member's client listens on the faction's and the global channel.
+                otherClient = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
+                List<object> inFaction = Listen(otherClient, factionId);
+                List<object> inGlobal = Listen(otherClient, global.channelName);
 
                 // The Alliance tab now opens the faction's home, whose chat box sends to the faction.
                 BottomMenuController.Instance.OnClickAllianceMenu();
@@ -282,16 +405,35 @@ namespace Game.Tests
                 home.OnClickSend();
 
                 FactionChatChannel channel = (FactionChatChannel)ChatChannelManager.Instance.GetChannel(ChatChannelType.FACTION);
-                Assert.True(GameHost.RunWall(() => received.Count > 0 && channel.chatEntries.Count > 0, 10));
-                ChatEntryInfo entry = Assert.Single(received);
+                Assert.True(GameHost.RunWall(() => inFaction.Count > 0 && channel.chatEntries.Count > 0, 10));
+                ChatEntryInfo entry = new ChatEntryInfo().Deserialize(Assert.Single(inFaction));
                 Assert.Equal("good fight, ********", entry.Message);
                 Assert.Equal(SessionManager.Instance.PlayerID, entry.UDID);
                 Assert.Equal(factionId, entry.AllianceId);
                 Assert.Equal("good fight, ********", Assert.Single(channel.chatEntries).Message);
-                otherClient.EndPendingRequests();
+
+                // The other player's faction message shows in the player's faction chat.
+                otherClient.Publish<string>(factionId, ChatFrom("other-id", "see you in the ring"), true, null, null);
+                Assert.True(GameHost.RunWall(() => channel.chatEntries.Count == 2, 10));
+                Assert.Equal("see you in the ring", channel.chatEntries.Last.Value.Message);
+
+                // Global chat: the chat screen's box sends to the global channel, and the other
+                // player's global message shows on the screen.
+                BottomMenuController.Instance.ShowChatMenu();
+                Assert.True(GameHost.RunWall(() => Top<ChatStackController>() != null && WLUIChatController.Instance != null && WLUIChatController.Instance.curTab == BottomMenuController.ChatTab.Global, 10));
+                WLUIChatController.Instance.ChatInput.text = "hello world";
+                WLUIChatController.Instance.SubmitGlobalChatEntry();
+                Assert.True(GameHost.RunWall(() => inGlobal.Count > 0, 10));
+                Assert.Equal("hello world", new ChatEntryInfo().Deserialize(Assert.Single(inGlobal)).Message);
+                otherClient.Publish<string>(global.channelName, ChatFrom("other-id", "anyone up for a match"), true, null, null);
+                Assert.True(GameHost.RunWall(() => Component<WLUIChatEntryItem>(Top<ChatStackController>(), t => t.ChatEntry != null && t.ChatEntry.Message == "anyone up for a match") != null, 10));
             }
             finally
             {
+                if (otherClient != null)
+                {
+                    otherClient.EndPendingRequests();
+                }
                 server.Stop();
             }
         }
@@ -389,3 +531,4 @@ namespace Game.Tests
         }
     }
 }
+
