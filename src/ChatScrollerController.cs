@@ -3,11 +3,12 @@ using EnhancedUI.EnhancedScroller;
 using UnityEngine;
 
 /// <summary>
-/// The chat list's scroller: shows the chat entries and, when the list is scrolled to its top,
-/// asks its chat channel (loadMore) for older messages; OnLoadStatusChanged tells whether a load is
+/// The chat list's scroller: shows the chat entries, each row in the prefab of its kind (own or
+/// other message, milestone, trainer builds, ...), and, when the list is scrolled to its top, asks
+/// its chat channel (loadMore) for older messages; OnLoadStatusChanged tells whether a load is
 /// running (the chat screens show a spinner).
 /// </summary>
-public class ChatScrollerController : ScrollerController
+public class ChatScrollerController : MultiViewScrollerController
 {
     public const int LOAD_MORE_COUNT = 20;
 
