@@ -121,6 +121,9 @@ public class FactionFeudController : UIScreen
         }
         isJoinRequested = true;
         Singleton<FactionFeudManager>.Instance.Ready();
+        TFServerOp op = Multiplayer.Multiplayer.JoinTeam(Singleton<SessionManager>.Instance.theSession, null);
+        Singleton<ICMultiplayer>.Instance.BlockTillMessage(ICMPMessageType.JOIN_TEAM, null, op);
+        op.Execute();
     }
 
     /// <summary>

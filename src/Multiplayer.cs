@@ -690,6 +690,14 @@ namespace Multiplayer
             return Call(session, "GetFeudState", ICMPMessageType.FF_GET_FEUD_STATE, callback);
         }
 
+        /// <summary>
+        /// The player readies for the feud: it joins its faction's team (JOIN_TEAM).
+        /// </summary>
+        public static TFServerOp JoinTeam(Session session, MessageCallback callback)
+        {
+            return Call(session, "JoinTeam", ICMPMessageType.JOIN_TEAM, callback);
+        }
+
         public static TFServerOp GetIndividualFeudRosters(Session session, string feudId, MessageCallback callback)
         {
             return Call(session, "GetIndividualFeudRosters", ICMPMessageType.FF_GET_INDIVIDUAL_ROSTER, callback, "feud_id", feudId);

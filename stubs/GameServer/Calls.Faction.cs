@@ -1,4 +1,4 @@
-// Stand-in for the game's server: factions (player's faction, create, search, join, leave, kick, ranks, headline, description, logo, leaderboard).
+// Stand-in for the game's server: factions (player's faction, create, search, join, leave, kick, ranks, headline, description, logo, leaderboard); pushes to the faction's and the player's PubNub channel.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -587,22 +587,6 @@ namespace GameServer
                 });
             }
             ctx.Reply(new JsonObject { ["lb"] = board, ["my_rank"] = myRank });
-        }
-
-        /// <summary>
-        /// GET_FACTION_FEUD: the player's feud rosters; this server runs no feud, so none.
-        /// </summary>
-        private static void GetFactionFeud(CallContext ctx)
-        {
-            ctx.Reply(new JsonArray());
-        }
-
-        /// <summary>
-        /// FF_GET_FEUD_STATE: { } (no feud_data, previous_feud_data or roster: no feud runs here).
-        /// </summary>
-        private static void GetFeudState(CallContext ctx)
-        {
-            ctx.Reply(new JsonObject());
         }
     }
 }

@@ -98,6 +98,10 @@ namespace GameServer
                 ctx.Reply(mode, win, wrestlers, result);
                 return;
             }
+            if (mode == "ff")
+            {
+                FeudStrike(ctx, win);
+            }
             if (mode != "pve")
             {
                 ctx.Reply(mode, win, wrestlers, 0, new JsonObject());

@@ -117,8 +117,22 @@ namespace GameServer
             { "SetAllianceDescription", SetAllianceText },
             { "SyndicatePurchaseLogo", SyndicatePurchaseLogo },
             { "GetFactionLeaderboard", GetFactionLeaderboard },
+            // Faction feud.
             { "GetFactionFeud", GetFactionFeud },
             { "GetFeudState", GetFeudState },
+            { "JoinTeam", JoinTeam },
+            { "GetIndividualFeudRosters", GetIndividualFeudRosters },
+            { "GetFactionFeudLeaderboard", GetFactionFeudLeaderboard },
+            { "GetPreviousFactionFeudLeaderboard", GetFactionFeudLeaderboard },
+            { "GetFactionFeudUserLeaderboard", GetFactionFeudUserLeaderboard },
+            { "GetPreviousFactionFeudUserLeaderboard", GetFactionFeudUserLeaderboard },
+            { "GetTeamData", GetTeamData },
+            { "GetPlayerTeamData", GetTeamData },
+            { "GetPendingTeamData", GetPendingTeamData },
+            { "GetBrawlProgress", GetBrawlProgress },
+            { "ClaimOpponent", ClaimOpponent },
+            { "ReleaseOpponent", ReleaseOpponent },
+            { "EndBrawl", EndBrawl },
         };
 
         /// <summary>

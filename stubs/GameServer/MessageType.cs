@@ -14,6 +14,12 @@ namespace GameServer
         public const int APPLY_TO_ALLIANCE_RECEIVED = 211;
         public const int APPROVE_INVITE_TO_ALLIANCE_RECEIVED = 218;
         public const int NONE = 2000;
+        public const int UPDATE_TEAM = 11100;
+        public const int FEUD_MATCH_FOUND = 11050;
+        public const int FF_CLAIM_OPPONENT_BROADCAST = 11130;
+        public const int FF_RELEASE_OPPONENT_BROADCAST = 11150;
+        public const int FF_END_MATCH_BROADCAST = 11250;
+        public const int FF_END_BRAWL_BROADCAST = 11230;
         public const int GET_RULES_BASED_EVENTS_PROGRESS = 3401;
         public const int GRABBAG_OPEN = 6500;
         public const int INVENTORY_UPDATE_PARTIAL = 9000;
