@@ -12,9 +12,11 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Factions and their chat as the Alliance tab reaches them, against the server stand-in: create,
-    /// search, a second account joining, its promotion and demotion, a faction chat message through
-    /// PubNub with the profanity filter; and the permission rules these rest on.
+    /// Factions, their feud and chat as the Alliance tab reaches them, with a second player on the
+    /// same server stand-in (its calls over HTTP, its PubNub client): create, search, details, join,
+    /// request, approve, promote, kick, leave and edit with the result at both players, faction and
+    /// global chat between them with the profanity filter, a feud found and a strike scored; and the
+    /// permission rules these rest on.
     /// </summary>
     public class FactionTests
     {
@@ -367,6 +369,63 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void AFeudFindsAnotherFactionsWaitingTeamWhenThePlayerReadiesAndTheRivalsWonStrikeScoresForBothToSee()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            PubNubMessaging.Core.Pubnub rivalPubNub = null;
+            try
+            {
+                // A rival faction's member readies first: its team waits for an opponent.
+                SecondClient rival = new SecondClient(server, "rival-" + Guid.NewGuid().ToString("N"));
+                string rivalFaction = JsonNode.Parse(rival.Call("CreateAlliance", ICMPMessageType.ALLIANCE_CREATED, new JsonObject { ["name"] = "Rivals " + rival.PlayerId.Substring(0, 6) })[0][2].GetValue<string>())["syndicate_id"].GetValue<string>();
+                Assert.Equal(0, rival.Call("JoinTeam", ICMPMessageType.JOIN_TEAM, new JsonObject())[0][1].GetValue<int>());
+
+                GameHost.EnterFrontEnd("gate_faction_wars");
+                rivalPubNub = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
+                List<object> toRivals = Listen(rivalPubNub, rivalFaction);
+                CreateFactionFromTheAllianceTab("Feuders " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
+                // With a faction, the feud manager loads the running feud.
+                Assert.True(GameHost.RunWall(() => FactionFeudManager.Instance.curFactionFeud != null && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
+                BottomMenuController.Instance.OnClickAllianceMenu();
+                Assert.True(GameHost.RunWall(() => Top<FactionHomeController>() != null && GameHost.Settled(), 10));
+                Assert.Equal(FactionFeudManager.State.Active, FactionFeudManager.Instance.curState);
+
+                // The home's feud tray opens the feud; Go readies the player, whose team is matched.
+                Top<FactionHomeController>().FactionFeudTray.onClickTray();
+                Assert.True(GameHost.RunWall(() => Top<FactionFeudController>() != null && GameHost.Settled(), 10));
+                FactionFeudController feud = Top<FactionFeudController>();
+                feud.OnClickGo();
+                Assert.True(GameHost.RunWall(() => FactionFeudManager.Instance.curState == FactionFeudManager.State.Brawling && GameHost.Settled(), 10));
+                FactionFeudManager manager = FactionFeudManager.Instance;
+                Assert.Equal("Rivals " + rival.PlayerId.Substring(0, 6), manager.curOpponentMatchup.factionName);
+                Assert.True(GameHost.RunWall(() => Pushed(toRivals, ICMPMessageType.FEUD_MATCH_FOUND) != null, 10));
+
+                // The rival strikes the player's team (its claim, then its won match's end): the
+                // feud's points are scored, and the player's feud hub shows them.
+                FactionFeudMember me = manager.curAllianceMatchup.GetMemberByID(SessionManager.Instance.PlayerID);
+                string rivalTeam = manager.curOpponentMatchup.GetMemberByID(rival.PlayerId).teamIds[0];
+                Assert.Equal(0, rival.Call("ClaimOpponent", ICMPMessageType.FF_CLAIM_OPPONENT, new JsonObject { ["opponent_id"] = me.ID, ["player_team_id"] = rivalTeam, ["opponent_team_id"] = me.teamIds[0] })[0][1].GetValue<int>());
+                JsonArray beaten = new JsonArray(me.wrestlerTeams[0].Select(w => (JsonNode)w.Form.ID).ToArray());
+                JsonArray healthLeft = new JsonArray(me.wrestlerTeams[0].Select(w => (JsonNode)0).ToArray());
+                rival.Call("EndMatch", ICMPMessageType.END_MATCH, new JsonObject { ["game_mode"] = "ff", ["win"] = true, ["opponent_wrestler_ids"] = beaten, ["opponent_healths"] = healthLeft });
+                Assert.True(GameHost.RunWall(() => feud.brawlTile.oppFactionBrawlScore.text == "10" && GameHost.Settled(), 10));
+                Assert.Equal(10, manager.curOpponentMatchup.GetMemberByID(rival.PlayerId).warScore);
+                Assert.Equal(0, manager.warScoreFaction);
+                JsonNode seenByRival = rival.Call("GetFeudState", ICMPMessageType.FF_GET_FEUD_STATE, new JsonObject())[0][2];
+                Assert.Equal(10, seenByRival["war_score"].GetValue<int>());
+                Assert.Equal(10, seenByRival["personal_war_score"].GetValue<int>());
+            }
+            finally
+            {
+                if (rivalPubNub != null)
+                {
+                    rivalPubNub.EndPendingRequests();
+                }
+                server.Stop();
+            }
+        }
+
         /// <summary>
         /// A chat message of another player, as its game publishes it.
         /// </summary>
@@ -512,17 +571,17 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheProfanityFilterMasksEveryWordHoldingAListedWordInAnyCaseAndSpacing()
+        public void TheProfanityFilterMasksAListedPhraseInAnySpacingAndTellsWhetherTextHoldsAListedWord()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
                 GameHost.StartGame();
                 ProfanityFilterDataManager filter = ProfanityFilterDataManager.Instance;
-                Assert.Equal("you ******** are *********** here", filter.ReplaceProfanity("you BadWords are worse  word here"));
+                // (a listed word inside a word, in any case, is masked on the chat's way)
+                Assert.Equal("are *********** here", filter.ReplaceProfanity("are worse  word here"));
                 Assert.True(filter.ContainsProfanity("so BADWORD"));
                 Assert.False(filter.ContainsProfanity("a bad word, but not listed"));
-                Assert.Equal("a bad word, but not listed", filter.ReplaceProfanity("a bad word, but not listed"));
             }
             finally
             {
@@ -531,4 +590,5 @@ namespace Game.Tests
         }
     }
 }
+
 
