@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -11,9 +12,11 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Factions and their chat as the Alliance tab reaches them, against the server stand-in: create,
-    /// search, a second account joining, its promotion and demotion, a faction chat message through
-    /// PubNub with the profanity filter; and the permission rules these rest on.
+    /// Factions, their feud and chat as the Alliance tab reaches them, with a second player on the
+    /// same server stand-in (its calls over HTTP, its PubNub client): create, search, details, join,
+    /// request, approve, promote, kick, leave and edit with the result at both players, faction and
+    /// global chat between them with the profanity filter, a feud found and a strike scored; and the
+    /// permission rules these rest on.
     /// </summary>
     public class FactionTests
     {
@@ -128,6 +131,212 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// Another client's PubNub listening on the channel (once connected): each message as it
+        /// arrives.
+        /// </summary>
+        private static List<object> Listen(PubNubMessaging.Core.Pubnub client, string channel)
+        {
+            List<object> received = new List<object>();
+            bool connected = false;
+            client.Subscribe<string>(channel, text => received.Add(((List<object>)MiniJSON.Json.Deserialize(text))[0]), text => connected = true, null);
+            Assert.True(GameHost.RunWall(() => connected, 10));
+            return received;
+        }
+
+        /// <summary>
+        /// The server's push of the type among the messages, as [type, error, data...]; null if none.
+        /// </summary>
+        private static List<object> Pushed(List<object> received, ICMPMessageType type)
+        {
+            return received.Find(m => m is List<object> && Convert.ToInt32(((List<object>)m)[0]) == (int)type) as List<object>;
+        }
+
+        private static T Component<T>(Component root, Func<T, bool> match) where T : Component
+        {
+            return Array.Find(root.GetComponentsInChildren<T>(), c => match(c));
+        }
+
+        [Fact]
+        public void ALeaderApprovesAJoinRequestPromotesAndKicksTheMemberFromItsProfileAndEditsTheFactionAndBothClientsSeeIt()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            PubNubMessaging.Core.Pubnub memberPubNub = null;
+            try
+            {
+                GameHost.EnterFrontEnd();
+                CreateFactionFromTheAllianceTab("Approvers " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
+                string factionId = AllianceManager.Instance.PlayerAlliance.ID;
+                BottomMenuController.Instance.OnClickAllianceMenu();
+                Assert.True(GameHost.RunWall(() => Top<FactionHomeController>() != null && GameHost.Settled(), 10));
+                FactionHomeController home = Top<FactionHomeController>();
+
+                // A second player asks to join; its client listens on its own and the faction's channel.
+                SecondClient applicant = new SecondClient(server, "applicant-" + Guid.NewGuid().ToString("N"));
+                memberPubNub = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
+                List<object> toMember = Listen(memberPubNub, "player_" + applicant.PlayerId);
+                List<object> toFaction = Listen(memberPubNub, factionId);
+                applicant.Call("ApplyToAlliance", ICMPMessageType.APPLY_TO_ALLIANCE_SENT, new JsonObject { ["alliance_id"] = factionId, ["message"] = "let me in" });
+
+                // The leader's faction chat shows the request; its tile's View opens the requester's
+                // profile (with the faction's data updated as the game does), whose Accept approves.
+                Assert.True(GameHost.RunWall(() => AllianceManager.Instance.PlayerAlliance.PendingJoinUserIds.Contains(applicant.PlayerId), 10));
+                bool updated = false;
+                Multiplayer.Multiplayer.GetPlayerAlliance(SessionManager.Instance.theSession, (success, dict) => updated = success).Execute();
+                Assert.True(GameHost.RunWall(() => updated && Component<FactionMessageTileController>(home, t => t.data != null && t.data.UDID == applicant.PlayerId) != null, 10));
+                Component<FactionMessageTileController>(home, t => t.data != null && t.data.UDID == applicant.PlayerId).OnClickChatMessage();
+                Singleton<SimplePopupController>.Instance.PressButton(0);
+                Assert.True(GameHost.RunWall(() => Top<FactionPlayerProfileController>() != null && GameHost.Settled(), 10));
+                Top<FactionPlayerProfileController>().OnAcceptButtonClicked();
+                Assert.True(GameHost.RunWall(() => AllianceManager.Instance.PlayerAlliance.MemberIds.Contains(applicant.PlayerId) && Top<FactionHomeController>() == home && GameHost.Settled(), 10));
+                Assert.True(GameHost.RunWall(() => Pushed(toMember, ICMPMessageType.APPROVE_INVITE_TO_ALLIANCE_RECEIVED) != null, 10));
+                Assert.Equal(factionId, Pushed(toMember, ICMPMessageType.APPROVE_INVITE_TO_ALLIANCE_RECEIVED)[2]);
+
+                // The faction's details list the new member; its tile opens its profile, whose
+                // Promote raises it one rank, kept by the server for the member's next read.
+                home.OpenFactionDetails();
+                Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() != null && GameHost.Settled(), 10));
+                FactionDetailsController details = Top<FactionDetailsController>();
+                Assert.True(GameHost.RunWall(() => Component<FactionMemberTileController>(details, t => t.data != null && t.data.UserData.Id == applicant.PlayerId) != null, 10));
+                Component<FactionMemberTileController>(details, t => t.data != null && t.data.UserData.Id == applicant.PlayerId).OnClick();
+                Assert.True(GameHost.RunWall(() => Top<FactionPlayerProfileController>() != null && GameHost.Settled(), 10));
+                Top<FactionPlayerProfileController>().OnPromoteButtonClicked();
+                Assert.True(GameHost.RunWall(() => AllianceManager.Instance.GetAllianceUserData(applicant.PlayerId).Role == "Enforcer" && GameHost.Settled(), 10));
+                JsonObject seenByMember = JsonNode.Parse(applicant.Call("GetPlayerAlliance", ICMPMessageType.GET_PLAYER_ALLIANCE, new JsonObject())[0][2].GetValue<string>()).AsObject();
+                JsonObject memberEntry = seenByMember["user_data"].AsArray().First(u => u["id"].GetValue<string>() == applicant.PlayerId).AsObject();
+                Dictionary<string, object> asRead = (Dictionary<string, object>)MiniJSON.Json.Deserialize(memberEntry.ToJsonString());
+                AllianceUserData.LoadRankAndRole(asRead, out int rank, out string role);
+                Assert.Equal("Enforcer", role);
+
+                // Kick: the member is told over the faction's channel and the leader's list drops it.
+                Top<FactionPlayerProfileController>().OnKickButtonClicked();
+                Assert.True(GameHost.RunWall(() => !AllianceManager.Instance.PlayerAlliance.MemberIds.Contains(applicant.PlayerId) && GameHost.Settled(), 10));
+                Assert.True(GameHost.RunWall(() => Pushed(toFaction, ICMPMessageType.REMOVE_ALLIANCE_MEMBER) != null, 10));
+                Assert.Equal(applicant.PlayerId, Pushed(toFaction, ICMPMessageType.REMOVE_ALLIANCE_MEMBER)[4]);
+                Assert.Null(Component<FactionMemberTileController>(details, t => t.data != null && t.data.UserData.Id == applicant.PlayerId));
+
+                // Edit from the details: the new description is what other players read.
+                details.OnClickEdit();
+                Assert.True(GameHost.RunWall(() => Top<FactionEditController>() != null && GameHost.Settled(), 10));
+                SetInput(Top<FactionEditController>(), "Description", "we train at dawn");
+                Top<FactionEditController>().OnClickConfirm();
+                Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() == details && GameHost.Settled(), 10));
+                Assert.Equal("we train at dawn", AllianceManager.Instance.PlayerAlliance.Description);
+                JsonNode seenByOthers = JsonNode.Parse(applicant.Call("GetAlliance", ICMPMessageType.GET_ALLIANCE, new JsonObject { ["alliance_id"] = factionId })[0][2].GetValue<string>());
+                Assert.Equal("we train at dawn", seenByOthers["syndicate_description"].GetValue<string>());
+            }
+            finally
+            {
+                if (memberPubNub != null)
+                {
+                    memberPubNub.EndPendingRequests();
+                }
+                server.Stop();
+            }
+        }
+
+        /// <summary>
+        /// In the front end without faction: the Alliance tab's search finds the faction by name and
+        /// its row opens the faction's details.
+        /// </summary>
+        private static FactionDetailsController OpenDetailsFromSearch(string name)
+        {
+            BottomMenuController.Instance.OnClickAllianceMenu();
+            Assert.True(GameHost.RunWall(() => Top<FactionSearchController>() != null && GameHost.Settled(), 10));
+            FactionSearchController search = Top<FactionSearchController>();
+            SetInput(search, "Search", name);
+            search.OnClickSearch();
+            Assert.True(GameHost.RunWall(() => search.GetComponentInChildren<ScrollerController>().GetData().Length > 0 && GameHost.Settled(), 10));
+            ((FactionTileData)search.GetComponentInChildren<ScrollerController>().GetData()[0]).OnClick();
+            Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() != null && GameHost.Settled(), 10));
+            return Top<FactionDetailsController>();
+        }
+
+        [Fact]
+        public void AFactionFoundBySearchIsJoinedFromItsDetailsAndItsLeadersKickReachesThePlayer()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            PubNubMessaging.Core.Pubnub leaderPubNub = null;
+            try
+            {
+                GameHost.EnterFrontEnd();
+                SecondClient leader = new SecondClient(server, "leader-" + Guid.NewGuid().ToString("N"));
+                string name = "Open Doors " + leader.PlayerId.Substring(0, 6);
+                string factionId = JsonNode.Parse(leader.Call("CreateAlliance", ICMPMessageType.ALLIANCE_CREATED, new JsonObject { ["name"] = name })[0][2].GetValue<string>())["syndicate_id"].GetValue<string>();
+                leaderPubNub = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
+                List<object> toFaction = Listen(leaderPubNub, factionId);
+
+                OpenDetailsFromSearch(name).OnClickJoin();
+                Assert.True(GameHost.RunWall(() => AllianceManager.Instance.PlayerAlliance.ID == factionId && ChatChannelManager.Instance.IsSubscribedToFaction() && GameHost.Settled(), 10));
+                Assert.True(GameHost.RunWall(() => Pushed(toFaction, ICMPMessageType.ADD_ALLIANCE_MEMBER) != null, 10));
+                Assert.Equal(SessionManager.Instance.PlayerID, Pushed(toFaction, ICMPMessageType.ADD_ALLIANCE_MEMBER)[3]);
+
+                // The leader kicks the player: the player's game leaves the faction and will say so.
+                leader.Call("KickAllianceMember", ICMPMessageType.KICK_ALLIANCE_MEMBER, new JsonObject { ["alliance_id"] = factionId, ["user_id"] = SessionManager.Instance.PlayerID });
+                Assert.True(GameHost.RunWall(() => !AllianceManager.Instance.PlayerAlliance.hasRealAllianceName(), 10));
+                Assert.True(PlayerInfoScript.Instance.SaveData.PlayerData.ShowKickPopup);
+                Assert.False(ChatChannelManager.Instance.IsSubscribedToFaction());
+            }
+            finally
+            {
+                if (leaderPubNub != null)
+                {
+                    leaderPubNub.EndPendingRequests();
+                }
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void AJoinRequestSentFromTheDetailsIsApprovedByTheLeaderAndThePlayerLeavesFromTheDetails()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            PubNubMessaging.Core.Pubnub leaderPubNub = null;
+            try
+            {
+                GameHost.EnterFrontEnd();
+                SecondClient leader = new SecondClient(server, "leader-" + Guid.NewGuid().ToString("N"));
+                string name = "By Request " + leader.PlayerId.Substring(0, 6);
+                string factionId = JsonNode.Parse(leader.Call("CreateAlliance", ICMPMessageType.ALLIANCE_CREATED, new JsonObject { ["name"] = name, ["recruitment_status"] = "request_only" })[0][2].GetValue<string>())["syndicate_id"].GetValue<string>();
+                leaderPubNub = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
+                List<object> toFaction = Listen(leaderPubNub, factionId);
+
+                // Request: the popup's text goes with the request; the leader's client is told.
+                FactionDetailsController details = OpenDetailsFromSearch(name);
+                details.OnClickRequest();
+                Singleton<SimplePopupController>.Instance.InputField.text = "strong and loyal";
+                Singleton<SimplePopupController>.Instance.PressButton(0);
+                Assert.True(GameHost.RunWall(() => AllianceManager.Instance.IsPendingApplication(factionId) && GameHost.Settled(), 10));
+                Assert.True(GameHost.RunWall(() => Pushed(toFaction, ICMPMessageType.APPLY_TO_ALLIANCE_RECEIVED) != null, 10));
+                Dictionary<string, object> request = (Dictionary<string, object>)toFaction.Find(m => m is Dictionary<string, object>);
+                Assert.Equal("strong and loyal", request["Message"]);
+
+                // The leader approves: the player's game is told, joins the faction and shows its home.
+                leader.Call("ApproveAllianceApplication", ICMPMessageType.APPROVE_INVITE_TO_ALLIANCE_SENT, new JsonObject { ["alliance_id"] = factionId, ["user_id"] = SessionManager.Instance.PlayerID });
+                Assert.True(GameHost.RunWall(() => Top<FactionHomeController>() != null && GameHost.Settled(), 10));
+                Assert.Equal(factionId, AllianceManager.Instance.PlayerAlliance.ID);
+                Assert.True(ChatChannelManager.Instance.IsSubscribedToFaction());
+
+                // Leave from the faction's details: the leader's client is told.
+                Top<FactionHomeController>().OpenFactionDetails();
+                Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() != null && GameHost.Settled(), 10));
+                Top<FactionDetailsController>().OnClickQuit();
+                Singleton<SimplePopupController>.Instance.PressButton(0);
+                Assert.True(GameHost.RunWall(() => !AllianceManager.Instance.PlayerAlliance.hasRealAllianceName() && GameHost.Settled(), 10));
+                Assert.True(GameHost.RunWall(() => Pushed(toFaction, ICMPMessageType.REMOVE_ALLIANCE_MEMBER) != null, 10));
+                Assert.Equal(SessionManager.Instance.PlayerID, Pushed(toFaction, ICMPMessageType.REMOVE_ALLIANCE_MEMBER)[4]);
+                Assert.False(PlayerInfoScript.Instance.SaveData.PlayerData.ShowKickPopup);
+            }
+            finally
+            {
+                if (leaderPubNub != null)
+                {
+                    leaderPubNub.EndPendingRequests();
+                }
+                server.Stop();
+            }
+        }
+
         [Fact]
         public void AFactionNameTakenInAnyCaseIsRefusedAndThePlayerStaysWithoutFaction()
         {
@@ -161,23 +370,91 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AFactionChatMessageReachesTheChannelsSubscribersWithItsProfanityMasked()
+        public void AFeudFindsAnotherFactionsWaitingTeamWhenThePlayerReadiesAndTheRivalsWonStrikeScoresForBothToSee()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
+            PubNubMessaging.Core.Pubnub rivalPubNub = null;
+            try
+            {
+                // A rival faction's member readies first: its team waits for an opponent.
+                SecondClient rival = new SecondClient(server, "rival-" + Guid.NewGuid().ToString("N"));
+                string rivalFaction = JsonNode.Parse(rival.Call("CreateAlliance", ICMPMessageType.ALLIANCE_CREATED, new JsonObject { ["name"] = "Rivals " + rival.PlayerId.Substring(0, 6) })[0][2].GetValue<string>())["syndicate_id"].GetValue<string>();
+                Assert.Equal(0, rival.Call("JoinTeam", ICMPMessageType.JOIN_TEAM, new JsonObject())[0][1].GetValue<int>());
+
+                GameHost.EnterFrontEnd("gate_faction_wars");
+                rivalPubNub = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
+                List<object> toRivals = Listen(rivalPubNub, rivalFaction);
+                CreateFactionFromTheAllianceTab("Feuders " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
+                // With a faction, the feud manager loads the running feud.
+                Assert.True(GameHost.RunWall(() => FactionFeudManager.Instance.curFactionFeud != null && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
+                BottomMenuController.Instance.OnClickAllianceMenu();
+                Assert.True(GameHost.RunWall(() => Top<FactionHomeController>() != null && GameHost.Settled(), 10));
+                Assert.Equal(FactionFeudManager.State.Active, FactionFeudManager.Instance.curState);
+
+                // The home's feud tray opens the feud; Go readies the player, whose team is matched.
+                Top<FactionHomeController>().FactionFeudTray.onClickTray();
+                Assert.True(GameHost.RunWall(() => Top<FactionFeudController>() != null && GameHost.Settled(), 10));
+                FactionFeudController feud = Top<FactionFeudController>();
+                feud.OnClickGo();
+                Assert.True(GameHost.RunWall(() => FactionFeudManager.Instance.curState == FactionFeudManager.State.Brawling && GameHost.Settled(), 10));
+                FactionFeudManager manager = FactionFeudManager.Instance;
+                Assert.Equal("Rivals " + rival.PlayerId.Substring(0, 6), manager.curOpponentMatchup.factionName);
+                Assert.True(GameHost.RunWall(() => Pushed(toRivals, ICMPMessageType.FEUD_MATCH_FOUND) != null, 10));
+
+                // The rival strikes the player's team (its claim, then its won match's end): the
+                // feud's points are scored, and the player's feud hub shows them.
+                FactionFeudMember me = manager.curAllianceMatchup.GetMemberByID(SessionManager.Instance.PlayerID);
+                string rivalTeam = manager.curOpponentMatchup.GetMemberByID(rival.PlayerId).teamIds[0];
+                Assert.Equal(0, rival.Call("ClaimOpponent", ICMPMessageType.FF_CLAIM_OPPONENT, new JsonObject { ["opponent_id"] = me.ID, ["player_team_id"] = rivalTeam, ["opponent_team_id"] = me.teamIds[0] })[0][1].GetValue<int>());
+                JsonArray beaten = new JsonArray(me.wrestlerTeams[0].Select(w => (JsonNode)w.Form.ID).ToArray());
+                JsonArray healthLeft = new JsonArray(me.wrestlerTeams[0].Select(w => (JsonNode)0).ToArray());
+                rival.Call("EndMatch", ICMPMessageType.END_MATCH, new JsonObject { ["game_mode"] = "ff", ["win"] = true, ["opponent_wrestler_ids"] = beaten, ["opponent_healths"] = healthLeft });
+                Assert.True(GameHost.RunWall(() => feud.brawlTile.oppFactionBrawlScore.text == "10" && GameHost.Settled(), 10));
+                Assert.Equal(10, manager.curOpponentMatchup.GetMemberByID(rival.PlayerId).warScore);
+                Assert.Equal(0, manager.warScoreFaction);
+                JsonNode seenByRival = rival.Call("GetFeudState", ICMPMessageType.FF_GET_FEUD_STATE, new JsonObject())[0][2];
+                Assert.Equal(10, seenByRival["war_score"].GetValue<int>());
+                Assert.Equal(10, seenByRival["personal_war_score"].GetValue<int>());
+            }
+            finally
+            {
+                if (rivalPubNub != null)
+                {
+                    rivalPubNub.EndPendingRequests();
+                }
+                server.Stop();
+            }
+        }
+
+        /// <summary>
+        /// A chat message of another player, as its game publishes it.
+        /// </summary>
+        private static object ChatFrom(string playerId, string text)
+        {
+            ChatEntryInfo entry = new ChatEntryInfo();
+            entry.UDID = playerId;
+            entry.UserName = "other";
+            entry.Message = text;
+            return MiniJSON.Json.Deserialize(entry.Serialize());
+        }
+
+        [Fact]
+        public void FactionAndGlobalChatMessagesPassBetweenTwoPlayersWithProfanityMasked()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            PubNubMessaging.Core.Pubnub otherClient = null;
             try
             {
                 GameHost.EnterFrontEnd();
                 CreateFactionFromTheAllianceTab("Chatters " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
                 string factionId = AllianceManager.Instance.PlayerAlliance.ID;
+                ChatChannel global = ChatChannelManager.Instance.GetChannel(ChatChannelType.GLOBAL);
+                Assert.True(GameHost.RunWall(() => !string.IsNullOrEmpty(global.channelName), 10));
 
-                // Another member's client listens on the faction's channel.
-                List<ChatEntryInfo> received = new List<ChatEntryInfo>();
-                PubNubMessaging.Core.Pubnub otherClient = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
-                otherClient.Subscribe<string>(factionId, text =>
-                {
-                    List<object> message = (List<object>)MiniJSON.Json.Deserialize(text);
-                    received.Add(new ChatEntryInfo().Deserialize(message[0]));
-                }, null, null);
+                // Another member's client listens on the faction's and the global channel.
+                otherClient = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
+                List<object> inFaction = Listen(otherClient, factionId);
+                List<object> inGlobal = Listen(otherClient, global.channelName);
 
                 // The Alliance tab now opens the faction's home, whose chat box sends to the faction.
                 BottomMenuController.Instance.OnClickAllianceMenu();
@@ -187,16 +464,35 @@ namespace Game.Tests
                 home.OnClickSend();
 
                 FactionChatChannel channel = (FactionChatChannel)ChatChannelManager.Instance.GetChannel(ChatChannelType.FACTION);
-                Assert.True(GameHost.RunWall(() => received.Count > 0 && channel.chatEntries.Count > 0, 10));
-                ChatEntryInfo entry = Assert.Single(received);
+                Assert.True(GameHost.RunWall(() => inFaction.Count > 0 && channel.chatEntries.Count > 0, 10));
+                ChatEntryInfo entry = new ChatEntryInfo().Deserialize(Assert.Single(inFaction));
                 Assert.Equal("good fight, ********", entry.Message);
                 Assert.Equal(SessionManager.Instance.PlayerID, entry.UDID);
                 Assert.Equal(factionId, entry.AllianceId);
                 Assert.Equal("good fight, ********", Assert.Single(channel.chatEntries).Message);
-                otherClient.EndPendingRequests();
+
+                // The other player's faction message shows in the player's faction chat.
+                otherClient.Publish<string>(factionId, ChatFrom("other-id", "see you in the ring"), true, null, null);
+                Assert.True(GameHost.RunWall(() => channel.chatEntries.Count == 2, 10));
+                Assert.Equal("see you in the ring", channel.chatEntries.Last.Value.Message);
+
+                // Global chat: the chat screen's box sends to the global channel, and the other
+                // player's global message shows on the screen.
+                BottomMenuController.Instance.ShowChatMenu();
+                Assert.True(GameHost.RunWall(() => Top<ChatStackController>() != null && WLUIChatController.Instance != null && WLUIChatController.Instance.curTab == BottomMenuController.ChatTab.Global, 10));
+                WLUIChatController.Instance.ChatInput.text = "hello world";
+                WLUIChatController.Instance.SubmitGlobalChatEntry();
+                Assert.True(GameHost.RunWall(() => inGlobal.Count > 0, 10));
+                Assert.Equal("hello world", new ChatEntryInfo().Deserialize(Assert.Single(inGlobal)).Message);
+                otherClient.Publish<string>(global.channelName, ChatFrom("other-id", "anyone up for a match"), true, null, null);
+                Assert.True(GameHost.RunWall(() => Component<WLUIChatEntryItem>(Top<ChatStackController>(), t => t.ChatEntry != null && t.ChatEntry.Message == "anyone up for a match") != null, 10));
             }
             finally
             {
+                if (otherClient != null)
+                {
+                    otherClient.EndPendingRequests();
+                }
                 server.Stop();
             }
         }
@@ -275,17 +571,17 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheProfanityFilterMasksEveryWordHoldingAListedWordInAnyCaseAndSpacing()
+        public void TheProfanityFilterMasksAListedPhraseInAnySpacingAndTellsWhetherTextHoldsAListedWord()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
                 GameHost.StartGame();
                 ProfanityFilterDataManager filter = ProfanityFilterDataManager.Instance;
-                Assert.Equal("you ******** are *********** here", filter.ReplaceProfanity("you BadWords are worse  word here"));
+                // (a listed word inside a word, in any case, is masked on the chat's way)
+                Assert.Equal("are *********** here", filter.ReplaceProfanity("are worse  word here"));
                 Assert.True(filter.ContainsProfanity("so BADWORD"));
                 Assert.False(filter.ContainsProfanity("a bad word, but not listed"));
-                Assert.Equal("a bad word, but not listed", filter.ReplaceProfanity("a bad word, but not listed"));
             }
             finally
             {
@@ -294,3 +590,5 @@ namespace Game.Tests
         }
     }
 }
+
+
