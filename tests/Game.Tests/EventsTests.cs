@@ -163,27 +163,30 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ClaimingAMailRewardCreditsItOnce()
+        public void AMailIsOpenedClaimedOnceAndDeleted()
         {
             GameHost.EnterFrontEnd();
             GameServer.Player player = Me;
-            // A general reward mail as the server sends one (its notification in custom_data).
-            player.Mail.Add(new JsonObject
+            // Two general reward mails as the server sends them (their notification in custom_data).
+            foreach (string id in new[] { "m1", "m2" })
             {
-                ["id"] = "m1",
-                ["category"] = "PVP",
-                ["subject"] = "!!REWARD",
-                ["read"] = false,
-                ["claimed"] = false,
-                ["has_reward"] = true,
-                ["rewards"] = new JsonObject { ["SoftCurrency"] = 250 },
-                ["custom_data"] = new JsonObject { ["notify_id"] = "GeneralReward", ["rewards"] = new JsonArray { "SoftCurrency:250" } },
-            });
+                player.Mail.Add(new JsonObject
+                {
+                    ["id"] = id,
+                    ["category"] = "PVP",
+                    ["subject"] = "!!REWARD",
+                    ["read"] = false,
+                    ["claimed"] = false,
+                    ["has_reward"] = true,
+                    ["rewards"] = new JsonObject { ["SoftCurrency"] = 250 },
+                    ["custom_data"] = new JsonObject { ["notify_id"] = "GeneralReward", ["rewards"] = new JsonArray { "SoftCurrency:250" } },
+                });
+            }
             MailManager mail = Singleton<MailManager>.Instance;
             Assert.True(Run(cb => mail.FetchMailbox("PVP", cb)));
 
             // The player takes the day's reward popup away, then opens the mail from the main
-            // menu's mail button and its Rewards tab (the tab button's event): the mail's tile.
+            // menu's mail button and its Rewards tab (the tab button's event): the mails' tiles.
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is DailyRewardController && GameHost.Settled()), "daily reward popup");
             ((DailyRewardController)UIManager.Instance.TopScreen()).OnClickClaim();
             Assert.True(GameHost.RunWall(() => MainMenuController.Instance.CanButtonClick() && GameHost.Settled()), "main menu: " + UIManager.Instance.TopScreen().m_PrefabShortName);
@@ -191,23 +194,43 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MailMainController && GameHost.Settled()), "mail screen");
             MailMainController mailScreen = (MailMainController)UIManager.Instance.TopScreen();
             mailScreen.OnClickButton("Rewards");
-            Assert.True(GameHost.RunWall(() => mailScreen.GetComponentsInChildren<MailRewardTileScript>().Length == 1 && GameHost.Settled()), "reward tile");
-            MailRewardTileScript tile = mailScreen.GetComponentsInChildren<MailRewardTileScript>()[0];
-            Assert.False(tile.cell.MailData.IsClaimed);
-            int before = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency;
+            Func<MailRewardTileScript[]> tiles = () => mailScreen.GetComponentsInChildren<MailRewardTileScript>();
+            Assert.True(GameHost.RunWall(() => tiles().Length == 2 && GameHost.Settled()), "reward tiles");
+            MailRewardTileScript tile = Array.Find(tiles(), t => t.MailData.Id == "m1");
 
-            // The tile's claim: the reply's rewards are credited once.
-            tile.OnClaimClicked();
-            Assert.True(GameHost.RunWall(() => PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency != before), "credited");
-            Assert.Equal(before + 250, PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
-            Assert.True(tile.cell.MailData.IsClaimed);
-            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen().m_PrefabShortName == "frontEnd_mailRewardEarned" && GameHost.Settled()), "reward earned popup");
+            // Tapping the tile opens the mail, which marks it read here and on the server.
+            tile.OnClicked();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MailRevealController && GameHost.Settled()), "mail opened");
+            Assert.True(tile.MailData.IsRead);
+            Assert.True(GameHost.RunWall(() => (bool)player.Mail[0]["read"]), "read on the server");
+            UIManager.Instance.TopScreen().CloseScreen();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == mailScreen && GameHost.Settled() && tiles().Length == 2), "mail closed");
+
+            // Each tile's claim: the reply's rewards are credited once; the list keeps its two mails.
+            int before = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency;
+            foreach (string id in new[] { "m1", "m2" })
+            {
+                Array.Find(tiles(), t => t.MailData.Id == id).OnClaimClicked();
+                Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen().m_PrefabShortName == "frontEnd_mailRewardEarned" && GameHost.Settled()), "reward earned popup");
+                UIManager.Instance.TopScreen().CloseScreen();
+                Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == mailScreen && GameHost.Settled() && tiles().Length > 0), "popup closed");
+            }
+            Assert.Equal(before + 500, PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
+            UnityEngine.Internal.Player.RunFrames(30);
+            Assert.Equal(2, mailScreen.GetComponentsInChildren<MailRewardTileScript>(true).Length);
 
             // A second claim of the same mail brings nothing more.
             mail.RewardsDict = null;
             Assert.True(Run(cb => Multiplayer.Multiplayer.ClaimMailRewards(TheSession, new string[] { "m1" }, cb)));
             Assert.Empty(mail.RewardsDict);
-            Assert.True((bool)Assert.Single(player.Mail)["claimed"]);
+
+            // The claimed mail's check mark, then the claim bar's delete: it is gone here and on the server.
+            tile = Array.Find(tiles(), t => t.MailData.Id == "m1");
+            tile.OnCheckMarkClicked();
+            Assert.True(tile.CheckMark_fader.isVisible);
+            mailScreen.OnDelete();
+            Assert.True(GameHost.RunWall(() => player.Mail.Count == 1 && tiles().Length == 1), "deleted");
+            Assert.Equal("m2", (string)player.Mail[0]["id"]);
         }
 
         [Fact]
