@@ -69,7 +69,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// GET_NOTIFICATIONS: { ts, user_notifies, broadcasts }, those newer than notify_ts.
+        /// GET_NOTIFICATIONS: { ts, user_notifies, broadcasts }, those newer than notify_ts and
+        /// those of its second not sent yet (made after the fetch that returned that ts).
         /// </summary>
         private static void GetNotifications(CallContext ctx)
         {
@@ -77,8 +78,9 @@ namespace GameServer
             JsonArray userNotifies = new JsonArray();
             foreach (JsonObject notify in ctx.Player.Notifications)
             {
-                if (Blueprints.Int(notify, "ts") > since)
+                if (Blueprints.Int(notify, "ts") > since || (Blueprints.Int(notify, "ts") == since && !Blueprints.Bool(notify, "sent")))
                 {
+                    notify["sent"] = true;
                     userNotifies.Add(notify.DeepClone());
                 }
             }

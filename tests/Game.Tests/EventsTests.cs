@@ -234,6 +234,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ANotificationMadeInTheSecondOfTheLastFetchIsFetchedOnce()
+        {
+            GameHost.EnterFrontEnd();
+            // The front end's notice queue fetch (GameNoticeManager.GetPVPNotifications).
+            Assert.True(Run(cb => ICMultiplayer.Instance.RetrieveNotifications(cb)));
+            Me.Notifications.Add(new JsonObject
+            {
+                ["id"] = "n1", ["notify_id"] = "LeagueChange", ["ts"] = ICMultiplayer.Instance.notifyLastTimestamp,
+                ["tourney"] = "T", ["prev_league"] = "Unranked", ["league"] = "Unranked", ["promoted"] = 1,
+            });
+            for (int fetch = 0; fetch < 2; fetch++)
+            {
+                Assert.True(Run(cb => ICMultiplayer.Instance.RetrieveNotifications(cb)));
+                Assert.Single(ICMultiplayer.Instance.notifications, n => n.id == "n1");
+            }
+        }
+
+        [Fact]
         public void TheDailyRewardIsOfferedOnceADayAndItsDayIsKeptWhenClaimed()
         {
             GameHost.EnterFrontEnd();
