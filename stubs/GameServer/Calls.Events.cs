@@ -125,10 +125,11 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Counts one completion of condition (db_RBEPointMethods CompletionCondition, e.g. "win")
-        /// for each current db_RBEEvents event whose point method group has such a method.
+        /// Counts count completions of condition (db_RBEPointMethods CompletionCondition, e.g.
+        /// "win", "gacha") for each current db_RBEEvents event whose point method group has such a
+        /// method.
         /// </summary>
-        public static void CountRbePoints(Player player, string condition)
+        public static void CountRbePoints(Player player, string condition, int count = 1)
         {
             foreach (JsonObject row in Blueprints.Table("RBEEvents"))
             {
@@ -155,16 +156,18 @@ namespace GameServer
                         points = new Dictionary<string, int>();
                         player.RbePoints[eventId] = points;
                     }
-                    points[pointType] = (points.TryGetValue(pointType, out int count) ? count : 0) + 1;
+                    points[pointType] = (points.TryGetValue(pointType, out int counted) ? counted : 0) + count;
                 }
             }
         }
 
         /// <summary>
-        /// The progress entry RBEUser reads: { eventID, score, event_points { type: completions } };
-        /// score is the sum of completions times the method's Score.
+        /// The progress entry RBEUser reads: { eventID, segment, score, event_points { type:
+        /// completions }, claimable_milestones [ milestone ID ] }; score is the sum of completions
+        /// times the method's Score; a milestone of the segment is claimable once the score reaches
+        /// its MilestonePoints until it is claimed.
         /// </summary>
-        private static JsonObject RbeProgress(string eventId, Dictionary<string, int> points)
+        private static JsonObject RbeProgress(Player player, string eventId, Dictionary<string, int> points)
         {
             JsonObject eventPoints = new JsonObject();
             int score = 0;
@@ -174,7 +177,41 @@ namespace GameServer
                 score += point.Value * (method == null ? 0 : Blueprints.Int(method, "Score"));
                 eventPoints[point.Key] = point.Value;
             }
-            return new JsonObject { ["eventID"] = eventId, ["score"] = score, ["event_points"] = eventPoints };
+            JsonObject segment = RbeSegment(player, eventId);
+            JsonArray claimable = new JsonArray();
+            foreach (JsonObject milestone in RbeClaimable(player, eventId, segment, score))
+            {
+                claimable.Add(Blueprints.Int(milestone, "ID"));
+            }
+            return new JsonObject { ["eventID"] = eventId, ["segment"] = Blueprints.Str(segment, "SegmentsID"), ["score"] = score, ["event_points"] = eventPoints, ["claimable_milestones"] = claimable };
+        }
+
+        /// <summary>
+        /// The db_RBESegments row of the event's segment group whose SegmentMin..SegmentMax holds
+        /// the player's team talent, else the group's first; null when the group has none.
+        /// </summary>
+        private static JsonObject RbeSegment(Player player, string eventId)
+        {
+            string group = Blueprints.Str(Blueprints.Row("RBEEvents", "EventID", eventId), "RBESegmentGroup");
+            List<JsonObject> segments = Blueprints.Table("RBESegments").FindAll(s => Blueprints.Str(s, "SegmentGroup") == group);
+            JsonObject segment = segments.Find(s => player.PvpTotalTalent >= Blueprints.Int(s, "SegmentMin") && player.PvpTotalTalent <= Blueprints.Int(s, "SegmentMax"));
+            return segment ?? (segments.Count > 0 ? segments[0] : null);
+        }
+
+        /// <summary>
+        /// The segment's db_RBEMilestones rows the score reaches and the player has not claimed, by
+        /// their points.
+        /// </summary>
+        private static List<JsonObject> RbeClaimable(Player player, string eventId, JsonObject segment, int score)
+        {
+            List<int> claimed;
+            player.RbeClaimed.TryGetValue(eventId, out claimed);
+            List<JsonObject> milestones = Blueprints.Table("RBEMilestones").FindAll(m => segment != null
+                && Blueprints.Str(m, "RBEMilestoneID") == Blueprints.Str(segment, "Milestone")
+                && Blueprints.Int(m, "MilestonePoints") <= score
+                && (claimed == null || !claimed.Contains(Blueprints.Int(m, "ID"))));
+            milestones.Sort((a, b) => Blueprints.Int(a, "MilestonePoints").CompareTo(Blueprints.Int(b, "MilestonePoints")));
+            return milestones;
         }
 
         /// <summary>
@@ -185,7 +222,7 @@ namespace GameServer
             JsonArray progress = new JsonArray();
             foreach (KeyValuePair<string, Dictionary<string, int>> entry in ctx.Player.RbePoints)
             {
-                progress.Add(RbeProgress(entry.Key, entry.Value));
+                progress.Add(RbeProgress(ctx.Player, entry.Key, entry.Value));
             }
             ctx.Reply(progress);
         }
@@ -200,7 +237,7 @@ namespace GameServer
             Dictionary<string, int> points;
             if (ctx.Player.RbePoints.TryGetValue(eventId, out points))
             {
-                ctx.Reply(eventId, RbeProgress(eventId, points));
+                ctx.Reply(eventId, RbeProgress(ctx.Player, eventId, points));
             }
             else
             {
@@ -209,17 +246,38 @@ namespace GameServer
             JsonArray progress = new JsonArray();
             foreach (KeyValuePair<string, Dictionary<string, int>> entry in ctx.Player.RbePoints)
             {
-                progress.Add(RbeProgress(entry.Key, entry.Value));
+                progress.Add(RbeProgress(ctx.Player, entry.Key, entry.Value));
             }
             ctx.Add(MessageType.GET_RULES_BASED_EVENTS_PROGRESS, 0, progress);
         }
 
         /// <summary>
-        /// CLAIM_RULES_BASED_EVENT_MILESTONE_REWARD: nothing is reached without progress.
+        /// CLAIM_RULES_BASED_EVENT_MILESTONE_REWARD: grants the MilestoneRewards of the event's
+        /// lowest claimable milestone and keeps it claimed; data is its ID.
         /// </summary>
         private static void ClaimRulesBasedEventMilestoneReward(CallContext ctx)
         {
-            ctx.Fail(CallContext.ERROR_NOT_FOUND);
+            string eventId = ctx.Str("event_id");
+            Dictionary<string, int> points;
+            ctx.Player.RbePoints.TryGetValue(eventId, out points);
+            int score = Blueprints.Int(RbeProgress(ctx.Player, eventId, points ?? new Dictionary<string, int>()), "score");
+            List<JsonObject> claimable = RbeClaimable(ctx.Player, eventId, RbeSegment(ctx.Player, eventId), score);
+            if (claimable.Count == 0)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            foreach (KeyValuePair<string, int> item in Blueprints.ParseItems(Blueprints.Str(claimable[0], "MilestoneRewards")))
+            {
+                Game.Grant(ctx, item.Key, item.Value);
+            }
+            if (!ctx.Player.RbeClaimed.ContainsKey(eventId))
+            {
+                ctx.Player.RbeClaimed[eventId] = new List<int>();
+            }
+            ctx.Player.RbeClaimed[eventId].Add(Blueprints.Int(claimable[0], "ID"));
+            ctx.AddInventoryUpdate();
+            ctx.Reply(Blueprints.Int(claimable[0], "ID"));
         }
 
         /// <summary>

@@ -151,6 +151,7 @@ namespace GameServer
                     drops.Add(drop);
                 }
             }
+            CountRbePoints(ctx.Player, "gacha", amount);
             ctx.AddInventoryUpdate();
             ctx.Reply(drops);
         }

@@ -46,6 +46,8 @@ namespace GameServer
         public List<JsonObject> Mail = new List<JsonObject>();
         /// <summary>Rules-based event id to point type to completions counted.</summary>
         public Dictionary<string, Dictionary<string, int>> RbePoints = new Dictionary<string, Dictionary<string, int>>();
+        /// <summary>Rules-based event id to the IDs of its milestones claimed.</summary>
+        public Dictionary<string, List<int>> RbeClaimed = new Dictionary<string, List<int>>();
         /// <summary>Fight card id to the times the player joined it.</summary>
         public Dictionary<string, int> FightCardJoins = new Dictionary<string, int>();
         public string AllianceId;

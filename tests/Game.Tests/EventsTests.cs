@@ -99,12 +99,21 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AMissionsProgressIsShownOnItsTileAndRankedEventsCountEachMethodsCompletions()
+        public void AMissionsProgressIsShownOnItsTileAndRankedEventsCountEachMethodsCompletionsAndGrantAReachedMilestone()
         {
             GameHost.EnterFrontEnd();
             GameServer.Player me = Me;
-            me.RbePoints["RBE_Event_1"] = new Dictionary<string, int> { { "PM_Win", 3 }, { "PM_Gacha", 2 } };
+            me.RbePoints["RBE_Event_1"] = new Dictionary<string, int> { { "PM_Win", 3 }, { "PM_Gacha", 3 } };
             me.RbePoints["RBE_Mission_Win"] = new Dictionary<string, int> { { "PM_Win", 1 } };
+            // A gacha pull (the call of the gacha screen's pull button; its price on the server)
+            // counts for the events with the "gacha" method only.
+            me.Currencies["SoftCurrency"] = 1000;
+            GachaEventStatus gacha = new GachaEventStatus { Event = DataManager<GachaEventDataManager, GachaEventData>.Instance.GetData("GE_Basic", true), Active = true };
+            bool? pulled = null;
+            Singleton<GachaManager>.Instance.OpenGacha(gacha, true, 1, 0, (success, dict) => pulled = success);
+            Assert.True(GameHost.RunWall(() => pulled.HasValue) && pulled.Value, "gacha pull");
+            Assert.Equal(4, me.RbePoints["RBE_Event_1"]["PM_Gacha"]);
+            Assert.False(me.RbePoints["RBE_Mission_Win"].ContainsKey("PM_Gacha"));
             // The front end's refresh of the events' progress (as its notice queue runs it).
             Assert.True(Run(cb => MainMenuController.Instance.GetRBEEventProgress(cb)));
 
@@ -116,7 +125,8 @@ namespace Game.Tests
             Assert.Equal(3, ranked.GetEventCompletedCount(win));
             Assert.Equal(30, ranked.GetProgressScore(win));
             // The sidebar's ranked events button lists the events running (not the missions);
-            // the event's tile opens its details: PM_Win scores 10 a completion, PM_Gacha 5.
+            // the event's tile opens its details: PM_Win scores 10 a completion, PM_Gacha 5, which
+            // reaches the first milestone of its segment (RBEM_1: 50 points, SoftCurrency:500).
             MainMenuController.Instance.OnClickRBE();
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RBEEventListController && GameHost.Settled()), "event list");
             RBEEventListTileScript listTile = Assert.Single(UIManager.Instance.TopScreen().GetComponentsInChildren<RBEEventListTileScript>());
@@ -124,7 +134,23 @@ namespace Game.Tests
             listTile.OnClickEventTile();
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RBEEventDetailsController && GameHost.Settled()), "event details");
             RBEEventDetailsController details = (RBEEventDetailsController)UIManager.Instance.TopScreen();
-            Assert.Equal("40", details.scoreText.text);
+            Assert.Equal("50", details.scoreText.text);
+            details.OnClickRewards((int)RBEPanelMode.Milestone);
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RBERewardsController && GameHost.Settled()), "milestone rewards");
+            RBERewardsController rewards = (RBERewardsController)UIManager.Instance.TopScreen();
+            Assert.True(GameHost.RunWall(() => rewards.GetComponentsInChildren<PVPMilestoneRewardTileScript>().Length == 2), "milestone tiles");
+            PVPMilestoneRewardTileScript reached = Array.Find(rewards.GetComponentsInChildren<PVPMilestoneRewardTileScript>(), t => t.rbeMilestoneEntry.MilestonePoint == 50);
+            Assert.True(reached.ClaimGroup.activeSelf);
+            // Its claim button: the milestone's reward is granted once, and nothing is left to claim.
+            int soft = me.Currencies["SoftCurrency"];
+            reached.OnClaimClick();
+            Assert.True(GameHost.RunWall(() => PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency == soft + 500 && GameHost.Settled()), "claimed");
+            Assert.Equal(soft + 500, me.Currencies["SoftCurrency"]);
+            Assert.Empty(rbe.GetRBEUser("RBE_Event_1").ClaimableMilestones);
+            Assert.False(reached.ClaimGroup.activeSelf);
+            Assert.False(Run(cb => Multiplayer.Multiplayer.ClaimRulesBasedEventMilestoneReward(TheSession, "RBE_Event_1", cb)));
+            rewards.CloseScreen();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == details && GameHost.Settled()), "rewards closed");
             details.CloseScreen();
             Assert.True(GameHost.RunWall(() => !(UIManager.Instance.TopScreen() is RBEEventDetailsController) && GameHost.Settled()), "details closed");
 
