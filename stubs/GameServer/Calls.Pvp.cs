@@ -232,6 +232,7 @@ namespace GameServer
                 ["opponent_elo"] = opponent.PvpElo,
                 ["defender"] = defender,
                 ["current_elo"] = owner.PvpElo,
+                ["my_league_id"] = League(owner.PvpElo),
                 ["opponent_name"] = opponent.MultiplayerName,
                 ["opponent_league_id"] = League(opponent.PvpElo),
                 ["opponent_talent"] = opponent.PvpTotalTalent,

@@ -98,6 +98,59 @@ namespace Game.Tests
             Assert.Equal(rival.Id, (string)me.OpenMatch["opponent_id"]);
         }
 
+        /// <summary>
+        /// Runs frames until the screen of type T is on top and the stack has settled.
+        /// </summary>
+        private static T Top<T>() where T : UIScreen
+        {
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is T && GameHost.Settled()), typeof(T).Name + " on top: " + UIManager.Instance.TopScreen());
+            return (T)UIManager.Instance.TopScreen();
+        }
+
+        [Fact]
+        public void TheHubsBattleLogShowsARivalsAttackAndItsPrizesMilestoneRewardsAndRulesOpen()
+        {
+            GameHost.EnterFrontEnd();
+            GameServer.Player rival = Me;
+            EnterPvpHub("Rival");
+            GameHost.EnterFrontEnd();
+            // The rival's won attack on the player as the server logs it for the defender.
+            Me.BattleLog.Add(new JsonObject
+            {
+                ["win"] = false, ["timestamp"] = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss"), ["revenge_id"] = "r1",
+                ["elo_delta"] = -20, ["opponent_elo"] = rival.PvpElo, ["defender"] = true, ["current_elo"] = 980, ["my_league_id"] = "PVP_Bronze",
+                ["opponent_name"] = "Rival", ["opponent_league_id"] = "PVP_Bronze", ["opponent_talent"] = rival.PvpTotalTalent,
+                ["opponent_id"] = rival.Id, ["opponent_data"] = rival.PvpDefensiveLoadout,
+            });
+            PVPHubPanel hub = EnterPvpHub("Me");
+
+            // The hub's battle log button: the defence tab lists the attack, with its revenge.
+            hub.OnClickBattleLog();
+            PVPBattleLogController log = Top<PVPBattleLogController>();
+            Assert.True(GameHost.RunWall(() => log.GetComponentsInChildren<PVPBattleLogTileScript>().Length == 1), "log tile");
+            PVPBattleLogTileScript entry = log.GetComponentInChildren<PVPBattleLogTileScript>();
+            Assert.Equal("Rival", entry.PlayerName.text);
+            Assert.Equal("-20", entry.FamePointDelta.text);
+            Assert.True(entry.RevengeButton.activeSelf);
+            log.OnClickBack();
+
+            // The league prizes (a tile a league of the season's table) and the fame milestones.
+            Top<PVPHubPanel>().OnClickLeaderboardReward();
+            PVPLeaderboardRewardController prizes = Top<PVPLeaderboardRewardController>();
+            Assert.True(GameHost.RunWall(() => prizes.GetComponentsInChildren<PVPLeagueTileScript>().Length == 2), "prize tiles");
+            // The player's league (elo 1000: PVP_Silver, HardCurrency:50 and SoftCurrency:2000) is marked.
+            PVPLeagueTileScript mine = Assert.Single(prizes.GetComponentsInChildren<PVPLeagueTileScript>(), t => t.YouObject.activeSelf);
+            Assert.Equal(2, mine.GetComponentsInChildren<ItemTileScript>().Length);
+            prizes.OnClickBack();
+            Top<PVPHubPanel>().OnClickFameReward();
+            PVPMilestoneRewardController milestones = Top<PVPMilestoneRewardController>();
+            Assert.True(GameHost.RunWall(() => milestones.GetComponentsInChildren<PVPMilestoneRewardTileScript>().Length == 2), "milestone tiles");
+            milestones.OnClickBack();
+            Top<PVPHubPanel>().OnClickTournamentRules();
+            Top<PVPTournamentRulesScript>().CloseScreen();
+            Top<PVPHubPanel>();
+        }
+
         [Fact]
         public void AMissionsProgressIsShownOnItsTileAndRankedEventsCountEachMethodsCompletionsAndGrantAReachedMilestone()
         {
