@@ -9,6 +9,25 @@ public class FightCardRewardsDataManager : DataManager<FightCardRewardsDataManag
     }
 
     /// <summary>
+    /// Every row is kept in DatabaseArray, also the tier rows that share an ID; the ID's first row
+    /// is the one found by ID.
+    /// </summary>
+    protected override void ParseRows(List<object> jlist)
+    {
+        foreach (object row in jlist)
+        {
+            FightCardRewardsData data = new FightCardRewardsData();
+            data.SetParent(this);
+            data.Populate((Dictionary<string, object>)row);
+            DatabaseArray.Add(data);
+            if (!Database.ContainsKey(data.ID))
+            {
+                Database[data.ID] = data;
+            }
+        }
+    }
+
+    /// <summary>
     /// Several tier rows share one ID. They are returned in database order, which is the order
     /// GetRewardTier checks them in.
     /// </summary>

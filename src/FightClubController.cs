@@ -92,6 +92,15 @@ public class FightClubController : UIScreen
         PopulateBlades();
     }
 
+    /// <summary>
+    /// Back from the roster's pick: the blades show the slots as they are now.
+    /// </summary>
+    public override void OnFocus()
+    {
+        base.OnFocus();
+        PopulateBlades();
+    }
+
     public void PopulateBlades()
     {
         if (blades == null)

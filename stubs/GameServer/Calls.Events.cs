@@ -303,6 +303,7 @@ namespace GameServer
                 return;
             }
             ctx.Player.FightCardJoins[cardId] = joins + 1;
+            ctx.Player.FightCardWins.Remove(cardId);
             JsonArray entered = new JsonArray();
             foreach (JsonObject wrestler in wrestlers)
             {
@@ -311,6 +312,38 @@ namespace GameServer
             }
             ctx.AddInventoryUpdate();
             ctx.Reply(new JsonArray { "fc_" + Guid.NewGuid().ToString("N"), entered });
+        }
+
+        /// <summary>
+        /// The one-time reward of a won quest of a current fight card's league (db_FightCards
+        /// LeagueID): of the card's RewardID tier (db_FightCardRewards) whose MinTalent..MaxTalent
+        /// holds the team's talent, the RewardTable_N of the quest's place N in the league; granted
+        /// once a join.
+        /// </summary>
+        private static void GrantFightCardReward(CallContext ctx, string leagueId, string questId, int talent)
+        {
+            JsonObject card = Blueprints.Table("FightCards").Find(c => Blueprints.Str(c, "LeagueID") == leagueId && IsCurrent(c, "StartTime", "EndTime"));
+            if (card == null)
+            {
+                return;
+            }
+            string cardId = Blueprints.Str(card, "FightCardID");
+            if (!ctx.Player.FightCardWins.ContainsKey(cardId))
+            {
+                ctx.Player.FightCardWins[cardId] = new List<string>();
+            }
+            if (ctx.Player.FightCardWins[cardId].Contains(questId))
+            {
+                return;
+            }
+            ctx.Player.FightCardWins[cardId].Add(questId);
+            int place = Blueprints.Table("Quest").FindAll(q => Blueprints.Str(q, "a0") == leagueId).FindIndex(q => Blueprints.Str(q, "QuestID") == questId);
+            JsonObject tier = Blueprints.Table("FightCardRewards").Find(r => Blueprints.Str(r, "RewardTierID") == Blueprints.Str(card, "RewardID")
+                && talent >= Blueprints.Int(r, "MinTalent") && talent <= Blueprints.Int(r, "MaxTalent"));
+            foreach (KeyValuePair<string, int> item in Blueprints.ParseItems(Blueprints.Str(tier, "RewardTable_" + (place + 1))))
+            {
+                Game.Grant(ctx, item.Key, item.Value);
+            }
         }
 
         /// <summary>

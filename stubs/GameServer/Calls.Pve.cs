@@ -65,7 +65,7 @@ namespace GameServer
         /// END_MATCH for "pve": [ "pve", win, [wrestlers], rewards, { }, factionXP, baseRewardCount ],
         /// the wrestlers with the match's damage taken off their HP;
         /// rewards are [drop..., xp, guaranteed] (ParsePVERewards). A win records the quest's stars
-        /// in the PVE progress. Other modes answer [mode, win, [wrestlers]] and their own data.
+        /// in the PVE progress (and grants a fight card quest's tier reward). Other modes answer [mode, win, [wrestlers]] and their own data.
         /// </summary>
         private static void EndMatch(CallContext ctx)
         {
@@ -111,6 +111,10 @@ namespace GameServer
             int baseCount;
             JsonArray rewards = PveRewards(ctx, quest, difficulty, win, stars, ctx.Int("destroyed_loot_gems"), out baseCount);
             RecordQuest(ctx.Player, ctx.Str("book_id"), difficulty, ctx.Str("league_id"), questId, win ? stars : 0);
+            if (win)
+            {
+                GrantFightCardReward(ctx, ctx.Str("league_id"), questId, ctx.Int("user_talent"));
+            }
             ctx.AddInventoryUpdate();
             ctx.Reply(mode, win, wrestlers, rewards, new JsonObject(), 0L, baseCount);
         }

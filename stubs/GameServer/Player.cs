@@ -50,6 +50,8 @@ namespace GameServer
         public Dictionary<string, List<int>> RbeClaimed = new Dictionary<string, List<int>>();
         /// <summary>Fight card id to the times the player joined it.</summary>
         public Dictionary<string, int> FightCardJoins = new Dictionary<string, int>();
+        /// <summary>Fight card id to the quests won since the last join (their reward granted).</summary>
+        public Dictionary<string, List<string>> FightCardWins = new Dictionary<string, List<string>>();
         public string AllianceId;
         /// <summary>The running cash contract { contract_id, start_time, last_claimed, bags_claimed }; null when none.</summary>
         public JsonObject CashContract;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json.Nodes;
 using MisaFen;
 using UnityEngine;
@@ -219,26 +220,80 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AFightCardOpensFromItsLinkAndIsJoinedWithThePlacedWrestler()
+        public void AFightCardIsJoinedFromItsHubFoughtAndItsTierRewardGranted()
         {
             GameHost.EnterFrontEnd();
             // The card's link (as an event tile or a point method's LinkUri gives it).
             Redirect.CreateFromUri(new Uri("tidalwave://dat.action.fightcard/league=League_NXT")).Go();
-            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is FightClubController && GameHost.Settled()), "fight card hub");
-            FightClubController hub = (FightClubController)UIManager.Instance.TopScreen();
+            FightClubController hub = Top<FightClubController>();
             FightCard card = hub.currentFightCard;
             Assert.Equal("FC_Weekly", card.Data.ID);
             Assert.True(card.FreePlaysAvailable);
+            Assert.True(card.GetTimeRemaining() > 0);
 
-            // The player puts a wrestler in the card's slot (as the slot's roster pick does), then
-            // joins through the confirmation modal: the first join is the card's free play.
-            card.Wrestlers[0] = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers[0];
+            // The player taps the first slot's blade and picks a wrestler from the roster it opens.
+            Assert.Equal(3, hub.blades.Length);
+            hub.blades[0].OnClickReplace();
+            Top<RosterInventoryController>();
+            WrestlerItem wrestler = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers[0];
+            WrestlerTileScript tile = null;
+            Assert.True(GameHost.RunWall(() => (tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler == wrestler)) != null), "roster tile");
+            tile.OnClickPortrait();
+            Assert.Same(hub, Top<FightClubController>());
+            Assert.Same(wrestler, card.Wrestlers[0]);
+            Assert.Same(wrestler, hub.blades[0].Wrestler);
+
+            // Join through the confirmation modal (the first join is the card's free play): the
+            // card's map opens.
             hub.OnClickJoin();
-            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is FightClubModalsScript && GameHost.Settled()), "join modal");
-            ((FightClubModalsScript)UIManager.Instance.TopScreen()).OnClickJoin();
+            Top<FightClubModalsScript>().OnClickJoin();
             Assert.True(GameHost.RunWall(() => card.Joined), "joined");
             Assert.Equal(1, Me.FightCardJoins["FC_Weekly"]);
             Assert.StartsWith("fc_", card.TransactionID);
+            MapCylinderStackController map = Top<MapCylinderStackController>();
+            Assert.True(GameHost.RunWall(() => MapCylinderController.Instance.GetQuestNode("Q_NXT_001") != null && GameHost.Settled()), "quest node");
+            MapCylinderController.Instance.GetQuestNode("Q_NXT_001").OnClickQuestNode();
+            Assert.True(GameHost.RunWall(() => map.eventInfoScreen != null && map.eventInfoScreen.mInfoWindowActive && GameHost.Settled()), "quest info");
+            map.eventInfoScreen.OnClickGo();
+            // The prep's first blade books a wrestler from the card's team (its roster pick).
+            PVEPrepScreenController prep = Top<PVEPrepScreenController>();
+            prep.playerBlades[0].OnClickReplace();
+            Top<RosterInventoryController>();
+            Assert.True(GameHost.RunWall(() => (tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler == wrestler)) != null), "prep roster tile");
+            tile.OnClickPortrait();
+            Assert.Same(prep, Top<PVEPrepScreenController>());
+            Assert.Same(wrestler, PlayerInfoScript.Instance.StateData.PlayerWrestlers[0]);
+            prep.OnClickStartBattle();
+            Assert.True(GameHost.RunWall(() => WPGame.HasInstance, 20), "battle: " + GameHost.ActiveScene);
+
+            // The card's match, won: EndMatch grants the tier's reward for the quest (the team's
+            // talent is within FCR_1 tier 1: RewardTable_1 SoftCurrency:500).
+            Assert.Equal(1, card.GetRewardTier().Tier);
+            WPGame game = WPGame.Instance;
+            Assert.True(GameHost.RunWall(() => game.GetCurrentGameState() == GameState.P1Turn, 20), "no user turn");
+            Assert.True(game.fightCardMode);
+            int soft = Me.Currencies["SoftCurrency"];
+            // The opponent is worn down; the user's finisher pins it for the win.
+            game.ApplyDamage(game.Players[1], (int)game.Players[1].HP);
+            AbilityState finisher = System.Linq.Enumerable.First(game.Players[0].AbilitySet, a => a != null && a.IsFinisher());
+            finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
+            BattleHudController.Instance.TriggerAbilitySequence(finisher);
+            bool won = false;
+            Assert.True(GameHost.RunWall(() => (won |= game.GetCurrentGameState() == GameState.P1Victory) && Me.LastActiveQuest == "Q_NXT_001", 60), "no win: " + game.GetCurrentGameState());
+            PostMatchController post = null;
+            Assert.True(GameHost.RunWall(() => (post = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null && post.PostMatchOpen, 15), "post-match");
+            // The quest's own drops and guaranteed drop, as the client read them, plus the card's 500.
+            RewardManager.QuestRewards quest = RewardManager.mQuestRewards;
+            List<RewardEntry> drops = new List<RewardEntry>(quest.ItemLooted) { quest.GuaranteedRewardEntry };
+            Assert.Equal(soft + 500 + drops.FindAll(r => r != null && r.GetItemID() == "SoftCurrency").ConvertAll(r => r.Amount).Sum(), Me.Currencies["SoftCurrency"]);
+            Assert.Equal(Me.Currencies["SoftCurrency"], PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
+
+            // The post-match exit shows the card's rewards; leaving them goes back to the front end.
+            post.OnClickExit();
+            FightCardRewardsController rewards = Top<FightCardRewardsController>();
+            Assert.Single(rewards.RewardRoot.GetComponentsInChildren<ItemTileScript>());
+            rewards.CloseScreen();
+            Assert.True(GameHost.RunWall(() => MainMenuController.HasInstance && GameHost.Settled(), 30), "front end: " + GameHost.ActiveScene);
         }
 
         [Fact]
