@@ -162,20 +162,28 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The progress entry RBEUser reads: { eventID, segment, score, event_points { type:
+        /// The progress entry RBEUser reads: { eventID, segment, score, rank, event_points { type:
         /// completions }, claimable_milestones [ milestone ID ] }; score is the sum of completions
-        /// times the method's Score; a milestone of the segment is claimable once the score reaches
+        /// times the method's Score, rank the player's place by score among the server's players
+        /// with points in the event; a milestone of the segment is claimable once the score reaches
         /// its MilestonePoints until it is claimed.
         /// </summary>
         private static JsonObject RbeProgress(Player player, string eventId, Dictionary<string, int> points)
         {
             JsonObject eventPoints = new JsonObject();
-            int score = 0;
             foreach (KeyValuePair<string, int> point in points)
             {
-                JsonObject method = Blueprints.Table("RBEPointMethods").Find(m => Blueprints.Str(m, "PointType") == point.Key);
-                score += point.Value * (method == null ? 0 : Blueprints.Int(method, "Score"));
                 eventPoints[point.Key] = point.Value;
+            }
+            int score = RbeScore(points);
+            int rank = 1;
+            foreach (Player other in PlayerStore.All)
+            {
+                Dictionary<string, int> otherPoints;
+                if (other != player && other.RbePoints.TryGetValue(eventId, out otherPoints) && RbeScore(otherPoints) > score)
+                {
+                    rank++;
+                }
             }
             JsonObject segment = RbeSegment(player, eventId);
             JsonArray claimable = new JsonArray();
@@ -183,7 +191,21 @@ namespace GameServer
             {
                 claimable.Add(Blueprints.Int(milestone, "ID"));
             }
-            return new JsonObject { ["eventID"] = eventId, ["segment"] = Blueprints.Str(segment, "SegmentsID"), ["score"] = score, ["event_points"] = eventPoints, ["claimable_milestones"] = claimable };
+            return new JsonObject { ["eventID"] = eventId, ["segment"] = Blueprints.Str(segment, "SegmentsID"), ["score"] = score, ["rank"] = rank, ["event_points"] = eventPoints, ["claimable_milestones"] = claimable };
+        }
+
+        /// <summary>
+        /// The sum of the completions times the method's Score (db_RBEPointMethods).
+        /// </summary>
+        private static int RbeScore(Dictionary<string, int> points)
+        {
+            int score = 0;
+            foreach (KeyValuePair<string, int> point in points)
+            {
+                JsonObject method = Blueprints.Table("RBEPointMethods").Find(m => Blueprints.Str(m, "PointType") == point.Key);
+                score += point.Value * (method == null ? 0 : Blueprints.Int(method, "Score"));
+            }
+            return score;
         }
 
         /// <summary>

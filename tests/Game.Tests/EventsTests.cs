@@ -189,6 +189,14 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RBEEventDetailsController && GameHost.Settled()), "event details");
             RBEEventDetailsController details = (RBEEventDetailsController)UIManager.Instance.TopScreen();
             Assert.Equal("50", details.scoreText.text);
+            // The only player with points ranks first: the leaderboard rewards mark that bracket.
+            Assert.Equal("1", details.rankText.text);
+            details.OnClickRewards((int)RBEPanelMode.Leaderboard);
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RBERewardsController && GameHost.Settled()), "leaderboard rewards");
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen().GetComponentsInChildren<RBELeaderboardRewardsTileScript>().Length == 2), "leaderboard tiles");
+            Assert.Single(UIManager.Instance.TopScreen().GetComponentsInChildren<RBELeaderboardRewardsTileScript>(), t => t.thisIsYouObj.activeSelf);
+            UIManager.Instance.TopScreen().CloseScreen();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == details && GameHost.Settled()), "leaderboard rewards closed");
             details.OnClickRewards((int)RBEPanelMode.Milestone);
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RBERewardsController && GameHost.Settled()), "milestone rewards");
             RBERewardsController rewards = (RBERewardsController)UIManager.Instance.TopScreen();
