@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json.Nodes;
 using MisaFen;
 using UnityEngine;
@@ -98,13 +99,75 @@ namespace Game.Tests
             Assert.Equal(rival.Id, (string)me.OpenMatch["opponent_id"]);
         }
 
+        /// <summary>
+        /// Runs frames until the screen of type T is on top and the stack has settled.
+        /// </summary>
+        private static T Top<T>() where T : UIScreen
+        {
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is T && GameHost.Settled()), typeof(T).Name + " on top: " + UIManager.Instance.TopScreen());
+            return (T)UIManager.Instance.TopScreen();
+        }
+
         [Fact]
-        public void AMissionsProgressIsShownOnItsTileAndRankedEventsCountEachMethodsCompletions()
+        public void TheHubsBattleLogShowsARivalsAttackAndItsPrizesMilestoneRewardsAndRulesOpen()
+        {
+            GameHost.EnterFrontEnd();
+            GameServer.Player rival = Me;
+            EnterPvpHub("Rival");
+            GameHost.EnterFrontEnd();
+            // The rival's won attack on the player as the server logs it for the defender.
+            Me.BattleLog.Add(new JsonObject
+            {
+                ["win"] = false, ["timestamp"] = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss"), ["revenge_id"] = "r1",
+                ["elo_delta"] = -20, ["opponent_elo"] = rival.PvpElo, ["defender"] = true, ["current_elo"] = 980, ["my_league_id"] = "PVP_Bronze",
+                ["opponent_name"] = "Rival", ["opponent_league_id"] = "PVP_Bronze", ["opponent_talent"] = rival.PvpTotalTalent,
+                ["opponent_id"] = rival.Id, ["opponent_data"] = rival.PvpDefensiveLoadout,
+            });
+            PVPHubPanel hub = EnterPvpHub("Me");
+
+            // The hub's battle log button: the defence tab lists the attack, with its revenge.
+            hub.OnClickBattleLog();
+            PVPBattleLogController log = Top<PVPBattleLogController>();
+            Assert.True(GameHost.RunWall(() => log.GetComponentsInChildren<PVPBattleLogTileScript>().Length == 1), "log tile");
+            PVPBattleLogTileScript entry = log.GetComponentInChildren<PVPBattleLogTileScript>();
+            Assert.Equal("Rival", entry.PlayerName.text);
+            Assert.Equal("-20", entry.FamePointDelta.text);
+            Assert.True(entry.RevengeButton.activeSelf);
+            log.OnClickBack();
+
+            // The league prizes (a tile a league of the season's table) and the fame milestones.
+            Top<PVPHubPanel>().OnClickLeaderboardReward();
+            PVPLeaderboardRewardController prizes = Top<PVPLeaderboardRewardController>();
+            Assert.True(GameHost.RunWall(() => prizes.GetComponentsInChildren<PVPLeagueTileScript>().Length == 2), "prize tiles");
+            // The player's league (elo 1000: PVP_Silver, HardCurrency:50 and SoftCurrency:2000) is marked.
+            PVPLeagueTileScript mine = Assert.Single(prizes.GetComponentsInChildren<PVPLeagueTileScript>(), t => t.YouObject.activeSelf);
+            Assert.Equal(2, mine.GetComponentsInChildren<ItemTileScript>().Length);
+            prizes.OnClickBack();
+            Top<PVPHubPanel>().OnClickFameReward();
+            PVPMilestoneRewardController milestones = Top<PVPMilestoneRewardController>();
+            Assert.True(GameHost.RunWall(() => milestones.GetComponentsInChildren<PVPMilestoneRewardTileScript>().Length == 2), "milestone tiles");
+            milestones.OnClickBack();
+            Top<PVPHubPanel>().OnClickTournamentRules();
+            Top<PVPTournamentRulesScript>().CloseScreen();
+            Top<PVPHubPanel>();
+        }
+
+        [Fact]
+        public void AMissionsProgressIsShownOnItsTileAndRankedEventsCountEachMethodsCompletionsAndGrantAReachedMilestone()
         {
             GameHost.EnterFrontEnd();
             GameServer.Player me = Me;
-            me.RbePoints["RBE_Event_1"] = new Dictionary<string, int> { { "PM_Win", 3 }, { "PM_Gacha", 2 } };
+            me.RbePoints["RBE_Event_1"] = new Dictionary<string, int> { { "PM_Win", 3 }, { "PM_Gacha", 3 } };
             me.RbePoints["RBE_Mission_Win"] = new Dictionary<string, int> { { "PM_Win", 1 } };
+            // A gacha pull (the call of the gacha screen's pull button; its price on the server)
+            // counts for the events with the "gacha" method only.
+            me.Currencies["SoftCurrency"] = 1000;
+            GachaEventStatus gacha = new GachaEventStatus { Event = DataManager<GachaEventDataManager, GachaEventData>.Instance.GetData("GE_Basic", true), Active = true };
+            bool? pulled = null;
+            Singleton<GachaManager>.Instance.OpenGacha(gacha, true, 1, 0, (success, dict) => pulled = success);
+            Assert.True(GameHost.RunWall(() => pulled.HasValue) && pulled.Value, "gacha pull");
+            Assert.Equal(4, me.RbePoints["RBE_Event_1"]["PM_Gacha"]);
+            Assert.False(me.RbePoints["RBE_Mission_Win"].ContainsKey("PM_Gacha"));
             // The front end's refresh of the events' progress (as its notice queue runs it).
             Assert.True(Run(cb => MainMenuController.Instance.GetRBEEventProgress(cb)));
 
@@ -116,7 +179,8 @@ namespace Game.Tests
             Assert.Equal(3, ranked.GetEventCompletedCount(win));
             Assert.Equal(30, ranked.GetProgressScore(win));
             // The sidebar's ranked events button lists the events running (not the missions);
-            // the event's tile opens its details: PM_Win scores 10 a completion, PM_Gacha 5.
+            // the event's tile opens its details: PM_Win scores 10 a completion, PM_Gacha 5, which
+            // reaches the first milestone of its segment (RBEM_1: 50 points, SoftCurrency:500).
             MainMenuController.Instance.OnClickRBE();
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RBEEventListController && GameHost.Settled()), "event list");
             RBEEventListTileScript listTile = Assert.Single(UIManager.Instance.TopScreen().GetComponentsInChildren<RBEEventListTileScript>());
@@ -124,7 +188,31 @@ namespace Game.Tests
             listTile.OnClickEventTile();
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RBEEventDetailsController && GameHost.Settled()), "event details");
             RBEEventDetailsController details = (RBEEventDetailsController)UIManager.Instance.TopScreen();
-            Assert.Equal("40", details.scoreText.text);
+            Assert.Equal("50", details.scoreText.text);
+            // The only player with points ranks first: the leaderboard rewards mark that bracket.
+            Assert.Equal("1", details.rankText.text);
+            details.OnClickRewards((int)RBEPanelMode.Leaderboard);
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RBERewardsController && GameHost.Settled()), "leaderboard rewards");
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen().GetComponentsInChildren<RBELeaderboardRewardsTileScript>().Length == 2), "leaderboard tiles");
+            Assert.Single(UIManager.Instance.TopScreen().GetComponentsInChildren<RBELeaderboardRewardsTileScript>(), t => t.thisIsYouObj.activeSelf);
+            UIManager.Instance.TopScreen().CloseScreen();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == details && GameHost.Settled()), "leaderboard rewards closed");
+            details.OnClickRewards((int)RBEPanelMode.Milestone);
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RBERewardsController && GameHost.Settled()), "milestone rewards");
+            RBERewardsController rewards = (RBERewardsController)UIManager.Instance.TopScreen();
+            Assert.True(GameHost.RunWall(() => rewards.GetComponentsInChildren<PVPMilestoneRewardTileScript>().Length == 2), "milestone tiles");
+            PVPMilestoneRewardTileScript reached = Array.Find(rewards.GetComponentsInChildren<PVPMilestoneRewardTileScript>(), t => t.rbeMilestoneEntry.MilestonePoint == 50);
+            Assert.True(reached.ClaimGroup.activeSelf);
+            // Its claim button: the milestone's reward is granted once, and nothing is left to claim.
+            int soft = me.Currencies["SoftCurrency"];
+            reached.OnClaimClick();
+            Assert.True(GameHost.RunWall(() => PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency == soft + 500 && GameHost.Settled()), "claimed");
+            Assert.Equal(soft + 500, me.Currencies["SoftCurrency"]);
+            Assert.Empty(rbe.GetRBEUser("RBE_Event_1").ClaimableMilestones);
+            Assert.False(reached.ClaimGroup.activeSelf);
+            Assert.False(Run(cb => Multiplayer.Multiplayer.ClaimRulesBasedEventMilestoneReward(TheSession, "RBE_Event_1", cb)));
+            rewards.CloseScreen();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == details && GameHost.Settled()), "rewards closed");
             details.CloseScreen();
             Assert.True(GameHost.RunWall(() => !(UIManager.Instance.TopScreen() is RBEEventDetailsController) && GameHost.Settled()), "details closed");
 
@@ -140,50 +228,107 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AFightCardOpensFromItsLinkAndIsJoinedWithThePlacedWrestler()
+        public void AFightCardIsJoinedFromItsHubFoughtAndItsTierRewardGranted()
         {
             GameHost.EnterFrontEnd();
             // The card's link (as an event tile or a point method's LinkUri gives it).
             Redirect.CreateFromUri(new Uri("tidalwave://dat.action.fightcard/league=League_NXT")).Go();
-            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is FightClubController && GameHost.Settled()), "fight card hub");
-            FightClubController hub = (FightClubController)UIManager.Instance.TopScreen();
+            FightClubController hub = Top<FightClubController>();
             FightCard card = hub.currentFightCard;
             Assert.Equal("FC_Weekly", card.Data.ID);
             Assert.True(card.FreePlaysAvailable);
+            Assert.True(card.GetTimeRemaining() > 0);
 
-            // The player puts a wrestler in the card's slot (as the slot's roster pick does), then
-            // joins through the confirmation modal: the first join is the card's free play.
-            card.Wrestlers[0] = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers[0];
+            // The player taps the first slot's blade and picks a wrestler from the roster it opens.
+            Assert.Equal(3, hub.blades.Length);
+            hub.blades[0].OnClickReplace();
+            Top<RosterInventoryController>();
+            WrestlerItem wrestler = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers[0];
+            WrestlerTileScript tile = null;
+            Assert.True(GameHost.RunWall(() => (tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler == wrestler)) != null), "roster tile");
+            tile.OnClickPortrait();
+            Assert.Same(hub, Top<FightClubController>());
+            Assert.Same(wrestler, card.Wrestlers[0]);
+            Assert.Same(wrestler, hub.blades[0].Wrestler);
+
+            // Join through the confirmation modal (the first join is the card's free play): the
+            // card's map opens.
             hub.OnClickJoin();
-            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is FightClubModalsScript && GameHost.Settled()), "join modal");
-            ((FightClubModalsScript)UIManager.Instance.TopScreen()).OnClickJoin();
+            Top<FightClubModalsScript>().OnClickJoin();
             Assert.True(GameHost.RunWall(() => card.Joined), "joined");
             Assert.Equal(1, Me.FightCardJoins["FC_Weekly"]);
             Assert.StartsWith("fc_", card.TransactionID);
+            MapCylinderStackController map = Top<MapCylinderStackController>();
+            Assert.True(GameHost.RunWall(() => MapCylinderController.Instance.GetQuestNode("Q_NXT_001") != null && GameHost.Settled()), "quest node");
+            MapCylinderController.Instance.GetQuestNode("Q_NXT_001").OnClickQuestNode();
+            Assert.True(GameHost.RunWall(() => map.eventInfoScreen != null && map.eventInfoScreen.mInfoWindowActive && GameHost.Settled()), "quest info");
+            map.eventInfoScreen.OnClickGo();
+            // The prep's first blade books a wrestler from the card's team (its roster pick).
+            PVEPrepScreenController prep = Top<PVEPrepScreenController>();
+            prep.playerBlades[0].OnClickReplace();
+            Top<RosterInventoryController>();
+            Assert.True(GameHost.RunWall(() => (tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler == wrestler)) != null), "prep roster tile");
+            tile.OnClickPortrait();
+            Assert.Same(prep, Top<PVEPrepScreenController>());
+            Assert.Same(wrestler, PlayerInfoScript.Instance.StateData.PlayerWrestlers[0]);
+            prep.OnClickStartBattle();
+            Assert.True(GameHost.RunWall(() => WPGame.HasInstance, 20), "battle: " + GameHost.ActiveScene);
+
+            // The card's match, won: EndMatch grants the tier's reward for the quest (the team's
+            // talent is within FCR_1 tier 1: RewardTable_1 SoftCurrency:500).
+            Assert.Equal(1, card.GetRewardTier().Tier);
+            WPGame game = WPGame.Instance;
+            Assert.True(GameHost.RunWall(() => game.GetCurrentGameState() == GameState.P1Turn, 20), "no user turn");
+            Assert.True(game.fightCardMode);
+            int soft = Me.Currencies["SoftCurrency"];
+            // The opponent is worn down; the user's finisher pins it for the win.
+            game.ApplyDamage(game.Players[1], (int)game.Players[1].HP);
+            AbilityState finisher = System.Linq.Enumerable.First(game.Players[0].AbilitySet, a => a != null && a.IsFinisher());
+            finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
+            BattleHudController.Instance.TriggerAbilitySequence(finisher);
+            bool won = false;
+            Assert.True(GameHost.RunWall(() => (won |= game.GetCurrentGameState() == GameState.P1Victory) && Me.LastActiveQuest == "Q_NXT_001", 60), "no win: " + game.GetCurrentGameState());
+            PostMatchController post = null;
+            Assert.True(GameHost.RunWall(() => (post = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null && post.PostMatchOpen, 15), "post-match");
+            // The quest's own drops and guaranteed drop, as the client read them, plus the card's 500.
+            RewardManager.QuestRewards quest = RewardManager.mQuestRewards;
+            List<RewardEntry> drops = new List<RewardEntry>(quest.ItemLooted) { quest.GuaranteedRewardEntry };
+            Assert.Equal(soft + 500 + drops.FindAll(r => r != null && r.GetItemID() == "SoftCurrency").ConvertAll(r => r.Amount).Sum(), Me.Currencies["SoftCurrency"]);
+            Assert.Equal(Me.Currencies["SoftCurrency"], PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
+
+            // The post-match exit shows the card's rewards; leaving them goes back to the front end.
+            post.OnClickExit();
+            FightCardRewardsController rewards = Top<FightCardRewardsController>();
+            Assert.Single(rewards.RewardRoot.GetComponentsInChildren<ItemTileScript>());
+            rewards.CloseScreen();
+            Assert.True(GameHost.RunWall(() => MainMenuController.HasInstance && GameHost.Settled(), 30), "front end: " + GameHost.ActiveScene);
         }
 
         [Fact]
-        public void ClaimingAMailRewardCreditsItOnce()
+        public void AMailIsOpenedClaimedOnceAndDeleted()
         {
             GameHost.EnterFrontEnd();
             GameServer.Player player = Me;
-            // A general reward mail as the server sends one (its notification in custom_data).
-            player.Mail.Add(new JsonObject
+            // Two general reward mails as the server sends them (their notification in custom_data).
+            foreach (string id in new[] { "m1", "m2" })
             {
-                ["id"] = "m1",
-                ["category"] = "PVP",
-                ["subject"] = "!!REWARD",
-                ["read"] = false,
-                ["claimed"] = false,
-                ["has_reward"] = true,
-                ["rewards"] = new JsonObject { ["SoftCurrency"] = 250 },
-                ["custom_data"] = new JsonObject { ["notify_id"] = "GeneralReward", ["rewards"] = new JsonArray { "SoftCurrency:250" } },
-            });
+                player.Mail.Add(new JsonObject
+                {
+                    ["id"] = id,
+                    ["category"] = "PVP",
+                    ["subject"] = "!!REWARD",
+                    ["read"] = false,
+                    ["claimed"] = false,
+                    ["has_reward"] = true,
+                    ["rewards"] = new JsonObject { ["SoftCurrency"] = 250 },
+                    ["custom_data"] = new JsonObject { ["notify_id"] = "GeneralReward", ["rewards"] = new JsonArray { "SoftCurrency:250" } },
+                });
+            }
             MailManager mail = Singleton<MailManager>.Instance;
             Assert.True(Run(cb => mail.FetchMailbox("PVP", cb)));
 
             // The player takes the day's reward popup away, then opens the mail from the main
-            // menu's mail button and its Rewards tab (the tab button's event): the mail's tile.
+            // menu's mail button and its Rewards tab (the tab button's event): the mails' tiles.
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is DailyRewardController && GameHost.Settled()), "daily reward popup");
             ((DailyRewardController)UIManager.Instance.TopScreen()).OnClickClaim();
             Assert.True(GameHost.RunWall(() => MainMenuController.Instance.CanButtonClick() && GameHost.Settled()), "main menu: " + UIManager.Instance.TopScreen().m_PrefabShortName);
@@ -191,23 +336,61 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MailMainController && GameHost.Settled()), "mail screen");
             MailMainController mailScreen = (MailMainController)UIManager.Instance.TopScreen();
             mailScreen.OnClickButton("Rewards");
-            Assert.True(GameHost.RunWall(() => mailScreen.GetComponentsInChildren<MailRewardTileScript>().Length == 1 && GameHost.Settled()), "reward tile");
-            MailRewardTileScript tile = mailScreen.GetComponentsInChildren<MailRewardTileScript>()[0];
-            Assert.False(tile.cell.MailData.IsClaimed);
-            int before = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency;
+            Func<MailRewardTileScript[]> tiles = () => mailScreen.GetComponentsInChildren<MailRewardTileScript>();
+            Assert.True(GameHost.RunWall(() => tiles().Length == 2 && GameHost.Settled()), "reward tiles");
+            MailRewardTileScript tile = Array.Find(tiles(), t => t.MailData.Id == "m1");
 
-            // The tile's claim: the reply's rewards are credited once.
-            tile.OnClaimClicked();
-            Assert.True(GameHost.RunWall(() => PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency != before), "credited");
-            Assert.Equal(before + 250, PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
-            Assert.True(tile.cell.MailData.IsClaimed);
-            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen().m_PrefabShortName == "frontEnd_mailRewardEarned" && GameHost.Settled()), "reward earned popup");
+            // Tapping the tile opens the mail, which marks it read here and on the server.
+            tile.OnClicked();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MailRevealController && GameHost.Settled()), "mail opened");
+            Assert.True(tile.MailData.IsRead);
+            Assert.True(GameHost.RunWall(() => (bool)player.Mail[0]["read"]), "read on the server");
+            UIManager.Instance.TopScreen().CloseScreen();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == mailScreen && GameHost.Settled() && tiles().Length == 2), "mail closed");
+
+            // Each tile's claim: the reply's rewards are credited once; the list keeps its two mails.
+            int before = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency;
+            foreach (string id in new[] { "m1", "m2" })
+            {
+                Array.Find(tiles(), t => t.MailData.Id == id).OnClaimClicked();
+                Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen().m_PrefabShortName == "frontEnd_mailRewardEarned" && GameHost.Settled()), "reward earned popup");
+                UIManager.Instance.TopScreen().CloseScreen();
+                Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == mailScreen && GameHost.Settled() && tiles().Length > 0), "popup closed");
+            }
+            Assert.Equal(before + 500, PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
+            UnityEngine.Internal.Player.RunFrames(30);
+            Assert.Equal(2, mailScreen.GetComponentsInChildren<MailRewardTileScript>(true).Length);
 
             // A second claim of the same mail brings nothing more.
             mail.RewardsDict = null;
             Assert.True(Run(cb => Multiplayer.Multiplayer.ClaimMailRewards(TheSession, new string[] { "m1" }, cb)));
             Assert.Empty(mail.RewardsDict);
-            Assert.True((bool)Assert.Single(player.Mail)["claimed"]);
+
+            // The claimed mail's check mark, then the claim bar's delete: it is gone here and on the server.
+            tile = Array.Find(tiles(), t => t.MailData.Id == "m1");
+            tile.OnCheckMarkClicked();
+            Assert.True(tile.CheckMark_fader.isVisible);
+            mailScreen.OnDelete();
+            Assert.True(GameHost.RunWall(() => player.Mail.Count == 1 && tiles().Length == 1), "deleted");
+            Assert.Equal("m2", (string)player.Mail[0]["id"]);
+        }
+
+        [Fact]
+        public void ANotificationMadeInTheSecondOfTheLastFetchIsFetchedOnce()
+        {
+            GameHost.EnterFrontEnd();
+            // The front end's notice queue fetch (GameNoticeManager.GetPVPNotifications).
+            Assert.True(Run(cb => ICMultiplayer.Instance.RetrieveNotifications(cb)));
+            Me.Notifications.Add(new JsonObject
+            {
+                ["id"] = "n1", ["notify_id"] = "LeagueChange", ["ts"] = ICMultiplayer.Instance.notifyLastTimestamp,
+                ["tourney"] = "T", ["prev_league"] = "Unranked", ["league"] = "Unranked", ["promoted"] = 1,
+            });
+            for (int fetch = 0; fetch < 2; fetch++)
+            {
+                Assert.True(Run(cb => ICMultiplayer.Instance.RetrieveNotifications(cb)));
+                Assert.Single(ICMultiplayer.Instance.notifications, n => n.id == "n1");
+            }
         }
 
         [Fact]
