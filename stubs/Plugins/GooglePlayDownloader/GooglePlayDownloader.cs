@@ -27,11 +27,6 @@ public static class GooglePlayDownloader
         return Application.dataPath;
     }
 
-    public static string GetPatchOBBPath(string expansionFilePath)
-    {
-        return null;
-    }
-
     public static void FetchOBB()
     {
     }

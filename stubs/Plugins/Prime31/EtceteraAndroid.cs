@@ -5,8 +5,7 @@ using UnityEngine;
 namespace Prime31
 {
     /// <summary>
-    /// showAlert only logs the alert; nothing answers it until ClickAlertButton is called, which
-    /// raises EtceteraAndroidManager.alertButtonClickedEvent as a tap on the button would.
+    /// showAlert only logs the alert; no one is there to tap its buttons.
     /// </summary>
     public static class EtceteraAndroid
     {
@@ -31,14 +30,6 @@ namespace Prime31
         public static void showAlert(string title, string message, string positiveButton)
         {
             Debug.Log("EtceteraAndroid alert: " + title + ": " + message + " [" + positiveButton + "]");
-        }
-
-        /// <summary>
-        /// Test and host hook: answers the alert as if its button were tapped.
-        /// </summary>
-        public static void ClickAlertButton(string buttonText)
-        {
-            EtceteraAndroidManager.RaiseAlertButtonClicked(buttonText);
         }
 
         public static void showProgressDialog(string title, string message)

@@ -8,13 +8,5 @@ namespace Prime31
         public static event Action<string> alertButtonClickedEvent;
 
         public static event Action alertCancelledEvent;
-
-        internal static void RaiseAlertButtonClicked(string buttonText)
-        {
-            if (alertButtonClickedEvent != null)
-            {
-                alertButtonClickedEvent(buttonText);
-            }
-        }
     }
 }

@@ -207,12 +207,6 @@ namespace UnityEngine
             return SceneManagement.SceneManager.LoadSceneAsync(levelName, SceneManagement.LoadSceneMode.Additive);
         }
 
-        [Obsolete("Use SceneManager.GetActiveScene().name")]
-        public static string loadedLevelName
-        {
-            get { return SceneManagement.SceneManager.GetActiveScene().name; }
-        }
-
         /// <summary>Raises logMessageReceived for a log of the main thread (as Unity does).</summary>
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {

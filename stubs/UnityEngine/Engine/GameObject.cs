@@ -131,11 +131,6 @@ namespace UnityEngine
             mComponents.Add(c);
         }
 
-        internal void ReplaceTransform(Transform t)
-        {
-            mTransform = t;
-        }
-
         public Component AddComponent(Type componentType)
         {
             ThrowIfDestroyed();

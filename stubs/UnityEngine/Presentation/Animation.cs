@@ -71,15 +71,6 @@ namespace UnityEngine
             return s;
         }
 
-        public void AddClip(AnimationClip c, string newName)
-        {
-            AnimationState s = m_States.Find(x => x.name == newName);
-            if (s != null)
-                s.clip = c;
-            else
-                AddState(c, newName);
-        }
-
         public bool IsPlaying(string name)
         {
             AnimationState s = m_States.Find(x => x.name == name);

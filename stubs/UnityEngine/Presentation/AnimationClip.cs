@@ -42,12 +42,6 @@ namespace UnityEngine
             }
         }
 
-        public void AddEvent(AnimationEvent evt)
-        {
-            m_Events.Add(evt);
-            m_Events.Sort((a, b) => a.time.CompareTo(b.time));
-        }
-
         /// <summary>
         /// Calls the event's function on every component of the target that has it, with the argument
         /// that its single parameter asks for (none, the AnimationEvent, float, int, string or Object).

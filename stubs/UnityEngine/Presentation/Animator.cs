@@ -222,7 +222,6 @@ namespace UnityEngine
         }
 
         public bool isInitialized { get { return m_Controller != null; } }
-        public int layerCount { get { return Mathf.Max(1, m_Layers.Count); } }
 
         public AnimatorControllerParameter[] parameters { get { return new List<AnimatorControllerParameter>(m_Params.Values).ToArray(); } }
 
@@ -289,8 +288,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public void ResetTrigger(string name) { Param(name, AnimatorControllerParameterType.Trigger); m_Values[name] = false; }
 
         public void SetLayerWeight(int layerIndex, float weight) { Layer(layerIndex).weight = weight; }
         public float GetLayerWeight(int layerIndex) { return Layer(layerIndex).weight; }

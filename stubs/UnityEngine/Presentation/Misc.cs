@@ -28,12 +28,6 @@ namespace UnityEngine
         Overflow = 1
     }
 
-    public enum VerticalWrapMode
-    {
-        Truncate = 0,
-        Overflow = 1
-    }
-
     public sealed class Font : Object
     {
     }

@@ -188,7 +188,6 @@ namespace UnityEngine.UI
 
         public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
         public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
-        public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Math.Max(1, value); } }
 
         /// <summary>Columns and rows as Unity counts them: fixed by the constraint, else a square-ish grid (preferred) or one cell (min).</summary>
         protected override float GetTotal(int axis, bool min)

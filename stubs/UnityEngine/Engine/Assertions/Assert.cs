@@ -57,14 +57,6 @@ namespace UnityEngine.Assertions
             }
         }
 
-        public static void IsNotNull(object value, string message = null)
-        {
-            if (value == null || (value is Object && (Object)value == null))
-            {
-                Fail("Value was Null", message);
-            }
-        }
-
         public static void AreEqual<T>(T expected, T actual, string message = null)
         {
             if (!Equals(expected, actual))

@@ -5,11 +5,6 @@ namespace UnityEngine
     {
         private static System.Random sRandom = new System.Random();
 
-        public static void InitState(int seed)
-        {
-            sRandom = new System.Random(seed);
-        }
-
         public static float value
         {
             get { return (float)sRandom.NextDouble(); }

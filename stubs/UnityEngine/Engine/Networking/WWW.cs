@@ -146,16 +146,9 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Form fields for a POST, sent url-encoded.</summary>
+    /// <summary>A POST form, sent url-encoded; nothing in the game adds a field, so its body is empty.</summary>
     public class WWWForm
     {
-        private readonly List<KeyValuePair<string, string>> mFields = new List<KeyValuePair<string, string>>();
-
-        public void AddField(string fieldName, string value)
-        {
-            mFields.Add(new KeyValuePair<string, string>(fieldName, value ?? string.Empty));
-        }
-
         public Dictionary<string, string> headers
         {
             get
@@ -168,7 +161,7 @@ namespace UnityEngine
 
         public byte[] data
         {
-            get { return Encoding.UTF8.GetBytes(string.Join("&", mFields.Select(f => WWWTranscoder.URLEncode(f.Key) + "=" + WWWTranscoder.URLEncode(f.Value)))); }
+            get { return new byte[0]; }
         }
     }
 
