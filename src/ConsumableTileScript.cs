@@ -62,8 +62,8 @@ public  class ConsumableTileScript : MonoBehaviour {
 
 
     /// <summary>
-    /// A slotNum of -1 keeps the existing SlotNum; in EquipSlot and Battle modes the raw slotNum
-    /// argument also indexes team 0's consumables, so it must be a real slot there.
+    /// A slotNum of -1 keeps the existing SlotNum; in Battle mode the raw slotNum argument also
+    /// indexes team 0's consumables, so it must be a real slot there.
     /// </summary>
     public void Populate(ConsumableData data, ConsumableTileMode tileMode, int slotNum = -1, bool isSelected = false) {
         // Looked up lazily and cached; stays null when that screen is not open.
@@ -85,7 +85,6 @@ public  class ConsumableTileScript : MonoBehaviour {
         if (Consumable != null) {
             int totalAmount = PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount(Consumable.ConsumableCurrency.ID);
             switch (tileMode) {
-                case ConsumableTileMode.EquipSlot:
                 case ConsumableTileMode.Battle:
                     EquipAmount = (int)WPGame.Instance.Teams[0].Consumables[slotNum].count;
                     break;
