@@ -119,9 +119,9 @@ namespace GameServer
         /// The rewards of one PVE match: on a win one base drop a star (e1..e3 weights), one loot
         /// drop for each of OneLootDropReq/TwoLootDropReq/ThreeLootDropReq the destroyed loot gems
         /// reach (c1..c3 weights), the quest's XP (b5) as PlayerRankXP and its guaranteed drop
-        /// (c0); all granted. A loss gets [0, ""].
+        /// (c0, unless grantGuaranteed is false); all granted. A loss gets [0, ""].
         /// </summary>
-        private static JsonArray PveRewards(CallContext ctx, JsonObject quest, int difficulty, bool win, int stars, int lootGems, out int baseCount)
+        private static JsonArray PveRewards(CallContext ctx, JsonObject quest, int difficulty, bool win, int stars, int lootGems, out int baseCount, bool grantGuaranteed = true)
         {
             JsonArray rewards = new JsonArray();
             baseCount = 0;
@@ -161,7 +161,7 @@ namespace GameServer
             rewards.Add(xp);
             string guaranteed = string.Empty;
             List<KeyValuePair<string, int>> items = Blueprints.ParseItems(Blueprints.Str(quest, "c0"));
-            if (items.Count > 0)
+            if (items.Count > 0 && grantGuaranteed)
             {
                 guaranteed = Game.GrantDrop(ctx, items[0].Key, items[0].Value, -1);
             }
@@ -199,7 +199,9 @@ namespace GameServer
 
         /// <summary>
         /// SIMULATE_MATCH: count wins of a cleared quest for one SimTicket each:
-        /// [ quest, [[rewards, baseRewardCount], ...], { }, factionXP, 0 ].
+        /// [ quest, [[rewards, baseRewardCount], ...], { }, factionXP, 0 ]. The client keeps the
+        /// guaranteed drop of the last win only (ICMultiplayer.ProcessSimulateMatch), so only that
+        /// win carries and grants one.
         /// </summary>
         private static void SimulateMatch(CallContext ctx)
         {
@@ -221,7 +223,7 @@ namespace GameServer
             for (int i = 0; i < count; i++)
             {
                 int baseCount;
-                JsonArray rewards = PveRewards(ctx, quest, difficulty, true, 3, int.MaxValue, out baseCount);
+                JsonArray rewards = PveRewards(ctx, quest, difficulty, true, 3, int.MaxValue, out baseCount, i == count - 1);
                 battles.Add(new JsonArray { rewards, baseCount });
                 RecordQuest(ctx.Player, ctx.Str("book_id"), difficulty, ctx.Str("league_id"), questId, 0);
             }

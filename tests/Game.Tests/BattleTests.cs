@@ -40,6 +40,11 @@ namespace Game.Tests
         private static GameServer.Player StartBattle()
         {
             GameHost.EnterFrontEnd();
+            return StartBattleFromFrontEnd();
+        }
+
+        private static GameServer.Player StartBattleFromFrontEnd()
+        {
             MapCylinderStackController map = OpenMap();
             Assert.True(GameHost.RunWall(() => map.eventInfoScreen != null && map.eventInfoScreen.mInfoWindowActive && GameHost.Settled()), "no quest info");
             // The chapter's first node is open, the rest wait for it.
@@ -294,12 +299,28 @@ namespace Game.Tests
             loot.OnPressSliderPlus();
             Assert.Equal(2, (int)loot.selectionSlider.value);
 
+            Dictionary<string, int> before = new Dictionary<string, int>(account.Currencies);
+            int xpBefore = account.RankXP;
             loot.OnPressSim();
             Assert.True(GameHost.RunWall(() => loot.simRewardsGroup.activeSelf && loot.simAgainButton.interactable, 10), "no sim result");
             Assert.False(loot.simGroup.activeSelf);
             Assert.True(loot.prizeLayoutGrid.childCount > 0, "no rewards shown");
             Assert.Equal(0, account.Currencies["SimTicket"]);
             Assert.Equal(0, PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount("SimTicket"));
+            // The popup shows what the server granted for both wins, one guaranteed drop included.
+            Dictionary<string, int> shown = new Dictionary<string, int>();
+            foreach (ItemTileScript tile in loot.prizeLayoutGrid.GetComponentsInChildren<ItemTileScript>())
+            {
+                shown[tile.rewardEntry.GetItemID()] = tile.rewardEntry.Amount;
+            }
+            Assert.Equal(account.RankXP - xpBefore, shown["PlayerRankXP"]);
+            foreach (KeyValuePair<string, int> pair in account.Currencies)
+            {
+                int was, seen;
+                before.TryGetValue(pair.Key, out was);
+                shown.TryGetValue(pair.Key, out seen);
+                Assert.True(pair.Key == "SimTicket" || pair.Value - was == seen, pair.Key + ": granted " + (pair.Value - was) + ", shown " + seen);
+            }
         }
 
         [Fact]
