@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using MisaFen;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -92,11 +93,11 @@ namespace Game.Tests
         /// The board's own search gives a move that matches; the player drags one gem onto the
         /// other through the cell's pointer events, and the turn is taken.
         /// </summary>
-        private static void DragAMatchingSwap()
+        private static void DragAMatchingSwap(GemType gem = GemType.None)
         {
             PZGameBoard board = PZGameBoard.Instance;
             Assert.True(board.AreThereAnyPotentialMatches(true, true));
-            GemMatch move = board.GetPossibleMatchList()[0][0];
+            GemMatch move = System.Linq.Enumerable.First(System.Linq.Enumerable.SelectMany(board.GetPossibleMatchList(), l => l), m => gem == GemType.None || m.ContainsGemType(gem));
             PZGameGridCell from = move.SwappedGridCells[0];
             PZGameGridCell to = move.SwappedGridCells[1];
             PointerEventData data = new PointerEventData(EventSystem.current);
@@ -105,6 +106,100 @@ namespace Game.Tests
             data.pointerCurrentRaycast = new RaycastResult { gameObject = to.block.gameObject };
             from.OnDrag(data);
             Assert.True(GameHost.RunWall(() => State != GameState.P1Turn, 5), "the swap was not taken");
+        }
+
+        /// <summary>
+        /// The exceptions the log shows from now on (the engine stand-in clears its handlers as a
+        /// new run starts).
+        /// </summary>
+        private static List<string> LoggedExceptions()
+        {
+            List<string> logged = new List<string>();
+            Application.logMessageReceived += (message, stack, type) =>
+            {
+                if (type == LogType.Exception)
+                {
+                    logged.Add(message + " " + stack.Split('\n')[0]);
+                }
+            };
+            return logged;
+        }
+
+        [Fact]
+        public void ABattleWithConsumablesTheAbilityTrayALootGemAndAGemMarkingAbilityRunsWithNoException()
+        {
+            GameHost.EnterFrontEnd();
+            List<string> exceptions = LoggedExceptions();
+            GameServer.Player account = System.Linq.Enumerable.Single(GameServer.PlayerStore.All);
+            account.Currencies["Consumable_Damage"] = 2;
+            int answered = 0;
+            Multiplayer.Multiplayer.GetAllCurrency(SessionManager.Instance.theSession, (success, dict) => answered++).Execute();
+            Assert.True(GameHost.RunWall(() => answered == 1), "currency");
+            MapCylinderStackController map = OpenMap();
+            Assert.True(GameHost.RunWall(() => map.eventInfoScreen != null && map.eventInfoScreen.mInfoWindowActive && GameHost.Settled()), "no quest info");
+            map.eventInfoScreen.OnClickGo();
+            PVEPrepScreenController prep = null;
+            Assert.True(GameHost.RunWall(() => (prep = UIManager.Instance.GetScreen<PVEPrepScreenController>()) != null && GameHost.Settled(), 10), "no prep screen");
+
+            // The prep screen equips the held consumable and shows it; its button opens the slot
+            // screen with the player's stock, and back returns to the prep screen.
+            Assert.Equal("Consumable_Damage", PlayerInfoScript.Instance.SaveData.PlayerData.SelectedConsumableIDs[0]);
+            Assert.Equal(2, prep.consumableButton.consumableAttachPoints[0].GetComponentInChildren<ConsumableTileScript>().EquipAmount);
+            prep.consumableButton.OnClickConsumables();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is ConsumablesSlotScript && GameHost.Settled()), "no slot screen");
+            Assert.Equal("Consumable_Damage", ConsumableTileScript.SelectedTile.Consumable.ID);
+            UIManager.Instance.TopScreen().Back();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == prep && GameHost.Settled()), "prep screen not back");
+            prep.OnClickStartBattle();
+            Assert.True(GameHost.RunWall(() => WPGame.HasInstance && State == GameState.P1Turn, 20), "no user turn, state " + State);
+            WPGame game = WPGame.Instance;
+            HUDPlayerAbilitiesController tray = BattleHudController.Instance.PlayerAbilitiesController;
+            Assert.Equal(2, (int)game.Teams[0].Consumables[0].count);
+
+            // A tap on an ability tile shows its flyout.
+            tray.OnClickAbility(0);
+            Assert.True(GameHost.RunWall(() => tray.isShowingFlyout(), 2), "no ability flyout");
+            tray.CloseFlyouts();
+
+            // The tray's consumables flyout uses one (the server takes it), and so does the use screen.
+            int opponentHP = game.Players[1].HP;
+            tray.OnClickConsumables();
+            UnityEngine.Object.FindObjectOfType<HUDConsumableFlyoutTileScript>().OnClickConsumable();
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Turn && account.Currencies["Consumable_Damage"] == 1 && game.Players[1].HP < opponentHP, 20), "consumable not used, state " + State);
+            BattleHudController.Instance.OnClickConsumables();
+            ConsumablesUseController useScreen = null;
+            Assert.True(GameHost.RunWall(() => (useScreen = UIManager.Instance.TopScreen() as ConsumablesUseController) != null && GameHost.Settled()), "no use screen");
+            opponentHP = game.Players[1].HP;
+            useScreen.OnClickUse();
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Turn && (int)game.Teams[0].Consumables[0].count == 0 && game.Players[1].HP < opponentHP, 20), "consumable not used, state " + State);
+            Assert.Equal(0, account.Currencies["Consumable_Damage"]);
+
+            // A match of loot gems counts toward the loot gem bar (the special's red gems are kept).
+            PZGameBoard board = PZGameBoard.Instance;
+            Assert.True(board.AreThereAnyPotentialMatches(true, true));
+            GemType matched = System.Linq.Enumerable.First(System.Linq.Enumerable.SelectMany(board.GetPossibleMatchList(), l => l), m => !m.ContainsGemType(GemType.Red)).GetGemType(0);
+            foreach (PZGameGridCell cell in board.GetGridCells())
+            {
+                if (cell.block != null && cell.block.gemType == matched)
+                {
+                    cell.block.ChangeGemType(GemType.Loot);
+                }
+            }
+            DragAMatchingSwap(GemType.Loot);
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 30), "no user turn, state " + State);
+            Assert.True((int)game.Teams[0].lootGemCount > 0, "no loot gems");
+
+            // The special marks gems of its colour for destruction: tapped twice on the tray it is used.
+            AbilityState special = game.Players[0].AbilitySet.Find(a => a.Item.Form.ID == "AB_Saber_Athena_Special");
+            special.FillAbilityMeter(special.GetMaxFillAmount());
+            int slot = game.Players[0].AbilitySet.IndexOf(special);
+            opponentHP = game.Players[1].HP;
+            tray.OnClickAbility(slot);
+            GameHost.RunWall(() => tray.isShowingFlyout(), 2);
+            tray.OnClickAbility(slot);
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Ability, 5), "no ability, state " + State);
+            Assert.True(GameHost.RunWall(() => game.Players[1].HP < opponentHP && (State == GameState.P1Turn || State.ToString().StartsWith("P2")), 30), "the marked gems did no damage, state " + State);
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -249,6 +344,84 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// Enters the front end with the given gates, one level's XP short of the next level (so
+        /// that the win's XP shows no rank-up popup), and wins the campaign's first quest: the
+        /// opponent worn down to no HP and pinned by the user's finisher. Returns the account.
+        /// </summary>
+        private static GameServer.Player WinABattle(params string[] gates)
+        {
+            GameHost.EnterFrontEnd(gates);
+            GameServer.Player account = System.Linq.Enumerable.Single(GameServer.PlayerStore.All);
+            account.RankXP = 100;
+            PlayerInfoScript.Instance.SaveData.PlayerData.RankXP = 100;
+            StartBattleFromFrontEnd();
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 20), "no user turn, state " + State);
+            WPGame game = WPGame.Instance;
+            game.ApplyDamage(game.Players[1], (int)game.Players[1].HP);
+            AbilityState finisher = game.Players[0].AbilitySet.Find(a => a.IsFinisher());
+            finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
+            BattleHudController.Instance.TriggerAbilitySequence(finisher);
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Victory || State == GameState.WaitForRetry, 30), "no win, state " + State);
+            return account;
+        }
+
+        [Fact]
+        public void AfterAWinTheResultsScreenListsTheRewardsTheServerGrantedAndExitsToTheFrontEnd()
+        {
+            Dictionary<string, int> before = null;
+            GameServer.Player account = WinABattle();
+            before = new Dictionary<string, int>(account.Currencies);
+            PostMatchController screen = null;
+            Assert.True(GameHost.RunWall(() => (screen = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null
+                && screen.PostMatchOpen && account.OpenMatch == null, 20), "no results screen");
+            Button advance = screen.GetComponentInChildren<Button>(true);
+            Assert.True(GameHost.RunWall(() => advance.gameObject.activeInHierarchy, 30), "no advance button");
+
+            // The XP tile, the guaranteed drop and the loot boxes show what EndMatch granted.
+            RewardTileScript xp = Assert.Single(screen.PVERewardTileGrid.GetComponentsInChildren<RewardTileScript>());
+            Assert.Equal("PlayerRankXP", xp.Reward.ItemRewarded.GetItemID());
+            Assert.Equal(110, xp.Reward.Amount);
+            Assert.Equal(210, account.RankXP);
+            Dictionary<string, int> shown = new Dictionary<string, int>();
+            CurrencyTileScript guaranteed = screen.GuaranteedItemSlot.GetComponentInChildren<CurrencyTileScript>();
+            shown[guaranteed.CurrencyReward.GetItemID()] = guaranteed.CurrencyReward.Amount;
+            foreach (GachaContainerTileScript box in screen.LootedTileInGrid)
+            {
+                int amount;
+                shown.TryGetValue(box.Entry.GetItemID(), out amount);
+                shown[box.Entry.GetItemID()] = amount + box.Entry.Amount;
+            }
+            Assert.NotEmpty(screen.LootedTileInGrid);
+            foreach (KeyValuePair<string, int> pair in account.Currencies)
+            {
+                int was, seen;
+                before.TryGetValue(pair.Key, out was);
+                shown.TryGetValue(pair.Key, out seen);
+                Assert.True(pair.Value - was == seen, pair.Key + ": granted " + (pair.Value - was) + ", shown " + seen);
+            }
+
+            screen.OnClickExit();
+            Assert.True(GameHost.RunWall(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && GameHost.Settled(), 30), "front end not back");
+            Assert.Equal(account.Currencies["SoftCurrency"], PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount("SoftCurrency"));
+        }
+
+        [Fact]
+        public void WithGateR16TheResultsFlowSendsEndMatchRevealsTheRewardsAndContinuesToTheFrontEnd()
+        {
+            GameServer.Player account = WinABattle("r16");
+            PostMatchController_r16 screen = null;
+            Assert.True(GameHost.RunWall(() => (screen = UnityEngine.Object.FindObjectOfType<PostMatchController_r16>()) != null && account.OpenMatch == null, 20), "no EndMatch");
+            // The summary lists the first-time reward, the base rewards and the XP.
+            TMPro.LORNETIATextMeshProUGUI label = screen.transform.Find("Buttons/Big/Label").GetComponent<TMPro.LORNETIATextMeshProUGUI>();
+            Assert.True(GameHost.RunWall(() => screen.GetComponentsInChildren<PostMatchRewardScrollerTile>().Length >= 3 && label.text == LORNETIALocalization.Get("!!CONTINUE"), 60), "no summary");
+            // A tap is taken once the summary's own reveal has played out, a moment later.
+            GameHost.RunWall(() => false, 1);
+            screen.OnClickBigButton();
+            Assert.True(GameHost.RunWall(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && GameHost.Settled(), 30), "front end not back");
+            Assert.Equal(210, PlayerInfoScript.Instance.SaveData.PlayerData.RankXP);
+        }
+
         [Fact]
         public void ANewPlayersTutorialFightShowsItsFirstDialogAndGoesOnOnceItIsTappedAndAMoveIsPlayed()
         {
@@ -324,7 +497,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void APlayerPinnedAtNoHPIsOfferedAResurrectionThatThePlayerBuysAndFightsOn()
+        public void APlayerPinnedAtNoHPIsOfferedAResurrectionThatThePlayerBuysAndFightsOnThenDeclinesAndLoses()
         {
             GameServer.Player account = StartBattle();
             WPGame game = WPGame.Instance;
@@ -359,6 +532,21 @@ namespace Game.Tests
             Assert.Equal(1, (int)game.Teams[0].resurrectCount);
             Assert.Equal(5, account.Currencies["HardCurrency"]);
             Assert.Equal(5, PlayerInfoScript.Instance.SaveData.ResourcesData.HardCurrency);
+
+            // Pinned again, the user declines: the match is lost, EndMatch reaches the server and
+            // the results screen shows the defeat, whose advance button leads back to the front end.
+            game.ApplyDamage(user, (int)user.HP - 1);
+            finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
+            DragAMatchingSwap();
+            Assert.True(GameHost.RunWall(() => (popup = UIManager.Instance.TopScreen() as ResurrectionPopup) != null && GameHost.Settled(), 30), "no second offer, state " + State);
+            popup.NoClicked();
+            PostMatchController screen = null;
+            Assert.True(GameHost.RunWall(() => (screen = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null && screen.PostMatchOpen
+                && account.OpenMatch == null && screen.GetComponentInChildren<Button>(true).gameObject.activeInHierarchy, 30), "no defeat screen, state " + State);
+            Assert.Equal(GameState.WaitForRetry, State);
+            Assert.Empty(screen.PVERewardTileGrid.GetComponentsInChildren<RewardTileScript>());
+            screen.OnClickExit();
+            Assert.True(GameHost.RunWall(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && GameHost.Settled(), 30), "front end not back");
         }
 
         private static bool TutorialActive(string id)
