@@ -174,21 +174,6 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => State == GameState.P1Turn && (int)game.Teams[0].Consumables[0].count == 0 && game.Players[1].HP < opponentHP, 20), "consumable not used, state " + State);
             Assert.Equal(0, account.Currencies["Consumable_Damage"]);
 
-            // A match of loot gems counts toward the loot gem bar (the special's red gems are kept).
-            PZGameBoard board = PZGameBoard.Instance;
-            Assert.True(board.AreThereAnyPotentialMatches(true, true));
-            GemType matched = System.Linq.Enumerable.First(System.Linq.Enumerable.SelectMany(board.GetPossibleMatchList(), l => l), m => !m.ContainsGemType(GemType.Red)).GetGemType(0);
-            foreach (PZGameGridCell cell in board.GetGridCells())
-            {
-                if (cell.block != null && cell.block.gemType == matched)
-                {
-                    cell.block.ChangeGemType(GemType.Loot);
-                }
-            }
-            DragAMatchingSwap(GemType.Loot);
-            Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 30), "no user turn, state " + State);
-            Assert.True((int)game.Teams[0].lootGemCount > 0, "no loot gems");
-
             // The special marks gems of its colour for destruction: tapped twice on the tray it is used.
             AbilityState special = game.Players[0].AbilitySet.Find(a => a.Item.Form.ID == "AB_Saber_Athena_Special");
             special.FillAbilityMeter(special.GetMaxFillAmount());
@@ -199,6 +184,22 @@ namespace Game.Tests
             tray.OnClickAbility(slot);
             Assert.True(GameHost.RunWall(() => State == GameState.P1Ability, 5), "no ability, state " + State);
             Assert.True(GameHost.RunWall(() => game.Players[1].HP < opponentHP && (State == GameState.P1Turn || State.ToString().StartsWith("P2")), 30), "the marked gems did no damage, state " + State);
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 30), "no user turn, state " + State);
+
+            // A match of loot gems counts toward the loot gem bar.
+            PZGameBoard board = PZGameBoard.Instance;
+            Assert.True(board.AreThereAnyPotentialMatches(true, true));
+            GemType matched = board.GetPossibleMatchList()[0][0].GetGemType(0);
+            foreach (PZGameGridCell cell in board.GetGridCells())
+            {
+                if (cell.block != null && cell.block.gemType == matched)
+                {
+                    cell.block.ChangeGemType(GemType.Loot);
+                }
+            }
+            DragAMatchingSwap(GemType.Loot);
+            Assert.True(GameHost.RunWall(() => (int)game.Teams[0].lootGemCount > 0 && State != GameState.P1PlayingMove, 30), "no loot gems, state " + State);
+
             Assert.Empty(exceptions);
         }
 
@@ -423,7 +424,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ANewPlayersTutorialFightShowsItsFirstDialogAndGoesOnOnceItIsTappedAndAMoveIsPlayed()
+        public void ANewPlayersFirstTutorialFightRunsThroughItsStepsToItsPinAndReturnsToTheFrontEnd()
         {
             // No tutorial skip: the connect screen starts block Fight1, which loads the battle and
             // sets the board up; the first user turn opens the block's first dialog.
@@ -436,13 +437,49 @@ namespace Game.Tests
             Assert.Contains(panel.GetComponentsInChildren<TMPro.LORNETIATextMeshProUGUI>(), t => t.text == text);
             Assert.Equal(GameState.P1Turn, State);
 
-            // A tap on the dialog ends it; the move it asks for hands the turn to the opponent,
-            // and the next user turn opens the block's next dialog.
-            panel.OnClickFullScreenCollider();
-            Assert.True(dialog.Completed);
-            DragAMatchingSwap();
-            Assert.True(GameHost.RunWall(() => TutorialActive("Fight1_PlayMove2"), 20), "no next dialog, state " + State);
-            Assert.Equal(GameState.P1Turn, State);
+            // The player taps each dialog away, plays a move on each turn and uses the finisher
+            // when the block asks for it: every step of the fight comes in the block's order, the
+            // finisher's pin wins it, and the results screen's exit leads back to the front end.
+            List<string> seen = new List<string>();
+            string asked = null;
+            bool exited = false;
+            Assert.True(GameHost.RunWall(() =>
+            {
+                TutorialState active = TutorialController.GetActiveState();
+                if (active != null && active.State == TutorialPhase.Active)
+                {
+                    if (asked != active.ID)
+                    {
+                        seen.Add(active.ID);
+                    }
+                    asked = active.ID;
+                    panel.OnClickFullScreenCollider();
+                }
+                else if (WPGame.HasInstance && State == GameState.P1Turn && !WPGame.Instance.disableUserInput)
+                {
+                    AbilityState finisher = WPGame.Instance.Players[0].AbilitySet.Find(a => a.IsFinisher());
+                    if (asked == "Fight1_UseAbility2" && finisher.CanBeUsed())
+                    {
+                        BattleHudController.Instance.TriggerAbilitySequence(finisher);
+                    }
+                    else
+                    {
+                        DragAMatchingSwap();
+                    }
+                }
+                PostMatchController results = WPGame.HasInstance ? UnityEngine.Object.FindObjectOfType<PostMatchController>() : null;
+                if (!exited && results != null && results.GetComponentInChildren<Button>(true).gameObject.activeInHierarchy)
+                {
+                    exited = true;
+                    results.OnClickExit();
+                }
+                return seen.Contains("Backstage1_Welcome");
+            }, 60), "stopped at " + string.Join(", ", seen) + ", state " + State);
+            Assert.Equal(new[] { "Fight1_StartTurn", "Fight1_PlayMove2", "Fight1_ExplainLineClear", "Fight1_ExplainDamage", "Fight1_ExplainWildcard",
+                "Fight1_UseAbility1", "Fight1_PlayMove5", "Fight1_UseAbility2", "Fight1_Cascade", "Fight1_OpponentPinned", "Fight1_ExplainPin",
+                "Fight1_Done", "Backstage1_Welcome" }, seen.ToArray());
+            Assert.True(TutorialController.Instance.IsBlockComplete("Fight1"));
+            Assert.True(MainMenuController.HasInstance);
         }
 
         [Fact]
@@ -505,7 +542,9 @@ namespace Game.Tests
             PlayerState user = game.Players[0];
             PlayerState opponent = game.Players[1];
             // The user is worn down to 1 HP and the opponent's finisher is ready: the AI's next
-            // turn pins the user, who has no HP left to kick out with.
+            // turn pins the user, who has no HP left to kick out with (the user's own move cannot
+            // pin the opponent first).
+            opponent.cantBePinned = true;
             game.ApplyDamage(user, (int)user.HP - 1);
             AbilityState finisher = System.Linq.Enumerable.First(opponent.AbilitySet, a => a != null && a.IsFinisher());
             finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
