@@ -158,6 +158,12 @@ public class DeepLinkManager : Singleton<DeepLinkManager>
     /// </summary>
     public void StartDeepLinkJump(bool isStartingFromLLMenu = false)
     {
+        // A feud battle's exit returns to the feud hub (GotoFrontEnd sets the jump location).
+        if (CachedTargetURI == null && LORNETIASingleton<SceneFlowManager>.HasInstance && LORNETIASingleton<SceneFlowManager>.Instance.GetDeepLinkJumpLocation() == SceneFlowManager.ReturnLocation.FactionFeud)
+        {
+            LORNETIASingleton<SceneFlowManager>.Instance.ClearDeepLinkLocation();
+            CachedTargetURI = MakeUri("factionwar", string.Empty);
+        }
         if (CachedTargetURI == null && mFactionToOpen == null)
         {
             return;

@@ -792,5 +792,6 @@ public class FactionFeudBrawlTileScript : MonoBehaviour
 
     void IntroComplete()
     {
+        introComplete = true;
     }
 }

@@ -98,13 +98,11 @@ namespace GameServer
                 ctx.Reply(mode, win, wrestlers, result);
                 return;
             }
-            if (mode == "ff")
-            {
-                FeudStrike(ctx, win);
-            }
+            // a feud match answers the war score it scored (and its breakdown, none kept)
+            int warScore = mode == "ff" ? FeudStrike(ctx, win) : 0;
             if (mode != "pve")
             {
-                ctx.Reply(mode, win, wrestlers, 0, new JsonObject());
+                ctx.Reply(mode, win, wrestlers, warScore, new JsonObject());
                 return;
             }
 

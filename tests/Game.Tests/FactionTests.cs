@@ -370,7 +370,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AFeudFindsAnotherFactionsWaitingTeamWhenThePlayerReadiesAndTheRivalsWonStrikeScoresForBothToSee()
+        public void AFeudFindsAnotherFactionsWaitingTeamWhenThePlayerReadiesAndThePlayersWonStrikeScoresAndEndsTheBrawlForBothToSee()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
             PubNubMessaging.Core.Pubnub rivalPubNub = null;
@@ -382,6 +382,8 @@ namespace Game.Tests
                 Assert.Equal(0, rival.Call("JoinTeam", ICMPMessageType.JOIN_TEAM, new JsonObject())[0][1].GetValue<int>());
 
                 GameHost.EnterFrontEnd("gate_faction_wars");
+                List<string> exceptions = new List<string>();
+                Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) { exceptions.Add(message + " " + stack); } };
                 rivalPubNub = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
                 List<object> toRivals = Listen(rivalPubNub, rivalFaction);
                 CreateFactionFromTheAllianceTab("Feuders " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
@@ -397,24 +399,37 @@ namespace Game.Tests
                 FactionFeudController feud = Top<FactionFeudController>();
                 feud.OnClickGo();
                 Assert.True(GameHost.RunWall(() => FactionFeudManager.Instance.curState == FactionFeudManager.State.Brawling && GameHost.Settled(), 10));
-                FactionFeudManager manager = FactionFeudManager.Instance;
-                Assert.Equal("Rivals " + rival.PlayerId.Substring(0, 6), manager.curOpponentMatchup.factionName);
+                Assert.Equal("Rivals " + rival.PlayerId.Substring(0, 6), FactionFeudManager.Instance.curOpponentMatchup.factionName);
                 Assert.True(GameHost.RunWall(() => Pushed(toRivals, ICMPMessageType.FEUD_MATCH_FOUND) != null, 10));
 
-                // The rival strikes the player's team (its claim, then its won match's end): the
-                // feud's points are scored, and the player's feud hub shows them.
-                FactionFeudMember me = manager.curAllianceMatchup.GetMemberByID(SessionManager.Instance.PlayerID);
-                string rivalTeam = manager.curOpponentMatchup.GetMemberByID(rival.PlayerId).teamIds[0];
-                Assert.Equal(0, rival.Call("ClaimOpponent", ICMPMessageType.FF_CLAIM_OPPONENT, new JsonObject { ["opponent_id"] = me.ID, ["player_team_id"] = rivalTeam, ["opponent_team_id"] = me.teamIds[0] })[0][1].GetValue<int>());
-                JsonArray beaten = new JsonArray(me.wrestlerTeams[0].Select(w => (JsonNode)w.Form.ID).ToArray());
-                JsonArray healthLeft = new JsonArray(me.wrestlerTeams[0].Select(w => (JsonNode)0).ToArray());
-                rival.Call("EndMatch", ICMPMessageType.END_MATCH, new JsonObject { ["game_mode"] = "ff", ["win"] = true, ["opponent_wrestler_ids"] = beaten, ["opponent_healths"] = healthLeft });
-                Assert.True(GameHost.RunWall(() => feud.brawlTile.oppFactionBrawlScore.text == "10" && GameHost.Settled(), 10));
-                Assert.Equal(10, manager.curOpponentMatchup.GetMemberByID(rival.PlayerId).warScore);
-                Assert.Equal(0, manager.warScoreFaction);
+                // The player's strike: Battle, Match claims the rival's team (the one open) and
+                // loads the feud battle, which the player wins over the rival's whole line-up.
+                feud.OnClickBattle();
+                Assert.True(GameHost.RunWall(() => Top<PVPOffensiveSSController>() != null && GameHost.Settled(), 10));
+                Top<PVPOffensiveSSController>().OnClickMatchMake();
+                Assert.True(GameHost.RunWall(() => WPGame.HasInstance && WPGame.Instance.GetCurrentGameState() == GameState.P1Turn, 30), "no feud battle");
+                Assert.Equal(rival.PlayerId, FactionFeudManager.Instance.curOpponentMatchup.members.Single(m => m.IsClaimed(0)).ID);
+                WPGame game = WPGame.Instance;
+                foreach (PlayerState opponent in game.OpponentPlayers)
+                {
+                    game.ApplyDamage(opponent, (int)opponent.HP);
+                }
+                AbilityState finisher = game.Players[0].AbilitySet.Find(a => a.IsFinisher());
+                finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
+                BattleHudController.Instance.TriggerAbilitySequence(finisher);
+                PostMatchController results = null;
+                Assert.True(GameHost.RunWall(() => (results = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null && results.PostMatchOpen, 30), "no results, state " + game.GetCurrentGameState());
+
+                // EndMatch scored the feud's points; the exit returns to the feud hub, whose
+                // player ends the brawl (no rival fighter left) and shows the score.
+                results.OnClickExitFactionFeud();
+                Assert.True(GameHost.RunWall(() => Top<FactionFeudController>() != null && Pushed(toRivals, ICMPMessageType.FF_END_BRAWL_BROADCAST) != null && GameHost.Settled(), 30), "no feud hub, brawl not ended");
+                Assert.Equal("10", Top<FactionFeudController>().brawlTile.allyFactionBrawlScore.text);
+                Assert.Equal(10, FactionFeudManager.Instance.curAllianceMatchup.GetMemberByID(SessionManager.Instance.PlayerID).warScore);
                 JsonNode seenByRival = rival.Call("GetFeudState", ICMPMessageType.FF_GET_FEUD_STATE, new JsonObject())[0][2];
-                Assert.Equal(10, seenByRival["war_score"].GetValue<int>());
-                Assert.Equal(10, seenByRival["personal_war_score"].GetValue<int>());
+                Assert.Equal(10, seenByRival["opponent_team"]["faction_score"].GetValue<int>());
+                Assert.False(seenByRival["current_team"]["is_active"].GetValue<bool>());
+                Assert.Empty(exceptions);
             }
             finally
             {
