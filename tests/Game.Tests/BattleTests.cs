@@ -153,6 +153,8 @@ namespace Game.Tests
             prep.OnClickStartBattle();
             Assert.True(GameHost.RunWall(() => WPGame.HasInstance && State == GameState.P1Turn, 20), "no user turn, state " + State);
             WPGame game = WPGame.Instance;
+            // no pin ends the match before the steps below (the board and the AI are random)
+            game.Players[0].cantBePinned = game.Players[1].cantBePinned = true;
             HUDPlayerAbilitiesController tray = BattleHudController.Instance.PlayerAbilitiesController;
             Assert.Equal(2, (int)game.Teams[0].Consumables[0].count);
 

@@ -59,6 +59,8 @@ namespace Game.Tests
             // a test that ends mid-transition leaves the static input lock counted
             InputLock.ForceUnlock();
             MainMenuController.IsMainInitDone = false;
+            // a jump the last test started and did not see through (a new process has none pending)
+            DeepLinkManager.CachedTargetURI = null;
             // the game's other per-process statics that a battle load leaves set
             WPGame.IsWPGameInitDone = false;
             typeof(LoadingScreenController).GetField("waitShowCount", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);

@@ -74,19 +74,6 @@ namespace UnityEngine.Internal
             Time.deltaTime = step * Time.timeScale;
             Time.time += Time.deltaTime;
 
-            Action posted;
-            while (sPosted.TryDequeue(out posted))
-            {
-                try
-                {
-                    posted();
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
-            }
-
             MonoBehaviour[] scripts = Lifecycle.Behaviours.ToArray();
             foreach (MonoBehaviour mb in scripts)
             {
@@ -101,6 +88,21 @@ namespace UnityEngine.Internal
                     }
                 }
             }
+            // completions posted by other threads (web replies, async loads): after the Starts, as
+            // the engine calls a new script's Start before anything else of its first frame
+            Action posted;
+            while (sPosted.TryDequeue(out posted))
+            {
+                try
+                {
+                    posted();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+
             CallAll("FixedUpdate");
             CallAll("Update");
             Invokes.Tick();
