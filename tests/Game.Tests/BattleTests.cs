@@ -348,16 +348,13 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Enters the front end with the given gates, one level's XP short of the next level (so
-        /// that the win's XP shows no rank-up popup), and wins the campaign's first quest: the
+        /// Enters the front end with the given gates and wins the campaign's first quest: the
         /// opponent worn down to no HP and pinned by the user's finisher. Returns the account.
         /// </summary>
         private static GameServer.Player WinABattle(params string[] gates)
         {
             GameHost.EnterFrontEnd(gates);
             GameServer.Player account = System.Linq.Enumerable.Single(GameServer.PlayerStore.All);
-            account.RankXP = 100;
-            PlayerInfoScript.Instance.SaveData.PlayerData.RankXP = 100;
             StartBattleFromFrontEnd();
             Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 20), "no user turn, state " + State);
             WPGame game = WPGame.Instance;
@@ -385,7 +382,7 @@ namespace Game.Tests
             RewardTileScript xp = Assert.Single(screen.PVERewardTileGrid.GetComponentsInChildren<RewardTileScript>());
             Assert.Equal("PlayerRankXP", xp.Reward.ItemRewarded.GetItemID());
             Assert.Equal(110, xp.Reward.Amount);
-            Assert.Equal(210, account.RankXP);
+            Assert.Equal(110, account.RankXP);
             Dictionary<string, int> shown = new Dictionary<string, int>();
             CurrencyTileScript guaranteed = screen.GuaranteedItemSlot.GetComponentInChildren<CurrencyTileScript>();
             shown[guaranteed.CurrencyReward.GetItemID()] = guaranteed.CurrencyReward.Amount;
@@ -422,7 +419,7 @@ namespace Game.Tests
             GameHost.RunWall(() => false, 1);
             screen.OnClickBigButton();
             Assert.True(GameHost.RunWall(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && GameHost.Settled(), 30), "front end not back");
-            Assert.Equal(210, PlayerInfoScript.Instance.SaveData.PlayerData.RankXP);
+            Assert.Equal(110, PlayerInfoScript.Instance.SaveData.PlayerData.RankXP);
         }
 
         [Fact]
