@@ -13,7 +13,8 @@ namespace Game.Tests
     /// the front end's Battle tab through the campaign list, the chapter's map, the quest's info
     /// and its fight prep screen (server StartMatch, LoadingScreen, BattleScene),
     /// then the board, the turns, the resurrection offer and the end of the match run on the
-    /// stand-in; a cleared quest's quick sim from the map; and a new player's tutorial fight.
+    /// stand-in; a cleared quest's quick sim from the map; and a new player's tutorial, its fights
+    /// and steps through to the campaign.
     /// </summary>
     public class BattleTests : IDisposable
     {
@@ -424,26 +425,24 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ANewPlayersFirstTutorialFightRunsThroughItsStepsToItsPinAndReturnsToTheFrontEnd()
+        public void ANewPlayersTutorialRunsThroughItsFightsAndStepsAndOpensTheCampaign()
         {
             // No tutorial skip: the connect screen starts block Fight1, which loads the battle and
             // sets the board up; the first user turn opens the block's first dialog.
             GameHost.StartGame();
             Assert.True(GameHost.RunWall(() => TutorialActive("Fight1_StartTurn"), 20), "no first dialog, state " + State);
-            TutorialState dialog = TutorialController.GetActiveState();
-            Assert.Equal(TutorialPhase.Active, dialog.State);
-            TutorialPanel panel = TutorialController.Instance.TutPanel;
-            string text = LORNETIALocalization.Get(dialog.Text);
-            Assert.Contains(panel.GetComponentsInChildren<TMPro.LORNETIATextMeshProUGUI>(), t => t.text == text);
+            string text = LORNETIALocalization.Get(TutorialController.GetActiveState().Text);
+            Assert.Contains(TutorialController.Instance.TutPanel.GetComponentsInChildren<TMPro.LORNETIATextMeshProUGUI>(), t => t.text == text);
             Assert.Equal(GameState.P1Turn, State);
 
-            // The player taps each dialog away, plays a move on each turn and uses the finisher
-            // when the block asks for it: every step of the fight comes in the block's order, the
-            // finisher's pin wins it, and the results screen's exit leads back to the front end.
+            // The player taps each dialog away, plays a move on each turn or uses the move a step
+            // asks for, leaves each results screen, and when the tutorial waits in the front end
+            // goes from the Battle tab to the FTUE chapter, whose map selects the tutorial's next
+            // quest, fills the team and starts it: every step comes in its block's order.
             List<string> seen = new List<string>();
-            string asked = null;
-            bool exited = false;
-            Assert.True(GameHost.RunWall(() =>
+            string asked = string.Empty;
+            PostMatchController left = null;
+            Func<bool> play = () =>
             {
                 TutorialState active = TutorialController.GetActiveState();
                 if (active != null && active.State == TutorialPhase.Active)
@@ -453,14 +452,14 @@ namespace Game.Tests
                         seen.Add(active.ID);
                     }
                     asked = active.ID;
-                    panel.OnClickFullScreenCollider();
+                    TutorialController.Instance.TutPanel.OnClickFullScreenCollider();
                 }
-                else if (WPGame.HasInstance && State == GameState.P1Turn && !WPGame.Instance.disableUserInput)
+                else if (active == null && State == GameState.P1Turn && WPGame.Instance.CanAcceptUserInput(true))
                 {
-                    AbilityState finisher = WPGame.Instance.Players[0].AbilitySet.Find(a => a.IsFinisher());
-                    if (asked == "Fight1_UseAbility2" && finisher.CanBeUsed())
+                    AbilityState move = WPGame.Instance.Players[0].AbilitySet.Find(a => a.CanBeUsed() && a.IsFinisher() != asked.Contains("NonFinisher"));
+                    if (move != null && (asked.Contains("Finisher") || asked == "Fight1_UseAbility2"))
                     {
-                        BattleHudController.Instance.TriggerAbilitySequence(finisher);
+                        BattleHudController.Instance.TriggerAbilitySequence(move);
                     }
                     else
                     {
@@ -468,18 +467,74 @@ namespace Game.Tests
                     }
                 }
                 PostMatchController results = WPGame.HasInstance ? UnityEngine.Object.FindObjectOfType<PostMatchController>() : null;
-                if (!exited && results != null && results.GetComponentInChildren<Button>(true).gameObject.activeInHierarchy)
+                if (results != null && results != left && results.GetComponentInChildren<Button>(true).gameObject.activeInHierarchy)
                 {
-                    exited = true;
+                    left = results;
                     results.OnClickExit();
                 }
-                return seen.Contains("Backstage1_Welcome");
-            }, 60), "stopped at " + string.Join(", ", seen) + ", state " + State);
-            Assert.Equal(new[] { "Fight1_StartTurn", "Fight1_PlayMove2", "Fight1_ExplainLineClear", "Fight1_ExplainDamage", "Fight1_ExplainWildcard",
-                "Fight1_UseAbility1", "Fight1_PlayMove5", "Fight1_UseAbility2", "Fight1_Cascade", "Fight1_OpponentPinned", "Fight1_ExplainPin",
-                "Fight1_Done", "Backstage1_Welcome" }, seen.ToArray());
-            Assert.True(TutorialController.Instance.IsBlockComplete("Fight1"));
-            Assert.True(MainMenuController.HasInstance);
+                return false;
+            };
+            int idle = 0;
+            Func<string, bool> waitingAfter = step => (idle = TutorialController.Instance.IsTutorialComplete(step) && !WPGame.HasInstance && TutorialController.GetActiveState() == null && GameHost.Settled() ? idle + 1 : 0) > 10 || play();
+            foreach (string[] quest in new[] { new[] { "Q_FTUE_001", "Backstage1_TapToTheCircuitSelect" }, new[] { "Q_FTUE_003", "Backstage2_TapToTheCircuitSelect" } })
+            {
+                Assert.True(GameHost.RunWall(() => waitingAfter(quest[1]), 60), "tutorial not waiting: " + string.Join(", ", seen));
+                if (!(UIManager.Instance.TopScreen() is MapCylinderStackController))
+                {
+                    Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.FightModal), "battle tab");
+                    Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is FightModeSelectController_R3 && GameHost.Settled()), "battle hub");
+                    ((FightModeSelectController_R3)UIManager.Instance.TopScreen()).OnClickPVE();
+                    PVEEventTileScript book = null;
+                    Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is ModeSelectPVEController && GameHost.Settled()
+                        && (book = Array.Find(UIManager.Instance.TopScreen().GetComponentsInChildren<PVEEventTileScript>(), b => b.GetChapter("League_FTUE") != null)) != null
+                        && book.IsExpanded && !book.IsTweening), "no FTUE chapter");
+                    book.GetChapter("League_FTUE").OnClickTile();
+                }
+                MapCylinderStackController map = null;
+                Assert.True(GameHost.RunWall(() => (map = UIManager.Instance.TopScreen() as MapCylinderStackController) != null && map.eventInfoScreen != null && map.eventInfoScreen.mInfoWindowActive && GameHost.Settled()), "no quest info");
+                Assert.Equal(quest[0], map.eventInfoScreen.GetLastSelectedQuest().ID);
+                map.eventInfoScreen.OnClickGo();
+                PVEPrepScreenController prep = null;
+                Assert.True(GameHost.RunWall(() => (prep = UIManager.Instance.TopScreen() as PVEPrepScreenController) != null && GameHost.Settled() && TutorialController.GetActiveState() == null || play()), "no prep screen");
+                for (int slot = 1; slot <= prep.Quest.PlayerTeamSize; slot++)
+                {
+                    if (PlayerInfoScript.Instance.StateData.PlayerWrestlers[slot - 1] == null)
+                    {
+                        prep.OnBookButtonPressed(slot);
+                        RosterInventoryController roster = null;
+                        Assert.True(GameHost.RunWall(() => (roster = UIManager.Instance.TopScreen() as RosterInventoryController) != null && GameHost.Settled()), "no roster");
+                        roster.OnWrestlerSelected(Array.Find(roster.GetComponentsInChildren<WrestlerTileScript>(), t => !t.IsLocked() && Array.IndexOf(PlayerInfoScript.Instance.StateData.PlayerWrestlers, t.Wrestler) < 0));
+                        Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == prep && GameHost.Settled()), "no prep screen back");
+                    }
+                }
+                prep.OnClickStartBattle();
+                // A wrestler the last fight left hurt brings the health warning, which the player accepts.
+                if (GameHost.RunWall(() => WPGame.HasInstance || Singleton<SimplePopupController>.Instance.CurrentPopup != null) && !WPGame.HasInstance)
+                {
+                    Singleton<SimplePopupController>.Instance.PressButton(0);
+                }
+            }
+            Assert.True(GameHost.RunWall(() => waitingAfter("Backstage4_TapToTheCircuitSelect"), 60), "FTUE not complete: " + string.Join(", ", seen));
+            Assert.True(TutorialController.Instance.IsFTUEComplete());
+            Assert.Equal("Fight1_StartTurn, Fight1_PlayMove2, Fight1_ExplainLineClear, Fight1_ExplainDamage, Fight1_ExplainWildcard, Fight1_UseAbility1, " +
+                "Fight1_PlayMove5, Fight1_UseAbility2, Fight1_Cascade, Fight1_OpponentPinned, Fight1_ExplainPin, Fight1_Done, " +
+                "Backstage1_Welcome, Backstage1_TapToTheCircuitSelect, Backstage1_stadium, Backstage1_2_Start, Backstage1_2_Done, " +
+                "Fight2_Begin, Fight2_PlayMove2, Fight2_ExplainAbilityCharge, Fight2_UseNonFinisher, Fight2_AbilityDone, Fight2_Done, Backstage2_Start, " +
+                "Backstage2_DailyGachaTapBox, Backstage2_RaiseLevel, Backstage2_RaiseLevelTo5, Backstage2_Levelup, Backstage2_LevelupDone, Backstage2_TapToTheCircuitSelect, " +
+                "Fight4_ExplainPinMeter, Fight4_OpponentsTurn, Fight4_PlayerPinned, Fight4_PlayerKickout, Fight4_PlayerTurn4, Fight4_UseFinisher, Fight4_Done, " +
+                "Backstage3_Gacha, Backstage3_QuestGacha, Backstage3_QuestGachaRecruited, Loot1_TapAdvance, Backstage4_Statement2, Backstage4_TapToTheCircuitSelect",
+                string.Join(", ", seen));
+
+            // The tutorial's wins are in the player's progress, saved to the server; its boss opened
+            // the campaign's first chapter, where the player starts the first quest.
+            foreach (string quest in new[] { "Q_FTUE_000", "Q_FTUE_001", "Q_FTUE_003" })
+            {
+                int stars;
+                PlayerInfoScript.Instance.SaveData.PVEProgressionData.GetQuestStarCount(0, DataManager<QuestDataManager, QuestData>.Instance.GetData(quest), out stars);
+                Assert.True(stars > 0, quest + " not won");
+                Assert.Contains(quest, System.Linq.Enumerable.Single(GameServer.PlayerStore.All).ClientData);
+            }
+            StartBattleFromFrontEnd();
         }
 
         [Fact]
