@@ -506,66 +506,109 @@ namespace GameServer
         }
 
         /// <summary>
-        /// A feud match ended (END_MATCH "ff"): the claimed opponent's wrestlers keep the health
-        /// left (opponent_wrestler_ids, opponent_healths), the claim goes, and a win scores the
-        /// feud's db_FactionWarsScoring "Win" points (OutValue for each InValue wins), times the
-        /// db_FactionWarsMultipliers row of the opponent's talent, for the player and its faction;
-        /// both factions are told (FF_END_MATCH_BROADCAST [team]). Returns the points scored.
+        /// The feud's db_FactionWarsScoring row of the parameter and InValue (the first row of the
+        /// parameter when inValue is null); null when there is none.
         /// </summary>
-        private static int FeudStrike(CallContext ctx, bool win)
+        private static JsonObject ScoringRow(JsonObject feud, string parameter, int? inValue = null)
         {
+            foreach (JsonObject row in Blueprints.Table("FactionWarsScoring"))
+            {
+                if (Blueprints.Str(row, "ScoringID") == Blueprints.Str(feud, "FactionFeudScoringID") && Blueprints.Str(row, "Parameter") == parameter && (inValue == null || inValue == Blueprints.Int(row, "InValue")))
+                {
+                    return row;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// A feud match ended (END_MATCH "ff"): the claimed opponent's wrestlers keep the health
+        /// left (opponent_wrestler_ids, opponent_healths), the claim goes, and the strike scores by
+        /// the feud's db_FactionWarsScoring rows: FW_Damage OutValue for each InValue of damage
+        /// dealt (the health each opponent lost since its last strike, of its base HP),
+        /// FW_DefeatOpponent OutValue for each InValue of opponents left at no health and, on a
+        /// win, the FW_DefeatOpponent_StarRating row of the stars (ss_defeat_score),
+        /// FW_GemMatchBonus 4 and 5 for each match of 4 and 5 gems (four_matches, five_matches);
+        /// their sum times the db_FactionWarsMultipliers row of the opponent's talent goes to the
+        /// player and its faction; both factions are told (FF_END_MATCH_BROADCAST [team]).
+        /// Returns the breakdown { damage_score, ss_defeat_score, match_4_score, match_5_score,
+        /// score_multiplier } with the points scored.
+        /// </summary>
+        private static JsonObject FeudStrike(CallContext ctx, bool win, out int points)
+        {
+            points = 0;
             JsonObject feud = CurrentFeud();
             JsonObject team = FeudTeam(PlayerAlliance(ctx.Player), feud);
             JsonObject opponent = OpponentTeam(team);
             string member = opponent == null ? null : ReleaseClaim(opponent, ctx.Player.Id);
             if (member == null)
             {
-                return 0;
+                return new JsonObject();
             }
             JsonObject health = opponent["health"][member] as JsonObject ?? new JsonObject();
             List<string> ids = ctx.List("opponent_wrestler_ids");
             List<string> healths = ctx.List("opponent_healths");
+            int damage = 0;
+            int defeated = 0;
             for (int i = 0; i < ids.Count && i < healths.Count; i++)
             {
-                health[ids[i]] = new JsonObject { ["health_pct"] = float.Parse(healths[i], CultureInfo.InvariantCulture) };
+                float left = float.Parse(healths[i], CultureInfo.InvariantCulture);
+                foreach (JsonObject lineup in (JsonArray)opponent["team_data"][member])
+                {
+                    foreach (JsonObject fighter in (JsonArray)lineup["Characters"])
+                    {
+                        if (Blueprints.Str(fighter, "ID") == ids[i])
+                        {
+                            int hpBase = HpBase(fighter);
+                            float before = health[ids[i]] is JsonObject last ? Blueprints.Float(last, "health_pct") : Blueprints.Int(fighter, "CurrentHP") / (float)Math.Max(1, hpBase);
+                            damage += (int)Math.Round(Math.Max(0f, before - left) * hpBase);
+                        }
+                    }
+                }
+                defeated += left <= 0f ? 1 : 0;
+                health[ids[i]] = new JsonObject { ["health_pct"] = left };
             }
             opponent["health"][member] = health;
 
-            int points = 0;
-            if (win)
+            float multiplier = 1f;
+            int bestTalent = int.MinValue;
+            foreach (JsonObject row in Blueprints.Table("FactionWarsMultipliers"))
             {
-                float multiplier = 1f;
-                int bestTalent = int.MinValue;
-                foreach (JsonObject row in Blueprints.Table("FactionWarsMultipliers"))
+                int minTalent = Blueprints.Int(row, "MinTalent");
+                if (minTalent <= ctx.Int("opponent_talent") && minTalent > bestTalent)
                 {
-                    int minTalent = Blueprints.Int(row, "MinTalent");
-                    if (minTalent <= ctx.Int("opponent_talent") && minTalent > bestTalent)
-                    {
-                        bestTalent = minTalent;
-                        multiplier = Blueprints.Float(row, "Multiplier", 1f);
-                    }
+                    bestTalent = minTalent;
+                    multiplier = Blueprints.Float(row, "Multiplier", 1f);
                 }
-                foreach (JsonObject row in Blueprints.Table("FactionWarsScoring"))
-                {
-                    if (Blueprints.Str(row, "ScoringID") == Blueprints.Str(feud, "FactionFeudScoringID") && Blueprints.Str(row, "Parameter") == "Win")
-                    {
-                        points += (int)(Blueprints.Int(row, "OutValue") / (float)Math.Max(1, Blueprints.Int(row, "InValue")) * multiplier);
-                    }
-                }
-                JsonArray members = (JsonArray)team["members"];
-                JsonArray scores = (JsonArray)team["user_scores"];
-                for (int i = 0; i < members.Count; i++)
-                {
-                    if (Blueprints.ToText(members[i]) == ctx.Player.Id)
-                    {
-                        scores[i] = Blueprints.ParseInt(Blueprints.ToText(scores[i]), 0) + points;
-                    }
-                }
-                team["faction_score"] = Blueprints.Int(team, "faction_score") + points;
             }
+            JsonObject damageRow = ScoringRow(feud, "FW_Damage");
+            JsonObject defeatRow = ScoringRow(feud, "FW_DefeatOpponent");
+            JsonObject breakdown = new JsonObject
+            {
+                ["damage_score"] = damage / Blueprints.Int(damageRow, "InValue", 1) * Blueprints.Int(damageRow, "OutValue"),
+                ["ss_defeat_score"] = defeated / Blueprints.Int(defeatRow, "InValue", 1) * Blueprints.Int(defeatRow, "OutValue") + (win ? Blueprints.Int(ScoringRow(feud, "FW_DefeatOpponent_StarRating", ctx.Int("stars")), "OutValue") : 0),
+                ["match_4_score"] = ctx.Int("four_matches") * Blueprints.Int(ScoringRow(feud, "FW_GemMatchBonus", 4), "OutValue"),
+                ["match_5_score"] = ctx.Int("five_matches") * Blueprints.Int(ScoringRow(feud, "FW_GemMatchBonus", 5), "OutValue"),
+                ["score_multiplier"] = (int)multiplier,
+            };
+            foreach (string key in new[] { "damage_score", "ss_defeat_score", "match_4_score", "match_5_score" })
+            {
+                points += Blueprints.Int(breakdown, key);
+            }
+            points = (int)(points * multiplier);
+            JsonArray members = (JsonArray)team["members"];
+            JsonArray scores = (JsonArray)team["user_scores"];
+            for (int i = 0; i < members.Count; i++)
+            {
+                if (Blueprints.ToText(members[i]) == ctx.Player.Id)
+                {
+                    scores[i] = Blueprints.ParseInt(Blueprints.ToText(scores[i]), 0) + points;
+                }
+            }
+            team["faction_score"] = Blueprints.Int(team, "faction_score") + points;
             Push(Blueprints.Str(team, "syndicate_id"), MessageType.FF_END_MATCH_BROADCAST, Blueprints.Str(team, "team_id"));
             Push(Blueprints.Str(opponent, "syndicate_id"), MessageType.FF_END_MATCH_BROADCAST, Blueprints.Str(opponent, "team_id"));
-            return points;
+            return breakdown;
         }
 
         /// <summary>

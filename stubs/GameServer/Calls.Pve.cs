@@ -98,11 +98,12 @@ namespace GameServer
                 ctx.Reply(mode, win, wrestlers, result);
                 return;
             }
-            // a feud match answers the war score it scored (and its breakdown, none kept)
-            int warScore = mode == "ff" ? FeudStrike(ctx, win) : 0;
+            // a feud match answers the war score it scored and its breakdown
+            int warScore = 0;
+            JsonObject breakdown = mode == "ff" ? FeudStrike(ctx, win, out warScore) : new JsonObject();
             if (mode != "pve")
             {
-                ctx.Reply(mode, win, wrestlers, warScore, new JsonObject());
+                ctx.Reply(mode, win, wrestlers, warScore, breakdown);
                 return;
             }
 

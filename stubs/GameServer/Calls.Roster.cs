@@ -228,6 +228,18 @@ namespace GameServer
             ctx.Reply(requests);
         }
 
+        /// <summary>
+        /// GET_PIP_COUNT: [ count, max, rate ] of the player's help pips (a help sent to a faction
+        /// member's heal request costs one; one comes back every rate minutes). No value names
+        /// them, so max and rate are those the client falls back to (5, 240); no help is taken
+        /// here, so the player holds all of them.
+        /// </summary>
+        private static void GetPIPCount(CallContext ctx)
+        {
+            const int max = 5;
+            ctx.Reply(new JsonArray { max, max, 240 });
+        }
+
         private static int HealthPackHealAmount
         {
             get { return Math.Max(1, Blueprints.MiscInt("HealthPackHealAmount", 100)); }

@@ -46,6 +46,7 @@ namespace GameServer
             { "HealWrestlerListMax", HealWrestlerListMax },
             { "SendHealRequest", SendHealRequest },
             { "GetHealRequestData", GetHealRequestData },
+            { "GetPIPCount", GetPIPCount },
             { "CharacterUpgradeAbility", CharacterUpgradeAbility },
             { "LevelUpWrestler", LevelUpWrestler },
             { "WrestlerAssignActiveMoves", WrestlerAssignActiveMoves },

@@ -381,7 +381,8 @@ namespace Game.Tests
                 string rivalFaction = JsonNode.Parse(rival.Call("CreateAlliance", ICMPMessageType.ALLIANCE_CREATED, new JsonObject { ["name"] = "Rivals " + rival.PlayerId.Substring(0, 6) })[0][2].GetValue<string>())["syndicate_id"].GetValue<string>();
                 Assert.Equal(0, rival.Call("JoinTeam", ICMPMessageType.JOIN_TEAM, new JsonObject())[0][1].GetValue<int>());
 
-                GameHost.EnterFrontEnd("gate_faction_wars");
+                // (r16: the results screen that shows a feud strike's war score)
+                GameHost.EnterFrontEnd("gate_faction_wars", "r16");
                 List<string> exceptions = new List<string>();
                 Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) { exceptions.Add(message + " " + stack); } };
                 rivalPubNub = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
@@ -417,17 +418,30 @@ namespace Game.Tests
                 AbilityState finisher = game.Players[0].AbilitySet.Find(a => a.IsFinisher());
                 finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
                 BattleHudController.Instance.TriggerAbilitySequence(finisher);
-                PostMatchController results = null;
-                Assert.True(GameHost.RunWall(() => (results = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null && results.PostMatchOpen, 30), "no results, state " + game.GetCurrentGameState());
+                // EndMatch scored the strike by the feud's scoring rows: the results list its
+                // damage and its defeat of the rival's line-up (20 an opponent, 30 for 3 stars).
+                Transform metrics = null;
+                Assert.True(GameHost.RunWall(() => (metrics = UnityEngine.Object.FindObjectOfType<PostMatchSingleItem>()?.transform.Find("Metrics")) != null && metrics.childCount == 2, 30), "no war score rows, state " + game.GetCurrentGameState());
+                WarScoreMetricTileScript[] shownRows = metrics.GetComponentsInChildren<WarScoreMetricTileScript>();
+                Assert.Equal((game.OpponentPlayers.Length * 20 + 30).ToString(), shownRows.Single(t => t.scoringMetric.text.StartsWith(LORNETIALocalization.Get("!!FF_BRAWL_INFO_SCORE_HEADER7"))).val_scoringMetricScore.text);
+                int shown = shownRows.Sum(t => int.Parse(t.val_scoringMetricScore.text));
 
-                // EndMatch scored the feud's points; the exit returns to the feud hub, whose
-                // player ends the brawl (no rival fighter left) and shows the score.
-                results.OnClickExitFactionFeud();
+                // The summary's Continue returns to the feud hub, whose player ends the brawl (no
+                // rival fighter left) and shows the score; its info shows the scoring rows.
+                PostMatchController_r16 results = UnityEngine.Object.FindObjectOfType<PostMatchController_r16>();
+                Assert.True(GameHost.RunWall(() => results.transform.Find("Buttons/Big/Label").GetComponent<TMPro.LORNETIATextMeshProUGUI>().text == LORNETIALocalization.Get("!!CONTINUE"), 60), "no summary");
+                GameHost.RunWall(() => false, 1);
+                results.OnClickBigButton();
                 Assert.True(GameHost.RunWall(() => Top<FactionFeudController>() != null && Pushed(toRivals, ICMPMessageType.FF_END_BRAWL_BROADCAST) != null && GameHost.Settled(), 30), "no feud hub, brawl not ended");
-                Assert.Equal("10", Top<FactionFeudController>().brawlTile.allyFactionBrawlScore.text);
-                Assert.Equal(10, FactionFeudManager.Instance.curAllianceMatchup.GetMemberByID(SessionManager.Instance.PlayerID).warScore);
+                Assert.Equal(shown.ToString(), Top<FactionFeudController>().brawlTile.allyFactionBrawlScore.text);
+                Assert.Equal(shown, FactionFeudManager.Instance.curAllianceMatchup.GetMemberByID(SessionManager.Instance.PlayerID).warScore);
+                Top<FactionFeudController>().brawlTile.OnClickInfo();
+                Assert.True(GameHost.RunWall(() => Top<FactionFeudBrawlHelpScript>() != null, 10));
+                FactionFeudBrawlHelpScript help = Top<FactionFeudBrawlHelpScript>();
+                IEnumerable<FactionFeudScoringData> rows = FactionFeudScoringDataManager.Instance.getDataForScoringId(FactionFeudManager.Instance.curFactionFeud.scoringID).Where(r => r.Parameter != "FW_DefeatOpponent");
+                Assert.Equal(rows.Select(r => "+ " + r.OutValue), new[] { help.ScoreAmt1Text, help.ScoreAmt2Text, help.ScoreAmt3Text, help.ScoreAmt4Text, help.ScoreAmt5Text, help.ScoreAmt6Text }.Select(t => t.text));
                 JsonNode seenByRival = rival.Call("GetFeudState", ICMPMessageType.FF_GET_FEUD_STATE, new JsonObject())[0][2];
-                Assert.Equal(10, seenByRival["opponent_team"]["faction_score"].GetValue<int>());
+                Assert.Equal(shown, seenByRival["opponent_team"]["faction_score"].GetValue<int>());
                 Assert.False(seenByRival["current_team"]["is_active"].GetValue<bool>());
                 Assert.Empty(exceptions);
             }
@@ -495,6 +509,8 @@ namespace Game.Tests
                 // player's global message shows on the screen.
                 BottomMenuController.Instance.ShowChatMenu();
                 Assert.True(GameHost.RunWall(() => Top<ChatStackController>() != null && WLUIChatController.Instance != null && WLUIChatController.Instance.curTab == BottomMenuController.ChatTab.Global, 10));
+                // its setup asks for the player's help pips: all of them held (none sent yet)
+                Assert.True(GameHost.RunWall(() => PlayerInfoScript.Instance.SaveData.PlayerData.PIPCount == 5, 10));
                 WLUIChatController.Instance.ChatInput.text = "hello world";
                 WLUIChatController.Instance.SubmitGlobalChatEntry();
                 Assert.True(GameHost.RunWall(() => inGlobal.Count > 0, 10));
