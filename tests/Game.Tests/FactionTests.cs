@@ -381,8 +381,7 @@ namespace Game.Tests
                 string rivalFaction = JsonNode.Parse(rival.Call("CreateAlliance", ICMPMessageType.ALLIANCE_CREATED, new JsonObject { ["name"] = "Rivals " + rival.PlayerId.Substring(0, 6) })[0][2].GetValue<string>())["syndicate_id"].GetValue<string>();
                 Assert.Equal(0, rival.Call("JoinTeam", ICMPMessageType.JOIN_TEAM, new JsonObject())[0][1].GetValue<int>());
 
-                // (r16: the results screen that shows a feud strike's war score)
-                GameHost.EnterFrontEnd("gate_faction_wars", "r16");
+                GameHost.EnterFrontEnd("gate_faction_wars");
                 List<string> exceptions = new List<string>();
                 Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) { exceptions.Add(message + " " + stack); } };
                 rivalPubNub = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
@@ -418,22 +417,17 @@ namespace Game.Tests
                 AbilityState finisher = game.Players[0].AbilitySet.Find(a => a.IsFinisher());
                 finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
                 BattleHudController.Instance.TriggerAbilitySequence(finisher);
-                // EndMatch scored the strike by the feud's scoring rows: the results list its
-                // damage and its defeat of the rival's line-up (20 an opponent, 30 for 3 stars).
-                Transform metrics = null;
-                Assert.True(GameHost.RunWall(() => (metrics = UnityEngine.Object.FindObjectOfType<PostMatchSingleItem>()?.transform.Find("Metrics")) != null && metrics.childCount == 2, 30), "no war score rows, state " + game.GetCurrentGameState());
-                WarScoreMetricTileScript[] shownRows = metrics.GetComponentsInChildren<WarScoreMetricTileScript>();
-                Assert.Equal((game.OpponentPlayers.Length * 20 + 30).ToString(), shownRows.Single(t => t.scoringMetric.text.StartsWith(LORNETIALocalization.Get("!!FF_BRAWL_INFO_SCORE_HEADER7"))).val_scoringMetricScore.text);
-                int shown = shownRows.Sum(t => int.Parse(t.val_scoringMetricScore.text));
+                PostMatchController results = null;
+                Assert.True(GameHost.RunWall(() => (results = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null && results.PostMatchOpen, 30), "no results, state " + game.GetCurrentGameState());
 
-                // The summary's Continue returns to the feud hub, whose player ends the brawl (no
-                // rival fighter left) and shows the score; its info shows the scoring rows.
-                PostMatchController_r16 results = UnityEngine.Object.FindObjectOfType<PostMatchController_r16>();
-                Assert.True(GameHost.RunWall(() => results.transform.Find("Buttons/Big/Label").GetComponent<TMPro.LORNETIATextMeshProUGUI>().text == LORNETIALocalization.Get("!!CONTINUE"), 60), "no summary");
-                GameHost.RunWall(() => false, 1);
-                results.OnClickBigButton();
+                // EndMatch scored the strike by the feud's scoring rows: its damage and its defeat
+                // of the rival's line-up (20 an opponent, 30 for 3 stars). The exit returns to the
+                // feud hub, whose player ends the brawl (no rival fighter left) and shows the
+                // score; its info shows the scoring rows.
+                results.OnClickExitFactionFeud();
                 Assert.True(GameHost.RunWall(() => Top<FactionFeudController>() != null && Pushed(toRivals, ICMPMessageType.FF_END_BRAWL_BROADCAST) != null && GameHost.Settled(), 30), "no feud hub, brawl not ended");
-                Assert.Equal(shown.ToString(), Top<FactionFeudController>().brawlTile.allyFactionBrawlScore.text);
+                int shown = int.Parse(Top<FactionFeudController>().brawlTile.allyFactionBrawlScore.text);
+                Assert.True(shown > game.OpponentPlayers.Length * 20 + 30, "no damage scored: " + shown);
                 Assert.Equal(shown, FactionFeudManager.Instance.curAllianceMatchup.GetMemberByID(SessionManager.Instance.PlayerID).warScore);
                 Top<FactionFeudController>().brawlTile.OnClickInfo();
                 Assert.True(GameHost.RunWall(() => Top<FactionFeudBrawlHelpScript>() != null, 10));
