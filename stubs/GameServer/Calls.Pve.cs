@@ -205,7 +205,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// SIMULATE_MATCH: count wins of a cleared quest for one SimTicket each:
+        /// SIMULATE_MATCH: count wins of a cleared quest for one SimTicket each (each scores the
+        /// ranked events' "win" point methods, as a fought win does):
         /// [ quest, [[rewards, baseRewardCount], ...], { }, factionXP, 0 ]. The client keeps the
         /// guaranteed drop of the last win only (ICMultiplayer.ProcessSimulateMatch), so only that
         /// win carries and grants one.
@@ -226,6 +227,7 @@ namespace GameServer
                 ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
                 return;
             }
+            CountRbePoints(ctx.Player, "win", count);
             JsonArray battles = new JsonArray();
             for (int i = 0; i < count; i++)
             {
