@@ -1,4 +1,4 @@
-// Stand-in for the game's server: factions (player's faction, create, search, join, leave, kick, ranks, headline, description, logo, leaderboard); pushes to the faction's and the player's PubNub channel.
+// Stand-in for the game's server: factions (player's faction, create, search, join, leave, kick, ranks, headline, description, logo, members' mass message, chat reports, leaderboard); pushes to the faction's and the player's PubNub channel.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -543,6 +543,48 @@ namespace GameServer
             alliance["syndicate_symbol"] = ctx.Str("logo_id");
             ctx.AddInventoryUpdate();
             ctx.Reply();
+        }
+
+        /// <summary>
+        /// SYNDICATE_SEND_MESSAGE: the message (title, message) of a member to all members of its
+        /// faction: a mail in each one's Inbox (subject the title, body the message), and NEW_MAIL
+        /// "Inbox" to each one's channel.
+        /// </summary>
+        private static void SyndicateSendMessage(CallContext ctx)
+        {
+            JsonObject alliance = PlayerAlliance(ctx.Player);
+            if (alliance == null)
+            {
+                ctx.Fail(CallContext.ERROR_NOT_FOUND);
+                return;
+            }
+            foreach (JsonNode id in alliance["member_ids"] as JsonArray ?? new JsonArray())
+            {
+                Player member = PlayerStore.ById(id == null ? null : Blueprints.ToText(id));
+                if (member == null)
+                {
+                    continue;
+                }
+                member.Mail.Add(new JsonObject
+                {
+                    ["id"] = Guid.NewGuid().ToString("N"),
+                    ["category"] = "Inbox",
+                    ["subject"] = ctx.Str("title"),
+                    ["body"] = ctx.Str("message"),
+                    ["ts"] = CallContext.Now,
+                    ["read"] = false,
+                });
+                Push("player_" + member.Id, MessageType.NEW_MAIL, "Inbox");
+            }
+            ctx.Reply();
+        }
+
+        /// <summary>
+        /// ReportChat (no message type): the report of a chat message is taken; the client reads
+        /// no reply.
+        /// </summary>
+        private static void ReportChat(CallContext ctx)
+        {
         }
 
         /// <summary>

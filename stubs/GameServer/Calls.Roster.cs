@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the roster calls (unlock, recruit, promote, wrestler health, heal and heal requests, moves, trainers, gear, skins, currency craft and conversion).
+// Stand-in for the game's server: the roster calls (unlock, recruit, promote, wrestler health, heal, heal requests and faction members' help with them, moves, trainers, gear, skins, currency craft and conversion).
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -7,6 +7,14 @@ namespace GameServer
 {
     public static partial class Calls
     {
+        /// <summary>Help pips a player holds at most, and the minutes one takes to come back.</summary>
+        public const int PIP_MAX = 5;
+        public const int PIP_RATE_MINUTES = 240;
+
+        /// <summary>The client's WhiplashErrorCode.HELPJOBNOTFOUND and INSUFFICIENTFUNDS (no pip left).</summary>
+        public const int ERROR_HELP_JOB_NOT_FOUND = -33;
+        public const int ERROR_INSUFFICIENT_FUNDS = -2090;
+
         /// <summary>
         /// UNLOCK_WRESTLER: adds the wrestler for its unlock cost (db_Wrestler f6, else
         /// SoftCurrency:1000 as the client assumes); data is the new wrestler.
@@ -183,8 +191,9 @@ namespace GameServer
 
         /// <summary>
         /// HEAL_REQUEST_SENT: the wrestler's heal request to the faction, kept on the wrestler
-        /// (HealRequest) until it is healed; one open request a wrestler, HealRequestSlotCount
-        /// (db_MiscParams) a player; no data.
+        /// (HealRequest) until it is healed and posted to the faction's chat (kept in its
+        /// history); one open request a wrestler, HealRequestSlotCount (db_MiscParams) a player;
+        /// no data.
         /// </summary>
         private static void SendHealRequest(CallContext ctx)
         {
@@ -204,7 +213,72 @@ namespace GameServer
                 ["uniqueId"] = ctx.Str("unique_id"),
                 ["timeSubmission"] = long.TryParse(ctx.Str("time_submission"), out long submitted) ? submitted : CallContext.Now,
                 ["timeOfRecovery"] = long.TryParse(ctx.Str("time_of_recovery"), out long recovery) ? recovery : 0,
+                ["progressCurrent"] = 0,
+                ["progressMax"] = Math.Max(1, HealthPackRemoveInjuryCost),
             };
+            if (ctx.Player.AllianceId != null)
+            {
+                PubNubHub.Publish(ctx.Player.AllianceId, HealRequestEntry(ctx.Player, wrestler, "AllianceHelp"), true);
+            }
+            ctx.Reply();
+        }
+
+        /// <summary>
+        /// The wrestler's heal request as the faction's chat reads it (AllianceHelpChat,
+        /// AllianceHelpUpdate): { Type, UserId, playerName, wrestlerId, timeSubmission,
+        /// progressCurrent, progressMax, timeExpire }; it expires when the injury ends.
+        /// </summary>
+        private static JsonObject HealRequestEntry(Player player, JsonObject wrestler, string type)
+        {
+            JsonObject request = (JsonObject)wrestler["HealRequest"];
+            return new JsonObject
+            {
+                ["Type"] = type,
+                ["UserId"] = player.Id,
+                ["playerName"] = player.MultiplayerName,
+                ["wrestlerId"] = Blueprints.Str(wrestler, "ID"),
+                ["timeSubmission"] = request["timeSubmission"].DeepClone(),
+                ["progressCurrent"] = request["progressCurrent"].DeepClone(),
+                ["progressMax"] = request["progressMax"].DeepClone(),
+                ["timeExpire"] = request["timeOfRecovery"].DeepClone(),
+            };
+        }
+
+        /// <summary>
+        /// ACCEPT_HEAL_SENT: a member helps another member of its faction with the heal request of
+        /// the wrestler (player_id, wrestler_id) for one of its pips (INSUFFICIENTFUNDS when none
+        /// is left, HELPJOBNOTFOUND when no such request is open or its wrestler is no longer
+        /// injured). A help counts one toward the request's progressMax; the last one lifts the
+        /// injury as HealthPackRemoveInjuryCost packs do, which ends the request. The faction's
+        /// chat gets the progress (AllianceHelpUpdate, kept in its history), the requester
+        /// GET_ACCEPT_HEAL with it and the wrestler's health (which the client applies to an
+        /// injured wrestler), and the reply the helper's pips (GET_PIP_COUNT).
+        /// </summary>
+        private static void AcceptHealRequest(CallContext ctx)
+        {
+            long now = CallContext.Now;
+            Player requester = PlayerStore.ById(ctx.Str("player_id"));
+            JsonObject wrestler = requester == null ? null : Game.Wrestler(requester, ctx.Str("wrestler_id"));
+            JsonObject request = wrestler == null ? null : wrestler["HealRequest"] as JsonObject;
+            if (request == null || requester.AllianceId == null || requester.AllianceId != ctx.Player.AllianceId || CurrentHp(wrestler, now) > 0)
+            {
+                ctx.Fail(ERROR_HELP_JOB_NOT_FOUND);
+                return;
+            }
+            if (!SpendPip(ctx.Player, now))
+            {
+                ctx.Fail(ERROR_INSUFFICIENT_FUNDS);
+                return;
+            }
+            request["progressCurrent"] = Blueprints.Int(request, "progressCurrent") + 1;
+            JsonObject update = HealRequestEntry(requester, wrestler, "AllianceHelpUpdate");
+            update["helperPlayerId"] = ctx.Player.Id;
+            JsonObject health = Blueprints.Int(request, "progressCurrent") >= Blueprints.Int(request, "progressMax", 1)
+                ? HealPacks(wrestler, HealthPackRemoveInjuryCost, now)
+                : new JsonObject();
+            PubNubHub.Publish(requester.AllianceId, update, true);
+            Push("player_" + requester.Id, MessageType.GET_ACCEPT_HEAL, update, health);
+            ctx.Add(MessageType.GET_PIP_COUNT, 0, PipCount(ctx.Player, now));
             ctx.Reply();
         }
 
@@ -229,15 +303,46 @@ namespace GameServer
         }
 
         /// <summary>
-        /// GET_PIP_COUNT: [ count, max, rate ] of the player's help pips (a help sent to a faction
-        /// member's heal request costs one; one comes back every rate minutes). No value names
-        /// them, so max and rate are those the client falls back to (5, 240); no help is taken
-        /// here, so the player holds all of them.
+        /// GET_PIP_COUNT: [ count, max, rate ] of the player's help pips (PipCount).
         /// </summary>
         private static void GetPIPCount(CallContext ctx)
         {
-            const int max = 5;
-            ctx.Reply(new JsonArray { max, max, 240 });
+            ctx.Reply(PipCount(ctx.Player, CallContext.Now));
+        }
+
+        /// <summary>
+        /// [ count, max, rate ] of the player's help pips now: a help sent to a faction member's
+        /// heal request takes one and one comes back every rate minutes, up to max. No value names
+        /// them, so max and rate are those the client falls back to (5, 240).
+        /// </summary>
+        private static JsonArray PipCount(Player player, long now)
+        {
+            return new JsonArray { Pips(player, now), PIP_MAX, PIP_RATE_MINUTES };
+        }
+
+        private static int Pips(Player player, long now)
+        {
+            if (player.PipCount >= PIP_MAX)
+            {
+                return PIP_MAX;
+            }
+            return (int)Math.Min(PIP_MAX, player.PipCount + Math.Max(0, now - player.PipCountedFrom) / (PIP_RATE_MINUTES * 60));
+        }
+
+        /// <summary>
+        /// Takes one of the player's pips; false when none is left. The next pip counts from the
+        /// last one that came back, or from now when all were held.
+        /// </summary>
+        private static bool SpendPip(Player player, long now)
+        {
+            int pips = Pips(player, now);
+            if (pips <= 0)
+            {
+                return false;
+            }
+            player.PipCountedFrom = pips >= PIP_MAX ? now : player.PipCountedFrom + (pips - player.PipCount) * PIP_RATE_MINUTES * 60L;
+            player.PipCount = pips - 1;
+            return true;
         }
 
         private static int HealthPackHealAmount

@@ -47,6 +47,7 @@ namespace GameServer
             { "SendHealRequest", SendHealRequest },
             { "GetHealRequestData", GetHealRequestData },
             { "GetPIPCount", GetPIPCount },
+            { "AcceptHealRequest", AcceptHealRequest },
             { "CharacterUpgradeAbility", CharacterUpgradeAbility },
             { "LevelUpWrestler", LevelUpWrestler },
             { "WrestlerAssignActiveMoves", WrestlerAssignActiveMoves },
@@ -119,6 +120,8 @@ namespace GameServer
             { "SetAllianceHeadline", SetAllianceText },
             { "SetAllianceDescription", SetAllianceText },
             { "SyndicatePurchaseLogo", SyndicatePurchaseLogo },
+            { "SyndicateSendMessage", SyndicateSendMessage },
+            { "ReportChat", ReportChat },
             { "GetFactionLeaderboard", GetFactionLeaderboard },
             // Faction feud.
             { "GetFactionFeud", GetFactionFeud },

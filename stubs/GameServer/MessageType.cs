@@ -14,6 +14,9 @@ namespace GameServer
         public const int APPLY_TO_ALLIANCE_RECEIVED = 211;
         public const int APPROVE_INVITE_TO_ALLIANCE_RECEIVED = 218;
         public const int NONE = 2000;
+        public const int NEW_MAIL = 300;
+        public const int GET_ACCEPT_HEAL = 4001;
+        public const int GET_PIP_COUNT = 4002;
         public const int UPDATE_TEAM = 11100;
         public const int FEUD_MATCH_FOUND = 11050;
         public const int FF_CLAIM_OPPONENT_BROADCAST = 11130;

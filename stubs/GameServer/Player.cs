@@ -53,6 +53,9 @@ namespace GameServer
         /// <summary>Fight card id to the quests won since the last join (their reward granted).</summary>
         public Dictionary<string, List<string>> FightCardWins = new Dictionary<string, List<string>>();
         public string AllianceId;
+        /// <summary>Help pips held (a help sent to a faction member's heal request takes one) as last counted, and the Unix time the next one counts from.</summary>
+        public int PipCount = Calls.PIP_MAX;
+        public long PipCountedFrom;
         /// <summary>The running cash contract { contract_id, start_time, last_claimed, bags_claimed }; null when none.</summary>
         public JsonObject CashContract;
         /// <summary>Offer id to the player's state of it { SeenTime, IsClicked } (StoreOffersState).</summary>

@@ -198,6 +198,14 @@ namespace Game.Tests
                 Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() != null && GameHost.Settled(), 10));
                 FactionDetailsController details = Top<FactionDetailsController>();
                 Assert.True(GameHost.RunWall(() => Component<FactionMemberTileController>(details, t => t.data != null && t.data.UserData.Id == applicant.PlayerId) != null, 10));
+                // The leader's message to all members: the popup's title and text reach the member's Inbox.
+                details.OnClickMassMessage();
+                Singleton<SimplePopupController>.Instance.InputField.text = "Training";
+                Singleton<SimplePopupController>.Instance.SecondaryInputField.text = "at dawn";
+                Singleton<SimplePopupController>.Instance.PressButton(0);
+                Assert.True(GameHost.RunWall(() => Pushed(toMember, ICMPMessageType.NEW_MAIL) != null && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
+                JsonNode mail = applicant.Call("GetMail", ICMPMessageType.GET_MAIL, new JsonObject { ["category"] = "Inbox" })[0][2]["mails"][0];
+                Assert.Equal("Training: at dawn", mail["subject"] + ": " + mail["body"]);
                 Component<FactionMemberTileController>(details, t => t.data != null && t.data.UserData.Id == applicant.PlayerId).OnClick();
                 Assert.True(GameHost.RunWall(() => Top<FactionPlayerProfileController>() != null && GameHost.Settled(), 10));
                 Top<FactionPlayerProfileController>().OnPromoteButtonClicked();
@@ -511,6 +519,25 @@ namespace Game.Tests
                 Assert.Equal("hello world", new ChatEntryInfo().Deserialize(Assert.Single(inGlobal)).Message);
                 otherClient.Publish<string>(global.channelName, ChatFrom("other-id", "anyone up for a match"), true, null, null);
                 Assert.True(GameHost.RunWall(() => Component<WLUIChatEntryItem>(Top<ChatStackController>(), t => t.ChatEntry != null && t.ChatEntry.Message == "anyone up for a match") != null, 10));
+
+                // A member's heal request for its injured wrestler shows in the chat's faction tab;
+                // its Help takes one of the player's pips and lifts the injury, and the member is told.
+                SecondClient member = JoinSecondAccount(server, factionId);
+                List<object> toMember = Listen(otherClient, "player_" + member.PlayerId);
+                JsonObject injured = GameServer.PlayerStore.ById(member.PlayerId).Wrestlers[0];
+                long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                injured["CurrentHP"] = 0;
+                injured["HPInjuredTime"] = now;
+                member.Call("SendHealRequest", ICMPMessageType.HEAL_REQUEST_SENT, new JsonObject { ["wrestler_id"] = injured["ID"].DeepClone(), ["time_submission"] = now, ["time_of_recovery"] = now + 3600 });
+                WLUIChatController.Instance.SwitchTabToAlliance();
+                WLUIChatEntryItem help = null;
+                Assert.True(GameHost.RunWall(() => (help = Component<WLUIChatEntryItem>(Top<ChatStackController>(), t => t.ChatEntry is AllianceHelpChat)) != null && GameHost.Settled(), 10));
+                help.AllianceHelpButton.onClick.Invoke();
+                Assert.True(GameHost.RunWall(() => !help.AllianceHelpButton.enabled && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
+                Assert.Equal(4, PlayerInfoScript.Instance.SaveData.PlayerData.PIPCount);
+                Assert.Equal("0", injured["HPInjuredTime"].ToJsonString());
+                Assert.True(GameHost.RunWall(() => Pushed(toMember, ICMPMessageType.GET_ACCEPT_HEAL) != null, 10));
+                Assert.Equal(1, Convert.ToInt32(((Dictionary<string, object>)Pushed(toMember, ICMPMessageType.GET_ACCEPT_HEAL)[3])["CurrentHP"]));
             }
             finally
             {
