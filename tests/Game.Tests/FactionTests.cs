@@ -418,6 +418,17 @@ namespace Game.Tests
                 Assert.True(GameHost.RunWall(() => WPGame.HasInstance && WPGame.Instance.GetCurrentGameState() == GameState.P1Turn, 30), "no feud battle");
                 Assert.Equal(rival.PlayerId, FactionFeudManager.Instance.curOpponentMatchup.members.Single(m => m.IsClaimed(0)).ID);
                 WPGame game = WPGame.Instance;
+                // A team fight: the player taps the team's portrait and tags the second wrestler in
+                // on the deploy popup; the one in the ring keeps animating (a frozen one stalls the
+                // battle at its next move).
+                BattleHudController.Instance.OnClickInactiveTeam(0);
+                Assert.True(GameHost.RunWall(() => Top<DeployPopupController>() != null && GameHost.Settled(), 10), "no deploy popup");
+                DeployPopupController deploy = Top<DeployPopupController>();
+                deploy.charTiles[1].OnClickThis();
+                deploy.OnClickDeploy();
+                Assert.True(GameHost.RunWall(() => !(UIManager.Instance.TopScreen() is DeployPopupController) && game.currentPlayerIndex == 1 && game.GetCurrentGameState() == GameState.P1Turn && GameHost.Settled(), 10), "no tag-in, state " + game.GetCurrentGameState());
+                Assert.Same(game.UserPlayers[1], game.Players[0]);
+                Assert.False(GameHost.RunUntil(() => !WrestlerFightController.Instance.Wrestlers[0].animator.isActiveAndEnabled, 60), "the wrestler in the ring froze");
                 foreach (PlayerState opponent in game.OpponentPlayers)
                 {
                     game.ApplyDamage(opponent, (int)opponent.HP);

@@ -177,6 +177,9 @@ namespace UnityEngine
             public float time;
             public int nextEvent;
             public float weight;
+            /// <summary>State that Play asked for, entered at the animator's next update (as Unity does).</summary>
+            public AnimatorControllerState pending;
+            public float pendingTime;
         }
 
         /// <summary>Playback state of one animator; a copy made by Instantiate starts with its own.</summary>
@@ -367,9 +370,25 @@ namespace UnityEngine
                 PlayState(s, normalizedTime);
         }
 
+        /// <summary>Play takes effect at the animator's next update; until then the current state stays.</summary>
         private void PlayState(AnimatorControllerState s, float normalizedTime)
         {
+            if (!isActiveAndEnabled)
+                return;
             LayerState layer = Layer(s.layer);
+            layer.pending = s;
+            layer.pendingTime = normalizedTime;
+            Internal.PresentationClock.Register(this);
+        }
+
+        private void EnterPending(int layerIndex)
+        {
+            LayerState layer = Layer(layerIndex);
+            AnimatorControllerState s = layer.pending;
+            float normalizedTime = layer.pendingTime;
+            layer.pending = null;
+            if (s == null)
+                return;
             float length = ClipLength(s);
             if (layer.state == s && float.IsNegativeInfinity(normalizedTime))
                 return;
@@ -512,9 +531,17 @@ namespace UnityEngine
         internal void Update(float deltaTime)
         {
             if (!isActiveAndEnabled)
+            {
+                // A disabled animator drops what Play asked for; enabled again it does not resume it.
+                foreach (LayerState layer in m_Layers)
+                    layer.pending = null;
                 return;
+            }
             for (int i = 0; i < m_Layers.Count; i++)
+            {
+                EnterPending(i);
                 Advance(i, deltaTime);
+            }
         }
 
         /// <summary>Back to the default states with parameters at their defaults.</summary>
@@ -522,7 +549,10 @@ namespace UnityEngine
         {
             m_Values.Clear();
             foreach (LayerState layer in m_Layers)
+            {
                 layer.state = null;
+                layer.pending = null;
+            }
             if (m_Controller == null)
                 return;
             foreach (AnimatorControllerState s in m_Controller.GetStates())
