@@ -444,7 +444,8 @@ namespace Game.Tests
                 // feud hub, whose player ends the brawl (no rival fighter left) and shows the
                 // score; its info shows the scoring rows.
                 results.OnClickExitFactionFeud();
-                Assert.True(GameHost.RunWall(() => Top<FactionFeudController>() != null && Pushed(toRivals, ICMPMessageType.FF_END_BRAWL_BROADCAST) != null && GameHost.Settled(), 30), "no feud hub, brawl not ended");
+                Assert.True(GameHost.RunWall(() => Top<FactionFeudController>() != null && Pushed(toRivals, ICMPMessageType.FF_END_BRAWL_BROADCAST) != null && GameHost.Settled() && Top<FactionFeudController>().brawlTile.allyFactionBrawlScore.text != "0", 30), "no feud hub, brawl not ended");
+                // (the hub redraws its score from the refreshed feud a few frames after the broadcast)
                 int shown = int.Parse(Top<FactionFeudController>().brawlTile.allyFactionBrawlScore.text);
                 Assert.True(shown > game.OpponentPlayers.Length * 20 + 30, "no damage scored: " + shown);
                 Assert.Equal(shown, FactionFeudManager.Instance.curAllianceMatchup.GetMemberByID(SessionManager.Instance.PlayerID).warScore);
