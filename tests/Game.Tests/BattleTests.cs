@@ -109,33 +109,13 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => State != GameState.P1Turn, 5), "the swap was not taken");
         }
 
-        /// <summary>
-        /// The exceptions the log shows from now on (the engine stand-in clears its handlers as a
-        /// new run starts).
-        /// </summary>
-        private static List<string> LoggedExceptions()
-        {
-            List<string> logged = new List<string>();
-            Application.logMessageReceived += (message, stack, type) =>
-            {
-                if (type == LogType.Exception)
-                {
-                    logged.Add(message + " " + stack.Split('\n')[0]);
-                }
-            };
-            return logged;
-        }
-
         [Fact]
         public void ABattleWithConsumablesTheAbilityTrayALootGemAndAGemMarkingAbilityRunsWithNoException()
         {
             GameHost.EnterFrontEnd();
-            List<string> exceptions = LoggedExceptions();
+            List<string> exceptions = GameHost.LoggedExceptions();
             GameServer.Player account = System.Linq.Enumerable.Single(GameServer.PlayerStore.All);
-            account.Currencies["Consumable_Damage"] = 2;
-            int answered = 0;
-            Multiplayer.Multiplayer.GetAllCurrency(SessionManager.Instance.theSession, (success, dict) => answered++).Execute();
-            Assert.True(GameHost.RunWall(() => answered == 1), "currency");
+            GameHost.SetCurrency("Consumable_Damage", 2);
             MapCylinderStackController map = OpenMap();
             Assert.True(GameHost.RunWall(() => map.eventInfoScreen != null && map.eventInfoScreen.mInfoWindowActive && GameHost.Settled()), "no quest info");
             map.eventInfoScreen.OnClickGo();
@@ -192,7 +172,8 @@ namespace Game.Tests
             // A match of loot gems counts toward the loot gem bar.
             PZGameBoard board = PZGameBoard.Instance;
             Assert.True(board.AreThereAnyPotentialMatches(true, true));
-            GemType matched = board.GetPossibleMatchList()[0][0].GetGemType(0);
+            // the match's colour, its leading wildcard (Rainbow) gems skipped as the board's forced match does
+            GemType matched = board.GetPossibleMatchList()[0][0].GetUniqueGemTypes().Find(t => t != GemType.Rainbow);
             foreach (PZGameGridCell cell in board.GetGridCells())
             {
                 if (cell.block != null && cell.block.gemType == matched)
@@ -358,11 +339,7 @@ namespace Game.Tests
             GameServer.Player account = System.Linq.Enumerable.Single(GameServer.PlayerStore.All);
             StartBattleFromFrontEnd();
             Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 20), "no user turn, state " + State);
-            WPGame game = WPGame.Instance;
-            game.ApplyDamage(game.Players[1], (int)game.Players[1].HP);
-            AbilityState finisher = game.Players[0].AbilitySet.Find(a => a.IsFinisher());
-            finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
-            BattleHudController.Instance.TriggerAbilitySequence(finisher);
+            GameHost.WearDownTheOpponentsAndPlayTheFinisher(WPGame.Instance);
             Assert.True(GameHost.RunWall(() => State == GameState.P1Victory || State == GameState.WaitForRetry, 30), "no win, state " + State);
             return account;
         }
@@ -541,10 +518,7 @@ namespace Game.Tests
         {
             GameHost.EnterFrontEnd();
             GameServer.Player account = System.Linq.Enumerable.Single(GameServer.PlayerStore.All);
-            account.Currencies["SimTicket"] = 2;
-            int answered = 0;
-            Multiplayer.Multiplayer.GetAllCurrency(SessionManager.Instance.theSession, (success, dict) => answered++).Execute();
-            Assert.True(GameHost.RunWall(() => answered == 1), "currency");
+            GameHost.SetCurrency("SimTicket", 2);
             // The quest was cleared with all three stars.
             PlayerInfoScript.Instance.SaveData.PVEProgressionData.AddQuestToCompList(0, QUEST, 3);
             MapCylinderStackController map = OpenMap();
@@ -605,10 +579,7 @@ namespace Game.Tests
             AbilityState finisher = System.Linq.Enumerable.First(opponent.AbilitySet, a => a != null && a.IsFinisher());
             finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
             int cost = DataManager<MiscParams, DummyData>.Instance.GetResurrectionCost(user.Wrestler.Form.Rarity, 0);
-            account.Currencies["HardCurrency"] = cost + 5;
-            int answered = 0;
-            Multiplayer.Multiplayer.GetAllCurrency(SessionManager.Instance.theSession, (success, dict) => answered++).Execute();
-            Assert.True(GameHost.RunWall(() => answered == 1), "currency");
+            GameHost.SetCurrency("HardCurrency", cost + 5);
             DragAMatchingSwap();
 
             ResurrectionPopup popup = null;

@@ -99,15 +99,6 @@ namespace Game.Tests
             Assert.Equal(rival.Id, (string)me.OpenMatch["opponent_id"]);
         }
 
-        /// <summary>
-        /// Runs frames until the screen of type T is on top and the stack has settled.
-        /// </summary>
-        private static T Top<T>() where T : UIScreen
-        {
-            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is T && GameHost.Settled()), typeof(T).Name + " on top: " + UIManager.Instance.TopScreen());
-            return (T)UIManager.Instance.TopScreen();
-        }
-
         [Fact]
         public void TheHubsBattleLogShowsARivalsAttackAndItsPrizesMilestoneRewardsAndRulesOpen()
         {
@@ -127,7 +118,7 @@ namespace Game.Tests
 
             // The hub's battle log button: the defence tab lists the attack, with its revenge.
             hub.OnClickBattleLog();
-            PVPBattleLogController log = Top<PVPBattleLogController>();
+            PVPBattleLogController log = GameHost.Top<PVPBattleLogController>();
             Assert.True(GameHost.RunWall(() => log.GetComponentsInChildren<PVPBattleLogTileScript>().Length == 1), "log tile");
             PVPBattleLogTileScript entry = log.GetComponentInChildren<PVPBattleLogTileScript>();
             Assert.Equal("Rival", entry.PlayerName.text);
@@ -136,20 +127,20 @@ namespace Game.Tests
             log.OnClickBack();
 
             // The league prizes (a tile a league of the season's table) and the fame milestones.
-            Top<PVPHubPanel>().OnClickLeaderboardReward();
-            PVPLeaderboardRewardController prizes = Top<PVPLeaderboardRewardController>();
+            GameHost.Top<PVPHubPanel>().OnClickLeaderboardReward();
+            PVPLeaderboardRewardController prizes = GameHost.Top<PVPLeaderboardRewardController>();
             Assert.True(GameHost.RunWall(() => prizes.GetComponentsInChildren<PVPLeagueTileScript>().Length == 2), "prize tiles");
             // The player's league (elo 1000: PVP_Silver, HardCurrency:50 and SoftCurrency:2000) is marked.
             PVPLeagueTileScript mine = Assert.Single(prizes.GetComponentsInChildren<PVPLeagueTileScript>(), t => t.YouObject.activeSelf);
             Assert.Equal(2, mine.GetComponentsInChildren<ItemTileScript>().Length);
             prizes.OnClickBack();
-            Top<PVPHubPanel>().OnClickFameReward();
-            PVPMilestoneRewardController milestones = Top<PVPMilestoneRewardController>();
+            GameHost.Top<PVPHubPanel>().OnClickFameReward();
+            PVPMilestoneRewardController milestones = GameHost.Top<PVPMilestoneRewardController>();
             Assert.True(GameHost.RunWall(() => milestones.GetComponentsInChildren<PVPMilestoneRewardTileScript>().Length == 2), "milestone tiles");
             milestones.OnClickBack();
-            Top<PVPHubPanel>().OnClickTournamentRules();
-            Top<PVPTournamentRulesScript>().CloseScreen();
-            Top<PVPHubPanel>();
+            GameHost.Top<PVPHubPanel>().OnClickTournamentRules();
+            GameHost.Top<PVPTournamentRulesScript>().CloseScreen();
+            GameHost.Top<PVPHubPanel>();
         }
 
         [Fact]
@@ -233,7 +224,7 @@ namespace Game.Tests
             GameHost.EnterFrontEnd();
             // The card's link (as an event tile or a point method's LinkUri gives it).
             Redirect.CreateFromUri(new Uri("tidalwave://dat.action.fightcard/league=League_NXT")).Go();
-            FightClubController hub = Top<FightClubController>();
+            FightClubController hub = GameHost.Top<FightClubController>();
             FightCard card = hub.currentFightCard;
             Assert.Equal("FC_Weekly", card.Data.ID);
             Assert.True(card.FreePlaysAvailable);
@@ -242,34 +233,34 @@ namespace Game.Tests
             // The player taps the first slot's blade and picks a wrestler from the roster it opens.
             Assert.Equal(3, hub.blades.Length);
             hub.blades[0].OnClickReplace();
-            Top<RosterInventoryController>();
+            GameHost.Top<RosterInventoryController>();
             WrestlerItem wrestler = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers[0];
             WrestlerTileScript tile = null;
             Assert.True(GameHost.RunWall(() => (tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler == wrestler)) != null), "roster tile");
             tile.OnClickPortrait();
-            Assert.Same(hub, Top<FightClubController>());
+            Assert.Same(hub, GameHost.Top<FightClubController>());
             Assert.Same(wrestler, card.Wrestlers[0]);
             Assert.Same(wrestler, hub.blades[0].Wrestler);
 
             // Join through the confirmation modal (the first join is the card's free play): the
             // card's map opens.
             hub.OnClickJoin();
-            Top<FightClubModalsScript>().OnClickJoin();
+            GameHost.Top<FightClubModalsScript>().OnClickJoin();
             Assert.True(GameHost.RunWall(() => card.Joined), "joined");
             Assert.Equal(1, Me.FightCardJoins["FC_Weekly"]);
             Assert.StartsWith("fc_", card.TransactionID);
-            MapCylinderStackController map = Top<MapCylinderStackController>();
+            MapCylinderStackController map = GameHost.Top<MapCylinderStackController>();
             Assert.True(GameHost.RunWall(() => MapCylinderController.Instance.GetQuestNode("Q_NXT_001") != null && GameHost.Settled()), "quest node");
             MapCylinderController.Instance.GetQuestNode("Q_NXT_001").OnClickQuestNode();
             Assert.True(GameHost.RunWall(() => map.eventInfoScreen != null && map.eventInfoScreen.mInfoWindowActive && GameHost.Settled()), "quest info");
             map.eventInfoScreen.OnClickGo();
             // The prep's first blade books a wrestler from the card's team (its roster pick).
-            PVEPrepScreenController prep = Top<PVEPrepScreenController>();
+            PVEPrepScreenController prep = GameHost.Top<PVEPrepScreenController>();
             prep.playerBlades[0].OnClickReplace();
-            Top<RosterInventoryController>();
+            GameHost.Top<RosterInventoryController>();
             Assert.True(GameHost.RunWall(() => (tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler == wrestler)) != null), "prep roster tile");
             tile.OnClickPortrait();
-            Assert.Same(prep, Top<PVEPrepScreenController>());
+            Assert.Same(prep, GameHost.Top<PVEPrepScreenController>());
             Assert.Same(wrestler, PlayerInfoScript.Instance.StateData.PlayerWrestlers[0]);
             prep.OnClickStartBattle();
             Assert.True(GameHost.RunWall(() => WPGame.HasInstance, 20), "battle: " + GameHost.ActiveScene);
@@ -282,10 +273,7 @@ namespace Game.Tests
             Assert.True(game.fightCardMode);
             int soft = Me.Currencies["SoftCurrency"];
             // The opponent is worn down; the user's finisher pins it for the win.
-            game.ApplyDamage(game.Players[1], (int)game.Players[1].HP);
-            AbilityState finisher = System.Linq.Enumerable.First(game.Players[0].AbilitySet, a => a != null && a.IsFinisher());
-            finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
-            BattleHudController.Instance.TriggerAbilitySequence(finisher);
+            GameHost.WearDownTheOpponentsAndPlayTheFinisher(game);
             bool won = false;
             Assert.True(GameHost.RunWall(() => (won |= game.GetCurrentGameState() == GameState.P1Victory) && Me.LastActiveQuest == "Q_NXT_001", 60), "no win: " + game.GetCurrentGameState());
             PostMatchController post = null;
@@ -298,7 +286,7 @@ namespace Game.Tests
 
             // The post-match exit shows the card's rewards; leaving them goes back to the front end.
             post.OnClickExit();
-            FightCardRewardsController rewards = Top<FightCardRewardsController>();
+            FightCardRewardsController rewards = GameHost.Top<FightCardRewardsController>();
             Assert.Single(rewards.RewardRoot.GetComponentsInChildren<ItemTileScript>());
             rewards.CloseScreen();
             Assert.True(GameHost.RunWall(() => MainMenuController.HasInstance && GameHost.Settled(), 30), "front end: " + GameHost.ActiveScene);

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using System.Text.Json.Nodes;
 using MisaFen;
 using UnityEngine;
@@ -20,8 +18,6 @@ namespace Game.Tests
     /// </summary>
     public class FactionTests
     {
-        private static readonly HttpClient sHttp = new HttpClient();
-
         private static T Top<T>() where T : UIScreen
         {
             return UIManager.Instance.TopScreen() as T;
@@ -52,37 +48,6 @@ namespace Game.Tests
             edit.OnClickConfirm();
             Assert.True(GameHost.RunWall(() => AllianceManager.Instance.PlayerAlliance.hasRealAllianceName() && Top<FactionSearchController>() == search, 10));
             return search;
-        }
-
-        /// <summary>
-        /// A second client of the same server: logs the account in and sends Multiplayer calls in
-        /// the wire format of src/Multiplayer.cs; returns the reply's messages.
-        /// </summary>
-        private sealed class SecondClient
-        {
-            private readonly string mUrl;
-            private string mSession;
-            public string PlayerId;
-
-            public SecondClient(GameServer.ServerHandle server, string name)
-            {
-                mUrl = server.Url.TrimEnd('/') + "/";
-                JsonObject data = Post("login", new JsonObject { ["name"] = name })["data"].AsObject();
-                mSession = data["session"].GetValue<string>();
-                PlayerId = data["player_id"].GetValue<string>();
-            }
-
-            public JsonArray Call(string call, ICMPMessageType type, JsonObject args)
-            {
-                JsonObject body = new JsonObject { ["call"] = call, ["type"] = (int)type, ["session"] = mSession, ["player_id"] = PlayerId, ["args"] = args };
-                return Post("mp/" + call, body)["data"].AsArray();
-            }
-
-            private JsonNode Post(string path, JsonObject body)
-            {
-                HttpResponseMessage reply = sHttp.PostAsync(mUrl + path, new StringContent(body.ToJsonString(), Encoding.UTF8, "application/json")).Result;
-                return JsonNode.Parse(reply.Content.ReadAsStringAsync().Result);
-            }
         }
 
         /// <summary>
@@ -132,19 +97,6 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Another client's PubNub listening on the channel (once connected): each message as it
-        /// arrives.
-        /// </summary>
-        private static List<object> Listen(PubNubMessaging.Core.Pubnub client, string channel)
-        {
-            List<object> received = new List<object>();
-            bool connected = false;
-            client.Subscribe<string>(channel, text => received.Add(((List<object>)MiniJSON.Json.Deserialize(text))[0]), text => connected = true, null);
-            Assert.True(GameHost.RunWall(() => connected, 10));
-            return received;
-        }
-
-        /// <summary>
         /// The server's push of the type among the messages, as [type, error, data...]; null if none.
         /// </summary>
         private static List<object> Pushed(List<object> received, ICMPMessageType type)
@@ -161,7 +113,7 @@ namespace Game.Tests
         public void ALeaderApprovesAJoinRequestPromotesAndKicksTheMemberFromItsProfileAndEditsTheFactionAndBothClientsSeeIt()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
-            PubNubMessaging.Core.Pubnub memberPubNub = null;
+            SecondClient applicant = null;
             try
             {
                 GameHost.EnterFrontEnd();
@@ -172,10 +124,9 @@ namespace Game.Tests
                 FactionHomeController home = Top<FactionHomeController>();
 
                 // A second player asks to join; its client listens on its own and the faction's channel.
-                SecondClient applicant = new SecondClient(server, "applicant-" + Guid.NewGuid().ToString("N"));
-                memberPubNub = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
-                List<object> toMember = Listen(memberPubNub, "player_" + applicant.PlayerId);
-                List<object> toFaction = Listen(memberPubNub, factionId);
+                applicant = new SecondClient(server, "applicant-" + Guid.NewGuid().ToString("N"));
+                List<object> toMember = applicant.Listen("player_" + applicant.PlayerId);
+                List<object> toFaction = applicant.Listen(factionId);
                 applicant.Call("ApplyToAlliance", ICMPMessageType.APPLY_TO_ALLIANCE_SENT, new JsonObject { ["alliance_id"] = factionId, ["message"] = "let me in" });
 
                 // The leader's faction chat shows the request; its tile's View opens the requester's
@@ -235,9 +186,9 @@ namespace Game.Tests
             }
             finally
             {
-                if (memberPubNub != null)
+                if (applicant != null)
                 {
-                    memberPubNub.EndPendingRequests();
+                    applicant.EndPendingRequests();
                 }
                 server.Stop();
             }
@@ -264,15 +215,14 @@ namespace Game.Tests
         public void AFactionFoundBySearchIsJoinedFromItsDetailsAndItsLeadersKickReachesThePlayer()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
-            PubNubMessaging.Core.Pubnub leaderPubNub = null;
+            SecondClient leader = null;
             try
             {
                 GameHost.EnterFrontEnd();
-                SecondClient leader = new SecondClient(server, "leader-" + Guid.NewGuid().ToString("N"));
+                leader = new SecondClient(server, "leader-" + Guid.NewGuid().ToString("N"));
                 string name = "Open Doors " + leader.PlayerId.Substring(0, 6);
-                string factionId = JsonNode.Parse(leader.Call("CreateAlliance", ICMPMessageType.ALLIANCE_CREATED, new JsonObject { ["name"] = name })[0][2].GetValue<string>())["syndicate_id"].GetValue<string>();
-                leaderPubNub = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
-                List<object> toFaction = Listen(leaderPubNub, factionId);
+                string factionId = leader.CreateFaction(new JsonObject { ["name"] = name });
+                List<object> toFaction = leader.Listen(factionId);
 
                 OpenDetailsFromSearch(name).OnClickJoin();
                 Assert.True(GameHost.RunWall(() => AllianceManager.Instance.PlayerAlliance.ID == factionId && ChatChannelManager.Instance.IsSubscribedToFaction() && GameHost.Settled(), 10));
@@ -287,9 +237,9 @@ namespace Game.Tests
             }
             finally
             {
-                if (leaderPubNub != null)
+                if (leader != null)
                 {
-                    leaderPubNub.EndPendingRequests();
+                    leader.EndPendingRequests();
                 }
                 server.Stop();
             }
@@ -299,15 +249,14 @@ namespace Game.Tests
         public void AJoinRequestSentFromTheDetailsIsApprovedByTheLeaderAndThePlayerLeavesFromTheDetails()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
-            PubNubMessaging.Core.Pubnub leaderPubNub = null;
+            SecondClient leader = null;
             try
             {
                 GameHost.EnterFrontEnd();
-                SecondClient leader = new SecondClient(server, "leader-" + Guid.NewGuid().ToString("N"));
+                leader = new SecondClient(server, "leader-" + Guid.NewGuid().ToString("N"));
                 string name = "By Request " + leader.PlayerId.Substring(0, 6);
-                string factionId = JsonNode.Parse(leader.Call("CreateAlliance", ICMPMessageType.ALLIANCE_CREATED, new JsonObject { ["name"] = name, ["recruitment_status"] = "request_only" })[0][2].GetValue<string>())["syndicate_id"].GetValue<string>();
-                leaderPubNub = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
-                List<object> toFaction = Listen(leaderPubNub, factionId);
+                string factionId = leader.CreateFaction(new JsonObject { ["name"] = name, ["recruitment_status"] = "request_only" });
+                List<object> toFaction = leader.Listen(factionId);
 
                 // Request: the popup's text goes with the request; the leader's client is told.
                 FactionDetailsController details = OpenDetailsFromSearch(name);
@@ -337,9 +286,9 @@ namespace Game.Tests
             }
             finally
             {
-                if (leaderPubNub != null)
+                if (leader != null)
                 {
-                    leaderPubNub.EndPendingRequests();
+                    leader.EndPendingRequests();
                 }
                 server.Stop();
             }
@@ -354,8 +303,7 @@ namespace Game.Tests
                 GameHost.EnterFrontEnd();
                 string name = "Taken " + SessionManager.Instance.PlayerID.Substring(0, 6);
                 SecondClient other = new SecondClient(server, "other-" + Guid.NewGuid().ToString("N"));
-                JsonArray created = other.Call("CreateAlliance", ICMPMessageType.ALLIANCE_CREATED, new JsonObject { ["name"] = name });
-                Assert.Equal(0, created[0][1].GetValue<int>());
+                other.CreateFaction(new JsonObject { ["name"] = name });
 
                 BottomMenuController.Instance.OnClickAllianceMenu();
                 Assert.True(GameHost.RunWall(() => Top<FactionSearchController>() != null && !ICMultiplayer.Instance.IsBlocked(), 10));
@@ -381,19 +329,17 @@ namespace Game.Tests
         public void AFeudFindsAnotherFactionsWaitingTeamWhenThePlayerReadiesAndThePlayersWonStrikeScoresAndEndsTheBrawlForBothToSee()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
-            PubNubMessaging.Core.Pubnub rivalPubNub = null;
+            SecondClient rival = null;
             try
             {
                 // A rival faction's member readies first: its team waits for an opponent.
-                SecondClient rival = new SecondClient(server, "rival-" + Guid.NewGuid().ToString("N"));
-                string rivalFaction = JsonNode.Parse(rival.Call("CreateAlliance", ICMPMessageType.ALLIANCE_CREATED, new JsonObject { ["name"] = "Rivals " + rival.PlayerId.Substring(0, 6) })[0][2].GetValue<string>())["syndicate_id"].GetValue<string>();
+                rival = new SecondClient(server, "rival-" + Guid.NewGuid().ToString("N"));
+                string rivalFaction = rival.CreateFaction(new JsonObject { ["name"] = "Rivals " + rival.PlayerId.Substring(0, 6) });
                 Assert.Equal(0, rival.Call("JoinTeam", ICMPMessageType.JOIN_TEAM, new JsonObject())[0][1].GetValue<int>());
 
                 GameHost.EnterFrontEnd("gate_faction_wars");
-                List<string> exceptions = new List<string>();
-                Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) { exceptions.Add(message + " " + stack); } };
-                rivalPubNub = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
-                List<object> toRivals = Listen(rivalPubNub, rivalFaction);
+                List<string> exceptions = GameHost.LoggedExceptions();
+                List<object> toRivals = rival.Listen(rivalFaction);
                 CreateFactionFromTheAllianceTab("Feuders " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
                 // With a faction, the feud manager loads the running feud.
                 Assert.True(GameHost.RunWall(() => FactionFeudManager.Instance.curFactionFeud != null && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
@@ -429,13 +375,7 @@ namespace Game.Tests
                 Assert.True(GameHost.RunWall(() => !(UIManager.Instance.TopScreen() is DeployPopupController) && game.currentPlayerIndex == 1 && game.GetCurrentGameState() == GameState.P1Turn && GameHost.Settled(), 10), "no tag-in, state " + game.GetCurrentGameState());
                 Assert.Same(game.UserPlayers[1], game.Players[0]);
                 Assert.False(GameHost.RunUntil(() => !WrestlerFightController.Instance.Wrestlers[0].animator.isActiveAndEnabled, 60), "the wrestler in the ring froze");
-                foreach (PlayerState opponent in game.OpponentPlayers)
-                {
-                    game.ApplyDamage(opponent, (int)opponent.HP);
-                }
-                AbilityState finisher = game.Players[0].AbilitySet.Find(a => a.IsFinisher());
-                finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
-                BattleHudController.Instance.TriggerAbilitySequence(finisher);
+                GameHost.WearDownTheOpponentsAndPlayTheFinisher(game);
                 PostMatchController results = null;
                 Assert.True(GameHost.RunWall(() => (results = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null && results.PostMatchOpen, 30), "no results, state " + game.GetCurrentGameState());
 
@@ -461,9 +401,9 @@ namespace Game.Tests
             }
             finally
             {
-                if (rivalPubNub != null)
+                if (rival != null)
                 {
-                    rivalPubNub.EndPendingRequests();
+                    rival.EndPendingRequests();
                 }
                 server.Stop();
             }
@@ -496,8 +436,8 @@ namespace Game.Tests
 
                 // Another member's client listens on the faction's and the global channel.
                 otherClient = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
-                List<object> inFaction = Listen(otherClient, factionId);
-                List<object> inGlobal = Listen(otherClient, global.channelName);
+                List<object> inFaction = GameHost.Listen(otherClient, factionId);
+                List<object> inGlobal = GameHost.Listen(otherClient, global.channelName);
 
                 // The Alliance tab now opens the faction's home, whose chat box sends to the faction.
                 BottomMenuController.Instance.OnClickAllianceMenu();
@@ -535,7 +475,7 @@ namespace Game.Tests
                 // A member's heal request for its injured wrestler shows in the chat's faction tab;
                 // its Help takes one of the player's pips and lifts the injury, and the member is told.
                 SecondClient member = JoinSecondAccount(server, factionId);
-                List<object> toMember = Listen(otherClient, "player_" + member.PlayerId);
+                List<object> toMember = GameHost.Listen(otherClient, "player_" + member.PlayerId);
                 JsonObject injured = GameServer.PlayerStore.ById(member.PlayerId).Wrestlers[0];
                 long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
                 injured["CurrentHP"] = 0;

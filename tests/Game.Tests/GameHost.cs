@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Net.Http;
 using System.Reflection;
+using System.Text;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.Internal;
 using UnityEngine.SceneManagement;
@@ -160,6 +164,161 @@ namespace Game.Tests
         public static string ActiveScene
         {
             get { return SceneManager.GetActiveScene().name; }
+        }
+
+        /// <summary>
+        /// Runs frames until the screen of type T is on top and the stack has settled.
+        /// </summary>
+        public static T Top<T>() where T : UIScreen
+        {
+            Xunit.Assert.True(RunWall(() => UIManager.Instance.TopScreen() is T && Settled()), typeof(T).Name + " on top: " + UIManager.Instance.TopScreen());
+            return (T)UIManager.Instance.TopScreen();
+        }
+
+        /// <summary>
+        /// The exceptions the log shows from now on (the game logs those its frames and coroutines
+        /// throw; the engine stand-in clears its handlers as a new run starts).
+        /// </summary>
+        public static List<string> LoggedExceptions()
+        {
+            List<string> logged = new List<string>();
+            Application.logMessageReceived += (message, stack, type) =>
+            {
+                if (type == LogType.Exception)
+                {
+                    logged.Add(message + " " + stack);
+                }
+            };
+            return logged;
+        }
+
+        /// <summary>
+        /// The user's win in the battle: every opponent worn down to no HP, then the user's
+        /// finisher, filled, is played from the HUD and pins the opponent.
+        /// </summary>
+        public static void WearDownTheOpponentsAndPlayTheFinisher(WPGame game)
+        {
+            foreach (PlayerState opponent in game.OpponentPlayers)
+            {
+                game.ApplyDamage(opponent, (int)opponent.HP);
+            }
+            AbilityState finisher = game.Players[0].AbilitySet.First(a => a != null && a.IsFinisher());
+            finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
+            BattleHudController.Instance.TriggerAbilitySequence(finisher);
+        }
+
+        /// <summary>
+        /// Sets the logged-in player's currency on the server, then the client reads its currencies
+        /// again as its login load does.
+        /// </summary>
+        public static void SetCurrency(string id, int amount)
+        {
+            GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID).Currencies[id] = amount;
+            ReloadCurrencies();
+        }
+
+        /// <summary>
+        /// After a change to the account on the server, the client reads its currencies again (with
+        /// rankXP its rank XP too, with roster its wrestlers too) with the calls of its login load.
+        /// </summary>
+        public static void ReloadCurrencies(bool rankXP = false, bool roster = false)
+        {
+            int answered = 0;
+            bool succeeded = true;
+            MessageCallback count = (success, dict) => { answered++; succeeded &= success; };
+            int calls = 1;
+            if (rankXP)
+            {
+                Multiplayer.Multiplayer.GetXP(SessionManager.Instance.theSession, count).Execute();
+                calls++;
+            }
+            Multiplayer.Multiplayer.GetAllCurrency(SessionManager.Instance.theSession, count).Execute();
+            if (roster)
+            {
+                Multiplayer.Multiplayer.GetWrestlers(SessionManager.Instance.theSession, count).Execute();
+                calls++;
+            }
+            Xunit.Assert.True(RunWall(() => answered == calls), "reload");
+            Xunit.Assert.True(succeeded, "reload refused");
+        }
+
+        /// <summary>
+        /// Another client's PubNub listening on the channel (once connected): each message as it
+        /// arrives.
+        /// </summary>
+        public static List<object> Listen(PubNubMessaging.Core.Pubnub client, string channel)
+        {
+            List<object> received = new List<object>();
+            bool connected = false;
+            client.Subscribe<string>(channel, text => received.Add(((List<object>)MiniJSON.Json.Deserialize(text))[0]), text => connected = true, null);
+            Xunit.Assert.True(RunWall(() => connected, 10));
+            return received;
+        }
+    }
+
+    /// <summary>
+    /// A second client of the same server: logs the account in and sends Multiplayer calls in the
+    /// wire format of src/Multiplayer.cs; returns the reply's messages. Its own PubNub client,
+    /// made as it first listens, hears the server's pushes as the player's game would.
+    /// </summary>
+    public sealed class SecondClient
+    {
+        private static readonly HttpClient sHttp = new HttpClient();
+        private readonly string mUrl;
+        private string mSession;
+        private PubNubMessaging.Core.Pubnub mPubNub;
+        public string PlayerId;
+
+        public SecondClient(GameServer.ServerHandle server, string name)
+        {
+            mUrl = server.Url.TrimEnd('/') + "/";
+            JsonObject data = Post("login", new JsonObject { ["name"] = name })["data"].AsObject();
+            mSession = data["session"].GetValue<string>();
+            PlayerId = data["player_id"].GetValue<string>();
+        }
+
+        public JsonArray Call(string call, ICMPMessageType type, JsonObject args)
+        {
+            JsonObject body = new JsonObject { ["call"] = call, ["type"] = (int)type, ["session"] = mSession, ["player_id"] = PlayerId, ["args"] = args };
+            return Post("mp/" + call, body)["data"].AsArray();
+        }
+
+        private JsonNode Post(string path, JsonObject body)
+        {
+            HttpResponseMessage reply = sHttp.PostAsync(mUrl + path, new StringContent(body.ToJsonString(), Encoding.UTF8, "application/json")).Result;
+            return JsonNode.Parse(reply.Content.ReadAsStringAsync().Result);
+        }
+
+        /// <summary>
+        /// The player creates a faction through the server (CreateAlliance with the given fields);
+        /// returns its id.
+        /// </summary>
+        public string CreateFaction(JsonObject fields)
+        {
+            return JsonNode.Parse(Call("CreateAlliance", ICMPMessageType.ALLIANCE_CREATED, fields)[0][2].GetValue<string>())["syndicate_id"].GetValue<string>();
+        }
+
+        /// <summary>
+        /// The player's PubNub client listening on the channel (GameHost.Listen).
+        /// </summary>
+        public List<object> Listen(string channel)
+        {
+            if (mPubNub == null)
+            {
+                mPubNub = new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false);
+            }
+            return GameHost.Listen(mPubNub, channel);
+        }
+
+        /// <summary>
+        /// Ends the requests of the player's PubNub client, if it listens.
+        /// </summary>
+        public void EndPendingRequests()
+        {
+            if (mPubNub != null)
+            {
+                mPubNub.EndPendingRequests();
+            }
         }
     }
 }

@@ -45,23 +45,6 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// After a change to the account on the server, the client reads rank XP and currencies
-        /// (and, with roster, the wrestlers) again with the calls of its login load.
-        /// </summary>
-        private static void Reload(bool roster = false)
-        {
-            int answered = 0;
-            MessageCallback count = (success, dict) => answered++;
-            Multiplayer.Multiplayer.GetXP(SessionManager.Instance.theSession, count).Execute();
-            Multiplayer.Multiplayer.GetAllCurrency(SessionManager.Instance.theSession, count).Execute();
-            if (roster)
-            {
-                Multiplayer.Multiplayer.GetWrestlers(SessionManager.Instance.theSession, count).Execute();
-            }
-            Assert.True(GameHost.RunWall(() => answered == (roster ? 3 : 2)), "reload");
-        }
-
-        /// <summary>
         /// The Roster tab of the bottom menu, then the wrestler's portrait: the superstar hub.
         /// </summary>
         private static RosterSuperstarHubController OpenHub(string wrestlerId = WRESTLER)
@@ -115,7 +98,7 @@ namespace Game.Tests
             Assert.False(Wrestler.CanLevelup());
             // Rank level 2 caps wrestlers at level 2; level 2 takes 100 XP, an XP_Jaeger_4 is 50.
             Account.RankXP = 100;
-            Reload();
+            GameHost.ReloadCurrencies(rankXP: true);
             Resources.SetCurrencyToInventoryLocal("XP_Jaeger_4", 1, null);
             Assert.False(Wrestler.CanLevelup());
             Resources.SetCurrencyToInventoryLocal("XP_Jaeger_4", 2, null);
@@ -146,7 +129,7 @@ namespace Game.Tests
             // Rank level 2 allows level 2, which takes 100 XP: two XP_Jaeger_4 of 50 each.
             Account.RankXP = 100;
             Account.Currencies["XP_Jaeger_4"] = 3;
-            Reload();
+            GameHost.ReloadCurrencies(rankXP: true);
             RosterSuperstarDetailsController details = OpenTab<RosterSuperstarDetailsController>(OpenHub(), "frontEnd_roster_ss_details");
             RosterSuperstarXPSpinner spinner = details.GetComponentInChildren<RosterSuperstarXPSpinner>();
             Assert.Equal("XP_Jaeger_4", spinner.currency.ID);
@@ -175,7 +158,7 @@ namespace Game.Tests
             // db_AbilityUpgradeCosts Standard level 1: SoftCurrency:500 and AbilityToken_Black:1.
             Account.Currencies["SoftCurrency"] = 600;
             Account.Currencies["AbilityToken_Black"] = 1;
-            Reload();
+            GameHost.ReloadCurrencies(rankXP: true);
             RosterSuperstarHubController hub = OpenHub();
             RosterSuperstarMovesController moves = OpenTab<RosterSuperstarMovesController>(hub, "frontEnd_roster_ss_moves");
             AbilityItem move = moves.SelectedAbilityItem;
@@ -197,7 +180,7 @@ namespace Game.Tests
             GameHost.EnterFrontEnd();
             // db_JaegerGear JG_Horizon_Brave_1: slot 0 takes Gear_Armor_1:1.
             Account.Currencies["Gear_Armor_1"] = 1;
-            Reload();
+            GameHost.ReloadCurrencies(rankXP: true);
             RosterSuperstarGearController gear = OpenTab<RosterSuperstarGearController>(OpenHub(), "frontEnd_roster_ss_gear");
             RosterSuperstarGearSlotController slot = gear.GearSlotControllers[0];
             Assert.Equal(GearSlotState.GEAR_EQUIP, slot.State);
@@ -254,7 +237,7 @@ namespace Game.Tests
             Assert.Equal("SV_Horizon_Brave_Alt", Wrestler.EquipedSkinVisual.ID);
             Assert.Equal("Skin_Horizon_Brave_Alt", (string)GameServer.Game.Wrestler(Account, WRESTLER)["SkinID"]);
             // The next load of the roster gives the skin back from the server.
-            Reload(true);
+            GameHost.ReloadCurrencies(rankXP: true, roster: true);
             Assert.Equal("SV_Horizon_Brave_Alt", Wrestler.EquipedSkinVisual.ID);
         }
 
@@ -283,7 +266,7 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => fighter.GetCurrentHP() < max), "damage");
             Assert.InRange(fighter.GetCurrentHP(), max - 350, max - 345);
             // The next load of the roster gives the damage back from the server.
-            Reload(true);
+            GameHost.ReloadCurrencies(rankXP: true, roster: true);
             fighter = Resources.GetWrestler(FIGHTER);
             Assert.InRange(fighter.GetCurrentHP(), max - 350, max - 345);
             Assert.Equal(4, HealingManager.Instance.GetTotalNumHealthPacksRequiredForFullHP(fighter));
@@ -327,7 +310,7 @@ namespace Game.Tests
         {
             GameHost.EnterFrontEnd();
             Account.Currencies["HealthPack"] = 32;
-            Reload();
+            GameHost.ReloadCurrencies(rankXP: true);
             EndMatch(WRESTLER, 5000);
             Assert.True(GameHost.RunWall(() => Wrestler.IsInjured()), "injured");
             Assert.Equal(0, Wrestler.GetCurrentHP());
@@ -406,7 +389,7 @@ namespace Game.Tests
             Assert.Equal(RosterSuperstarTrainerTileController.State.Filled, slot.state);
 
             Account.Currencies["HardCurrency"] = 60;
-            Reload();
+            GameHost.ReloadCurrencies(rankXP: true);
             slot.OnClickUnset();
             Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null), "second unset prompt");
             Singleton<SimplePopupController>.Instance.OnClickYes();
@@ -422,7 +405,7 @@ namespace Game.Tests
             ClaimDailyReward();
             Account.Currencies["SimTicket"] = 3;
             Account.Currencies["PVPCurrency"] = 0;
-            Reload();
+            GameHost.ReloadCurrencies(rankXP: true);
             Assert.True(BottomMenuController.Instance.OnClickButtonScreenInfo("Inventory", null), "inventory tab");
             InventoryController inventory = null;
             Assert.True(GameHost.RunWall(() => (inventory = UIManager.Instance.TopScreen() as InventoryController) != null && GameHost.Settled()), "inventory screen");
@@ -476,7 +459,7 @@ namespace Game.Tests
             // db_Wrestler f6: Shard_Guardian_Bravo:20 and SoftCurrency:1000.
             Account.Currencies["Shard_Guardian_Bravo"] = 20;
             Account.Currencies["SoftCurrency"] = 1500;
-            Reload();
+            GameHost.ReloadCurrencies(rankXP: true);
             Assert.True(BottomMenuController.Instance.OnClickButtonScreenInfo("Roster", null), "roster tab");
             WrestlerTileScript tile = null;
             Assert.True(GameHost.RunWall(() => (tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler != null && t.Wrestler.Form.ID == RECRUIT)) != null && GameHost.Settled()), "tile");
@@ -545,7 +528,7 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == screen && GameHost.Settled()), "back");
 
             Account.Currencies["SkinShardToken"] = 60;
-            Reload();
+            GameHost.ReloadCurrencies(rankXP: true);
             alt.OnClickUnlock();
             SkinModalController modal = null;
             Assert.True(GameHost.RunWall(() => (modal = UIManager.Instance.TopScreen() as SkinModalController) != null && GameHost.Settled()), "skin modal");
@@ -590,7 +573,7 @@ namespace Game.Tests
 
             Account.Currencies["Shard_Horizon_Brave"] = 10;
             Account.Currencies["SoftCurrency"] = 600;
-            Reload();
+            GameHost.ReloadCurrencies(rankXP: true);
             promote.OnClickActivatePromote();
             Assert.True(GameHost.RunWall(() => Resources.GetWrestler("W_Horizon_Brave_4") != null && GameHost.Settled()), "promoted");
             Assert.Null(Resources.GetWrestler(WRESTLER));

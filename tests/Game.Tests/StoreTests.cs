@@ -18,34 +18,11 @@ namespace Game.Tests
             get { return Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData; }
         }
 
-        /// <summary>
-        /// Exceptions logged from now on (the game logs those its frames and coroutines throw).
-        /// </summary>
-        private static List<string> LoggedExceptions()
-        {
-            List<string> logged = new List<string>();
-            Application.logMessageReceived += (message, stack, type) =>
-            {
-                if (type == LogType.Exception)
-                {
-                    logged.Add(message + stack);
-                }
-            };
-            return logged;
-        }
-
-        private static T Top<T>() where T : UIScreen
-        {
-            T top = null;
-            Assert.True(GameHost.RunWall(() => (top = UIManager.Instance.TopScreen() as T) != null && GameHost.Settled()), typeof(T).Name + " on top: " + UIManager.Instance.TopScreen());
-            return top;
-        }
-
         private static GachaDetailController OpenFirstGacha()
         {
             Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.Gacha));
-            Top<GachaMainController>().tileRoot.GetChild(0).GetComponent<GachaTileScript>().OnClick();
-            return Top<GachaDetailController>();
+            GameHost.Top<GachaMainController>().tileRoot.GetChild(0).GetComponent<GachaTileScript>().OnClick();
+            return GameHost.Top<GachaDetailController>();
         }
 
         /// <summary>
@@ -78,26 +55,26 @@ namespace Game.Tests
             try
             {
                 GameHost.EnterFrontEnd();
-                List<string> exceptions = LoggedExceptions();
+                List<string> exceptions = GameHost.LoggedExceptions();
                 // db_GachaEvents GE_Basic: 1000 SoftCurrency a box; the claim button pulls as many as the coins pay for.
-                SetCurrency("SoftCurrency", 1500);
+                GameHost.SetCurrency("SoftCurrency", 1500);
                 GachaDetailController details = OpenFirstGacha();
                 List<RewardEntry> rewards = PullAndReveal(details, 1);
                 Assert.Equal("GE_Basic", Singleton<GachaManager>.Instance.GachaEvent.Event.ID);
-                Assert.Same(details, Top<GachaDetailController>());
+                Assert.Same(details, GameHost.Top<GachaDetailController>());
                 Assert.False(GachaSequenceController.Instance.GachaSequenceActive);
                 Assert.Equal(500 + Drops(rewards, "SoftCurrency"), Resources.GetCurrencyAmount("SoftCurrency"));
                 Assert.Equal(Account.Currencies["SoftCurrency"], Resources.GetCurrencyAmount("SoftCurrency"));
 
-                SetCurrency("SoftCurrency", 3500);
+                GameHost.SetCurrency("SoftCurrency", 3500);
                 details.Back();
                 details = OpenFirstGacha();
                 rewards = PullAndReveal(details, 3);
                 // Three boxes or more end on the results, one tile per five items.
-                GachaResultController results = Top<GachaResultController>();
+                GachaResultController results = GameHost.Top<GachaResultController>();
                 Assert.Equal(3, results.GetComponentsInChildren<ItemTileScript>().Length);
                 results.Back();
-                Assert.Same(details, Top<GachaDetailController>());
+                Assert.Same(details, GameHost.Top<GachaDetailController>());
                 Assert.True(UIManager.Instance.TryGetScreen<GachaMainController>().GetComponent<UnityEngine.UI.GraphicRaycaster>().enabled);
                 Assert.Equal(500 + Drops(rewards, "SoftCurrency"), Resources.GetCurrencyAmount("SoftCurrency"));
                 Assert.Equal(Account.Currencies["SoftCurrency"], Resources.GetCurrencyAmount("SoftCurrency"));
@@ -112,7 +89,7 @@ namespace Game.Tests
         private static StoreMain OpenStoreTab(string tab)
         {
             Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.Store));
-            StoreMain store = Top<StoreMain>();
+            StoreMain store = GameHost.Top<StoreMain>();
             store.OnClickTab(tab);
             Assert.True(GameHost.RunWall(() => store.currentTabType.ToString() == tab && GameHost.Settled()), "tab " + tab);
             return store;
@@ -127,10 +104,10 @@ namespace Game.Tests
             try
             {
                 GameHost.EnterFrontEnd();
-                List<string> exceptions = LoggedExceptions();
+                List<string> exceptions = GameHost.LoggedExceptions();
                 // The Store advert placement on, as the segmentation's own override sets it.
                 DetachedSingleton<GameSegmentationManager>.Instance.SetAdvertPlacements(GameSegmentationManager.ParseAdvertPlacements("Store"), true);
-                SetCurrency("HardCurrency", 7);
+                GameHost.SetCurrency("HardCurrency", 7);
                 StoreMain store = OpenStoreTab("Cash");
 
                 // db_StoreData's real-money packages shown in the currency store, priced from the data.
@@ -162,7 +139,7 @@ namespace Game.Tests
                 Assert.DoesNotContain("m_ProductID", PlayerPrefs.GetString("pendingPurchases", string.Empty));
                 Assert.False(WPIAPManager.Instance.isPurchasing);
                 Singleton<SimplePopupController>.Instance.OnClickOK();
-                Assert.Same(store, Top<StoreMain>());
+                Assert.Same(store, GameHost.Top<StoreMain>());
                 Assert.Empty(exceptions);
             }
             finally
@@ -178,21 +155,21 @@ namespace Game.Tests
             try
             {
                 GameHost.EnterFrontEnd();
-                List<string> exceptions = LoggedExceptions();
-                SetCurrency("HardCurrency", 20);
+                List<string> exceptions = GameHost.LoggedExceptions();
+                GameHost.SetCurrency("HardCurrency", 20);
                 Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.Store));
-                StoreMain store = Top<StoreMain>();
+                StoreMain store = GameHost.Top<StoreMain>();
                 Assert.True(GameHost.RunWall(() => store.GetComponentsInChildren<StoreOfferTile>().Length == 2 && GameHost.Settled()), "offers");
                 // The store stays on its Offers tab: db_Offers' listed offer and db_GrabBags' store bag.
                 Assert.Equal(StoreMain.TabType.Offers, store.currentTabType);
                 StoreOfferTile[] tiles = store.GetComponentsInChildren<StoreOfferTile>();
                 Assert.Contains(tiles, t => t.offersData != null && t.offersData.ID == "Offer_Starter");
                 tiles.First(t => t.grabBagID == "Bag_Basic").OnClick();
-                GrabBagModalScript bag = Top<GrabBagModalScript>();
+                GrabBagModalScript bag = GameHost.Top<GrabBagModalScript>();
 
                 // Bag_Basic costs HardCurrency:50; 30 short, the popup offers db_StoreData's 100 pack.
                 bag.OnClickBuy();
-                StorePackOfferPopup pack = Top<StorePackOfferPopup>();
+                StorePackOfferPopup pack = GameHost.Top<StorePackOfferPopup>();
                 Assert.Equal("$0.99", pack.BuyPrice.text);
                 Assert.Equal(LORNETIALocalization.GetFormattedNumber(100), pack.CashAmount.text);
                 pack.OnGetMoreClick();
@@ -200,9 +177,9 @@ namespace Game.Tests
                 Singleton<SimplePopupController>.Instance.OnClickOK();
                 Assert.Equal(20, Account.Currencies["HardCurrency"]);
                 pack.Back();
-                Assert.Same(bag, Top<GrabBagModalScript>());
+                Assert.Same(bag, GameHost.Top<GrabBagModalScript>());
 
-                SetCurrency("HardCurrency", 80);
+                GameHost.SetCurrency("HardCurrency", 80);
                 List<GrabBagOpenData> opened = null;
                 ICMultiplayer.Instance.onProcessGrabBagOpen += (items, transaction) => opened = items;
                 bag.OnClickBuy();
@@ -229,26 +206,26 @@ namespace Game.Tests
             try
             {
                 GameHost.EnterFrontEnd();
-                List<string> exceptions = LoggedExceptions();
-                SetCurrency("HardCurrency", 15);
-                SetCurrency("SoftCurrency", 0);
+                List<string> exceptions = GameHost.LoggedExceptions();
+                GameHost.SetCurrency("HardCurrency", 15);
+                GameHost.SetCurrency("SoftCurrency", 0);
                 StoreMain store = OpenStoreTab("Gold");
                 // db_StoreData SC_Conversion_1: 10 HardCurrency for 1000 SoftCurrency.
                 StoreGoldTile tile = store.GetComponentsInChildren<StoreGoldTile>().Single(t => t.packageID == "SC_Conversion_1");
                 store.OnCurrencyConvertTileClicked(tile);
-                Top<StoreConfirmModals>().OnClickGoldBuy();
+                GameHost.Top<StoreConfirmModals>().OnClickGoldBuy();
                 Assert.True(GameHost.RunWall(() => Resources.GetCurrencyAmount("SoftCurrency") == 1000 && GameHost.Settled(), 10), "converted");
                 Assert.Equal(5, Resources.GetCurrencyAmount("HardCurrency"));
                 Assert.Equal(5, Account.Currencies["HardCurrency"]);
                 Assert.Equal(1000, Account.Currencies["SoftCurrency"]);
 
                 store.OnCurrencyConvertTileClicked(tile);
-                StoreConfirmModals modal = Top<StoreConfirmModals>();
+                StoreConfirmModals modal = GameHost.Top<StoreConfirmModals>();
                 modal.OnClickGoldBuy();
                 Assert.Equal(LORNETIALocalization.Get("!!SIM_GET_TICKETS_TITLE"), Singleton<SimplePopupController>.Instance.CurrentPopup.Title);
                 Singleton<SimplePopupController>.Instance.OnClickNo();
                 modal.OnClickGoldClose();
-                Assert.Same(store, Top<StoreMain>());
+                Assert.Same(store, GameHost.Top<StoreMain>());
                 Assert.Equal(5, Account.Currencies["HardCurrency"]);
                 Assert.Equal(1000, Resources.GetCurrencyAmount("SoftCurrency"));
                 Assert.Empty(exceptions);
@@ -264,24 +241,6 @@ namespace Game.Tests
             get { return GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID); }
         }
 
-        private static void SetCurrency(string id, int amount)
-        {
-            Account.Currencies[id] = amount;
-            ReloadCurrencies();
-        }
-
-        /// <summary>
-        /// After a change to the account on the server, the client reads its currencies again as
-        /// its login load does.
-        /// </summary>
-        private static void ReloadCurrencies()
-        {
-            bool? loaded = null;
-            Multiplayer.Multiplayer.GetAllCurrency(SessionManager.Instance.theSession, (success, dict) => loaded = success).Execute();
-            Assert.True(GameHost.RunWall(() => loaded != null, 10));
-            Assert.True(loaded.Value);
-        }
-
         [Fact]
         public void BagTokenThePlayerHoldsIsListedInTheInventoryAsItsBagAndOpensIt()
         {
@@ -290,7 +249,7 @@ namespace Game.Tests
             {
                 GameHost.EnterFrontEnd();
                 Account.Currencies["BagToken_Basic"] = 2;
-                ReloadCurrencies();
+                GameHost.ReloadCurrencies();
                 Assert.True(BottomMenuController.Instance.OnClickButtonScreenInfo("Inventory", null), "inventory tab");
                 InventoryController inventory = null;
                 Assert.True(GameHost.RunWall(() => (inventory = UIManager.Instance.TopScreen() as InventoryController) != null && GameHost.Settled()), "inventory screen");
@@ -339,7 +298,7 @@ namespace Game.Tests
                 // contract offer, priced by the billing from its db_StoreData package; buying is refused.
                 Assert.True(MainMenuController.Instance.contractSaleButton.ButtonParent.activeSelf);
                 MainMenuController.Instance.OnClickContractBag();
-                CashContractDetailsController buy = Top<CashContractDetailsController>();
+                CashContractDetailsController buy = GameHost.Top<CashContractDetailsController>();
                 Assert.True(GameHost.RunWall(() => buy.buyCostText.text == "$9.99"), buy.buyCostText.text);
                 KFFIAPManager.TransactionResultType? result = null;
                 WPIAPManager.Instance.onPurchaseRequestComplete += r => result = r;
@@ -351,7 +310,7 @@ namespace Game.Tests
                 Assert.True(GameHost.RunWall(GameHost.Settled), "buy screen closed");
 
                 Account.Currencies["CashContractToken_1"] = 1;
-                ReloadCurrencies();
+                GameHost.ReloadCurrencies();
                 bool checkedContract = false;
                 MainMenuController.Instance.CashContractCheck(() => checkedContract = true).Execute();
 
@@ -548,7 +507,7 @@ namespace Game.Tests
                 // Its info button lists what the event can give of the kinds the table shows (db_GachaWeights
                 // WT_Gacha_Basic: coins, cash and a health pack; not the character XP).
                 ((GachaDetailController)UIManager.Instance.TopScreen()).OnClickInfoButton();
-                GachaLootTableController table = Top<GachaLootTableController>();
+                GachaLootTableController table = GameHost.Top<GachaLootTableController>();
                 Assert.Equal(3, table.GetComponentInChildren<ScrollerController>().GetData().Length);
                 table.OnClickBack();
                 Assert.True(GameHost.RunWall(() => TopName() == GachaDetailController.PREFAB_NAME && GameHost.Settled(), 10), TopName());
