@@ -1640,8 +1640,8 @@ public class PostMatchController : MonoBehaviour
 
 	public void OnClickExit()
 	{
-		// Fight card exit pushes the rewards screen only on a victory and never continues to the
-		// normal exit path.
+		// Fight card exit pushes the rewards screen on a victory and the lose-match popup on a
+		// defeat; their close continues with OnClickExitFightCard, not the normal exit path.
 		if (Singleton<WPGame>.Instance.fightCardMode)
 		{
 			QuestData quest = Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest;
@@ -1672,6 +1672,13 @@ public class PostMatchController : MonoBehaviour
 				nextParams.Add("fullScreenCloseButton", true);
 				nextParams.Add("noPlayerHealthRemaining", (int)Singleton<WPGame>.Instance.Players[0].HP <= 0);
 				Singleton<UIManager>.Instance.QueuePush("frontEnd_fight_card_rewards", nextParams);
+			}
+			else if (!isVictory)
+			{
+				UIScreen.ScreenInfo loseParams = new UIScreen.ScreenInfo();
+				loseParams.Add("currentFightCard", fightCard);
+				loseParams.Add("postMatchController", this);
+				Singleton<UIManager>.Instance.QueuePush("frontEnd_fight_card_lose_match", loseParams);
 			}
 			return;
 		}

@@ -304,8 +304,9 @@ namespace GameServer
 
         /// <summary>
         /// JOIN_FIGHT_CARD: enters the listed wrestlers (their IDs) in the db_FightCards card (they
-        /// are flagged InFightCard); the card's first FreePlays joins are free, later ones cost
-        /// TicketCost of TicketID. Data is [ transaction id, [ the entered wrestlers ] ].
+        /// are flagged InFightCard, their talent is the card's reward tier); the card's first
+        /// FreePlays joins are free, later ones cost TicketCost of TicketID. Data is
+        /// [ transaction id, [ the entered wrestlers ] ].
         /// </summary>
         private static void JoinFightCard(CallContext ctx)
         {
@@ -326,9 +327,11 @@ namespace GameServer
             }
             ctx.Player.FightCardJoins[cardId] = joins + 1;
             ctx.Player.FightCardWins.Remove(cardId);
+            ctx.Player.FightCardTalent[cardId] = 0;
             JsonArray entered = new JsonArray();
             foreach (JsonObject wrestler in wrestlers)
             {
+                ctx.Player.FightCardTalent[cardId] += Talent(wrestler);
                 wrestler["InFightCard"] = true;
                 entered.Add(wrestler.DeepClone());
             }
@@ -337,19 +340,73 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The one-time reward of a won quest of a current fight card's league (db_FightCards
-        /// LeagueID): of the card's RewardID tier (db_FightCardRewards) whose MinTalent..MaxTalent
-        /// holds the team's talent, the RewardTable_N of the quest's place N in the league; granted
-        /// once a join.
+        /// The client's WrestlerItem.Talent: the power of the wrestler's level (the
+        /// Power_RangeForCharacterLevel of its rarity, db_Wrestler a0, at its Level's share of
+        /// Power_MaxLevelForCalc), of each move of its loadout (the first b15 it knows; the
+        /// Power_RangeForMove of the rarity at the move's level's share of
+        /// Power_MaxMoveLevelForCalc) and of its gear (db_JaegerGear of its group: a1 a fitted slot
+        /// of its gear level, a2 + a1 each slot of each level below).
         /// </summary>
-        private static void GrantFightCardReward(CallContext ctx, string leagueId, string questId, int talent)
+        private static int Talent(JsonObject wrestler)
+        {
+            JsonObject row = Blueprints.Row("Wrestler", "ID", Blueprints.Str(wrestler, "ID"));
+            int rarity = Blueprints.Int(row, "a0", 1);
+            int talent = RangePower("Power_RangeForCharacterLevel", rarity, Level(wrestler), Blueprints.MiscInt("Power_MaxLevelForCalc", 100));
+            List<JsonNode> known = new List<JsonNode>();
+            known.AddRange(wrestler["InnateCards"] as JsonArray ?? new JsonArray());
+            known.AddRange(wrestler["LearnedCards"] as JsonArray ?? new JsonArray());
+            int moves = 0;
+            foreach (JsonNode id in wrestler["Loadout"] as JsonArray ?? new JsonArray())
+            {
+                JsonObject move = (JsonObject)known.Find(m => m is JsonObject && Blueprints.Str((JsonObject)m, "ID") == Blueprints.ToText(id));
+                if (move != null && moves++ < Blueprints.Int(row, "b15", 3))
+                {
+                    talent += RangePower("Power_RangeForMove", rarity, Math.Max(1, Blueprints.Int(move, "Level", 1)), Blueprints.MiscInt("Power_MaxMoveLevelForCalc", 10));
+                }
+            }
+            JsonObject gear = GearRow(wrestler);
+            if (gear == null)
+            {
+                return talent;
+            }
+            foreach (JsonNode fitted in wrestler["GearSlots"] as JsonArray ?? new JsonArray())
+            {
+                talent += fitted != null && fitted.GetValue<bool>() ? Blueprints.Int(gear, "a1") : 0;
+            }
+            foreach (JsonObject below in Blueprints.Table("JaegerGear").FindAll(g => Blueprints.Str(g, "gid") == Blueprints.Str(gear, "gid") && Blueprints.Int(g, "a0") < Blueprints.Int(gear, "a0")))
+            {
+                talent += Blueprints.Int(below, "a2", 100) + Blueprints.Int(below, "a1") * Blueprints.MiscInt("JaegerGearSlotCount", 6);
+            }
+            return talent;
+        }
+
+        /// <summary>
+        /// The [min, max] of the MiscParams range list at the rarity's row (clamped), at the
+        /// level's share of maxLevel, rounded.
+        /// </summary>
+        private static int RangePower(string ranges, int rarity, int level, int maxLevel)
+        {
+            JsonArray rows = (JsonArray)Blueprints.MiscParam(ranges);
+            JsonNode range = rows[Math.Clamp(rarity - 1, 0, rows.Count - 1)];
+            float min = range[0].GetValue<int>();
+            return (int)Math.Round(min + (range[1].GetValue<int>() - min) * ((level - 1) / (float)(maxLevel - 1)));
+        }
+
+        /// <summary>
+        /// The one-time reward of a won quest of a current fight card's league (db_FightCards
+        /// LeagueID) to a player who joined the card: of the card's RewardID tier
+        /// (db_FightCardRewards) whose MinTalent..MaxTalent holds the talent the player joined
+        /// with, the RewardTable_N of the quest's place N in the league; granted once a join.
+        /// </summary>
+        private static void GrantFightCardReward(CallContext ctx, string leagueId, string questId)
         {
             JsonObject card = Blueprints.Table("FightCards").Find(c => Blueprints.Str(c, "LeagueID") == leagueId && IsCurrent(c, "StartTime", "EndTime"));
-            if (card == null)
+            int talent;
+            string cardId = Blueprints.Str(card, "FightCardID");
+            if (card == null || !ctx.Player.FightCardTalent.TryGetValue(cardId, out talent))
             {
                 return;
             }
-            string cardId = Blueprints.Str(card, "FightCardID");
             if (!ctx.Player.FightCardWins.ContainsKey(cardId))
             {
                 ctx.Player.FightCardWins[cardId] = new List<string>();

@@ -116,7 +116,7 @@ namespace GameServer
             RecordQuest(ctx.Player, ctx.Str("book_id"), difficulty, ctx.Str("league_id"), questId, win ? stars : 0);
             if (win)
             {
-                GrantFightCardReward(ctx, ctx.Str("league_id"), questId, ctx.Int("user_talent"));
+                GrantFightCardReward(ctx, ctx.Str("league_id"), questId);
             }
             ctx.AddInventoryUpdate();
             ctx.Reply(mode, win, wrestlers, rewards, new JsonObject(), 0L, baseCount);

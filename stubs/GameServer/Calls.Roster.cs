@@ -404,8 +404,23 @@ namespace GameServer
         private static int HpBase(JsonObject wrestler)
         {
             JsonObject row = Blueprints.Row("Wrestler", "ID", Blueprints.Str(wrestler, "ID"));
-            List<JsonObject> levels = Blueprints.Table("JaegerLevels");
             int maxLevel = Blueprints.Int(row, "a7", 2);
+            int level = Level(wrestler);
+            float pct = (float)(level - 1) / (float)(maxLevel - 1);
+            float exp = (float)(Math.Pow(2, pct) - 1);
+            float growth = exp + (pct - exp) * Blueprints.Float(row, "b14");
+            int minHp = Blueprints.Int(row, "b0");
+            return minHp + (int)((Blueprints.Int(row, "b1") - minHp) * growth);
+        }
+
+        /// <summary>
+        /// The level the wrestler's Xp reaches in db_JaegerLevels, capped at db_Wrestler a7 and the
+        /// table (the player's rank cap is not counted).
+        /// </summary>
+        private static int Level(JsonObject wrestler)
+        {
+            List<JsonObject> levels = Blueprints.Table("JaegerLevels");
+            int maxLevel = Blueprints.Int(Blueprints.Row("Wrestler", "ID", Blueprints.Str(wrestler, "ID")), "a7", 2);
             int xp = Blueprints.Int(wrestler, "Xp");
             int level = 1;
             int total = 0;
@@ -418,11 +433,7 @@ namespace GameServer
                 }
                 level++;
             }
-            float pct = (float)(level - 1) / (float)(maxLevel - 1);
-            float exp = (float)(Math.Pow(2, pct) - 1);
-            float growth = exp + (pct - exp) * Blueprints.Float(row, "b14");
-            int minHp = Blueprints.Int(row, "b0");
-            return minHp + (int)((Blueprints.Int(row, "b1") - minHp) * growth);
+            return level;
         }
 
         /// <summary>

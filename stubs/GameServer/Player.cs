@@ -52,6 +52,8 @@ namespace GameServer
         public Dictionary<string, int> FightCardJoins = new Dictionary<string, int>();
         /// <summary>Fight card id to the quests won since the last join (their reward granted).</summary>
         public Dictionary<string, List<string>> FightCardWins = new Dictionary<string, List<string>>();
+        /// <summary>Fight card id to the talent of the wrestlers the player last joined it with.</summary>
+        public Dictionary<string, int> FightCardTalent = new Dictionary<string, int>();
         public string AllianceId;
         /// <summary>Help pips held (a help sent to a faction member's heal request takes one) as last counted, and the Unix time the next one counts from.</summary>
         public int PipCount = Calls.PIP_MAX;

@@ -211,7 +211,7 @@ namespace Game.Tests
             Assert.Empty(rbe.GetRBEUser("RBE_Event_1").ClaimableMilestones);
             Assert.False(reached.ClaimGroup.activeSelf);
             Assert.False(Run(cb => Multiplayer.Multiplayer.ClaimRulesBasedEventMilestoneReward(TheSession, "RBE_Event_1", cb)));
-            rewards.CloseScreen();
+            rewards.Back();
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == details && GameHost.Settled()), "rewards closed");
             details.CloseScreen();
             Assert.True(GameHost.RunWall(() => !(UIManager.Instance.TopScreen() is RBEEventDetailsController) && GameHost.Settled()), "details closed");
@@ -227,80 +227,122 @@ namespace Game.Tests
             Assert.Equal("10/50", tile.transform.Find("Content/Progress").GetComponent<TMPro.LORNETIATextMeshProUGUI>().text);
         }
 
+        /// <summary>
+        /// Picks the wrestler from the roster that the blade's replace opens; back on the screen
+        /// of type T.
+        /// </summary>
+        private static void PickFromRoster<T>(CharacterBladeScript blade, WrestlerItem wrestler) where T : UIScreen
+        {
+            T screen = Top<T>();
+            blade.OnClickReplace();
+            Top<RosterInventoryController>();
+            WrestlerTileScript tile = null;
+            Assert.True(GameHost.RunWall(() => (tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler == wrestler)) != null), "roster tile");
+            tile.OnClickPortrait();
+            Assert.Same(screen, Top<T>());
+        }
+
+        /// <summary>
+        /// On the card's map: the quest's info and Go; the prep's first blade takes the wrestler
+        /// and the card's match starts, up to the user's turn.
+        /// </summary>
+        private static WPGame FightTheCardsQuestWith(MapCylinderStackController map, WrestlerItem wrestler)
+        {
+            Assert.True(GameHost.RunWall(() => MapCylinderController.Instance.GetQuestNode("Q_NXT_001") != null && GameHost.Settled()), "quest node");
+            MapCylinderController.Instance.GetQuestNode("Q_NXT_001").OnClickQuestNode();
+            Assert.True(GameHost.RunWall(() => map.eventInfoScreen != null && map.eventInfoScreen.mInfoWindowActive && GameHost.Settled()), "quest info");
+            map.eventInfoScreen.OnClickGo();
+            PickFromRoster<PVEPrepScreenController>(Top<PVEPrepScreenController>().playerBlades[0], wrestler);
+            Assert.Same(wrestler, PlayerInfoScript.Instance.StateData.PlayerWrestlers[0]);
+            Top<PVEPrepScreenController>().OnClickStartBattle();
+            Assert.True(GameHost.RunWall(() => WPGame.HasInstance, 20), "battle: " + GameHost.ActiveScene);
+            WPGame game = WPGame.Instance;
+            Assert.True(GameHost.RunWall(() => game.GetCurrentGameState() == GameState.P1Turn, 20), "no user turn");
+            Assert.True(game.fightCardMode);
+            return game;
+        }
+
         [Fact]
-        public void AFightCardIsJoinedFromItsHubFoughtAndItsTierRewardGranted()
+        public void AFightCardFromTheEventsTabShowsALostMatchAndPaysTheTierOfItsJoinedTeamForAWin()
         {
             GameHost.EnterFrontEnd();
-            // The card's link (as an event tile or a point method's LinkUri gives it).
-            Redirect.CreateFromUri(new Uri("tidalwave://dat.action.fightcard/league=League_NXT")).Go();
+            // The Events tab lists the weekly card; its tile opens the card's hub.
+            Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.PVECircuitSelect_Missions), "events tab");
+            Assert.Single(Top<ModeSelectPVEController>().GetComponentsInChildren<FightCardSelectTile>()).OnClick();
             FightClubController hub = Top<FightClubController>();
             FightCard card = hub.currentFightCard;
             Assert.Equal("FC_Weekly", card.Data.ID);
             Assert.True(card.FreePlaysAvailable);
             Assert.True(card.GetTimeRemaining() > 0);
 
-            // The player taps the first slot's blade and picks a wrestler from the roster it opens.
+            // The player fills the three slots from the roster: their talent (3 x 390) is FCR_1's
+            // tier 2 (RewardTable_1 HardCurrency:20), the tier the hub shows.
+            List<WrestlerItem> roster = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers;
             Assert.Equal(3, hub.blades.Length);
-            hub.blades[0].OnClickReplace();
-            Top<RosterInventoryController>();
-            WrestlerItem wrestler = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers[0];
-            WrestlerTileScript tile = null;
-            Assert.True(GameHost.RunWall(() => (tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler == wrestler)) != null), "roster tile");
-            tile.OnClickPortrait();
-            Assert.Same(hub, Top<FightClubController>());
-            Assert.Same(wrestler, card.Wrestlers[0]);
-            Assert.Same(wrestler, hub.blades[0].Wrestler);
+            for (int i = 0; i < 3; i++)
+            {
+                PickFromRoster<FightClubController>(hub.blades[i], roster[i]);
+                Assert.Same(roster[i], hub.blades[i].Wrestler);
+            }
+            Assert.Equal(2, hub.CurrentRewardTier);
+            FightCardRewardsData.RewardItem tierReward = card.Rewards[hub.CurrentRewardTier - 1].Items[0];
+            Assert.Equal("HardCurrency", tierReward.reward.GetItemID());
 
             // Join through the confirmation modal (the first join is the card's free play): the
-            // card's map opens.
+            // server keeps the joined talent, none before, and the card's map opens.
+            Assert.False(Me.FightCardTalent.ContainsKey("FC_Weekly"));
             hub.OnClickJoin();
             Top<FightClubModalsScript>().OnClickJoin();
             Assert.True(GameHost.RunWall(() => card.Joined), "joined");
             Assert.Equal(1, Me.FightCardJoins["FC_Weekly"]);
+            Assert.Equal(hub.lastKnownTalent, Me.FightCardTalent["FC_Weekly"]);
             Assert.StartsWith("fc_", card.TransactionID);
-            MapCylinderStackController map = Top<MapCylinderStackController>();
-            Assert.True(GameHost.RunWall(() => MapCylinderController.Instance.GetQuestNode("Q_NXT_001") != null && GameHost.Settled()), "quest node");
-            MapCylinderController.Instance.GetQuestNode("Q_NXT_001").OnClickQuestNode();
-            Assert.True(GameHost.RunWall(() => map.eventInfoScreen != null && map.eventInfoScreen.mInfoWindowActive && GameHost.Settled()), "quest info");
-            map.eventInfoScreen.OnClickGo();
-            // The prep's first blade books a wrestler from the card's team (its roster pick).
-            PVEPrepScreenController prep = Top<PVEPrepScreenController>();
-            prep.playerBlades[0].OnClickReplace();
-            Top<RosterInventoryController>();
-            Assert.True(GameHost.RunWall(() => (tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler == wrestler)) != null), "prep roster tile");
-            tile.OnClickPortrait();
-            Assert.Same(prep, Top<PVEPrepScreenController>());
-            Assert.Same(wrestler, PlayerInfoScript.Instance.StateData.PlayerWrestlers[0]);
-            prep.OnClickStartBattle();
-            Assert.True(GameHost.RunWall(() => WPGame.HasInstance, 20), "battle: " + GameHost.ActiveScene);
 
-            // The card's match, won: EndMatch grants the tier's reward for the quest (the team's
-            // talent is within FCR_1 tier 1: RewardTable_1 SoftCurrency:500).
-            Assert.Equal(1, card.GetRewardTier().Tier);
-            WPGame game = WPGame.Instance;
-            Assert.True(GameHost.RunWall(() => game.GetCurrentGameState() == GameState.P1Turn, 20), "no user turn");
-            Assert.True(game.fightCardMode);
-            int soft = Me.Currencies["SoftCurrency"];
+            // The first match is given up from the pause menu: the lost match's popup shows the
+            // card and its matches won, nothing is paid, and its close goes back to the front end.
+            int hard = Me.Currencies.GetValueOrDefault("HardCurrency");
+            FightTheCardsQuestWith(Top<MapCylinderStackController>(), roster[0]);
+            BattleHudController.Instance.OnClickPause();
+            BattlePauseController.Instance.OnClickQuitBattle();
+            Assert.True(GameHost.RunWall(() => SimplePopupController.Instance.IsActive), "give-up prompt");
+            SimplePopupController.Instance.OnClickNo();
+            FightCardResultsController lost = Top<FightCardResultsController>();
+            Assert.Equal("frontEnd_fight_card_lose_match", lost.m_PrefabShortName);
+            Assert.Equal("Matches Won: 0", lost.MatchesWon.text);
+            Assert.Null(Me.OpenMatch);
+            Assert.Equal(hard, Me.Currencies.GetValueOrDefault("HardCurrency"));
+            lost.Back();
+            Assert.True(GameHost.RunWall(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && GameHost.Settled(), 30), "front end: " + GameHost.ActiveScene);
+
+            // Back to the joined card from its tile, the second match is won with one wrestler
+            // (390 talent, tier 1 on its own): EndMatch pays the tier the hub showed for the quest.
+            Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.PVECircuitSelect_Missions), "events tab");
+            Assert.Single(Top<ModeSelectPVEController>().GetComponentsInChildren<FightCardSelectTile>()).OnClick();
+            WPGame game = FightTheCardsQuestWith(Top<MapCylinderStackController>(), roster[1]);
+            Assert.True(PlayerInfoScript.Instance.SaveData.ResourcesData.GetTotalTalentOfWrestlersOnTeam(true) < card.Rewards[0].MaxTalent);
             // The opponent is worn down; the user's finisher pins it for the win.
             game.ApplyDamage(game.Players[1], (int)game.Players[1].HP);
             AbilityState finisher = System.Linq.Enumerable.First(game.Players[0].AbilitySet, a => a != null && a.IsFinisher());
             finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
             BattleHudController.Instance.TriggerAbilitySequence(finisher);
             bool won = false;
-            Assert.True(GameHost.RunWall(() => (won |= game.GetCurrentGameState() == GameState.P1Victory) && Me.LastActiveQuest == "Q_NXT_001", 60), "no win: " + game.GetCurrentGameState());
+            Assert.True(GameHost.RunWall(() => (won |= game.GetCurrentGameState() == GameState.P1Victory) && Me.OpenMatch == null, 60), "no win: " + game.GetCurrentGameState());
             PostMatchController post = null;
             Assert.True(GameHost.RunWall(() => (post = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null && post.PostMatchOpen, 15), "post-match");
-            // The quest's own drops and guaranteed drop, as the client read them, plus the card's 500.
+            // The quest's own drops, as the client read them, plus the tier's 20.
             RewardManager.QuestRewards quest = RewardManager.mQuestRewards;
             List<RewardEntry> drops = new List<RewardEntry>(quest.ItemLooted) { quest.GuaranteedRewardEntry };
-            Assert.Equal(soft + 500 + drops.FindAll(r => r != null && r.GetItemID() == "SoftCurrency").ConvertAll(r => r.Amount).Sum(), Me.Currencies["SoftCurrency"]);
-            Assert.Equal(Me.Currencies["SoftCurrency"], PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
+            Assert.Equal(hard + tierReward.reward.Amount + drops.FindAll(r => r != null && r.GetItemID() == "HardCurrency").ConvertAll(r => r.Amount).Sum(), Me.Currencies.GetValueOrDefault("HardCurrency"));
+            Assert.Equal(Me.Currencies.GetValueOrDefault("HardCurrency"), PlayerInfoScript.Instance.SaveData.ResourcesData.HardCurrency);
 
-            // The post-match exit shows the card's rewards; leaving them goes back to the front end.
+            // The post-match exit shows the reward the win unlocked; leaving it goes back to the
+            // front end.
             post.OnClickExit();
             FightCardRewardsController rewards = Top<FightCardRewardsController>();
-            Assert.Single(rewards.RewardRoot.GetComponentsInChildren<ItemTileScript>());
-            rewards.CloseScreen();
+            ItemTileScript shown = Assert.Single(rewards.RewardRoot.GetComponentsInChildren<ItemTileScript>());
+            Assert.Same(tierReward.reward, shown.rewardEntry);
+            Assert.Equal(20, shown.rewardEntry.Amount);
+            rewards.Back();
             Assert.True(GameHost.RunWall(() => MainMenuController.HasInstance && GameHost.Settled(), 30), "front end: " + GameHost.ActiveScene);
         }
 
