@@ -53,6 +53,8 @@ public class DailyRewardNoticeNode : GameNoticeNode
         PlayerInfoScript.Instance.SaveData.PlayerData.RemoveNotice(this);
 
         PlayerInfoScript.Instance.SaveWP();
+
+        mActive = false;
     }
 
     /// <summary>

@@ -131,10 +131,9 @@ public class GameNoticeManager : MisaFen.Singleton<GameNoticeManager>
             {
                 if (node != null && node.MyType == _type)
                 {
-                    // Only the first matching node is shown and removed; returning right away
-                    // keeps the loop from running on after removal.
+                    // Only the first matching node is shown; it stays in the list, where its
+                    // popup finds it by ID, until its GiveReward removes it.
                     node.PopulateAndStart();
-                    PlayerInfoScript.Instance.SaveData.PlayerData.RemoveNotice(node);
                     return node;
                 }
             }

@@ -125,8 +125,9 @@ namespace GameServer
         /// <summary>
         /// The rewards of one PVE match: on a win one base drop a star (e1..e3 weights), one loot
         /// drop for each of OneLootDropReq/TwoLootDropReq/ThreeLootDropReq the destroyed loot gems
-        /// reach (c1..c3 weights), the quest's XP (b5) as PlayerRankXP and its guaranteed drop
-        /// (c0, unless grantGuaranteed is false); all granted. A loss gets [0, ""].
+        /// reach (c1..c3 weights), the quest's XP (b5) as PlayerRankXP (with the rewards of each
+        /// rank it reaches) and its guaranteed drop (c0, unless grantGuaranteed is false); all
+        /// granted. A loss gets [0, ""].
         /// </summary>
         private static JsonArray PveRewards(CallContext ctx, JsonObject quest, int difficulty, bool win, int stars, int lootGems, out int baseCount, bool grantGuaranteed = true)
         {
@@ -163,7 +164,21 @@ namespace GameServer
             int xp = Blueprints.Int(quest, "b5");
             if (xp > 0)
             {
+                int rank = Rank(ctx.Player.RankXP);
                 Game.Grant(ctx, "PlayerRankXP", xp);
+                // each rank the XP reaches grants its db_PlayerRankRewards row, as the client's
+                // rank-up popup lists it (Reward1..4 and Token1..4)
+                while (rank < Rank(ctx.Player.RankXP))
+                {
+                    JsonObject row = Blueprints.Row("PlayerRankRewards", "Level", (++rank).ToString());
+                    for (int i = 1; i < 5; i++)
+                    {
+                        foreach (KeyValuePair<string, int> item in Blueprints.ParseItems(Blueprints.Str(row, "Reward" + i) + "," + Blueprints.Str(row, "Token" + i)))
+                        {
+                            Game.Grant(ctx, item.Key, item.Value);
+                        }
+                    }
+                }
             }
             rewards.Add(xp);
             string guaranteed = string.Empty;
@@ -174,6 +189,26 @@ namespace GameServer
             }
             rewards.Add(guaranteed);
             return rewards;
+        }
+
+        /// <summary>
+        /// The player's rank at this RankXP, as the client's XPTableData reads db_XPTables
+        /// "PlayerRank": 1, plus one for each XPToNextLevel cost the XP has passed.
+        /// </summary>
+        private static int Rank(int rankXp)
+        {
+            int rank = 1;
+            int total = 0;
+            foreach (string cost in Blueprints.Str(Blueprints.Row("XPTables", "TableID", "PlayerRank"), "XPToNextLevel").Split(',', StringSplitOptions.RemoveEmptyEntries))
+            {
+                total += Blueprints.ParseInt(cost.Trim(), 0);
+                if (rankXp < total)
+                {
+                    break;
+                }
+                rank++;
+            }
+            return rank;
         }
 
         /// <summary>

@@ -376,22 +376,37 @@ namespace Game.Tests
             PostMatchController screen = null;
             Assert.True(GameHost.RunWall(() => (screen = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null
                 && screen.PostMatchOpen && account.OpenMatch == null, 20), "no results screen");
-            Button advance = screen.GetComponentInChildren<Button>(true);
+            // The XP ranks the player up to 2: the count-up stops at the popup, which lists the
+            // rank's rewards; once it is closed the count-up goes on to the advance button.
+            PlayerRankupController rankup = null;
+            Assert.True(GameHost.RunWall(() => (rankup = UIManager.Instance.TopScreen() as PlayerRankupController) != null && GameHost.Settled(), 30), "no rank-up popup");
+            Dictionary<string, int> shown = new Dictionary<string, int>();
+            foreach (ItemTileScript tile in rankup.GetComponentsInChildren<ItemTileScript>())
+            {
+                shown[tile.rewardEntry.GetItemID()] = tile.rewardEntry.Amount;
+            }
+            List<string> ranked = new List<string>(shown.Keys);
+            Assert.Equal(new[] { "SoftCurrency", "HealthPack", "HardCurrency" }, ranked);
+            rankup.Back();
+            Transform advance = screen.transform.Find("Advance");
             Assert.True(GameHost.RunWall(() => advance.gameObject.activeInHierarchy, 30), "no advance button");
 
-            // The XP tile, the guaranteed drop and the loot boxes show what EndMatch granted.
+            // The XP tile, the guaranteed drop, the loot boxes and the rank-up popup show what
+            // EndMatch granted.
             RewardTileScript xp = Assert.Single(screen.PVERewardTileGrid.GetComponentsInChildren<RewardTileScript>());
             Assert.Equal("PlayerRankXP", xp.Reward.ItemRewarded.GetItemID());
             Assert.Equal(110, xp.Reward.Amount);
             Assert.Equal(110, account.RankXP);
-            Dictionary<string, int> shown = new Dictionary<string, int>();
-            CurrencyTileScript guaranteed = screen.GuaranteedItemSlot.GetComponentInChildren<CurrencyTileScript>();
-            shown[guaranteed.CurrencyReward.GetItemID()] = guaranteed.CurrencyReward.Amount;
+            List<RewardEntry> entries = new List<RewardEntry> { screen.GuaranteedItemSlot.GetComponentInChildren<CurrencyTileScript>().CurrencyReward };
             foreach (GachaContainerTileScript box in screen.LootedTileInGrid)
             {
+                entries.Add(box.Entry);
+            }
+            foreach (RewardEntry entry in entries)
+            {
                 int amount;
-                shown.TryGetValue(box.Entry.GetItemID(), out amount);
-                shown[box.Entry.GetItemID()] = amount + box.Entry.Amount;
+                shown.TryGetValue(entry.GetItemID(), out amount);
+                shown[entry.GetItemID()] = amount + entry.Amount;
             }
             Assert.NotEmpty(screen.LootedTileInGrid);
             foreach (KeyValuePair<string, int> pair in account.Currencies)
@@ -404,7 +419,12 @@ namespace Game.Tests
 
             screen.OnClickExit();
             Assert.True(GameHost.RunWall(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && GameHost.Settled(), 30), "front end not back");
-            Assert.Equal(account.Currencies["SoftCurrency"], PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount("SoftCurrency"));
+            // The closed rank-up is not shown again, and the client holds what the server does.
+            Assert.Null(UIManager.Instance.GetScreen<PlayerRankupController>());
+            foreach (string id in ranked)
+            {
+                Assert.Equal(account.Currencies[id], PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount(id));
+            }
         }
 
         [Fact]
@@ -540,6 +560,10 @@ namespace Game.Tests
         public void AThreeStarredQuestIsSimulatedFromItsRewardsPopupForSimTicketsAndShowsTheWins()
         {
             GameHost.EnterFrontEnd();
+            // The day's reward that the front end offers is claimed first (notices show one at a
+            // time: the sim's rank-up waits for it).
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is DailyRewardController && GameHost.Settled()), "daily reward popup");
+            ((DailyRewardController)UIManager.Instance.TopScreen()).OnClickClaim();
             GameServer.Player account = System.Linq.Enumerable.Single(GameServer.PlayerStore.All);
             account.Currencies["SimTicket"] = 2;
             int answered = 0;
@@ -573,11 +597,20 @@ namespace Game.Tests
             Assert.Equal(0, PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount("SimTicket"));
             // Each simulated win scores the ranked event's win points.
             Assert.Equal(2, account.RbePoints["RBE_Event_1"]["PM_Win"]);
-            // The popup shows what the server granted for both wins, one guaranteed drop included.
+            // The popup shows what the server granted for both wins, one guaranteed drop included,
+            // and the rank-up popup that follows what the rank the wins reach (2) granted.
             Dictionary<string, int> shown = new Dictionary<string, int>();
             foreach (ItemTileScript tile in loot.prizeLayoutGrid.GetComponentsInChildren<ItemTileScript>())
             {
                 shown[tile.rewardEntry.GetItemID()] = tile.rewardEntry.Amount;
+            }
+            PlayerRankupController rankup = null;
+            Assert.True(GameHost.RunWall(() => (rankup = UIManager.Instance.TopScreen() as PlayerRankupController) != null && GameHost.Settled()), "no rank-up popup");
+            foreach (ItemTileScript tile in rankup.GetComponentsInChildren<ItemTileScript>())
+            {
+                int amount;
+                shown.TryGetValue(tile.rewardEntry.GetItemID(), out amount);
+                shown[tile.rewardEntry.GetItemID()] = amount + tile.rewardEntry.Amount;
             }
             Assert.Equal(account.RankXP - xpBefore, shown["PlayerRankXP"]);
             foreach (KeyValuePair<string, int> pair in account.Currencies)
@@ -629,7 +662,8 @@ namespace Game.Tests
             Assert.Equal(5, PlayerInfoScript.Instance.SaveData.ResourcesData.HardCurrency);
 
             // Pinned again, the user declines: the match is lost, EndMatch reaches the server and
-            // the results screen shows the defeat, whose advance button leads back to the front end.
+            // the results screen shows the defeat and no reward (no reward tile, loot box or
+            // first-victory drop), and its advance button leads back to the front end.
             game.ApplyDamage(user, (int)user.HP - 1);
             finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
             DragAMatchingSwap();
@@ -637,9 +671,16 @@ namespace Game.Tests
             popup.NoClicked();
             PostMatchController screen = null;
             Assert.True(GameHost.RunWall(() => (screen = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null && screen.PostMatchOpen
-                && account.OpenMatch == null && screen.GetComponentInChildren<Button>(true).gameObject.activeInHierarchy, 30), "no defeat screen, state " + State);
+                && account.OpenMatch == null && screen.transform.Find("Advance").gameObject.activeInHierarchy, 30), "no defeat screen, state " + State);
             Assert.Equal(GameState.WaitForRetry, State);
+            // The texts read as shown, from the frame after their parts came up.
+            GameHost.RunUntil(() => false, 1);
+            List<string> texts = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(screen.GetComponentsInChildren<TMPro.LORNETIATextMeshProUGUI>(), t => t.text));
+            Assert.Contains("Defeat", texts);
+            Assert.Contains("No rewards this time.", texts);
+            Assert.DoesNotContain(LORNETIALocalization.Get("!!FIRST_VICTORY"), texts);
             Assert.Empty(screen.PVERewardTileGrid.GetComponentsInChildren<RewardTileScript>());
+            Assert.Empty(screen.LootedTileInGrid);
             screen.OnClickExit();
             Assert.True(GameHost.RunWall(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && GameHost.Settled(), 30), "front end not back");
         }

@@ -290,10 +290,11 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => (won |= game.GetCurrentGameState() == GameState.P1Victory) && Me.LastActiveQuest == "Q_NXT_001", 60), "no win: " + game.GetCurrentGameState());
             PostMatchController post = null;
             Assert.True(GameHost.RunWall(() => (post = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null && post.PostMatchOpen, 15), "post-match");
-            // The quest's own drops and guaranteed drop, as the client read them, plus the card's 500.
+            // The quest's own drops and guaranteed drop, as the client read them, plus the card's 500
+            // and the 1000 of rank 2, which the match's XP reaches.
             RewardManager.QuestRewards quest = RewardManager.mQuestRewards;
             List<RewardEntry> drops = new List<RewardEntry>(quest.ItemLooted) { quest.GuaranteedRewardEntry };
-            Assert.Equal(soft + 500 + drops.FindAll(r => r != null && r.GetItemID() == "SoftCurrency").ConvertAll(r => r.Amount).Sum(), Me.Currencies["SoftCurrency"]);
+            Assert.Equal(soft + 500 + 1000 + drops.FindAll(r => r != null && r.GetItemID() == "SoftCurrency").ConvertAll(r => r.Amount).Sum(), Me.Currencies["SoftCurrency"]);
             Assert.Equal(Me.Currencies["SoftCurrency"], PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
 
             // The post-match exit shows the card's rewards; leaving them goes back to the front end.
