@@ -436,8 +436,11 @@ namespace Game.Tests
             // The summary lists the first-time reward, the base rewards and the XP.
             TMPro.LORNETIATextMeshProUGUI label = screen.transform.Find("Buttons/Big/Label").GetComponent<TMPro.LORNETIATextMeshProUGUI>();
             Assert.True(GameHost.RunWall(() => screen.GetComponentsInChildren<PostMatchRewardScrollerTile>().Length >= 3 && label.text == LORNETIALocalization.Get("!!CONTINUE"), 60), "no summary");
-            // A tap is taken once the summary's own reveal has played out, a moment later.
+            // A tap is taken once the summary's own reveal has played out, a moment later, and
+            // the rank-up popup over it is closed.
             GameHost.RunWall(() => false, 1);
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is PlayerRankupController && GameHost.Settled()), "no rank-up popup");
+            ((PlayerRankupController)UIManager.Instance.TopScreen()).Back();
             screen.OnClickBigButton();
             Assert.True(GameHost.RunWall(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && GameHost.Settled(), 30), "front end not back");
             Assert.Equal(110, PlayerInfoScript.Instance.SaveData.PlayerData.RankXP);
