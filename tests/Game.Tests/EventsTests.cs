@@ -317,10 +317,11 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => (won |= game.GetCurrentGameState() == GameState.P1Victory) && Me.OpenMatch == null, 60), "no win: " + game.GetCurrentGameState());
             PostMatchController post = null;
             Assert.True(GameHost.RunWall(() => (post = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null && post.PostMatchOpen, 15), "post-match");
-            // The quest's own drops, as the client read them, plus the tier's 20.
+            // The quest's own drops, as the client read them, plus the tier's 20 and the 20 of rank 2,
+            // which the match's XP reaches.
             RewardManager.QuestRewards quest = RewardManager.mQuestRewards;
             List<RewardEntry> drops = new List<RewardEntry>(quest.ItemLooted) { quest.GuaranteedRewardEntry };
-            Assert.Equal(hard + tierReward.reward.Amount + drops.FindAll(r => r != null && r.GetItemID() == "HardCurrency").ConvertAll(r => r.Amount).Sum(), Me.Currencies.GetValueOrDefault("HardCurrency"));
+            Assert.Equal(hard + tierReward.reward.Amount + 20 + drops.FindAll(r => r != null && r.GetItemID() == "HardCurrency").ConvertAll(r => r.Amount).Sum(), Me.Currencies.GetValueOrDefault("HardCurrency"));
             Assert.Equal(Me.Currencies.GetValueOrDefault("HardCurrency"), PlayerInfoScript.Instance.SaveData.ResourcesData.HardCurrency);
 
             // The post-match exit shows the reward the win unlocked; leaving it goes back to the
