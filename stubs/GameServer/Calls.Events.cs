@@ -237,40 +237,52 @@ namespace GameServer
         }
 
         /// <summary>
-        /// GET_RULES_BASED_EVENTS_PROGRESS: a progress entry for each event the player has points in.
+        /// A progress entry for each current db_RBEEvents event (score 0 where the player has no
+        /// points yet).
         /// </summary>
-        private static void GetRulesBasedEventsProgress(CallContext ctx)
+        private static JsonArray RbeProgressList(Player player)
         {
             JsonArray progress = new JsonArray();
-            foreach (KeyValuePair<string, Dictionary<string, int>> entry in ctx.Player.RbePoints)
+            foreach (JsonObject row in Blueprints.Table("RBEEvents"))
             {
-                progress.Add(RbeProgress(ctx.Player, entry.Key, entry.Value));
+                if (IsCurrent(row, "StartTime", "EndTime"))
+                {
+                    string eventId = Blueprints.Str(row, "EventID");
+                    Dictionary<string, int> points;
+                    player.RbePoints.TryGetValue(eventId, out points);
+                    progress.Add(RbeProgress(player, eventId, points ?? new Dictionary<string, int>()));
+                }
             }
-            ctx.Reply(progress);
+            return progress;
         }
 
         /// <summary>
-        /// GET_RULES_BASED_EVENT_PROGRESS: [ event, progress ] (just the event without points),
-        /// followed by the whole GET_RULES_BASED_EVENTS_PROGRESS list.
+        /// GET_RULES_BASED_EVENTS_PROGRESS: a progress entry for each current event.
+        /// </summary>
+        private static void GetRulesBasedEventsProgress(CallContext ctx)
+        {
+            ctx.Reply(RbeProgressList(ctx.Player));
+        }
+
+        /// <summary>
+        /// GET_RULES_BASED_EVENT_PROGRESS: [ event, progress ] (just the event when it is not a
+        /// current one), followed by the whole GET_RULES_BASED_EVENTS_PROGRESS list.
         /// </summary>
         private static void GetRulesBasedEventProgress(CallContext ctx)
         {
             string eventId = ctx.Str("event_id");
+            JsonObject row = Blueprints.Row("RBEEvents", "EventID", eventId);
             Dictionary<string, int> points;
-            if (ctx.Player.RbePoints.TryGetValue(eventId, out points))
+            if (row != null && IsCurrent(row, "StartTime", "EndTime"))
             {
-                ctx.Reply(eventId, RbeProgress(ctx.Player, eventId, points));
+                ctx.Player.RbePoints.TryGetValue(eventId, out points);
+                ctx.Reply(eventId, RbeProgress(ctx.Player, eventId, points ?? new Dictionary<string, int>()));
             }
             else
             {
                 ctx.Reply(eventId);
             }
-            JsonArray progress = new JsonArray();
-            foreach (KeyValuePair<string, Dictionary<string, int>> entry in ctx.Player.RbePoints)
-            {
-                progress.Add(RbeProgress(ctx.Player, entry.Key, entry.Value));
-            }
-            ctx.Add(MessageType.GET_RULES_BASED_EVENTS_PROGRESS, 0, progress);
+            ctx.Add(MessageType.GET_RULES_BASED_EVENTS_PROGRESS, 0, RbeProgressList(ctx.Player));
         }
 
         /// <summary>

@@ -74,6 +74,8 @@ namespace GameServer
             if (win)
             {
                 CountRbePoints(ctx.Player, "win");
+                // the ranked events' and missions' progress the win moved, as the client takes it at once
+                ctx.Add(MessageType.ATTAIN_RULES_BASED_EVENTS_PROGRESS, 0, RbeProgressList(ctx.Player));
             }
             // Each wrestler keeps the damage the client reports for it (wrestler_damage, by index).
             JsonArray wrestlers = new JsonArray();

@@ -60,7 +60,7 @@ namespace GameServer
                 ["def_wins"] = 0,
                 ["win_streak"] = player.PvpWinStreak,
                 ["fame"] = player.PvpFame,
-                ["last_milestone_fame"] = 0,
+                ["last_milestone_fame"] = player.PvpLastMilestoneFame,
                 ["elo"] = player.PvpElo,
                 ["current_rank"] = Rank(player),
                 ["match_cooldown"] = Math.Max(0, player.PvpCooldownUntil - CallContext.Now) * 1000,
@@ -184,7 +184,8 @@ namespace GameServer
 
         /// <summary>
         /// The result of the PVP match that EndMatch ends (ParseMatchResults): elo and fame move by
-        /// EloStep, a battle log entry goes to both sides, the cooldown starts.
+        /// EloStep, a battle log entry goes to both sides, the cooldown starts; each fame milestone
+        /// the fame passes is mailed (MailMilestones).
         /// </summary>
         private static JsonObject PvpResult(CallContext ctx, JsonObject openMatch, bool win)
         {
@@ -197,6 +198,7 @@ namespace GameServer
             player.PvpElo = Math.Max(0, player.PvpElo + delta);
             int fameDelta = win ? EloStep : 0;
             player.PvpFame += fameDelta;
+            MailMilestones(player);
             player.PvpCooldownUntil = CallContext.Now + MatchCooldownSeconds;
             int opponentElo = 0;
             if (opponent != null)
@@ -219,6 +221,69 @@ namespace GameServer
                 ["xp"] = 0,
                 ["win_streak_reset_time"] = 0,
             };
+        }
+
+        /// <summary>
+        /// Mails the player the reward of each milestone of the current tournament's
+        /// MilestoneRewardTable (db_PVPMilestoneReward: its row and the "^" rows after it) that the
+        /// fame has reached since the last one: a "PVP" mail with its "rewards" { item: amount },
+        /// and the MilestoneReward notification the milestone screens read in custom_data (tourney,
+        /// fame_idx the milestone's place, fame_req, rewards "item:amount").
+        /// </summary>
+        private static void MailMilestones(Player player)
+        {
+            JsonObject tournament = Blueprints.Table("PVPSchedule").Find(t => IsCurrent(t, "Start", "End"));
+            List<JsonObject> milestones = new List<JsonObject>();
+            foreach (JsonObject row in Blueprints.Table("PVPMilestoneReward"))
+            {
+                string id = Blueprints.Str(row, "MilestoneID");
+                if (tournament != null && (id == Blueprints.Str(tournament, "MilestoneRewardTable") || (id == "^" && milestones.Count > 0)))
+                {
+                    milestones.Add(row);
+                }
+                else if (milestones.Count > 0)
+                {
+                    break;
+                }
+            }
+            for (int i = 0; i < milestones.Count; i++)
+            {
+                int required = Blueprints.Int(milestones[i], "FamePointRequired");
+                if (required <= player.PvpLastMilestoneFame || required > player.PvpFame)
+                {
+                    continue;
+                }
+                player.PvpLastMilestoneFame = required;
+                JsonObject rewards = new JsonObject();
+                JsonArray listed = new JsonArray();
+                for (int column = 1; column < 5; column++)
+                {
+                    foreach (KeyValuePair<string, int> item in Blueprints.ParseItems(Blueprints.Str(milestones[i], "MilestoneReward" + column)))
+                    {
+                        rewards[item.Key] = Blueprints.Int(rewards, item.Key) + item.Value;
+                        listed.Add(item.Key + ":" + item.Value);
+                    }
+                }
+                player.Mail.Add(new JsonObject
+                {
+                    ["id"] = Guid.NewGuid().ToString("N"),
+                    ["category"] = "PVP",
+                    ["subject"] = "!!PVP_REWARD_MILESTONE_V2",
+                    ["ts"] = CallContext.Now,
+                    ["read"] = false,
+                    ["claimed"] = false,
+                    ["has_reward"] = true,
+                    ["rewards"] = rewards,
+                    ["custom_data"] = new JsonObject
+                    {
+                        ["notify_id"] = "MilestoneReward",
+                        ["tourney"] = Blueprints.Str(tournament, "TournamentID"),
+                        ["fame_idx"] = i,
+                        ["fame_req"] = required.ToString(),
+                        ["rewards"] = listed,
+                    },
+                });
+            }
         }
 
         private static JsonObject LogEntry(bool win, bool defender, string revengeId, int delta, Player opponent, Player owner)

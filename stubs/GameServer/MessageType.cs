@@ -24,6 +24,7 @@ namespace GameServer
         public const int FF_END_MATCH_BROADCAST = 11250;
         public const int FF_END_BRAWL_BROADCAST = 11230;
         public const int GET_RULES_BASED_EVENTS_PROGRESS = 3401;
+        public const int ATTAIN_RULES_BASED_EVENTS_PROGRESS = 3412;
         public const int GRABBAG_OPEN = 6500;
         public const int INVENTORY_UPDATE_PARTIAL = 9000;
     }

@@ -38,6 +38,8 @@ namespace GameServer
         public int PvpWinStreak;
         public int PvpElo = 1000;
         public int PvpFame;
+        /// <summary>The FamePointRequired of the last fame milestone the player's fame has passed (its reward mailed).</summary>
+        public int PvpLastMilestoneFame;
         public long PvpCooldownUntil;
         public bool PvpJoined;
         public string PvpDefensiveLoadout = string.Empty;

@@ -65,7 +65,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ThePvpHubListsAnotherPlayersDefenceAndStartsAMatchAgainstIt()
+        public void ThePvpHubListsAnotherPlayersDefenceAndAWonMatchAgainstItPaysTheFameMilestoneAndMovesTheWinMission()
         {
             GameHost.EnterFrontEnd();
             GameServer.Player rival = Me;
@@ -97,6 +97,50 @@ namespace Game.Tests
             // The battle then loads (through the loading screen), against the match the server keeps.
             Assert.True(GameHost.RunWall(() => WPGame.HasInstance, 20), "battle load: " + GameHost.ActiveScene);
             Assert.Equal(rival.Id, (string)me.OpenMatch["opponent_id"]);
+
+            // The match won with the loot gems matched for the first loot drop: the results show
+            // its fame bonus and nothing throws.
+            List<string> exceptions = new List<string>();
+            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) { exceptions.Add(message + " " + stack); } };
+            WPGame game = WPGame.Instance;
+            Assert.True(GameHost.RunWall(() => game.GetCurrentGameState() == GameState.P1Turn, 20), "no user turn");
+            game.Teams[0].lootGemCount = MiscParams.OneLootDropReq;
+            game.ApplyDamage(game.Players[1], (int)game.Players[1].HP);
+            AbilityState finisher = game.Players[0].AbilitySet.Find(a => a != null && a.IsFinisher());
+            finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
+            BattleHudController.Instance.TriggerAbilitySequence(finisher);
+            PostMatchController post = null;
+            Assert.True(GameHost.RunWall(() => (post = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null && post.PostMatchOpen && me.OpenMatch == null, 40), "no results, state " + game.GetCurrentGameState());
+            Assert.True(GameHost.RunWall(() => RewardManager.mQuestRewards.CurrencyLooted.Count == 1), "no fame bonus");
+            Assert.Equal("PVPFamePoint", RewardManager.mQuestRewards.CurrencyLooted[0].GetItemID());
+
+            // The win's fame (20) passes the first milestone (10 fame, SoftCurrency:500): the hub's
+            // milestone rewards offer its claim, which grants it here and on the server.
+            post.OnClickExit();
+            hub = Top<PVPHubPanel>();
+            Assert.Equal(20, ICMultiplayer.lastTournamentPlayerData.fame);
+            Assert.Equal(10, ICMultiplayer.lastTournamentPlayerData.fameLastMilestone);
+            hub.OnClickFameReward();
+            PVPMilestoneRewardController milestones = Top<PVPMilestoneRewardController>();
+            PVPMilestoneRewardTileScript reached = null;
+            Assert.True(GameHost.RunWall(() => (reached = Array.Find(milestones.GetComponentsInChildren<PVPMilestoneRewardTileScript>(), t => t.ClaimGroup.activeSelf)) != null), "no claim");
+            Assert.Equal(10, reached.MilestoneEntry.FamePointRequired);
+            int soft = me.Currencies["SoftCurrency"];
+            reached.OnClaimClick();
+            Assert.True(GameHost.RunWall(() => PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency == soft + 500 && GameHost.Settled()), "not claimed");
+            Assert.Equal(soft + 500, me.Currencies["SoftCurrency"]);
+            Assert.False(reached.ClaimGroup.activeSelf);
+
+            // Back on the main menu, the missions tab shows the win on its tile (10 points of 50).
+            milestones.OnClickBack();
+            Top<PVPHubPanel>().OnClickBack();
+            Assert.True(GameHost.RunWall(() => MainMenuController.Instance.CanButtonClick() && GameHost.Settled()), "main menu");
+            MainMenuController.Instance.OnClickMissions();
+            MissionMainController missions = Top<MissionMainController>();
+            missions.OnClickTab_Missions();
+            Assert.True(GameHost.RunWall(() => missions.GetComponentsInChildren<MissionTileController>().Length > 0), "mission tiles");
+            Assert.Equal("10/50", Assert.Single(missions.GetComponentsInChildren<MissionTileController>()).transform.Find("Content/Progress").GetComponent<TMPro.LORNETIATextMeshProUGUI>().text);
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -148,6 +192,17 @@ namespace Game.Tests
         {
             GameHost.EnterFrontEnd();
             GameServer.Player me = Me;
+            // With no points yet the event's milestone rewards open on its segment's two tiles,
+            // none to claim.
+            MainMenuController.Instance.OnClickRBE();
+            Assert.Single(Top<RBEEventListController>().GetComponentsInChildren<RBEEventListTileScript>()).OnClickEventTile();
+            Assert.Equal("0", Top<RBEEventDetailsController>().scoreText.text);
+            Top<RBEEventDetailsController>().OnClickRewards((int)RBEPanelMode.Milestone);
+            Assert.True(GameHost.RunWall(() => Top<RBERewardsController>().GetComponentsInChildren<PVPMilestoneRewardTileScript>().Length == 2), "milestone tiles at no points");
+            Assert.DoesNotContain(Top<RBERewardsController>().GetComponentsInChildren<PVPMilestoneRewardTileScript>(), t => t.ClaimGroup.activeSelf);
+            Top<RBERewardsController>().CloseScreen();
+            Top<RBEEventDetailsController>().CloseScreen();
+            Assert.True(GameHost.RunWall(() => !(UIManager.Instance.TopScreen() is RBEEventDetailsController) && GameHost.Settled()), "details closed");
             me.RbePoints["RBE_Event_1"] = new Dictionary<string, int> { { "PM_Win", 3 }, { "PM_Gacha", 3 } };
             me.RbePoints["RBE_Mission_Win"] = new Dictionary<string, int> { { "PM_Win", 1 } };
             // A gacha pull (the call of the gacha screen's pull button; its price on the server)
