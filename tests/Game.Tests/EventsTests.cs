@@ -100,15 +100,11 @@ namespace Game.Tests
 
             // The match won with the loot gems matched for the first loot drop: the results show
             // its fame bonus and nothing throws.
-            List<string> exceptions = new List<string>();
-            Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) { exceptions.Add(message + " " + stack); } };
+            List<string> exceptions = GameHost.LoggedExceptions();
             WPGame game = WPGame.Instance;
             Assert.True(GameHost.RunWall(() => game.GetCurrentGameState() == GameState.P1Turn, 20), "no user turn");
             game.Teams[0].lootGemCount = MiscParams.OneLootDropReq;
-            game.ApplyDamage(game.Players[1], (int)game.Players[1].HP);
-            AbilityState finisher = game.Players[0].AbilitySet.Find(a => a != null && a.IsFinisher());
-            finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
-            BattleHudController.Instance.TriggerAbilitySequence(finisher);
+            GameHost.WearDownTheOpponentsAndPlayTheFinisher(game);
             PostMatchController post = null;
             Assert.True(GameHost.RunWall(() => (post = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null && post.PostMatchOpen && me.OpenMatch == null, 40), "no results, state " + game.GetCurrentGameState());
             Assert.True(GameHost.RunWall(() => RewardManager.mQuestRewards.CurrencyLooted.Count == 1), "no fame bonus");
@@ -117,11 +113,11 @@ namespace Game.Tests
             // The win's fame (20) passes the first milestone (10 fame, SoftCurrency:500): the hub's
             // milestone rewards offer its claim, which grants it here and on the server.
             post.OnClickExit();
-            hub = Top<PVPHubPanel>();
+            hub = GameHost.Top<PVPHubPanel>();
             Assert.Equal(20, ICMultiplayer.lastTournamentPlayerData.fame);
             Assert.Equal(10, ICMultiplayer.lastTournamentPlayerData.fameLastMilestone);
             hub.OnClickFameReward();
-            PVPMilestoneRewardController milestones = Top<PVPMilestoneRewardController>();
+            PVPMilestoneRewardController milestones = GameHost.Top<PVPMilestoneRewardController>();
             PVPMilestoneRewardTileScript reached = null;
             Assert.True(GameHost.RunWall(() => (reached = Array.Find(milestones.GetComponentsInChildren<PVPMilestoneRewardTileScript>(), t => t.ClaimGroup.activeSelf)) != null), "no claim");
             Assert.Equal(10, reached.MilestoneEntry.FamePointRequired);
@@ -133,10 +129,10 @@ namespace Game.Tests
 
             // Back on the main menu, the missions tab shows the win on its tile (10 points of 50).
             milestones.OnClickBack();
-            Top<PVPHubPanel>().OnClickBack();
+            GameHost.Top<PVPHubPanel>().OnClickBack();
             Assert.True(GameHost.RunWall(() => MainMenuController.Instance.CanButtonClick() && GameHost.Settled()), "main menu");
             MainMenuController.Instance.OnClickMissions();
-            MissionMainController missions = Top<MissionMainController>();
+            MissionMainController missions = GameHost.Top<MissionMainController>();
             missions.OnClickTab_Missions();
             Assert.True(GameHost.RunWall(() => missions.GetComponentsInChildren<MissionTileController>().Length > 0), "mission tiles");
             Assert.Equal("10/50", Assert.Single(missions.GetComponentsInChildren<MissionTileController>()).transform.Find("Content/Progress").GetComponent<TMPro.LORNETIATextMeshProUGUI>().text);
@@ -195,13 +191,13 @@ namespace Game.Tests
             // With no points yet the event's milestone rewards open on its segment's two tiles,
             // none to claim.
             MainMenuController.Instance.OnClickRBE();
-            Assert.Single(Top<RBEEventListController>().GetComponentsInChildren<RBEEventListTileScript>()).OnClickEventTile();
-            Assert.Equal("0", Top<RBEEventDetailsController>().scoreText.text);
-            Top<RBEEventDetailsController>().OnClickRewards((int)RBEPanelMode.Milestone);
-            Assert.True(GameHost.RunWall(() => Top<RBERewardsController>().GetComponentsInChildren<PVPMilestoneRewardTileScript>().Length == 2), "milestone tiles at no points");
-            Assert.DoesNotContain(Top<RBERewardsController>().GetComponentsInChildren<PVPMilestoneRewardTileScript>(), t => t.ClaimGroup.activeSelf);
-            Top<RBERewardsController>().CloseScreen();
-            Top<RBEEventDetailsController>().CloseScreen();
+            Assert.Single(GameHost.Top<RBEEventListController>().GetComponentsInChildren<RBEEventListTileScript>()).OnClickEventTile();
+            Assert.Equal("0", GameHost.Top<RBEEventDetailsController>().scoreText.text);
+            GameHost.Top<RBEEventDetailsController>().OnClickRewards((int)RBEPanelMode.Milestone);
+            Assert.True(GameHost.RunWall(() => GameHost.Top<RBERewardsController>().GetComponentsInChildren<PVPMilestoneRewardTileScript>().Length == 2), "milestone tiles at no points");
+            Assert.DoesNotContain(GameHost.Top<RBERewardsController>().GetComponentsInChildren<PVPMilestoneRewardTileScript>(), t => t.ClaimGroup.activeSelf);
+            GameHost.Top<RBERewardsController>().CloseScreen();
+            GameHost.Top<RBEEventDetailsController>().CloseScreen();
             Assert.True(GameHost.RunWall(() => !(UIManager.Instance.TopScreen() is RBEEventDetailsController) && GameHost.Settled()), "details closed");
             me.RbePoints["RBE_Event_1"] = new Dictionary<string, int> { { "PM_Win", 3 }, { "PM_Gacha", 3 } };
             me.RbePoints["RBE_Mission_Win"] = new Dictionary<string, int> { { "PM_Win", 1 } };
