@@ -81,7 +81,6 @@ public class SessionManager : Singleton<SessionManager>
         Multiplayer.Multiplayer.GetAllColorTP,
         Multiplayer.Multiplayer.GetXP,
         Multiplayer.Multiplayer.GetPVEProgress,
-        Multiplayer.Multiplayer.GetOffers,
     };
 
     private int mInitProgress;
@@ -390,6 +389,10 @@ public class SessionManager : Singleton<SessionManager>
             mUserLoadProgress++;
         }
 
+        // The offers come through the game's OffersManager (ConnectScene): the segmentation asks
+        // it whenever its offer lists change, at start before the session can answer, so the
+        // login asks it once; its reply refreshes the displays that show offers.
+        OffersManager.UpdateOffersAndDisplays();
         ICMultiplayer.Instance.SubscribePlayerChannel();
 
         State = States.READY;

@@ -31,8 +31,9 @@ namespace GameServer
 
         /// <summary>
         /// VERIFY_AND_AWARD_PURCHASE: refused ({ "result": "rejected" }, error) unless
-        /// Server.AcceptPurchases; then the db_StoreData package's CurrencyCountTo of HardCurrency
-        /// is awarded ({ "result": "okay" }).
+        /// Server.AcceptPurchases; then the db_StoreData package's CurrencyCountTo of its
+        /// Convert_Currency_To (HardCurrency when none) is awarded, and the Bonus1, Bonus2, ...
+        /// ("item:amount") of the db_Offers offer_id sold with that package ({ "result": "okay" }).
         /// </summary>
         private static void VerifyAndAwardPurchase(CallContext ctx)
         {
@@ -41,10 +42,20 @@ namespace GameServer
                 ctx.Add(ctx.Type, CallContext.ERROR_PURCHASE_REFUSED, new JsonObject { ["result"] = "rejected" });
                 return;
             }
-            JsonObject package = Blueprints.Row("StoreData", "PackageID", ctx.Str("package_id"));
+            string packageId = ctx.Str("package_id");
+            JsonObject package = Blueprints.Row("StoreData", "PackageID", packageId);
             if (package != null && !Blueprints.Bool(package, "Conversion"))
             {
-                Game.Grant(ctx, "HardCurrency", Blueprints.Int(package, "CurrencyCountTo"));
+                string currency = Blueprints.Str(package, "Convert_Currency_To");
+                Game.Grant(ctx, currency.Length > 0 ? currency : "HardCurrency", Blueprints.Int(package, "CurrencyCountTo"));
+                JsonObject offer = Blueprints.Row("Offers", "OffersID", ctx.Str("offer_id"));
+                for (int i = 1; Blueprints.Str(offer, "HardCurrencyPackageID") == packageId && Blueprints.Str(offer, "Bonus" + i).Length > 0; i++)
+                {
+                    foreach (KeyValuePair<string, int> bonus in Blueprints.ParseItems(Blueprints.Str(offer, "Bonus" + i)))
+                    {
+                        Game.Grant(ctx, bonus.Key, bonus.Value);
+                    }
+                }
             }
             ctx.AddInventoryUpdate();
             ctx.Reply(new JsonObject { ["result"] = "okay" });
@@ -297,8 +308,8 @@ namespace GameServer
 
         /// <summary>
         /// Opens one bag: PullCount_n items (weighted by PullCountWeight_n) from its BagPool_1
-        /// column of db_BagPools, granted and added to items as JSON text { bag_id, is_token,
-        /// item_id, amount, balance, remaining_stock }.
+        /// column of db_BagPools (ItemID "item:amount"), granted and added to items as JSON text
+        /// { bag_id, is_token, item_id, amount, balance, remaining_stock }.
         /// </summary>
         private static void PullBag(CallContext ctx, JsonObject bag, bool useToken, JsonArray items)
         {
@@ -326,8 +337,10 @@ namespace GameServer
                 {
                     continue;
                 }
-                string itemId = Blueprints.Str(row, "ItemID");
-                int amount = Blueprints.Int(row, "Amount", 1);
+                // The pool's ItemID is "item:amount", as the client reads it.
+                KeyValuePair<string, int> item = Blueprints.ParseItems(Blueprints.Str(row, "ItemID"))[0];
+                string itemId = item.Key;
+                int amount = item.Value;
                 items.Add(new JsonObject
                 {
                     ["bag_id"] = bagId,

@@ -9,7 +9,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// The store's jobs against the in-process server (gacha, grab bag, bag token, cash contract, a
-    /// refused real-money purchase, the Store and Gacha tabs) and the offer schedule and limit rules.
+    /// refused and accepted real-money purchases, offers, the Store and Gacha tabs) and the offer
+    /// schedule and limit rules.
     /// </summary>
     public class StoreTests
     {
@@ -18,18 +19,19 @@ namespace Game.Tests
             get { return Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData; }
         }
 
-        private static GachaDetailController OpenFirstGacha()
+        private static GachaDetailController OpenGacha(int tile)
         {
             Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.Gacha));
-            GameHost.Top<GachaMainController>().tileRoot.GetChild(0).GetComponent<GachaTileScript>().OnClick();
+            GameHost.Top<GachaMainController>().tileRoot.GetChild(tile).GetComponent<GachaTileScript>().OnClick();
             return GameHost.Top<GachaDetailController>();
         }
 
         /// <summary>
         /// The claim button's pull of count boxes, then the reveal as the player goes through it: a
-        /// tap on the box, the items one by one on the trays, then Next. Returns the items.
+        /// tap on the box, the items one by one on the trays (shard counts shown go to
+        /// shardCounts), then Next. Returns the items.
         /// </summary>
-        private static List<RewardEntry> PullAndReveal(GachaDetailController details, int count)
+        private static List<RewardEntry> PullAndReveal(GachaDetailController details, int count, List<string> shardCounts = null)
         {
             GachaSequenceController reveal = GachaSequenceController.Instance;
             details.OnCurrencyGachaGetClicked(0);
@@ -37,8 +39,25 @@ namespace Game.Tests
             List<RewardEntry> rewards = Singleton<GachaManager>.Instance.RewardEntries;
             Assert.Equal(count, rewards.Count);
             reveal.OnTapBox();
-            Assert.True(GameHost.RunWall(() => reveal.GachaCount.text == count + "/" + count && !InputLock.IsLocked(), 30), "items revealed");
-            Assert.Equal(rewards[count - 1].GetItemID(), reveal.GachaBigAttachPoint.GetComponentInChildren<GachaTrayBigContainerScript>().Entry.GetItemID());
+            bool counted = false;
+            GachaTrayBigContainerScript big = null;
+            List<RewardEntry> shown = new List<RewardEntry>();
+            Assert.True(GameHost.RunWall(() =>
+            {
+                // Each item comes up on the big tray in turn (the reveal groups a character's
+                // items); a shard's counter fills up, then its background comes on under the count.
+                GachaTrayBigContainerScript current = reveal.GachaBigAttachPoint.GetComponentInChildren<GachaTrayBigContainerScript>();
+                if (current != big && (big = current) != null)
+                {
+                    shown.Add(big.Entry);
+                }
+                if (shardCounts != null && reveal.currentShardCountBG.activeSelf != counted && (counted = !counted))
+                {
+                    shardCounts.Add(reveal.val_CurrentShardCount.text);
+                }
+                return reveal.GachaCount.text == count + "/" + count && !InputLock.IsLocked();
+            }, 30), "items revealed");
+            Assert.Equal(rewards.ConvertAll(r => r.GetItemID()).OrderBy(id => id), shown.ConvertAll(r => r.GetItemID()).OrderBy(id => id));
             reveal.OnClickSkipTraySequence();
             return rewards;
         }
@@ -46,6 +65,34 @@ namespace Game.Tests
         private static int Drops(List<RewardEntry> rewards, string itemId)
         {
             return rewards.FindAll(r => r.GetItemID() == itemId).ConvertAll(r => r.Amount).Sum();
+        }
+
+        /// <summary>
+        /// The amount of each db_BagPools item ("item:amount") of the pool column.
+        /// </summary>
+        private static Dictionary<string, int> PoolAmounts(string pool)
+        {
+            return DataManager<GrabBagPoolDataManager, GrabBagPoolData>.Instance.GetPoolDataListByWeightID(pool)
+                .ToDictionary(w => w.data.ItemID.Split(':')[0], w => int.Parse(w.data.ItemID.Split(':')[1]));
+        }
+
+        /// <summary>
+        /// The opened bag's reveal as the player taps through it; returns the count each item shows.
+        /// </summary>
+        private static List<string> RevealBag(GrabBagModalScript bag, int count)
+        {
+            ItemTileScript prize = bag.PrizeItemParent.GetComponentInChildren<ItemTileScript>(true);
+            List<string> shown = new List<string>();
+            Assert.True(GameHost.RunWall(() =>
+            {
+                if (prize.gameObject.activeSelf && bag.BagRevealCount.text == (count - 1 - shown.Count).ToString())
+                {
+                    shown.Add(prize.numAmountTextBelow.text);
+                }
+                bag.OnClickNextPrize();
+                return shown.Count == count;
+            }), "bag revealed");
+            return shown;
         }
 
         [Fact]
@@ -58,7 +105,7 @@ namespace Game.Tests
                 List<string> exceptions = GameHost.LoggedExceptions();
                 // db_GachaEvents GE_Basic: 1000 SoftCurrency a box; the claim button pulls as many as the coins pay for.
                 GameHost.SetCurrency("SoftCurrency", 1500);
-                GachaDetailController details = OpenFirstGacha();
+                GachaDetailController details = OpenGacha(0);
                 List<RewardEntry> rewards = PullAndReveal(details, 1);
                 Assert.Equal("GE_Basic", Singleton<GachaManager>.Instance.GachaEvent.Event.ID);
                 Assert.Same(details, GameHost.Top<GachaDetailController>());
@@ -68,7 +115,7 @@ namespace Game.Tests
 
                 GameHost.SetCurrency("SoftCurrency", 3500);
                 details.Back();
-                details = OpenFirstGacha();
+                details = OpenGacha(0);
                 rewards = PullAndReveal(details, 3);
                 // Three boxes or more end on the results, one tile per five items.
                 GachaResultController results = GameHost.Top<GachaResultController>();
@@ -78,6 +125,23 @@ namespace Game.Tests
                 Assert.True(UIManager.Instance.TryGetScreen<GachaMainController>().GetComponent<UnityEngine.UI.GraphicRaycaster>().enabled);
                 Assert.Equal(500 + Drops(rewards, "SoftCurrency"), Resources.GetCurrencyAmount("SoftCurrency"));
                 Assert.Equal(Account.Currencies["SoftCurrency"], Resources.GetCurrencyAmount("SoftCurrency"));
+
+                // GE_Premium (100 HardCurrency a box) draws shards 60% of the time (db_GachaWeights
+                // WT_Gacha_Premium): ten boxes, each shard revealed with its count.
+                GameHost.SetCurrency("HardCurrency", 1050);
+                details.Back();
+                details = OpenGacha(1);
+                List<string> shardCounts = new List<string>();
+                rewards = PullAndReveal(details, 10, shardCounts);
+                Assert.Equal("GE_Premium", Singleton<GachaManager>.Instance.GachaEvent.Event.ID);
+                List<RewardEntry> shards = rewards.FindAll(r => r.GetItemID().StartsWith("Shard_"));
+                Assert.NotEmpty(shards);
+                Assert.Equal(shards.ConvertAll(r => "x" + r.Amount).OrderBy(count => count), shardCounts.OrderBy(count => count));
+                GameHost.Top<GachaResultController>().Back();
+                foreach (RewardEntry shard in shards)
+                {
+                    Assert.Equal(Account.Currencies[shard.GetItemID()], Resources.GetCurrencyAmount(shard.GetItemID()));
+                }
                 Assert.Empty(exceptions);
             }
             finally
@@ -187,6 +251,10 @@ namespace Game.Tests
                 Assert.True(GameHost.RunWall(() => opened != null, 10));
                 Assert.Equal(3, opened.Count);
                 Assert.Equal(30, Resources.GetCurrencyAmount("HardCurrency"));
+                // Each item in its db_BagPools amount (Pool_Basic), as the reveal shows it.
+                Dictionary<string, int> pool = PoolAmounts("Pool_Basic");
+                Assert.Equal(opened.ConvertAll(item => pool[item.itemID].ToString()), opened.ConvertAll(item => item.amount.ToString()));
+                Assert.Equal(opened.ConvertAll(item => item.amount.ToString()), RevealBag(bag, 3));
                 foreach (GrabBagOpenData item in opened)
                 {
                     Assert.Equal(Account.Currencies[item.itemID], Resources.GetCurrencyAmount(item.itemID));
@@ -195,6 +263,54 @@ namespace Game.Tests
             }
             finally
             {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void StarterOfferShowsItsTextsAndAnAcceptedPurchaseGivesItsPackAndBonus()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            try
+            {
+                GameHost.EnterFrontEnd("gate_hc_contract");
+                List<string> exceptions = GameHost.LoggedExceptions();
+                GameHost.SetCurrency("HardCurrency", 20);
+                Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.Store));
+                StoreMain store = GameHost.Top<StoreMain>();
+                Assert.True(GameHost.RunWall(() => store.GetComponentsInChildren<StoreOfferTile>().Length == 3 && GameHost.Settled()), "offers");
+
+                // Each offer's tile shows the title and description of its db_EventCarousel row,
+                // the starter's modal db_Offers' name and description.
+                StoreOfferTile[] tiles = store.GetComponentsInChildren<StoreOfferTile>();
+                StoreOfferTile contract = tiles.Single(t => t.offersData != null && t.offersData.ID == "Offer_Contract_1");
+                Assert.Equal("Monthly Contract", contract.OfferTitle.text);
+                Assert.Equal("Your first bag comes right away.", contract.OfferDescription.text);
+                StoreOfferTile starter = tiles.Single(t => t.offersData != null && t.offersData.ID == "Offer_Starter");
+                Assert.Equal("Starter Pack", starter.OfferTitle.text);
+                Assert.Equal("600 Gems plus 5,000 Coins to start strong.", starter.OfferDescription.text);
+                starter.OnClick();
+                StoreConfirmModals modal = GameHost.Top<StoreConfirmModals>();
+                Assert.Equal("Starter Pack", modal.OfferTitleText.text);
+                Assert.Equal("600 Gems plus 5,000 Coins to start strong.", modal.OfferDescriptionText.text);
+
+                // Bought with its receipt accepted: HC_Pack_Large's 600 and the bonus of 5000 coins.
+                int coins = Resources.GetCurrencyAmount("SoftCurrency");
+                GameServer.Server.AcceptPurchases = true;
+                KFFIAPManager.TransactionResultType? result = null;
+                WPIAPManager.Instance.onPurchaseRequestComplete += r => result = r;
+                modal.OnClickOffersBuy();
+                Assert.True(GameHost.RunWall(() => result != null && GameHost.Settled(), 10), "offer bought");
+                Assert.Equal(KFFIAPManager.TransactionResultType.Succeeded, result);
+                Assert.Equal(620, Resources.GetCurrencyAmount("HardCurrency"));
+                Assert.Equal(coins + 5000, Resources.GetCurrencyAmount("SoftCurrency"));
+                Assert.Equal(620, Account.Currencies["HardCurrency"]);
+                Assert.Equal(coins + 5000, Account.Currencies["SoftCurrency"]);
+                Assert.Empty(exceptions);
+            }
+            finally
+            {
+                GameServer.Server.AcceptPurchases = false;
                 server.Stop();
             }
         }
@@ -275,6 +391,12 @@ namespace Game.Tests
                 Assert.Equal(3, opened.Count);
                 Assert.Equal(1, Resources.GetCurrencyAmount("BagToken_Basic"));
                 Assert.Equal(1, Account.Currencies["BagToken_Basic"]);
+                Dictionary<string, int> pool = PoolAmounts("Pool_Basic");
+                foreach (GrabBagOpenData item in opened)
+                {
+                    Assert.Equal(pool[item.itemID], item.amount);
+                    Assert.Equal(Account.Currencies[item.itemID], Resources.GetCurrencyAmount(item.itemID));
+                }
             }
             finally
             {
@@ -283,7 +405,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CashContractBuyScreenOpensFirstThingAndATokenStartsTheContractWhoseFirstDropOpensFromTheMainMenu()
+        public void CashContractBuyScreenOpensFirstThingAndAnAcceptedPurchaseStartsTheContractWhoseFirstDropOpensFromTheMainMenu()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
             try
@@ -295,35 +417,38 @@ namespace Game.Tests
                 Assert.NotNull(player.ValidCashContractOffers.GetOffer("CC_1"));
 
                 // First thing, the main menu's contract button opens the buy screen of db_Offers'
-                // contract offer, priced by the billing from its db_StoreData package; buying is refused.
+                // contract offer, priced by the billing from its db_StoreData package, telling what
+                // each bag holds (db_BagPools Pool_Contract); bought with its receipt accepted, it
+                // gives the package's token and goes back to the main menu.
                 Assert.True(MainMenuController.Instance.contractSaleButton.ButtonParent.activeSelf);
                 MainMenuController.Instance.OnClickContractBag();
                 CashContractDetailsController buy = GameHost.Top<CashContractDetailsController>();
                 Assert.True(GameHost.RunWall(() => buy.buyCostText.text == "$9.99"), buy.buyCostText.text);
+                Assert.Equal("For $9.99, get 3 bags: 500 Coins and 20 Gems in every bag.", buy.mainDescriptionText1.text);
+                GameServer.Server.AcceptPurchases = true;
                 KFFIAPManager.TransactionResultType? result = null;
                 WPIAPManager.Instance.onPurchaseRequestComplete += r => result = r;
                 buy.OnClickBuy();
-                Assert.True(GameHost.RunWall(() => result == KFFIAPManager.TransactionResultType.InvalidReceipt, 10));
-                Singleton<SimplePopupController>.Instance.OnClickOK();
-                Assert.Equal(0, Resources.GetCurrencyAmount("CashContractToken_1"));
-                buy.Back();
-                Assert.True(GameHost.RunWall(GameHost.Settled), "buy screen closed");
+                Assert.True(GameHost.RunWall(() => result != null, 10), "purchase");
+                Assert.Equal(KFFIAPManager.TransactionResultType.Succeeded, result);
+                Assert.Equal(1, Resources.GetCurrencyAmount("CashContractToken_1"));
+                Assert.Equal(1, Account.Currencies["CashContractToken_1"]);
 
-                Account.Currencies["CashContractToken_1"] = 1;
-                GameHost.ReloadCurrencies();
-                bool checkedContract = false;
-                MainMenuController.Instance.CashContractCheck(() => checkedContract = true).Execute();
-
-                Assert.True(GameHost.RunWall(() => checkedContract, 10));
+                // Back on the main menu, its contract check starts the contract on the token; the
+                // day's reward comes up too.
+                Assert.True(GameHost.RunWall(() => player.CashContract != null && Singleton<SimplePopupController>.Instance.CurrentPopup != null, 10), "contract started");
                 Assert.Equal("CC_1", player.CashContract.CashContractID);
                 Assert.Equal(0, Resources.GetCurrencyAmount("CashContractToken_1"));
+                Assert.Equal(0, Account.Currencies["CashContractToken_1"]);
                 Assert.Equal(LORNETIALocalization.Get("!!CASH_CONTRACT_NEW_TITLE"), Singleton<SimplePopupController>.Instance.CurrentPopup.Title);
                 Assert.True(player.CashContract.IsBagReadyToOpen());
+                Singleton<SimplePopupController>.Instance.OnClickOK();
+                GameHost.Top<DailyRewardController>().OnClickClaim();
+                Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MainMenuStackRoot && GameHost.Settled()), "main menu: " + UIManager.Instance.TopScreen());
 
                 // The contract button opens the first drop at once: its bag (db_CashContract Rewards
                 // "CashContractToken_1:1,SoftCurrency:1000": the bag of that cost, Bag_Contract_1,
                 // two pulls) and the bonus.
-                Singleton<SimplePopupController>.Instance.OnClickOK();
                 MainMenuController.Instance.OnClickContractBag();
                 GrabBagModalScript bagScreen = null;
                 Assert.True(GameHost.RunWall(() => (bagScreen = UIManager.Instance.TopScreen() as GrabBagModalScript) != null && GameHost.Settled()), "bag screen");
@@ -333,6 +458,8 @@ namespace Game.Tests
                 Assert.True(GameHost.RunWall(() => opened != null && player.CashContract.BagCountAlreadyClaimed == 1, 10));
                 Assert.Equal(2, opened.Count);
                 Assert.Equal("Bag_Contract_1", opened[0].bagID);
+                Dictionary<string, int> pool = PoolAmounts("Pool_Contract");
+                Assert.All(opened, item => Assert.Equal(pool[item.itemID], item.amount));
                 Assert.True(Resources.GetCurrencyAmount("SoftCurrency") >= 1000);
 
                 // The next drop waits DropIntervalInHours. Once the bag and its items are revealed
@@ -346,6 +473,7 @@ namespace Game.Tests
             }
             finally
             {
+                GameServer.Server.AcceptPurchases = false;
                 server.Stop();
             }
         }
