@@ -753,6 +753,8 @@ public class ConnectScreenController : MonoBehaviour {
 			
 			QuestData questData = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty ("Q_FTUE_000", (int)WPTransaction.Difficulty.Easy);
 			PlayerInfoScript.Instance.StateData.SetActiveQuest (questData, questData.League);
+			// The win discovers Q_FTUE_001, which Backstage1 leads to (as StartTutorial_BackStage1 sets it).
+			PlayerInfoScript.Instance.StateData.NextQuests = new List<QuestData> { DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty ("Q_FTUE_001", 0) };
 
 			TutorialController.Instance.StartTutorialBlock("Fight1");
 		}

@@ -1340,15 +1340,15 @@ public class WPPVEProgressionData
 
 	/// <summary>
 	/// At difficulty 0, follows each league's boss UnlockLeagueID from the first main-book quest
-	/// (or the FTUE quest while the tutorial is not complete). It stops at the first league whose
-	/// boss has no stars. At higher difficulties, it walks the whole chain and returns the last
-	/// league unlocked at that difficulty. Every league in the chain needs a boss quest, or the
-	/// later dereferences throw.
+	/// (or the FTUE quest during the new tutorial). It stops at the first league whose boss has no
+	/// stars. At higher difficulties, it walks the whole chain and returns the last league unlocked
+	/// at that difficulty. Every league in the chain needs a boss quest, or the later dereferences
+	/// throw.
 	/// </summary>
 	public LeagueData FindFurthestLeague(int _diff = 0)
 	{
 		QuestData data = DataManager<QuestDataManager, QuestData>.Instance.GetData("Q_Book_1_A_001", true);
-		if (!Singleton<TutorialController>.Instance.IsFTUEComplete())
+		if (!Singleton<TutorialController>.Instance.IsFTUEComplete() && Singleton<UIManager>.Instance.FTUE_V2)
 		{
 			data = DataManager<QuestDataManager, QuestData>.Instance.GetData("Q_FTUE_001", true);
 		}

@@ -40,26 +40,28 @@ namespace GameServer
         }
 
         /// <summary>
-        /// RESET_USER: the account starts over (as new, same id and session).
+        /// RESET_USER, sent at the tutorial's end and by the tutorial skip: the account keeps its
+        /// save, wrestlers, progress and match, and takes the balances and level the client sets
+        /// for the tutorial's end (ConnectScreenController.StartSkipAllTutorial): SoftCurrency 3000,
+        /// HardCurrency 200, and FtueCharacter2 at the Xp of level 7 (db_JaegerLevels) with full HP.
         /// </summary>
         private static void ResetUserFromTutorial(CallContext ctx)
         {
-            Player fresh = Game.NewPlayer(ctx.Player.Name);
             Player player = ctx.Player;
-            player.ClientData = null;
-            player.RankXP = 0;
-            player.Currencies = fresh.Currencies;
-            player.RegenTimers = fresh.RegenTimers;
-            player.Posters = fresh.Posters;
-            player.NextUniqueId = 1;
-            player.Wrestlers = new List<JsonObject>();
-            foreach (JsonObject wrestler in fresh.Wrestlers)
+            player.Currencies["SoftCurrency"] = 3000;
+            player.Currencies["HardCurrency"] = 200;
+            JsonObject wrestler = Game.Wrestler(player, Blueprints.MiscString("FtueCharacter2", string.Empty));
+            if (wrestler != null)
             {
-                player.Wrestlers.Add(Game.NewWrestler(player, Blueprints.Str(wrestler, "ID")));
+                List<JsonObject> levels = Blueprints.Table("JaegerLevels");
+                int xp = 0;
+                for (int i = 0; i < 6 && i < levels.Count; i++)
+                {
+                    xp += Blueprints.Int(levels[i], "xp");
+                }
+                wrestler["Xp"] = xp;
+                SetHp(wrestler, HpBase(wrestler), CallContext.Now);
             }
-            player.PveProgress = new JsonObject { ["books"] = new JsonObject() };
-            player.LastActiveQuest = null;
-            player.OpenMatch = null;
             ctx.Reply();
         }
 

@@ -397,19 +397,28 @@ namespace GameServer
 
         /// <summary>
         /// The client's WrestlerItem.HP_BASE: db_Wrestler b0 + (b1 - b0) * growth at the level its
-        /// Xp reaches in db_JaegerLevels (capped at a7 and the table), growth = e + (p - e) * b14
-        /// with p the level's share of a7 and e = 2^p - 1. Persistent boosts (gear, trainers) and
-        /// the player's rank cap are not counted.
+        /// Xp reaches in db_JaegerLevels, capped as JaegerLevelDataManager.GetLevelCap caps it (at a7,
+        /// the table and its owner's rank level, not below JaegerLevelGraceProgressionCap),
+        /// growth = e + (p - e) * b14 with p the level's share of a7 and e = 2^p - 1. Persistent
+        /// boosts (gear, trainers) are not counted.
         /// </summary>
         private static int HpBase(JsonObject wrestler)
         {
             JsonObject row = Blueprints.Row("Wrestler", "ID", Blueprints.Str(wrestler, "ID"));
             List<JsonObject> levels = Blueprints.Table("JaegerLevels");
             int maxLevel = Blueprints.Int(row, "a7", 2);
+            int cap = Math.Min(maxLevel, levels.Count);
+            foreach (Player owner in PlayerStore.All)
+            {
+                if (owner.Wrestlers.Contains(wrestler))
+                {
+                    cap = Math.Max(Blueprints.MiscInt("JaegerLevelGraceProgressionCap", 1), Math.Min(cap, RankLevel(owner)));
+                }
+            }
             int xp = Blueprints.Int(wrestler, "Xp");
             int level = 1;
             int total = 0;
-            for (int i = 0; i < levels.Count && level < Math.Min(maxLevel, levels.Count); i++)
+            for (int i = 0; i < levels.Count && level < cap; i++)
             {
                 total += Blueprints.Int(levels[i], "xp");
                 if (xp < total)
@@ -423,6 +432,26 @@ namespace GameServer
             float growth = exp + (pct - exp) * Blueprints.Float(row, "b14");
             int minHp = Blueprints.Int(row, "b0");
             return minHp + (int)((Blueprints.Int(row, "b1") - minHp) * growth);
+        }
+
+        /// <summary>
+        /// The player's rank level, as the client's XPTableData counts it from RankXP in the
+        /// PlayerRank row of db_XPTables.
+        /// </summary>
+        private static int RankLevel(Player player)
+        {
+            int level = 1;
+            int total = 0;
+            foreach (string step in Blueprints.Str(Blueprints.Row("XPTables", "TableID", "PlayerRank"), "XPToNextLevel").Split(','))
+            {
+                total += Blueprints.ParseInt(step, 0);
+                if (player.RankXP < total)
+                {
+                    break;
+                }
+                level++;
+            }
+            return level;
         }
 
         /// <summary>

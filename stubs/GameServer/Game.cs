@@ -15,7 +15,9 @@ namespace GameServer
 
         /// <summary>
         /// A new account named name: the three FTUE wrestlers of db_MiscParams, the regenerating
-        /// currencies of db_Currency at their maximum, everything else empty.
+        /// currencies of db_Currency at their maximum, the campaign's first chapter (the league of
+        /// the client's QuestData.FIRST_QUEST_ID) open in its progress, everything else empty.
+        /// The tutorial's quests are not kept here: the client plays them without the server.
         /// </summary>
         public static Player NewPlayer(string name)
         {
@@ -42,6 +44,12 @@ namespace GameServer
                     player.Wrestlers.Add(NewWrestler(player, wrestlerId));
                 }
             }
+            string leagueId = Blueprints.Str(Calls.Quest("Q_Book_1_A_001"), "a0");
+            string bookId = Blueprints.Str(Blueprints.Row("Leagues", "LeagueID", leagueId), "BookID");
+            player.PveProgress["books"] = new JsonObject
+            {
+                [bookId] = new JsonObject { ["difficulties"] = new JsonObject { ["normal"] = new JsonObject { ["leagues"] = new JsonObject { [leagueId] = new JsonObject() } } } },
+            };
             return player;
         }
 

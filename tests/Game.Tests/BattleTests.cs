@@ -45,9 +45,17 @@ namespace Game.Tests
             return StartBattleFromFrontEnd();
         }
 
-        private static GameServer.Player StartBattleFromFrontEnd()
+        private static GameServer.Player StartBattleFromFrontEnd(bool tutorialEnds = false)
         {
             MapCylinderStackController map = OpenMap();
+            if (tutorialEnds)
+            {
+                // The first map after the tutorial tells the server the tutorial has ended and,
+                // once it answers, says so; the player closes the message.
+                Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null), "no tutorial end message");
+                Assert.Equal(LORNETIALocalization.Get("!!TUT_END_TITLE"), Singleton<SimplePopupController>.Instance.CurrentPopup.Title);
+                Singleton<SimplePopupController>.Instance.PressButton(0);
+            }
             Assert.True(GameHost.RunWall(() => map.eventInfoScreen != null && map.eventInfoScreen.mInfoWindowActive && GameHost.Settled()), "no quest info");
             // The chapter's first node is open, the rest wait for it.
             Assert.Equal(MapProgression.Unlocked, MapCylinderController.Instance.GetQuestNode(QUEST).MapNodeData.ProgressionStatus);
@@ -72,10 +80,6 @@ namespace Game.Tests
         /// </summary>
         private static MapCylinderStackController OpenMap()
         {
-            // As the FTUE's last fight leaves a player: its boss quest cleared, which opens the
-            // campaign's first chapter (the tutorial skip gives no quest results).
-            PlayerInfoScript.Instance.SaveData.PVEProgressionData.AddQuestToCompList(0, "Q_FTUE_003", 3);
-
             Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.FightModal), "battle tab");
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is FightModeSelectController_R3 && GameHost.Settled()), "battle hub");
             ((FightModeSelectController_R3)UIManager.Instance.TopScreen()).OnClickPVE();
@@ -429,6 +433,10 @@ namespace Game.Tests
             // No tutorial skip: the connect screen starts block Fight1, which loads the battle and
             // sets the board up; the first user turn opens the block's first dialog.
             GameHost.StartGame();
+            List<string> exceptions = LoggedExceptions();
+            GameServer.Player account = System.Linq.Enumerable.Single(GameServer.PlayerStore.All);
+            Func<string> wrestlers = () => string.Join(",", account.Wrestlers.ConvertAll(w => w["ID"] + ":" + w["UniqueID"]));
+            string held = wrestlers();
             Assert.True(GameHost.RunWall(() => TutorialActive("Fight1_StartTurn"), 20), "no first dialog, state " + State);
             string text = LORNETIALocalization.Get(TutorialController.GetActiveState().Text);
             Assert.Contains(TutorialController.Instance.TutPanel.GetComponentsInChildren<TMPro.LORNETIATextMeshProUGUI>(), t => t.text == text);
@@ -436,8 +444,10 @@ namespace Game.Tests
 
             // The player taps each dialog away, plays a move on each turn or uses the move a step
             // asks for, leaves each results screen, and when the tutorial waits in the front end
-            // goes from the Battle tab to the FTUE chapter, whose map selects the tutorial's next
-            // quest, fills the team and starts it: every step comes in its block's order.
+            // goes from the Battle tab to the FTUE book's chapter (the list opens on the campaign's
+            // book) and taps the quest the last fight discovered on its map (after a quest of the
+            // map, the map opens on its own and selects the next), fills the team and starts it:
+            // every step comes in its block's order.
             List<string> seen = new List<string>();
             string asked = string.Empty;
             PostMatchController left = null;
@@ -486,11 +496,19 @@ namespace Game.Tests
                     PVEEventTileScript book = null;
                     Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is ModeSelectPVEController && GameHost.Settled()
                         && (book = Array.Find(UIManager.Instance.TopScreen().GetComponentsInChildren<PVEEventTileScript>(), b => b.GetChapter("League_FTUE") != null)) != null
-                        && book.IsExpanded && !book.IsTweening), "no FTUE chapter");
+                        && !book.IsTweening), "no FTUE chapter");
+                    if (!book.IsExpanded)
+                    {
+                        book.OnClickTile();
+                    }
+                    Assert.True(GameHost.RunWall(() => book.IsExpanded && !book.IsTweening), "FTUE book not expanded");
                     book.GetChapter("League_FTUE").OnClickTile();
+                    // The map opened from the list leaves the choice to the player, who taps the quest.
+                    Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MapCylinderStackController && MapCylinderController.Instance.IsUnlockFinished && GameHost.Settled()), "no map");
+                    MapCylinderController.Instance.GetQuestNode(quest[0]).OnClickQuestNode();
                 }
                 MapCylinderStackController map = null;
-                Assert.True(GameHost.RunWall(() => (map = UIManager.Instance.TopScreen() as MapCylinderStackController) != null && map.eventInfoScreen != null && map.eventInfoScreen.mInfoWindowActive && GameHost.Settled()), "no quest info");
+                Assert.True(GameHost.RunWall(() => (map = UIManager.Instance.TopScreen() as MapCylinderStackController) != null && map.eventInfoScreen != null && map.eventInfoScreen.mInfoWindowActive && !MapCylinderController.Instance.QuestSelected && GameHost.Settled()), "no quest info");
                 Assert.Equal(quest[0], map.eventInfoScreen.GetLastSelectedQuest().ID);
                 map.eventInfoScreen.OnClickGo();
                 PVEPrepScreenController prep = null;
@@ -524,16 +542,25 @@ namespace Game.Tests
                 "Backstage3_Gacha, Backstage3_QuestGacha, Backstage3_QuestGachaRecruited, Loot1_TapAdvance, Backstage4_Statement2, Backstage4_TapToTheCircuitSelect",
                 string.Join(", ", seen));
 
-            // The tutorial's wins are in the player's progress, saved to the server; its boss opened
-            // the campaign's first chapter, where the player starts the first quest.
+            // The tutorial's wins are in the player's progress, saved to the server; the campaign's
+            // first chapter is open, where the player starts the first quest.
             foreach (string quest in new[] { "Q_FTUE_000", "Q_FTUE_001", "Q_FTUE_003" })
             {
                 int stars;
                 PlayerInfoScript.Instance.SaveData.PVEProgressionData.GetQuestStarCount(0, DataManager<QuestDataManager, QuestData>.Instance.GetData(quest), out stars);
                 Assert.True(stars > 0, quest + " not won");
-                Assert.Contains(quest, System.Linq.Enumerable.Single(GameServer.PlayerStore.All).ClientData);
+                Assert.Contains(quest, account.ClientData);
             }
-            StartBattleFromFrontEnd();
+            StartBattleFromFrontEnd(true);
+
+            // The tutorial's end kept the player's save, wrestlers and progress at the server, and
+            // the fight runs on with no exception.
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 20), "no first turn, state " + State);
+            Assert.Contains("Q_FTUE_003", account.ClientData);
+            Assert.Equal(held, wrestlers());
+            Assert.NotNull(account.PveProgress["books"]["Book_1"]);
+            Assert.Equal(QUEST, account.OpenMatch["quest_id"].ToString());
+            Assert.Empty(exceptions);
         }
 
         [Fact]

@@ -40,15 +40,24 @@ namespace Game.Tests
             // the main menu root is the bottom of the stack (notices such as the daily reward may sit on it)
             Assert.IsType<MainMenuStackRoot>(UIManager.Instance.ScreenList[UIManager.Instance.ScreenCount - 1]);
             Assert.Equal(MenuType.Main, BottomMenuController.Instance.ActivatedMenu);
-            // the top menu shows the player's level
+            // the top menu shows the player's level, and the coins and gems the tutorial skip gives
+            // as the server holds them, with the Xp of level 7 the skip gives the second superstar
             Assert.Equal(PlayerInfoScript.Instance.SaveData.PlayerData.RankXpLevelData.mCurrentLevel.ToString(), TopMenuController.Instance.PlayerLevel.text);
+            GameServer.Player me = GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID);
+            foreach (string currency in new[] { "SoftCurrency", "HardCurrency" })
+            {
+                Assert.Equal(UnityUtils.FormatTruncateLargeNum(me.Currencies[currency]), TopMenuController.Instance.transform.Find(currency).GetComponent<TMPro.LORNETIATextMeshProUGUI>().text);
+                Assert.Equal(me.Currencies[currency], PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount(currency));
+            }
+            WrestlerItem second = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers.Find(w => w.Form.ID == MiscParams.FtueCharacter2);
+            Assert.Equal(DataManager<JaegerLevelDataManager, JaegerLevelData>.Instance.GetXPToReachLevel(7), (int)second.Xp);
+            Assert.Equal((int)second.Xp, (int)GameServer.Game.Wrestler(me, second.Form.ID)["Xp"]);
             // the Gacha tab's badge counts the player's gacha tokens
             int tokens = PlayerInfoScript.Instance.SaveData.ResourcesData.GetActiveGachaTokenCount();
             Assert.True(tokens > 0);
             Assert.Equal(tokens.ToString(), BottomMenuController.Instance.transform.Find("GachaStack").GetComponentInChildren<StackBubbleController>().stackCounter.text);
 
             // two unread mails: once the inbox is fetched the mail button shows 2, one read leaves 1
-            GameServer.Player me = GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID);
             foreach (string id in new[] { "m1", "m2" })
             {
                 me.Mail.Add(new System.Text.Json.Nodes.JsonObject { ["id"] = id, ["category"] = "Inbox", ["subject"] = "Hi", ["read"] = false });

@@ -398,6 +398,8 @@ namespace Game.Tests
 
             // Taking the trainer off breaks its contract, db_Wrestler a9 HardCurrency:50: refused
             // without it, nothing changes.
+            Account.Currencies["HardCurrency"] = 0;
+            Reload();
             slot.OnClickUnset();
             Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null), "unset prompt");
             Singleton<SimplePopupController>.Instance.OnClickYes();
