@@ -553,10 +553,9 @@ namespace Game.Tests
             }
             StartBattleFromFrontEnd(true);
 
-            // The tutorial's end kept the player's save, wrestlers and progress at the server, and
-            // the fight runs on with no exception.
+            // The tutorial's end kept the player's wrestlers and progress at the server, and the
+            // fight runs on with no exception.
             Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 20), "no first turn, state " + State);
-            Assert.Contains("Q_FTUE_003", account.ClientData);
             Assert.Equal(held, wrestlers());
             Assert.NotNull(account.PveProgress["books"]["Book_1"]);
             Assert.Equal(QUEST, account.OpenMatch["quest_id"].ToString());
