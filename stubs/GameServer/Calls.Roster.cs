@@ -397,9 +397,10 @@ namespace GameServer
 
         /// <summary>
         /// The client's WrestlerItem.HP_BASE: db_Wrestler b0 + (b1 - b0) * growth at the level its
-        /// Xp reaches in db_JaegerLevels (capped at a7 and the table), growth = e + (p - e) * b14
-        /// with p the level's share of a7 and e = 2^p - 1. Persistent boosts (gear, trainers) and
-        /// the player's rank cap are not counted.
+        /// Xp reaches in db_JaegerLevels, capped as JaegerLevelDataManager.GetLevelCap caps it (at a7,
+        /// the table and its owner's rank level, not below JaegerLevelGraceProgressionCap),
+        /// growth = e + (p - e) * b14 with p the level's share of a7 and e = 2^p - 1. Persistent
+        /// boosts (gear, trainers) are not counted.
         /// </summary>
         private static int HpBase(JsonObject wrestler)
         {
@@ -414,17 +415,25 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The level the wrestler's Xp reaches in db_JaegerLevels, capped at db_Wrestler a7 and the
-        /// table (the player's rank cap is not counted).
+        /// The level the wrestler's Xp reaches in db_JaegerLevels, capped at db_Wrestler a7, the
+        /// table and the owner's rank (at least JaegerLevelGraceProgressionCap), as the client caps it.
         /// </summary>
         private static int Level(JsonObject wrestler)
         {
             List<JsonObject> levels = Blueprints.Table("JaegerLevels");
             int maxLevel = Blueprints.Int(Blueprints.Row("Wrestler", "ID", Blueprints.Str(wrestler, "ID")), "a7", 2);
+            int cap = Math.Min(maxLevel, levels.Count);
+            foreach (Player owner in PlayerStore.All)
+            {
+                if (owner.Wrestlers.Contains(wrestler))
+                {
+                    cap = Math.Max(Blueprints.MiscInt("JaegerLevelGraceProgressionCap", 1), Math.Min(cap, Rank(owner.RankXP)));
+                }
+            }
             int xp = Blueprints.Int(wrestler, "Xp");
             int level = 1;
             int total = 0;
-            for (int i = 0; i < levels.Count && level < Math.Min(maxLevel, levels.Count); i++)
+            for (int i = 0; i < levels.Count && level < cap; i++)
             {
                 total += Blueprints.Int(levels[i], "xp");
                 if (xp < total)

@@ -381,6 +381,7 @@ namespace Game.Tests
 
             // Taking the trainer off breaks its contract, db_Wrestler a9 HardCurrency:50: refused
             // without it, nothing changes.
+            GameHost.SetCurrency("HardCurrency", 0);
             slot.OnClickUnset();
             Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null), "unset prompt");
             Singleton<SimplePopupController>.Instance.OnClickYes();
