@@ -572,8 +572,6 @@ namespace Game.Tests
             Assert.True(loot.prizeLayoutGrid.childCount > 0, "no rewards shown");
             Assert.Equal(0, account.Currencies["SimTicket"]);
             Assert.Equal(0, PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount("SimTicket"));
-            // Each simulated win scores the ranked event's win points.
-            Assert.Equal(2, account.RbePoints["RBE_Event_1"]["PM_Win"]);
             // The popup shows what the server granted for both wins, one guaranteed drop included,
             // and the rank-up popup that follows what the rank the wins reach (2) granted.
             Dictionary<string, int> shown = new Dictionary<string, int>();

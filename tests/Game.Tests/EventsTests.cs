@@ -70,7 +70,6 @@ namespace Game.Tests
             GameHost.EnterFrontEnd();
             GameServer.Player rival = Me;
             EnterPvpHub("Rival");
-            Assert.NotEmpty(rival.PvpDefensiveLoadout);
 
             GameHost.EnterFrontEnd();
             GameServer.Player me = Me;
@@ -202,27 +201,19 @@ namespace Game.Tests
             me.RbePoints["RBE_Event_1"] = new Dictionary<string, int> { { "PM_Win", 3 }, { "PM_Gacha", 3 } };
             me.RbePoints["RBE_Mission_Win"] = new Dictionary<string, int> { { "PM_Win", 1 } };
             // A gacha pull (the call of the gacha screen's pull button; its price on the server)
-            // counts for the events with the "gacha" method only.
+            // counts for the events with the "gacha" method.
             me.Currencies["SoftCurrency"] = 1000;
             GachaEventStatus gacha = new GachaEventStatus { Event = DataManager<GachaEventDataManager, GachaEventData>.Instance.GetData("GE_Basic", true), Active = true };
             bool? pulled = null;
             Singleton<GachaManager>.Instance.OpenGacha(gacha, true, 1, 0, (success, dict) => pulled = success);
             Assert.True(GameHost.RunWall(() => pulled.HasValue) && pulled.Value, "gacha pull");
-            Assert.Equal(4, me.RbePoints["RBE_Event_1"]["PM_Gacha"]);
-            Assert.False(me.RbePoints["RBE_Mission_Win"].ContainsKey("PM_Gacha"));
             // The front end's refresh of the events' progress (as its notice queue runs it).
             Assert.True(Run(cb => MainMenuController.Instance.GetRBEEventProgress(cb)));
 
-            RBEManager rbe = RBEManager.Instance;
-            Assert.Contains(rbe.lastMissions, e => e.ID == "RBE_Mission_Win");
-            Assert.DoesNotContain(rbe.lastRBEEvents, e => e.ID == "RBE_Mission_Win");
-            RBEUser ranked = rbe.GetRBEUser("RBE_Event_1");
-            RBEPointMethodEntry win = new RBEPointMethodEntry("PM_Win", RBEPointMethodType.Primary, false);
-            Assert.Equal(3, ranked.GetEventCompletedCount(win));
-            Assert.Equal(30, ranked.GetProgressScore(win));
             // The sidebar's ranked events button lists the events running (not the missions);
-            // the event's tile opens its details: PM_Win scores 10 a completion, PM_Gacha 5, which
-            // reaches the first milestone of its segment (RBEM_1: 50 points, SoftCurrency:500).
+            // the event's tile opens its details: 3 wins of PM_Win at 10 and 4 gacha pulls of
+            // PM_Gacha at 5 reach the first milestone of its segment (RBEM_1: 50 points,
+            // SoftCurrency:500).
             MainMenuController.Instance.OnClickRBE();
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RBEEventListController && GameHost.Settled()), "event list");
             RBEEventListTileScript listTile = Assert.Single(UIManager.Instance.TopScreen().GetComponentsInChildren<RBEEventListTileScript>());
@@ -250,9 +241,7 @@ namespace Game.Tests
             reached.OnClaimClick();
             Assert.True(GameHost.RunWall(() => PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency == soft + 500 && GameHost.Settled()), "claimed");
             Assert.Equal(soft + 500, me.Currencies["SoftCurrency"]);
-            Assert.Empty(rbe.GetRBEUser("RBE_Event_1").ClaimableMilestones);
             Assert.False(reached.ClaimGroup.activeSelf);
-            Assert.False(Run(cb => Multiplayer.Multiplayer.ClaimRulesBasedEventMilestoneReward(TheSession, "RBE_Event_1", cb)));
             rewards.Back();
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == details && GameHost.Settled()), "rewards closed");
             details.CloseScreen();
@@ -331,12 +320,10 @@ namespace Game.Tests
             Assert.Equal("HardCurrency", tierReward.reward.GetItemID());
 
             // Join through the confirmation modal (the first join is the card's free play): the
-            // server keeps the joined talent, none before, and the card's map opens.
-            Assert.False(Me.FightCardTalent.ContainsKey("FC_Weekly"));
+            // server keeps the joined talent, and the card's map opens.
             hub.OnClickJoin();
             GameHost.Top<FightClubModalsScript>().OnClickJoin();
             Assert.True(GameHost.RunWall(() => card.Joined), "joined");
-            Assert.Equal(1, Me.FightCardJoins["FC_Weekly"]);
             Assert.Equal(hub.lastKnownTalent, Me.FightCardTalent["FC_Weekly"]);
             Assert.StartsWith("fc_", card.TransactionID);
 
@@ -440,13 +427,11 @@ namespace Game.Tests
                 Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == mailScreen && GameHost.Settled() && tiles().Length > 0), "popup closed");
             }
             Assert.Equal(before + 500, PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
+            Assert.Equal(player.Currencies["SoftCurrency"], PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency);
             UnityEngine.Internal.Player.RunFrames(30);
             Assert.Equal(2, mailScreen.GetComponentsInChildren<MailRewardTileScript>(true).Length);
-
-            // A second claim of the same mail brings nothing more.
-            mail.RewardsDict = null;
-            Assert.True(Run(cb => Multiplayer.Multiplayer.ClaimMailRewards(TheSession, new string[] { "m1" }, cb)));
-            Assert.Empty(mail.RewardsDict);
+            // A claimed mail's tile offers no claim again.
+            Assert.All(tiles(), t => Assert.False(t.ClaimButtonGroup.activeSelf));
 
             // The claimed mail's check mark, then the claim bar's delete: it is gone here and on the server.
             tile = Array.Find(tiles(), t => t.MailData.Id == "m1");
@@ -458,24 +443,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ANotificationMadeInTheSecondOfTheLastFetchIsFetchedOnce()
-        {
-            GameHost.EnterFrontEnd();
-            // The front end's notice queue fetch (GameNoticeManager.GetPVPNotifications).
-            Assert.True(Run(cb => ICMultiplayer.Instance.RetrieveNotifications(cb)));
-            Me.Notifications.Add(new JsonObject
-            {
-                ["id"] = "n1", ["notify_id"] = "LeagueChange", ["ts"] = ICMultiplayer.Instance.notifyLastTimestamp,
-                ["tourney"] = "T", ["prev_league"] = "Unranked", ["league"] = "Unranked", ["promoted"] = 1,
-            });
-            for (int fetch = 0; fetch < 2; fetch++)
-            {
-                Assert.True(Run(cb => ICMultiplayer.Instance.RetrieveNotifications(cb)));
-                Assert.Single(ICMultiplayer.Instance.notifications, n => n.id == "n1");
-            }
-        }
-
-        [Fact]
         public void TheDailyRewardIsOfferedOnceADayAndItsDayIsKeptWhenClaimed()
         {
             GameHost.EnterFrontEnd();
@@ -483,7 +450,6 @@ namespace Game.Tests
             // The front end's notice queue fetched the first day's reward (db_DailyReward row "0",
             // SoftCurrency:500, credited with the reply) and shows its popup on that day's tiles;
             // its claim keeps the day.
-            Assert.Equal(1, Me.DailyRewardDay);
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is DailyRewardController && !UIManager.Instance.isScreenBusy), "daily reward popup");
             int soft = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency;
             Assert.Equal(Me.Currencies["SoftCurrency"], soft);

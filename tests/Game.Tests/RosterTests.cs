@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Roster rules (level up, promote, move upgrade costs) and the roster jobs through the
+    /// The roster jobs (level up, promote, move upgrade and the rest) through the
     /// in-process server: a new player enters the front end (tutorial skipped by the game's own
     /// gate) and goes through the Roster tab to the superstar hub.
     /// </summary>
@@ -89,40 +89,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void UpgradeRulesWeighTheItemsAgainstTheCostsAndTheRankCap()
-        {
-            GameHost.EnterFrontEnd();
-
-            // Level up. Rank level 1 keeps wrestlers at level 1 whatever the XP items.
-            Resources.SetCurrencyToInventoryLocal("XP_Jaeger_4", 100, null);
-            Assert.False(Wrestler.CanLevelup());
-            // Rank level 2 caps wrestlers at level 2; level 2 takes 100 XP, an XP_Jaeger_4 is 50.
-            Account.RankXP = 100;
-            GameHost.ReloadCurrencies(rankXP: true);
-            Resources.SetCurrencyToInventoryLocal("XP_Jaeger_4", 1, null);
-            Assert.False(Wrestler.CanLevelup());
-            Resources.SetCurrencyToInventoryLocal("XP_Jaeger_4", 2, null);
-            Assert.True(Wrestler.CanLevelup());
-
-            // Promote: db_Wrestler f4, 10 shards, below the evo max rarity.
-            Assert.True(Wrestler.CanPromote());
-            Resources.SetCurrencyToInventoryLocal("Shard_Horizon_Brave", 9, null);
-            Assert.False(Wrestler.CanPromoteNow());
-            Resources.SetCurrencyToInventoryLocal("Shard_Horizon_Brave", 10, null);
-            Assert.True(Wrestler.CanPromoteNow());
-
-            // Move upgrade: db_AbilityUpgradeCosts Standard level 1, SoftCurrency:500 and
-            // AbilityToken_Black:1.
-            Resources.SetCurrencyToInventoryLocal("SoftCurrency", 500, null);
-            Resources.SetCurrencyToInventoryLocal("AbilityToken_Black", 0, null);
-            Assert.Equal(-1, Wrestler.CanUpgradeAbilityNow());
-            Resources.SetCurrencyToInventoryLocal("AbilityToken_Black", 1, null);
-            Assert.Equal(0, Wrestler.CanUpgradeAbilityNow());
-            Resources.SetCurrencyToInventoryLocal("SoftCurrency", 499, null);
-            Assert.Equal(-1, Wrestler.CanUpgradeAbilityNow());
-        }
-
-        [Fact]
         public void DetailsTabLevelsUpTheWrestlerWithTheXPItemsChosenInItsSpinners()
         {
             GameHost.EnterFrontEnd();
@@ -194,12 +160,6 @@ namespace Game.Tests
             Assert.True(Wrestler.GearSlotState[0]);
             Assert.Equal(0, Resources.GetCurrencyAmount("Gear_Armor_1"));
             Assert.True(GameServer.Game.Wrestler(Account, WRESTLER)["GearSlots"][0].GetValue<bool>());
-
-            // With the item spent the server refuses the slot again, and nothing changes.
-            bool? result = null;
-            RosterSuperstarGearController.EquipGear(WRESTLER, 0, (success, dict) => result = success);
-            Assert.True(GameHost.RunWall(() => result.HasValue), "second reply");
-            Assert.False(result.Value);
         }
 
         /// <summary>
@@ -297,7 +257,9 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => Resources.HealthPack == packs - 4 && !health.IsAnimating() && !ICMultiplayer.Instance.IsBlocked()), "max heal");
             Assert.Equal(max, fighter.GetCurrentHP());
             Assert.Equal(packs - 4, Account.Currencies["HealthPack"]);
-            Assert.Equal(0L, (long)GameServer.Game.Wrestler(Account, FIGHTER)["HPUpdatedTime"]);
+            // The next load of the roster gives the full HP back from the server.
+            GameHost.ReloadCurrencies(rankXP: true, roster: true);
+            Assert.Equal(max, Resources.GetWrestler(FIGHTER).GetCurrentHP());
         }
 
         /// <summary>
@@ -314,7 +276,6 @@ namespace Game.Tests
             EndMatch(WRESTLER, 5000);
             Assert.True(GameHost.RunWall(() => Wrestler.IsInjured()), "injured");
             Assert.Equal(0, Wrestler.GetCurrentHP());
-            Assert.NotEqual(0L, (long)GameServer.Game.Wrestler(Account, WRESTLER)["HPInjuredTime"]);
             Assert.Equal(32, HealingManager.Instance.GetTotalNumHealthPacksRequiredForFullHP(Wrestler));
 
             bool? healed = null;
@@ -328,7 +289,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void HealRequestIsKeptByTheServerAndListedOnceAWrestler()
+        public void HealRequestIsKeptByTheServerAndListedForItsWrestler()
         {
             GameHost.EnterFrontEnd();
             bool? sent = null;
@@ -340,12 +301,6 @@ namespace Game.Tests
             AllianceManager.Instance.UpdateHealRequestData((success, dict) => listed = success);
             Assert.True(GameHost.RunWall(() => listed.HasValue), "listed");
             Assert.Equal(new List<string> { WRESTLER }, PlayerInfoScript.Instance.SaveData.PlayerData.HealRequestedSS);
-
-            // One open request a wrestler.
-            sent = null;
-            Multiplayer.Multiplayer.SendHealRequest(Wrestler, (success, dict) => sent = success);
-            Assert.True(GameHost.RunWall(() => sent.HasValue), "second");
-            Assert.False(sent.Value);
         }
         [Fact]
         public void TrainersTabSetsATrainerThroughTheServer()

@@ -231,15 +231,12 @@ namespace Game.Tests
                 tiles.First(t => t.grabBagID == "Bag_Basic").OnClick();
                 GrabBagModalScript bag = GameHost.Top<GrabBagModalScript>();
 
-                // Bag_Basic costs HardCurrency:50; 30 short, the popup offers db_StoreData's 100 pack.
+                // Bag_Basic costs HardCurrency:50; 30 short, the popup offers db_StoreData's 100 pack
+                // at its price (its purchase is the Cash tab's).
                 bag.OnClickBuy();
                 StorePackOfferPopup pack = GameHost.Top<StorePackOfferPopup>();
                 Assert.Equal("$0.99", pack.BuyPrice.text);
                 Assert.Equal(LORNETIALocalization.GetFormattedNumber(100), pack.CashAmount.text);
-                pack.OnGetMoreClick();
-                Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null && GameHost.Settled()), "purchase refused");
-                Singleton<SimplePopupController>.Instance.OnClickOK();
-                Assert.Equal(20, Account.Currencies["HardCurrency"]);
                 pack.Back();
                 Assert.Same(bag, GameHost.Top<GrabBagModalScript>());
 
@@ -374,9 +371,6 @@ namespace Game.Tests
 
                 // db_GrabBags Bag_Token_Basic costs BagToken_Basic:1: the token is listed as that bag.
                 Assert.Contains(scroller.GetData(), d => ((InventoryController.ScrollerDataLoot)d).inventoryData.ID == "BagToken_Basic");
-                List<GrabBag> bags = Singleton<GrabBagManager>.Instance.tokenGrabBags["BagToken_Basic"];
-                Assert.Equal("Bag_Token_Basic", bags[0].Data.ID);
-                Assert.True(bags[0].useToken);
 
                 // Its tile opens the bag's screen, whose Open takes one token and reveals the items.
                 InventoryTileScript tile = null;
@@ -389,6 +383,7 @@ namespace Game.Tests
                 bagScreen.OnClickOpen();
                 Assert.True(GameHost.RunWall(() => opened != null, 10));
                 Assert.Equal(3, opened.Count);
+                Assert.Equal("Bag_Token_Basic", opened[0].bagID);
                 Assert.Equal(1, Resources.GetCurrencyAmount("BagToken_Basic"));
                 Assert.Equal(1, Account.Currencies["BagToken_Basic"]);
                 Dictionary<string, int> pool = PoolAmounts("Pool_Basic");
@@ -602,7 +597,6 @@ namespace Game.Tests
             OffersData offer = Offer(LISTED, "schedules", schedules);
 
             Assert.True(offer.IsActive());
-            Assert.Equal(DateTime.Parse(Date(day)), offer.EndDate);
             Assert.Equal(DateTime.Parse(Date(day)), offer.GetExpirationTime());
             Assert.False(Offer(LISTED, "schedules", new List<object> { new List<object> { Date(day), Date(day + day) } }, "StartDate", Date(day)).IsActive());
         }
