@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The roster jobs (level up, promote, move upgrade and the rest) through the
+    /// Roster rules (level up, promote, move upgrade costs) and the roster jobs through the
     /// in-process server: a new player enters the front end (tutorial skipped by the game's own
     /// gate) and goes through the Roster tab to the superstar hub.
     /// </summary>
@@ -86,6 +86,40 @@ namespace Game.Tests
             hub.tabManager.OpenTab(tab);
             Assert.True(GameHost.RunWall(() => hub.tabManager.activeTabScreen is T && GameHost.Settled()), tab);
             return (T)hub.tabManager.activeTabScreen;
+        }
+
+        [Fact]
+        public void UpgradeRulesWeighTheItemsAgainstTheCostsAndTheRankCap()
+        {
+            GameHost.EnterFrontEnd();
+
+            // Level up. Rank level 1 keeps wrestlers at level 1 whatever the XP items.
+            Resources.SetCurrencyToInventoryLocal("XP_Jaeger_4", 100, null);
+            Assert.False(Wrestler.CanLevelup());
+            // Rank level 2 caps wrestlers at level 2; level 2 takes 100 XP, an XP_Jaeger_4 is 50.
+            Account.RankXP = 100;
+            GameHost.ReloadCurrencies(rankXP: true);
+            Resources.SetCurrencyToInventoryLocal("XP_Jaeger_4", 1, null);
+            Assert.False(Wrestler.CanLevelup());
+            Resources.SetCurrencyToInventoryLocal("XP_Jaeger_4", 2, null);
+            Assert.True(Wrestler.CanLevelup());
+
+            // Promote: db_Wrestler f4, 10 shards, below the evo max rarity.
+            Assert.True(Wrestler.CanPromote());
+            Resources.SetCurrencyToInventoryLocal("Shard_Horizon_Brave", 9, null);
+            Assert.False(Wrestler.CanPromoteNow());
+            Resources.SetCurrencyToInventoryLocal("Shard_Horizon_Brave", 10, null);
+            Assert.True(Wrestler.CanPromoteNow());
+
+            // Move upgrade: db_AbilityUpgradeCosts Standard level 1, SoftCurrency:500 and
+            // AbilityToken_Black:1.
+            Resources.SetCurrencyToInventoryLocal("SoftCurrency", 500, null);
+            Resources.SetCurrencyToInventoryLocal("AbilityToken_Black", 0, null);
+            Assert.Equal(-1, Wrestler.CanUpgradeAbilityNow());
+            Resources.SetCurrencyToInventoryLocal("AbilityToken_Black", 1, null);
+            Assert.Equal(0, Wrestler.CanUpgradeAbilityNow());
+            Resources.SetCurrencyToInventoryLocal("SoftCurrency", 499, null);
+            Assert.Equal(-1, Wrestler.CanUpgradeAbilityNow());
         }
 
         [Fact]
