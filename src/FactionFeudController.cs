@@ -56,13 +56,19 @@ public class FactionFeudController : UIScreen
     }
 
     /// <summary>
-    /// Draws the brawl again from the feud manager's data.
+    /// Draws the brawl again from the feud manager's data. The brawl tile shows only while there
+    /// is a brawl (both matchups): without one it would retry and, its clock at zero, close itself.
     /// </summary>
     public void RedrawFactionFeudData(bool playIntro)
     {
         if (brawlTile != null && Singleton<FactionFeudManager>.HasInstance)
         {
-            brawlTile.Populate(true, playIntro);
+            bool brawl = Singleton<FactionFeudManager>.Instance.curAllianceMatchup != null && Singleton<FactionFeudManager>.Instance.curOpponentMatchup != null;
+            brawlTile.gameObject.SetActive(brawl);
+            if (brawl)
+            {
+                brawlTile.Populate(true, playIntro);
+            }
         }
     }
 

@@ -215,7 +215,7 @@ namespace GameServer
             alliance["pending_join_user_ids"] = pending;
             // the applicant is listed with the role Request until answered
             RemoveMember(alliance, ctx.Player.Id, false);
-            ((JsonArray)alliance["user_data"]).Add(new JsonObject
+            JsonObject applicant = new JsonObject
             {
                 ["id"] = ctx.Player.Id,
                 ["name"] = ctx.Player.MultiplayerName,
@@ -224,9 +224,12 @@ namespace GameServer
                 ["fame"] = ctx.Player.PvpFame,
                 ["talent"] = ctx.Player.PvpTotalTalent,
                 ["last_online"] = CallContext.Now,
-            });
+            };
+            ((JsonArray)alliance["user_data"]).Add(applicant);
             string id = Blueprints.Str(alliance, "syndicate_id");
             Push(id, MessageType.APPLY_TO_ALLIANCE_RECEIVED, id, ctx.Player.Id);
+            // the members' clients learn the applicant's user data (its profile opens from the request)
+            Push(id, MessageType.APPLICANT_USER_DATA, new JsonArray { applicant.DeepClone() }.ToJsonString());
             // the faction's chat shows the request to its officers
             JsonObject request = new JsonObject
             {
@@ -243,7 +246,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// REVOKE_APPLICATION_TO_ALLIANCE_SENT: data [ faction, player ].
+        /// REVOKE_APPLICATION_TO_ALLIANCE_SENT: data [ faction, player ]. Only a pending request
+        /// goes (a member's entry stays: the client revokes all its requests once one is approved).
         /// </summary>
         private static void RevokeAllianceApplication(CallContext ctx)
         {
@@ -254,7 +258,10 @@ namespace GameServer
                 return;
             }
             RemoveFrom(alliance, "pending_join_user_ids", ctx.Player.Id);
-            RemoveMember(alliance, ctx.Player.Id, false);
+            if (Blueprints.Str(Member(alliance, ctx.Player.Id), "role") == "Request")
+            {
+                RemoveMember(alliance, ctx.Player.Id, false);
+            }
             ctx.Reply(Blueprints.Str(alliance, "syndicate_id"), ctx.Player.Id);
         }
 

@@ -191,6 +191,24 @@ namespace GameServer
             return team;
         }
 
+        /// <summary>
+        /// Pushes a feud message to each member of the faction on its own channel ("player_{id}"):
+        /// a member's client drops the faction's channel when its feud chat (of the same name) goes
+        /// at match found.
+        /// </summary>
+        private static void PushToMembers(string factionId, int type, params JsonNode[] data)
+        {
+            JsonObject alliance;
+            if (!PlayerStore.Alliances.TryGetValue(factionId, out alliance))
+            {
+                return;
+            }
+            foreach (JsonNode id in alliance["member_ids"] as JsonArray ?? new JsonArray())
+            {
+                Push("player_" + Blueprints.ToText(id), type, Array.ConvertAll(data, value => value == null ? null : value.DeepClone()));
+            }
+        }
+
         private static bool IsFull(JsonObject team, JsonObject feud)
         {
             return ((JsonArray)team["members"]).Count >= Blueprints.Int(feud, "MaxMemberPerWar", 1);
@@ -225,12 +243,12 @@ namespace GameServer
                         waiting["opponent_id"] = Blueprints.Str(team, "team_id");
                         team["brawl_start_ts"] = CallContext.Now;
                         waiting["brawl_start_ts"] = CallContext.Now;
-                        Push(Blueprints.Str(other, "syndicate_id"), MessageType.FEUD_MATCH_FOUND, Blueprints.Str(waiting, "team_id"), 1, CallContext.Now - Blueprints.Int(waiting, "matchmaker_ts"), Blueprints.Str(waiting, "team_id"));
+                        PushToMembers(Blueprints.Str(other, "syndicate_id"), MessageType.FEUD_MATCH_FOUND, Blueprints.Str(waiting, "team_id"), 1, CallContext.Now - Blueprints.Int(waiting, "matchmaker_ts"), Blueprints.Str(waiting, "team_id"));
                         break;
                     }
                 }
             }
-            Push(factionId, MessageType.UPDATE_TEAM, Blueprints.Str(team, "team_id"));
+            PushToMembers(factionId, MessageType.UPDATE_TEAM, Blueprints.Str(team, "team_id"));
             ctx.Reply(Blueprints.Str(team, "team_id"));
         }
 
@@ -362,12 +380,32 @@ namespace GameServer
                 {
                     ["rank"] = i + 1,
                     ["name"] = Blueprints.Str(member, "name"),
-                    ["level"] = 1,
+                    ["level"] = PlayerLevel(PlayerStore.ById(scores[i].Key)),
                     ["role"] = Blueprints.Str(member, "role"),
                     ["score"] = scores[i].Value,
                 });
             }
             return board;
+        }
+
+        /// <summary>
+        /// The player's level as the client reads it from its RankXP: the db_XPTables "PlayerRank"
+        /// row's XPToNextLevel costs passed, from level 1.
+        /// </summary>
+        private static int PlayerLevel(Player player)
+        {
+            int level = 1;
+            int total = 0;
+            foreach (string cost in Blueprints.Str(Blueprints.Row("XPTables", "TableID", "PlayerRank"), "XPToNextLevel").Split(',', StringSplitOptions.RemoveEmptyEntries))
+            {
+                total += Blueprints.ParseInt(cost.Trim(), 0);
+                if (player == null || player.RankXP < total)
+                {
+                    break;
+                }
+                level++;
+            }
+            return level;
         }
 
         /// <summary>
@@ -463,8 +501,8 @@ namespace GameServer
             }
             memberClaims[target] = new JsonObject { ["claimed"] = true, ["claimed_by"] = ctx.Player.Id, ["claimed_with"] = ctx.Str("player_team_id") };
             claims[member] = memberClaims;
-            Push(Blueprints.Str(team, "syndicate_id"), MessageType.FF_CLAIM_OPPONENT_BROADCAST, member);
-            Push(Blueprints.Str(opponent, "syndicate_id"), MessageType.FF_CLAIM_OPPONENT_BROADCAST, member);
+            PushToMembers(Blueprints.Str(team, "syndicate_id"), MessageType.FF_CLAIM_OPPONENT_BROADCAST, member);
+            PushToMembers(Blueprints.Str(opponent, "syndicate_id"), MessageType.FF_CLAIM_OPPONENT_BROADCAST, member);
             ctx.Reply(member, target);
         }
 
@@ -500,8 +538,8 @@ namespace GameServer
                 ctx.Fail(CallContext.ERROR_FAILED);
                 return;
             }
-            Push(Blueprints.Str(team, "syndicate_id"), MessageType.FF_RELEASE_OPPONENT_BROADCAST, member);
-            Push(Blueprints.Str(opponent, "syndicate_id"), MessageType.FF_RELEASE_OPPONENT_BROADCAST, member);
+            PushToMembers(Blueprints.Str(team, "syndicate_id"), MessageType.FF_RELEASE_OPPONENT_BROADCAST, member);
+            PushToMembers(Blueprints.Str(opponent, "syndicate_id"), MessageType.FF_RELEASE_OPPONENT_BROADCAST, member);
             ctx.Reply(member);
         }
 
@@ -606,8 +644,8 @@ namespace GameServer
                 }
             }
             team["faction_score"] = Blueprints.Int(team, "faction_score") + points;
-            Push(Blueprints.Str(team, "syndicate_id"), MessageType.FF_END_MATCH_BROADCAST, Blueprints.Str(team, "team_id"));
-            Push(Blueprints.Str(opponent, "syndicate_id"), MessageType.FF_END_MATCH_BROADCAST, Blueprints.Str(opponent, "team_id"));
+            PushToMembers(Blueprints.Str(team, "syndicate_id"), MessageType.FF_END_MATCH_BROADCAST, Blueprints.Str(team, "team_id"));
+            PushToMembers(Blueprints.Str(opponent, "syndicate_id"), MessageType.FF_END_MATCH_BROADCAST, Blueprints.Str(opponent, "team_id"));
             return breakdown;
         }
 
@@ -628,9 +666,9 @@ namespace GameServer
             if (opponent != null)
             {
                 opponent["is_active"] = false;
-                Push(Blueprints.Str(opponent, "syndicate_id"), MessageType.FF_END_BRAWL_BROADCAST, Blueprints.Str(opponent, "team_id"));
+                PushToMembers(Blueprints.Str(opponent, "syndicate_id"), MessageType.FF_END_BRAWL_BROADCAST, Blueprints.Str(opponent, "team_id"));
             }
-            Push(Blueprints.Str(team, "syndicate_id"), MessageType.FF_END_BRAWL_BROADCAST, Blueprints.Str(team, "team_id"));
+            PushToMembers(Blueprints.Str(team, "syndicate_id"), MessageType.FF_END_BRAWL_BROADCAST, Blueprints.Str(team, "team_id"));
             ctx.Reply(Blueprints.Str(team, "team_id"));
         }
     }

@@ -109,70 +109,187 @@ namespace Game.Tests
             return Array.Find(root.GetComponentsInChildren<T>(), c => match(c));
         }
 
+        /// <summary>
+        /// The text of the screen's child (a text the screen fills) of that name.
+        /// </summary>
+        private static string Shown(Component screen, string child)
+        {
+            return screen.transform.Find(child).GetComponent<TMPro.TMP_Text>().text;
+        }
+
+        /// <summary>
+        /// The leader's faction home (created from the Alliance tab) with a second account that
+        /// asks to join.
+        /// </summary>
+        private static SecondClient ApplyToTheLeadersFaction(GameServer.ServerHandle server)
+        {
+            CreateFactionFromTheAllianceTab("Approvers " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
+            BottomMenuController.Instance.OnClickAllianceMenu();
+            Assert.True(GameHost.RunWall(() => Top<FactionHomeController>() != null && GameHost.Settled(), 10));
+            SecondClient applicant = new SecondClient(server, "applicant-" + Guid.NewGuid().ToString("N"));
+            applicant.Call("ApplyToAlliance", ICMPMessageType.APPLY_TO_ALLIANCE_SENT, new JsonObject { ["alliance_id"] = AllianceManager.Instance.PlayerAlliance.ID, ["message"] = "let me in" });
+            return applicant;
+        }
+
+        /// <summary>
+        /// The role of the user in the faction as its client reads it from the server, or null
+        /// when the server gives it no faction.
+        /// </summary>
+        private static string RoleReadBy(SecondClient client)
+        {
+            JsonArray reply = client.Call("GetPlayerAlliance", ICMPMessageType.GET_PLAYER_ALLIANCE, new JsonObject());
+            if (reply[0][1].GetValue<int>() != 0)
+            {
+                return null;
+            }
+            JsonObject faction = JsonNode.Parse(reply[0][2].GetValue<string>()).AsObject();
+            JsonNode entry = faction["user_data"].AsArray().FirstOrDefault(u => u["id"].GetValue<string>() == client.PlayerId);
+            if (entry == null)
+            {
+                return "no entry";
+            }
+            AllianceUserData.LoadRankAndRole((Dictionary<string, object>)MiniJSON.Json.Deserialize(entry.ToJsonString()), out int rank, out string role);
+            return role;
+        }
+
+        /// <summary>
+        /// The leader's game approves the applicant (the call its Accept sends) and the member's
+        /// game, told of it, revokes its pending requests, the joined faction's among them
+        /// (APPROVE_INVITE_TO_ALLIANCE_RECEIVED); then the leader opens the faction's details and
+        /// the new member's profile from its tile.
+        /// </summary>
+        private static FactionPlayerProfileController ApproveAndOpenTheMembersProfile(SecondClient applicant)
+        {
+            string factionId = AllianceManager.Instance.PlayerAlliance.ID;
+            Assert.True(GameHost.RunWall(() => AllianceManager.Instance.PlayerAlliance.PendingJoinUserIds.Contains(applicant.PlayerId), 10));
+            Multiplayer.Multiplayer.ApproveAllianceApplication(SessionManager.Instance.theSession, factionId, applicant.PlayerId).Execute();
+            Assert.True(GameHost.RunWall(() => AllianceManager.Instance.PlayerAlliance.MemberIds.Contains(applicant.PlayerId) && GameHost.Settled(), 10));
+            applicant.Call("RevokeAllianceApplication", ICMPMessageType.REVOKE_APPLICATION_TO_ALLIANCE_SENT, new JsonObject { ["alliance_id"] = factionId });
+
+            Top<FactionHomeController>().OpenFactionDetails();
+            Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() != null && GameHost.Settled(), 10));
+            FactionDetailsController details = Top<FactionDetailsController>();
+            FactionMemberTileController tile = null;
+            Assert.True(GameHost.RunWall(() => (tile = Component<FactionMemberTileController>(details, t => t.data != null && t.data.UserData.Id == applicant.PlayerId)) != null && GameHost.Settled(), 10));
+            tile.OnClick();
+            Assert.True(GameHost.RunWall(() => Top<FactionPlayerProfileController>() != null && GameHost.Settled(), 10));
+            return Top<FactionPlayerProfileController>();
+        }
+
         [Fact]
-        public void ALeaderApprovesAJoinRequestPromotesAndKicksTheMemberFromItsProfileAndEditsTheFactionAndBothClientsSeeIt()
+        public void AJoinRequestInTheLeadersFactionChatOpensTheApplicantsProfileWhoseAcceptMakesItAMember()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
-            SecondClient applicant = null;
             try
             {
                 GameHost.EnterFrontEnd();
-                CreateFactionFromTheAllianceTab("Approvers " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
-                string factionId = AllianceManager.Instance.PlayerAlliance.ID;
-                BottomMenuController.Instance.OnClickAllianceMenu();
-                Assert.True(GameHost.RunWall(() => Top<FactionHomeController>() != null && GameHost.Settled(), 10));
+                SecondClient applicant = ApplyToTheLeadersFaction(server);
                 FactionHomeController home = Top<FactionHomeController>();
 
-                // A second player asks to join; its client listens on its own and the faction's channel.
-                applicant = new SecondClient(server, "applicant-" + Guid.NewGuid().ToString("N"));
-                List<object> toMember = applicant.Listen("player_" + applicant.PlayerId);
-                List<object> toFaction = applicant.Listen(factionId);
-                applicant.Call("ApplyToAlliance", ICMPMessageType.APPLY_TO_ALLIANCE_SENT, new JsonObject { ["alliance_id"] = factionId, ["message"] = "let me in" });
-
-                // The leader's faction chat shows the request; its tile's View opens the requester's
-                // profile (with the faction's data updated as the game does), whose Accept approves.
-                Assert.True(GameHost.RunWall(() => AllianceManager.Instance.PlayerAlliance.PendingJoinUserIds.Contains(applicant.PlayerId), 10));
-                bool updated = false;
-                Multiplayer.Multiplayer.GetPlayerAlliance(SessionManager.Instance.theSession, (success, dict) => updated = success).Execute();
-                Assert.True(GameHost.RunWall(() => updated && Component<FactionMessageTileController>(home, t => t.data != null && t.data.UDID == applicant.PlayerId) != null, 10));
-                Component<FactionMessageTileController>(home, t => t.data != null && t.data.UDID == applicant.PlayerId).OnClickChatMessage();
+                // The leader is told by a toast, and the request's row in the faction chat: its
+                // View opens the applicant's profile, with Accept.
+                FactionMessageTileController request = null;
+                Assert.True(GameHost.RunWall(() => (request = Component<FactionMessageTileController>(home, t => t.data != null && t.data.UDID == applicant.PlayerId)) != null && GameHost.Settled(), 10));
+                Assert.True(GameHost.RunWall(() => ToastController.Instance.description.text == LORNETIALocalization.Get("!!FACTION_JOIN_REQUEST_RECEIVED"), 10), "no toast");
+                request.OnClickChatMessage();
                 Singleton<SimplePopupController>.Instance.PressButton(0);
-                Assert.True(GameHost.RunWall(() => Top<FactionPlayerProfileController>() != null && GameHost.Settled(), 10));
-                Top<FactionPlayerProfileController>().OnAcceptButtonClicked();
-                Assert.True(GameHost.RunWall(() => AllianceManager.Instance.PlayerAlliance.MemberIds.Contains(applicant.PlayerId) && Top<FactionHomeController>() == home && GameHost.Settled(), 10));
-                Assert.True(GameHost.RunWall(() => Pushed(toMember, ICMPMessageType.APPROVE_INVITE_TO_ALLIANCE_RECEIVED) != null, 10));
-                Assert.Equal(factionId, Pushed(toMember, ICMPMessageType.APPROVE_INVITE_TO_ALLIANCE_RECEIVED)[2]);
+                Assert.True(GameHost.RunWall(() => Top<FactionPlayerProfileController>() != null && GameHost.Settled(), 10), "View opened no profile");
+                FactionPlayerProfileController profile = Top<FactionPlayerProfileController>();
+                Assert.Equal(AllianceManager.Instance.GetAllianceUserData(applicant.PlayerId).Name, profile.GetComponentInChildren<PopupFrameController>().titleBarText.text);
+                Assert.True(profile.transform.Find("btnAccept").gameObject.activeSelf);
 
-                // The faction's details list the new member; its tile opens its profile, whose
-                // Promote raises it one rank, kept by the server for the member's next read.
-                home.OpenFactionDetails();
+                // Accept: the applicant is a member for the leader and the server.
+                profile.OnAcceptButtonClicked();
+                Assert.True(GameHost.RunWall(() => AllianceManager.Instance.PlayerAlliance.MemberIds.Contains(applicant.PlayerId) && Top<FactionHomeController>() == home && GameHost.Settled(), 10));
+                Assert.Equal("Recruit", RoleReadBy(applicant));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void ANewMemberPromotedFromItsProfileKeepsItsNewRoleAtTheServerAndOnBothClients()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            try
+            {
+                GameHost.EnterFrontEnd("gate_faction_v2");
+                SecondClient member = ApplyToTheLeadersFaction(server);
+                FactionPlayerProfileController profile = ApproveAndOpenTheMembersProfile(member);
+                Assert.True(profile.transform.Find("btnPromote").gameObject.activeSelf);
+
+                // Promote, confirmed on the prompt: the profile closes to the details, whose next
+                // read of the faction keeps the member an Enforcer, as the member's own read does.
+                profile.OnPromoteButtonClicked();
+                Singleton<SimplePopupController>.Instance.PressButton(0);
+                Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() != null && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
+                FactionDetailsController details = Top<FactionDetailsController>();
+                bool read = false;
+                Multiplayer.Multiplayer.GetPlayerAlliance(SessionManager.Instance.theSession, (success, dict) => read = success).Execute();
+                Assert.True(GameHost.RunWall(() => read && GameHost.Settled(), 10));
+                FactionMemberTileController tile = Component<FactionMemberTileController>(details, t => t.data != null && t.data.UserData.Id == member.PlayerId);
+                Assert.Equal(LORNETIALocalization.Get("!!FACTION_ROLE_ENFORCER"), Shown(tile, "role"));
+                Assert.Equal("Enforcer", RoleReadBy(member));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void ANewMemberKickedFromItsProfileLeavesTheFactionAtTheServerAndOnBothClients()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            try
+            {
+                GameHost.EnterFrontEnd("gate_faction_v2");
+                SecondClient member = ApplyToTheLeadersFaction(server);
+                FactionPlayerProfileController profile = ApproveAndOpenTheMembersProfile(member);
+                Assert.True(profile.transform.Find("btnKickout").gameObject.activeSelf);
+
+                // Kick, confirmed on the prompt: the details no longer list the member, and the
+                // member's client reads no faction.
+                profile.OnKickButtonClicked();
+                Singleton<SimplePopupController>.Instance.PressButton(0);
+                Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() != null && !AllianceManager.Instance.PlayerAlliance.MemberIds.Contains(member.PlayerId) && GameHost.Settled(), 10));
+                Assert.Null(Component<FactionMemberTileController>(Top<FactionDetailsController>(), t => t.data != null && t.data.UserData.Id == member.PlayerId));
+                Assert.Null(RoleReadBy(member));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheLeadersMassMessageReachesAMembersInboxAndTheDetailsEditIsWhatOtherPlayersRead()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            SecondClient member = null;
+            try
+            {
+                GameHost.EnterFrontEnd();
+                CreateFactionFromTheAllianceTab("Writers " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
+                string factionId = AllianceManager.Instance.PlayerAlliance.ID;
+                member = JoinSecondAccount(server, factionId);
+                List<object> toMember = member.Listen("player_" + member.PlayerId);
+                BottomMenuController.Instance.OnClickAllianceMenu();
+                Assert.True(GameHost.RunWall(() => Top<FactionHomeController>() != null && GameHost.Settled(), 10));
+                Top<FactionHomeController>().OpenFactionDetails();
                 Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() != null && GameHost.Settled(), 10));
                 FactionDetailsController details = Top<FactionDetailsController>();
-                Assert.True(GameHost.RunWall(() => Component<FactionMemberTileController>(details, t => t.data != null && t.data.UserData.Id == applicant.PlayerId) != null, 10));
+
                 // The leader's message to all members: the popup's title and text reach the member's Inbox.
                 details.OnClickMassMessage();
                 Singleton<SimplePopupController>.Instance.InputField.text = "Training";
                 Singleton<SimplePopupController>.Instance.SecondaryInputField.text = "at dawn";
                 Singleton<SimplePopupController>.Instance.PressButton(0);
                 Assert.True(GameHost.RunWall(() => Pushed(toMember, ICMPMessageType.NEW_MAIL) != null && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
-                JsonNode mail = applicant.Call("GetMail", ICMPMessageType.GET_MAIL, new JsonObject { ["category"] = "Inbox" })[0][2]["mails"][0];
+                JsonNode mail = member.Call("GetMail", ICMPMessageType.GET_MAIL, new JsonObject { ["category"] = "Inbox" })[0][2]["mails"][0];
                 Assert.Equal("Training: at dawn", mail["subject"] + ": " + mail["body"]);
-                Component<FactionMemberTileController>(details, t => t.data != null && t.data.UserData.Id == applicant.PlayerId).OnClick();
-                Assert.True(GameHost.RunWall(() => Top<FactionPlayerProfileController>() != null && GameHost.Settled(), 10));
-                Top<FactionPlayerProfileController>().OnPromoteButtonClicked();
-                Assert.True(GameHost.RunWall(() => AllianceManager.Instance.GetAllianceUserData(applicant.PlayerId).Role == "Enforcer" && GameHost.Settled(), 10));
-                JsonObject seenByMember = JsonNode.Parse(applicant.Call("GetPlayerAlliance", ICMPMessageType.GET_PLAYER_ALLIANCE, new JsonObject())[0][2].GetValue<string>()).AsObject();
-                JsonObject memberEntry = seenByMember["user_data"].AsArray().First(u => u["id"].GetValue<string>() == applicant.PlayerId).AsObject();
-                Dictionary<string, object> asRead = (Dictionary<string, object>)MiniJSON.Json.Deserialize(memberEntry.ToJsonString());
-                AllianceUserData.LoadRankAndRole(asRead, out int rank, out string role);
-                Assert.Equal("Enforcer", role);
-
-                // Kick: the member is told over the faction's channel and the leader's list drops it.
-                Top<FactionPlayerProfileController>().OnKickButtonClicked();
-                Assert.True(GameHost.RunWall(() => !AllianceManager.Instance.PlayerAlliance.MemberIds.Contains(applicant.PlayerId) && GameHost.Settled(), 10));
-                Assert.True(GameHost.RunWall(() => Pushed(toFaction, ICMPMessageType.REMOVE_ALLIANCE_MEMBER) != null, 10));
-                Assert.Equal(applicant.PlayerId, Pushed(toFaction, ICMPMessageType.REMOVE_ALLIANCE_MEMBER)[4]);
-                Assert.Null(Component<FactionMemberTileController>(details, t => t.data != null && t.data.UserData.Id == applicant.PlayerId));
 
                 // Edit from the details: the new description is what other players read.
                 details.OnClickEdit();
@@ -181,14 +298,14 @@ namespace Game.Tests
                 Top<FactionEditController>().OnClickConfirm();
                 Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() == details && GameHost.Settled(), 10));
                 Assert.Equal("we train at dawn", AllianceManager.Instance.PlayerAlliance.Description);
-                JsonNode seenByOthers = JsonNode.Parse(applicant.Call("GetAlliance", ICMPMessageType.GET_ALLIANCE, new JsonObject { ["alliance_id"] = factionId })[0][2].GetValue<string>());
+                JsonNode seenByOthers = JsonNode.Parse(member.Call("GetAlliance", ICMPMessageType.GET_ALLIANCE, new JsonObject { ["alliance_id"] = factionId })[0][2].GetValue<string>());
                 Assert.Equal("we train at dawn", seenByOthers["syndicate_description"].GetValue<string>());
             }
             finally
             {
-                if (applicant != null)
+                if (member != null)
                 {
-                    applicant.EndPendingRequests();
+                    member.EndPendingRequests();
                 }
                 server.Stop();
             }
@@ -325,6 +442,108 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// In the front end with gate_faction_wars and a faction (whose running feud the feud
+        /// manager loads): the Alliance tab's home, whose feud tray opens the feud hub.
+        /// </summary>
+        private static FactionFeudController OpenTheFeudHub()
+        {
+            Assert.True(GameHost.RunWall(() => FactionFeudManager.Instance.curFactionFeud != null && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
+            BottomMenuController.Instance.OnClickAllianceMenu();
+            Assert.True(GameHost.RunWall(() => Top<FactionHomeController>() != null && GameHost.Settled(), 10));
+            Top<FactionHomeController>().FactionFeudTray.onClickTray();
+            Assert.True(GameHost.RunWall(() => Top<FactionFeudController>() != null && GameHost.Settled(), 10));
+            return Top<FactionFeudController>();
+        }
+
+        /// <summary>
+        /// A second account founds a faction of the name and readies for the feud (its team is
+        /// matched against a full team waiting).
+        /// </summary>
+        private static SecondClient ReadiedInANewFaction(GameServer.ServerHandle server, string name)
+        {
+            SecondClient client = new SecondClient(server, "feuder-" + Guid.NewGuid().ToString("N"));
+            client.CreateFaction(new JsonObject { ["name"] = name });
+            Assert.Equal(0, client.Call("JoinTeam", ICMPMessageType.JOIN_TEAM, new JsonObject())[0][1].GetValue<int>());
+            return client;
+        }
+
+        /// <summary>
+        /// The feud member's strike as its game sends it: it claims the opponent's first team and
+        /// wins over its line-up (END_MATCH "ff"); returns its faction's score at the server.
+        /// </summary>
+        private static int StrikeAndWin(SecondClient striker, string opponentId)
+        {
+            JsonObject team = striker.Call("GetFeudState", ICMPMessageType.FF_GET_FEUD_STATE, new JsonObject())[0][2]["opponent_team"]["team_data"][opponentId][0].AsObject();
+            JsonArray ids = new JsonArray(team["Characters"].AsArray().Select(c => (JsonNode)c["ID"].GetValue<string>()).ToArray());
+            striker.Call("ClaimOpponent", ICMPMessageType.FF_CLAIM_OPPONENT, new JsonObject { ["opponent_id"] = opponentId, ["opponent_team_id"] = team["ID"].GetValue<string>(), ["player_team_id"] = striker.PlayerId + "_0" });
+            striker.Call("EndMatch", ICMPMessageType.END_MATCH, new JsonObject { ["game_mode"] = "ff", ["win"] = true, ["stars"] = 3, ["opponent_wrestler_ids"] = ids, ["opponent_healths"] = new JsonArray(ids.Select(id => (JsonNode)0).ToArray()) });
+            int scored = striker.Call("GetFeudState", ICMPMessageType.FF_GET_FEUD_STATE, new JsonObject())[0][2]["war_score"].GetValue<int>();
+            Assert.True(scored > 0);
+            return scored;
+        }
+
+        [Fact]
+        public void AStrikeOfTheFactionMatchedAgainstThePlayersWaitingTeamShowsItsScoreOnThePlayersOpenFeudHub()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            try
+            {
+                // The player readies first: its team waits on the open hub.
+                GameHost.EnterFrontEnd("gate_faction_wars");
+                CreateFactionFromTheAllianceTab("Waiters " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
+                FactionFeudController hub = OpenTheFeudHub();
+                hub.OnClickGo();
+                Assert.True(GameHost.RunWall(() => FactionFeudManager.Instance.curState == FactionFeudManager.State.Searching && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
+
+                // Another faction's member readies: a toast tells the player of the match. Its
+                // strike on the player's team: the hub, still open, shows its name and the score
+                // the server gives its faction.
+                string strikers = "Strikers " + SessionManager.Instance.PlayerID.Substring(0, 6);
+                SecondClient striker = ReadiedInANewFaction(server, strikers);
+                Assert.True(GameHost.RunWall(() => ToastController.Instance.description.text == LORNETIALocalization.Get("!!FF_MSG_MATCH_FOUND") && GameHost.Settled(), 10), "no match found");
+                int scored = StrikeAndWin(striker, SessionManager.Instance.PlayerID);
+                Assert.True(GameHost.RunWall(() => hub.brawlTile.oppFactionBrawlScore.text == scored.ToString() && GameHost.Settled(), 10), "score shown: " + hub.brawlTile.oppFactionBrawlScore.text);
+                Assert.Equal(strikers, hub.brawlTile.oppFactionName.text);
+                Assert.Same(hub, Top<FactionFeudController>());
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheFeudLeaderboardsMembersTabShowsEachMembersLevel()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            try
+            {
+                // A member of the player's faction with 350 rank XP (level 3: 100 and 200 XP pass
+                // levels 1 and 2) readies and wins a strike on another faction.
+                GameHost.EnterFrontEnd("gate_faction_wars");
+                CreateFactionFromTheAllianceTab("Climbers " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
+                SecondClient member = JoinSecondAccount(server, AllianceManager.Instance.PlayerAlliance.ID);
+                GameServer.PlayerStore.ById(member.PlayerId).RankXP = 350;
+                Assert.Equal(0, member.Call("JoinTeam", ICMPMessageType.JOIN_TEAM, new JsonObject())[0][1].GetValue<int>());
+                SecondClient rival = ReadiedInANewFaction(server, "Fallers " + SessionManager.Instance.PlayerID.Substring(0, 6));
+                StrikeAndWin(member, rival.PlayerId);
+
+                // The hub's leaderboard, its members tab: the member's row shows its level.
+                OpenTheFeudHub().OnClickLeaderboard();
+                Assert.True(GameHost.RunWall(() => Top<FactionFeudLeaderboardController>() != null && GameHost.Settled(), 10));
+                Top<FactionFeudLeaderboardController>().OnClickTabFactionMembers();
+                FactionFeudMemberTileScript row = null;
+                Assert.True(GameHost.RunWall(() => (row = Component<FactionFeudMemberTileScript>(Top<FactionFeudLeaderboardController>(), t => t.gameObject.activeInHierarchy && t.Val_MemberName.text.Length > 0)) != null && GameHost.Settled(), 10), "no member row");
+                Assert.Equal(AllianceManager.Instance.GetAllianceUserData(member.PlayerId).Name, row.Val_MemberName.text);
+                Assert.Equal("3", row.Val_MemberLevel.text);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
         [Fact]
         public void AFeudFindsAnotherFactionsWaitingTeamWhenThePlayerReadiesAndThePlayersWonStrikeScoresAndEndsTheBrawlForBothToSee()
         {
@@ -334,23 +553,15 @@ namespace Game.Tests
             {
                 // A rival faction's member readies first: its team waits for an opponent.
                 rival = new SecondClient(server, "rival-" + Guid.NewGuid().ToString("N"));
-                string rivalFaction = rival.CreateFaction(new JsonObject { ["name"] = "Rivals " + rival.PlayerId.Substring(0, 6) });
+                rival.CreateFaction(new JsonObject { ["name"] = "Rivals " + rival.PlayerId.Substring(0, 6) });
                 Assert.Equal(0, rival.Call("JoinTeam", ICMPMessageType.JOIN_TEAM, new JsonObject())[0][1].GetValue<int>());
 
                 GameHost.EnterFrontEnd("gate_faction_wars");
                 List<string> exceptions = GameHost.LoggedExceptions();
-                List<object> toRivals = rival.Listen(rivalFaction);
+                List<object> toRivals = rival.Listen("player_" + rival.PlayerId);
+                // Go readies the player, whose team is matched.
                 CreateFactionFromTheAllianceTab("Feuders " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
-                // With a faction, the feud manager loads the running feud.
-                Assert.True(GameHost.RunWall(() => FactionFeudManager.Instance.curFactionFeud != null && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
-                BottomMenuController.Instance.OnClickAllianceMenu();
-                Assert.True(GameHost.RunWall(() => Top<FactionHomeController>() != null && GameHost.Settled(), 10));
-                Assert.Equal(FactionFeudManager.State.Active, FactionFeudManager.Instance.curState);
-
-                // The home's feud tray opens the feud; Go readies the player, whose team is matched.
-                Top<FactionHomeController>().FactionFeudTray.onClickTray();
-                Assert.True(GameHost.RunWall(() => Top<FactionFeudController>() != null && GameHost.Settled(), 10));
-                FactionFeudController feud = Top<FactionFeudController>();
+                FactionFeudController feud = OpenTheFeudHub();
                 feud.OnClickGo();
                 Assert.True(GameHost.RunWall(() => FactionFeudManager.Instance.curState == FactionFeudManager.State.Brawling && GameHost.Settled(), 10));
                 Assert.Equal("Rivals " + rival.PlayerId.Substring(0, 6), FactionFeudManager.Instance.curOpponentMatchup.factionName);
