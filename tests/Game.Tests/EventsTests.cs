@@ -391,7 +391,9 @@ namespace Game.Tests
         {
             GameHost.EnterFrontEnd();
             GameServer.Player player = Me;
-            // Two general reward mails as the server sends them (their notification in custom_data).
+            // A message and two general reward mails as the server sends them (the rewards'
+            // notification in custom_data).
+            player.Mail.Add(new JsonObject { ["id"] = "i1", ["category"] = "Inbox", ["subject"] = "!!FACTION_RECRUITING_MESSAGE", ["body"] = "Join us", ["read"] = false });
             foreach (string id in new[] { "m1", "m2" })
             {
                 player.Mail.Add(new JsonObject
@@ -407,28 +409,39 @@ namespace Game.Tests
                 });
             }
             MailManager mail = Singleton<MailManager>.Instance;
+            Assert.True(Run(cb => mail.FetchMailbox("Inbox", cb)));
             Assert.True(Run(cb => mail.FetchMailbox("PVP", cb)));
 
             // The player takes the day's reward popup away, then opens the mail from the main
-            // menu's mail button and its Rewards tab (the tab button's event): the mails' tiles.
+            // menu's mail button and its Messages tab (the tab button's event): the message's tile.
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is DailyRewardController && GameHost.Settled()), "daily reward popup");
             ((DailyRewardController)UIManager.Instance.TopScreen()).OnClickClaim();
             Assert.True(GameHost.RunWall(() => MainMenuController.Instance.CanButtonClick() && GameHost.Settled()), "main menu: " + UIManager.Instance.TopScreen().m_PrefabShortName);
             MainMenuController.Instance.OnClickMail();
-            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MailMainController && GameHost.Settled()), "mail screen");
-            MailMainController mailScreen = (MailMainController)UIManager.Instance.TopScreen();
+            MailMainController mailScreen = Top<MailMainController>();
+            mailScreen.OnClickButton("Messages");
+            MailMessageTileScript message = null;
+            Assert.True(GameHost.RunWall(() => (message = mailScreen.GetComponentInChildren<MailMessageTileScript>()) != null && GameHost.Settled()), "message tile");
+
+            // Tapping the tile opens the mail under its title in English, which marks it read here
+            // and on the server; closing it leaves the mail screen usable, and Home leaves it.
+            message.OnClicked();
+            MailRevealController reveal = Top<MailRevealController>();
+            Assert.Equal("Recruiting Message", reveal.GetComponentInChildren<PopupFrameController>().titleBarText.text);
+            Assert.Equal(message.TitleText.text, reveal.GetComponentInChildren<PopupFrameController>().titleBarText.text);
+            Assert.True(mail.GetMailBox("Inbox").List[0].IsRead);
+            Assert.True(GameHost.RunWall(() => (bool)player.Mail[0]["read"]), "read on the server");
+            reveal.CloseScreen();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == mailScreen && GameHost.Settled()), "mail closed");
+            TopMenuController.Instance.OnClickHome();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MainMenuStackRoot && GameHost.Settled()), "home: " + UIManager.Instance.TopScreen());
+
+            // Again to the mail, its Rewards tab: the reward mails' tiles.
+            MainMenuController.Instance.OnClickMail();
+            mailScreen = Top<MailMainController>();
             mailScreen.OnClickButton("Rewards");
             Func<MailRewardTileScript[]> tiles = () => mailScreen.GetComponentsInChildren<MailRewardTileScript>();
             Assert.True(GameHost.RunWall(() => tiles().Length == 2 && GameHost.Settled()), "reward tiles");
-            MailRewardTileScript tile = Array.Find(tiles(), t => t.MailData.Id == "m1");
-
-            // Tapping the tile opens the mail, which marks it read here and on the server.
-            tile.OnClicked();
-            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MailRevealController && GameHost.Settled()), "mail opened");
-            Assert.True(tile.MailData.IsRead);
-            Assert.True(GameHost.RunWall(() => (bool)player.Mail[0]["read"]), "read on the server");
-            UIManager.Instance.TopScreen().CloseScreen();
-            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == mailScreen && GameHost.Settled() && tiles().Length == 2), "mail closed");
 
             // Each tile's claim: the reply's rewards are credited once; the list keeps its two mails.
             int before = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency;
@@ -449,12 +462,16 @@ namespace Game.Tests
             Assert.Empty(mail.RewardsDict);
 
             // The claimed mail's check mark, then the claim bar's delete: it is gone here and on the server.
-            tile = Array.Find(tiles(), t => t.MailData.Id == "m1");
+            MailRewardTileScript tile = Array.Find(tiles(), t => t.MailData.Id == "m1");
             tile.OnCheckMarkClicked();
             Assert.True(tile.CheckMark_fader.isVisible);
             mailScreen.OnDelete();
-            Assert.True(GameHost.RunWall(() => player.Mail.Count == 1 && tiles().Length == 1), "deleted");
-            Assert.Equal("m2", (string)player.Mail[0]["id"]);
+            Assert.True(GameHost.RunWall(() => player.Mail.Count == 2 && tiles().Length == 1), "deleted");
+            Assert.Equal("m2", (string)player.Mail[1]["id"]);
+
+            // The mail screen's back goes to the main menu.
+            mailScreen.OnClickBack();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MainMenuStackRoot && GameHost.Settled()), "back: " + UIManager.Instance.TopScreen());
         }
 
         [Fact]
