@@ -519,6 +519,12 @@ public class SimplePopupController : Singleton<SimplePopupController>
 
     private PopupData Add(PopupData data)
     {
+        // A notice asked for again while it is up (a caller that checks each frame) stays one popup.
+        PopupData queued = mPopups.Find(popup => popup.Title == data.Title && popup.Body == data.Body && popup.Priority == data.Priority);
+        if (queued != null)
+        {
+            return queued;
+        }
         if (mPopups.Count == 0 && Singleton<BackButtonManager>.HasInstance)
         {
             Singleton<BackButtonManager>.Instance.AddBackCall(OnBackKey);

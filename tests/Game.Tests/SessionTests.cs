@@ -108,9 +108,10 @@ namespace Game.Tests
             GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
-                GameHost.StartGame();
-                // the server holds a ban of the whole game, for good, on this player: the next
-                // login brings it and the connect screen shows the ban notice, whose button quits
+                GameHost.EnterFrontEnd();
+                // the server holds a ban of the whole game, for good, on this player past the
+                // tutorial: the next login brings it and the connect screen shows the ban notice,
+                // whose button quits
                 GameServer.Player account = GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID);
                 account.BanType = (int)WPPlayerData.BanType.EntireApp;
                 account.BanReason = "cheating";
@@ -120,8 +121,11 @@ namespace Game.Tests
                 Assert.Equal(SimplePopupController.PopupPriority.QuitButton, banned.Priority);
                 Assert.Contains("cheating", banned.Body);
                 Assert.Equal("ConnectScene", GameHost.ActiveScene);
+                // the connect screen checks the ban each frame; the notice is one popup
+                UnityEngine.Internal.Player.RunFrames(30);
                 Singleton<SimplePopupController>.Instance.PressButton(0);
                 Assert.True(Application.QuitRequested);
+                Assert.False(Singleton<SimplePopupController>.Instance.IsActive);
 
                 // the rules: an ended ban or one of the chat only lets the player in, a suspension
                 // of the whole game until its end does not
