@@ -503,6 +503,27 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The Gem Focus row of the roster's sort drop-down puts the owned wrestlers in the order of
+        /// their class (colour) names; the fourth, given by the server, moves in among the others.
+        /// </summary>
+        [Fact]
+        public void GemFocusSortOrdersTheRosterByClass()
+        {
+            GameHost.EnterFrontEnd();
+            Account.Wrestlers.Add(GameServer.Game.NewWrestler(Account, "W_Guardian_Bravo_3"));
+            Reload(true);
+            Assert.True(BottomMenuController.Instance.OnClickButtonScreenInfo("Roster", null), "roster tab");
+            RosterInventoryController roster = null;
+            Assert.True(GameHost.RunWall(() => (roster = UIManager.Instance.TopScreen() as RosterInventoryController) != null && GameHost.Settled()), "roster screen");
+            DropDownControllerScript sort = roster.GetComponentInChildren<DropDownControllerScript>();
+            sort.OnClickButton();
+            sort.GetComponentsInChildren<DropDownItemScript>()[(int)RosterInventoryController.SortType.Class].OnClickItemButton();
+            Assert.True(GameHost.RunWall(() => GameHost.Settled() && sort.GetComponentsInChildren<DropDownItemScript>().Length == 0), "sorted");
+            WrestlerTileScript[] owned = Array.FindAll(roster.GetComponentsInChildren<WrestlerTileScript>(), t => t.Wrestler != null && Resources.Wrestlers.Contains(t.Wrestler));
+            Assert.Equal(new[] { "Acrobat", "Powerhouse", "Showboat", "Technician" }, Array.ConvertAll(owned, t => t.Wrestler.GetClassData().Name));
+        }
+
+        /// <summary>
         /// The skin select tile of the fighter's alternative skin (db_Skins SkinShardToken:50):
         /// short of fragments it offers them (the upsell), with enough its modal buys it on the
         /// server, the unlock presentation plays and the skin is worn; a battle then loads the
