@@ -6,7 +6,7 @@ using System.Text.Json.Nodes;
 namespace GameServer
 {
     /// <summary>
-    /// POST pubnub/{call}: publish { channel, message, store, uuid } -> { timetoken };
+    /// POST pubnub/{call}: publish { channel, message, store } -> { timetoken };
     /// subscribe { uuid, channels, timetoken } -> { timetoken, messages: [ { channel, message,
     /// timetoken } ] } (the messages of those channels after timetoken; the channels a client
     /// names are the ones it listens to, presence events go to "{channel}-pnpres"); history
@@ -26,14 +26,9 @@ namespace GameServer
         private sealed class Listener
         {
             public HashSet<string> Channels = new HashSet<string>();
-            public DateTime LastSeen;
         }
 
         private const string PresenceSuffix = "-pnpres";
-        /// <summary>Messages kept per channel.</summary>
-        private const int MaxKept = 1000;
-        /// <summary>A client that has not asked for this long is no longer listening.</summary>
-        private static readonly TimeSpan ListenerTimeout = TimeSpan.FromSeconds(30);
 
         private static readonly object sLock = new object();
         private static readonly Dictionary<string, List<Stored>> sChannels = new Dictionary<string, List<Stored>>();
@@ -47,7 +42,7 @@ namespace GameServer
                 switch (call)
                 {
                     case "publish":
-                        return new JsonObject { ["timetoken"] = Publish(Blueprints.Str(body, "channel"), body["message"], Blueprints.Str(body, "store") != "false", Blueprints.Str(body, "uuid")) };
+                        return new JsonObject { ["timetoken"] = Publish(Blueprints.Str(body, "channel"), body["message"], Blueprints.Str(body, "store") != "false") };
                     case "subscribe":
                         return Subscribe(Blueprints.Str(body, "uuid"), body["channels"] as JsonArray, ReadLong(body, "timetoken"));
                     case "history":
@@ -57,7 +52,7 @@ namespace GameServer
                     case "where_now":
                         Listener listener;
                         JsonArray channels = new JsonArray();
-                        if (sListeners.TryGetValue(Blueprints.Str(body, "uuid"), out listener) && DateTime.UtcNow - listener.LastSeen < ListenerTimeout)
+                        if (sListeners.TryGetValue(Blueprints.Str(body, "uuid"), out listener))
                         {
                             foreach (string channel in listener.Channels)
                             {
@@ -78,7 +73,7 @@ namespace GameServer
         /// <summary>
         /// Sends the message to the channel's listeners and, when inHistory, keeps it for history.
         /// </summary>
-        public static long Publish(string channel, JsonNode message, bool inHistory, string uuid = "")
+        public static long Publish(string channel, JsonNode message, bool inHistory)
         {
             lock (sLock)
             {
@@ -90,10 +85,6 @@ namespace GameServer
                 }
                 long timetoken = NextTimetoken();
                 stored.Add(new Stored { Timetoken = timetoken, Message = message == null ? null : message.DeepClone(), InHistory = inHistory });
-                if (stored.Count > MaxKept)
-                {
-                    stored.RemoveAt(0);
-                }
                 return timetoken;
             }
         }
@@ -106,7 +97,6 @@ namespace GameServer
                 listener = new Listener();
                 sListeners[uuid] = listener;
             }
-            listener.LastSeen = DateTime.UtcNow;
             HashSet<string> now = new HashSet<string>();
             foreach (JsonNode channel in channels ?? new JsonArray())
             {
@@ -171,7 +161,7 @@ namespace GameServer
             JsonArray uuids = new JsonArray();
             foreach (KeyValuePair<string, Listener> pair in sListeners)
             {
-                if (pair.Value.Channels.Contains(channel) && DateTime.UtcNow - pair.Value.LastSeen < ListenerTimeout)
+                if (pair.Value.Channels.Contains(channel))
                 {
                     uuids.Add(pair.Key);
                 }

@@ -1,4 +1,4 @@
-// Stand-in for Prime31 Google In-App Billing: no store; products and prices as the game's store data holds them; billing answers unpaid, so every purchase fails unless a test sets TestPurchasesSucceed.
+// Stand-in for Prime31 Google In-App Billing: no store; products and prices as the game's store data holds them; billing answers unpaid, so every purchase fails.
 using System.Collections.Generic;
 using System.Globalization;
 
@@ -7,20 +7,12 @@ namespace Prime31
     /// <summary>
     /// Billing reports itself supported, the inventory (answered on the next frame) holds no
     /// purchases and, of the products asked for, those db_StoreData lists (name, description and
-    /// USD price from the data), and a purchase fails with "billing unavailable" (3). Only a test's own call may set
-    /// TestPurchasesSucceed; then a purchase succeeds and the product can be consumed once.
+    /// USD price from the data), a purchase fails with "billing unavailable" (3) and nothing is
+    /// owned to consume.
     /// </summary>
     public static class GoogleIAB
     {
         private const int BILLING_RESPONSE_RESULT_BILLING_UNAVAILABLE = 3;
-
-        /// <summary>
-        /// Test-only switch: when true, purchases succeed. False unless a test sets it.
-        /// </summary>
-        public static bool TestPurchasesSucceed;
-
-        private static readonly List<GooglePurchase> ownedPurchases = new List<GooglePurchase>();
-        private static int orderCount;
 
         public static void enableLogging(bool shouldEnable)
         {
@@ -60,41 +52,12 @@ namespace Prime31
 
         public static void purchaseProduct(string sku, string developerPayload)
         {
-            if (!TestPurchasesSucceed)
-            {
-                GoogleIABManager.RaisePurchaseFailed("Billing unavailable: purchases are not paid here.", BILLING_RESPONSE_RESULT_BILLING_UNAVAILABLE);
-                return;
-            }
-            orderCount++;
-            GooglePurchase purchase = new GooglePurchase
-            {
-                productId = sku,
-                orderId = "TEST-ORDER-" + orderCount,
-                developerPayload = developerPayload,
-                purchaseState = GooglePurchase.GooglePurchaseState.Purchased,
-                signature = string.Empty,
-            };
-            purchase.originalJson = MiniJSON.Json.Serialize(new Dictionary<string, object>
-            {
-                { "orderId", purchase.orderId },
-                { "productId", sku },
-                { "developerPayload", developerPayload },
-            });
-            ownedPurchases.Add(purchase);
-            GoogleIABManager.RaisePurchaseCompleteAwaitingVerification(purchase.originalJson, purchase.signature);
-            GoogleIABManager.RaisePurchaseSucceeded(purchase);
+            GoogleIABManager.RaisePurchaseFailed("Billing unavailable: purchases are not paid here.", BILLING_RESPONSE_RESULT_BILLING_UNAVAILABLE);
         }
 
         public static void consumeProduct(string sku)
         {
-            GooglePurchase owned = ownedPurchases.Find(p => p.productId == sku);
-            if (owned == null)
-            {
-                GoogleIABManager.RaiseConsumePurchaseFailed("Item not owned: " + sku);
-                return;
-            }
-            ownedPurchases.Remove(owned);
-            GoogleIABManager.RaiseConsumePurchaseSucceeded(owned);
+            GoogleIABManager.RaiseConsumePurchaseFailed("Item not owned: " + sku);
         }
     }
 }

@@ -40,35 +40,11 @@ namespace Prime31
             }
         }
 
-        internal static void RaisePurchaseCompleteAwaitingVerification(string purchaseData, string signature)
-        {
-            if (purchaseCompleteAwaitingVerificationEvent != null)
-            {
-                purchaseCompleteAwaitingVerificationEvent(purchaseData, signature);
-            }
-        }
-
-        internal static void RaisePurchaseSucceeded(GooglePurchase purchase)
-        {
-            if (purchaseSucceededEvent != null)
-            {
-                purchaseSucceededEvent(purchase);
-            }
-        }
-
         internal static void RaisePurchaseFailed(string error, int response)
         {
             if (purchaseFailedEvent != null)
             {
                 purchaseFailedEvent(error, response);
-            }
-        }
-
-        internal static void RaiseConsumePurchaseSucceeded(GooglePurchase purchase)
-        {
-            if (consumePurchaseSucceededEvent != null)
-            {
-                consumePurchaseSucceededEvent(purchase);
             }
         }
 
