@@ -158,6 +158,8 @@ public class MailMainController : UIScreen
 
     private void MailManagerSubscribe()
     {
+        // Once only: a cached screen pushed again runs both OnFocus and PushRoutine.
+        MailManagerUnsubscribe();
         MisaFen.Singleton<MailManager>.Instance.OnFetchComplete += OnFetchComplete;
         MisaFen.Singleton<MailManager>.Instance.OnReceiveMail += OnMailReceived;
         MisaFen.Singleton<MailManager>.Instance.OnNotifyNewMail += OnNewMail;

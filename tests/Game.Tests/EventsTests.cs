@@ -417,8 +417,9 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is DailyRewardController && GameHost.Settled()), "daily reward popup");
             ((DailyRewardController)UIManager.Instance.TopScreen()).OnClickClaim();
             Assert.True(GameHost.RunWall(() => MainMenuController.Instance.CanButtonClick() && GameHost.Settled()), "main menu: " + UIManager.Instance.TopScreen().m_PrefabShortName);
+            List<string> exceptions = GameHost.LoggedExceptions();
             MainMenuController.Instance.OnClickMail();
-            MailMainController mailScreen = Top<MailMainController>();
+            MailMainController mailScreen = GameHost.Top<MailMainController>();
             mailScreen.OnClickButton("Messages");
             MailMessageTileScript message = null;
             Assert.True(GameHost.RunWall(() => (message = mailScreen.GetComponentInChildren<MailMessageTileScript>()) != null && GameHost.Settled()), "message tile");
@@ -426,7 +427,7 @@ namespace Game.Tests
             // Tapping the tile opens the mail under its title in English, which marks it read here
             // and on the server; closing it leaves the mail screen usable, and Home leaves it.
             message.OnClicked();
-            MailRevealController reveal = Top<MailRevealController>();
+            MailRevealController reveal = GameHost.Top<MailRevealController>();
             Assert.Equal("Recruiting Message", reveal.GetComponentInChildren<PopupFrameController>().titleBarText.text);
             Assert.Equal(message.TitleText.text, reveal.GetComponentInChildren<PopupFrameController>().titleBarText.text);
             Assert.True(mail.GetMailBox("Inbox").List[0].IsRead);
@@ -438,7 +439,7 @@ namespace Game.Tests
 
             // Again to the mail, its Rewards tab: the reward mails' tiles.
             MainMenuController.Instance.OnClickMail();
-            mailScreen = Top<MailMainController>();
+            mailScreen = GameHost.Top<MailMainController>();
             mailScreen.OnClickButton("Rewards");
             Func<MailRewardTileScript[]> tiles = () => mailScreen.GetComponentsInChildren<MailRewardTileScript>();
             Assert.True(GameHost.RunWall(() => tiles().Length == 2 && GameHost.Settled()), "reward tiles");
@@ -472,6 +473,7 @@ namespace Game.Tests
             // The mail screen's back goes to the main menu.
             mailScreen.OnClickBack();
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MainMenuStackRoot && GameHost.Settled()), "back: " + UIManager.Instance.TopScreen());
+            Assert.Empty(exceptions);
         }
 
         [Fact]

@@ -511,7 +511,7 @@ namespace Game.Tests
         {
             GameHost.EnterFrontEnd();
             Account.Wrestlers.Add(GameServer.Game.NewWrestler(Account, "W_Guardian_Bravo_3"));
-            Reload(true);
+            GameHost.ReloadCurrencies(roster: true);
             Assert.True(BottomMenuController.Instance.OnClickButtonScreenInfo("Roster", null), "roster tab");
             RosterInventoryController roster = null;
             Assert.True(GameHost.RunWall(() => (roster = UIManager.Instance.TopScreen() as RosterInventoryController) != null && GameHost.Settled()), "roster screen");
