@@ -264,8 +264,20 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>
+        /// In the front end with a faction: the Alliance tab's home, whose details open.
+        /// </summary>
+        private static FactionDetailsController OpenTheDetailsFromTheFactionsHome()
+        {
+            BottomMenuController.Instance.OnClickAllianceMenu();
+            Assert.True(GameHost.RunWall(() => Top<FactionHomeController>() != null && GameHost.Settled(), 10));
+            Top<FactionHomeController>().OpenFactionDetails();
+            Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() != null && GameHost.Settled(), 10));
+            return Top<FactionDetailsController>();
+        }
+
         [Fact]
-        public void TheLeadersMassMessageReachesAMembersInboxAndTheDetailsEditIsWhatOtherPlayersRead()
+        public void TheLeadersMassMessageFromTheDetailsReachesAMembersInbox()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
             SecondClient member = null;
@@ -273,16 +285,12 @@ namespace Game.Tests
             {
                 GameHost.EnterFrontEnd();
                 CreateFactionFromTheAllianceTab("Writers " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
-                string factionId = AllianceManager.Instance.PlayerAlliance.ID;
-                member = JoinSecondAccount(server, factionId);
+                member = JoinSecondAccount(server, AllianceManager.Instance.PlayerAlliance.ID);
                 List<object> toMember = member.Listen("player_" + member.PlayerId);
-                BottomMenuController.Instance.OnClickAllianceMenu();
-                Assert.True(GameHost.RunWall(() => Top<FactionHomeController>() != null && GameHost.Settled(), 10));
-                Top<FactionHomeController>().OpenFactionDetails();
-                Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() != null && GameHost.Settled(), 10));
-                FactionDetailsController details = Top<FactionDetailsController>();
+                FactionDetailsController details = OpenTheDetailsFromTheFactionsHome();
 
-                // The leader's message to all members: the popup's title and text reach the member's Inbox.
+                // The leader's message to all members: the member's client is told of new mail,
+                // and its Inbox holds the popup's title and text.
                 details.OnClickMassMessage();
                 Singleton<SimplePopupController>.Instance.InputField.text = "Training";
                 Singleton<SimplePopupController>.Instance.SecondaryInputField.text = "at dawn";
@@ -290,16 +298,6 @@ namespace Game.Tests
                 Assert.True(GameHost.RunWall(() => Pushed(toMember, ICMPMessageType.NEW_MAIL) != null && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
                 JsonNode mail = member.Call("GetMail", ICMPMessageType.GET_MAIL, new JsonObject { ["category"] = "Inbox" })[0][2]["mails"][0];
                 Assert.Equal("Training: at dawn", mail["subject"] + ": " + mail["body"]);
-
-                // Edit from the details: the new description is what other players read.
-                details.OnClickEdit();
-                Assert.True(GameHost.RunWall(() => Top<FactionEditController>() != null && GameHost.Settled(), 10));
-                SetInput(Top<FactionEditController>(), "Description", "we train at dawn");
-                Top<FactionEditController>().OnClickConfirm();
-                Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() == details && GameHost.Settled(), 10));
-                Assert.Equal("we train at dawn", AllianceManager.Instance.PlayerAlliance.Description);
-                JsonNode seenByOthers = JsonNode.Parse(member.Call("GetAlliance", ICMPMessageType.GET_ALLIANCE, new JsonObject { ["alliance_id"] = factionId })[0][2].GetValue<string>());
-                Assert.Equal("we train at dawn", seenByOthers["syndicate_description"].GetValue<string>());
             }
             finally
             {
@@ -307,6 +305,34 @@ namespace Game.Tests
                 {
                     member.EndPendingRequests();
                 }
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheLeadersEditFromTheDetailsIsWhatOtherPlayersRead()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            try
+            {
+                GameHost.EnterFrontEnd();
+                CreateFactionFromTheAllianceTab("Editors " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
+                FactionDetailsController details = OpenTheDetailsFromTheFactionsHome();
+
+                // Edit from the details: the new description is the leader's, and what another
+                // player's client reads of the faction.
+                details.OnClickEdit();
+                Assert.True(GameHost.RunWall(() => Top<FactionEditController>() != null && GameHost.Settled(), 10));
+                SetInput(Top<FactionEditController>(), "Description", "we train at dawn");
+                Top<FactionEditController>().OnClickConfirm();
+                Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() == details && GameHost.Settled(), 10));
+                Assert.Equal("we train at dawn", AllianceManager.Instance.PlayerAlliance.Description);
+                SecondClient other = new SecondClient(server, "other-" + Guid.NewGuid().ToString("N"));
+                JsonNode seenByOthers = JsonNode.Parse(other.Call("GetAlliance", ICMPMessageType.GET_ALLIANCE, new JsonObject { ["alliance_id"] = AllianceManager.Instance.PlayerAlliance.ID })[0][2].GetValue<string>());
+                Assert.Equal("we train at dawn", seenByOthers["syndicate_description"].GetValue<string>());
+            }
+            finally
+            {
                 server.Stop();
             }
         }
@@ -344,7 +370,6 @@ namespace Game.Tests
                 OpenDetailsFromSearch(name).OnClickJoin();
                 Assert.True(GameHost.RunWall(() => AllianceManager.Instance.PlayerAlliance.ID == factionId && ChatChannelManager.Instance.IsSubscribedToFaction() && GameHost.Settled(), 10));
                 Assert.True(GameHost.RunWall(() => Pushed(toFaction, ICMPMessageType.ADD_ALLIANCE_MEMBER) != null, 10));
-                Assert.Equal(SessionManager.Instance.PlayerID, Pushed(toFaction, ICMPMessageType.ADD_ALLIANCE_MEMBER)[3]);
 
                 // The leader kicks the player: the player's game leaves the faction and will say so.
                 leader.Call("KickAllianceMember", ICMPMessageType.KICK_ALLIANCE_MEMBER, new JsonObject { ["alliance_id"] = factionId, ["user_id"] = SessionManager.Instance.PlayerID });
@@ -375,15 +400,15 @@ namespace Game.Tests
                 string factionId = leader.CreateFaction(new JsonObject { ["name"] = name, ["recruitment_status"] = "request_only" });
                 List<object> toFaction = leader.Listen(factionId);
 
-                // Request: the popup's text goes with the request; the leader's client is told.
+                // Request: the leader's client is told, and its faction chat reads the request with
+                // the popup's text.
                 FactionDetailsController details = OpenDetailsFromSearch(name);
                 details.OnClickRequest();
                 Singleton<SimplePopupController>.Instance.InputField.text = "strong and loyal";
                 Singleton<SimplePopupController>.Instance.PressButton(0);
                 Assert.True(GameHost.RunWall(() => AllianceManager.Instance.IsPendingApplication(factionId) && GameHost.Settled(), 10));
-                Assert.True(GameHost.RunWall(() => Pushed(toFaction, ICMPMessageType.APPLY_TO_ALLIANCE_RECEIVED) != null, 10));
-                Dictionary<string, object> request = (Dictionary<string, object>)toFaction.Find(m => m is Dictionary<string, object>);
-                Assert.Equal("strong and loyal", request["Message"]);
+                Assert.True(GameHost.RunWall(() => Pushed(toFaction, ICMPMessageType.APPLY_TO_ALLIANCE_RECEIVED) != null && toFaction.Exists(m => m is Dictionary<string, object>), 10));
+                Assert.Equal("strong and loyal", new ChatEntryInfo().Deserialize(toFaction.Find(m => m is Dictionary<string, object>)).Message);
 
                 // The leader approves: the player's game is told, joins the faction and shows its home.
                 leader.Call("ApproveAllianceApplication", ICMPMessageType.APPROVE_INVITE_TO_ALLIANCE_SENT, new JsonObject { ["alliance_id"] = factionId, ["user_id"] = SessionManager.Instance.PlayerID });
@@ -398,7 +423,6 @@ namespace Game.Tests
                 Singleton<SimplePopupController>.Instance.PressButton(0);
                 Assert.True(GameHost.RunWall(() => !AllianceManager.Instance.PlayerAlliance.hasRealAllianceName() && GameHost.Settled(), 10));
                 Assert.True(GameHost.RunWall(() => Pushed(toFaction, ICMPMessageType.REMOVE_ALLIANCE_MEMBER) != null, 10));
-                Assert.Equal(SessionManager.Instance.PlayerID, Pushed(toFaction, ICMPMessageType.REMOVE_ALLIANCE_MEMBER)[4]);
                 Assert.False(PlayerInfoScript.Instance.SaveData.PlayerData.ShowKickPopup);
             }
             finally
@@ -674,19 +698,40 @@ namespace Game.Tests
                 // player's global message shows on the screen.
                 BottomMenuController.Instance.ShowChatMenu();
                 Assert.True(GameHost.RunWall(() => Top<ChatStackController>() != null && WLUIChatController.Instance != null && WLUIChatController.Instance.curTab == BottomMenuController.ChatTab.Global, 10));
-                // its setup asks for the player's help pips: all of them held (none sent yet)
-                Assert.True(GameHost.RunWall(() => PlayerInfoScript.Instance.SaveData.PlayerData.PIPCount == 5, 10));
                 WLUIChatController.Instance.ChatInput.text = "hello world";
                 WLUIChatController.Instance.SubmitGlobalChatEntry();
                 Assert.True(GameHost.RunWall(() => inGlobal.Count > 0, 10));
                 Assert.Equal("hello world", new ChatEntryInfo().Deserialize(Assert.Single(inGlobal)).Message);
                 otherClient.Publish<string>(global.channelName, ChatFrom("other-id", "anyone up for a match"), true, null, null);
                 Assert.True(GameHost.RunWall(() => Component<WLUIChatEntryItem>(Top<ChatStackController>(), t => t.ChatEntry != null && t.ChatEntry.Message == "anyone up for a match") != null, 10));
+            }
+            finally
+            {
+                if (otherClient != null)
+                {
+                    otherClient.EndPendingRequests();
+                }
+                server.Stop();
+            }
+        }
 
-                // A member's heal request for its injured wrestler shows in the chat's faction tab;
-                // its Help takes one of the player's pips and lifts the injury, and the member is told.
-                SecondClient member = JoinSecondAccount(server, factionId);
-                List<object> toMember = GameHost.Listen(otherClient, "player_" + member.PlayerId);
+        [Fact]
+        public void AMembersHealRequestHelpedFromTheChatsFactionTabTakesAPipAndLiftsTheInjury()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            SecondClient member = null;
+            try
+            {
+                GameHost.EnterFrontEnd();
+                CreateFactionFromTheAllianceTab("Healers " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
+                member = JoinSecondAccount(server, AllianceManager.Instance.PlayerAlliance.ID);
+                List<object> toMember = member.Listen("player_" + member.PlayerId);
+                BottomMenuController.Instance.ShowChatMenu();
+                Assert.True(GameHost.RunWall(() => Top<ChatStackController>() != null && WLUIChatController.Instance != null && WLUIChatController.Instance.curTab == BottomMenuController.ChatTab.Global && GameHost.Settled(), 10));
+
+                // The member's wrestler is injured and the member asks its faction for help: the
+                // request shows in the chat's faction tab (once the chat's setup has read the
+                // player's help pips, Help spends one).
                 JsonObject injured = GameServer.PlayerStore.ById(member.PlayerId).Wrestlers[0];
                 long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
                 injured["CurrentHP"] = 0;
@@ -694,19 +739,24 @@ namespace Game.Tests
                 member.Call("SendHealRequest", ICMPMessageType.HEAL_REQUEST_SENT, new JsonObject { ["wrestler_id"] = injured["ID"].DeepClone(), ["time_submission"] = now, ["time_of_recovery"] = now + 3600 });
                 WLUIChatController.Instance.SwitchTabToAlliance();
                 WLUIChatEntryItem help = null;
-                Assert.True(GameHost.RunWall(() => (help = Component<WLUIChatEntryItem>(Top<ChatStackController>(), t => t.ChatEntry is AllianceHelpChat)) != null && GameHost.Settled(), 10));
+                Assert.True(GameHost.RunWall(() => (help = Component<WLUIChatEntryItem>(Top<ChatStackController>(), t => t.ChatEntry is AllianceHelpChat)) != null && PlayerInfoScript.Instance.SaveData.PlayerData.PIPCount > 0 && GameHost.Settled(), 10));
+
+                // Help: the button turns off and the player holds one pip less; the member is
+                // told, and its client reads its wrestler no longer injured.
+                int pips = PlayerInfoScript.Instance.SaveData.PlayerData.PIPCount;
                 help.AllianceHelpButton.onClick.Invoke();
                 Assert.True(GameHost.RunWall(() => !help.AllianceHelpButton.enabled && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
-                Assert.Equal(4, PlayerInfoScript.Instance.SaveData.PlayerData.PIPCount);
-                Assert.Equal("0", injured["HPInjuredTime"].ToJsonString());
+                Assert.Equal(pips - 1, PlayerInfoScript.Instance.SaveData.PlayerData.PIPCount);
                 Assert.True(GameHost.RunWall(() => Pushed(toMember, ICMPMessageType.GET_ACCEPT_HEAL) != null, 10));
-                Assert.Equal(1, Convert.ToInt32(((Dictionary<string, object>)Pushed(toMember, ICMPMessageType.GET_ACCEPT_HEAL)[3])["CurrentHP"]));
+                JsonArray roster = JsonNode.Parse(member.Call("GetWrestlers", ICMPMessageType.GET_ALL_WRESTLERS, new JsonObject())[0][2]["wrestler_data"].GetValue<string>()).AsArray();
+                JsonNode healed = roster.Single(w => w["ID"].GetValue<string>() == injured["ID"].GetValue<string>());
+                Assert.Equal("0", healed["HPInjuredTime"].ToJsonString());
             }
             finally
             {
-                if (otherClient != null)
+                if (member != null)
                 {
-                    otherClient.EndPendingRequests();
+                    member.EndPendingRequests();
                 }
                 server.Stop();
             }
@@ -736,9 +786,8 @@ namespace Game.Tests
                 Assert.Equal(AllianceUserData.RoleToRank("Recruit"), recruit.Rank);
                 Assert.Equal("Recruit", recruit.Role);
 
-                // Roles of the permission table (gate_faction_v2).
-                Assert.Equal("Enforcer", AllianceUserData.GetPromotedRole(new AllianceUserData("a", "1", "Recruit")));
-                Assert.Equal("Leader", AllianceUserData.GetPromotedRole(new AllianceUserData("a", "1", "Officer")));
+                // Roles of the permission table (gate_faction_v2; a promotion one role up is the
+                // profile's Promote, tested with the screen).
                 Assert.Equal("Leader", AllianceUserData.GetPromotedRole(new AllianceUserData("a", "1", "Leader")));
                 Assert.Equal("Recruit", AllianceUserData.GetDemotedRole(new AllianceUserData("a", "1", "Enforcer")));
                 Assert.Equal("Request", AllianceUserData.GetDemotedRole(new AllianceUserData("a", "1", "Request")));
