@@ -380,32 +380,12 @@ namespace GameServer
                 {
                     ["rank"] = i + 1,
                     ["name"] = Blueprints.Str(member, "name"),
-                    ["level"] = PlayerLevel(PlayerStore.ById(scores[i].Key)),
+                    ["level"] = Rank(PlayerStore.ById(scores[i].Key)?.RankXP ?? 0),
                     ["role"] = Blueprints.Str(member, "role"),
                     ["score"] = scores[i].Value,
                 });
             }
             return board;
-        }
-
-        /// <summary>
-        /// The player's level as the client reads it from its RankXP: the db_XPTables "PlayerRank"
-        /// row's XPToNextLevel costs passed, from level 1.
-        /// </summary>
-        private static int PlayerLevel(Player player)
-        {
-            int level = 1;
-            int total = 0;
-            foreach (string cost in Blueprints.Str(Blueprints.Row("XPTables", "TableID", "PlayerRank"), "XPToNextLevel").Split(',', StringSplitOptions.RemoveEmptyEntries))
-            {
-                total += Blueprints.ParseInt(cost.Trim(), 0);
-                if (player == null || player.RankXP < total)
-                {
-                    break;
-                }
-                level++;
-            }
-            return level;
         }
 
         /// <summary>
