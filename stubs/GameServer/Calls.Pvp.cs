@@ -183,9 +183,9 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The result of the PVP match that EndMatch ends (ParseMatchResults): elo and fame move by
-        /// EloStep, a battle log entry goes to both sides, the cooldown starts; each fame milestone
-        /// the fame passes is mailed (MailMilestones).
+        /// The result of the PVP match that EndMatch ends (ParseMatchResults): elo moves by EloStep,
+        /// fame by the game's rules (PvpFame), a battle log entry goes to both sides, the cooldown
+        /// starts; each fame milestone the fame passes is mailed (MailMilestones).
         /// </summary>
         private static JsonObject PvpResult(CallContext ctx, JsonObject openMatch, bool win)
         {
@@ -196,7 +196,7 @@ namespace GameServer
             player.PvpAttackWins += win ? 1 : 0;
             player.PvpWinStreak = win ? player.PvpWinStreak + 1 : 0;
             player.PvpElo = Math.Max(0, player.PvpElo + delta);
-            int fameDelta = win ? EloStep : 0;
+            int fameDelta = PvpFame(ctx, win, player.PvpWinStreak);
             player.PvpFame += fameDelta;
             MailMilestones(player);
             player.PvpCooldownUntil = CallContext.Now + MatchCooldownSeconds;
@@ -221,6 +221,34 @@ namespace GameServer
                 ["xp"] = 0,
                 ["win_streak_reset_time"] = 0,
             };
+        }
+
+        /// <summary>
+        /// A PVP match's fame by db_MiscParams (the client's defaults where it holds none): a win
+        /// PVPFameForVictory plus PVPFameBonusWinStreak for each win of the streak (up to
+        /// db_PVPConfig's max_win_streak, as the results screen counts it), and its loot's
+        /// PVPFamePoint (RewardManager.AddPVPBattleReward: PVPFameDropBonuses[i] for each loot
+        /// drop the destroyed loot gems earned); a loss PVPFameForLostPerPin for each pin.
+        /// </summary>
+        private static int PvpFame(CallContext ctx, bool win, int winStreak)
+        {
+            if (!win)
+            {
+                return Blueprints.MiscInt("PVPFameForLostPerPin", 1) * ctx.Int("pins");
+            }
+            winStreak = Math.Min(winStreak, Blueprints.Int(Blueprints.Row("PVPConfig", "Key", "max_win_streak"), "Value", 5));
+            int fame = Blueprints.MiscInt("PVPFameForVictory", 10) + Blueprints.MiscInt("PVPFameBonusWinStreak", 2) * winStreak;
+            JsonArray bonuses = Blueprints.MiscParam("PVPFameDropBonuses") as JsonArray ?? new JsonArray();
+            int drop = 0;
+            foreach (string key in new[] { "OneLootDropReq", "TwoLootDropReq", "ThreeLootDropReq" })
+            {
+                int required = Blueprints.MiscInt(key, int.MaxValue);
+                if (required > 0 && ctx.Int("destroyed_loot_gems") >= required && drop < bonuses.Count)
+                {
+                    fame += Blueprints.ParseInt(Blueprints.ToText(bonuses[drop++]), 0);
+                }
+            }
+            return fame;
         }
 
         /// <summary>

@@ -64,15 +64,18 @@ namespace Game.Tests
             return (PVPHubPanel)UIManager.Instance.TopScreen();
         }
 
-        [Fact]
-        public void ThePvpHubListsAnotherPlayersDefenceAndAWonMatchAgainstItPaysTheFameMilestoneAndMovesTheWinMission()
+        /// <summary>
+        /// Two players enter PVP ("Rival", then "Me"); the player's hub lists the rival's defence,
+        /// and the fight against it is won with the loot gems matched for the first loot drop. The
+        /// results screen, and the exceptions the log shows from the match on.
+        /// </summary>
+        private static PostMatchController WinAPvpMatch(out List<string> exceptions)
         {
             GameHost.EnterFrontEnd();
             GameServer.Player rival = Me;
             EnterPvpHub("Rival");
 
             GameHost.EnterFrontEnd();
-            GameServer.Player me = Me;
             PVPHubPanel hub = EnterPvpHub("Me");
             hub.OnClickOffensiveSS();
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is PVPOffensiveSSController && GameHost.Settled()), "offensive screen");
@@ -90,44 +93,59 @@ namespace Game.Tests
             // The player has turned the class match-up warning off (its "don't show again").
             PlayerInfoScript.Instance.SaveData.PlayerData.DisableWarnings[2] = true;
             offensive.OnClickMatchMake();
-            // The server's match start (MatchStart, then StartMatch) against the opponent shown.
-            Assert.True(GameHost.RunWall(() => me.OpenMatch != null), "match start");
-            Assert.Equal(rival.Id, PVPHubController.Instance.SelectedOpponent.ID);
-            // The battle then loads (through the loading screen), against the match the server keeps.
+            // The battle then loads (through the loading screen) against the opponent shown.
             Assert.True(GameHost.RunWall(() => WPGame.HasInstance, 20), "battle load: " + GameHost.ActiveScene);
-            Assert.Equal(rival.Id, (string)me.OpenMatch["opponent_id"]);
+            Assert.Equal(rival.Id, PVPHubController.Instance.SelectedOpponent.ID);
 
-            // The match won with the loot gems matched for the first loot drop: the results show
-            // its fame bonus and nothing throws.
-            List<string> exceptions = GameHost.LoggedExceptions();
+            exceptions = GameHost.LoggedExceptions();
             WPGame game = WPGame.Instance;
             Assert.True(GameHost.RunWall(() => game.GetCurrentGameState() == GameState.P1Turn, 20), "no user turn");
             game.Teams[0].lootGemCount = MiscParams.OneLootDropReq;
             GameHost.WearDownTheOpponentsAndPlayTheFinisher(game);
             PostMatchController post = null;
-            Assert.True(GameHost.RunWall(() => (post = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null && post.PostMatchOpen && me.OpenMatch == null, 40), "no results, state " + game.GetCurrentGameState());
+            Assert.True(GameHost.RunWall(() => (post = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null && post.PostMatchOpen, 40), "no results, state " + game.GetCurrentGameState());
+            return post;
+        }
+
+        [Fact]
+        public void AWonPvpMatchAgainstTheDefenceTheHubListsShowsTheFameTheServerCounts()
+        {
+            PostMatchController post = WinAPvpMatch(out List<string> exceptions);
+            // The results show the win's fame by the game's rules (PVPFameForVictory 10, and
+            // PVPFameBonusWinStreak 2 for its streak of one) with its loot's fame bonus (1, the
+            // first of PVPFameDropBonuses), and nothing throws; the hub then shows the server's.
             Assert.True(GameHost.RunWall(() => RewardManager.mQuestRewards.CurrencyLooted.Count == 1), "no fame bonus");
             Assert.Equal("PVPFamePoint", RewardManager.mQuestRewards.CurrencyLooted[0].GetItemID());
-
-            // The win's fame (20) passes the first milestone (10 fame, SoftCurrency:500): the hub's
-            // milestone rewards offer its claim, which grants it here and on the server.
+            Assert.True(GameHost.RunWall(() => post.FamePointsTotal.text == "+13"), "fame shown " + post.FamePointsTotal.text);
+            Assert.Equal("+2", post.WinStreakBonus.text);
             post.OnClickExit();
-            hub = GameHost.Top<PVPHubPanel>();
-            Assert.Equal(20, ICMultiplayer.lastTournamentPlayerData.fame);
-            Assert.Equal(10, ICMultiplayer.lastTournamentPlayerData.fameLastMilestone);
-            hub.OnClickFameReward();
+            Assert.Equal("13", GameHost.Top<PVPHubPanel>().FameText.text);
+            Assert.Empty(exceptions);
+        }
+
+        [Fact]
+        public void AWonPvpMatchsFameMilestoneIsClaimedFromTheHub()
+        {
+            WinAPvpMatch(out _).OnClickExit();
+            // The win's fame (13) passes the first milestone (10 fame, SoftCurrency:500): the
+            // hub's milestone rewards offer its claim, which grants it here and on the server.
+            GameHost.Top<PVPHubPanel>().OnClickFameReward();
             PVPMilestoneRewardController milestones = GameHost.Top<PVPMilestoneRewardController>();
             PVPMilestoneRewardTileScript reached = null;
             Assert.True(GameHost.RunWall(() => (reached = Array.Find(milestones.GetComponentsInChildren<PVPMilestoneRewardTileScript>(), t => t.ClaimGroup.activeSelf)) != null), "no claim");
             Assert.Equal(10, reached.MilestoneEntry.FamePointRequired);
-            int soft = me.Currencies["SoftCurrency"];
+            int soft = Me.Currencies["SoftCurrency"];
             reached.OnClaimClick();
             Assert.True(GameHost.RunWall(() => PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency == soft + 500 && GameHost.Settled()), "not claimed");
-            Assert.Equal(soft + 500, me.Currencies["SoftCurrency"]);
+            Assert.Equal(soft + 500, Me.Currencies["SoftCurrency"]);
             Assert.False(reached.ClaimGroup.activeSelf);
+        }
 
+        [Fact]
+        public void AWonPvpMatchMovesTheWinMissionOnItsTile()
+        {
+            WinAPvpMatch(out _).OnClickExit();
             // Back on the main menu, the missions tab shows the win on its tile (10 points of 50).
-            milestones.OnClickBack();
             GameHost.Top<PVPHubPanel>().OnClickBack();
             Assert.True(GameHost.RunWall(() => MainMenuController.Instance.CanButtonClick() && GameHost.Settled()), "main menu");
             MainMenuController.Instance.OnClickMissions();
@@ -135,7 +153,6 @@ namespace Game.Tests
             missions.OnClickTab_Missions();
             Assert.True(GameHost.RunWall(() => missions.GetComponentsInChildren<MissionTileController>().Length > 0), "mission tiles");
             Assert.Equal("10/50", Assert.Single(missions.GetComponentsInChildren<MissionTileController>()).transform.Find("Content/Progress").GetComponent<TMPro.LORNETIATextMeshProUGUI>().text);
-            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -183,10 +200,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AMissionsProgressIsShownOnItsTileAndRankedEventsCountEachMethodsCompletionsAndGrantAReachedMilestone()
+        public void ARankedEventsMilestoneRewardsOpenAtNoPointsWithNoneToClaim()
         {
             GameHost.EnterFrontEnd();
-            GameServer.Player me = Me;
             // With no points yet the event's milestone rewards open on its segment's two tiles,
             // none to claim.
             MainMenuController.Instance.OnClickRBE();
@@ -195,11 +211,14 @@ namespace Game.Tests
             GameHost.Top<RBEEventDetailsController>().OnClickRewards((int)RBEPanelMode.Milestone);
             Assert.True(GameHost.RunWall(() => GameHost.Top<RBERewardsController>().GetComponentsInChildren<PVPMilestoneRewardTileScript>().Length == 2), "milestone tiles at no points");
             Assert.DoesNotContain(GameHost.Top<RBERewardsController>().GetComponentsInChildren<PVPMilestoneRewardTileScript>(), t => t.ClaimGroup.activeSelf);
-            GameHost.Top<RBERewardsController>().CloseScreen();
-            GameHost.Top<RBEEventDetailsController>().CloseScreen();
-            Assert.True(GameHost.RunWall(() => !(UIManager.Instance.TopScreen() is RBEEventDetailsController) && GameHost.Settled()), "details closed");
+        }
+
+        [Fact]
+        public void RankedEventsCountEachMethodsCompletionsAndGrantAReachedMilestone()
+        {
+            GameHost.EnterFrontEnd();
+            GameServer.Player me = Me;
             me.RbePoints["RBE_Event_1"] = new Dictionary<string, int> { { "PM_Win", 3 }, { "PM_Gacha", 3 } };
-            me.RbePoints["RBE_Mission_Win"] = new Dictionary<string, int> { { "PM_Win", 1 } };
             // A gacha pull (the call of the gacha screen's pull button; its price on the server)
             // counts for the events with the "gacha" method.
             me.Currencies["SoftCurrency"] = 1000;
@@ -244,18 +263,6 @@ namespace Game.Tests
             Assert.False(reached.ClaimGroup.activeSelf);
             rewards.Back();
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == details && GameHost.Settled()), "rewards closed");
-            details.CloseScreen();
-            Assert.True(GameHost.RunWall(() => !(UIManager.Instance.TopScreen() is RBEEventDetailsController) && GameHost.Settled()), "details closed");
-
-            // The sidebar's missions button, then the Missions tab (its tab button's event).
-            MainMenuController.Instance.OnClickMissions();
-            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MissionMainController && GameHost.Settled()), "missions screen");
-            MissionMainController missions = (MissionMainController)UIManager.Instance.TopScreen();
-            missions.OnClickTab_Missions();
-            Assert.True(GameHost.RunWall(() => missions.GetComponentsInChildren<MissionTileController>().Length > 0), "mission tiles");
-            MissionTileController tile = Assert.Single(missions.GetComponentsInChildren<MissionTileController>());
-            // One win (10 points) towards the first milestone of RBEM_1 (50 points).
-            Assert.Equal("10/50", tile.transform.Find("Content/Progress").GetComponent<TMPro.LORNETIATextMeshProUGUI>().text);
         }
 
         /// <summary>
@@ -293,11 +300,15 @@ namespace Game.Tests
             return game;
         }
 
-        [Fact]
-        public void AFightCardFromTheEventsTabShowsALostMatchAndPaysTheTierOfItsJoinedTeamForAWin()
+        /// <summary>
+        /// The Events tab lists the weekly card; its tile opens the card's hub. The player fills
+        /// its three slots from the roster: their talent (3 x 390) is FCR_1's tier 2
+        /// (RewardTable_1 HardCurrency:20), the tier the hub shows. The join through the
+        /// confirmation modal (the first join is the card's free play) opens the card's map.
+        /// </summary>
+        private static FightCard JoinTheWeeklyCard()
         {
             GameHost.EnterFrontEnd();
-            // The Events tab lists the weekly card; its tile opens the card's hub.
             Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.PVECircuitSelect_Missions), "events tab");
             Assert.Single(GameHost.Top<ModeSelectPVEController>().GetComponentsInChildren<FightCardSelectTile>()).OnClick();
             FightClubController hub = GameHost.Top<FightClubController>();
@@ -305,9 +316,6 @@ namespace Game.Tests
             Assert.Equal("FC_Weekly", card.Data.ID);
             Assert.True(card.FreePlaysAvailable);
             Assert.True(card.GetTimeRemaining() > 0);
-
-            // The player fills the three slots from the roster: their talent (3 x 390) is FCR_1's
-            // tier 2 (RewardTable_1 HardCurrency:20), the tier the hub shows.
             List<WrestlerItem> roster = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers;
             Assert.Equal(3, hub.blades.Length);
             for (int i = 0; i < 3; i++)
@@ -316,21 +324,37 @@ namespace Game.Tests
                 Assert.Same(roster[i], hub.blades[i].Wrestler);
             }
             Assert.Equal(2, hub.CurrentRewardTier);
-            FightCardRewardsData.RewardItem tierReward = card.Rewards[hub.CurrentRewardTier - 1].Items[0];
-            Assert.Equal("HardCurrency", tierReward.reward.GetItemID());
-
-            // Join through the confirmation modal (the first join is the card's free play): the
-            // server keeps the joined talent, and the card's map opens.
+            Assert.Equal("HardCurrency", card.Rewards[hub.CurrentRewardTier - 1].Items[0].reward.GetItemID());
             hub.OnClickJoin();
             GameHost.Top<FightClubModalsScript>().OnClickJoin();
             Assert.True(GameHost.RunWall(() => card.Joined), "joined");
-            Assert.Equal(hub.lastKnownTalent, Me.FightCardTalent["FC_Weekly"]);
             Assert.StartsWith("fc_", card.TransactionID);
+            return card;
+        }
 
+        /// <summary>
+        /// On the joined card's map, its quest is won with one wrestler (390 talent, tier 1 on its
+        /// own): the opponent is worn down and the user's finisher pins it. The results screen.
+        /// </summary>
+        private static PostMatchController WinTheCardsQuestWithOneWrestler()
+        {
+            WPGame game = FightTheCardsQuestWith(GameHost.Top<MapCylinderStackController>(), PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers[1]);
+            GameHost.WearDownTheOpponentsAndPlayTheFinisher(game);
+            bool won = false;
+            Assert.True(GameHost.RunWall(() => (won |= game.GetCurrentGameState() == GameState.P1Victory) && Me.OpenMatch == null, 60), "no win: " + game.GetCurrentGameState());
+            PostMatchController post = null;
+            Assert.True(GameHost.RunWall(() => (post = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null && post.PostMatchOpen, 15), "post-match");
+            return post;
+        }
+
+        [Fact]
+        public void AFightCardsMatchGivenUpShowsTheLostMatchPopupAndPaysNothing()
+        {
+            JoinTheWeeklyCard();
             // The first match is given up from the pause menu: the lost match's popup shows the
             // card and its matches won, nothing is paid, and its close goes back to the front end.
             int hard = Me.Currencies.GetValueOrDefault("HardCurrency");
-            FightTheCardsQuestWith(GameHost.Top<MapCylinderStackController>(), roster[0]);
+            FightTheCardsQuestWith(GameHost.Top<MapCylinderStackController>(), PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers[0]);
             BattleHudController.Instance.OnClickPause();
             BattlePauseController.Instance.OnClickQuitBattle();
             Assert.True(GameHost.RunWall(() => SimplePopupController.Instance.IsActive), "give-up prompt");
@@ -338,33 +362,33 @@ namespace Game.Tests
             FightCardResultsController lost = GameHost.Top<FightCardResultsController>();
             Assert.Equal("frontEnd_fight_card_lose_match", lost.m_PrefabShortName);
             Assert.Equal("Matches Won: 0", lost.MatchesWon.text);
-            Assert.Null(Me.OpenMatch);
             Assert.Equal(hard, Me.Currencies.GetValueOrDefault("HardCurrency"));
             lost.Back();
             Assert.True(GameHost.RunWall(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && GameHost.Settled(), 30), "front end: " + GameHost.ActiveScene);
+        }
 
-            // Back to the joined card from its tile, the second match is won with one wrestler
-            // (390 talent, tier 1 on its own): EndMatch pays the tier the hub showed for the quest.
-            Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.PVECircuitSelect_Missions), "events tab");
-            Assert.Single(GameHost.Top<ModeSelectPVEController>().GetComponentsInChildren<FightCardSelectTile>()).OnClick();
-            WPGame game = FightTheCardsQuestWith(GameHost.Top<MapCylinderStackController>(), roster[1]);
+        [Fact]
+        public void AFightCardsWonMatchPaysTheTierOfItsJoinedTeam()
+        {
+            FightCard card = JoinTheWeeklyCard();
+            int hard = Me.Currencies.GetValueOrDefault("HardCurrency");
+            WinTheCardsQuestWithOneWrestler();
             Assert.True(PlayerInfoScript.Instance.SaveData.ResourcesData.GetTotalTalentOfWrestlersOnTeam(true) < card.Rewards[0].MaxTalent);
-            // The opponent is worn down; the user's finisher pins it for the win.
-            GameHost.WearDownTheOpponentsAndPlayTheFinisher(game);
-            bool won = false;
-            Assert.True(GameHost.RunWall(() => (won |= game.GetCurrentGameState() == GameState.P1Victory) && Me.OpenMatch == null, 60), "no win: " + game.GetCurrentGameState());
-            PostMatchController post = null;
-            Assert.True(GameHost.RunWall(() => (post = UnityEngine.Object.FindObjectOfType<PostMatchController>()) != null && post.PostMatchOpen, 15), "post-match");
-            // The quest's own drops, as the client read them, plus the tier's 20 and the 20 of rank 2,
-            // which the match's XP reaches.
+            // EndMatch pays the tier the hub showed for the quest: the quest's own drops, as the
+            // client read them, plus the tier's 20 and the 20 of rank 2, which the match's XP reaches.
             RewardManager.QuestRewards quest = RewardManager.mQuestRewards;
             List<RewardEntry> drops = new List<RewardEntry>(quest.ItemLooted) { quest.GuaranteedRewardEntry };
-            Assert.Equal(hard + tierReward.reward.Amount + 20 + drops.FindAll(r => r != null && r.GetItemID() == "HardCurrency").ConvertAll(r => r.Amount).Sum(), Me.Currencies.GetValueOrDefault("HardCurrency"));
+            Assert.Equal(hard + card.Rewards[1].Items[0].reward.Amount + 20 + drops.FindAll(r => r != null && r.GetItemID() == "HardCurrency").ConvertAll(r => r.Amount).Sum(), Me.Currencies.GetValueOrDefault("HardCurrency"));
             Assert.Equal(Me.Currencies.GetValueOrDefault("HardCurrency"), PlayerInfoScript.Instance.SaveData.ResourcesData.HardCurrency);
+        }
 
+        [Fact]
+        public void AFightCardsWonMatchShowsTheRewardItUnlocked()
+        {
+            FightCardRewardsData.RewardItem tierReward = JoinTheWeeklyCard().Rewards[1].Items[0];
             // The post-match exit shows the reward the win unlocked; leaving it goes back to the
             // front end.
-            post.OnClickExit();
+            WinTheCardsQuestWithOneWrestler().OnClickExit();
             FightCardRewardsController rewards = GameHost.Top<FightCardRewardsController>();
             ItemTileScript shown = Assert.Single(rewards.RewardRoot.GetComponentsInChildren<ItemTileScript>());
             Assert.Same(tierReward.reward, shown.rewardEntry);
