@@ -4,4 +4,19 @@
 /// </summary>
 public class FactionFeudChatChannel : ChatChannel
 {
+    /// <summary>
+    /// PubNub holds one handler a channel: when the faction chat holds the same channel, only
+    /// this chat lets it go, and the faction chat (with the faction's pushes) stays subscribed.
+    /// </summary>
+    public override void Unsubscribe()
+    {
+        if (string.IsNullOrEmpty(channelName) || channelName != ChatChannelManager.Instance.GetChannel(ChatChannelType.FACTION).channelName)
+        {
+            base.Unsubscribe();
+            return;
+        }
+        Clear();
+        channelName = null;
+        isStartReached = false;
+    }
 }

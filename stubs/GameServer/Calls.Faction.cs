@@ -487,7 +487,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// SET_MEMBER_RANK (promote/demote, by the leader): data [ user, rank or role ].
+        /// SET_MEMBER_RANK (promote/demote, by the leader): data [ user, rank or role ], pushed to
+        /// the faction's channel too (the member's own client among them).
         /// </summary>
         private static void SetMemberRank(CallContext ctx)
         {
@@ -501,6 +502,7 @@ namespace GameServer
             if (ctx.Args["role"] != null)
             {
                 member["role"] = ctx.Str("role");
+                Push(Blueprints.Str(alliance, "syndicate_id"), MessageType.SET_MEMBER_RANK, ctx.Str("user_id"), ctx.Str("role"));
                 ctx.Reply(ctx.Str("user_id"), ctx.Str("role"));
             }
             else
@@ -508,6 +510,7 @@ namespace GameServer
                 // the rank stands alone (a role kept from before would win over it at the next read)
                 member["rank"] = ctx.Int("rank");
                 member.Remove("role");
+                Push(Blueprints.Str(alliance, "syndicate_id"), MessageType.SET_MEMBER_RANK, ctx.Str("user_id"), ctx.Int("rank"));
                 ctx.Reply(ctx.Str("user_id"), ctx.Int("rank"));
             }
         }

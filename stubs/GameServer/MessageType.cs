@@ -11,6 +11,7 @@ namespace GameServer
         public const int GET_PLAYER_ALLIANCE = 201;
         public const int ADD_ALLIANCE_MEMBER = 222;
         public const int REMOVE_ALLIANCE_MEMBER = 223;
+        public const int SET_MEMBER_RANK = 205;
         public const int APPLY_TO_ALLIANCE_RECEIVED = 211;
         public const int APPLICANT_USER_DATA = 243;
         public const int APPROVE_INVITE_TO_ALLIANCE_RECEIVED = 218;

@@ -213,15 +213,18 @@ namespace Game.Tests
         public void ANewMemberPromotedFromItsProfileKeepsItsNewRoleAtTheServerAndOnBothClients()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
+            SecondClient member = null;
             try
             {
                 GameHost.EnterFrontEnd("gate_faction_v2");
-                SecondClient member = ApplyToTheLeadersFaction(server);
+                member = ApplyToTheLeadersFaction(server);
                 FactionPlayerProfileController profile = ApproveAndOpenTheMembersProfile(member);
                 Assert.True(profile.transform.Find("btnPromote").gameObject.activeSelf);
+                List<object> toFaction = member.Listen(AllianceManager.Instance.PlayerAlliance.ID);
 
                 // Promote, confirmed on the prompt: the profile closes to the details, whose next
-                // read of the faction keeps the member an Enforcer, as the member's own read does.
+                // read of the faction keeps the member an Enforcer, as the member's own read does;
+                // the member's running client is told its new role.
                 profile.OnPromoteButtonClicked();
                 Singleton<SimplePopupController>.Instance.PressButton(0);
                 Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() != null && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
@@ -232,9 +235,16 @@ namespace Game.Tests
                 FactionMemberTileController tile = Component<FactionMemberTileController>(details, t => t.data != null && t.data.UserData.Id == member.PlayerId);
                 Assert.Equal(LORNETIALocalization.Get("!!FACTION_ROLE_ENFORCER"), Shown(tile, "role"));
                 Assert.Equal("Enforcer", RoleReadBy(member));
+                List<object> told = null;
+                Assert.True(GameHost.RunWall(() => (told = Pushed(toFaction, ICMPMessageType.SET_MEMBER_RANK)) != null, 10));
+                Assert.Equal(new object[] { member.PlayerId, "Enforcer" }, told.Skip(2));
             }
             finally
             {
+                if (member != null)
+                {
+                    member.EndPendingRequests();
+                }
                 server.Stop();
             }
         }
@@ -526,6 +536,11 @@ namespace Game.Tests
                 string strikers = "Strikers " + SessionManager.Instance.PlayerID.Substring(0, 6);
                 SecondClient striker = ReadiedInANewFaction(server, strikers);
                 Assert.True(GameHost.RunWall(() => ToastController.Instance.description.text == LORNETIALocalization.Get("!!FF_MSG_MATCH_FOUND") && GameHost.Settled(), 10), "no match found");
+                // The feud chat is let go at the match found; the faction chat still reads what
+                // a member sends.
+                FactionChatChannel chat = (FactionChatChannel)ChatChannelManager.Instance.GetChannel(ChatChannelType.FACTION);
+                new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false).Publish<string>(AllianceManager.Instance.PlayerAlliance.ID, ChatFrom("other-id", "good luck"), true, null, null);
+                Assert.True(GameHost.RunWall(() => chat.chatEntries.Any(e => e.Message == "good luck"), 10), "faction chat lost");
                 int scored = StrikeAndWin(striker, SessionManager.Instance.PlayerID);
                 Assert.True(GameHost.RunWall(() => hub.brawlTile.oppFactionBrawlScore.text == scored.ToString() && GameHost.Settled(), 10), "score shown: " + hub.brawlTile.oppFactionBrawlScore.text);
                 Assert.Equal(strikers, hub.brawlTile.oppFactionName.text);
