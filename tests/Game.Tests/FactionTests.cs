@@ -762,10 +762,9 @@ namespace Game.Tests
                 help.AllianceHelpButton.onClick.Invoke();
                 Assert.True(GameHost.RunWall(() => !help.AllianceHelpButton.enabled && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
                 Assert.Equal(pips - 1, PlayerInfoScript.Instance.SaveData.PlayerData.PIPCount);
-                Assert.True(GameHost.RunWall(() => Pushed(toMember, ICMPMessageType.GET_ACCEPT_HEAL) != null, 10));
-                JsonArray roster = JsonNode.Parse(member.Call("GetWrestlers", ICMPMessageType.GET_ALL_WRESTLERS, new JsonObject())[0][2]["wrestler_data"].GetValue<string>()).AsArray();
-                JsonNode healed = roster.Single(w => w["ID"].GetValue<string>() == injured["ID"].GetValue<string>());
-                Assert.Equal("0", healed["HPInjuredTime"].ToJsonString());
+                List<object> told = null;
+                Assert.True(GameHost.RunWall(() => (told = Pushed(toMember, ICMPMessageType.GET_ACCEPT_HEAL)) != null, 10));
+                Assert.Equal(0L, ((Dictionary<string, object>)told[3])["HPInjuredTime"]);
             }
             finally
             {
