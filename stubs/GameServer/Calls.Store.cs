@@ -33,7 +33,8 @@ namespace GameServer
         /// VERIFY_AND_AWARD_PURCHASE: refused ({ "result": "rejected" }, error) unless
         /// Server.AcceptPurchases; then the db_StoreData package's CurrencyCountTo of its
         /// Convert_Currency_To (HardCurrency when none) is awarded, and the Bonus1, Bonus2, ...
-        /// ("item:amount") of the db_Offers offer_id sold with that package ({ "result": "okay" }).
+        /// ("item:amount") of the db_Offers offer_id sold with that package, which is counted bought
+        /// ({ "result": "okay" }).
         /// </summary>
         private static void VerifyAndAwardPurchase(CallContext ctx)
         {
@@ -49,6 +50,11 @@ namespace GameServer
                 string currency = Blueprints.Str(package, "Convert_Currency_To");
                 Game.Grant(ctx, currency.Length > 0 ? currency : "HardCurrency", Blueprints.Int(package, "CurrencyCountTo"));
                 JsonObject offer = Blueprints.Row("Offers", "OffersID", ctx.Str("offer_id"));
+                if (Blueprints.Str(offer, "HardCurrencyPackageID") == packageId)
+                {
+                    ctx.Player.OffersBought.TryGetValue(ctx.Str("offer_id"), out int bought);
+                    ctx.Player.OffersBought[ctx.Str("offer_id")] = bought + 1;
+                }
                 for (int i = 1; Blueprints.Str(offer, "HardCurrencyPackageID") == packageId && Blueprints.Str(offer, "Bonus" + i).Length > 0; i++)
                 {
                     foreach (KeyValuePair<string, int> bonus in Blueprints.ParseItems(Blueprints.Str(offer, "Bonus" + i)))
@@ -63,7 +69,7 @@ namespace GameServer
 
         /// <summary>
         /// GET_OFFERS: the rows of db_Offers (empty when the blueprints have none), each with the
-        /// player's state of it (SeenTime, IsClicked).
+        /// player's state of it (SeenTime, IsClicked) and the stock the player's purchases left.
         /// </summary>
         private static void GetOffers(CallContext ctx)
         {
@@ -72,6 +78,10 @@ namespace GameServer
             {
                 JsonObject offer = (JsonObject)row.DeepClone();
                 JsonObject state;
+                if (ctx.Player.OffersBought.TryGetValue(Blueprints.Str(row, "OffersID"), out int bought))
+                {
+                    offer["StockQuantity"] = Blueprints.Int(row, "StockQuantity") - bought;
+                }
                 if (ctx.Player.OfferStates.TryGetValue(Blueprints.Str(row, "OffersID"), out state))
                 {
                     offer["SeenTime"] = state["SeenTime"].DeepClone();
@@ -307,9 +317,9 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Opens one bag: PullCount_n items (weighted by PullCountWeight_n) from its BagPool_1
-        /// column of db_BagPools (ItemID "item:amount"), granted and added to items as JSON text
-        /// { bag_id, is_token, item_id, amount, balance, remaining_stock }.
+        /// Opens one bag: PullCount_n items (weighted by PullCountWeight_n), each from the next of
+        /// its BagPool_1..8 columns of db_BagPools in turn (ItemID "item:amount"), granted and
+        /// added to items as JSON text { bag_id, is_token, item_id, amount, balance, remaining_stock }.
         /// </summary>
         private static void PullBag(CallContext ctx, JsonObject bag, bool useToken, JsonArray items)
         {
@@ -330,9 +340,17 @@ namespace GameServer
                     break;
                 }
             }
+            List<string> pools = new List<string>();
+            for (int i = 1; i <= 8; i++)
+            {
+                if (Blueprints.Str(bag, "BagPool_" + i).Length > 0)
+                {
+                    pools.Add(Blueprints.Str(bag, "BagPool_" + i));
+                }
+            }
             for (int p = 0; p < pulls; p++)
             {
-                JsonObject row = Blueprints.RollColumn(Blueprints.Table("BagPools"), Blueprints.Str(bag, "BagPool_1"), Game.Random);
+                JsonObject row = Blueprints.RollColumn(Blueprints.Table("BagPools"), pools[p % pools.Count], Game.Random);
                 if (row == null)
                 {
                     continue;

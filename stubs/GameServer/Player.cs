@@ -64,6 +64,8 @@ namespace GameServer
         public JsonObject CashContract;
         /// <summary>Offer id to the player's state of it { SeenTime, IsClicked } (StoreOffersState).</summary>
         public Dictionary<string, JsonObject> OfferStates = new Dictionary<string, JsonObject>();
+        /// <summary>Offer id to the times the player bought it (VerifyAndAwardPurchase).</summary>
+        public Dictionary<string, int> OffersBought = new Dictionary<string, int>();
         public List<JsonObject> Notifications = new List<JsonObject>();
         /// <summary>The ban answered at login: its type (the client's WPPlayerData.BanType number, -1 none, 0 the whole game), end (Unix ms, 0 for good) and reason.</summary>
         public int BanType = -1;

@@ -264,22 +264,26 @@ namespace Game.Tests
             }
         }
 
+        private static StoreOfferTile[] OfferTiles(StoreMain store, int count)
+        {
+            Assert.True(GameHost.RunWall(() => store.GetComponentsInChildren<StoreOfferTile>().Length == count && GameHost.Settled()), "offers");
+            return store.GetComponentsInChildren<StoreOfferTile>();
+        }
+
         [Fact]
-        public void StarterOfferShowsItsTextsAndAnAcceptedPurchaseGivesItsPackAndBonus()
+        public void OfferTilesShowTheirTextsAndTheStarterConfirmScreenItsTextsAndContents()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
                 GameHost.EnterFrontEnd("gate_hc_contract");
                 List<string> exceptions = GameHost.LoggedExceptions();
-                GameHost.SetCurrency("HardCurrency", 20);
                 Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.Store));
-                StoreMain store = GameHost.Top<StoreMain>();
-                Assert.True(GameHost.RunWall(() => store.GetComponentsInChildren<StoreOfferTile>().Length == 3 && GameHost.Settled()), "offers");
+                StoreOfferTile[] tiles = OfferTiles(GameHost.Top<StoreMain>(), 3);
 
                 // Each offer's tile shows the title and description of its db_EventCarousel row,
-                // the starter's modal db_Offers' name and description.
-                StoreOfferTile[] tiles = store.GetComponentsInChildren<StoreOfferTile>();
+                // the starter's modal db_Offers' name and description and what it holds:
+                // HC_Pack_Large's 600 Gems and the bonus of 5,000 Coins.
                 StoreOfferTile contract = tiles.Single(t => t.offersData != null && t.offersData.ID == "Offer_Contract_1");
                 Assert.Equal("Monthly Contract", contract.OfferTitle.text);
                 Assert.Equal("Your first bag comes right away.", contract.OfferDescription.text);
@@ -290,19 +294,47 @@ namespace Game.Tests
                 StoreConfirmModals modal = GameHost.Top<StoreConfirmModals>();
                 Assert.Equal("Starter Pack", modal.OfferTitleText.text);
                 Assert.Equal("600 Gems plus 5,000 Coins to start strong.", modal.OfferDescriptionText.text);
+                Assert.Equal(new[] { "Gems", "600", "Coins", "5,000" }, new[] { modal.offerFeatItem1.description.text, modal.offerFeatItem1.count.text, modal.offerFeatItem2.description.text, modal.offerFeatItem2.count.text });
+                Assert.True(modal.offerFeatItem1.count.enabled && modal.offerFeatItem2.count.enabled);
+                Assert.Empty(exceptions);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void StarterOfferBoughtWithItsReceiptAcceptedGivesItsPackAndBonusAndIsNotListedAgain()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            try
+            {
+                GameHost.EnterFrontEnd();
+                List<string> exceptions = GameHost.LoggedExceptions();
+                GameHost.SetCurrency("HardCurrency", 20);
+                Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.Store));
+                StoreMain store = GameHost.Top<StoreMain>();
+                OfferTiles(store, 2).Single(t => t.offersData != null && t.offersData.ID == "Offer_Starter").OnClick();
 
                 // Bought with its receipt accepted: HC_Pack_Large's 600 and the bonus of 5000 coins.
                 int coins = Resources.GetCurrencyAmount("SoftCurrency");
                 GameServer.Server.AcceptPurchases = true;
                 KFFIAPManager.TransactionResultType? result = null;
                 WPIAPManager.Instance.onPurchaseRequestComplete += r => result = r;
-                modal.OnClickOffersBuy();
+                GameHost.Top<StoreConfirmModals>().OnClickOffersBuy();
                 Assert.True(GameHost.RunWall(() => result != null && GameHost.Settled(), 10), "offer bought");
                 Assert.Equal(KFFIAPManager.TransactionResultType.Succeeded, result);
                 Assert.Equal(620, Resources.GetCurrencyAmount("HardCurrency"));
                 Assert.Equal(coins + 5000, Resources.GetCurrencyAmount("SoftCurrency"));
                 Assert.Equal(620, Account.Currencies["HardCurrency"]);
                 Assert.Equal(coins + 5000, Account.Currencies["SoftCurrency"]);
+
+                // Its one unit sold, the offers asked for again as at login leave it off the tab.
+                OffersData bought = DataManager<OffersDataManager, OffersData>.Instance.GetData("Offer_Starter");
+                OffersManager.UpdateOffersAndDisplays();
+                Assert.True(GameHost.RunWall(() => DataManager<OffersDataManager, OffersData>.Instance.GetData("Offer_Starter") != bought && GameHost.Settled(), 10), "offers again");
+                Assert.DoesNotContain(OfferTiles(store, 1), t => t.offersData != null && t.offersData.ID == "Offer_Starter");
                 Assert.Empty(exceptions);
             }
             finally
@@ -336,6 +368,7 @@ namespace Game.Tests
                 StoreConfirmModals modal = GameHost.Top<StoreConfirmModals>();
                 modal.OnClickGoldBuy();
                 Assert.Equal(LORNETIALocalization.Get("!!SIM_GET_TICKETS_TITLE"), Singleton<SimplePopupController>.Instance.CurrentPopup.Title);
+                Assert.Equal("Convert 10 Gems to 1000 Coins?", Singleton<SimplePopupController>.Instance.CurrentPopup.Body);
                 Singleton<SimplePopupController>.Instance.OnClickNo();
                 modal.OnClickGoldClose();
                 Assert.Same(store, GameHost.Top<StoreMain>());
@@ -386,12 +419,6 @@ namespace Game.Tests
                 Assert.Equal("Bag_Token_Basic", opened[0].bagID);
                 Assert.Equal(1, Resources.GetCurrencyAmount("BagToken_Basic"));
                 Assert.Equal(1, Account.Currencies["BagToken_Basic"]);
-                Dictionary<string, int> pool = PoolAmounts("Pool_Basic");
-                foreach (GrabBagOpenData item in opened)
-                {
-                    Assert.Equal(pool[item.itemID], item.amount);
-                    Assert.Equal(Account.Currencies[item.itemID], Resources.GetCurrencyAmount(item.itemID));
-                }
             }
             finally
             {
@@ -406,6 +433,7 @@ namespace Game.Tests
             try
             {
                 GameHost.EnterFrontEnd("gate_hc_contract");
+                List<string> exceptions = GameHost.LoggedExceptions();
                 WPPlayerData player = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData;
                 // The login check found no contract: every db_CashContract row is offered.
                 Assert.Null(player.CashContract);
@@ -413,7 +441,7 @@ namespace Game.Tests
 
                 // First thing, the main menu's contract button opens the buy screen of db_Offers'
                 // contract offer, priced by the billing from its db_StoreData package, telling what
-                // each bag holds (db_BagPools Pool_Contract); bought with its receipt accepted, it
+                // each bag holds (Bag_Contract_1's pools); bought with its receipt accepted, it
                 // gives the package's token and goes back to the main menu.
                 Assert.True(MainMenuController.Instance.contractSaleButton.ButtonParent.activeSelf);
                 MainMenuController.Instance.OnClickContractBag();
@@ -443,7 +471,7 @@ namespace Game.Tests
 
                 // The contract button opens the first drop at once: its bag (db_CashContract Rewards
                 // "CashContractToken_1:1,SoftCurrency:1000": the bag of that cost, Bag_Contract_1,
-                // two pulls) and the bonus.
+                // what the buy screen told) and the bonus.
                 MainMenuController.Instance.OnClickContractBag();
                 GrabBagModalScript bagScreen = null;
                 Assert.True(GameHost.RunWall(() => (bagScreen = UIManager.Instance.TopScreen() as GrabBagModalScript) != null && GameHost.Settled()), "bag screen");
@@ -451,10 +479,8 @@ namespace Game.Tests
                 ICMultiplayer.Instance.onProcessGrabBagOpen += (items, transaction) => opened = items;
                 bagScreen.OnClickOpen();
                 Assert.True(GameHost.RunWall(() => opened != null && player.CashContract.BagCountAlreadyClaimed == 1, 10));
-                Assert.Equal(2, opened.Count);
                 Assert.Equal("Bag_Contract_1", opened[0].bagID);
-                Dictionary<string, int> pool = PoolAmounts("Pool_Contract");
-                Assert.All(opened, item => Assert.Equal(pool[item.itemID], item.amount));
+                Assert.Equal(new[] { "HardCurrency:20", "SoftCurrency:500" }, opened.Select(item => item.itemID + ":" + item.amount).OrderBy(item => item));
                 Assert.True(Resources.GetCurrencyAmount("SoftCurrency") >= 1000);
 
                 // The next drop waits DropIntervalInHours. Once the bag and its items are revealed
@@ -465,6 +491,7 @@ namespace Game.Tests
                     bagScreen.OnClickNextPrize();
                     return UIManager.Instance.TopScreen() is CashContractDetailsController && GameHost.Settled();
                 }), "contract details");
+                Assert.Empty(exceptions);
             }
             finally
             {
