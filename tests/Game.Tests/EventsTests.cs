@@ -183,6 +183,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARedSuperstarAgainstABlueDefenceGetsTheClassBonusInBattle()
+        {
+            // The rival's default defence leads with its first superstar, Horizon Brave (Blue).
+            GameHost.EnterFrontEnd();
+            EnterPvpHub("Rival");
+            GameHost.EnterFrontEnd();
+            EnterPvpHub("Me").OnClickOffensiveSS();
+            PVPOffensiveSSController offensive = GameHost.Top<PVPOffensiveSSController>();
+            Assert.True(GameHost.RunWall(() => offensive.GetComponentsInChildren<PVPOpponentMatchTileScript>().Length > 0), "opponent tiles");
+            WrestlerItem red = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers.Find(w => w.Form.ID == "W_Saber_Athena_3");
+            PlayerInfoScript.Instance.SaveData.MultiplayerData.SetOffensiveSS(red, 0);
+            List<string> exceptions = GameHost.LoggedExceptions();
+            offensive.OnClickMatchMake();
+            Assert.True(GameHost.RunWall(() => WPGame.HasInstance && WPGame.Instance.GetCurrentGameState() == GameState.P1Turn, 30), "no user turn");
+            WPGame game = WPGame.Instance;
+            Assert.Equal("Color_Blue", game.Players[1].Wrestler.GetClassData().ID);
+
+            // db_RPS: Red beats Blue by 10% on the damage of its gems; Blue has no bonus on Red.
+            Assert.Equal(110, (int)BoostController.Instance.ApplyDamage(game.Players[0], 100, false, GemType.Red));
+            Assert.Equal(100, (int)BoostController.Instance.ApplyDamage(game.Players[1], 100, false, GemType.Blue));
+            Assert.Empty(exceptions);
+        }
+
+        [Fact]
         public void AMissionsProgressIsShownOnItsTileAndRankedEventsCountEachMethodsCompletionsAndGrantAReachedMilestone()
         {
             GameHost.EnterFrontEnd();
