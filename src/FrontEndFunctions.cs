@@ -41,6 +41,7 @@ public abstract class Redirect
         switch(parts[2])
         {
             case "book":
+            case "fight":
                 redirect = new RedirectToBattleHub();
                 break;
 
@@ -106,6 +107,7 @@ public abstract class Redirect
                 break;
 
             case "gacha":
+            case "gachamain":
                 redirect = new RedirectToGacha(localPath);
                 break;
 

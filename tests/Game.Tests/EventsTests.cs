@@ -280,6 +280,9 @@ namespace Game.Tests
             MissionTileController tile = Assert.Single(missions.GetComponentsInChildren<MissionTileController>());
             // One win (10 points) towards the first milestone of RBEM_1 (50 points).
             Assert.Equal("10/50", tile.transform.Find("Content/Progress").GetComponent<TMPro.LORNETIATextMeshProUGUI>().text);
+            // Go on the win mission leads to the Battle tab.
+            tile.OnClickGo();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is FightModeSelectController_R3 && GameHost.Settled()), "battle tab");
         }
 
         /// <summary>
