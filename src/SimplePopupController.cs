@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using MisaFen;
 using TMPro;
 using UnityEngine;
@@ -519,8 +520,10 @@ public class SimplePopupController : Singleton<SimplePopupController>
 
     private PopupData Add(PopupData data)
     {
-        // A notice asked for again while it is up (a caller that checks each frame) stays one popup.
-        PopupData queued = mPopups.Find(popup => popup.Title == data.Title && popup.Body == data.Body && popup.Priority == data.Priority);
+        // The same popup (texts, buttons and callbacks) asked for again while it is up, as by a
+        // caller that checks each frame, stays one popup.
+        PopupData queued = mPopups.Find(popup => popup.Title == data.Title && popup.Body == data.Body && popup.Priority == data.Priority && popup.CloseCallback == data.CloseCallback
+            && popup.Buttons.Select(button => (button.Label, button.Callback)).SequenceEqual(data.Buttons.Select(button => (button.Label, button.Callback))));
         if (queued != null)
         {
             return queued;

@@ -693,6 +693,21 @@ namespace Game.Tests
                 otherClient.Publish<string>(factionId, ChatFrom("other-id", "see you in the ring"), true, null, null);
                 Assert.True(GameHost.RunWall(() => channel.chatEntries.Count == 2, 10));
                 Assert.Equal("see you in the ring", channel.chatEntries.Last.Value.Message);
+                // Two senders' lines tapped one after the other: the menu on top is the second's,
+                // whose Block blocks its sender.
+                otherClient.Publish<string>(factionId, ChatFrom("third-id", "me too"), true, null, null);
+                FactionMessageTileController first = null, second = null;
+                Assert.True(GameHost.RunWall(() => (first = Component<FactionMessageTileController>(home, t => t.data != null && t.data.UDID == "other-id")) != null
+                    && (second = Component<FactionMessageTileController>(home, t => t.data != null && t.data.UDID == "third-id")) != null && GameHost.Settled(), 10));
+                first.OnClickChatMessage();
+                second.OnClickChatMessage();
+                Singleton<SimplePopupController>.Instance.PressButton(0);
+                Assert.True(PlayerInfoScript.Instance.SaveData.PlayerData.IsUserBlocked("third-id"));
+                Assert.False(PlayerInfoScript.Instance.SaveData.PlayerData.IsUserBlocked("other-id"));
+                Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup.Body == LORNETIALocalization.Get("!!USER_BLOCK_ONBLOCKED_MESSAGE"), 5), "blocked notice");
+                Singleton<SimplePopupController>.Instance.PressButton(0);
+                Singleton<SimplePopupController>.Instance.OnClickClose();
+                Assert.False(Singleton<SimplePopupController>.Instance.IsActive);
 
                 // Global chat: the chat screen's box sends to the global channel, and the other
                 // player's global message shows on the screen.
