@@ -213,18 +213,15 @@ namespace Game.Tests
         public void ANewMemberPromotedFromItsProfileKeepsItsNewRoleAtTheServerAndOnBothClients()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
-            SecondClient member = null;
             try
             {
                 GameHost.EnterFrontEnd("gate_faction_v2");
-                member = ApplyToTheLeadersFaction(server);
+                SecondClient member = ApplyToTheLeadersFaction(server);
                 FactionPlayerProfileController profile = ApproveAndOpenTheMembersProfile(member);
                 Assert.True(profile.transform.Find("btnPromote").gameObject.activeSelf);
-                List<object> toFaction = member.Listen(AllianceManager.Instance.PlayerAlliance.ID);
 
                 // Promote, confirmed on the prompt: the profile closes to the details, whose next
-                // read of the faction keeps the member an Enforcer, as the member's own read does;
-                // the member's running client is told its new role.
+                // read of the faction keeps the member an Enforcer, as the member's own read does.
                 profile.OnPromoteButtonClicked();
                 Singleton<SimplePopupController>.Instance.PressButton(0);
                 Assert.True(GameHost.RunWall(() => Top<FactionDetailsController>() != null && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
@@ -235,16 +232,39 @@ namespace Game.Tests
                 FactionMemberTileController tile = Component<FactionMemberTileController>(details, t => t.data != null && t.data.UserData.Id == member.PlayerId);
                 Assert.Equal(LORNETIALocalization.Get("!!FACTION_ROLE_ENFORCER"), Shown(tile, "role"));
                 Assert.Equal("Enforcer", RoleReadBy(member));
-                List<object> told = null;
-                Assert.True(GameHost.RunWall(() => (told = Pushed(toFaction, ICMPMessageType.SET_MEMBER_RANK)) != null, 10));
-                Assert.Equal(new object[] { member.PlayerId, "Enforcer" }, told.Skip(2));
             }
             finally
             {
-                if (member != null)
-                {
-                    member.EndPendingRequests();
-                }
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void AMemberPromotedByItsLeaderSeesItsNewRoleInItsFactionsDetails()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            try
+            {
+                GameHost.EnterFrontEnd("gate_faction_v2");
+                List<string> exceptions = GameHost.LoggedExceptions();
+                SecondClient leader = new SecondClient(server, "leader-" + Guid.NewGuid().ToString("N"));
+                string name = "Risers " + leader.PlayerId.Substring(0, 6);
+                string factionId = leader.CreateFaction(new JsonObject { ["name"] = name });
+                OpenDetailsFromSearch(name).OnClickJoin();
+                Assert.True(GameHost.RunWall(() => AllianceManager.Instance.PlayerAlliance.ID == factionId && ChatChannelManager.Instance.IsSubscribedToFaction() && GameHost.Settled(), 10));
+                FactionDetailsController details = OpenTheDetailsFromTheFactionsHome();
+                FactionMemberTileController mine = null;
+                Assert.True(GameHost.RunWall(() => (mine = Component<FactionMemberTileController>(details, t => t.data != null && t.data.UserData.Id == SessionManager.Instance.PlayerID)) != null && GameHost.Settled(), 10));
+                Assert.Equal(LORNETIALocalization.Get("!!FACTION_ROLE_RECRUIT"), Shown(mine, "role"));
+
+                // The leader promotes the player, as the leader's game does: the player's own tile
+                // in its open details shows the new role.
+                leader.Call("PromoteAllianceMember_V2", ICMPMessageType.SET_MEMBER_RANK, new JsonObject { ["alliance_id"] = factionId, ["user_id"] = SessionManager.Instance.PlayerID, ["role"] = "Enforcer" });
+                Assert.True(GameHost.RunWall(() => Shown(mine, "role") == LORNETIALocalization.Get("!!FACTION_ROLE_ENFORCER") && GameHost.Settled(), 10), "role shown: " + Shown(mine, "role"));
+                Assert.Empty(exceptions);
+            }
+            finally
+            {
                 server.Stop();
             }
         }
