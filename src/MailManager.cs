@@ -90,7 +90,8 @@ public class MailManager : Singleton<MailManager>
     }
 
     /// <summary>
-    /// Takes a GET_MAIL reply: the mailbox's mails are replaced by the ones sent.
+    /// Takes a GET_MAIL reply: the mailbox's mails are replaced by the ones sent (a mail already held
+    /// stays the same object: the mail screen's tiles read and mark it).
     /// </summary>
     public void ProcessMailbox(Dictionary<string, object> data)
     {
@@ -104,7 +105,8 @@ public class MailManager : Singleton<MailManager>
                 Dictionary<string, object> mail = raw as Dictionary<string, object>;
                 if (mail != null)
                 {
-                    mails.Add(new MailData(box, mail));
+                    MailData held = box.List.Find(m => m.Id == mail.LoadString("id", string.Empty));
+                    mails.Add(held ?? new MailData(box, mail));
                 }
             }
         }

@@ -430,12 +430,17 @@ namespace Game.Tests
             mailScreen.OnClickButton("Rewards");
             Func<MailRewardTileScript[]> tiles = () => mailScreen.GetComponentsInChildren<MailRewardTileScript>();
             Assert.True(GameHost.RunWall(() => tiles().Length == 2 && GameHost.Settled()), "reward tiles");
+            // the player looks at them a moment (the mail fetches of the opening come back)
+            GameHost.RunWall(() => false, 1);
 
-            // Each tile's claim: the reply's rewards are credited once; the list keeps its two mails.
+            // Each tile's claim reads its mail, which the main menu's mail badge (2 unread) counts off
+            // at once; the reply's rewards are credited once; the list keeps its two mails.
             int before = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency;
+            int unread = 2;
             foreach (string id in new[] { "m1", "m2" })
             {
                 Array.Find(tiles(), t => t.MailData.Id == id).OnClaimClicked();
+                Assert.Equal((--unread).ToString(), MainMenuController.Instance.mailButton.stackCount.text);
                 Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen().m_PrefabShortName == "frontEnd_mailRewardEarned" && GameHost.Settled()), "reward earned popup");
                 UIManager.Instance.TopScreen().CloseScreen();
                 Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == mailScreen && GameHost.Settled() && tiles().Length > 0), "popup closed");
