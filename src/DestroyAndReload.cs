@@ -57,6 +57,8 @@ public class DestroyAndReload : MonoBehaviour
         }
         LORNETIAHttpHealthMonitor.Reset();
         ICMultiplayer.Reset();
+        // the next front end's main menu has not finished its start yet
+        MainMenuController.IsMainInitDone = false;
         // The forced collection runs after Destroy calls, which take effect at frame end. Objects
         // still referenced this frame are not reclaimed yet.
         GC.Collect();

@@ -66,6 +66,13 @@ public class WPAWSAnalyticsManager : KFFAWSAnalyticsManager
 		Application.logMessageReceived += HandleErrorLog;
 	}
 
+	// A reload destroys this service: its error log handler goes with it, or the old session logs each error too.
+	protected override void OnDestroy()
+	{
+		Application.logMessageReceived -= HandleErrorLog;
+		base.OnDestroy();
+	}
+
 	private void HandleErrorLog(string _condition, string _stackTrace, LogType _type)
 	{
 		if(_type == LogType.Error || _type == LogType.Exception || _type == LogType.Assert){

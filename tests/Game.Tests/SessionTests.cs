@@ -51,6 +51,18 @@ namespace Game.Tests
                 Assert.False(SessionManager.Instance.theSession.ThePlayer.isNew);
                 Assert.Equal(name, PlayerInfoScript.Instance.SaveData.PlayerData.PlayerName);
                 Assert.True(PlayerInfoScript.Instance.SaveData.PlayerData.IsExperienced("TutorialEndMessage"));
+
+                // Twice more, from the front end once its main menu is up (as Settings' power
+                // options reload): each reload comes back to the front end and none logs an exception.
+                List<string> exceptions = GameHost.LoggedExceptions();
+                for (int reload = 0; reload < 2; reload++)
+                {
+                    Assert.True(GameHost.RunWall(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && !LoadingScreenController.HasInstance && GameHost.Settled(), 30), "main menu");
+                    scenes.Clear();
+                    SessionManager.Instance.theSession.ReloadGame();
+                    Assert.True(GameHost.RunWall(() => scenes.Contains("FrontEndScene"), 40), string.Join(",", scenes));
+                }
+                Assert.Empty(exceptions);
             }
             finally
             {
