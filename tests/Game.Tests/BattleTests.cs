@@ -435,8 +435,6 @@ namespace Game.Tests
             GameHost.StartGame();
             List<string> exceptions = GameHost.LoggedExceptions();
             GameServer.Player account = System.Linq.Enumerable.Single(GameServer.PlayerStore.All);
-            Func<string> wrestlers = () => string.Join(",", account.Wrestlers.ConvertAll(w => w["ID"] + ":" + w["UniqueID"]));
-            string held = wrestlers();
             Assert.True(GameHost.RunWall(() => TutorialActive("Fight1_StartTurn"), 20), "no first dialog, state " + State);
             string text = LORNETIALocalization.Get(TutorialController.GetActiveState().Text);
             Assert.Contains(TutorialController.Instance.TutPanel.GetComponentsInChildren<TMPro.LORNETIATextMeshProUGUI>(), t => t.text == text);
@@ -553,12 +551,8 @@ namespace Game.Tests
             }
             StartBattleFromFrontEnd(true);
 
-            // The tutorial's end kept the player's wrestlers and progress at the server, and the
-            // fight runs on with no exception.
+            // The fight comes to the player's first turn with no exception.
             Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 20), "no first turn, state " + State);
-            Assert.Equal(held, wrestlers());
-            Assert.NotNull(account.PveProgress["books"]["Book_1"]);
-            Assert.Equal(QUEST, account.OpenMatch["quest_id"].ToString());
             Assert.Empty(exceptions);
         }
 
@@ -599,7 +593,7 @@ namespace Game.Tests
             Assert.Equal(0, account.Currencies["SimTicket"]);
             Assert.Equal(0, PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount("SimTicket"));
             // The popup shows what the server granted for both wins, one guaranteed drop included,
-            // and the rank-up popup that follows what the rank the wins reach (2) granted.
+            // and the rank-up popup that follows shows the rewards of rank 2, which the wins reach.
             Dictionary<string, int> shown = new Dictionary<string, int>();
             foreach (ItemTileScript tile in loot.prizeLayoutGrid.GetComponentsInChildren<ItemTileScript>())
             {

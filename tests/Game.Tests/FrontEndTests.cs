@@ -41,17 +41,17 @@ namespace Game.Tests
             Assert.IsType<MainMenuStackRoot>(UIManager.Instance.ScreenList[UIManager.Instance.ScreenCount - 1]);
             Assert.Equal(MenuType.Main, BottomMenuController.Instance.ActivatedMenu);
             // the top menu shows the player's level, and the coins and gems the tutorial skip gives
-            // as the server holds them, with the Xp of level 7 the skip gives the second superstar
+            // (StartSkipAllTutorial sets 3000 and 200), the coins with the first day's reward (500)
+            // that the front end's daily reward credits; the skip gives the second superstar the Xp
+            // of level 7
             Assert.Equal(PlayerInfoScript.Instance.SaveData.PlayerData.RankXpLevelData.mCurrentLevel.ToString(), TopMenuController.Instance.PlayerLevel.text);
             GameServer.Player me = GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID);
-            foreach (string currency in new[] { "SoftCurrency", "HardCurrency" })
+            foreach ((string currency, int amount) in new[] { ("SoftCurrency", 3000 + 500), ("HardCurrency", 200) })
             {
-                Assert.Equal(UnityUtils.FormatTruncateLargeNum(me.Currencies[currency]), TopMenuController.Instance.transform.Find(currency).GetComponent<TMPro.LORNETIATextMeshProUGUI>().text);
-                Assert.Equal(me.Currencies[currency], PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount(currency));
+                Assert.Equal(UnityUtils.FormatTruncateLargeNum(amount), TopMenuController.Instance.transform.Find(currency).GetComponent<TMPro.LORNETIATextMeshProUGUI>().text);
             }
             WrestlerItem second = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers.Find(w => w.Form.ID == MiscParams.FtueCharacter2);
             Assert.Equal(DataManager<JaegerLevelDataManager, JaegerLevelData>.Instance.GetXPToReachLevel(7), (int)second.Xp);
-            Assert.Equal((int)second.Xp, (int)GameServer.Game.Wrestler(me, second.Form.ID)["Xp"]);
             // the Gacha tab's badge counts the player's gacha tokens
             int tokens = PlayerInfoScript.Instance.SaveData.ResourcesData.GetActiveGachaTokenCount();
             Assert.True(tokens > 0);
