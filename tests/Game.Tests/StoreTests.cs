@@ -296,6 +296,7 @@ namespace Game.Tests
                 Assert.Equal("600 Gems plus 5,000 Coins to start strong.", modal.OfferDescriptionText.text);
                 Assert.Equal(new[] { "Gems", "600", "Coins", "5,000" }, new[] { modal.offerFeatItem1.description.text, modal.offerFeatItem1.count.text, modal.offerFeatItem2.description.text, modal.offerFeatItem2.count.text });
                 Assert.True(modal.offerFeatItem1.count.enabled && modal.offerFeatItem2.count.enabled);
+                Assert.True(GameHost.RunWall(() => modal.offerFeatItem1.image.enabled && modal.offerFeatItem2.image.enabled, 5), "contents' images");
                 Assert.Empty(exceptions);
             }
             finally
