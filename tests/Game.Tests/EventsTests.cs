@@ -583,5 +583,22 @@ namespace Game.Tests
             Assert.Equal(1, mine.rank);
             Assert.Equal(-1, mine.rankpointdelta);
         }
+
+        [Fact]
+        public void TheBattleTabsPvpTileAsksANewPlayerForANameThenOpensTheHub()
+        {
+            GameHost.EnterFrontEnd();
+            List<string> exceptions = GameHost.LoggedExceptions();
+            Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.FightModal), "battle tab");
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is FightModeSelectController_R3 && GameHost.Settled()), "battle hub");
+            ((FightModeSelectController_R3)UIManager.Instance.TopScreen()).OnClickPVP();
+            Assert.True(GameHost.RunWall(() => SimplePopupController.Instance.CurrentPopup != null), "name prompt");
+            Assert.Equal(LORNETIALocalization.Get("!!TYPE_YOUR_NAME"), SimplePopupController.Instance.CurrentPopup.Title);
+            SimplePopupController.Instance.SetInputValue("Newcomer");
+            SimplePopupController.Instance.PressButton(0);
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is PVPHubPanel && GameHost.Settled()), "PVP hub");
+            Assert.Equal("Newcomer", PlayerInfoScript.Instance.SaveData.PlayerData.MultiplayerPlayerName);
+            Assert.Empty(exceptions);
+        }
     }
 }
