@@ -259,6 +259,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheUsersInfoPopupInBattleShowsTheSkinBoostsMoveDamageText()
+        {
+            GameHost.EnterFrontEnd();
+            List<string> exceptions = GameHost.LoggedExceptions();
+            StartBattleFromFrontEnd();
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 20), "no user turn, state " + State);
+            // The default skin counts toward db_SkinBoosts' SkinCount 1: Boost_Skin_Damage, +5%.
+            BattleHudController.Instance.OnClickBoost_Player(0);
+            Assert.True(GameHost.RunWall(() => UnityEngine.Object.FindObjectOfType<BattleSuperstarInfoBoostTileController>() != null && GameHost.Settled()), "no info popup");
+            List<string> texts = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(UnityEngine.Object.FindObjectsOfType<BattleSuperstarInfoBoostTileController>(), t => t.BoostText.text));
+            Assert.Contains("+5% move damage", texts);
+            Assert.DoesNotContain(texts, t => t.Contains("<"));
+            Assert.Empty(exceptions);
+        }
+
+        [Fact]
         public void DamageFloorsHPAtZeroOrAtOneForAPlayerWhoCannotLoseAndHealingStopsAtMaxHP()
         {
             StartBattle();
