@@ -164,6 +164,23 @@ namespace GameServer
                 }
             }
             int xp = Blueprints.Int(quest, "b5");
+            GrantRankXP(ctx, xp);
+            rewards.Add(xp);
+            string guaranteed = string.Empty;
+            List<KeyValuePair<string, int>> items = Blueprints.ParseItems(Blueprints.Str(quest, "c0"));
+            if (items.Count > 0 && grantGuaranteed)
+            {
+                guaranteed = Game.GrantDrop(ctx, items[0].Key, items[0].Value, -1);
+            }
+            rewards.Add(guaranteed);
+            return rewards;
+        }
+
+        /// <summary>
+        /// Grants xp as PlayerRankXP, with the rewards of each rank it reaches.
+        /// </summary>
+        private static void GrantRankXP(CallContext ctx, int xp)
+        {
             if (xp > 0)
             {
                 int rank = Rank(ctx.Player.RankXP);
@@ -182,15 +199,6 @@ namespace GameServer
                     }
                 }
             }
-            rewards.Add(xp);
-            string guaranteed = string.Empty;
-            List<KeyValuePair<string, int>> items = Blueprints.ParseItems(Blueprints.Str(quest, "c0"));
-            if (items.Count > 0 && grantGuaranteed)
-            {
-                guaranteed = Game.GrantDrop(ctx, items[0].Key, items[0].Value, -1);
-            }
-            rewards.Add(guaranteed);
-            return rewards;
         }
 
         /// <summary>

@@ -40,8 +40,9 @@ namespace GameServer
         }
 
         /// <summary>
-        /// GET_PVP: the player's standing (match_cooldown in milliseconds); not found until the
-        /// player has sent a defensive team (the client then sets up its PVP profile).
+        /// GET_PVP: the player's standing (match_cooldown the cooldown's end, a Unix time in
+        /// milliseconds); not found until the player has sent a defensive team (the client then
+        /// sets up its PVP profile).
         /// </summary>
         private static void GetPVPData(CallContext ctx)
         {
@@ -63,7 +64,7 @@ namespace GameServer
                 ["last_milestone_fame"] = player.PvpLastMilestoneFame,
                 ["elo"] = player.PvpElo,
                 ["current_rank"] = Rank(player),
-                ["match_cooldown"] = Math.Max(0, player.PvpCooldownUntil - CallContext.Now) * 1000,
+                ["match_cooldown"] = player.PvpCooldownUntil * 1000,
             });
         }
 
@@ -184,8 +185,9 @@ namespace GameServer
 
         /// <summary>
         /// The result of the PVP match that EndMatch ends (ParseMatchResults): elo moves by EloStep,
-        /// fame by the game's rules (PvpFame), a battle log entry goes to both sides, the cooldown
-        /// starts; each fame milestone the fame passes is mailed (MailMilestones).
+        /// fame by the game's rules (PvpFame), a win grants db_PlayerRankEvents' PVPWin XP (as a PVE
+        /// win its XP), a battle log entry goes to both sides, the cooldown starts; each fame
+        /// milestone the fame passes is mailed (MailMilestones).
         /// </summary>
         private static JsonObject PvpResult(CallContext ctx, JsonObject openMatch, bool win)
         {
@@ -199,6 +201,8 @@ namespace GameServer
             int fameDelta = PvpFame(ctx, win, player.PvpWinStreak);
             player.PvpFame += fameDelta;
             MailMilestones(player);
+            int xp = win ? Blueprints.Int(Blueprints.Row("PlayerRankEvents", "Event", "PVPWin"), "PR_XP") : 0;
+            GrantRankXP(ctx, xp);
             player.PvpCooldownUntil = CallContext.Now + MatchCooldownSeconds;
             int opponentElo = 0;
             if (opponent != null)
@@ -218,7 +222,7 @@ namespace GameServer
                 ["elo_delta"] = delta,
                 ["opponent_elo"] = opponentElo,
                 ["opponent_elo_delta"] = -delta,
-                ["xp"] = 0,
+                ["xp"] = xp,
                 ["win_streak_reset_time"] = 0,
             };
         }
@@ -348,11 +352,13 @@ namespace GameServer
         }
 
         /// <summary>
-        /// CLEAR_PVP_COOLDOWN: ends the cooldown for PVP_ReplayCost of db_MiscParams.
+        /// CLEAR_PVP_COOLDOWN: ends the cooldown for PVP_ReplayCost of db_MiscParams (a bare amount
+        /// is of SoftCurrency, as the client's ItemDataStrings reads it).
         /// </summary>
         private static void ClearPVPCooldown(CallContext ctx)
         {
-            if (!Game.Spend(ctx, Blueprints.ParseItems(Blueprints.MiscString("PVP_ReplayCost", string.Empty))))
+            string cost = Blueprints.MiscString("PVP_ReplayCost", "1");
+            if (!Game.Spend(ctx, Blueprints.ParseItems((int.TryParse(cost, out _) ? "SoftCurrency:" : string.Empty) + cost)))
             {
                 ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
                 return;

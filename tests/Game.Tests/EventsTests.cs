@@ -118,6 +118,8 @@ namespace Game.Tests
             Assert.Equal("PVPFamePoint", RewardManager.mQuestRewards.CurrencyLooted[0].GetItemID());
             Assert.True(GameHost.RunWall(() => post.FamePointsTotal.text == "+13"), "fame shown " + post.FamePointsTotal.text);
             Assert.Equal("+2", post.WinStreakBonus.text);
+            // and the win's rank XP (db_PlayerRankEvents PVPWin, 80), which the client holds as the server does
+            Assert.Equal(("+80", Me.RankXP), (post.RankPointsGained.text, PlayerInfoScript.Instance.SaveData.PlayerData.RankXP));
             post.OnClickExit();
             Assert.Equal("13", GameHost.Top<PVPHubPanel>().FameText.text);
             Assert.Empty(exceptions);
@@ -153,6 +155,24 @@ namespace Game.Tests
             missions.OnClickTab_Missions();
             Assert.True(GameHost.RunWall(() => missions.GetComponentsInChildren<MissionTileController>().Length > 0), "mission tiles");
             Assert.Equal("10/50", Assert.Single(missions.GetComponentsInChildren<MissionTileController>()).transform.Find("Content/Progress").GetComponent<TMPro.LORNETIATextMeshProUGUI>().text);
+        }
+
+        [Fact]
+        public void AfterAPvpMatchFightShowsTheCooldownWhoseClearPaysAndFights()
+        {
+            WinAPvpMatch(out _).OnClickExit();
+            // The hub's Fight shows the match cooldown (60 s) in place of the match button, with
+            // its time and clear cost (PVP_ReplayCost "1": 1 SoftCurrency).
+            GameHost.Top<PVPHubPanel>().OnClickOffensiveSS();
+            PVPOffensiveSSController offensive = GameHost.Top<PVPOffensiveSSController>();
+            Assert.True(GameHost.RunWall(() => offensive.cooldownButton.gameObject.activeSelf && !offensive.matchButton.gameObject.activeSelf), "no cooldown");
+            Assert.Contains(offensive.cooldownTimeRemain.text, Enumerable.Range(50, 11).Select(PlayerInfoScript.BuildSeasonDaysString));
+            Assert.Equal("1", offensive.cooldownClearCost.text);
+            // Clearing it pays here as on the server, and the fight starts.
+            int soft = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency;
+            offensive.OnClickClearCooldown();
+            Assert.True(GameHost.RunWall(() => WPGame.HasInstance, 20), "battle load: " + GameHost.ActiveScene);
+            Assert.Equal((soft - 1, soft - 1), (PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency, Me.Currencies["SoftCurrency"]));
         }
 
         [Fact]
