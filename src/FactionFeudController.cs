@@ -174,6 +174,8 @@ public class FactionFeudController : UIScreen
         }
         chatPopupShown = true;
         teamChat.gameObject.SetActive(true);
+        // the feud chat is let go at each team change (the match found among them)
+        teamChat.SetChannelChangeFactionFeud();
         teamChat.Activate();
         teamChat.RefreshChatScroller(true);
     }

@@ -192,9 +192,7 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Pushes a feud message to each member of the faction on its own channel ("player_{id}"):
-        /// a member's client drops the faction's channel when its feud chat (of the same name) goes
-        /// at match found.
+        /// Pushes a feud message to each member of the faction on its own channel ("player_{id}").
         /// </summary>
         private static void PushToMembers(string factionId, int type, params JsonNode[] data)
         {

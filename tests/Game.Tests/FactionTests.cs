@@ -538,13 +538,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AStrikeOfTheFactionMatchedAgainstThePlayersWaitingTeamShowsItsScoreOnThePlayersOpenFeudHub()
+        public void AStrikeOfTheFactionMatchedAgainstThePlayersWaitingTeamShowsItsScoreOnThePlayersOpenFeudHubAndEachSidesTeamChatKeepsToItself()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
             try
             {
                 // The player readies first: its team waits on the open hub.
                 GameHost.EnterFrontEnd("gate_faction_wars");
+                List<string> exceptions = GameHost.LoggedExceptions();
                 CreateFactionFromTheAllianceTab("Waiters " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
                 FactionFeudController hub = OpenTheFeudHub();
                 hub.OnClickGo();
@@ -556,20 +557,46 @@ namespace Game.Tests
                 string strikers = "Strikers " + SessionManager.Instance.PlayerID.Substring(0, 6);
                 SecondClient striker = ReadiedInANewFaction(server, strikers);
                 Assert.True(GameHost.RunWall(() => ToastController.Instance.description.text == LORNETIALocalization.Get("!!FF_MSG_MATCH_FOUND") && GameHost.Settled(), 10), "no match found");
-                // The feud chat is let go at the match found; the faction chat still reads what
-                // a member sends.
-                FactionChatChannel chat = (FactionChatChannel)ChatChannelManager.Instance.GetChannel(ChatChannelType.FACTION);
-                new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false).Publish<string>(AllianceManager.Instance.PlayerAlliance.ID, ChatFrom("other-id", "good luck"), true, null, null);
-                Assert.True(GameHost.RunWall(() => chat.chatEntries.Any(e => e.Message == "good luck"), 10), "faction chat lost");
+                TeamChatAndFactionChatKeepApart(hub);
                 int scored = StrikeAndWin(striker, SessionManager.Instance.PlayerID);
                 Assert.True(GameHost.RunWall(() => hub.brawlTile.oppFactionBrawlScore.text == scored.ToString() && GameHost.Settled(), 10), "score shown: " + hub.brawlTile.oppFactionBrawlScore.text);
                 Assert.Equal(strikers, hub.brawlTile.oppFactionName.text);
                 Assert.Same(hub, Top<FactionFeudController>());
+                Assert.Empty(exceptions);
+
+                // A player of another faction (another client) readies against a waiting team: it
+                // found the match, and its team chat keeps to itself too.
+                ReadiedInANewFaction(server, "Waiting " + SessionManager.Instance.PlayerID.Substring(0, 6));
+                GameHost.EnterFrontEnd("gate_faction_wars");
+                exceptions = GameHost.LoggedExceptions();
+                CreateFactionFromTheAllianceTab("Finders " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
+                hub = OpenTheFeudHub();
+                hub.OnClickGo();
+                Assert.True(GameHost.RunWall(() => FactionFeudManager.Instance.curState == FactionFeudManager.State.Brawling && GameHost.Settled(), 10));
+                TeamChatAndFactionChatKeepApart(hub);
+                Assert.Empty(exceptions);
             }
             finally
             {
                 server.Stop();
             }
+        }
+
+        /// <summary>
+        /// On the feud hub once the match is found: a member's message from the team chat's box
+        /// shows in the team chat and not in the faction chat; the faction chat still reads what a
+        /// member sends there.
+        /// </summary>
+        private static void TeamChatAndFactionChatKeepApart(FactionFeudController hub)
+        {
+            FactionChatChannel chat = (FactionChatChannel)ChatChannelManager.Instance.GetChannel(ChatChannelType.FACTION);
+            new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false).Publish<string>(AllianceManager.Instance.PlayerAlliance.ID, ChatFrom("other-id", "good luck"), true, null, null);
+            Assert.True(GameHost.RunWall(() => chat.chatEntries.Any(e => e.Message == "good luck"), 10), "faction chat lost");
+            hub.OnClickShowTeamChat();
+            SetInput(hub, "TeamChat/Input", "on my way");
+            hub.teamChat.OnClickSend();
+            Assert.True(GameHost.RunWall(() => hub.teamChat.chatScrollerController.GetData().Any(d => ((ChatEntryData)d).chatInfo.Message == "on my way"), 10), "not in the team chat");
+            Assert.DoesNotContain(chat.chatEntries, e => e.Message == "on my way");
         }
 
         [Fact]
