@@ -29,6 +29,11 @@ namespace GameServer
         public static bool AcceptPurchases;
 
         /// <summary>
+        /// Test-only switch: the next mp/{Call} of this name is answered 500 (then it is cleared).
+        /// </summary>
+        public static string FailCall;
+
+        /// <summary>
         /// Starts listening on http://127.0.0.1:{port}/.
         /// </summary>
         public static ServerHandle Start(int port)
@@ -170,6 +175,12 @@ namespace GameServer
                         return;
                     }
                     string call = path.Substring(3);
+                    if (call == FailCall)
+                    {
+                        FailCall = null;
+                        Write(context, 500, Error("failed"));
+                        return;
+                    }
                     CallContext ctx = new CallContext(player, call, Blueprints.Int(body, "type", MessageType.NONE), body["args"] as JsonObject);
                     Calls.Dispatch(ctx);
                     PlayerStore.Save();

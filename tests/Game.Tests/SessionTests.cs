@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using MisaFen;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -107,6 +108,56 @@ namespace Game.Tests
                 // the new player's tutorial fight (which reads the skin visuals) comes to its turn
                 Assert.Equal(new[] { "gate_rbe", "gate_skin", "r2" }, DetachedSingleton<GameSegmentationManager>.Instance.FeatureGates);
                 Assert.True(GameHost.RunWall(() => WPGame.HasInstance && WPGame.Instance.GetCurrentGameState() == GameState.P1Turn, 30), "no battle after the reload");
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void AFailedCallInTheFrontEndIsSentAgainFromItsRetryPromptAndALostSessionIsReloadedFromItsPrompt()
+        {
+            GameServer.ServerHandle server = GameHost.StartServer();
+            try
+            {
+                GameHost.EnterFrontEnd();
+                List<string> exceptions = GameHost.LoggedExceptions();
+                GameHost.SetCurrency("HardCurrency", 20);
+                GameHost.SetCurrency("SoftCurrency", 0);
+                WPResourceData resources = PlayerInfoScript.Instance.SaveData.ResourcesData;
+                SimplePopupController popups = Singleton<SimplePopupController>.Instance;
+                Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.Store));
+                StoreMain store = GameHost.Top<StoreMain>();
+                store.OnClickTab("Gold");
+                Assert.True(GameHost.RunWall(() => store.currentTabType.ToString() == "Gold" && GameHost.Settled()), "gold tab");
+                // db_StoreData SC_Conversion_1: 10 gems for 1000 coins; the server fails the call once
+                StoreGoldTile tile = store.GetComponentsInChildren<StoreGoldTile>().Single(t => t.packageID == "SC_Conversion_1");
+                GameServer.Server.FailCall = "ConvertCurrency";
+                store.OnCurrencyConvertTileClicked(tile);
+                GameHost.Top<StoreConfirmModals>().OnClickGoldBuy();
+                Assert.True(GameHost.RunWall(() => popups.CurrentPopup != null), "retry prompt");
+                Assert.Equal("Server Error", popups.CurrentPopup.Title);
+                Assert.Contains("InternalServerError", popups.CurrentPopup.Body);
+                Assert.Equal("Retry", popups.CurrentPopup.Buttons.Single().Label);
+                Assert.Equal(0, resources.GetCurrencyAmount("SoftCurrency"));
+                popups.PressButton(0);
+                Assert.True(GameHost.RunWall(() => resources.GetCurrencyAmount("SoftCurrency") == 1000 && GameHost.Settled()), "sent again");
+                Assert.Equal(10, resources.GetCurrencyAmount("HardCurrency"));
+
+                // the server no longer knows the session: the next call is answered 401 and the
+                // session prompt offers reload and quit; reload logs in again to the front end
+                GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID).Session = "lost";
+                store.OnCurrencyConvertTileClicked(tile);
+                GameHost.Top<StoreConfirmModals>().OnClickGoldBuy();
+                Assert.True(GameHost.RunWall(() => popups.CurrentPopup != null), "session prompt");
+                Assert.Equal("Your session has expired. Please reload.", popups.CurrentPopup.Body);
+                Assert.Equal(new[] { "OK", "Quit" }, popups.CurrentPopup.Buttons.Select(b => b.Label));
+                popups.PressButton(0);
+                Assert.True(GameHost.RunWall(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && !LoadingScreenController.HasInstance && GameHost.Settled(), 40), "front end after reload: " + GameHost.ActiveScene);
+                Assert.Equal(GameServer.PlayerStore.ById(SessionManager.Instance.PlayerID).Session, ICMultiplayer.sessionToken);
+                Assert.Null(popups.CurrentPopup);
+                Assert.Empty(exceptions);
             }
             finally
             {
