@@ -162,7 +162,7 @@ public class PVPHubController : MisaFen.Singleton<PVPHubController>
 			// Without a name, the rest is done from the name input callback
 			if (string.IsNullOrEmpty(PlayerInfoScript.Instance.SaveData.PlayerData.MultiplayerPlayerName))
 			{
-				SimplePopupController.Instance.ShowInput(LORNETIALocalization.Get("!!TYPE_YOUR_NAME"), OnNameInput, OnNameInputCancel);
+				SimplePopupController.Instance.ShowInput(LORNETIALocalization.Get("!!TYPE_YOUR_NAME"), OnNameInput, () => OnNameInputCancel(callback));
 			}
 			else
 			{
@@ -416,8 +416,19 @@ public class PVPHubController : MisaFen.Singleton<PVPHubController>
 	}
 
 
-	void OnNameInputCancel()
+	/// <summary>
+	/// A cancelled name stops the entry chain as a locked hub does: the fight-mode selection is
+	/// reset and the caller is told of the failure.
+	/// </summary>
+	void OnNameInputCancel(Action<bool> callback)
 	{
+		var pvpFightModeSelectController = UIManager.Instance.TryGetScreen<FightModeSelectController_R3>();
+		if (pvpFightModeSelectController != null)
+			pvpFightModeSelectController.DeactivateSelect();
+		if (callback != null)
+		{
+			callback(false);
+		}
 	}
 
 	public void MenuShowFunc()

@@ -611,8 +611,13 @@ namespace Game.Tests
             List<string> exceptions = GameHost.LoggedExceptions();
             Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.FightModal), "battle tab");
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is FightModeSelectController_R3 && GameHost.Settled()), "battle hub");
+            // Cancel leaves the Battle tab usable: no wait indicator, and the tile opens the prompt again.
             ((FightModeSelectController_R3)UIManager.Instance.TopScreen()).OnClickPVP();
             Assert.True(GameHost.RunWall(() => SimplePopupController.Instance.CurrentPopup != null), "name prompt");
+            SimplePopupController.Instance.PressButton(1);
+            Assert.False(InputLock.IsLocked(), "input locked after cancel");
+            ((FightModeSelectController_R3)UIManager.Instance.TopScreen()).OnClickPVP();
+            Assert.True(GameHost.RunWall(() => SimplePopupController.Instance.CurrentPopup != null), "name prompt again");
             Assert.Equal(LORNETIALocalization.Get("!!TYPE_YOUR_NAME"), SimplePopupController.Instance.CurrentPopup.Title);
             SimplePopupController.Instance.SetInputValue("Newcomer");
             SimplePopupController.Instance.PressButton(0);
