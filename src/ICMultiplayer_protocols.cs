@@ -337,8 +337,8 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
             if (tpDataRaw.ContainsKey("match_cooldown"))
             {
                 // The server sends the cooldown's end as a Unix time in milliseconds; dividing by
-                // 1000 gives seconds, e.g. 90500 becomes 90. The value is read as a long first so
-                // large millisecond counts convert before truncating to int.
+                // 1000 gives Unix seconds. The value is read as a long first so large millisecond
+                // counts convert before truncating to int.
                 tpData.pvpCooldownTime = (int)(Convert.ToInt64(tpDataRaw["match_cooldown"]) / 1000);
             }
 
