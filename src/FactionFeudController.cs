@@ -177,7 +177,8 @@ public class FactionFeudController : UIScreen
         // the feud chat is let go at each team change (the match found among them)
         teamChat.SetChannelChangeFactionFeud();
         teamChat.Activate();
-        teamChat.RefreshChatScroller(true);
+        // the list is built from the channel: a hub opened again finds the channel subscribed, with no clear to build it
+        teamChat.ReloadFactionFeudMessageTileList();
     }
 
     public void OnClickHideTeamChat()

@@ -1035,6 +1035,10 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
     // Go to the faction feud hub
     private IEnumerator DoDisplayFactionFeudScreen(string routing = "")
     {
+        // StartCoroutine runs this up to its first yield: yielding first lets the caller store
+        // mGotoHubRout before it is cleared below.
+        yield return null;
+
         if (!isLoaded)
         {
             GetActiveFactionFeud(false);

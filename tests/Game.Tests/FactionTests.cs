@@ -498,12 +498,16 @@ namespace Game.Tests
 
         /// <summary>
         /// In the front end with gate_faction_wars and a faction (whose running feud the feud
-        /// manager loads): the Alliance tab's home, whose feud tray opens the feud hub.
+        /// manager loads): the Alliance tab's home (the one shown, or the tab's), whose feud tray
+        /// opens the feud hub.
         /// </summary>
         private static FactionFeudController OpenTheFeudHub()
         {
             Assert.True(GameHost.RunWall(() => FactionFeudManager.Instance.curFactionFeud != null && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
-            BottomMenuController.Instance.OnClickAllianceMenu();
+            if (Top<FactionHomeController>() == null)
+            {
+                BottomMenuController.Instance.OnClickAllianceMenu();
+            }
             Assert.True(GameHost.RunWall(() => Top<FactionHomeController>() != null && GameHost.Settled(), 10));
             Top<FactionHomeController>().FactionFeudTray.onClickTray();
             Assert.True(GameHost.RunWall(() => Top<FactionFeudController>() != null && GameHost.Settled(), 10));
@@ -557,7 +561,7 @@ namespace Game.Tests
                 string strikers = "Strikers " + SessionManager.Instance.PlayerID.Substring(0, 6);
                 SecondClient striker = ReadiedInANewFaction(server, strikers);
                 Assert.True(GameHost.RunWall(() => ToastController.Instance.description.text == LORNETIALocalization.Get("!!FF_MSG_MATCH_FOUND") && GameHost.Settled(), 10), "no match found");
-                TeamChatAndFactionChatKeepApart(hub);
+                hub = TeamChatAndFactionChatKeepApart(hub, striker, strikers);
                 int scored = StrikeAndWin(striker, SessionManager.Instance.PlayerID);
                 Assert.True(GameHost.RunWall(() => hub.brawlTile.oppFactionBrawlScore.text == scored.ToString() && GameHost.Settled(), 10), "score shown: " + hub.brawlTile.oppFactionBrawlScore.text);
                 Assert.Equal(strikers, hub.brawlTile.oppFactionName.text);
@@ -566,14 +570,15 @@ namespace Game.Tests
 
                 // A player of another faction (another client) readies against a waiting team: it
                 // found the match, and its team chat keeps to itself too.
-                ReadiedInANewFaction(server, "Waiting " + SessionManager.Instance.PlayerID.Substring(0, 6));
+                string waiting = "Waiting " + SessionManager.Instance.PlayerID.Substring(0, 6);
+                SecondClient waiter = ReadiedInANewFaction(server, waiting);
                 GameHost.EnterFrontEnd("gate_faction_wars");
                 exceptions = GameHost.LoggedExceptions();
                 CreateFactionFromTheAllianceTab("Finders " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
                 hub = OpenTheFeudHub();
                 hub.OnClickGo();
                 Assert.True(GameHost.RunWall(() => FactionFeudManager.Instance.curState == FactionFeudManager.State.Brawling && GameHost.Settled(), 10));
-                TeamChatAndFactionChatKeepApart(hub);
+                TeamChatAndFactionChatKeepApart(hub, waiter, waiting);
                 Assert.Empty(exceptions);
             }
             finally
@@ -584,19 +589,34 @@ namespace Game.Tests
 
         /// <summary>
         /// On the feud hub once the match is found: a member's message from the team chat's box
-        /// shows in the team chat and not in the faction chat; the faction chat still reads what a
-        /// member sends there.
+        /// shows in the team chat and not in the faction chat (nor in the rival's team chat); the
+        /// faction chat still reads what a member sends there. The hub, left and opened three
+        /// times more, lists the earlier messages in its team chat and takes a new one each time;
+        /// returns the last hub.
         /// </summary>
-        private static void TeamChatAndFactionChatKeepApart(FactionFeudController hub)
+        private static FactionFeudController TeamChatAndFactionChatKeepApart(FactionFeudController hub, SecondClient rival, string rivalName)
         {
             FactionChatChannel chat = (FactionChatChannel)ChatChannelManager.Instance.GetChannel(ChatChannelType.FACTION);
+            List<object> atRival = rival.Listen(rivalName);
             new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false).Publish<string>(AllianceManager.Instance.PlayerAlliance.ID, ChatFrom("other-id", "good luck"), true, null, null);
             Assert.True(GameHost.RunWall(() => chat.chatEntries.Any(e => e.Message == "good luck"), 10), "faction chat lost");
-            hub.OnClickShowTeamChat();
-            SetInput(hub, "TeamChat/Input", "on my way");
-            hub.teamChat.OnClickSend();
-            Assert.True(GameHost.RunWall(() => hub.teamChat.chatScrollerController.GetData().Any(d => ((ChatEntryData)d).chatInfo.Message == "on my way"), 10), "not in the team chat");
-            Assert.DoesNotContain(chat.chatEntries, e => e.Message == "on my way");
+            for (int i = 0; i < 4; i++)
+            {
+                if (i > 0)
+                {
+                    hub.OnClickLeave();
+                    hub = OpenTheFeudHub();
+                }
+                hub.OnClickShowTeamChat();
+                Func<IEnumerable<string>> said = () => hub.teamChat.chatScrollerController.GetData().Select(d => ((ChatEntryData)d).chatInfo.Message);
+                Assert.Equal(Enumerable.Range(0, i).Select(n => "said " + n), said());
+                SetInput(hub, "TeamChat/Input", "said " + i);
+                hub.teamChat.OnClickSend();
+                Assert.True(GameHost.RunWall(() => said().Contains("said " + i), 10), "not in the team chat");
+            }
+            Assert.DoesNotContain(chat.chatEntries, e => e.Message.StartsWith("said"));
+            Assert.DoesNotContain(atRival, m => m is Dictionary<string, object>);
+            return hub;
         }
 
         [Fact]
