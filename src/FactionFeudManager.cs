@@ -1084,6 +1084,9 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
     // Go to the faction feud leaderboard
     private IEnumerator DoDisplayFactionFeudLeaderboardScreen()
     {
+        // as for the hub: the caller stores mShowLeaderboard before it is cleared below
+        yield return null;
+
         if (!isLoaded)
         {
             GetActiveFactionFeud(false);

@@ -635,9 +635,18 @@ namespace Game.Tests
                 SecondClient rival = ReadiedInANewFaction(server, "Fallers " + SessionManager.Instance.PlayerID.Substring(0, 6));
                 StrikeAndWin(member, rival.PlayerId);
 
-                // The hub's leaderboard, its members tab: the member's row shows its level.
-                OpenTheFeudHub().OnClickLeaderboard();
-                Assert.True(GameHost.RunWall(() => Top<FactionFeudLeaderboardController>() != null && GameHost.Settled(), 10));
+                // The hub's leaderboard (opened again after Back), its members tab: the member's row shows its level.
+                FactionFeudController hub = OpenTheFeudHub();
+                for (int i = 0; i < 2; i++)
+                {
+                    if (i > 0)
+                    {
+                        Top<FactionFeudLeaderboardController>().OnClickBack();
+                        Assert.True(GameHost.RunWall(() => Top<FactionFeudLeaderboardController>() == null && GameHost.Settled(), 10));
+                    }
+                    hub.OnClickLeaderboard();
+                    Assert.True(GameHost.RunWall(() => Top<FactionFeudLeaderboardController>() != null && GameHost.Settled(), 10), "the leaderboard does not open");
+                }
                 Top<FactionFeudLeaderboardController>().OnClickTabFactionMembers();
                 FactionFeudMemberTileScript row = null;
                 Assert.True(GameHost.RunWall(() => (row = Component<FactionFeudMemberTileScript>(Top<FactionFeudLeaderboardController>(), t => t.gameObject.activeInHierarchy && t.Val_MemberName.text.Length > 0)) != null && GameHost.Settled(), 10), "no member row");
