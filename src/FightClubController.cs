@@ -170,16 +170,22 @@ public class FightClubController : UIScreen
     }
 
     /// <summary>
-    /// Asks to heal an injured wrestler before it is placed in the blade's slot.
+    /// Asks to heal an injured wrestler before it is placed in the blade's slot: with the health
+    /// packs held that the full heal takes, or, short of packs, with those held and the hard
+    /// currency that buys the rest (HealingManager's counts). It opens over the hub once the
+    /// roster that picked the wrestler has closed (it closes after its pick has been handled).
     /// </summary>
     public IEnumerator OpenHealthModal(WrestlerItem wrestler, CharacterBladeScript blade)
     {
-        while (Singleton<UIManager>.Instance.isScreenBusy || Singleton<UIManager>.Instance.QueueCount > 0)
+        while (Singleton<UIManager>.Instance.isScreenBusy || Singleton<UIManager>.Instance.QueueCount > 0 || Singleton<UIManager>.Instance.TopScreen() != this)
         {
             yield return null;
         }
+        int packsToBuy = HealingManager.Instance.GetNumHealthPacksNeedingToBePurchasedForFullHP(wrestler);
         ScreenInfo info = new ScreenInfo();
-        info.Add(FightClubModalsScript.infoModalMode, FightClubModalsScript.modalModes.healConfirm);
+        info.Add(FightClubModalsScript.infoModalMode, packsToBuy > 0 ? FightClubModalsScript.modalModes.healAndBuyConfirm : FightClubModalsScript.modalModes.healConfirm);
+        info.Add(FightClubModalsScript.infoPackCost, HealingManager.Instance.GetTotalNumHealthPacksRequiredForFullHP(wrestler) - packsToBuy);
+        info.Add(FightClubModalsScript.infoCashCost, HealingManager.Instance.GetHCAmountRequiredForFullHP(wrestler));
         info.Add(FightClubModalsScript.infoCurrentWrestler, wrestler);
         info.Add(FightClubModalsScript.infoCurrentCharBlade, blade);
         info.Add(FightClubModalsScript.infoFightCard, currentFightCard);

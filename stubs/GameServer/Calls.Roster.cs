@@ -855,8 +855,9 @@ namespace GameServer
 
         /// <summary>
         /// CONVERT_CURRENCY: a db_StoreData conversion package (CurrencyCountFrom of
-        /// Convert_Currency_From to CurrencyCountTo, or override_to_amount, of Convert_Currency_To);
-        /// data [ [ ], package ].
+        /// Convert_Currency_From to CurrencyCountTo of Convert_Currency_To); an override_to_amount
+        /// of Convert_Currency_To costs it x CurrencyCountFrom / CurrencyCountTo, truncated, as the
+        /// client counts it (HealingManager.GetHCAmountRequiredForFullHP); data [ [ ], package ].
         /// </summary>
         private static void ConvertCurrency(CallContext ctx)
         {
@@ -867,13 +868,15 @@ namespace GameServer
                 ctx.Fail(CallContext.ERROR_NOT_FOUND);
                 return;
             }
-            if (!Game.Spend(ctx, Blueprints.Str(package, "Convert_Currency_From"), Blueprints.Int(package, "CurrencyCountFrom")))
+            int from = Blueprints.Int(package, "CurrencyCountFrom");
+            int to = Blueprints.Int(package, "CurrencyCountTo");
+            int amount = ctx.Int("override_to_amount");
+            if (!Game.Spend(ctx, Blueprints.Str(package, "Convert_Currency_From"), amount > 0 ? (int)((float)amount * (float)from / (float)to) : from))
             {
                 ctx.Fail(CallContext.ERROR_NOT_ENOUGH_CURRENCY);
                 return;
             }
-            int amount = ctx.Int("override_to_amount");
-            Game.Grant(ctx, Blueprints.Str(package, "Convert_Currency_To"), amount > 0 ? amount : Blueprints.Int(package, "CurrencyCountTo"));
+            Game.Grant(ctx, Blueprints.Str(package, "Convert_Currency_To"), amount > 0 ? amount : to);
             ctx.AddInventoryUpdate();
             ctx.Reply(new JsonArray(), packageId);
         }

@@ -581,7 +581,8 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is DailyRewardController && GameHost.Settled()), "daily reward popup");
             ((DailyRewardController)UIManager.Instance.TopScreen()).OnClickClaim();
             GameServer.Player account = System.Linq.Enumerable.Single(GameServer.PlayerStore.All);
-            GameHost.SetCurrency("SimTicket", 2);
+            GameHost.SetCurrency("SimTicket", 0);
+            List<string> exceptions = GameHost.LoggedExceptions();
             // The quest was cleared with all three stars.
             PlayerInfoScript.Instance.SaveData.PVEProgressionData.AddQuestToCompList(0, QUEST, 3);
             MapCylinderStackController map = OpenMap();
@@ -593,10 +594,18 @@ namespace Game.Tests
             map.eventInfoScreen.OnClickShowRewards();
             LootInfoController loot = null;
             Assert.True(GameHost.RunWall(() => (loot = UIManager.Instance.TopScreen() as LootInfoController) != null && GameHost.Settled()), "no loot popup");
-            Assert.True(loot.simGroup.activeSelf && loot.sliderGroup.activeSelf, "no sim offered");
+            // With no sim tickets the sim offers Get More: Upsell_SimTicket's conversion (db_StoreData
+            // HC_to_SimTicket, 25 gems for 5 tickets), confirmed in the store's popup.
+            Assert.True(loot.simGroup.activeSelf && loot.buttonGetMoreObj.activeSelf && !loot.sliderGroup.activeSelf, "no get more");
+            int hard = account.Currencies["HardCurrency"];
+            loot.OnPressGetMore();
+            GameHost.Top<StoreConfirmModals>().OnClickGoldBuy();
+            Assert.Same(loot, GameHost.Top<LootInfoController>());
+            Assert.True(GameHost.RunWall(() => loot.sliderGroup.activeSelf), "no sim offered");
+            Assert.Equal((hard - 25, hard - 25, 5, 5), (PlayerInfoScript.Instance.SaveData.ResourcesData.HardCurrency, account.Currencies["HardCurrency"], PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount("SimTicket"), account.Currencies["SimTicket"]));
             Assert.True(loot.simButton.interactable);
             // One sim a ticket: the slider runs from 1 to the tickets held.
-            Assert.Equal(2, (int)loot.selectionSlider.maxValue);
+            Assert.Equal(5, (int)loot.selectionSlider.maxValue);
             loot.OnPressSliderPlus();
             Assert.Equal(2, (int)loot.selectionSlider.value);
 
@@ -606,8 +615,8 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => loot.simRewardsGroup.activeSelf && loot.simAgainButton.interactable, 10), "no sim result");
             Assert.False(loot.simGroup.activeSelf);
             Assert.True(loot.prizeLayoutGrid.childCount > 0, "no rewards shown");
-            Assert.Equal(0, account.Currencies["SimTicket"]);
-            Assert.Equal(0, PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount("SimTicket"));
+            Assert.Equal(3, account.Currencies["SimTicket"]);
+            Assert.Equal(3, PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount("SimTicket"));
             // The popup shows what the server granted for both wins, one guaranteed drop included,
             // and the rank-up popup that follows shows the rewards of rank 2, which the wins reach.
             Dictionary<string, int> shown = new Dictionary<string, int>();
@@ -631,6 +640,7 @@ namespace Game.Tests
                 shown.TryGetValue(pair.Key, out seen);
                 Assert.True(pair.Key == "SimTicket" || pair.Value - was == seen, pair.Key + ": granted " + (pair.Value - was) + ", shown " + seen);
             }
+            Assert.Empty(exceptions);
         }
 
         [Fact]

@@ -168,11 +168,18 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => offensive.cooldownButton.gameObject.activeSelf && !offensive.matchButton.gameObject.activeSelf), "no cooldown");
             Assert.Contains(offensive.cooldownTimeRemain.text, Enumerable.Range(50, 11).Select(PlayerInfoScript.BuildSeasonDaysString));
             Assert.Equal("1", offensive.cooldownClearCost.text);
-            // Clearing it pays here as on the server, and the fight starts.
-            int soft = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency;
+            // With no coins the clear first offers Upsell_PVPReplalyToken's conversion (db_StoreData
+            // SC_Conversion_1, 10 gems for 1000 coins) in the store's popup; once confirmed the
+            // clear pays here as on the server, and the fight starts.
+            GameHost.SetCurrency("SoftCurrency", 0);
+            int hard = Me.Currencies["HardCurrency"];
+            List<string> exceptions = GameHost.LoggedExceptions();
             offensive.OnClickClearCooldown();
+            GameHost.Top<StoreConfirmModals>().OnClickGoldBuy();
             Assert.True(GameHost.RunWall(() => WPGame.HasInstance, 20), "battle load: " + GameHost.ActiveScene);
-            Assert.Equal((soft - 1, soft - 1), (PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency, Me.Currencies["SoftCurrency"]));
+            Assert.Equal((999, 999, hard - 10, hard - 10), (PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency, Me.Currencies["SoftCurrency"], PlayerInfoScript.Instance.SaveData.ResourcesData.HardCurrency, Me.Currencies["HardCurrency"]));
+            Assert.True(GameHost.RunWall(() => WPGame.Instance.GetCurrentGameState() == GameState.P1Turn && !InputLock.IsLocked(), 20), "no user turn");
+            Assert.Empty(exceptions);
         }
 
         [Fact]
@@ -333,6 +340,15 @@ namespace Game.Tests
             WrestlerTileScript tile = null;
             Assert.True(GameHost.RunWall(() => (tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler == wrestler)) != null), "roster tile");
             tile.OnClickPortrait();
+            if (wrestler.GetCurrentHP() < wrestler.HP)
+            {
+                // A hurt wrestler's pick first asks to heal it; short of health packs, with the
+                // gems the client counts for the rest.
+                FightClubModalsScript heal = GameHost.Top<FightClubModalsScript>();
+                Assert.True(heal.buttonHealAndBuyObject.activeSelf && !heal.buttonHealObject.activeSelf);
+                Assert.Equal(HealingManager.Instance.GetHCAmountRequiredForFullHP(wrestler).ToString(), heal.healAndBuyCashCostText.text);
+                heal.OnClickBuyAndHeal();
+            }
             Assert.Same(screen, GameHost.Top<T>());
         }
 
@@ -357,14 +373,16 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The Events tab lists the weekly card; its tile opens the card's hub. The player fills
+        /// In the front end (after the caller's own steps there), the Events tab lists the weekly
+        /// card; its tile opens the card's hub. The player fills
         /// its three slots from the roster: their talent (3 x 390) is FCR_1's tier 2
         /// (RewardTable_1 HardCurrency:20), the tier the hub shows. The join through the
         /// confirmation modal (the first join is the card's free play) opens the card's map.
         /// </summary>
-        private static FightCard JoinTheWeeklyCard()
+        private static FightCard JoinTheWeeklyCard(Action inTheFrontEnd = null)
         {
             GameHost.EnterFrontEnd();
+            inTheFrontEnd?.Invoke();
             Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.PVECircuitSelect_Missions), "events tab");
             Assert.Single(GameHost.Top<ModeSelectPVEController>().GetComponentsInChildren<FightCardSelectTile>()).OnClick();
             FightClubController hub = GameHost.Top<FightClubController>();
@@ -406,7 +424,22 @@ namespace Game.Tests
         [Fact]
         public void AFightCardsMatchGivenUpShowsTheLostMatchPopupAndPaysNothing()
         {
-            JoinTheWeeklyCard();
+            // The first wrestler comes back 350 HP down from a match (its END_MATCH) and no health
+            // packs are held: its pick in the card's hub heals it for 4 packs bought with 40 gems
+            // (Upsell_HealthPack, db_StoreData HC_to_HealthPack: 10 a pack), here as on the server.
+            WrestlerItem hurt = null;
+            int gems = 0;
+            List<string> exceptions = null;
+            JoinTheWeeklyCard(() =>
+            {
+                exceptions = GameHost.LoggedExceptions();
+                hurt = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers[0];
+                Multiplayer.Multiplayer.EndMatch(TheSession, "fc", "", "", "", false, 0, 0, 0, new[] { hurt.Form.ID }, new[] { 350 }, 0, 0, 0, 0, 0, 0, new float[0], new string[0], "").Execute();
+                GameHost.SetCurrency("HealthPack", 0);
+                Assert.True(GameHost.RunWall(() => hurt.GetCurrentHP() < hurt.HP), "hurt");
+                gems = Me.Currencies["HardCurrency"];
+            });
+            Assert.Equal((hurt.HP, gems - 40, gems - 40, 0), (hurt.GetCurrentHP(), PlayerInfoScript.Instance.SaveData.ResourcesData.HardCurrency, Me.Currencies["HardCurrency"], Me.Currencies["HealthPack"]));
             // The first match is given up from the pause menu: the lost match's popup shows the
             // card and its matches won, nothing is paid, and its close goes back to the front end.
             int hard = Me.Currencies.GetValueOrDefault("HardCurrency");
@@ -421,6 +454,7 @@ namespace Game.Tests
             Assert.Equal(hard, Me.Currencies.GetValueOrDefault("HardCurrency"));
             lost.Back();
             Assert.True(GameHost.RunWall(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && GameHost.Settled(), 30), "front end: " + GameHost.ActiveScene);
+            Assert.Empty(exceptions);
         }
 
         [Fact]

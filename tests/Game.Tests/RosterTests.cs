@@ -243,8 +243,8 @@ namespace Game.Tests
         /// <summary>
         /// A match's damage comes back from the server's END_MATCH on the wrestler and stays on
         /// the account; the fight prep screen's heal popup then heals it with health packs: one
-        /// pack for HealthPackHealAmount (100) HP, then the max heal for the packs the client's
-        /// HealingManager counts to full HP.
+        /// pack for HealthPackHealAmount (100) HP, bought with gems when none is held, then the
+        /// max heal for the packs the client's HealingManager counts to full HP.
         /// </summary>
         [Fact]
         public void DamageFromAMatchIsKeptAndTheHealPopupHealsItWithTheHealthPacksTheClientCounts()
@@ -253,7 +253,6 @@ namespace Game.Tests
             GameHost.EnterFrontEnd();
             WrestlerItem fighter = Resources.GetWrestler(FIGHTER);
             int max = fighter.HP;
-            int packs = Resources.HealthPack;
             // The END_MATCH a match's end sends, with 350 damage for the fighter; its mode opens no
             // post-match screen, so the reply only updates the wrestlers.
             EndMatch(FIGHTER, 350);
@@ -278,19 +277,27 @@ namespace Game.Tests
             health.OpenHealthPopup();
             Assert.True(health.isHealthPopupOpen);
 
-            // One pack: +100 HP.
+            // One pack: +100 HP. With none held the heal first offers Upsell_HealthPack's
+            // conversion (db_StoreData HC_to_HealthPack, 10 gems for a pack) in the store's popup.
+            GameHost.SetCurrency("HealthPack", 0);
+            int hard = Account.Currencies["HardCurrency"];
+            List<string> exceptions = GameHost.LoggedExceptions();
             health.OnClickHeal();
-            Assert.True(GameHost.RunWall(() => Resources.HealthPack == packs - 1 && !health.IsAnimating() && !ICMultiplayer.Instance.IsBlocked()), "single heal");
+            GameHost.Top<StoreConfirmModals>().OnClickGoldBuy();
+            Assert.True(GameHost.RunWall(() => fighter.GetCurrentHP() >= max - 250 && !health.IsAnimating() && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled()), "single heal");
             Assert.InRange(fighter.GetCurrentHP(), max - 250, max - 245);
+            Assert.Equal((hard - 10, hard - 10, 0, 0), (Resources.HardCurrency, Account.Currencies["HardCurrency"], Resources.HealthPack, Account.Currencies["HealthPack"]));
             Assert.Equal(3, HealingManager.Instance.GetTotalNumHealthPacksRequiredForFullHP(fighter));
 
             // The toggle to the max heal: the three packs the client counts, to full HP.
+            GameHost.SetCurrency("HealthPack", 3);
             health.OnClickToggleHealButton();
             Assert.True(GameHost.RunWall(() => !health.IsAnimating()), "toggle");
             health.OnClickHeal();
-            Assert.True(GameHost.RunWall(() => Resources.HealthPack == packs - 4 && !health.IsAnimating() && !ICMultiplayer.Instance.IsBlocked()), "max heal");
+            Assert.True(GameHost.RunWall(() => Resources.HealthPack == 0 && !health.IsAnimating() && !ICMultiplayer.Instance.IsBlocked()), "max heal");
             Assert.Equal(max, fighter.GetCurrentHP());
-            Assert.Equal(packs - 4, Account.Currencies["HealthPack"]);
+            Assert.Equal(0, Account.Currencies["HealthPack"]);
+            Assert.Empty(exceptions);
             // The next load of the roster gives the full HP back from the server.
             GameHost.ReloadCurrencies(rankXP: true, roster: true);
             Assert.Equal(max, Resources.GetWrestler(FIGHTER).GetCurrentHP());
@@ -299,27 +306,31 @@ namespace Game.Tests
         /// <summary>
         /// A wrestler knocked out in a match comes back injured; the HealingManager's full heal
         /// takes the injury cost and the packs for max + 1 HP (1 + ceil(3001 / 100) = 32), as the
-        /// server charges too.
+        /// server charges too; of them the 2 not held are bought with the gems the client counts
+        /// (HC_to_HealthPack, 10 a pack), which the server charges too.
         /// </summary>
         [Fact]
         public void AnInjuredWrestlersFullHealTakesTheInjuryCostAndThePacksForAllItsHP()
         {
             GameHost.EnterFrontEnd();
-            Account.Currencies["HealthPack"] = 32;
+            Account.Currencies["HealthPack"] = 30;
             GameHost.ReloadCurrencies(rankXP: true);
             EndMatch(WRESTLER, 5000);
             Assert.True(GameHost.RunWall(() => Wrestler.IsInjured()), "injured");
             Assert.Equal(0, Wrestler.GetCurrentHP());
             Assert.Equal(32, HealingManager.Instance.GetTotalNumHealthPacksRequiredForFullHP(Wrestler));
+            Assert.Equal(20, HealingManager.Instance.GetHCAmountRequiredForFullHP(Wrestler));
+            int hard = Resources.HardCurrency;
 
             bool? healed = null;
-            HealingManager.Instance.HealWrestlerWithHealthPacks(Wrestler, (success, dict) => healed = success);
+            HealingManager.Instance.HealWrestlerWithHealthPacksAndHardCurrency(Wrestler, (success, dict) => healed = success);
             Assert.True(GameHost.RunWall(() => healed.HasValue), "healed");
             Assert.True(healed.Value);
             Assert.False(Wrestler.IsInjured());
             Assert.Equal(Wrestler.HP, Wrestler.GetCurrentHP());
             Assert.Equal(0, Resources.HealthPack);
             Assert.Equal(0, Account.Currencies["HealthPack"]);
+            Assert.Equal((hard - 20, hard - 20), (Resources.HardCurrency, Account.Currencies["HardCurrency"]));
         }
 
         [Fact]
