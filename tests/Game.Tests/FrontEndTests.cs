@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using MisaFen;
 using UnityEngine.Internal;
@@ -215,6 +216,47 @@ namespace Game.Tests
                 gates.SetFeatureGates(before, false);
                 UIPrefabs.Reset();
             }
+        }
+
+        [Fact]
+        public void TheMainMenusCarouselShowsATileForEachRunningEventAndATapOpensIt()
+        {
+            GameHost.EnterFrontEnd();
+            List<string> exceptions = GameHost.LoggedExceptions();
+            LiveEventAdvertisementTileScript Tile(Func<LimitedTimeEventItem, bool> which)
+            {
+                return Array.Find(MainMenuController.Instance.mAdvertisementNodeRoot.GetComponentsInChildren<LiveEventAdvertisementTileScript>(), t => which(t.Event));
+            }
+            void ShowsNameAndTimeLeft(LiveEventAdvertisementTileScript tile, string name)
+            {
+                Assert.Equal(LORNETIALocalization.Get(name), tile.nameText.text);
+                Assert.Matches(@"^\d+d \d+h$", tile.timerText.text);
+            }
+            // from the start: the event carousel's Book 1, then the server's PVP tournament
+            Assert.True(GameHost.RunWall(() => Tile(e => e.PvPTournament != null) != null, 20), "tournament tile");
+            ShowsNameAndTimeLeft(Tile(e => e.EventCarousel != null && e.EventCarousel.ID == "Carousel_Book_1"), "!!BOOK_BOOK_1");
+            ShowsNameAndTimeLeft(Tile(e => e.PvPTournament != null), "!!PVP_TOURNAMENT");
+            // the premium gacha turns limited-time (its timer shown), as a data update makes it;
+            // the menu's offer update builds the carousel again, with its tile (once the
+            // tournament's reply is in: its relayout marks the carousel built)
+            DataManager<GachaEventDataManager, GachaEventData>.Instance.GetData("GE_Premium", true).Populate(new Dictionary<string, object> { { "HideTimer", "false" } });
+            MainMenuController.Instance.UpdateOffers();
+            Assert.True(GameHost.RunWall(() => Tile(e => e.Gacha != null) != null && Tile(e => e.PvPTournament != null) != null, 20), "gacha tile");
+            ShowsNameAndTimeLeft(Tile(e => e.Gacha != null), "!!GACHA_PREMIUM");
+
+            // a tap on the gacha event's tile opens its gacha screen, on Book 1's the campaign on
+            // Book 1, on the tournament's the PVP hub
+            Tile(e => e.Gacha != null).OnClickTile();
+            Assert.Equal("GE_Premium", GameHost.Top<GachaDetailController>().GetSelectedGacha().Event.ID);
+            UIManager.Instance.QueuePopToScreen<MainMenuStackRoot>();
+            Assert.True(GameHost.RunWall(GameHost.Settled), State());
+            Tile(e => e.EventCarousel != null && e.EventCarousel.ID == "Carousel_Book_1").OnClickTile();
+            Assert.Equal("Book_1", GameHost.Top<ModeSelectPVEController>().FocusLeague.BookID);
+            UIManager.Instance.QueuePopToScreen<MainMenuStackRoot>();
+            Assert.True(GameHost.RunWall(GameHost.Settled), State());
+            Tile(e => e.PvPTournament != null).OnClickTile();
+            GameHost.Top<PVPHubPanel>();
+            Assert.Empty(exceptions);
         }
     }
 }
