@@ -232,16 +232,11 @@ namespace Game.Tests
                 Assert.Equal(LORNETIALocalization.Get(name), tile.nameText.text);
                 Assert.Matches(@"^\d+d \d+h$", tile.timerText.text);
             }
-            // from the start: the event carousel's Book 1, then the server's PVP tournament
+            // from the start: the event carousel's Book 1, the premium gacha (limited-time: its
+            // timer shown) and the server's PVP tournament
             Assert.True(GameHost.RunWall(() => Tile(e => e.PvPTournament != null) != null, 20), "tournament tile");
             ShowsNameAndTimeLeft(Tile(e => e.EventCarousel != null && e.EventCarousel.ID == "Carousel_Book_1"), "!!BOOK_BOOK_1");
             ShowsNameAndTimeLeft(Tile(e => e.PvPTournament != null), "!!PVP_TOURNAMENT");
-            // the premium gacha turns limited-time (its timer shown), as a data update makes it;
-            // the menu's offer update builds the carousel again, with its tile (once the
-            // tournament's reply is in: its relayout marks the carousel built)
-            DataManager<GachaEventDataManager, GachaEventData>.Instance.GetData("GE_Premium", true).Populate(new Dictionary<string, object> { { "HideTimer", "false" } });
-            MainMenuController.Instance.UpdateOffers();
-            Assert.True(GameHost.RunWall(() => Tile(e => e.Gacha != null) != null && Tile(e => e.PvPTournament != null) != null, 20), "gacha tile");
             ShowsNameAndTimeLeft(Tile(e => e.Gacha != null), "!!GACHA_PREMIUM");
 
             // a tap on the gacha event's tile opens its gacha screen, on Book 1's the campaign on
