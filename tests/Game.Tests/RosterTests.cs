@@ -365,6 +365,10 @@ namespace Game.Tests
             Assert.Equal(TRAINEE, Wrestler.TraineeID);
             // The trainee gets the trainer's one db_Trainer buff.
             Assert.Single(DataManager<TrainerDataManager, TrainerData>.Instance.GetActiveBuff(trainee));
+            // db_Trainer Health_Perc 0.05: the trainee's health with the coach (as the roster tile and health info count it) is +5%.
+            int hp, maxHP;
+            BoostController.Instance.GetWrestlerHealthWithTrainerBuffR15(trainee, out hp, out maxHP);
+            Assert.Equal(Mathf.CeilToInt(trainee.HP * 1.05f), maxHP);
             Assert.Equal(RosterSuperstarTrainerTileController.State.Filled, slot.state);
             Assert.Equal(WRESTLER, (string)GameServer.Game.Wrestler(Account, TRAINEE)["TrainerIDs"][0]);
 
@@ -373,6 +377,7 @@ namespace Game.Tests
             GameHost.SetCurrency("HardCurrency", 0);
             slot.OnClickUnset();
             Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null), "unset prompt");
+            Assert.Contains(" - +5% health", Singleton<SimplePopupController>.Instance.CurrentPopup.Body);
             Singleton<SimplePopupController>.Instance.OnClickYes();
             Assert.True(GameHost.RunWall(() => GameHost.Settled() && !ICMultiplayer.Instance.IsBlocked()), "refused");
             Assert.Same(Wrestler, trainee.GetTrainerWrestlerAt(0));
