@@ -969,6 +969,7 @@ public class PVEPrepScreenController : UIScreen
 
         WrestlerItem[] playerWrestlers = GetWrestlerList(false);
         WrestlerItem[] opponentWrestlers = GetWrestlerList(true);
+        Singleton<LinkBonusController>.Instance.UpdateLinkBonuses(playerWrestlers, opponentWrestlers);
         // Boost previews are computed before the counts below, since GetBoostCountOfWreslter reads
         // the preview state.
         Singleton<BoostController>.Instance.UpdatePreviewBoosts(playerWrestlers, opponentWrestlers, (isFightCard || isFactionFeud));

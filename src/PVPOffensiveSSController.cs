@@ -849,10 +849,12 @@ public class PVPOffensiveSSController : UIScreen
                     opponents[i] = oppBlades[i].Wrestler;
                 }
             }
+            LinkBonusController.Instance.UpdateLinkBonuses(wrestlers.ToArray(), opponents ?? new WrestlerItem[0]);
             BoostController.Instance.UpdatePreviewBoosts(wrestlers.ToArray(), opponents);
         }
         else
         {
+            LinkBonusController.Instance.UpdateLinkBonuses(wrestlers.ToArray(), new WrestlerItem[0]);
             BoostController.Instance.UpdatePreviewBoosts(wrestlers.ToArray(), null);
         }
     }

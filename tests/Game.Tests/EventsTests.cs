@@ -232,26 +232,35 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ARedSuperstarAgainstABlueDefenceGetsTheClassBonusInBattle()
+        public void ARedSuperstarAgainstABlueDefenceGetsTheClassBonusAndItsTeamsLinkInBattle()
         {
             // The rival's default defence leads with its first superstar, Horizon Brave (Blue).
             GameHost.EnterFrontEnd();
             EnterPvpHub("Rival");
             GameHost.EnterFrontEnd();
+            // The player's offence: Saber Athena (Red) with Horizon Brave, a db_WrestlerLinks pair.
+            List<WrestlerItem> roster = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers;
+            WrestlerItem red = roster.Find(w => w.Form.ID == "W_Saber_Athena_3");
+            PlayerInfoScript.Instance.SaveData.MultiplayerData.SetOffensiveSS(red, 0);
+            PlayerInfoScript.Instance.SaveData.MultiplayerData.SetOffensiveSS(roster.Find(w => w.Form.ID == "W_Horizon_Brave_3"), 1);
+            List<string> exceptions = GameHost.LoggedExceptions();
             EnterPvpHub("Me").OnClickOffensiveSS();
             PVPOffensiveSSController offensive = GameHost.Top<PVPOffensiveSSController>();
             Assert.True(GameHost.RunWall(() => offensive.GetComponentsInChildren<PVPOpponentMatchTileScript>().Length > 0), "opponent tiles");
-            WrestlerItem red = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers.Find(w => w.Form.ID == "W_Saber_Athena_3");
-            PlayerInfoScript.Instance.SaveData.MultiplayerData.SetOffensiveSS(red, 0);
-            List<string> exceptions = GameHost.LoggedExceptions();
+            // The offence screen's boost preview shows their Pan Pacific link.
+            Assert.Equal("Era_PanPacific", LinkBonusController.Instance.p1_active_link.link_ID);
+            Assert.Contains(BoostController.Instance.GetPreviewBuffs(0, red.Form.GroupID), b => b.Source == BuffData.BuffSource.Link && b.Desc == "+5% Agility gem damage");
             offensive.OnClickMatchMake();
             Assert.True(GameHost.RunWall(() => WPGame.HasInstance && WPGame.Instance.GetCurrentGameState() == GameState.P1Turn, 30), "no user turn");
             WPGame game = WPGame.Instance;
             Assert.Equal("Color_Blue", game.Players[1].Wrestler.GetClassData().ID);
 
             // db_RPS: Red beats Blue by 10% on the damage of its gems; Blue has no bonus on Red.
+            // The link adds 5% to Agility (Blue) gems, the user's and the rival's (its default
+            // defence is the same pair).
             Assert.Equal(110, (int)BoostController.Instance.ApplyDamage(game.Players[0], 100, false, GemType.Red));
-            Assert.Equal(100, (int)BoostController.Instance.ApplyDamage(game.Players[1], 100, false, GemType.Blue));
+            Assert.Equal(115, (int)BoostController.Instance.ApplyDamage(game.Players[0], 100, false, GemType.Blue));
+            Assert.Equal(105, (int)BoostController.Instance.ApplyDamage(game.Players[1], 100, false, GemType.Blue));
             Assert.Empty(exceptions);
         }
 
