@@ -254,11 +254,12 @@ namespace Game.Tests
             EnterPvpHub("Me").OnClickOffensiveSS();
             PVPOffensiveSSController offensive = GameHost.Top<PVPOffensiveSSController>();
             Assert.True(GameHost.RunWall(() => offensive.GetComponentsInChildren<PVPOpponentMatchTileScript>().Length > 0), "opponent tiles");
-            // The offence screen's boost preview shows their Pan Pacific link.
-            Assert.Equal("Era_PanPacific", LinkBonusController.Instance.p1_active_link.link_ID);
-            Assert.Contains(BoostController.Instance.GetPreviewBuffs(0, red.Form.GroupID), b => b.Source == BuffData.BuffSource.Link && b.Desc == "+5% Agility gem damage");
+            // The offence screen's boost info shows their Pan Pacific link.
+            offensive.OnClickBoost_Player();
+            Assert.Contains(offensive.GetComponentsInChildren<BattleSuperstarInfoBoostTileController>(), t => t.BoostText.text == "+5% Agility gem damage");
+            offensive.GetComponentInChildren<BattleSuperstarInfoPopupController>().OnClickClose();
             offensive.OnClickMatchMake();
-            Assert.True(GameHost.RunWall(() => WPGame.HasInstance && WPGame.Instance.GetCurrentGameState() == GameState.P1Turn, 30), "no user turn");
+            Assert.True(GameHost.RunWall(() => WPGame.HasInstance && WPGame.Instance.GetCurrentGameState() == GameState.P1Turn, 30), "no user turn: " + (WPGame.HasInstance ? WPGame.Instance.GetCurrentGameState().ToString() : "no game") + ", top " + UIManager.Instance.TopScreen() + ", lock " + InputLock.mLockInputCount + " " + string.Join("|", exceptions));
             WPGame game = WPGame.Instance;
             Assert.Equal("Color_Blue", game.Players[1].Wrestler.GetClassData().ID);
 
