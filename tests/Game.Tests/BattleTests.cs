@@ -263,13 +263,20 @@ namespace Game.Tests
         {
             GameHost.EnterFrontEnd();
             List<string> exceptions = GameHost.LoggedExceptions();
+            // Horizon Brave coaches Saber Athena, who fights: db_Trainer Health_Perc 0.05.
+            bool? coached = null;
+            Multiplayer.Multiplayer.UpdateTrainers(SessionManager.Instance.theSession, new Dictionary<string, string[]> { { "W_Saber_Athena_3", new[] { "W_Horizon_Brave_3" } } }, (success, dict) => coached = success).Execute();
+            Assert.True(GameHost.RunWall(() => coached == true), "not coached");
             StartBattleFromFrontEnd();
             Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 20), "no user turn, state " + State);
+            PlayerState user = WPGame.Instance.Players[0];
+            Assert.Equal(Mathf.CeilToInt(user.Wrestler.HP * 1.05f), (int)user.MaxHP);
             // The default skin counts toward db_SkinBoosts' SkinCount 1: Boost_Skin_Damage, +5%.
             BattleHudController.Instance.OnClickBoost_Player(0);
             Assert.True(GameHost.RunWall(() => UnityEngine.Object.FindObjectOfType<BattleSuperstarInfoBoostTileController>() != null && GameHost.Settled()), "no info popup");
             List<string> texts = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(UnityEngine.Object.FindObjectsOfType<BattleSuperstarInfoBoostTileController>(), t => t.BoostText.text));
             Assert.Contains("+5% move damage", texts);
+            Assert.Contains("+5% health", texts);
             Assert.DoesNotContain(texts, t => t.Contains("<"));
             Assert.Empty(exceptions);
         }
