@@ -256,9 +256,11 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => offensive.GetComponentsInChildren<PVPOpponentMatchTileScript>().Length > 0), "opponent tiles");
             // The offence screen's boost info shows their Pan Pacific link.
             offensive.OnClickBoost_Player();
-            Assert.Contains(offensive.GetComponentsInChildren<BattleSuperstarInfoBoostTileController>(), t => t.BoostText.text == "+5% Agility gem damage");
-            offensive.GetComponentInChildren<BattleSuperstarInfoPopupController>().OnClickClose();
-            Assert.True(GameHost.RunWall(() => offensive.GetComponentInChildren<BattleSuperstarInfoPopupController>() == null), "boost info stays");
+            BattleSuperstarInfoBoostTileController link = Array.Find(offensive.GetComponentsInChildren<BattleSuperstarInfoBoostTileController>(), t => t.BoostText.text == "+5% Agility gem damage");
+            Assert.NotNull(link);
+            BattleSuperstarInfoPopupController info = link.GetComponentInParent<BattleSuperstarInfoPopupController>();
+            info.OnClickClose();
+            Assert.True(GameHost.RunWall(() => info == null), "boost info stays");
             offensive.OnClickMatchMake();
             Assert.True(GameHost.RunWall(() => WPGame.HasInstance && WPGame.Instance.GetCurrentGameState() == GameState.P1Turn, 30), "no user turn: " + (WPGame.HasInstance ? WPGame.Instance.GetCurrentGameState().ToString() : "no game") + ", top " + UIManager.Instance.TopScreen() + ", lock " + InputLock.mLockInputCount + " " + string.Join("|", exceptions));
             WPGame game = WPGame.Instance;
