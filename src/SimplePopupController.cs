@@ -287,19 +287,27 @@ public class SimplePopupController : Singleton<SimplePopupController>
 
     public PopupData ShowHardCurrencyPurchasePrompt(string body, string buttonText, int cost, PopupButtonCallback confirmCallback, bool showCloseButton, string title = "", WPAnalyticsManager.ProposalContext proposalContext = null)
     {
-        return ShowCurrencyPurchasePrompt(title, body, buttonText, cost, confirmCallback, showCloseButton, null);
+        return ShowCurrencyPurchasePrompt(title, body, buttonText, cost, confirmCallback, showCloseButton, null, "HardCurrency", proposalContext);
     }
 
     public PopupData ShowSoftCurrencyPurchasePrompt(string body, string buttonText, int cost, PopupButtonCallback confirmCallback, bool showCloseButton, string title = "", string notEnoughTitle = null)
     {
-        return ShowCurrencyPurchasePrompt(title, body, buttonText, cost, confirmCallback, showCloseButton, notEnoughTitle);
+        return ShowCurrencyPurchasePrompt(title, body, buttonText, cost, confirmCallback, showCloseButton, notEnoughTitle, "SoftCurrency", null);
     }
 
-    private PopupData ShowCurrencyPurchasePrompt(string title, string body, string buttonText, int cost, PopupButtonCallback confirmCallback, bool showCloseButton, string comment)
+    // Short of the currency, the prompt tells so; short of gems, its button offers the missing
+    // gems and calls back once they are bought.
+    private PopupData ShowCurrencyPurchasePrompt(string title, string body, string buttonText, int cost, PopupButtonCallback confirmCallback, bool showCloseButton, string comment, string currency, WPAnalyticsManager.ProposalContext proposalContext)
     {
-        string text = string.IsNullOrEmpty(comment) ? body : body + "\n" + comment;
+        int held = PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount(currency);
+        string text = string.IsNullOrEmpty(comment) || held >= cost ? body : body + "\n" + comment;
         PopupData data = NewPopup(title, text, PopupPriority.Normal);
-        data.Buttons.Add(new PopupButton(ButtonText(buttonText, "!!BUTTON_OK") + " (" + cost + ")", confirmCallback));
+        PopupButtonCallback onConfirm = confirmCallback;
+        if (held < cost && currency == "HardCurrency")
+        {
+            onConfirm = () => StorePackOfferPopup.ShowCashPackOffer(cost - held, buttonText, () => confirmCallback(), proposalContext);
+        }
+        data.Buttons.Add(new PopupButton(ButtonText(buttonText, "!!BUTTON_OK") + " (" + cost + ")", onConfirm));
         data.Buttons.Add(new PopupButton(ButtonText(null, "!!BUTTON_CANCEL"), null));
         data.ShowCloseButton = showCloseButton;
         return Add(data);
