@@ -259,7 +259,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheUsersInfoPopupInBattleShowsTheSkinBoostsMoveDamageText()
+        public void TheCoachsHealthBonusAppliesInBattleAndTheUsersInfoPopupShowsTheSkinBoostsMoveDamageText()
         {
             GameHost.EnterFrontEnd();
             List<string> exceptions = GameHost.LoggedExceptions();

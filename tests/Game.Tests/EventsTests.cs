@@ -435,7 +435,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AFightCardsMatchGivenUpShowsTheLostMatchPopupAndPaysNothing()
+        public void AFightCardsHubHealsAHurtWrestlerWithGemsAndAMatchGivenUpShowsTheLostMatchPopupAndPaysNothing()
         {
             // The first wrestler comes back 350 HP down from a match (its END_MATCH) and no health
             // packs are held: its pick in the card's hub heals it for 4 packs bought with 40 gems
