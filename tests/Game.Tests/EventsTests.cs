@@ -258,11 +258,12 @@ namespace Game.Tests
             offensive.OnClickBoost_Player();
             BattleSuperstarInfoBoostTileController link = Array.Find(offensive.GetComponentsInChildren<BattleSuperstarInfoBoostTileController>(), t => t.BoostText.text == "+5% Agility gem damage");
             Assert.NotNull(link);
+            Assert.DoesNotContain(offensive.GetComponentsInChildren<BattleSuperstarInfoBoostTileController>(), t => string.IsNullOrEmpty(t.BoostText.text));
             BattleSuperstarInfoPopupController info = link.GetComponentInParent<BattleSuperstarInfoPopupController>();
             info.OnClickClose();
             Assert.True(GameHost.RunWall(() => info == null), "boost info stays");
             offensive.OnClickMatchMake();
-            Assert.True(GameHost.RunWall(() => WPGame.HasInstance && WPGame.Instance.GetCurrentGameState() == GameState.P1Turn, 30), "no user turn: " + (WPGame.HasInstance ? WPGame.Instance.GetCurrentGameState().ToString() : "no game") + ", top " + UIManager.Instance.TopScreen() + ", lock " + InputLock.mLockInputCount + " " + string.Join("|", exceptions));
+            Assert.True(GameHost.RunWall(() => WPGame.HasInstance && WPGame.Instance.GetCurrentGameState() == GameState.P1Turn, 30), "no user turn");
             WPGame game = WPGame.Instance;
             Assert.Equal("Color_Blue", game.Players[1].Wrestler.GetClassData().ID);
 

@@ -297,6 +297,19 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => Resources.HealthPack == 0 && !health.IsAnimating() && !ICMultiplayer.Instance.IsBlocked()), "max heal");
             Assert.Equal(max, fighter.GetCurrentHP());
             Assert.Equal(0, Account.Currencies["HealthPack"]);
+            // The popup closes; a second wrestler, put in the blade from the roster (its Replace),
+            // opens and closes its own.
+            health.CloseHealthPopup();
+            Assert.True(GameHost.RunWall(() => !health.HealthPopupRoot.activeSelf), "close");
+            prep.playerBlades[0].OnClickReplace();
+            WrestlerTileScript tile = null;
+            Assert.True(GameHost.RunWall(() => (tile = Array.Find(UnityEngine.Object.FindObjectsOfType<WrestlerTileScript>(), t => t.Wrestler == Wrestler)) != null), "roster tile");
+            tile.OnClickPortrait();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == prep && prep.playerBlades[0].Wrestler == Wrestler && GameHost.Settled()), "second wrestler");
+            health = prep.playerBlades[0].healthInfoGroup;
+            health.OpenHealthPopup();
+            health.CloseHealthPopup();
+            Assert.True(GameHost.RunWall(() => !health.HealthPopupRoot.activeSelf), "second close");
             Assert.Empty(exceptions);
             // The next load of the roster gives the full HP back from the server.
             GameHost.ReloadCurrencies(rankXP: true, roster: true);
