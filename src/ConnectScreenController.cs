@@ -450,6 +450,7 @@ public class ConnectScreenController : MonoBehaviour {
 
 		//Generic add a mike wrestler for backstage 4
 		WrestlerItem NXTWrestler3 = new WrestlerItem(MiscParams.FtueCharacter3, 0);
+		NXTWrestler3.IsPlayerOwned = true;
 		// The character is added without checking whether it is already owned, unlike
 		// StartTutorial_BackStage4.
 		resourceData.Wrestlers.Add(NXTWrestler3);
@@ -513,6 +514,7 @@ public class ConnectScreenController : MonoBehaviour {
 		if (NXTWrestler3 == null) 
 		{
 			NXTWrestler3 = new WrestlerItem (MiscParams.FtueCharacter3, 0);
+			NXTWrestler3.IsPlayerOwned = true;
 			resourceData.Wrestlers.Add (NXTWrestler3);
 		}
 
@@ -1322,6 +1324,7 @@ public class ConnectScreenController : MonoBehaviour {
 			if (item == null)
 			{
 				item = new WrestlerItem(MiscParams.FtueCharacter3, 0);
+				item.IsPlayerOwned = true;
 				PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers.Add(item);
 			}
 		}

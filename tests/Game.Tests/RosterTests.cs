@@ -350,58 +350,70 @@ namespace Game.Tests
         [Fact]
         public void TrainersTabSetsATrainerThroughTheServer()
         {
-            // db_Trainer: the Horizon Brave group trains (Health_Perc, for user and opponent).
-            const string TRAINEE = "W_Saber_Athena_3";
+            // db_Trainer: the Horizon Brave group trains (Health_Perc, for user and opponent). The
+            // skip player has him coach Saber Athena, then moves him to Bracer Phoenix, who joined
+            // through the skip in this session.
+            RosterSuperstarTrainerTileController SetCoach(string traineeId)
+            {
+                RosterSuperstarTrainerTileController tileSlot = OpenTab<RosterSuperstarTrainersController>(OpenHub(traineeId), "frontEnd_roster_ss_trainers").GetComponentsInChildren<RosterSuperstarTrainerTileController>()[0];
+                // The empty slot opens the select screen; the trainer's tile is chosen there (a
+                // trainer who trains another is moved after a warning) and set after the confirmation.
+                tileSlot.OnClick();
+                RosterSuperstarTrainersSelectController select = null;
+                Assert.True(GameHost.RunWall(() => (select = UIManager.Instance.TopScreen() as RosterSuperstarTrainersSelectController) != null && GameHost.Settled()), "select screen");
+                Array.Find(select.GetComponentsInChildren<TrainerTileController>(), t => t.GetTrainerData != null && t.GetTrainerData.wrestler == Wrestler).OnClickTile();
+                if (Wrestler.TraineeID != null)
+                {
+                    Assert.Equal("This trainer is already training Saber Athena. Move the trainer to Bracer Phoenix?", Singleton<SimplePopupController>.Instance.CurrentPopup.Body);
+                    Singleton<SimplePopupController>.Instance.OnClickYes();
+                }
+                Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RosterSuperstarHubController && GameHost.Settled()), "back on the hub");
+                tileSlot.OnClickSet();
+                Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null), "confirmation");
+                Singleton<SimplePopupController>.Instance.OnClickYes();
+                Assert.True(GameHost.RunWall(() => Resources.GetWrestler(traineeId).GetTrainerWrestlerAt(0) != null && GameHost.Settled()), "trainer set");
+                Assert.Same(Wrestler, Resources.GetWrestler(traineeId).GetTrainerWrestlerAt(0));
+                return tileSlot;
+            }
             GameHost.EnterFrontEnd();
-            RosterSuperstarTrainersController trainers = OpenTab<RosterSuperstarTrainersController>(OpenHub(TRAINEE), "frontEnd_roster_ss_trainers");
-            RosterSuperstarTrainerTileController slot = trainers.GetComponentsInChildren<RosterSuperstarTrainerTileController>()[0];
-            Assert.Equal(RosterSuperstarTrainerTileController.State.Empty, slot.state);
-
-            // The empty slot opens the select screen; the trainer's tile is chosen there and set
-            // after the confirmation.
-            slot.OnClick();
-            RosterSuperstarTrainersSelectController select = null;
-            Assert.True(GameHost.RunWall(() => (select = UIManager.Instance.TopScreen() as RosterSuperstarTrainersSelectController) != null && GameHost.Settled()), "select screen");
-            TrainerTileController tile = Array.Find(select.GetComponentsInChildren<TrainerTileController>(), t => t.GetTrainerData != null && t.GetTrainerData.wrestler == Wrestler);
-            tile.OnClickTile();
-            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RosterSuperstarHubController && GameHost.Settled()), "back on the hub");
-            Assert.Same(Wrestler, slot.selectedTrainer);
-            slot.OnClickSet();
-            Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null), "confirmation");
-            Singleton<SimplePopupController>.Instance.OnClickYes();
-            WrestlerItem trainee = Resources.GetWrestler(TRAINEE);
-            Assert.True(GameHost.RunWall(() => trainee.GetTrainerWrestlerAt(0) != null && GameHost.Settled()), "trainer set");
-
-            Assert.Same(Wrestler, trainee.GetTrainerWrestlerAt(0));
-            Assert.Equal(TRAINEE, Wrestler.TraineeID);
+            SetCoach("W_Saber_Athena_3");
+            Assert.True(BottomMenuController.Instance.OnClickButtonScreenInfo("Main", null) && GameHost.RunWall(() => MainMenuStackRoot.isTop && GameHost.Settled()), "main menu");
+            int coins = Resources.GetCurrencyAmount("SoftCurrency"), gems = Resources.GetCurrencyAmount("HardCurrency");
+            // The move breaks his contract, db_Wrestler a9 SoftCurrency:50, on client and server.
+            RosterSuperstarTrainerTileController slot = SetCoach(MiscParams.FtueCharacter3);
+            WrestlerItem trainee = Resources.GetWrestler(MiscParams.FtueCharacter3);
+            Assert.Equal(MiscParams.FtueCharacter3, Wrestler.TraineeID);
+            Assert.Equal(WRESTLER, (string)GameServer.Game.Wrestler(Account, MiscParams.FtueCharacter3)["TrainerIDs"][0]);
+            Assert.Equal(new[] { coins - 50, gems }, new[] { Resources.GetCurrencyAmount("SoftCurrency"), Resources.GetCurrencyAmount("HardCurrency") });
+            Assert.Equal(new[] { coins - 50, gems }, new[] { Account.Currencies["SoftCurrency"], Account.Currencies["HardCurrency"] });
             // The trainee gets the trainer's one db_Trainer buff.
             Assert.Single(DataManager<TrainerDataManager, TrainerData>.Instance.GetActiveBuff(trainee));
             // db_Trainer Health_Perc 0.05: the trainee's health with the coach (as the roster tile and health info count it) is +5%.
             int hp, maxHP;
             BoostController.Instance.GetWrestlerHealthWithTrainerBuffR15(trainee, out hp, out maxHP);
             Assert.Equal(Mathf.CeilToInt(trainee.HP * 1.05f), maxHP);
-            Assert.Equal(RosterSuperstarTrainerTileController.State.Filled, slot.state);
-            Assert.Equal(WRESTLER, (string)GameServer.Game.Wrestler(Account, TRAINEE)["TrainerIDs"][0]);
 
-            // Taking the trainer off breaks its contract, db_Wrestler a9 HardCurrency:50: refused
-            // without it, nothing changes.
-            GameHost.SetCurrency("HardCurrency", 0);
+            // Taking him off breaks it again: short of coins the prompt says so, and nothing changes.
+            GameHost.SetCurrency("SoftCurrency", 0);
             slot.OnClickUnset();
             Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null), "unset prompt");
-            Assert.Contains(" - +5% health", Singleton<SimplePopupController>.Instance.CurrentPopup.Body);
+            Assert.Contains("Not Enough Coins", Singleton<SimplePopupController>.Instance.CurrentPopup.Body);
             Singleton<SimplePopupController>.Instance.OnClickYes();
             Assert.True(GameHost.RunWall(() => GameHost.Settled() && !ICMultiplayer.Instance.IsBlocked()), "refused");
             Assert.Same(Wrestler, trainee.GetTrainerWrestlerAt(0));
             Assert.Equal(RosterSuperstarTrainerTileController.State.Filled, slot.state);
+            Assert.Equal(0, Account.Currencies["SoftCurrency"]);
 
-            Account.Currencies["HardCurrency"] = 60;
-            GameHost.ReloadCurrencies(rankXP: true);
+            GameHost.SetCurrency("SoftCurrency", 60);
             slot.OnClickUnset();
             Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null), "second unset prompt");
+            Assert.StartsWith("Remove Horizon Brave as trainer?", Singleton<SimplePopupController>.Instance.CurrentPopup.Body);
+            Assert.DoesNotContain("Not Enough Coins", Singleton<SimplePopupController>.Instance.CurrentPopup.Body);
             Singleton<SimplePopupController>.Instance.OnClickYes();
             Assert.True(GameHost.RunWall(() => slot.state == RosterSuperstarTrainerTileController.State.Empty && GameHost.Settled()), "unset");
             Assert.Null(trainee.GetTrainerWrestlerAt(0));
-            Assert.Equal(10, Resources.GetCurrencyAmount("HardCurrency"));
+            Assert.Equal(new[] { 10, gems }, new[] { Resources.GetCurrencyAmount("SoftCurrency"), Resources.GetCurrencyAmount("HardCurrency") });
+            Assert.Equal(new[] { 10, gems }, new[] { Account.Currencies["SoftCurrency"], Account.Currencies["HardCurrency"] });
             Assert.Equal(string.Empty, (string)GameServer.Game.Wrestler(Account, WRESTLER)["TrainingID"]);
         }
         [Fact]
