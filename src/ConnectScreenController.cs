@@ -1314,6 +1314,7 @@ public class ConnectScreenController : MonoBehaviour {
 			if (item == null)
 			{
 				item = new WrestlerItem(MiscParams.FtueCharacter2, 0);
+				item.IsPlayerOwned = true;
 				PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers.Add(item);
 			}
 		}
