@@ -305,32 +305,60 @@ namespace Game.Tests
 
         /// <summary>
         /// A wrestler knocked out in a match comes back injured; the HealingManager's full heal
-        /// takes the injury cost and the packs for max + 1 HP (1 + ceil(3001 / 100) = 32), as the
-        /// server charges too; of them the 2 not held are bought with the gems the client counts
-        /// (HC_to_HealthPack, 10 a pack), which the server charges too.
+        /// takes the injury cost and the packs for max + 1 HP (1 + ceil(3001 / 100) = 32), of them
+        /// the 2 not held bought with 20 gems (HC_to_HealthPack, 10 a pack). One gem short, the
+        /// prompt says so and its button offers the missing gem (db_StoreData's 100 pack): the
+        /// billing refuses and nothing is charged; bought, the gems arrive and the heal goes on,
+        /// charged the same on client and server.
         /// </summary>
         [Fact]
-        public void AnInjuredWrestlersFullHealTakesTheInjuryCostAndThePacksForAllItsHP()
+        public void AnInjuredWrestlersFullHealShortOfGemsOffersTheMissingGemsAndGoesOnOnceTheyAreBought()
         {
             GameHost.EnterFrontEnd();
+            List<string> exceptions = GameHost.LoggedExceptions();
             Account.Currencies["HealthPack"] = 30;
+            Account.Currencies["HardCurrency"] = 19;
             GameHost.ReloadCurrencies(rankXP: true);
             EndMatch(WRESTLER, 5000);
             Assert.True(GameHost.RunWall(() => Wrestler.IsInjured()), "injured");
             Assert.Equal(0, Wrestler.GetCurrentHP());
             Assert.Equal(32, HealingManager.Instance.GetTotalNumHealthPacksRequiredForFullHP(Wrestler));
             Assert.Equal(20, HealingManager.Instance.GetHCAmountRequiredForFullHP(Wrestler));
-            int hard = Resources.HardCurrency;
 
             bool? healed = null;
             HealingManager.Instance.HealWrestlerWithHealthPacksAndHardCurrency(Wrestler, (success, dict) => healed = success);
-            Assert.True(GameHost.RunWall(() => healed.HasValue), "healed");
+            Assert.Equal("You need 1 more Gems for this heal.", SimplePopupController.Instance.CurrentPopup.Body);
+            SimplePopupController.Instance.OnClickOK();
+            StorePackOfferPopup offer = GameHost.Top<StorePackOfferPopup>();
+            Assert.Equal(("You need 1 more cash to buy health packs.", "$0.99"), (offer.descLabel.text, offer.BuyPrice.text));
+            KFFIAPManager.TransactionResultType? result = null;
+            WPIAPManager.Instance.onPurchaseRequestComplete += r => result = r;
+            offer.OnGetMoreClick();
+            Assert.True(GameHost.RunWall(() => result != null && GameHost.Settled(), 10), "refused");
+            Assert.Equal(LORNETIALocalization.Get("!!PURCHASE_FAILURE_TITLE"), SimplePopupController.Instance.CurrentPopup.Title);
+            SimplePopupController.Instance.OnClickOK();
+            Assert.Equal((19, 19, 30, 30), (Resources.HardCurrency, Account.Currencies["HardCurrency"], Resources.HealthPack, Account.Currencies["HealthPack"]));
+            Assert.True(Wrestler.IsInjured());
+            Assert.Same(offer, GameHost.Top<StorePackOfferPopup>());
+
+            try
+            {
+                GameServer.Server.AcceptPurchases = true;
+                // Tapped again past the billing's half-second guard against repeated taps.
+                GameHost.RunWall(() => false, 0.6);
+                offer.OnGetMoreClick();
+                Assert.True(GameHost.RunWall(() => healed.HasValue && GameHost.Settled(), 10), "healed");
+            }
+            finally
+            {
+                GameServer.Server.AcceptPurchases = false;
+            }
             Assert.True(healed.Value);
             Assert.False(Wrestler.IsInjured());
             Assert.Equal(Wrestler.HP, Wrestler.GetCurrentHP());
-            Assert.Equal(0, Resources.HealthPack);
-            Assert.Equal(0, Account.Currencies["HealthPack"]);
-            Assert.Equal((hard - 20, hard - 20), (Resources.HardCurrency, Account.Currencies["HardCurrency"]));
+            Assert.Equal((0, 0), (Resources.HealthPack, Account.Currencies["HealthPack"]));
+            Assert.Equal((99, 99), (Resources.HardCurrency, Account.Currencies["HardCurrency"]));
+            Assert.Empty(exceptions);
         }
 
         [Fact]
