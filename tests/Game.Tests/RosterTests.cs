@@ -343,7 +343,7 @@ namespace Game.Tests
             Assert.Equal("You need 1 more Gems for this heal.", SimplePopupController.Instance.CurrentPopup.Body);
             SimplePopupController.Instance.OnClickOK();
             StorePackOfferPopup offer = GameHost.Top<StorePackOfferPopup>();
-            Assert.Equal(("You need 1 more cash to buy health packs.", "$0.99"), (offer.descLabel.text, offer.BuyPrice.text));
+            Assert.Equal(("You need 1 more Gems to buy health packs.", "$0.99"), (offer.descLabel.text, offer.BuyPrice.text));
             KFFIAPManager.TransactionResultType? result = null;
             WPIAPManager.Instance.onPurchaseRequestComplete += r => result = r;
             offer.OnGetMoreClick();
