@@ -335,6 +335,9 @@ namespace Game.Tests
             finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
             Assert.True(finisher.CanBeUsed(), "finisher not ready");
             PlayerState opponent = game.Players[1];
+            // The opponent's turn after a kickout can, in one long cascade, take all the user's HP
+            // and pin the user, who then loses on the pin (the board and the AI are random).
+            game.Players[0].cantBePinned = true;
 
             // Its trigger script (GenericPin) pushes the pin meter to the opponent's end; the
             // damage that follows starts the pin: three turns to kick out.
