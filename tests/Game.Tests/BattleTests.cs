@@ -608,8 +608,17 @@ namespace Game.Tests
             // HC_to_SimTicket, 25 gems for 5 tickets), confirmed in the store's popup.
             Assert.True(loot.simGroup.activeSelf && loot.buttonGetMoreObj.activeSelf && !loot.sliderGroup.activeSelf, "no get more");
             int hard = account.Currencies["HardCurrency"];
+            // Short of gems, the prompt's button opens the gem offer: refused and closed, the
+            // conversion confirm waits; with the gems given, it converts.
+            GameHost.SetCurrency("HardCurrency", 24);
             loot.OnPressGetMore();
-            GameHost.Top<StoreConfirmModals>().OnClickGoldBuy();
+            StoreConfirmModals confirm = GameHost.Top<StoreConfirmModals>();
+            confirm.OnClickGoldBuy();
+            SimplePopupController.Instance.OnClickOK();
+            RefuseAndCloseTheGemOffer(account);
+            Assert.Same(confirm, GameHost.Top<StoreConfirmModals>());
+            GameHost.SetCurrency("HardCurrency", hard);
+            confirm.OnClickGoldBuy();
             Assert.Same(loot, GameHost.Top<LootInfoController>());
             Assert.True(GameHost.RunWall(() => loot.sliderGroup.activeSelf), "no sim offered");
             Assert.Equal((hard - 25, hard - 25, 5, 5), (PlayerInfoScript.Instance.SaveData.ResourcesData.HardCurrency, account.Currencies["HardCurrency"], PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount("SimTicket"), account.Currencies["SimTicket"]));
@@ -650,6 +659,18 @@ namespace Game.Tests
                 shown.TryGetValue(pair.Key, out seen);
                 Assert.True(pair.Key == "SimTicket" || pair.Value - was == seen, pair.Key + ": granted " + (pair.Value - was) + ", shown " + seen);
             }
+            // Closed through their frames, the rank-up popup grants nothing more and the loot
+            // popup leaves the map, client and server agreeing.
+            Dictionary<string, int> granted = new Dictionary<string, int>(account.Currencies);
+            CloseFrame(rankup);
+            CloseFrame(loot);
+            Assert.Same(map, GameHost.Top<MapCylinderStackController>());
+            Assert.DoesNotContain(PlayerInfoScript.Instance.SaveData.PlayerData.Notices, n => n is RankupRewardNoticeNode);
+            Assert.Equal(granted, account.Currencies);
+            foreach (KeyValuePair<string, int> pair in granted)
+            {
+                Assert.Equal(pair.Value, PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount(pair.Key));
+            }
             Assert.Empty(exceptions);
         }
 
@@ -669,7 +690,7 @@ namespace Game.Tests
             AbilityState finisher = System.Linq.Enumerable.First(opponent.AbilitySet, a => a != null && a.IsFinisher());
             finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
             int cost = DataManager<MiscParams, DummyData>.Instance.GetResurrectionCost(user.Wrestler.Form.Rarity, 0);
-            GameHost.SetCurrency("HardCurrency", cost + 5);
+            GameHost.SetCurrency("HardCurrency", cost - 1);
             DragAMatchingSwap();
 
             ResurrectionPopup popup = null;
@@ -680,7 +701,15 @@ namespace Game.Tests
             Assert.Equal(GameState.Idle, State);
             Assert.Equal(cost.ToString(), popup.costLabel.text);
 
+            // Short of gems, Yes opens the gem offer: refused and closed, it leaves the revive offer
+            // on top and the match waiting on it.
+            popup.YesClicked();
+            RefuseAndCloseTheGemOffer(account);
+            Assert.Same(popup, GameHost.Top<ResurrectionPopup>());
+            Assert.Equal(GameState.Idle, State);
+
             // Yes: the server takes the cost, the user stands up with full HP and plays on.
+            GameHost.SetCurrency("HardCurrency", cost + 5);
             popup.YesClicked();
             Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 20), "no user turn after the resurrection, state " + State);
             Assert.Equal((int)user.MaxHP, (int)user.HP);
@@ -711,6 +740,36 @@ namespace Game.Tests
             Assert.Empty(screen.LootedTileInGrid);
             screen.OnClickExit();
             Assert.True(GameHost.RunWall(() => MainMenuController.HasInstance && MainMenuController.IsMainInitDone && GameHost.Settled(), 30), "front end not back");
+        }
+
+        /// <summary>
+        /// The gem offer on top: its purchase is refused (billing unpaid), then it is closed through
+        /// its frame's close, with nothing bought on client or server.
+        /// </summary>
+        private static void RefuseAndCloseTheGemOffer(GameServer.Player account)
+        {
+            Dictionary<string, int> before = new Dictionary<string, int>(account.Currencies);
+            int held = PlayerInfoScript.Instance.SaveData.ResourcesData.HardCurrency;
+            StorePackOfferPopup offer = GameHost.Top<StorePackOfferPopup>();
+            KFFIAPManager.TransactionResultType? result = null;
+            WPIAPManager.Instance.onPurchaseRequestComplete += r => result = r;
+            offer.OnGetMoreClick();
+            Assert.True(GameHost.RunWall(() => result != null && GameHost.Settled()), "not refused");
+            SimplePopupController.Instance.OnClickOK();
+            CloseFrame(offer);
+            Assert.Equal(before, account.Currencies);
+            Assert.Equal(held, PlayerInfoScript.Instance.SaveData.ResourcesData.HardCurrency);
+        }
+
+        /// <summary>
+        /// A tap on the popup's frame close button, which the frame shows.
+        /// </summary>
+        private static void CloseFrame(PopupContentScreen screen)
+        {
+            PopupFrameController frame = screen.GetComponentInChildren<PopupFrameController>();
+            Assert.True(frame.buttonClose.gameObject.activeInHierarchy, screen.name + ": no close button");
+            frame.OnClickClose();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() != screen && GameHost.Settled()), screen.name + " not closed");
         }
 
         private static bool TutorialActive(string id)
