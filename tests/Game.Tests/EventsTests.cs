@@ -254,6 +254,16 @@ namespace Game.Tests
             EnterPvpHub("Me").OnClickOffensiveSS();
             PVPOffensiveSSController offensive = GameHost.Top<PVPOffensiveSSController>();
             Assert.True(GameHost.RunWall(() => offensive.GetComponentsInChildren<PVPOpponentMatchTileScript>().Length > 0), "opponent tiles");
+            // A blade's heal popup shows with its blade drawn over the others, closes, and shows
+            // again when reopened.
+            foreach (int slot in new[] { 1, 0, 1 })
+            {
+                CharacterBladeScript blade = offensive.playerBlades[slot];
+                blade.healthInfoGroup.OpenHealthPopup();
+                Assert.True(blade.healthInfoGroup.HealthPopupRoot.activeInHierarchy && blade.transform.GetSiblingIndex() == offensive.playerBlades.Count - 1, "heal popup " + slot);
+                blade.healthInfoGroup.CloseHealthPopup();
+                Assert.False(blade.healthInfoGroup.HealthPopupRoot.activeSelf);
+            }
             // The offence screen's boost info shows their Pan Pacific link.
             offensive.OnClickBoost_Player();
             BattleSuperstarInfoBoostTileController link = Array.Find(offensive.GetComponentsInChildren<BattleSuperstarInfoBoostTileController>(), t => t.BoostText.text == "+5% Agility gem damage");

@@ -275,7 +275,7 @@ namespace Game.Tests
             Assert.Same(fighter, prep.playerBlades[0].Wrestler);
             HealthInfoGroup health = prep.playerBlades[0].healthInfoGroup;
             health.OpenHealthPopup();
-            Assert.True(health.isHealthPopupOpen);
+            Assert.True(health.isHealthPopupOpen && health.HealthPopupRoot.activeInHierarchy);
 
             // One pack: +100 HP. With none held the heal first offers Upsell_HealthPack's
             // conversion (db_StoreData HC_to_HealthPack, 10 gems for a pack) in the store's popup.
@@ -298,7 +298,7 @@ namespace Game.Tests
             Assert.Equal(max, fighter.GetCurrentHP());
             Assert.Equal(0, Account.Currencies["HealthPack"]);
             // The popup closes; a second wrestler, put in the blade from the roster (its Replace),
-            // opens and closes its own.
+            // opens and closes its own, and it shows each time it opens.
             health.CloseHealthPopup();
             Assert.True(GameHost.RunWall(() => !health.HealthPopupRoot.activeSelf), "close");
             prep.playerBlades[0].OnClickReplace();
@@ -308,8 +308,11 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == prep && prep.playerBlades[0].Wrestler == Wrestler && GameHost.Settled()), "second wrestler");
             health = prep.playerBlades[0].healthInfoGroup;
             health.OpenHealthPopup();
+            Assert.True(health.HealthPopupRoot.activeInHierarchy, "second open");
             health.CloseHealthPopup();
             Assert.True(GameHost.RunWall(() => !health.HealthPopupRoot.activeSelf), "second close");
+            health.OpenHealthPopup();
+            Assert.True(health.HealthPopupRoot.activeInHierarchy, "reopen");
             Assert.Empty(exceptions);
             // The next load of the roster gives the full HP back from the server.
             GameHost.ReloadCurrencies(rankXP: true, roster: true);
