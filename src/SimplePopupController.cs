@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using MisaFen;
@@ -295,22 +296,35 @@ public class SimplePopupController : Singleton<SimplePopupController>
         return ShowCurrencyPurchasePrompt(title, body, buttonText, cost, confirmCallback, showCloseButton, notEnoughTitle, "SoftCurrency", null);
     }
 
-    // Short of the currency, the prompt tells so; short of gems, its button offers the missing
-    // gems and calls back once they are bought.
+    // The button reads OK with the cost. Short of the currency, the prompt tells so; short of
+    // coins (nothing sells them) its button only closes it; short of gems it offers the missing
+    // gems (buttonText tells the offer what they are for) and calls back once they are bought.
     private PopupData ShowCurrencyPurchasePrompt(string title, string body, string buttonText, int cost, PopupButtonCallback confirmCallback, bool showCloseButton, string comment, string currency, WPAnalyticsManager.ProposalContext proposalContext)
     {
         int held = PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount(currency);
         string text = string.IsNullOrEmpty(comment) || held >= cost ? body : body + "\n" + comment;
         PopupData data = NewPopup(title, text, PopupPriority.Normal);
         PopupButtonCallback onConfirm = confirmCallback;
-        if (held < cost && currency == "HardCurrency")
+        if (held < cost)
         {
-            onConfirm = () => StorePackOfferPopup.ShowCashPackOffer(cost - held, buttonText, () => confirmCallback(), proposalContext);
+            onConfirm = currency != "HardCurrency" ? null : () => StorePackOfferPopup.ShowCashPackOffer(cost - held, buttonText, () => StartCoroutine(CallBackOnceOfferClosed(confirmCallback)), proposalContext);
         }
-        data.Buttons.Add(new PopupButton(ButtonText(buttonText, "!!BUTTON_OK") + " (" + cost + ")", onConfirm));
+        data.Buttons.Add(new PopupButton(ButtonText(null, "!!BUTTON_OK") + " (" + cost + ")", onConfirm));
         data.Buttons.Add(new PopupButton(ButtonText(null, "!!BUTTON_CANCEL"), null));
         data.ShowCloseButton = showCloseButton;
         return Add(data);
+    }
+
+    // The offer calls back as it starts to close, when a screen's Back would still be dropped:
+    // the callback waits until the UI manager has popped the offer.
+    private IEnumerator CallBackOnceOfferClosed(PopupButtonCallback callback)
+    {
+        UIManager ui = Singleton<UIManager>.Instance;
+        while (ui.TopScreen() is StorePackOfferPopup || ui.isScreenBusy || ui.QueueCount > 0)
+        {
+            yield return null;
+        }
+        callback();
     }
 
     public PopupData ShowNotEnoughSoftCurrency(string description, int cost, bool isPersistent = false, string titleTerm = null)

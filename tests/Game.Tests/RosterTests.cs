@@ -409,6 +409,18 @@ namespace Game.Tests
                     Singleton<SimplePopupController>.Instance.OnClickYes();
                 }
                 Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RosterSuperstarHubController && GameHost.Settled()), "back on the hub");
+                if (Wrestler.TraineeID != null)
+                {
+                    // Short of coins for the move, the prompt's button only closes it: it does not open again.
+                    int held = Resources.GetCurrencyAmount("SoftCurrency");
+                    GameHost.SetCurrency("SoftCurrency", 0);
+                    tileSlot.OnClickSet();
+                    Singleton<SimplePopupController>.Instance.OnClickYes();
+                    Assert.Contains("Not Enough Coins", Singleton<SimplePopupController>.Instance.CurrentPopup.Body);
+                    Singleton<SimplePopupController>.Instance.OnClickYes();
+                    Assert.Null(Singleton<SimplePopupController>.Instance.CurrentPopup);
+                    GameHost.SetCurrency("SoftCurrency", held);
+                }
                 tileSlot.OnClickSet();
                 Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null), "confirmation");
                 Singleton<SimplePopupController>.Instance.OnClickYes();
@@ -434,13 +446,15 @@ namespace Game.Tests
             BoostController.Instance.GetWrestlerHealthWithTrainerBuffR15(trainee, out hp, out maxHP);
             Assert.Equal(Mathf.CeilToInt(trainee.HP * 1.05f), maxHP);
 
-            // Taking him off breaks it again: short of coins the prompt says so, and nothing changes.
+            // Taking him off breaks it again: short of coins the prompt says so, and its button
+            // (OK with the cost) only closes it: nothing is sent or charged.
             GameHost.SetCurrency("SoftCurrency", 0);
             slot.OnClickUnset();
             Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null), "unset prompt");
             Assert.Contains("Not Enough Coins", Singleton<SimplePopupController>.Instance.CurrentPopup.Body);
+            Assert.Equal("OK (50)", Singleton<SimplePopupController>.Instance.CurrentPopup.Buttons[0].Label);
             Singleton<SimplePopupController>.Instance.OnClickYes();
-            Assert.True(GameHost.RunWall(() => GameHost.Settled() && !ICMultiplayer.Instance.IsBlocked()), "refused");
+            Assert.False(ICMultiplayer.Instance.IsBlocked());
             Assert.Same(Wrestler, trainee.GetTrainerWrestlerAt(0));
             Assert.Equal(RosterSuperstarTrainerTileController.State.Filled, slot.state);
             Assert.Equal(0, Account.Currencies["SoftCurrency"]);

@@ -368,17 +368,32 @@ namespace Game.Tests
                 store.OnCurrencyConvertTileClicked(tile);
                 StoreConfirmModals modal = GameHost.Top<StoreConfirmModals>();
                 modal.OnClickGoldBuy();
-                Assert.Equal(LORNETIALocalization.Get("!!SIM_GET_TICKETS_TITLE"), Singleton<SimplePopupController>.Instance.CurrentPopup.Title);
+                Assert.Equal("Get More Gems", Singleton<SimplePopupController>.Instance.CurrentPopup.Title);
                 Assert.Equal("Convert 10 Gems to 1000 Coins?", Singleton<SimplePopupController>.Instance.CurrentPopup.Body);
                 Singleton<SimplePopupController>.Instance.OnClickNo();
                 modal.OnClickGoldClose();
                 Assert.Same(store, GameHost.Top<StoreMain>());
                 Assert.Equal(5, Account.Currencies["HardCurrency"]);
                 Assert.Equal(1000, Resources.GetCurrencyAmount("SoftCurrency"));
+
+                // The prompt's button (OK with the cost) offers the missing gems (db_StoreData's 100
+                // pack); bought, they convert once and the confirmation closes.
+                store.OnCurrencyConvertTileClicked(tile);
+                GameHost.Top<StoreConfirmModals>().OnClickGoldBuy();
+                Assert.Equal("OK (10)", Singleton<SimplePopupController>.Instance.CurrentPopup.Buttons[0].Label);
+                Singleton<SimplePopupController>.Instance.OnClickOK();
+                StorePackOfferPopup offer = GameHost.Top<StorePackOfferPopup>();
+                Assert.Equal("You need 5 more Gems to convert.", offer.descLabel.text);
+                GameServer.Server.AcceptPurchases = true;
+                offer.OnGetMoreClick();
+                Assert.True(GameHost.RunWall(() => Resources.GetCurrencyAmount("SoftCurrency") > 1000 && GameHost.Settled(), 10), "bought and converted");
+                Assert.Same(store, GameHost.Top<StoreMain>());
+                Assert.Equal((95, 95, 2000, 2000), (Resources.GetCurrencyAmount("HardCurrency"), Account.Currencies["HardCurrency"], Resources.GetCurrencyAmount("SoftCurrency"), Account.Currencies["SoftCurrency"]));
                 Assert.Empty(exceptions);
             }
             finally
             {
+                GameServer.Server.AcceptPurchases = false;
                 server.Stop();
             }
         }
