@@ -404,7 +404,8 @@ public class RosterSuperstarTrainerTileController : MonoBehaviour
 	private void ConfirmSet()
 	{
 		var nSoftCurr = PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount( "SoftCurrency" );
-		// The affordability check uses the nCost computed when the state was last set to Filled.
+		// The affordability check uses the nCost computed when the state was last set to Filled;
+		// after a purchase, the prompt calls ConfirmSet again.
 		if ( nCost > nSoftCurr )
 		{
 			var szMessage = LORNETIALocalization.Get( "!!TRAINERS_NOT_ENOUGH_TO_BREAKCONTRACT" );
