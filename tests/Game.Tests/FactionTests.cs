@@ -295,6 +295,19 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The popup's frame shows its close button, whose tap leaves the screen below on top and
+        /// the stack settled.
+        /// </summary>
+        private static void CloseThroughTheFrame(PopupContentScreen popup, UIScreen below)
+        {
+            Assert.True(GameHost.RunWall(GameHost.Settled, 10));
+            PopupFrameController frame = popup.GetComponentInChildren<PopupFrameController>();
+            Assert.True(frame.buttonClose.gameObject.activeInHierarchy, popup.m_PrefabShortName + " shows no close button");
+            frame.OnClickClose();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == below && GameHost.Settled(), 10));
+        }
+
+        /// <summary>
         /// In the front end with a faction: the Alliance tab's home, whose details open.
         /// </summary>
         private static FactionDetailsController OpenTheDetailsFromTheFactionsHome()
@@ -346,8 +359,12 @@ namespace Game.Tests
             try
             {
                 GameHost.EnterFrontEnd();
+                List<string> exceptions = GameHost.LoggedExceptions();
                 CreateFactionFromTheAllianceTab("Editors " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
                 FactionDetailsController details = OpenTheDetailsFromTheFactionsHome();
+                // The perks, opened from the details, close through their frame.
+                details.OnClickPerks();
+                CloseThroughTheFrame(GameHost.Top<FactionPerksController>(), details);
 
                 // Edit from the details: the new description is the leader's, and what another
                 // player's client reads of the faction.
@@ -360,6 +377,7 @@ namespace Game.Tests
                 SecondClient other = new SecondClient(server, "other-" + Guid.NewGuid().ToString("N"));
                 JsonNode seenByOthers = JsonNode.Parse(other.Call("GetAlliance", ICMPMessageType.GET_ALLIANCE, new JsonObject { ["alliance_id"] = AllianceManager.Instance.PlayerAlliance.ID })[0][2].GetValue<string>());
                 Assert.Equal("we train at dawn", seenByOthers["syndicate_description"].GetValue<string>());
+                Assert.Empty(exceptions);
             }
             finally
             {
@@ -715,11 +733,13 @@ namespace Game.Tests
                 int shown = int.Parse(Top<FactionFeudController>().brawlTile.allyFactionBrawlScore.text);
                 Assert.True(shown > game.OpponentPlayers.Length * 20 + 30, "no damage scored: " + shown);
                 Assert.Equal(shown, FactionFeudManager.Instance.curAllianceMatchup.GetMemberByID(SessionManager.Instance.PlayerID).warScore);
-                Top<FactionFeudController>().brawlTile.OnClickInfo();
+                FactionFeudController hub = Top<FactionFeudController>();
+                hub.brawlTile.OnClickInfo();
                 Assert.True(GameHost.RunWall(() => Top<FactionFeudBrawlHelpScript>() != null, 10));
                 FactionFeudBrawlHelpScript help = Top<FactionFeudBrawlHelpScript>();
                 IEnumerable<FactionFeudScoringData> rows = FactionFeudScoringDataManager.Instance.getDataForScoringId(FactionFeudManager.Instance.curFactionFeud.scoringID).Where(r => r.Parameter != "FW_DefeatOpponent");
                 Assert.Equal(rows.Select(r => "+ " + r.OutValue), new[] { help.ScoreAmt1Text, help.ScoreAmt2Text, help.ScoreAmt3Text, help.ScoreAmt4Text, help.ScoreAmt5Text, help.ScoreAmt6Text }.Select(t => t.text));
+                CloseThroughTheFrame(help, hub);
                 JsonNode seenByRival = rival.Call("GetFeudState", ICMPMessageType.FF_GET_FEUD_STATE, new JsonObject())[0][2];
                 Assert.Equal(shown, seenByRival["opponent_team"]["faction_score"].GetValue<int>());
                 Assert.False(seenByRival["current_team"]["is_active"].GetValue<bool>());
