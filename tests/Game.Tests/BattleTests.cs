@@ -662,8 +662,8 @@ namespace Game.Tests
             // Closed through their frames, the rank-up popup grants nothing more and the loot
             // popup leaves the map, client and server agreeing.
             Dictionary<string, int> granted = new Dictionary<string, int>(account.Currencies);
-            CloseFrame(rankup);
-            CloseFrame(loot);
+            GameHost.CloseThroughTheFrame(rankup);
+            GameHost.CloseThroughTheFrame(loot);
             Assert.Same(map, GameHost.Top<MapCylinderStackController>());
             Assert.DoesNotContain(PlayerInfoScript.Instance.SaveData.PlayerData.Notices, n => n is RankupRewardNoticeNode);
             Assert.Equal(granted, account.Currencies);
@@ -756,20 +756,9 @@ namespace Game.Tests
             offer.OnGetMoreClick();
             Assert.True(GameHost.RunWall(() => result != null && GameHost.Settled()), "not refused");
             SimplePopupController.Instance.OnClickOK();
-            CloseFrame(offer);
+            GameHost.CloseThroughTheFrame(offer);
             Assert.Equal(before, account.Currencies);
             Assert.Equal(held, PlayerInfoScript.Instance.SaveData.ResourcesData.HardCurrency);
-        }
-
-        /// <summary>
-        /// A tap on the popup's frame close button, which the frame shows.
-        /// </summary>
-        private static void CloseFrame(PopupContentScreen screen)
-        {
-            PopupFrameController frame = screen.GetComponentInChildren<PopupFrameController>();
-            Assert.True(frame.buttonClose.gameObject.activeInHierarchy, screen.name + ": no close button");
-            frame.OnClickClose();
-            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() != screen && GameHost.Settled()), screen.name + " not closed");
         }
 
         private static bool TutorialActive(string id)

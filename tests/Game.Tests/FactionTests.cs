@@ -295,19 +295,6 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The popup's frame shows its close button, whose tap leaves the screen below on top and
-        /// the stack settled.
-        /// </summary>
-        private static void CloseThroughTheFrame(PopupContentScreen popup, UIScreen below)
-        {
-            Assert.True(GameHost.RunWall(GameHost.Settled, 10));
-            PopupFrameController frame = popup.GetComponentInChildren<PopupFrameController>();
-            Assert.True(frame.buttonClose.gameObject.activeInHierarchy, popup.m_PrefabShortName + " shows no close button");
-            frame.OnClickClose();
-            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == below && GameHost.Settled(), 10));
-        }
-
-        /// <summary>
         /// In the front end with a faction: the Alliance tab's home, whose details open.
         /// </summary>
         private static FactionDetailsController OpenTheDetailsFromTheFactionsHome()
@@ -364,7 +351,8 @@ namespace Game.Tests
                 FactionDetailsController details = OpenTheDetailsFromTheFactionsHome();
                 // The perks, opened from the details, close through their frame.
                 details.OnClickPerks();
-                CloseThroughTheFrame(GameHost.Top<FactionPerksController>(), details);
+                GameHost.CloseThroughTheFrame(GameHost.Top<FactionPerksController>());
+                Assert.Same(details, UIManager.Instance.TopScreen());
 
                 // Edit from the details: the new description is the leader's, and what another
                 // player's client reads of the faction.
@@ -739,7 +727,8 @@ namespace Game.Tests
                 FactionFeudBrawlHelpScript help = Top<FactionFeudBrawlHelpScript>();
                 IEnumerable<FactionFeudScoringData> rows = FactionFeudScoringDataManager.Instance.getDataForScoringId(FactionFeudManager.Instance.curFactionFeud.scoringID).Where(r => r.Parameter != "FW_DefeatOpponent");
                 Assert.Equal(rows.Select(r => "+ " + r.OutValue), new[] { help.ScoreAmt1Text, help.ScoreAmt2Text, help.ScoreAmt3Text, help.ScoreAmt4Text, help.ScoreAmt5Text, help.ScoreAmt6Text }.Select(t => t.text));
-                CloseThroughTheFrame(help, hub);
+                GameHost.CloseThroughTheFrame(help);
+                Assert.Same(hub, UIManager.Instance.TopScreen());
                 JsonNode seenByRival = rival.Call("GetFeudState", ICMPMessageType.FF_GET_FEUD_STATE, new JsonObject())[0][2];
                 Assert.Equal(shown, seenByRival["opponent_team"]["faction_score"].GetValue<int>());
                 Assert.False(seenByRival["current_team"]["is_active"].GetValue<bool>());

@@ -176,6 +176,19 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// A tap on the popup's frame close button, which the frame must show: the popup leaves
+        /// the top and the stack settles.
+        /// </summary>
+        public static void CloseThroughTheFrame(PopupContentScreen popup)
+        {
+            Xunit.Assert.True(RunWall(Settled, 10), "screen stack busy");
+            PopupFrameController frame = popup.GetComponentInChildren<PopupFrameController>();
+            Xunit.Assert.True(frame.buttonClose.gameObject.activeInHierarchy, popup.name + ": no close button");
+            frame.OnClickClose();
+            Xunit.Assert.True(RunWall(() => UIManager.Instance.TopScreen() != popup && Settled()), popup.name + " not closed");
+        }
+
+        /// <summary>
         /// The exceptions the log shows from now on (the game logs those its frames and coroutines
         /// throw; the engine stand-in clears its handlers as a new run starts).
         /// </summary>
