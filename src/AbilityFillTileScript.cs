@@ -215,21 +215,21 @@ public class AbilityFillTileScript : MonoBehaviour
                 AbilityMoveImage.material = CanBeUsed() ? null : NotReadyAbilityMaterial;
             }
             
-            Color c = Singleton<SharedSpritesHolder>.Instance.GetGemColor(Ability.Item.Form.CType);
+            Color c = (Ability.Item.Form != null) ? Singleton<SharedSpritesHolder>.Instance.GetGemColor(Ability.Item.Form.CType) : AbilityMoveImage.color;
             AbilityMoveImage.color = c;
             AbilityIconImage.color = c;
 
-            if (!string.IsNullOrEmpty(Ability.Item.Form.MoveCardIconTexture))
+            if (Ability.Item.Form != null && !string.IsNullOrEmpty(Ability.Item.Form.MoveCardIconTexture))
             {
                 AbilityIconImage.sprite = MisaFen.LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadResource(Ability.Item.Form.MoveCardIconTexture, typeof(Sprite)) as Sprite;
             }
 
-            if (GemOutlineImage != null)
+            if (GemOutlineImage != null && Ability.Item.Form != null)
             {
                 GemOutlineImage.sprite = Singleton<SharedSpritesHolder>.Instance.GetGemOutlineIconSprite(Ability.Item.Form.CType);
             }
 
-            if (GemIconImage != null)
+            if (GemIconImage != null && Ability.Item.Form != null)
             {
                 GemIconImage.sprite = Singleton<SharedSpritesHolder>.Instance.GetGemFillIconSprite(Ability.Item.Form.CType);
             }
@@ -506,6 +506,10 @@ public class AbilityFillTileScript : MonoBehaviour
             // start false, so a tile that is neither castable nor usable skips its first refresh.
             if (abilityTrayReady == abilityCanCast && abilityCanBeUsed == newCanBeUsed) { } else
             {
+                if (Ability == null || Ability.Item == null || Ability.Item.Form == null)
+                {
+                    return;
+                }
                 abilityTrayReady = abilityCanCast;
                 abilityCanBeUsed = newCanBeUsed;
                 Color c = Ability.Item.Form.GetGemColor();
