@@ -372,9 +372,9 @@ public class AbilityItem
 			creditCurrency = true;
 		}
 				
-		bool tokenCurrencyCheck = false;
+		bool tokenCurrencyCheck = true;
 		// The first unaffordable token fails the whole check. With an empty token list the flag
-		// stays false, so the method returns false.
+		// stays true, so no token is required.
 		foreach(ItemDataStrings _token in _upgrade_data.RequireTokens)
 		{
 			int _currency = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetCurrencyAmount(_token.CurrencyID);
@@ -402,6 +402,7 @@ public class AbilityItem
     public void SaveToDict(Dictionary<string, object> dict)
     {
         dict.Add("ID", Form.ID);
+        dict.Add("Level", (int)_AbilityLevel);
     }
 
     public string Serialize()
@@ -906,6 +907,7 @@ public class AbilityItem
 		}
 		else
 		{
+			_calc_damage = Mathf.RoundToInt( _trainer_preview_values[0] );
 			if ( _showUpgrade == true )
 				processed = upgradedVal(processed, "<damage>", Mathf.RoundToInt( _calc_damage ), Mathf.RoundToInt( _upgraded_preview_values[0] ) );
 
