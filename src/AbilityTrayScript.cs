@@ -76,18 +76,21 @@ public class AbilityTrayScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Defensive abilities always stay visible; the rest follow show. This assumes TileScripts
-    /// matches the ability set by index, which only holds while no slot before the end is null,
-    /// since Populate skips null slots.
+    /// Defensive abilities always stay visible; the rest follow show. Tiles are matched to
+    /// abilities in the order Populate created them, skipping null slots and abilities past
+    /// the last slot, as Populate does.
     /// </summary>
     public void ShowNonDefensiveAbilities(bool show)
     {
         var abilities = Singleton<WPGame>.Instance.Players[(int)player].AbilitySet;
 
-        for (int i = 0; i < abilities.Count; i++)
+        int t = 0;
+        for (int i = 0; i < abilities.Count && i < AbilitySlots.Length; i++)
         {
             var ability = abilities[i];
-            TileScripts[i].gameObject.SetActive(ability != null && ability.Item != null && ability.Item.Form != null && ability.Item.Form.Defensive ? true : show);
+            if (ability == null)
+                continue;
+            TileScripts[t++].gameObject.SetActive(ability != null && ability.Item != null && ability.Item.Form != null && ability.Item.Form.Defensive ? true : show);
         }
     }
 
