@@ -346,8 +346,8 @@ public class AbilityTriggerScript
     }
 
     /// <summary>
-    /// Returns true when any block is already Submission, or matches the colour in TriggerMaxVal3.
-    /// With None as the colour, any block counts. It returns false with no board, no blocks, or an
+    /// Returns true when any block is not already Submission and matches the colour in TriggerMaxVal3.
+    /// With None as the colour, any such block counts. It returns false with no board, no blocks, or an
     /// empty grid.
     /// </summary>
     public static bool CanUseGenericSubmission(Dictionary<string, object> values)
@@ -363,8 +363,8 @@ public class AbilityTriggerScript
 
             foreach (PZGameBlock block in PZGameBoard.Instance.Blocks)
             {
-                if (block != null && (block.GetGemModifier() == GemModifier.Submission ||
-                    gemTypeMatch == GemType.None ||
+                if (block != null && block.GetGemModifier() != GemModifier.Submission &&
+                    (gemTypeMatch == GemType.None ||
                     gemTypeMatch == block.gemType))
                 {
                     return true;
@@ -752,6 +752,7 @@ public class AbilityTriggerScript
         //  Already pinned or in submission
         if (playerState.pinned || playerState.inSubmission)
         {
+            PZGame.Instance.WaitAndDropBlocks();
             return;
         }
 
@@ -1466,7 +1467,7 @@ public class AbilityTriggerScript
         bool hasFilledAbility = false;
         if (amount > 0)
         {
-            int ownerIndex = Singleton<WPGame>.Instance.currentAbilityOwner.Type == PlayerType.Opponent ? 0 : 1;
+            int ownerIndex = Singleton<WPGame>.Instance.currentAbilityOwner.Type == PlayerType.Opponent ? 1 : 0;
             PlayerState player = Singleton<WPGame>.Instance.Players[ownerIndex];
             int count = player.AbilitySet.Count;
             for (int i = 0; i < count; i++)
@@ -1486,7 +1487,7 @@ public class AbilityTriggerScript
         }
         else if (amount < 0)
         {
-            int enemyIndex = Singleton<WPGame>.Instance.currentAbilityOwner.Type == PlayerType.Opponent ? 1 : 0;
+            int enemyIndex = Singleton<WPGame>.Instance.currentAbilityOwner.Type == PlayerType.Opponent ? 0 : 1;
             PlayerState enemy = Singleton<WPGame>.Instance.Players[enemyIndex];
             int count = enemy.AbilitySet.Count;
             for (int i = 0; i < count; i++)
@@ -1530,7 +1531,7 @@ public class AbilityTriggerScript
         bool hasFilledAbility = false;
         if (amount > 0)
         {
-            int ownerIndex = Singleton<WPGame>.Instance.currentAbilityOwner.Type == PlayerType.Opponent ? 0 : 1;
+            int ownerIndex = Singleton<WPGame>.Instance.currentAbilityOwner.Type == PlayerType.Opponent ? 1 : 0;
             PlayerState player = Singleton<WPGame>.Instance.Players[ownerIndex];
             int count = player.AbilitySet.Count;
             for (int i = 0; i < count; i++)
@@ -1548,7 +1549,7 @@ public class AbilityTriggerScript
         }
         else if (amount < 0)
         {
-            int enemyIndex = Singleton<WPGame>.Instance.currentAbilityOwner.Type == PlayerType.Opponent ? 1 : 0;
+            int enemyIndex = Singleton<WPGame>.Instance.currentAbilityOwner.Type == PlayerType.Opponent ? 0 : 1;
             PlayerState enemy = Singleton<WPGame>.Instance.Players[enemyIndex];
             int count = enemy.AbilitySet.Count;
             for (int i = 0; i < count; i++)
