@@ -295,11 +295,11 @@ public class ActivatePromoteController : PopupContentScreen
                 }
             }
 
-            for (int i = numCosts; i < this.MultiCurrButtonSegs.Length; ++i)
+            for (int i = 0; i < this.MultiCurrButtonSegs.Length; ++i)
             {
                 if (this.MultiCurrButtonSegs[i] != null)
                 {
-                    this.MultiCurrButtonSegs[i].SetActive(false);
+                    this.MultiCurrButtonSegs[i].SetActive(i < numCosts);
                 }
             }
         }
@@ -631,7 +631,7 @@ public class ActivatePromoteController : PopupContentScreen
         }
         else
         {
-            ShowCurrencyNotEnoughPopup(Mode.Activate, wrestlerID, enumerable);
+            ShowCurrencyNotEnoughPopup(mode, wrestlerID, enumerable);
         }
     }
 
