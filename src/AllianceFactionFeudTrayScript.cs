@@ -90,8 +90,8 @@ public class AllianceFactionFeudTrayScript : MonoBehaviour
             trayCanvas.alpha = 1;
             trayCanvas.blocksRaycasts = true;
             
-            // Only the first Populate from Start turns on the timer; later refreshes leave it as
-            // it was.
+            // Populate from Start or from a unified update turns on the timer; other refreshes
+            // leave it as it was.
             if(startTimer == true)
                 isTimerStarted = true;
 
@@ -427,6 +427,6 @@ public class AllianceFactionFeudTrayScript : MonoBehaviour
 
     private void OnFactionFeudUpdate()
     {
-        Populate();
+        Populate(true);
     }
 }
