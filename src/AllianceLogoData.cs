@@ -66,7 +66,7 @@ public class AllianceLogoData : LoadableData
         }
 
         // An empty result becomes null, which IsUnlocked treats as unlocked; GetRequirements then
-        // throws on that null.
+        // returns an empty string.
         return requirementsList.Count == 0 ? null : requirementsList.ToArray();
     }
 
@@ -94,7 +94,7 @@ public class AllianceLogoData : LoadableData
     {
         StringBuilder sb = new StringBuilder();
 
-        foreach ( Requirement req in requirements )
+        foreach ( Requirement req in requirements ?? new Requirement[0] )
         {
             sb.Append( req.ToString() );
             sb.Append( '\n' );
