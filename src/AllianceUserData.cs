@@ -408,10 +408,9 @@ public class AllianceUserData
                 {
                     foreach (KeyValuePair<string, object> item in _d)
                     {
-                        // Add throws on a key that is already present. The dictionary is never
-                        // cleared, so loading into the same object twice with the same quest keys
-                        // throws.
-                        _PVE_HighestIDS.Add(item.Key, (string)item.Value);
+                        // A key that is already present takes the new value. The dictionary is never
+                        // cleared, so keys from an earlier load into the same object remain.
+                        _PVE_HighestIDS[item.Key] = (string)item.Value;
                     }
                 }
             }
