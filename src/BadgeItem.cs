@@ -35,6 +35,8 @@ public class BadgeItem
     public BadgeItem(string BadgeID)
     {
         _Form = DataManager<BadgeDataManager, BadgeData>.Instance.GetData(BadgeID, true);
+
+        BadgeLevel = 1;
     }
 
     public BadgeItem(Dictionary<string, object> dict)
