@@ -45,11 +45,12 @@ public class BannerController : MonoBehaviour
 		if (autoHideTime != -1f)
 		{
 			InputLock.Lock();
-			// Stopping an earlier sequence leaves one pending hide per banner, but each call with
-			// a hide time takes a lock of its own.
+			// Stopping an earlier sequence leaves one pending hide per banner, so the lock that
+			// sequence held is released here.
 			if (this.bannerCo != null)
 			{
 				base.StopCoroutine(this.bannerCo);
+				InputLock.Unlock();
 			}
 			this.bannerCo = base.StartCoroutine(this.ShowAndCloseSequence(autoHideTime));
 		}
