@@ -141,8 +141,8 @@ public class BattleCharInfoPopupScroller : MonoBehaviour, IBeginDragHandler, IEn
 
         UpdateScrollPips(pos);
         
-        // With one page this divides zero by zero and gives NaN.
-        var end = pos / (pageCount - 1);
+        // With one page the only position is 0.
+        var end = pageCount > 1 ? pos / (pageCount - 1) : 0f;
 
         if (scrollSnapTime <= 0)
         {
