@@ -4663,7 +4663,7 @@ public class BattleHudController : Singleton<BattleHudController>
 				UIAttachBoneType boneType = (UIAttachBoneType)Enum.Parse(typeof(UIAttachBoneType), assignableBonesNames[jj]);
 				mUIAttachBones[PID].Add(boneType, bone);
 
-				if (mUIAttachObjectCam == null)
+				if (mUIAttachObjectCam == null && bone != null)
 				{
 					// The camera comes from the first bone found, and all bones are assumed to
 					// share its layer.
