@@ -433,7 +433,7 @@ public class BattleSuperstarInfoPopupController : MonoBehaviour {
         outTween.to = new Vector3((isNext) ? -600 : 600, 0, 0);
 
         TweenPosition inTween = CycleInTweens.Tweens[0] as TweenPosition;
-        inTween.to = new Vector3((isNext) ? 600 : -600, 0, 0);
+        inTween.from = new Vector3((isNext) ? 600 : -600, 0, 0);
 
         StartCycle(Wrestlers[cycleIndex], isNext);
     }
