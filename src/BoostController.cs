@@ -1042,6 +1042,7 @@ public class BoostController : Singleton<BoostController>
     public int GetPinMovementModifier(int notchCount, WrestlerItem _wrestler = null, bool _isOpponent = false)
     {
         PlayerType player_type = _isOpponent ? PlayerType.Opponent : PlayerType.User;
+        if (_wrestler == null) { _wrestler = WPGame.Instance.Players[(int)player_type].Wrestler; }
         return GetWrestlerDamageBoostR15((int)player_type, 1 - (int)player_type, BuffData.BuffEffectType.PinBarModifier, _wrestler, notchCount, false, GemType.None, GemModifier.None, GemType.None, AbilityType.None) - notchCount;
     }
 
