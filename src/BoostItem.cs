@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Timed boost; only ID, Start and End are saved, the rest is reloaded from boost data.
@@ -113,21 +114,30 @@ public class BoostItem
 		dict.Add("End", end.ToString(format));
 	}
 
+	/// <summary>
+	/// Reads the month-first text saved above in that same format with the current culture, which
+	/// wrote its AM/PM designator and calendar; text another culture wrote is read with the
+	/// invariant culture.
+	/// </summary>
+	private static DateTime ParseSavedTime(string text)
+	{
+		DateTime value;
+		return DateTime.TryParseExact(text, "MM\\/dd\\/yyyy HH:mm:ss tt", CultureInfo.CurrentCulture, DateTimeStyles.None, out value) ? value : DateTime.Parse(text, CultureInfo.InvariantCulture);
+	}
+
 	public void Deserialize(Dictionary<string, object> dict)
 	{
 		ID = MisaFen.TFUtils.LoadString(dict, "ID", string.Empty);
 		string text = MisaFen.TFUtils.LoadString(dict, "Start", string.Empty);
 		if (text != string.Empty)
 		{
-			// DateTime.Parse uses the current culture, so it must read the month-first format
-			// saved above.
-			DateTime a = DateTime.Parse(text);
+			DateTime a = ParseSavedTime(text);
 			start = DateTime.SpecifyKind(a, DateTimeKind.Utc);
 		}
 		text = MisaFen.TFUtils.LoadString(dict, "End", string.Empty);
 		if (text != string.Empty)
 		{
-			DateTime value = DateTime.Parse(text);
+			DateTime value = ParseSavedTime(text);
 			end = DateTime.SpecifyKind(value, DateTimeKind.Utc);
 		}
 		BoostData boostData = null;
@@ -145,6 +155,15 @@ public class BoostItem
 				description = boostData.Description;
 				duration = boostData.Duration;
 				groupID = boostData.WrestlerGroupID;
+				boostGroup = boostData.BoostType;
+				if (Enum.IsDefined(typeof(Boost_Event_Type), boostData.EventAffected))
+				{
+					event_type = (Boost_Event_Type)Enum.Parse(typeof(Boost_Event_Type), boostData.EventAffected);
+				}
+				if (Enum.IsDefined(typeof(Boost_Duration_Type), boostData.DurationType))
+				{
+					duration_type = (Boost_Duration_Type)Enum.Parse(typeof(Boost_Duration_Type), boostData.DurationType);
+				}
 				break;
 			}
 		}
