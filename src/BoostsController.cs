@@ -204,7 +204,7 @@ public class BoostsController : MonoBehaviour
                     if(mBoostRout == null)
                         mBoostRout = StartCoroutine(DoBoostOpen(boostIndex));
                 }
-                else
+                else if(mBoostRout == null)
                 {
                     //toggle off old selection
                     SetBoostActive(mCurBoostIndex, false);
