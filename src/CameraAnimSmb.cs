@@ -121,10 +121,6 @@ public class CameraAnimSmb : StateMachineBehaviour {
 
         animator.SetFloat("Player_ID", (float)current_player_id);
 
-        // This clears the shared asset field, so the value set in the Inspector is lost after the
-        // first exit.
-        Use_Size_Scale = false;
-
     }
 
     /// <summary>
