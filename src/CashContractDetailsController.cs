@@ -203,6 +203,7 @@ public class CashContractDetailsController : PopupContentScreen {
     }
 
     void Populate() {
+        listRewardEntry.Clear();
         CashContractData data = (mCurrentDisplayingContract == null ? MisaFen.Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.CashContract.data : mCurrentDisplayingContract);
 
         GrabBagData BaseEveryBag = data.RewardsSchedule[0].BaseBagData;
@@ -232,10 +233,9 @@ public class CashContractDetailsController : PopupContentScreen {
         LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(data.LastBonusTexture, lastBagFeatItemImage);
 
         {
-            // The amount shown under the last bag is read from the first bag's first bonus item,
-            // while the entry added for tapping below comes from the last scheduled reward. Both
-            // lists must hold at least one item or this index throws.
-            RewardEntry lastBagBonusItem = firstBagContractReward.BonusItems[0];
+            // The amount shown under the last bag and the entry added for tapping below both come
+            // from the last scheduled reward. Its list must hold at least one item or this index throws.
+            RewardEntry lastBagBonusItem = data.RewardsSchedule[data.RewardsSchedule.Count - 1].BonusItems[0];
             lastBagFeatItemAmountText.text = lastBagBonusItem.Amount.ToString();
             lastBagTitle.text = LORNETIALocalization.Get(data.TitleLastDrop);
             lastBagPropositionText.text = LORNETIALocalization.Get(data.DescriptionLastDrop);
