@@ -204,6 +204,10 @@ public class CharacterBladeScript : MonoBehaviour
 
     private void OnDestroy()
     {
+        if (Singleton<PlayerInfoScript>.HasInstance)
+        {
+            Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.onWrestlerUpdated -= OnWrestlerUpdated;
+        }
         LORNETIAResourceManager.Instance.StopLoadResourceCoroutine(backgroundImageLoadId, true);
         LORNETIAResourceManager.Instance.StopLoadResourceCoroutine(characterPortraitImageLoadId, true);
         LORNETIAResourceManager.Instance.RemoveOdlLoadingIcon(CharacterPortraitImage);
@@ -734,8 +738,8 @@ public class CharacterBladeScript : MonoBehaviour
 
     private void OnWrestlerUpdated(WrestlerItem aWrestler)
     {
-        // this != null catches a destroyed blade. Its handler stays subscribed, because the
-        // subscription made in Awake is never removed.
+        // this != null catches a destroyed blade. The subscription made in Awake is removed
+        // in OnDestroy.
         if (this != null && !IsOpponent &&
             aWrestler != null && Wrestler != null &&
             aWrestler.UniqueId == Wrestler.UniqueId)
