@@ -5,6 +5,7 @@ using MisaFen;
 
 public class CharacterPropDataManager : DataManager<CharacterPropDataManager, CharacterPropData>
 {
+	private readonly Dictionary<CharacterPropData, string> basePrefabs = new Dictionary<CharacterPropData, string>();
 	protected override string BuildFilePath()
 	{
 		// The Prop_V2 flag picks which blueprint file fills this database and also controls
@@ -41,13 +42,20 @@ public class CharacterPropDataManager : DataManager<CharacterPropDataManager, Ch
 		}
 		foreach (CharacterPropData m2 in propData)
 		{
-			if (m2.Prefab.Contains("Prop_") && BGroundname != null)
+			string basePrefab;
+			if (!this.basePrefabs.TryGetValue(m2, out basePrefab))
 			{
-				if (!m2.Prefab.Contains(BGroundname))
+				basePrefab = m2.Prefab;
+				this.basePrefabs[m2] = basePrefab;
+			}
+			m2.Prefab = basePrefab;
+			if (basePrefab.Contains("Prop_") && BGroundname != null)
+			{
+				if (!basePrefab.Contains(BGroundname))
 				{
-					// Changes the shared database entry itself, so the suffix stays on later
-					// lookups; the Contains check stops it from being added twice.
-					m2.Prefab = m2.Prefab + "_" + BGroundname;
+					// Changes the shared database entry itself, but always starting from its
+					// original prefab name, so only the current suffix is applied.
+					m2.Prefab = basePrefab + "_" + BGroundname;
 				}
 			}
 		}
