@@ -66,8 +66,9 @@ public class ChatStackController : UIScreen
     {
         if (Singleton<BottomMenuController>.Instance.CheckMenuStatus() == BottomMenuController.BottomMenuStatus.Show)
         {
-            // Hides the bottom menu when this is the last screen or the main menu is not active.
-            if (UIManager.Instance.ScreenCount <= 1
+            // Hides the bottom menu when requested on push, when this is the last screen or the main menu is not active.
+            if (mIsHideBottomOnClose
+                || UIManager.Instance.ScreenCount <= 1
                 || Singleton<BottomMenuController>.Instance.ActivatedMenu != MenuType.Main)
                 Singleton<BottomMenuController>.Instance.HideBottomMenuButtons();
         }
