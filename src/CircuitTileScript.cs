@@ -58,6 +58,7 @@ public class CircuitTileScript : MonoBehaviour
             NameText.text = LORNETIALocalization.Get(Cell.League.BookName);
             if (Cell.League.BookDescription != null)
             {
+                LeagueDesc.gameObject.SetActive(true);
                 LeagueDesc.text = LORNETIALocalization.Get(Cell.League.BookDescription);
             } else
             {
