@@ -77,6 +77,12 @@ public class ClothAnimSmb : StateMachineBehaviour
 
     public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
+        if (mActivate)
+        {
+            ActivateClothObject(mObj.transform, true);
+            ActivateJointObject(mObj.transform, false);
+            mActivate = false;
+        }
         
 
 
