@@ -19,6 +19,7 @@ public abstract class Command
 	// Private vars
 	float seconds;
 	Coroutine waitRoutine;
+	bool executed;
 
 
 	// Methods
@@ -39,6 +40,7 @@ public abstract class Command
 			return;
 		}
 		inProgress = true;
+		executed = false;
 
 		// If we have a wait coroutine, start it
 		if (seconds > 0)
@@ -50,6 +52,7 @@ public abstract class Command
 		// Otherwise, execute right away
 		else
 		{
+			executed = true;
 			Execute();
 		}
 	}
@@ -59,7 +62,11 @@ public abstract class Command
 	{
 		// Cancels any pending delay first so Execute does not run a second time.
 		SkipWait();
-		Execute();
+		if (!executed)
+		{
+			executed = true;
+			Execute();
+		}
 	}
 
 
@@ -74,6 +81,7 @@ public abstract class Command
 	{
 		yield return new WaitForSeconds(seconds);
 
+		executed = true;
 		Execute();
 
 		waitRoutine = null;
