@@ -127,7 +127,7 @@ public class ConsumableSelectionManager
         {
             string selectedId = selectedIds[i];
             ConsumableData data = DataManager<ConsumableDataManager, ConsumableData>.Instance.GetData(selectedId);
-            if (data == null || PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount(data.ConsumableCurrency.ID) <= 0)
+            if (data == null || data.ConsumableCurrency == null || PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount(data.ConsumableCurrency.ID) <= 0)
             {
                 selectedIds.RemoveAt(i);
             }
