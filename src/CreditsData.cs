@@ -18,8 +18,8 @@ public class CreditsData : LoadableData {
     /// Text defaults to opaque white with an opaque black outline; FontSize defaults to 30.
     /// </summary>
     public override void Populate(Dictionary<string, object> dict) {
-        // The ID is read through the localized loader, like Credit.
-        ID = TFUtils.LoadLocalizedString(dict, "ID", string.Empty);
+        // The ID is read as-is, without localization.
+        ID = dict.ContainsKey("ID") ? Convert.ToString(dict["ID"]) : string.Empty;
         Credit = TFUtils.LoadLocalizedString(dict, "Credit", string.Empty);
         FontSize = TFUtils.LoadInt(dict, "FontSize", 30);
         TextColor = new Color(
