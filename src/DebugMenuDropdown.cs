@@ -93,6 +93,13 @@ public class DebugMenuDropdown
 		// Old options are destroyed before new ones are added, so calling Init again replaces the
 		// whole list.
 		dropdownHolder.transform.DestroyAllChildren();
+		// Destroy only takes effect at the end of the frame, so the old options are also detached
+		// now and the new ones take their indices.
+		while (dropdownHolder.transform.childCount > 0)
+		{
+			dropdownHolder.transform.GetChild(0).SetParent(null, false);
+		}
+		_selectionIdx = -1;
 
 		if (string.IsNullOrEmpty(menuName))
         {
