@@ -200,7 +200,7 @@ public class DropDownControllerScript : MonoBehaviour
 	public void OnSelectIndex(int index)
 	{
 		// Selection is stored and the button refreshed before the caller hears about it.
-		this.UpdateDropDownSelectionData(index);
+		this.UpdateDropDownSelectionData(this.DropDownDataList.FindIndex(d => d.index == index));
 		this.onSelectIndex?.Invoke(index);
 		this.CloseDrawer();
 	}
