@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using MisaFen;
 
@@ -119,18 +120,18 @@ public class EraAndStableData : LoadableData
 
         _Buff = TFUtils.LoadString(dict, "BuffType", string.Empty);
 
-        // Times parse in local culture and are then marked UTC without conversion; a missing value
+        // Times parse in invariant culture and are then marked UTC without conversion; a missing value
         // leaves DateTime.MinValue.
         string s = TFUtils.LoadString(dict, "StartTime", string.Empty);
         if (s != string.Empty)
         {
-            _StartTime = DateTime.SpecifyKind(DateTime.Parse(s), DateTimeKind.Utc);
+            _StartTime = DateTime.SpecifyKind(DateTime.Parse(s, CultureInfo.InvariantCulture), DateTimeKind.Utc);
         }
 
         s = TFUtils.LoadString(dict, "EndTime", string.Empty);
         if (s != string.Empty)
         {
-            _EndTime = DateTime.SpecifyKind(DateTime.Parse(s), DateTimeKind.Utc);
+            _EndTime = DateTime.SpecifyKind(DateTime.Parse(s, CultureInfo.InvariantCulture), DateTimeKind.Utc);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using MisaFen;
 using UnityEngine;
@@ -209,12 +210,12 @@ public class EventCarouselData : LoadableData
         // Dates parse with no kind set, yet IsActive compares them with server UTC time.
         if (!string.IsNullOrEmpty(dateString))
         {
-            _StartDate = DateTime.Parse(dateString);
+            _StartDate = DateTime.Parse(dateString, CultureInfo.InvariantCulture);
         }
         dateString = TFUtils.LoadString(dict, "EndDate", string.Empty);
         if (!string.IsNullOrEmpty(dateString))
         {
-            _EndDate = DateTime.Parse(dateString);
+            _EndDate = DateTime.Parse(dateString, CultureInfo.InvariantCulture);
         }
 
         PrizeSlotOption1 = ParsePrizeSlotOption(_PrizeSlotOption1);

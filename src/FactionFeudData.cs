@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Settings for one team-versus-team event, read from a key/value record; when a schedule list is
@@ -121,9 +122,9 @@ public class FactionFeudData : LoadableData
                 case "OpenStateMassMessage": _MassMessage_Open = val; break;
                 // Times are only parsed when the string is non-empty, so a blank entry keeps the
                 // previous value.
-                case "StartTime": if( !string.IsNullOrEmpty(val) ) startTime = DateTime.Parse(val); break;
-                case "EndTime": if( !string.IsNullOrEmpty(val) ) endTime = DateTime.Parse(val); break;
-                case "PrepTime": if( !string.IsNullOrEmpty(val) ) priorTime = DateTime.Parse(val); break;
+                case "StartTime": if( !string.IsNullOrEmpty(val) ) startTime = DateTime.Parse(val, CultureInfo.InvariantCulture); break;
+                case "EndTime": if( !string.IsNullOrEmpty(val) ) endTime = DateTime.Parse(val, CultureInfo.InvariantCulture); break;
+                case "PrepTime": if( !string.IsNullOrEmpty(val) ) priorTime = DateTime.Parse(val, CultureInfo.InvariantCulture); break;
                 case "WarTimer": warTimer = MisaFen.TFUtils.GetIntValue(val, 0); break;
                 case "MaxMemberPerWar": maxMember = MisaFen.TFUtils.GetIntValue(val, 0); break;
                 case "MinSuperstarsRequired": MinSuperstarsRequired = MisaFen.TFUtils.GetIntValue(val, 0); break;
@@ -238,7 +239,7 @@ public class FactionFeudData : LoadableData
         if( !string.IsNullOrEmpty(s) )
         {
             DateTime fromString;
-            if( DateTime.TryParse(s, out fromString) )
+            if( DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out fromString) )
             {
                 // Unity will treat the server time as Local. So we need to ensure it's UTC
                 return DateTime.SpecifyKind(fromString, DateTimeKind.Utc);

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using MisaFen;
 
 /// <summary>
@@ -170,13 +171,13 @@ public class GachaEventData : LoadableData
         string start = TFUtils.LoadString( dict, "Start", string.Empty );
         if( start != string.Empty )
         {
-            _StartTime = DateTime.Parse( start );
+            _StartTime = DateTime.Parse( start, CultureInfo.InvariantCulture );
         }
         
         string end = TFUtils.LoadString( dict, "End", string.Empty );
         if( end != string.Empty )
         {
-            _EndTime = DateTime.Parse( end );
+            _EndTime = DateTime.Parse( end, CultureInfo.InvariantCulture );
         }
         
         string currency = TFUtils.LoadString( dict, "Currency", string.Empty );
@@ -299,16 +300,16 @@ public class GachaEventData : LoadableData
                 case "Start":
                     if ( ! string.IsNullOrEmpty( s ) )
                     {
-                        // DateTime.Parse uses the current culture and throws on text it cannot
+                        // DateTime.Parse uses the invariant culture and throws on text it cannot
                         // read, which stops the rest of the load.
-                        _StartTime = DateTime.Parse( s );
+                        _StartTime = DateTime.Parse( s, CultureInfo.InvariantCulture );
                     }
                     break;
                 
                 case "End": 
                     if ( ! string.IsNullOrEmpty( s ) )
                     {
-                        _EndTime = DateTime.Parse( s );
+                        _EndTime = DateTime.Parse( s, CultureInfo.InvariantCulture );
                     }
                     break;
                     

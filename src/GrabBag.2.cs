@@ -1,6 +1,7 @@
 using MisaFen;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Built from one bag-open reply. A missing key gives an empty string, zero or false instead of
@@ -59,13 +60,13 @@ public class GrabBagPurchasableData
         isToken = data.TryGetValue("is_token", out obj) && Convert.ToBoolean(obj);
 
         string value = TFUtils.LoadString(data, "start", string.Empty);
-        // A missing or empty date leaves the field null. DateTime.Parse reads the current culture
+        // A missing or empty date leaves the field null. DateTime.Parse reads the invariant culture
         // and throws FormatException on unreadable text, which aborts the whole constructor.
         if (!string.IsNullOrEmpty(value))
-            StartDate = DateTime.Parse(value);
+            StartDate = DateTime.Parse(value, CultureInfo.InvariantCulture);
 
         value = TFUtils.LoadString(data, "end", string.Empty);
         if (!string.IsNullOrEmpty(value))
-            EndDate = DateTime.Parse(value);
+            EndDate = DateTime.Parse(value, CultureInfo.InvariantCulture);
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using MisaFen;
 using UnityEngine;
 
@@ -165,13 +166,13 @@ public class GrabBagData : LoadableData
         string startString = TFUtils.LoadString(paramsDict, "Start", string.Empty);
         if (startString != string.Empty)
         {
-            _StartTime = DateTime.Parse(startString);
+            _StartTime = DateTime.Parse(startString, CultureInfo.InvariantCulture);
         }
 
         startString = TFUtils.LoadString(paramsDict, "End", string.Empty);
         if (startString != string.Empty)
         {
-            _EndTime = DateTime.Parse(startString);
+            _EndTime = DateTime.Parse(startString, CultureInfo.InvariantCulture);
         }
 
         // The cost is written as "Currency:Amount", with the amount defaulting to 1 when there is
@@ -289,15 +290,15 @@ public class GrabBagData : LoadableData
                 case "Start":
                     if (!string.IsNullOrEmpty(entryValue))
                     {
-                        // DateTime.Parse uses the current culture and throws on text it cannot
+                        // DateTime.Parse uses the invariant culture and throws on text it cannot
                         // read. An empty cell leaves the time null, which means no bound.
-                        _StartTime = DateTime.Parse(entryValue);
+                        _StartTime = DateTime.Parse(entryValue, CultureInfo.InvariantCulture);
                     };
                     break;
                 case "End":
                     if (!string.IsNullOrEmpty(entryValue))
                     {
-                        _EndTime = DateTime.Parse(entryValue);
+                        _EndTime = DateTime.Parse(entryValue, CultureInfo.InvariantCulture);
                     };
                     break;
                 case "BagCost":

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using CodeStage.AntiCheat.ObscuredTypes;
 using MisaFen;
 using UnityEngine;
@@ -82,9 +83,9 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 			string json = Convert.ToString(item);
 			Dictionary<string, object> dictionary = (Dictionary<string, object>)Json.Deserialize(json);
 			wPBattleLogEntry.win = Convert.ToBoolean(dictionary["win"]);
-			// The timestamp is parsed in the local culture and then tagged as UTC without
+			// The timestamp is parsed in the invariant culture and then tagged as UTC without
 			// conversion.
-			wPBattleLogEntry.battleTime = DateTime.SpecifyKind(DateTime.Parse(Convert.ToString(dictionary["timestamp"])), DateTimeKind.Utc);
+			wPBattleLogEntry.battleTime = DateTime.SpecifyKind(DateTime.Parse(Convert.ToString(dictionary["timestamp"]), CultureInfo.InvariantCulture), DateTimeKind.Utc);
 			wPBattleLogEntry.revengeId = Convert.ToString(dictionary["revenge_id"]);
 			wPBattleLogEntry.rankpointdelta = Convert.ToInt32(dictionary["elo_delta"]);
 			wPBattleLogEntry.opponentrankpoint = Convert.ToInt32(dictionary["opponent_elo"]);

@@ -2,6 +2,7 @@ using Ionic.Zlib;
 using MisaFen;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 #region Tournament Event Data
 
@@ -133,7 +134,7 @@ public class RBEEventData : LoadableData
         {
             // The parsed time is marked as UTC without conversion, so the table values are taken
             // to be UTC already.
-            _StartTime = DateTime.SpecifyKind(DateTime.Parse(str), DateTimeKind.Utc);
+            _StartTime = DateTime.SpecifyKind(DateTime.Parse(str, CultureInfo.InvariantCulture), DateTimeKind.Utc);
         }
         else
         {
@@ -143,7 +144,7 @@ public class RBEEventData : LoadableData
         str = TFUtils.LoadString(dict, "EndTime", string.Empty);
         if (str != string.Empty)
         {
-            _EndTime = DateTime.SpecifyKind(DateTime.Parse(str), DateTimeKind.Utc);
+            _EndTime = DateTime.SpecifyKind(DateTime.Parse(str, CultureInfo.InvariantCulture), DateTimeKind.Utc);
         }
         else
         {
@@ -225,7 +226,7 @@ public class RBEEventData : LoadableData
                     {
                         // DateTime.Parse throws on malformed text, which aborts the rest of this
                         // row.
-                        _StartTime = DateTime.SpecifyKind(DateTime.Parse(str), DateTimeKind.Utc);
+                        _StartTime = DateTime.SpecifyKind(DateTime.Parse(str, CultureInfo.InvariantCulture), DateTimeKind.Utc);
                     }
                     else
                     {
@@ -235,7 +236,7 @@ public class RBEEventData : LoadableData
                 case "EndTime":
                     if (str != string.Empty)
                     {
-                        _EndTime = DateTime.SpecifyKind(DateTime.Parse(str), DateTimeKind.Utc);
+                        _EndTime = DateTime.SpecifyKind(DateTime.Parse(str, CultureInfo.InvariantCulture), DateTimeKind.Utc);
                     }
                     else
                     {

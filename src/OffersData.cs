@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using MisaFen;
 using UnityEngine;
@@ -116,11 +117,11 @@ public class OffersData : LoadableData, IComparable<OffersData>
             var start = TFUtils.LoadString(dict, "StartDate", String.Empty);
             // DateTime.Parse throws on an unparsable date, aborting the rest of Populate.
             if (!String.IsNullOrEmpty(start))
-                this.StartDate = DateTime.Parse(start);
+                this.StartDate = DateTime.Parse(start, CultureInfo.InvariantCulture);
 
             var end = TFUtils.LoadString(dict, "EndDate", String.Empty);
             if (!String.IsNullOrEmpty(end))
-                this.EndDate = DateTime.Parse(end);
+                this.EndDate = DateTime.Parse(end, CultureInfo.InvariantCulture);
         }
 
         //handle schedule loading

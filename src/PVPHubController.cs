@@ -2,6 +2,7 @@ using static MisaFen.TFUtils;
 using Multiplayer;
 using MisaFen;
 using System.Collections.Generic;
+using System.Globalization;
 using System;
 using UnityEngine;
 using Ionic.Zlib;
@@ -515,8 +516,8 @@ public class PVPHubController : MisaFen.Singleton<PVPHubController>
 
 				// DateTime.Parse, TimeSpan.Parse and the dictionary lookups throw on a missing or
 				// malformed field, which aborts building the whole zone.
-				DateTime dateStart = DateTime.Parse(rule["DateStart"] as string);
-				DateTime dateEnd = DateTime.Parse(rule["DateEnd"] as string);
+				DateTime dateStart = DateTime.Parse(rule["DateStart"] as string, CultureInfo.InvariantCulture);
+				DateTime dateEnd = DateTime.Parse(rule["DateEnd"] as string, CultureInfo.InvariantCulture);
 				TimeSpan daylightDelta = TimeSpan.Parse(rule["DaylightDelta"] as string);
 
 				TimeZoneInfo.TransitionTime tStart = new TimeZoneInfo.TransitionTime();
@@ -555,7 +556,7 @@ public class PVPHubController : MisaFen.Singleton<PVPHubController>
 		// Flags are stored as strings, so "0" means a floating rule and any other integer a
 		// fixed-date rule; a non-numeric value throws.
 		bool isFixedDateRule = int.Parse( dict["IsFixedDateRule"] as string ) != 0;
-		DateTime timeOfDay = DateTime.Parse(dict["TimeOfDay"] as string);
+		DateTime timeOfDay = DateTime.Parse(dict["TimeOfDay"] as string, CultureInfo.InvariantCulture);
 		int month = int.Parse(dict["Month"] as string);
 
 		if(isFixedDateRule)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using MisaFen;
 
 /// <summary>
@@ -179,9 +180,9 @@ public class PVPTournamentEntry
 	{
 		if (zone != null)
 		{
-			return TimeZoneInfo.ConvertTime(DateTime.Parse(s), zone, TimeZoneInfo.Utc);
+			return TimeZoneInfo.ConvertTime(DateTime.Parse(s, CultureInfo.InvariantCulture), zone, TimeZoneInfo.Utc);
 		}
-		return DateTime.SpecifyKind(DateTime.Parse(s), DateTimeKind.Utc);
+		return DateTime.SpecifyKind(DateTime.Parse(s, CultureInfo.InvariantCulture), DateTimeKind.Utc);
 	}
 
 	/// <summary>

@@ -52,13 +52,13 @@ public class SSPreviewData : LoadableData
 		{
 			// The parsed clock time is kept as written and only relabelled as UTC, not converted,
 			// so the data file must hold UTC times.
-			_StartTime = DateTime.SpecifyKind(DateTime.Parse(tempDateData), DateTimeKind.Utc);	// force utc time kind
+			_StartTime = DateTime.SpecifyKind(DateTime.Parse(tempDateData, System.Globalization.CultureInfo.InvariantCulture), DateTimeKind.Utc);	// force utc time kind
 		}
 
 		tempDateData = MisaFen.TFUtils.LoadString(dict, "EndTime", string.Empty);
 		if(tempDateData != string.Empty)
 		{
-			_EndTime = DateTime.SpecifyKind(DateTime.Parse(tempDateData), DateTimeKind.Utc);	// force utc time kind
+			_EndTime = DateTime.SpecifyKind(DateTime.Parse(tempDateData, System.Globalization.CultureInfo.InvariantCulture), DateTimeKind.Utc);	// force utc time kind
 		}
 
 		ButtonText = MisaFen.TFUtils.LoadString(dict, "ButtonText", string.Empty);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using MisaFen;
 
@@ -28,14 +29,14 @@ public class SidebarLinkData : LoadableData
                 string date = data[0] as string;
                 if (!string.IsNullOrEmpty(date))
                 {
-                    start = DateTime.Parse(date);
+                    start = DateTime.Parse(date, CultureInfo.InvariantCulture);
                 }
                 if (data.Count >= 2)
                 {
                     date = data[1] as string;
                     if (!string.IsNullOrEmpty(date))
                     {
-                        end = DateTime.Parse(date);
+                        end = DateTime.Parse(date, CultureInfo.InvariantCulture);
                     }
                 }
                 if (data.Count >= 3)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using MisaFen;
 using JsonFx.Json;
 using System.IO;
@@ -127,7 +128,7 @@ public class StoreData : LoadableData, IComparable<StoreData>
 		StartDate = StoreDataManager.DEFAULT_START_DATE;
 		string s = TFUtils.LoadString( dict, "StartDate", string.Empty );
 		if( !string.IsNullOrEmpty( s ) )
-			StartDate = DateTime.Parse( s );
+			StartDate = DateTime.Parse( s, CultureInfo.InvariantCulture );
 		// -1 marks an open-ended package; see EndDate and IsDateTimeActive.
 		Duration = TFUtils.LoadInt( dict, "Duration", -1);
 
