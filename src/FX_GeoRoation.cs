@@ -14,7 +14,7 @@ public class FX_GeoRoation : MonoBehaviour
             transform.Rotate(1 * speed * Time.deltaTime, 0, 0);
         }
 
-        if (!rotX) {
+        if (rotY) {
             transform.Rotate(0, 1 * speed * Time.deltaTime, 0);
         }
 
