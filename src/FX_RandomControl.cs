@@ -59,7 +59,7 @@ public class FX_RandomControl : MonoBehaviour
             }
 
             mIsLowEnd = KFFLODManager.IsLowEndDevice();
-            mIsAndroid = true;
+            mIsAndroid = Application.platform == RuntimePlatform.Android;
 
         // gems, cat fish glimmer
             if (name.Equals("Sprite_Gem_Mask"))
