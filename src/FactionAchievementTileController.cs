@@ -54,12 +54,8 @@ public class FactionAchievementTileController : FactionMessageTileControllerBase
 	{
 		userName.text = data.username;
 
-		// Without a portrait image the tile shows only the user name; the icon and message fields
-		// are left as they were.
-		if (msSSImage == null)
-		{
-			return;
-		}
+		// Without a portrait image only the portrait steps below are skipped; the icon and message
+		// fields are still set.
 
 		// Cleared first so a recycled tile does not keep the previous entry's icon; the icon
 		// object is shown only if this pass sets a sprite.
@@ -81,7 +77,8 @@ public class FactionAchievementTileController : FactionMessageTileControllerBase
 
 				// Roster milestones have no wrestler portrait, and ssID stays empty here, so the
 				// portrait stays hidden below as well.
-				msSSImage.gameObject.SetActive( false );
+				if (msSSImage != null)
+					msSSImage.gameObject.SetActive( false );
 
 				message = LORNETIALocalization.Get(mileStoneChatEntry.Message);
 				message = message.Replace("<player_name>", mileStoneChatEntry.UserName);
@@ -142,13 +139,14 @@ public class FactionAchievementTileController : FactionMessageTileControllerBase
 			wrestlerData = DataManager<WrestlerDataManager, WrestlerData>.Instance.GetData(ssID, true);
 		}
 
-		if (wrestlerData != null)
+		if (wrestlerData != null && msSSImage != null)
 		{
 			var portraitSprite = Singleton<SharedSpritesHolder>.Instance.GetWrestlerPortrait(wrestlerData);
 			msSSImage.sprite = portraitSprite;
 		}
 		// The portrait is hidden whenever the ID is empty or the lookup returns nothing.
-		msSSImage.gameObject.SetActive( wrestlerData != null );
+		if (msSSImage != null)
+			msSSImage.gameObject.SetActive( wrestlerData != null );
 	}
 
     /// <summary>
