@@ -64,6 +64,7 @@ public class FactionDetailsController : UIScreen
 
     private bool leaderQuittingAlliance;
     private bool bMenuActive = true;
+    private Coroutine playerFactionRefreshRoutine;
 
     // -------------------------------------------------------------------------
     public override void Setup()
@@ -305,9 +306,13 @@ public class FactionDetailsController : UIScreen
                 UpdateButtonsByPlayerPermission();
             }
 
-            // A new refresh loop is started on every Populate, and this screen calls Populate
-            // again whenever the player's alliance data updates.
-            StartCoroutine(PlayerFactionDataRefreshCoRoutine(delay));
+            // Any earlier refresh loop is stopped before a new one starts, since this screen calls
+            // Populate again whenever the player's alliance data updates.
+            if (playerFactionRefreshRoutine != null)
+            {
+                StopCoroutine(playerFactionRefreshRoutine);
+            }
+            playerFactionRefreshRoutine = StartCoroutine(PlayerFactionDataRefreshCoRoutine(delay));
         }
         else
         {
