@@ -266,6 +266,11 @@ public class FactionFeudBrawlTileScript : MonoBehaviour
         List<FactionFeudMember> sortedOpponent = new List<FactionFeudMember>(opponentMembers);
         sortedOpponent.Sort(MemberComparison);
 
+        foreach (FactionFeudStrikeGroupScript group in allianceGroups)
+        {
+            if (group != null && group.transform.parent != null)
+                Destroy(group.transform.parent.gameObject);
+        }
         allianceGroups.Clear();
         opponentGroups.Clear();
         // Each row prefab holds the alliance group at child 0 and the opponent group at child 1.
@@ -317,7 +322,7 @@ public class FactionFeudBrawlTileScript : MonoBehaviour
 
         // Check if anyone is knocked out
         int team1knockedOutCount = 0;
-        int team2knockedOutCount = 9;
+        int team2knockedOutCount = 0;
         for (int i = 0; i < MisaFen.Singleton<FactionFeudManager>.Instance.curAllianceMatchup.members.Length; i++)
         {
             if (MisaFen.Singleton<FactionFeudManager>.Instance.curAllianceMatchup.members[i] != null &&
@@ -759,7 +764,7 @@ public class FactionFeudBrawlTileScript : MonoBehaviour
         }
         else
         {
-            while (!introComplete)
+            if (!introComplete)
             {
                 yield return new WaitForSeconds(1f);
                 abortTicker++;
