@@ -171,7 +171,7 @@ public class FactionFeudChatController : MonoBehaviour
         {
             if (chatEntry == null)
             {
-                return;
+                continue;
             }
 
             AddFactionFeudMessageTile(chatEntry);
