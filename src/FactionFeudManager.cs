@@ -1994,7 +1994,11 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
                 WrestlerItem wrestler = PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers[i];
                 // Locks exactly the wrestlers on the player's roster and unlocks all the others,
                 // so the lock follows the roster.
-                if (wrestler != null && curPlayerRoster.ContainWrestler(wrestler.Form.ID))
+                if (wrestler == null)
+                {
+                    continue;
+                }
+                if (curPlayerRoster != null && curPlayerRoster.ContainWrestler(wrestler.Form.ID))
                 {
                     wrestler.InFactionFeud = true;
                     wrestler.IsSkinLocked = true;
