@@ -274,9 +274,9 @@ public class FactionFeudMemberLineupTileScript : MonoBehaviour
             {
                 FactionFeudMember oppMemberClaimingMe;
 
-                // curOpponentMatchup is used here without a null check. The assignment inside the
+                // curOpponentMatchup is checked for null before use. The assignment inside the
                 // condition keeps the claiming opponent for its ID.
-                if (isAlly && (oppMemberClaimingMe = Singleton<FactionFeudManager>.Instance.curOpponentMatchup.GetClaimedMemberByMemberId(member.ID)) != null)
+                if (isAlly && Singleton<FactionFeudManager>.Instance.curOpponentMatchup != null && (oppMemberClaimingMe = Singleton<FactionFeudManager>.Instance.curOpponentMatchup.GetClaimedMemberByMemberId(member.ID)) != null)
                 {
                     if (LinkAllyToOppTween != null)
                     {
