@@ -693,6 +693,10 @@ public class FactionFeudOpponentSelectionController : PopupContentScreen
                 // Re-reads the current opponent from the live matchup each pass; a null result
                 // stops the claimed check for it.
                 this.curOppMember = FactionFeudManager.Instance.curOpponentMatchup.GetMemberByID(this.curOppMember.ID);
+                if (this.curOppMember == null)
+                {
+                    break;
+                }
                 // If Member Claimed
                 if (this.curOppMember != null && !this.curOppMember.CanBeClaimed())
                 {
