@@ -551,7 +551,7 @@ public class FactionFeudWarAnimsScript : UIScreen
             for (int i = 0; i < tiers.Count; i++)
             {
                 // Tier i covers ranks from its minimumRank up to, but not including, the next
-                // tier's minimumRank. The last tier covers only its own minimumRank. For example,
+                // tier's minimumRank. The last tier covers its minimumRank and every rank after it. For example,
                 // with minimums 1, 2, 3, 4 and 11, rank 7 falls in tier 3 (ranks 4 to 10).
                 var minRange = tiers[i].minimumRank;
                 var maxRange = tiers[i].minimumRank;
@@ -562,7 +562,7 @@ public class FactionFeudWarAnimsScript : UIScreen
                 }
                 else
                 {
-                    maxRange = minRange + 1;
+                    maxRange = int.MaxValue;
                 }
 
                 if(myRank >= minRange && myRank < maxRange)
