@@ -650,10 +650,8 @@ public class FactionHomeController : UIScreen
 		{
 			if (entry == null)
 			{
-				// A null entry stops the whole reload rather than skipping it, so entries after it
-				// are not shown; the scroller is not refreshed and firstChatRefresh stays true on
-				// this path.
-				return;
+				// A null entry is skipped so the entries after it are still shown.
+				continue;
 			}
 			AddFactionMessageTile(entry, 1);
 		}
