@@ -102,7 +102,7 @@ public class FactionPlayerProfileController : PopupContentScreen
 
         UIScreen.ScreenInfo info = new UIScreen.ScreenInfo();
         AllianceUserData data = Singleton<AllianceManager>.Instance.GetAllianceUserData(_udid);
-        if (data == null) return;
+        if (data == null) { screenBelow.PreventTweens = screenBelowPreviousState; return; }
 
         info.Add(infoKey_UserData,     data);
         info.Add(infoKey_AllianceData, _alliance_data);
@@ -374,11 +374,15 @@ public class FactionPlayerProfileController : PopupContentScreen
     }
 
     /// <summary>
-    /// Any rank change rebuilds the officer buttons from the event's user data.
+    /// Any rank change rebuilds the officer buttons for the shown user.
     /// </summary>
     void onProcessSetMemberRankV2(AllianceUserData userDat, string prevRole)
     {
-        PopulateOfficerBar(userDat, allianceData);
+        if (userDat != null && userDat.Id == userId)
+        {
+            userData = userDat;
+        }
+        PopulateOfficerBar(userData, allianceData);
 
         if (playerInfoSlotController != null)
         {
