@@ -212,7 +212,7 @@ public class FactionPlayerProfileInfoSlotController : MonoBehaviour {
 		// A null league id skips the lookup; the league tile is then hidden.
 		pvpLeagueData = PVP_League == null ? null : DataManager<PVPLeaderboardDataManager, PVPLeaderboardData>.Instance.GetData( PVP_League, true );
 
-		noLeagueObject.SetActive( true );
+		noLeagueObject.SetActive( pvpLeagueData == null );
 		// leagueTile_Prefab is used as a scene object that is shown, hidden and populated here,
 		// not instantiated.
 		leagueTile_Prefab.SetActive( pvpLeagueData != null );
