@@ -51,10 +51,10 @@ public class FactionPlayerProfileStatTileController : MonoBehaviour {
 
 	public void OnClickInfo()
 	{
-		// The stored description is a localization key, resolved only at tap time.
+		// The stored description is already localized text, shown as given.
 		if( !string.IsNullOrEmpty( tooltipString ) )
 		{
-			string msg = LORNETIALocalization.Get( tooltipString );
+			string msg = tooltipString;
 			UIToolTipController.Instance.Show( toolTipRoot, toolTipConfig, msg );
 		}
 	}
