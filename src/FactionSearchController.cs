@@ -200,7 +200,7 @@ public class FactionSearchController : UIScreen
 
     void ShowRandomPublicFactions(int num)
     {
-        List<AllianceData> currentFactions = AllianceManager.Instance.OpenAlliances;
+        List<AllianceData> currentFactions = AllianceManager.Instance.OpenAlliances ?? new List<AllianceData>();
 
         int startingIdx = 0;
 
