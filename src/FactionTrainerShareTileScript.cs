@@ -64,6 +64,17 @@ public class FactionTrainerShareTileScript : FactionMessageTileControllerBase {
 				mMainWrestler.ResetTrainerSlot();
 				int idx = 0;
 
+				for (int j = 0; j < trainerSSPortraits.Length; j++) {
+					if (trainerSSPortraits[j] != null) {
+						trainerSSPortraits[j].gameObject.SetActive(false);
+					}
+				}
+				for (int j = 0; j < plusIcons.Length; j++) {
+					if (plusIcons[j] != null) {
+						plusIcons[j].SetActive(false);
+					}
+				}
+
 				// The message is a comma-separated list of "trainerId:level" pairs, for example
 				// "A:3,,B:5"; empty pieces are skipped.
 				var splits = entry.Message.Split(',');
