@@ -30,9 +30,9 @@ public class FadeVisibility : MonoBehaviour {
     /// <param name="targetGO">Target GO.</param>
     /// <param name="fader">Fader.</param>
     public static FadeVisibility InitFader(GameObject controllerGO, GameObject targetGO, FadeVisibility fader, float fadeDur = -1){
-        // Returns null, adding nothing, when a fader is already passed in.
+        // Returns the given fader, adding nothing, when a fader is already passed in.
         if (fader != null) {
-            return null;
+            return fader;
         }
 
         fader = controllerGO.AddComponent<FadeVisibility> ();
