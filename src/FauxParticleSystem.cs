@@ -260,10 +260,9 @@ public class FauxParticleSystem : MonoBehaviour {
         }
 
         // Once a die-out or one-shot system stops spawning, it waits for the longest lifetime
-        // handed out, then tears itself down. With OneShotCount set, this branch is taken on every
-        // frame, so the burst must already have fired; InitSystem's warm-up or an earlier pass has
-        // to reach CreateNewParticle first.
-        if ((DieOutCount != -1 && DieOutCounter >= DieOutCount) || OneShotCount != -1) {//hit our die out limit
+        // handed out, then tears itself down. A one-shot system enters this branch once its burst
+        // has fired.
+        if ((DieOutCount != -1 && DieOutCounter >= DieOutCount) || (OneShotCount != -1 && OneShotFired)) {//hit our die out limit
             // A total of zero or less never triggers the reset, so a system whose lifetimes are
             // all zero just keeps counting up here.
             if (DieOutCountDownCurrent > DieOutCountDownTotal && DieOutCountDownTotal > 0) {
