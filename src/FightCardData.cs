@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using MisaFen;
 
@@ -135,7 +136,7 @@ public class FightCardData : LoadableData
             // "Monday,Friday". Only the first day is kept, and the card becomes daily.
             try
             {				
-                StartTime = DateTime.Parse(colorInString);				
+                StartTime = DateTime.Parse(colorInString, CultureInfo.InvariantCulture);				
             }
             catch (Exception)
             {
@@ -150,7 +151,7 @@ public class FightCardData : LoadableData
         {
             try
             {			
-                EndTime = DateTime.Parse(colorInString);				
+                EndTime = DateTime.Parse(colorInString, CultureInfo.InvariantCulture);				
             }
             catch (Exception)
             {
@@ -241,16 +242,16 @@ public class FightCardData : LoadableData
                     _BattleHubTileArt = string.IsNullOrEmpty(str) ? null : "UI/FightCards/" + str;
                     break;
                 case "PrimaryColor_1":
-                    _PrimaryColor_1 = GetColorFromString(str);
+                    if (str.Trim().Length > 0) _PrimaryColor_1 = GetColorFromString(str);
                     break;
                 case "PrimaryColor_2":
-                    _PrimaryColor_2 = GetColorFromString(str);
+                    if (str.Trim().Length > 0) _PrimaryColor_2 = GetColorFromString(str);
                     break;
                 case "SecondaryColor_1":
-                    _SecondaryColor_1 = GetColorFromString(str);
+                    if (str.Trim().Length > 0) _SecondaryColor_1 = GetColorFromString(str);
                     break;
                 case "SecondaryColor_2":
-                    _SecondaryColor_2 = GetColorFromString(str);
+                    if (str.Trim().Length > 0) _SecondaryColor_2 = GetColorFromString(str);
                     break;
                 case "FreePlays":
                     _FreePlays = TFUtils.GetIntValue(str);
@@ -273,7 +274,7 @@ public class FightCardData : LoadableData
                     {
                         try
                         {
-                            StartTime = DateTime.Parse(str);
+                            StartTime = DateTime.Parse(str, CultureInfo.InvariantCulture);
                         }
                         catch (Exception)
                         {
@@ -288,7 +289,7 @@ public class FightCardData : LoadableData
                     {
                         try
                         {
-                            EndTime = DateTime.Parse(str);
+                            EndTime = DateTime.Parse(str, CultureInfo.InvariantCulture);
                         }
                         catch (Exception)
                         {
