@@ -5,8 +5,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Menu tile for one fight card. Populate must run before the first Update, because the timer reads
-/// currentFightCard every frame.
+/// Menu tile for one fight card. The timer reads currentFightCard every frame and skips it while
+/// it is null.
 /// </summary>
 public class FightCardSelectTile : ModeSelectPVETile
 {
@@ -68,7 +68,7 @@ public class FightCardSelectTile : ModeSelectPVETile
 
     /// <summary>
     /// Fills the tile from a fight card. With a null card only the end tween and timer are reset,
-    /// and the timer then reads the null card.
+    /// and the timer then skips the null card.
     /// </summary>
     public void Populate(FightCard card)
     {
@@ -272,6 +272,9 @@ public class FightCardSelectTile : ModeSelectPVETile
     void UpdateTimerDisplay(bool isInitializing)
     {
         if (!isInitializing && mIsEnded)
+            return;
+
+        if (currentFightCard == null)
             return;
 
         var timeRemaining = currentFightCard.GetTimeRemaining();
