@@ -207,9 +207,9 @@ public class FindDialogueOfferLinkData : FindDialogueLinkData
     {
         string d = LORNETIALocalization.Get("!!TOKEN_REDIRECT_OFFER");
         d = d.Replace("<offerName>", LORNETIALocalization.Get(offer.StoreItemName));
-        // The Store type set in the constructor is overwritten here, so after construction an
-        // offer tile always reports Loot.
-        LinkType = FindDialogueLinkType.Loot;
+        // The Store type set in the constructor is set again here, so after construction an
+        // offer tile always reports Store.
+        LinkType = FindDialogueLinkType.Store;
         Description = d;
     }
 
