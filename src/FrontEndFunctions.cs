@@ -127,12 +127,11 @@ public abstract class Redirect
                 redirect = new RedirectToGrabBag(localPath);
                 break;
 
-            // parts[1] is always "action" at this point, so the event lookup uses that segment as
-            // its id.
+            // The local path holds the event id.
             case "rbe":
-                if (parts.Length > 1 && !string.IsNullOrEmpty(parts[1]))
+                if (!string.IsNullOrEmpty(localPath))
                 {
-                    RBEEventData rbeEvent = DataManager<RBEEventDataManager, RBEEventData>.Instance.GetData(parts[1], true);
+                    RBEEventData rbeEvent = DataManager<RBEEventDataManager, RBEEventData>.Instance.GetData(localPath, true);
                     if (rbeEvent != null)
                     {
                         redirect = new RedirectToRBE(rbeEvent);
@@ -245,9 +244,10 @@ public abstract class Redirect
 
         if (league == null && !string.IsNullOrEmpty(bookId))
         {
-            // Index 0 throws if the book's league list is empty, and the call throws on null if
-            // the book id is unknown.
-            league = LeagueDataManager.GetLeagueListByBookID(bookId)[0];
+            // An unknown book id or an empty league list leaves the league null.
+            List<LeagueData> bookLeagues = LeagueDataManager.GetLeagueListByBookID(bookId);
+            if (bookLeagues != null && bookLeagues.Count > 0)
+                league = bookLeagues[0];
         }
     }
 
@@ -473,8 +473,15 @@ public class RedirectToMissions:Redirect
         tab = MissionMainController.MissionTab.None;
         if (!string.IsNullOrEmpty(localPath))
         {
-            // Case-insensitive enum parse; an unknown name throws instead of falling back to None.
-            tab = (MissionMainController.MissionTab)System.Enum.Parse(typeof(MissionMainController.MissionTab), localPath, true);
+            // Case-insensitive enum parse; an unknown name falls back to None.
+            try
+            {
+                tab = (MissionMainController.MissionTab)System.Enum.Parse(typeof(MissionMainController.MissionTab), localPath, true);
+            }
+            catch (ArgumentException)
+            {
+                tab = MissionMainController.MissionTab.None;
+            }
         }
     }
 
@@ -756,7 +763,9 @@ public class RedirectToModeSelect : Redirect
     {
         UIScreen.ScreenInfo dock = new UIScreen.ScreenInfo();
 
-        dock.Add("mode", mode);
+        // With no mode (no league found) the screen opens on its default mode.
+        if (mode.HasValue)
+            dock.Add("mode", mode);
         dock.Add("focusLeague", league);
 
         UIManager.Instance.QueuePush("frontEnd_battle_pve", dock);
