@@ -360,6 +360,7 @@ public class FrontEndWrestlerController : Singleton<FrontEndWrestlerController> 
 			
 			if(prefab == null) {
 				IsModelLoadingDone = true;
+				WrestlerScreenFadeController.Instance.HideBlackFade(null, false, 0.3f);
 				yield break;
 			}
 
@@ -577,7 +578,7 @@ public class FrontEndWrestlerController : Singleton<FrontEndWrestlerController> 
 			Transform wrestler = this.mLoadedWrestlerModels[n].transform;			
 			float rotY = wrestler.localEulerAngles.y;
 			// Eases local Y rotation toward 0 (or toward 360 when above 180) at three times the
-			// gap per second. Once it drops under 0.01 it snaps to 0 and the loop ends.
+			// gap per second. Once within 0.01 of 0 or 360 it snaps to 0 and the loop ends.
 			while(Mathf.Abs(rotY) > 0)
 			{
 				float direction = 0;
@@ -586,7 +587,7 @@ public class FrontEndWrestlerController : Singleton<FrontEndWrestlerController> 
 				
 				rotY += direction*Time.deltaTime*3;
 				
-				if(rotY <0.01f)
+				if(rotY <0.01f || rotY > 359.99f)
 				{
 					rotY = 0;
 				}
