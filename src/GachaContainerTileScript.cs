@@ -179,9 +179,8 @@ public class GachaContainerTileScript : MonoBehaviour
     {
         IconHolderObject.SetActive(false);
         RarityStarParent.SetActive(false);
-        // The lock overlay is hidden as well, so the tile ends up with no icon, no stars and no
-        // lock showing.
-        LockedGroup.SetActive(false);
+        // The lock overlay is shown in their place, so the tile shows only the lock.
+        LockedGroup.SetActive(true);
     }
 
     public void PopulateGachaRevealTile(RewardEntry entry,bool showCurrencyAmount = true, PosterTileMode posterTileMode = PosterTileMode.DisplayOnly)
