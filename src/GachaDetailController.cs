@@ -639,7 +639,7 @@ public class GachaDetailController : UIScreen
             return null;
 
         int loopCount = 0;
-        while (item == null && loopCount <= itemCount)
+        while (loopCount <= itemCount)
         {
             loopCount += 1;
             mCurrentFeaturedSSIndex += 1;
@@ -648,7 +648,7 @@ public class GachaDetailController : UIScreen
                 mCurrentFeaturedSSIndex = 0;
             }
             item = gachaEventData.GetFeaturedItem(mCurrentFeaturedSSIndex);
-            if (item.item.Poster != null && item.item.Poster.WrestlerToRecruit != null)
+            if (item != null && item.item != null && item.item.Poster != null && item.item.Poster.WrestlerToRecruit != null)
             {
                 return item;
             }
@@ -1313,17 +1313,21 @@ public class GachaDetailController : UIScreen
 
     private void PopulateRarityRange(int minStar, int maxStar)
     {
-        // This only hides the root. The stars below are still set from the out-of-range values.
-        if ((minStar <= 0) || (maxStar > 6))
+        // Stars are shown only for a rarity between 1 and 6.
+        if ((minStar <= 0) || (maxStar > 6) || (minStar > maxStar))
         {
             RarityRangeRoot.SetActive(false);
+            return;
         }
+        RarityRangeRoot.SetActive(true);
 
         WrestlerTileScript.SetRarityStars(minStar, RarityRangeMinStars);
         // The max stars are set only for a real range. When min equals max, the dash and max group
         // are hidden instead.
         if (minStar < maxStar)
         {
+            RarityRangeDash.SetActive(true);
+            RarityRangeMaxRoot.SetActive(true);
             WrestlerTileScript.SetRarityStars(maxStar, RarityRangeMaxStars);
         }
 
