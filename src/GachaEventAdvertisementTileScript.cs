@@ -115,7 +115,7 @@ public class GachaEventAdvertisementTileScript : MonoBehaviour {
 
 		// The width is read after the description text is set; it decides how far each scroll pass
 		// travels.
-		mPrefferedWidth = mTextDesc.rectTransform.GetWidth();
+		mPrefferedWidth = mTextDesc.preferredWidth;
 
 		SetScrollAnimation();
 	}
