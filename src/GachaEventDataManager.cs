@@ -36,7 +36,7 @@ public class GachaEventDataManager : DataManager<GachaEventDataManager, GachaEve
 			return 0;
 		}
 
-		// All three times are unsigned, so both subtractions below wrap around when the later time
+		// All three times are unsigned, so a subtraction would wrap around when the later time
 		// is already past.
 		uint currentTime = TFUtils.ServerTimeUtc.UnixTimestamp();
 		uint startTime = _gachastatus.Event.StartTime.UnixTimestamp();
@@ -45,9 +45,8 @@ public class GachaEventDataManager : DataManager<GachaEventDataManager, GachaEve
 		// Only read when the current time is before the start, so the wrap-around of an already
 		// started event is never returned.
 		uint startSecondsLeft = startTime - currentTime;
-		// Wraps to a very large value once the end has passed; callers get that value, not zero,
-		// for an ended event.
-		uint endSecondsLeft = endTime - currentTime;
+		// Zero once the end has passed, so callers get zero for an ended event.
+		uint endSecondsLeft = endTime > currentTime ? endTime - currentTime : 0;
 
 		if (currentTime < startTime) // countdown to the event is starting
 		{
