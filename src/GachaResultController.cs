@@ -336,7 +336,7 @@ public class GachaResultTileData
 					WrestlerData promotable = existingWrestler.Form as WrestlerData;
 					// Checks only one rarity step; Mode becomes Promote only when the shards cover
 					// that step's cost.
-					if (promotable != null && promotable.Rarity <= evoMaxRarity)
+					if (promotable != null && promotable.Rarity < evoMaxRarity)
 					{
 						ShardCost += promotable.PromotionShardCost;
 						if (InventoryShardAmount >= ShardCost)
