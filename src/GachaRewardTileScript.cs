@@ -41,6 +41,7 @@ public class GachaRewardTileScript : MonoBehaviour
     public void Populate(GachaRewardTileData data)
     {
         this.data = data;
+        isPosterOnClick = false;
 
         // clear out the previous tile
         itemSpawn.transform.DestroyAllChildren();
@@ -101,8 +102,7 @@ public class GachaRewardTileScript : MonoBehaviour
                 }
                 break;
         }
-        // The flag is never reset, so a tile once populated as a character keeps opening the
-        // poster screen after being repopulated with another type.
+        // The flag is reset on each populate, so only character tiles open the poster screen.
         if (isPosterOnClick)
         {
             tile.onClick = OnClickGachaPoster;
