@@ -574,7 +574,7 @@ public class GachaSequenceController : Singleton<GachaSequenceController>
 					baseWrestlerData = srk.BaseWrestler;
 				}
 				// Falls back to a lookup through the poster data when no SS group data was found.
-				if(baseWrestlerData == null)
+				if(baseWrestlerData == null && entry.ItemRewarded.Poster != null)
 				{
 					baseRarity = Mathf.Max(baseRarity, entry.ItemRewarded.Poster.Rarity);
 					wrestlerGroupID = entry.ItemRewarded.Poster.WrestlerToRecruit.GroupID;
@@ -877,7 +877,7 @@ public class GachaSequenceController : Singleton<GachaSequenceController>
 			}
 
 			// Shard progress bar update - found earlier, filters to only update if new Jaeger is shown, otherwise stays open and updates
-			if (revealItem.showNewJaegerDisplay)
+			if (revealItem.showNewJaegerDisplay && revealItem.currentWrestlerData != null)
 			{
 				// Set it up, animate it in
 				PrepShardDisplayTween.Play();
