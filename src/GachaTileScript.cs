@@ -62,6 +62,7 @@ public class GachaTileScript : MonoBehaviour
         // A null argument keeps the previously stored data.
         if ( data != null )
             this.data = data;
+        data = this.data;
 
         if ( !string.IsNullOrEmpty( data.eventStatus.Event.GachaArt ) && gachaArt != null )
         {
@@ -154,6 +155,10 @@ public class GachaTileScript : MonoBehaviour
             if ( Featured != null && Featured.item != null && Featured.item.Poster != null )
             {
                 PopulateSuperstar( Featured.item.Poster.ID );
+            }
+            else if ( superstarGroup != null )
+            {
+                superstarGroup.SetActive( false );
             }
         }
 
@@ -295,8 +300,12 @@ public class GachaTileScript : MonoBehaviour
     void PopulateRarityRange( int minStar, int maxStar )
     {
         // Stars are shown only for a rarity between 1 and 6.
-        if ( minStar <= 0 || maxStar > 6 )
+        if ( minStar <= 0 || maxStar > 6 || minStar > maxStar )
+        {
             RarityRangeRoot.SetActive( false );
+            return;
+        }
+        RarityRangeRoot.SetActive( true );
 
         WrestlerTileScript.SetRarityStars( minStar, RarityRangeMinStars);
 
@@ -304,6 +313,7 @@ public class GachaTileScript : MonoBehaviour
         // stars below.
         if ( minStar < maxStar )
         {
+            RarityRangeDash.SetActive( true );
             WrestlerTileScript.SetRarityStars( maxStar, RarityRangeMaxStars );
         }
 
