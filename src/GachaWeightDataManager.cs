@@ -51,6 +51,10 @@ public class GachaWeightDataManager : DataManager<GachaWeightDataManager, GachaW
 					case "gate":
 						continue;
 					}
+					if (column.Key.EndsWith("_Priority", StringComparison.Ordinal))
+					{
+						continue;
+					}
 				}
 				// Values that cannot convert to an integer throw here and abort the whole parse.
 				int weight = Convert.ToInt32(column.Value);
