@@ -219,10 +219,9 @@ public class GameAchievementDataDataManager : DataManager<GameAchievementDataDat
         key = key.Replace("<league_id>", league.ID );
         
         
-        // CheckFactionMileStone records the key as sent before the last-stage test below, so a key
-        // is used up by the first successful quest of the league, even one that is not its last
-        // stage.
-        if(CheckFactionMileStone(key) == true )
+        // The key is only recorded as sent by CheckFactionMileStone once the quest is found to be
+        // the last stage of the league.
+        if(AllianceManager.HasInstance && AllianceManager.Instance.PlayerAlliance.hasRealAllianceName() == true && Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.IsExperienced(key) == false )
         {
             bool is_last_stage_of_league = false;
             if(string.IsNullOrEmpty(_quest.UnlockLeagueID))
@@ -241,7 +240,7 @@ public class GameAchievementDataDataManager : DataManager<GameAchievementDataDat
             }
             
             //  if current quest is last quest, send milestone. 
-            if(is_last_stage_of_league)
+            if(is_last_stage_of_league && CheckFactionMileStone(key) == true)
             {
                 string[] wrestler_ids = OpponentWrestlerIDs();
                 string boss_wrestler_id = null;
