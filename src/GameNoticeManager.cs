@@ -265,10 +265,10 @@ public class GameNoticeManager : MisaFen.Singleton<GameNoticeManager>
 
     public void ServerOpDone(bool _success = true)
     {
-        if (_success && que.Count > 0)
+        if (que.Count > 0)
         {
-            // A failed call stays at the head and is tried again next, so a call that always fails
-            // stops the calls behind it.
+            // A failed call is dropped as well, so it never holds up the calls behind it; the
+            // next RefreshQue queues it again.
             que.RemoveAt(0);
         }
         active = false;
