@@ -585,8 +585,10 @@ public class GearEquipController : PopupContentScreen {
 	private void RefreshPopupAfterCraftSequence(){
 		Mode = PopupMode.MODE_EQUIP;
 		// Removes the crafted item from the end of the chain, so the next redraw works on the item
-		// before it.
-		Gears.RemoveAt(Gears.Count - 1);
+		// before it. The slot's own token stays, since the slot may still need more of it.
+		if (Gears.Count > 1) {
+			Gears.RemoveAt(Gears.Count - 1);
+		}
 
 		Populate(null);
 
