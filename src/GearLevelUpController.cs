@@ -92,7 +92,7 @@ public class GearLevelUpController : PopupContentScreen {
 		val_CurrentLevel.text = current_level.ToString();
 		val_NextLevel.text = next_level.ToString();
 		// max
-		if(GearGroupData.Tiers[next_level-1].MaxLevel) {
+		if(next_level-1 >= GearGroupData.TierCount || GearGroupData.Tiers[next_level-1].MaxLevel) {
 			val_NextLevel.text = LORNETIALocalization.Get("!!MAX");
 		}
 
@@ -131,12 +131,14 @@ public class GearLevelUpController : PopupContentScreen {
 		        temp.LoadItemTextureToImage(CostIcon);
 		    } catch(System.ArgumentException) {
 		    }
+		}
 
 
 
         /******************************* Gear Bonus *****************/
         string val_Bonus = "";
-        for(int j = 0; j < GearGroupData.Tiers[currentLevel].BaseBoosts.Length; ++j) {
+        // BaseBoosts is null for a tier that lists none (empty e0).
+        for(int j = 0; GearGroupData.Tiers[currentLevel].BaseBoosts != null && j < GearGroupData.Tiers[currentLevel].BaseBoosts.Length; ++j) {
             BoostData boosts = DataManager<BoostDataManager, BoostData>.Instance.GetData(GearGroupData.Tiers[currentLevel].BaseBoosts[j]);
             if(boosts == null) {
                 continue;
@@ -174,14 +176,13 @@ public class GearLevelUpController : PopupContentScreen {
 
 
 			// gear image
-            temp = new RewardEntry(gear_data.Slots[i].GearCurrency.CurrencyID, gear_data.Slots[i].GearCurrency.CurrencyAmount);
+            RewardEntry temp = new RewardEntry(gear_data.Slots[i].GearCurrency.CurrencyID, gear_data.Slots[i].GearCurrency.CurrencyAmount);
 
 			if( temp != null && i < val_GearImg.Length && val_GearImg[i] != null ) {
 					temp.LoadItemTextureToImage(val_GearImg[i]);
 			}
 
         }
-		}
     }
 
 
