@@ -517,7 +517,8 @@ public class GemMatch {
                     yield return PZGame.Instance.StartCoroutine(DropBlocks(runAsCoroutine));
                 }
                 else {
-                    DropBlocks(false);
+                    IEnumerator dropRoutine = DropBlocks(false);
+                    while (dropRoutine.MoveNext()) { }
                 }
                 List<GemMatch> gemMatchList = new List<GemMatch>();
                 if (board.FillListWithMatches(gemMatchList, 3, false, 0)) {
@@ -527,7 +528,8 @@ public class GemMatch {
                                 yield return PZGame.Instance.StartCoroutine(gm.CacheAIPriorityCoroutine(runAsCoroutine, 0, player, ignored, destroyed, pinned, false));
                             }
                             else {
-                                gm.CacheAIPriorityCoroutine(runAsCoroutine, 0, player, ignored, destroyed, pinned, inSubmission);
+                                IEnumerator nestedRoutine = gm.CacheAIPriorityCoroutine(runAsCoroutine, 0, player, ignored, destroyed, pinned, false);
+                                while (nestedRoutine.MoveNext()) { }
                             }
                         }
                     }
@@ -610,7 +612,8 @@ public class GemMatch {
                 yield return PZGame.Instance.StartCoroutine(DropBlocks(runAsCoroutine));
             }
             else {
-                DropBlocks(false);
+                IEnumerator dropRoutine = DropBlocks(false);
+                while (dropRoutine.MoveNext()) { }
             }
             List<GemMatch> gemMatchList = new List<GemMatch>();
             if (board.FillListWithMatches(gemMatchList, 3, false, 0)) {
@@ -624,7 +627,8 @@ public class GemMatch {
                             yield return PZGame.Instance.StartCoroutine(gm.CacheAIPriorityCoroutine(runAsCoroutine, 0, player, ignored, destroyed, pinned, false));
                         }
                         else {
-                            gm.CacheAIPriorityCoroutine(runAsCoroutine, 0, player, ignored, destroyed, pinned, inSubmission);
+                            IEnumerator nestedRoutine = gm.CacheAIPriorityCoroutine(runAsCoroutine, 0, player, ignored, destroyed, pinned, false);
+                            while (nestedRoutine.MoveNext()) { }
                         }
                         priority += gm.CachedAIPriority;
                     }
