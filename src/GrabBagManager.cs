@@ -35,7 +35,7 @@ public class GrabBagManager : Singleton<GrabBagManager> {
   }
 
   private IEnumerator Start() {
-    while (!DataManager<GrabBagDataManager, GrabBagData>.Instance.IsLoaded && !DataManager<GrabBagPoolDataManager, GrabBagPoolData>.Instance.IsLoaded) {
+    while (!DataManager<GrabBagDataManager, GrabBagData>.Instance.IsLoaded || !DataManager<GrabBagPoolDataManager, GrabBagPoolData>.Instance.IsLoaded) {
       yield return null;
     }
 
@@ -192,7 +192,7 @@ public class GrabBagManager : Singleton<GrabBagManager> {
       TFServerOp op = Multiplayer.Multiplayer.GrabBagOpen( SessionManager.Instance.theSession, bagID, grabBag.useToken, count, isBuy, null );
       ICMultiplayer.Instance.BlockTillMessage( ICMPMessageType.GRABBAG_OPEN, delegate(ICMPMessageType messType) {
         ICMessageResponse response = ICMultiplayer.Instance.GetMessageResponse( messType );
-        bool result = response != null && response.errorCode < 0;
+        bool result = response != null && response.errorCode == 0;
         if (onComplete != null) {
           onComplete( result );
         }
