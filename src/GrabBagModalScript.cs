@@ -569,6 +569,10 @@ public class GrabBagModalScript : UIScreen
 
     public void OnClickOpen()
     {
+        if (mIsOpening)
+        {
+            return;
+        }
         // For contract bags the server claim replaces the buy/open path. Its result arrives
         // through CashContractBagOpenCallback.
         if(UIManager.Instance.HCContracts_Active && mMode == GrabBagMode.CashContractBag) {
