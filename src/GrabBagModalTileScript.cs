@@ -377,25 +377,26 @@ public class GrabBagModalTileScript : MonoBehaviour
         
         // Waits until a sprite is assigned, since loose textures load asynchronously; loops
         // forever if none ever arrives.
-        while (ActiveImage.sprite == null)
+        while (ActiveImage.overrideSprite == null && ActiveImage.sprite == null)
         {
             yield return null;
         }
         
+		Sprite shownSprite = (ActiveImage.overrideSprite != null) ? ActiveImage.overrideSprite : ActiveImage.sprite;
 		Vector2 iconOrigSize = ActiveImageOrigSize;
 
         // Keeps the sprite's aspect ratio inside the original box. Example: box 100x100, sprite
         // 200x100 gives 100x50.
-        if (ActiveImage.sprite.bounds.size.x > ActiveImage.sprite.bounds.size.y)
+        if (shownSprite.bounds.size.x > shownSprite.bounds.size.y)
         {
-            ActiveImage.rectTransform.sizeDelta = new Vector2(iconOrigSize.x, (iconOrigSize.x * ActiveImage.sprite.bounds.size.y / ActiveImage.sprite.bounds.size.x));
+            ActiveImage.rectTransform.sizeDelta = new Vector2(iconOrigSize.x, (iconOrigSize.x * shownSprite.bounds.size.y / shownSprite.bounds.size.x));
         }
         else
         {
             // Guards against dividing by a zero height.
-            if (ActiveImage.sprite.bounds.size.y > 0)
+            if (shownSprite.bounds.size.y > 0)
             {
-                ActiveImage.rectTransform.sizeDelta = new Vector2((iconOrigSize.y * ActiveImage.sprite.bounds.size.x / ActiveImage.sprite.bounds.size.y), iconOrigSize.y);
+                ActiveImage.rectTransform.sizeDelta = new Vector2((iconOrigSize.y * shownSprite.bounds.size.x / shownSprite.bounds.size.y), iconOrigSize.y);
             }
         }
     }
