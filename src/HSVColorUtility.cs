@@ -173,11 +173,14 @@ public class HSVColorUtility : MonoBehaviour
 		HSVColorUtility.RGBToHSV(sourceColor, out vector.x, out vector.y, out vector.z);
 		float num = vector.x;
 		num += offsetPct;
-		// Only wraps values above 1. A negative offset that brings the hue below 0 is passed on as
-		// it is, and HSVToRGB's case 0 handles that range.
+		// Wraps values above 1 and below 0 back into the 0..1 range.
 		if (num > 1f)
 		{
 			num = Mathf.Clamp01(num - 1f);
+		}
+		else if (num < 0f)
+		{
+			num = Mathf.Clamp01(num + 1f);
 		}
 		Color white = new Color(0f, 0f, 0f, 0f);
 		white = HSVColorUtility.HSVToRGB(num, vector.y, vector.z);
