@@ -40,7 +40,8 @@ public class HUDConsumableFlyoutTileScript : MonoBehaviour
 		if (amountText != null)
 		{
 			// display how many do we have currently
-			int owned = (int)Singleton<WPGame>.Instance.Teams[0].Consumables[slot].count;
+			var consumables = Singleton<WPGame>.Instance.Teams[0].Consumables;
+			int owned = slot < consumables.Count ? (int)consumables[slot].count : 0;
 			string text = LORNETIALocalization.Get("!!BATTLE_CONSUMABLE_AMOUNT_OWNED");
 			text = text.Replace("<owned>", owned.ToString());
 			amountText.text = text;
