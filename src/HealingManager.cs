@@ -147,15 +147,17 @@ public class HealingManager : Singleton<HealingManager>
 
         if (totalHCRequired < 1)
         {
-            string[] wrestlerIDs = new string[wrestlers.Count];
+            List<string> wrestlerIDs = new List<string>();
             int index = 0;
             for (index = 0; index < wrestlers.Count; index++)
             {
-                // Every entry is read here, so a null wrestler in the list would fail even though
-                // the loop above skips nulls.
-                wrestlerIDs[index] = wrestlers[index].Form.ID;
+                // Null wrestlers are skipped here, as in the loop above.
+                if (wrestlers[index] != null)
+                {
+                    wrestlerIDs.Add(wrestlers[index].Form.ID);
+                }
             }
-            TFServerOp op = Multiplayer.Multiplayer.HealWrestlerListMax(Singleton<SessionManager>.Instance.theSession, wrestlerIDs, callback);
+            TFServerOp op = Multiplayer.Multiplayer.HealWrestlerListMax(Singleton<SessionManager>.Instance.theSession, wrestlerIDs.ToArray(), callback);
             Singleton<ICMultiplayer>.Instance.BlockTillMessage(ICMPMessageType.HEAL_WRESTLER_BATCH, null, op);
             op.Execute();
         }
