@@ -118,10 +118,10 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 					userDataDict["rank"] = userRank;
 				}
 				// The literal "[]" skips JSON parsing and yields an empty list. Any other value is
-				// parsed and cast to List<string>.
-				userDataDict["blocked_syndicate_ids"]				= blockedAllianceIds.Equals("[]") ? new List<string>() : (List<string>)Json.Deserialize(blockedAllianceIds);
-				userDataDict["pending_apply_syndicate_ids"]			= pendingAllianceRequestIds.Equals("[]") ? new List<string>() : (List<string>)Json.Deserialize(pendingAllianceRequestIds);
-				userDataDict["pending_invite_syndicate_ids"]		= pendingAllianceInviteIds.Equals("[]") ? new List<string>() : (List<string>)Json.Deserialize(pendingAllianceInviteIds);
+				// parsed and converted to List<string>.
+				userDataDict["blocked_syndicate_ids"]				= blockedAllianceIds.Equals("[]") ? new List<string>() : ((List<object>)Json.Deserialize(blockedAllianceIds)).ConvertAll<string>(Convert.ToString);
+				userDataDict["pending_apply_syndicate_ids"]			= pendingAllianceRequestIds.Equals("[]") ? new List<string>() : ((List<object>)Json.Deserialize(pendingAllianceRequestIds)).ConvertAll<string>(Convert.ToString);
+				userDataDict["pending_invite_syndicate_ids"]		= pendingAllianceInviteIds.Equals("[]") ? new List<string>() : ((List<object>)Json.Deserialize(pendingAllianceInviteIds)).ConvertAll<string>(Convert.ToString);
 				AllianceManager.Instance.LoadPlayerDataFromDict(userDataDict);
 				OverwriteUserRole(PlayerInfoScript.Instance.SaveData.PlayerData.ID, userRoleString, userRank);
 			}
