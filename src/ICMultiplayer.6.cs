@@ -798,9 +798,8 @@ public partial class ICMultiplayer
 		}
 
 		TFServerOp _rbeProgressOp = Multiplayer.Multiplayer.GetRulesBasedEventsProgress(Singleton<SessionManager>.Instance.theSession, null);
-		// The block waits for GET_RULES_BASED_EVENTS, not for the progress message this request
-		// sends.
-		Singleton<ICMultiplayer>.Instance.BlockTillMessage(ICMPMessageType.GET_RULES_BASED_EVENTS, null, _rbeProgressOp);
+		// The block waits for the progress message this request sends.
+		Singleton<ICMultiplayer>.Instance.BlockTillMessage(ICMPMessageType.GET_RULES_BASED_EVENTS_PROGRESS, null, _rbeProgressOp);
 		_rbeProgressOp.Execute();
 	}
 
