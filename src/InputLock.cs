@@ -139,6 +139,10 @@ public class InputLock : MonoBehaviour
 					// list entry with the same Lock value.
 					BoxCollider[] colliders = MisaFen.Singleton<MapCylinderController>.Instance.CylinderRootNode.GetComponentsInChildren<BoxCollider>(true);
 					_colliders.AddRange(colliders);
+					for (int i2 = 0; i2 < colliders.Length; ++i2)
+					{
+						excludes.Add(colliders[i2].gameObject);
+					}
 				}
 
 				for (int i1 = 0; i1 < _colliders.Count; ++i1)
