@@ -457,7 +457,7 @@ public class InventoryModalsScript : PopupContentScreen
 
                         if (!string.IsNullOrEmpty(mGrabBag.Data.DisplayName))
                         {
-                            SetTitle(info.Get<string>(mGrabBag.Data.DisplayName));
+                            SetTitle(mGrabBag.Data.DisplayName);
                         }
 
                         if (ItemDescription && mGrabBag.Data.Description != null)
@@ -865,6 +865,8 @@ public class InventoryModalsScript : PopupContentScreen
         if (UnavailableGO) UnavailableGO.SetActive(false);
         if (ButtonGetMore) ButtonGetMore.SetActive(false);
         if (ButtonFind) ButtonFind.SetActive(false);
+        if (ButtonOpen) ButtonOpen.SetActive(false);
+        if (ButtonConvertHealthPack) ButtonConvertHealthPack.SetActive(false);
         ButtonBG.gameObject.SetActive(false);
     }
 
