@@ -145,11 +145,14 @@ public class InventoryTileScript : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Boost tiles keep whatever data was there before; only quantity and click are updated.
+	/// Boost tiles set quantity, click and data; any running currency timer is stopped.
 	/// </summary>
 	public void Populate(BoostData boost, int aQuantity, Action<InventoryTileScript> click)
 	{
 		PopulateBase(aQuantity, click);
+		data = boost;
+		SwitchStackDisplay();
+		BeginCurrencyTimers();
 	}
 
 	public void OnClickItem()
