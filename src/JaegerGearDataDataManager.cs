@@ -69,7 +69,7 @@ public class JaegerGearDataDataManager : DataManager< JaegerGearDataDataManager,
 			int tier_index = _w.GearLevel-1; // tier index, gear level is 1 based
 			for( int i = 0; i < _w.GearSlotState.Length; i++ )
 			{
-				if( !data.Tiers[tier_index].IsSlotUnlocked( _w, i ) )
+				if( data.Tiers[tier_index].Slots[i] == null || !data.Tiers[tier_index].IsSlotUnlocked( _w, i ) )
 				{
 					continue;
 				}
@@ -146,7 +146,7 @@ public class JaegerGearDataDataManager : DataManager< JaegerGearDataDataManager,
 			// no gear slot passed, must query for gear slot itself
 			JaegerGroupGearData gear_data = DataManager<JaegerGearDataDataManager, JaegerGroupGearData>.Instance.GetData( _w.Form.GroupID );
 			int tier_index = _w.GearLevel - 1; // tier index is gear level-1
-			if( tier_index < 0 || tier_index >= gear_data.TierCount )
+			if( gear_data == null || tier_index < 0 || tier_index >= gear_data.TierCount )
 			{
 				return GearSlotState.GEAR_FIND;
 			}
