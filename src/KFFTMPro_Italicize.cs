@@ -52,6 +52,8 @@ public class KFFTMPro_Italicize : MonoBehaviour {
         // Loop through all characters
         for (int i = 0; i < characterCount; ++i)
         {
+            if (!textInfo.characterInfo[i].isVisible)
+                continue;
             // Each character's vertices live in the mesh of its material, so the index is used in
             // that mesh.
             int vIdx = textInfo.characterInfo[i].vertexIndex;

@@ -101,6 +101,7 @@ namespace TMPro
         public char character;
         public int vertexIndex;
         public int materialReferenceIndex;
+        public bool isVisible;
     }
 
     public struct TMP_MeshInfo
@@ -200,7 +201,7 @@ namespace TMPro
             for (int i = 0; i < count; i++)
             {
                 char ch = visible[i];
-                info.characterInfo[i] = new TMP_CharacterInfo { character = ch, vertexIndex = i * 4, materialReferenceIndex = 0 };
+                info.characterInfo[i] = new TMP_CharacterInfo { character = ch, vertexIndex = i * 4, materialReferenceIndex = 0, isVisible = !char.IsWhiteSpace(ch) };
                 mesh.vertices[i * 4] = new Vector3(x, y - m_fontSize, 0f);
                 mesh.vertices[i * 4 + 1] = new Vector3(x, y, 0f);
                 mesh.vertices[i * 4 + 2] = new Vector3(x + advance, y, 0f);
