@@ -119,9 +119,6 @@ public class LORNETIASceneManager : LORNETIASingleton<LORNETIASceneManager>
 		} else {
 			this.currentLevelName = name;
 		}
-        // Runs before the load starts, so it repairs objects from the outgoing scene rather than
-        // the one being loaded.
-        FixAudioMixersInLevel();
 		StartCoroutine(DoLevelLoad(this.currentLevelName));
 	}
 	
@@ -152,7 +149,6 @@ public class LORNETIASceneManager : LORNETIASingleton<LORNETIASceneManager>
 			this.currentLevelName = name;
 		}
 		
-		FixAudioMixersInLevel();
 		StartCoroutine(DoLevelLoadAdditive(this.currentLevelName));
 	}
 	
@@ -245,6 +241,7 @@ public class LORNETIASceneManager : LORNETIASingleton<LORNETIASceneManager>
 		// The synchronous load only completes on the next frame, so the counter and the callback
 		// wait one frame.
 		yield return null;
+		FixAudioMixersInLevel();
 
 		mLevelLoadCounter--;
 		
@@ -258,6 +255,7 @@ public class LORNETIASceneManager : LORNETIASingleton<LORNETIASceneManager>
 		
 		Application.LoadLevelAdditive(levelName);
 		yield return null;
+		FixAudioMixersInLevel();
 
 		mLevelLoadCounter--;
 		
