@@ -154,11 +154,11 @@ public class LORNETIAText : Text
 		}
 		else
 		{
-			// The locked case has no minimum-size bound.
+			// The locked case is also bounded by the minimum size.
 			if (Lock == true)
 			{
 				// case: lock size: only shrink until the longest word fits on one line
-				while (IsMidWordLineBreakPrevented() == false)
+				while (fontSize > minFontSize && IsMidWordLineBreakPrevented() == false)
 				{
 					fontSize -= 1;
 				}
