@@ -61,10 +61,11 @@ public class LeagueManager : Singleton<LeagueManager>
 
                     int selectedTemplateIndex = 0;
                     string selectedTemplateID = string.Empty;
-                    // Subtracts weights in list order and picks the entry that brings the
-                    // remainder to zero or below, so with weights 3 and 1 the first entry in the
-                    // shuffled list always wins. If every weight is zero the loop never runs and
-                    // the empty ID is looked up.
+                    // Rolls a value from 1 to the total weight, then subtracts weights in list
+                    // order and picks the entry that brings the remainder to zero or below. If
+                    // every weight is zero the loop never runs and the empty ID is looked up.
+                    if (totalWeight > 0)
+                        totalWeight = UnityEngine.Random.Range(1, totalWeight + 1);
                     while (totalWeight > 0)
                     {
                         totalWeight -= weightedTemplates[selectedTemplateIndex].Weight;
