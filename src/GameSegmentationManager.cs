@@ -571,7 +571,8 @@ public class GameSegmentationManager : DetachedSingleton<GameSegmentationManager
 
 			if (type != WPAdsPlacementType.unknown)
 			{
-				placementsAccumulative.Add(type, placement);
+				// A later entry of the same placement type replaces the earlier one.
+				placementsAccumulative[type] = placement;
 			}
 		}
 

@@ -338,7 +338,7 @@ public class LeanplumVars
 						// IsOfferActive treats a null bound as open.
 						try
 						{
-							OfferStartDates[i] = System.DateTime.Parse(splitOffer[1]);
+							OfferStartDates[i] = System.DateTime.Parse(splitOffer[1], System.Globalization.CultureInfo.InvariantCulture);
 						}
 						catch (Exception)
 						{
@@ -348,7 +348,7 @@ public class LeanplumVars
 						{
 							try
 							{
-								OfferEndDates[i] = System.DateTime.Parse(splitOffer[2]);
+								OfferEndDates[i] = System.DateTime.Parse(splitOffer[2], System.Globalization.CultureInfo.InvariantCulture);
 							}
 							catch (Exception)
 							{
@@ -466,9 +466,8 @@ public class LeanplumVars
 			var type = info.parse(placementStr);
 			if (type != WPAdsPlacementType.None)
 			{
-				// Add throws on a duplicate placement type, so two entries that parse to the same
-				// type abort the whole update.
-				placements.Add(type, info);
+				// A later entry that parses to the same placement type replaces the earlier one.
+				placements[type] = info;
 			}
 		}
 
