@@ -263,11 +263,11 @@ public class LinkBonusController : Singleton<LinkBonusController>
         // Find match for this wrestler within the list
         for (int i = 0; i < wrestler_list.Length; i++)
         {
-            // A null slot ends the whole search for this wrestler, so teammates after the gap are
-            // never checked. The callers only skip a null target.
+            // A null slot is skipped, so teammates after the gap are still checked.
+            // The callers only skip a null target.
             if (wrestler_list[i] == null)
             {
-                return;
+                continue;
             }
             else if (target_wrestler == wrestler_list[i])
             {
