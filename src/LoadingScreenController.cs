@@ -328,7 +328,7 @@ public class LoadingScreenController : Singleton<LoadingScreenController>
 				}
 
 				// preload battle background
-				if(AddToLoadList(Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ID + "_BattleBG"))
+				if(Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest != null && AddToLoadList(Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ID + "_BattleBG"))
 				{
 					Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.LoadBattleBGAssetBundleAsync(PreloadDoneCallback, (object)(Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ID + "_BattleBG"));
 				}
