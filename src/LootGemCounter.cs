@@ -43,13 +43,14 @@ public class LootGemCounter : Singleton<LootGemCounter>
     if (WPGame.HasInstance)
     {
       string toText = string.Empty;
-      // The local shadows the field; this is the number of loot drops earned, not gems destroyed.
-      int lootGemCount = GetEarnedLootCount();
+      // The local shadows the field; this is the number of loot gems the user has destroyed.
+      WPGame.TeamInfo team = Singleton<WPGame>.Instance.GetTeam(PlayerType.User);
+      int lootGemCount = team != null ? (int)team.lootGemCount : 0;
       if (lootGemCount != this.lootGemCount)
       {
         this.lootGemCount = lootGemCount;
-        // Passing the earned count back in as a gem count gives the tier used to choose the
-        // denominator, so the label and threshold come from that value and not the raw gem total.
+        // The tier earned for the destroyed gem count chooses the denominator, so the label
+        // and threshold come from the raw gem total.
         int count = GetEarnedLootCountForNumDestroyedLootGems(lootGemCount);
 
         switch(count)
