@@ -453,7 +453,9 @@ public class LootInfoController : PopupContentScreen
 			for (int i = battles.Count - 1; i >= 0; i--) {
 				QuestData battle = battles [i];
 				RewardEntry re = GetFightCardOneTimeReward (fightCard, battle);
-				CreateRewardTile (rewardGridGuaranteed.gameObject, new RewardRangeEntry(re, re.Amount), rewardTilePrefab);
+				if (re != null) {
+					CreateRewardTile (rewardGridGuaranteed.gameObject, new RewardRangeEntry(re, re.Amount), rewardTilePrefab);
+				}
 			}
 		}
 	}
@@ -770,7 +772,7 @@ public class LootInfoController : PopupContentScreen
 		}
 		RewardsSequence = StartCoroutine (SimRewards_Presentation_Sequence(_rewards));
 
-		if (bOneTime || Quest != null && Quest.ReplayLimit > 0) {
+		if (bOneTime || Quest == null || Quest.ReplayLimit > 0) {
 			ICMultiplayer.Instance.onProcessSimBattleUpdate -= SimMatchWithReplayLimit_CompleteCallback;
 
 			// One Time Only Success
