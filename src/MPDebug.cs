@@ -80,10 +80,10 @@ public class MPDebug : DetachedSingleton<MPDebug>
         }
 
         // alreadySelected is never added to, so the loop below exits on its first check and
-        // repeats are possible. With no unlocked innate cards, innateCards[0] throws.
+        // repeats are possible. With no unlocked innate cards, every slot is left null.
         List<int> alreadySelected = new List<int>();
 
-        for (int i = 0; i < length; i++)
+        for (int i = 0; i < length && innateCards.Count > 0; i++)
         {
             int index = UnityEngine.Random.Range(0, innateCards.Count);
 
@@ -197,15 +197,14 @@ public class MPDebug : DetachedSingleton<MPDebug>
         data.Append("[");
         for (int i = 0; i < cards.Length; i++)
         {
-            if (i > 0)
-            {
-                data.Append(",");
-            }
-
-            // A null card still takes a comma slot but writes nothing, which leaves an empty
-            // element between commas.
+            // A null card is skipped and writes no comma, so no empty element appears.
             if (cards[i] != null)
             {
+                if (data.Length > 1)
+                {
+                    data.Append(",");
+                }
+
                 data.Append(SerializeACardForPVP(cards[i]));
             }
         }
