@@ -452,7 +452,10 @@ public class MailMainController : UIScreen
                 {
                     rewardBody = rewardBody.Replace("<Tournament>", MisaFen.LORNETIALocalization.Get(entry.TournamentName));
                     rewardBody = rewardBody.Replace("<League>", MisaFen.LORNETIALocalization.Get(leaderboardData.LeagueName));
-                    rewardBody = rewardBody.Replace("<League_Pre>", MisaFen.LORNETIALocalization.Get(prevLeaderboardData.LeagueName));
+                    if (prevLeaderboardData != null)
+                    {
+                        rewardBody = rewardBody.Replace("<League_Pre>", MisaFen.LORNETIALocalization.Get(prevLeaderboardData.LeagueName));
+                    }
                     _md.Body = rewardBody;
                 }
             }
@@ -644,6 +647,7 @@ public class MailMainController : UIScreen
         ScrollerController s = GetScroller(Type);
         if (cat == "Inbox")
         {
+            mMessageCellList.Clear();
             PopulateScrollerDataFromMessageMailbox(box);
             if (Type == NoticeType.Messages)
             {
@@ -898,7 +902,6 @@ public class MailMainController : UIScreen
             {
                 temp.Add(_md);
                 mNeedNotification = true;
-                break;
             }
         }
         foreach (MailData _md in temp)
