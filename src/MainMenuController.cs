@@ -103,7 +103,7 @@ public class MainMenuController : Singleton<MainMenuController>
         }
         UIManager.Instance.QueuePush(prefabName, null);
 
-        while (SessionManager.Instance == null &&
+        while (SessionManager.Instance == null ||
             ICWaitIndicator.Instance == null)
         {
             yield return null;
