@@ -519,6 +519,9 @@ public class MapCylinderNodeScript : MonoBehaviour
 			MapCylinderNodeScript nextQuest = GetNextQuest( j );
 			// GetNextQuest can return null here when the chain has no quest node. Lines[j] is also
 			// expected to have been created by DrawLine for this index.
+			if ( nextQuest == null ) {
+				continue;
+			}
 			if ( nextQuest.MapNodeData.ProgressionStatus != MapProgression.Locked ) {
 				unlockedLineColor = theme.GetPathColor( nextQuest.MapNodeData.PathType );
 			}
@@ -659,10 +662,12 @@ public class MapCylinderNodeScript : MonoBehaviour
 
 	List<LineRenderer> mWalkLines = new List<LineRenderer>();
 	List<MapCylinderNodeScript> mEndNodes = new List<MapCylinderNodeScript>();
+	List<int> mWalkPaths = new List<int>();
 	public IEnumerator UnlockWalkLine()
 	{
 		mWalkLines.Clear();
 		mEndNodes.Clear();
+		mWalkPaths.Clear();
 		List<MapCylinderNodeScript> unlockNodes = new List<MapCylinderNodeScript>();
 
 		for ( int i = 0; i < 2; i++ ) {
@@ -700,6 +705,7 @@ public class MapCylinderNodeScript : MonoBehaviour
 				mWalkLines.Add( walkLine );
 				MisaFen.Singleton<MapCylinderController>.Instance.PlayLineLoopSound( true );
 				mEndNodes.Add( nextNode );
+				mWalkPaths.Add( i );
 				walkLine.endWidth = walkLine.startWidth = MisaFen.Singleton<MapCylinderController>.Instance.LineWidth;
 				// Color walk line
 				MapNodeTemplateData data = MisaFen.Singleton<LeagueManager>.Instance.GetLeagueMapTemplateData( MapNodeData.Quest.League.ID, 0 );
@@ -710,14 +716,14 @@ public class MapCylinderNodeScript : MonoBehaviour
 					theme = DataManager<MapThemeDataManager, MapThemeData>.Instance.GetData( data.BGTheme, true );
 				}
 				if ( theme != null ) {
-					// mEndNodes[i] and mWalkLines[i] line up with i only while path 0 exists. Both
-					// lists are filled in the same order as the paths.
-					walkLineColor = theme.GetPathColor( mEndNodes[i].MapNodeData.PathType );
+					// Uses this path's end node directly, since the lists skip paths with no
+					// next quest.
+					walkLineColor = theme.GetPathColor( nextNode.MapNodeData.PathType );
 				}
 
 				// The walk line's colour comes from the destination quest's PathType, not this
 				// node's.
-				mWalkLines[i].endColor = mWalkLines[i].startColor = walkLineColor;
+				walkLine.endColor = walkLine.startColor = walkLineColor;
 			}
 		}
 
@@ -740,7 +746,8 @@ public class MapCylinderNodeScript : MonoBehaviour
 		float travelDuration = MisaFen.Singleton<MapCylinderController>.Instance.TravelSpeed;
 		int currentVertCount = 0;
 		int totalVertsCount = 0;
-		foreach ( int nLines in LineSegmentCounts[n] ) {
+		int p = mWalkPaths[n];
+		foreach ( int nLines in LineSegmentCounts[p] ) {
 			totalVertsCount += nLines;
 		}
 
@@ -751,17 +758,17 @@ public class MapCylinderNodeScript : MonoBehaviour
 		float timePast = 0;
 		float actualTimePast = Time.realtimeSinceStartup;
 
-		for ( int j = 0; j < LinePath[n].Count - 1; j++ ) {
+		for ( int j = 0; j < LinePath[p].Count - 1; j++ ) {
 			Transform[] segmentPath = new Transform[2];
-			segmentPath[0] = LinePath[n][j];
-			segmentPath[1] = LinePath[n][j + 1];
+			segmentPath[0] = LinePath[p][j];
+			segmentPath[1] = LinePath[p][j + 1];
 
 			// Stops one short of each hop's vertex count, so the walk line has slightly fewer
 			// vertices than the drawn line.
-			for ( int k = 0; k < LineSegmentCounts[n][j] - 1; k++ ) {
+			for ( int k = 0; k < LineSegmentCounts[p][j] - 1; k++ ) {
 				currentVertCount++;
 				mWalkLines[n].positionCount = currentVertCount;
-				Vector3 pos = iTween.PointOnPath( segmentPath, (float)k / (float)LineSegmentCounts[n][j] );
+				Vector3 pos = iTween.PointOnPath( segmentPath, (float)k / (float)LineSegmentCounts[p][j] );
 				mWalkLines[n].SetPosition( currentVertCount - 1, pos );
 
 				yield return new WaitForSeconds( timeIncrement );
