@@ -235,6 +235,10 @@ public class MapCylinderSpinWithMouse : MonoBehaviour
                                 Vector2 delta = prevTouches != null && prevTouches.Length > 0 ? (inputTouches[0].position - prevTouches[0].position) : Vector2.zero;
                                 theSpeed = new Vector3(-delta.x / TouchDragSensitivity, delta.y / TouchDragSensitivity, 0);
                             }
+                            else if (inputTouches[0].phase == UnityEngine.TouchPhase.Stationary)
+                            {
+                                theSpeed = Vector3.zero;
+                            }
                             else if (inputTouches[0].phase == UnityEngine.TouchPhase.Ended)
                             {
                                 dragging = false;
