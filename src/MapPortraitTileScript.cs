@@ -55,10 +55,10 @@ public class MapPortraitTileScript : MonoBehaviour
 	{
 		if (nodeToAlign != null) mMapNodeToAlign = nodeToAlign;
 
-		if (FightCardManager.Instance != null)
+		if (FightCardManager.Instance != null && mMapNodeToAlign.MapNodeData.Quest != null)
 		{
-			// Quest.League is read before the null quest check below, so the node must already
-			// have a quest here.
+			// Quest.League is read before the null quest check below, so it is only read when
+			// the node has a quest.
 			isFightCard = FightCardManager.Instance.GetFightCardOfLeagueID(mMapNodeToAlign.MapNodeData.Quest.League.ID) != null;
 		}
 
