@@ -11,7 +11,8 @@ public class MatchRectSize : MonoBehaviour
     private Vector2 lastKnownSize;
 
     /// <summary>
-    /// Only the exact pair (-1, -1) means unset. (-1, 200) is used as a bound, with -1 on x.
+    /// Only the exact pair (-1, -1) means unset. (-1, 200) bounds y only: a negative max leaves its
+    /// axis unbounded.
     /// </summary>
     public Vector2 minSize = new Vector2(-1, -1);
     public Vector2 maxSize = new Vector2(-1, -1);
@@ -46,14 +47,14 @@ public class MatchRectSize : MonoBehaviour
 
                     if (maxSizeIsValid && minSizeIsValid)
                     {
-                        newSizeDetected.x = Mathf.Clamp(newSizeDetected.x, minSize.x, maxSize.x);
-                        newSizeDetected.y = Mathf.Clamp(newSizeDetected.y, minSize.y, maxSize.y);
+                        newSizeDetected.x = maxSize.x < 0 ? Mathf.Max(newSizeDetected.x, minSize.x) : Mathf.Clamp(newSizeDetected.x, minSize.x, maxSize.x);
+                        newSizeDetected.y = maxSize.y < 0 ? Mathf.Max(newSizeDetected.y, minSize.y) : Mathf.Clamp(newSizeDetected.y, minSize.y, maxSize.y);
                     }
 
                     else if ((maxSizeIsValid && !minSizeIsValid))
                     {
-                        newSizeDetected.x = Mathf.Min(newSizeDetected.x, maxSize.x);
-                        newSizeDetected.y = Mathf.Min(newSizeDetected.y, maxSize.y);
+                        newSizeDetected.x = maxSize.x < 0 ? newSizeDetected.x : Mathf.Min(newSizeDetected.x, maxSize.x);
+                        newSizeDetected.y = maxSize.y < 0 ? newSizeDetected.y : Mathf.Min(newSizeDetected.y, maxSize.y);
                     }
                     else if (!maxSizeIsValid)
                     {
