@@ -27,8 +27,8 @@ public class MaterialTransparencyEffect : MonoBehaviour
     void Start()
     {
 
-        // ChildObj is read here before the null check, so the else branch below only runs if
-        // ChildObj is null.
+        // ChildObj is read here before the null check; the material setup below then runs on
+        // the collected renderers.
         mRenderers = new Renderer[ChildObj.Length];
         if (ChildObj != null)
         {
@@ -38,7 +38,6 @@ public class MaterialTransparencyEffect : MonoBehaviour
             }
         }
 
-        else
         {
             for (int i = 0; i < mRenderers.Length; i++)
             {
@@ -103,7 +102,7 @@ public class MaterialTransparencyEffect : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if (mRenderers[0] == null)
+        if (mRenderers.Length == 0 || mRenderers[0] == null)
         {
             return;
         }
