@@ -102,9 +102,12 @@ public class MileStoneChatEntry : ChatEntryInfo
 			string Type_str = msg_dict.LoadString ("Type", string.Empty);
 
 			if (!string.IsNullOrEmpty (Type_str)) {
-				// Unlike the base class, an unknown type name throws here instead of falling back
-				// to Chat.
-				this.Type = (EType)System.Enum.Parse (typeof(EType), Type_str);
+				// As in the base class, an unknown type name falls back to Chat.
+				try {
+					this.Type = (EType)System.Enum.Parse (typeof(EType), Type_str);
+				} catch (System.ArgumentException) {
+					this.Type = EType.Chat;
+				}
 			}
 
 
