@@ -35,7 +35,8 @@ public class KFFWWWManager : LORNETIASingleton<KFFWWWManager> {
 	}
 	private UnityWebRequest _newWWW(string url, Dictionary<string, string>headers)
 	{
-		UnityWebRequest www = UnityWebRequest.Post(url, headers);
+		UnityWebRequest www = UnityWebRequest.Post(url, string.Empty);
+		if (headers != null) foreach (KeyValuePair<string, string> h in headers) www.SetRequestHeader(h.Key, h.Value);
 		// Sends a fixed Content-Length body instead of chunked encoding.
 		www.chunkedTransfer = false;
 		return www;
@@ -89,9 +90,8 @@ public class KFFWWWManager : LORNETIASingleton<KFFWWWManager> {
 			{
 				if (info.IsActive)
 				{
-					// Also keeps waiting while aborted, so an aborted request holds this loop
-					// until the info is gone or the check below ends it.
-					do yield return 0; while (info.IsActive || info.aborted);
+					// Keeps waiting while the request is active; the check below then ends the wait.
+					do yield return 0; while (info.IsActive);
 				}
 			}
 			yield return 0;
@@ -376,6 +376,7 @@ public class KFFWWWManager : LORNETIASingleton<KFFWWWManager> {
 								// With no retry left, the info leaves the queue with this error,
 								// and callers see it through error.
 								info.error = "Timed out & exceeded retry limit";
+								info.Abort();
 							}
 						}
 						break;
