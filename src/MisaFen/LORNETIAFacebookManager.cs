@@ -209,10 +209,10 @@ namespace MisaFen
             if (!initialized && !initializing)
             {
                 Init();
-                while (initializing)
-                {
-                    yield return null;
-                }
+            }
+            while (initializing)
+            {
+                yield return null;
             }
             if (initialized)
             {
@@ -356,8 +356,8 @@ namespace MisaFen
             string error = null;
             object retVal = null;
 
-            // When the SDK reports a transport error, error stays null and retVal is null. Login
-            // is then treated as a success, with no fields updated.
+            // When the SDK reports a transport error, that error is passed on and retVal is null,
+            // with no fields updated.
             if (string.IsNullOrEmpty(result.Error))
             {
                 IDictionary<string, object> dict = result.ResultDictionary;
@@ -469,6 +469,10 @@ namespace MisaFen
                     // isLoggedIn unchanged.
                     error = LORNETIALocalization.Get("!!FB_GET_INVALID_RESPONSE");
                 }
+            }
+            else
+            {
+                error = result.Error;
             }
 
             if (error == null)
