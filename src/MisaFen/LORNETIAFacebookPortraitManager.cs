@@ -96,8 +96,7 @@ namespace MisaFen
                 if (info.callback != null) info.callback(info2.texture, null);
             }
 
-            // Stopping the coroutine with CancelLoad skips this, so the slot counter is never
-            // decremented and later loads can stall.
+            // Stopping the coroutine with CancelLoad skips this; CancelLoad resets the slot counter.
             KFFWWWManager.Instance.DestroyWWW(info2);
 
             --loadCount;
@@ -108,6 +107,7 @@ namespace MisaFen
             // Stops every pending and running portrait load started through the string overload,
             // and none of their callbacks fire.
             StopCoroutine("LoadPortraitCoroutine");
+            loadCount = 0;
         }
 
         private void CachePortrait(string facebookUserID, Texture2D portrait)
