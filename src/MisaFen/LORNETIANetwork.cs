@@ -375,6 +375,9 @@ namespace MisaFen
 			
 			// Walk backwards so RemoveAt(i) does not skip the next entry.
 			for (int i = wwwList.Count - 1; i >= 0; i --) {
+				if (i >= wwwList.Count) {
+					continue;
+				}
 				WWWInfo info = wwwList [i];
 				
 				if (info.queued) { //still in queue waiting to be executed
@@ -392,13 +395,14 @@ namespace MisaFen
 								info.active = true;
 								activeRequestCount ++;
 							} else {
+								wwwList.RemoveAt (i);
+								info.queued = false;
+								
 								if (info.callback != null) {
 									if (info.callback != null) {
 										info.callback (info, null, null, info.callbackParam);
 									}
 								}
-								
-								wwwList.RemoveAt (i);
 							}
 						} else {
 							WWW www;
@@ -426,13 +430,14 @@ namespace MisaFen
 								
 								activeRequestCount ++;
 							} else {
+								wwwList.RemoveAt (i);
+								info.queued = false;
+								
 								if (info.callback != null) {
 									if (info.callback != null) {
 										info.callback (info, null, null, info.callbackParam);
 									}
 								}
-								
-								wwwList.RemoveAt (i);
 							}
 						}
 					}
@@ -505,17 +510,18 @@ namespace MisaFen
 						err = ((info.www == null) ? null : info.www.error);
 					}
 
-					if (info.callback != null) {
-						if (hasResult) {
-							info.callback (info, obj, err, info.callbackParam);
-						}
-					}
-
 					wwwList.RemoveAt (i);
 					
 					// Each entry here held a slot when it became active, so finishing it frees
 					// one.
 					activeRequestCount --;
+					info.active = false;
+
+					if (info.callback != null) {
+						if (hasResult) {
+							info.callback (info, obj, err, info.callbackParam);
+						}
+					}
 				}
 			}
 		}
