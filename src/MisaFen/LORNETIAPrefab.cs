@@ -92,8 +92,10 @@ namespace MisaFen {
 			this.DestroyInstance();
 			
 			// destroy child objects.
-			foreach(Transform childTransform in this.transform)
+			while(this.transform.childCount > 0)
 			{
+				Transform childTransform = this.transform.GetChild(0);
+				
 				// Every child is removed, not only a previous instance.
 				if(oldName == null)
 				{
