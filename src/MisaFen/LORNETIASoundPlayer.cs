@@ -281,7 +281,7 @@ namespace MisaFen
 
         public void PlayAbilitySoundFromPackage(AbilityState _ab, int _nth)
         {
-            if (!AbilityClips.ContainsKey(_ab.Owner))
+            if (!AbilityClips.ContainsKey(_ab.Owner) || AbilityClips[_ab.Owner][_ab.Index] == null)
                 return;
 
             // An index past the end of a registered slot plays nothing.
