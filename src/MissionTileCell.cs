@@ -215,6 +215,7 @@ public class MissionTileCell : ScrollerDataBase
 		if (this.FTUE_ForceClaimable)
 		{
 			this.MSClaimableEntry = this.Event.SegmentData.SegmentEntries[0].MilestoneReward.MilestoneEntries[0];
+			this.claimable = true;
 		}
 	}
 }
