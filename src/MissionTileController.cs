@@ -190,7 +190,7 @@ public class MissionTileController : MonoBehaviour
                         // Leaving the switch early keeps the go button visible and skips the
                         // claim-holder hide, so with no event the claim holder keeps whatever
                         // state it had before.
-                        if (Cell.Event == null)
+                        if (Cell == null || Cell.Event == null)
                             break;
                         // Mission-type events whose condition is "mission" hide the go button,
                         // since the target is the mission screen that is already open.
@@ -670,7 +670,7 @@ public class MissionTileController : MonoBehaviour
         // {2} and {3} type labels.
         description.text = string.Format(_entry.PointMethod.PointTypeDescription, expectedPointInfo, count, subDesc, subDesc2);
 
-        List<RewardEntry> allRewards = Cell.MSEntry.RewardEntries;
+        List<RewardEntry> allRewards = Cell.MSEntry != null ? Cell.MSEntry.RewardEntries : new List<RewardEntry>();
 
         // Holders are destroyed only when the reward count changes; otherwise the existing item
         // tiles are reused and repopulated.
