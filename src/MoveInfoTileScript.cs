@@ -187,6 +187,10 @@ public class MoveInfoTileScript : MonoBehaviour
 				// Reset to white before the unlocked tints, because a previous locked state may
 				// have left these graphics grey.
 				SetGreyOutColor(Color.white);
+				foreach (var graphic in GreyedOutOnUnlock)
+				{
+					graphic.color = Color.white;
+				}
 				MoveName.color = cell.ability.Form.GetGemColorForText();
 				
                 foreach (var graphic in HideOnLocked)
@@ -199,9 +203,8 @@ public class MoveInfoTileScript : MonoBehaviour
 				}
 				if(!equip)
 				{
-					// Nothing restores GreyedOutOnUnlock when equip is true; the
-					// MoveActiveColorGroup loop above resets only the graphics the two arrays
-					// share.
+					// GreyedOutOnUnlock was reset to white above; graphics shared with
+					// MoveActiveColorGroup also received the gem colour before this tint.
 					foreach(var graphic in GreyedOutOnUnlock)
 		 			{
 		 				graphic.color = GreyedOutColor;
