@@ -246,10 +246,12 @@ public class ODBManager : Singleton<ODBManager>
         {
             return info.wrestler.EquipedSkinVisual.GetODBAssetBundleName(info.pkgType);
         }
-        else
+        else if (info.pkgType == ODBPackageType.ABILITY)
         {
             AbilityData ab = info.wrestler.AbilitySet[info.abilityId].Form;
             return ab.GetAbilityAssetBundleName();
         }
+
+        return string.Empty;
     }
 }
