@@ -240,6 +240,8 @@ public class PVEPrepScreenController : UIScreen
 
 		mMatchStart = false;
 
+		mWrestlerExclusiveSelects = null;
+
 		if (isPVE)
         { 
             List<WrestlerItem> requests = new List<WrestlerItem>();
@@ -503,13 +505,13 @@ public class PVEPrepScreenController : UIScreen
         Singleton<PlayerInfoScript>.Instance.StateData.OpponentWrestlers.Initialize();
 
         Singleton<PlayerInfoScript>.Instance.StateData.IsFactionFeud = false;
-        // The opponent line-up and fight-card state are only rebuilt when the quest differs from
-        // the current one. Setting Quest also drops the blade lists, so they are rebuilt for the
-        // new match size.
-        if (quest != null && quest != Quest)
+        // The opponent line-up and fight-card state are rebuilt on every prep. Setting Quest also
+        // drops the blade lists, so they are rebuilt for the new match size.
+        if (quest != null)
         {
             if (!quest.League.IsFightCard)
             {
+                currentFightCard = null;
                 //build opponent wrestlers from LOADOUT DATA
                 WrestlerItem opponent = BuildOpponentWrestler(quest.SetLoadout);
                 Singleton<PlayerInfoScript>.Instance.StateData.OpponentWrestler = opponent;
