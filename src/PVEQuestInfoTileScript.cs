@@ -158,6 +158,7 @@ public class PVEQuestInfoTileScript : UIScreen
     private static SimplePopupController.PopupButtonCallback sConfirmRefreshCallback;
     private static Action sCashOfferCallback;
     private List<Coroutine> mLootPrizeCoroutines = new List<Coroutine>();
+    private Coroutine mRefreshTimerCoroutine;
 
     public void OnClickGo()
     {
@@ -510,6 +511,7 @@ public class PVEQuestInfoTileScript : UIScreen
         ButtonGo.gameObject.SetActive(true);
         NodeExhaustedGroup.SetActive(false);
         ButtonGoLimitedPlays.SetActive(false);
+        ButtonUnlockNode.SetActive(false);
 
         if (replayLimitReached && (dict != null))
         {
@@ -555,9 +557,11 @@ public class PVEQuestInfoTileScript : UIScreen
                 // must be in a parseable format.
                 DateTime refreshEndTime = DateTime.Parse(time);
                 UnlockCostText.text = Quest.RefreshCost.ToString();
-                // This runs again on every focus and after every refresh, and each run starts
-                // another timer coroutine without stopping the earlier ones.
-                StartCoroutine(UpdateRefreshTimerCo(refreshEndTime));
+                // This runs again on every focus and after every refresh, and each run replaces
+                // any earlier timer coroutine.
+                if (mRefreshTimerCoroutine != null)
+                    StopCoroutine(mRefreshTimerCoroutine);
+                mRefreshTimerCoroutine = StartCoroutine(UpdateRefreshTimerCo(refreshEndTime));
             }
         }
     }
