@@ -212,7 +212,7 @@ public class PVPBattleLogTileScript : MonoBehaviour
             MisaFen.Singleton<PVPHubController>.Instance.SelectedOpponent = null;
 
             // set the revenge opp elo
-            this.Entry.opponent.elo = this.Entry.elosnapshot;
+            this.Entry.opponent.elo = this.Entry.opponentrankpoint;
 
             UIScreen.ScreenInfo info = new UIScreen.ScreenInfo();
             info.Add("opponent", MisaFen.Singleton<PVPHubController>.Instance.RevengeOpponent);
