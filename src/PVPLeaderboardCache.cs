@@ -11,7 +11,7 @@ public class PVPLeaderboardCache
 
     /// <summary>
     /// Entries already cached get rank minus old rank (rank 12 after 15 gives -3); new names get 0.
-    /// Only unseen names are stored, so a known player's remembered rank is not updated here.
+    /// Known players have their remembered rank updated to the current rank.
     /// </summary>
     public static void ApplyRankDelta(List<WPLeaderboardEntry> leaderboard)
     {
@@ -30,6 +30,7 @@ public class PVPLeaderboardCache
             if (mCache.TryGetValue(entry.playername, out oldRank)) // if cache has value, set rankpointdelta
             {
                 entry.rankpointdelta = entry.rank - oldRank;
+                mCache[entry.playername] = entry.rank;
             }
             else // if cache doesn't have value, set rankpointdelta to 0, and add to list that will eventually be added to cache
             {
