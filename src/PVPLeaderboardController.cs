@@ -402,8 +402,15 @@ public class PVPLeaderboardController : UIScreen
             mLeaderboard.myrank > 0)
         {
             // myrank is 1-based and 0 or below means unranked, which keeps the "Unranked" league.
-            // The player's row is taken to be at index myrank - 1 of the list.
-            leagueID = mLeaderboard.leaderboard[mLeaderboard.myrank - 1].currentleague;
+            // The player's row is the entry whose rank equals myrank.
+            foreach (var fighter in mLeaderboard.leaderboard)
+            {
+                if (fighter.rank == mLeaderboard.myrank)
+                {
+                    leagueID = fighter.currentleague;
+                    break;
+                }
+            }
         }
 
         PVPLeaderboardData leagueData =
