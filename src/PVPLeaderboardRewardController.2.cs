@@ -190,7 +190,7 @@ public class PVPLeaderboardRewardPanelLoader : Singleton<PVPLeaderboardRewardPan
         yield return new WaitForEndOfFrame();
         // Polls every 0.1 seconds, so the controller is destroyed up to that long after the tween
         // ends.
-        while (mHideTween.AnyTweenPlaying())
+        while (mHideTween != null && mHideTween.AnyTweenPlaying())
         {
             yield return new WaitForSeconds(0.1f);
         }
@@ -447,14 +447,14 @@ public class PVPLeagueTileScript : MonoBehaviour
         if (LeagueNumber)
         {
             // counter stays 1 when no entry matches the player's league; on a match it takes the
-            // zero-based position, so the first table entry shows as league 0.
+            // one-based position, so the first table entry shows as league 1.
             int counter = 1;
             int number = 0;
             foreach (PVPLeaderboardEntry val in PVPHubController.Instance.ActiveTournament.LeaderboardReward.LeaderboardEntries)
             {
                 if (val.LeaderboardID == ICMultiplayer.lastTournamentPlayerData.leagueID)
                 {
-                    counter = number;
+                    counter = number + 1;
                 }
                 ++number;
             }
