@@ -132,8 +132,8 @@ public class MailRewardTileScript : MailBaseTileScript
 
     void RewardClaimCallback(bool success, Dictionary<string, object> dict)
     {
-        // The success flag is not checked, so the mail is marked claimed whatever the server
-        // answers.
+        if (!success) { return; }
+
         mMailData.IsClaimed = true;
         StartCoroutine(RewardEarnedOpenSequence());
     }

@@ -413,6 +413,8 @@ public class PVPMilestoneRewardTileScript : MonoBehaviour
 
 	void RewardClaimCallback(bool success, Dictionary<string, object> dict)
 	{
+		if (!success) { return; }
+
 		// The mail must be marked claimed before RefreshOverlay, or the tile would still offer the
 		// claim.
 		mMailData.IsClaimed = true;
