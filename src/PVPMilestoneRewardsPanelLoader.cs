@@ -66,7 +66,7 @@ public class PVPMilestoneRewardsPanelLoader : Singleton<PVPMilestoneRewardsPanel
     IEnumerator WaitForHideTweenCo()
     {
         yield return new WaitForEndOfFrame();
-        while (mHideTween.AnyTweenPlaying())
+        while (mHideTween != null && mHideTween.AnyTweenPlaying())
         {
             yield return new WaitForSeconds(.1f);
         }
