@@ -546,9 +546,9 @@ public class PVPOffensiveSSController : UIScreen
             }
         }
 
-        // The carousel list is rebuilt from the whole array, which may also hold the hidden spare
+        // The carousel list is rebuilt from the shown tiles only, leaving out the hidden spare
         // tiles beyond mOpponentCount.
-        mOpponentsCarousel = new LinkedList<PVPOpponentMatchTileScript>(mOpponents);
+        mOpponentsCarousel = new LinkedList<PVPOpponentMatchTileScript>(mOpponents.Take(mOpponentCount));
         // Reuses the previous selection as the starting column; the auto-scroll below then moves
         // back to index 0.
         mCurOpponentIndexCarousel = mCurOpponentIndex;
@@ -639,7 +639,7 @@ public class PVPOffensiveSSController : UIScreen
                 {
                     bool isInjured2 = !ignoreInjured && allWrestlers[j].IsInjured();
                     // Prioritize uninjured wrestler
-                    if (!isInjured2 && !allWrestlers[j].InFightCard)
+                    if (!isInjured2 && !allWrestlers[j].InFightCard && !allWrestlers[j].InFactionFeud)
                     {
                         isDup = false;
                         for (int k = 0; k < valid_wrestlers.Count; k++)
@@ -947,7 +947,7 @@ public class PVPOffensiveSSController : UIScreen
     void Update()
     {
 
-        if (!mIsDefensive)
+        if (!mIsDefensive && !isFactionFeud)
         {
             // Refreshes the cooldown display about once per second; UpdateCoolDownButton keeps the
             // fractional remainder with %= 1.
@@ -1236,6 +1236,11 @@ public class PVPOffensiveSSController : UIScreen
                     SimplePopupController.Instance.ShowMessage(LORNETIALocalization.Get("!!PVP_INJURED_WRESTLER"), LORNETIALocalization.Get("!!PVP_INJURED_WRESTLER_DESC"));
                     return;
                 }
+            }
+
+            if (selectedOpponent == null)
+            {
+                return;
             }
 
             PVPHubController.Instance.SelectedOpponent = selectedOpponent;
@@ -1752,6 +1757,11 @@ public class PVPOffensiveSSController : UIScreen
     //updating which is currently the selected opponent based on position
     void UpdateCurrentOpponentTile()
     {
+        if (mOpponentCount <= 0)
+        {
+            return;
+        }
+
         Transform gridTrans = OpponentMatchParent.transform;
         // The grid moves left as the index grows, so the negated x gives a positive column offset.
         float pos = -gridTrans.localPosition.x;
@@ -2378,7 +2388,7 @@ public class PVPOffensiveSSController : UIScreen
             }
         }
 
-        mOpponentsCarousel = new LinkedList<PVPOpponentMatchTileScript>(mOpponents);
+        mOpponentsCarousel = new LinkedList<PVPOpponentMatchTileScript>(mOpponents.Take(mOpponentCount));
         mCurOpponentIndexCarousel = mCurOpponentIndex;
 
         GenerateDots();
