@@ -1833,6 +1833,7 @@ public class PZGameBlock : MonoBehaviour
         // Disable this for low-end devices since it gives a severe performance hit
         if (KFFLODManager.IsLowEndDevice())
         {
+            origPosBeforeFlipGem = transform.localPosition;
             playerTurnColorScale = board.GetPlayerTurnColorScale(playerIndex);
             UpdateSpriteColor();
         }
