@@ -540,6 +540,7 @@ public class PZGameBoard : MonoBehaviour
 					PZGameGridCell gridCell = GetGridCell(col, row);
 					if (gridCell != null && gridCell.block != null)
 					{
+						gridCell.block.gameObject.SetActive(true);
 						gridCell.block.FallTo(gridCell.transform.position);
 					}
 				}
@@ -1298,11 +1299,11 @@ public class PZGameBoard : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Inverse of GetBlockY, except that y is not offset by the transform position, unlike
-	/// GetBlockColumn.
+	/// Inverse of GetBlockY. Like GetBlockColumn, y is offset by the transform position.
 	/// </summary>
 	public int GetBlockRow(float y)
 	{
+		y -= transform.position.y;
 		return (int)((-y + gridHeight * gridCellHeight * 0.5f - gridCellHeight * 0.5f) / gridCellHeight);
 	}
 
@@ -3903,16 +3904,16 @@ public class PZGameBoard : MonoBehaviour
 			for (int i = 0; i < max; i++)
 			{
 				var gc = GetGridCell(i, i);
-				gc.FlipGem(playerIndex);
+				if (gc != null) gc.FlipGem(playerIndex);
 				for (int j = i - 1; j >= 0; j--)
 				{
 					gc = GetGridCell(j, i);
-					gc.FlipGem(playerIndex);
+					if (gc != null) gc.FlipGem(playerIndex);
 				}
 				for (int j = i - 1; j >= 0; j--)
 				{
 					gc = GetGridCell(i, j);
-					gc.FlipGem(playerIndex);
+					if (gc != null) gc.FlipGem(playerIndex);
 				}
 				if (!KFFLODManager.IsLowEndDevice())
 				{
@@ -3925,16 +3926,16 @@ public class PZGameBoard : MonoBehaviour
 			for (int i = 0; i < max; i++)
 			{
 				var gc = GetGridCell(gridWidth - 1 - i, i);
-				gc.FlipGem(playerIndex);
+				if (gc != null) gc.FlipGem(playerIndex);
 				for (int j = (gridWidth - i); j < gridWidth; j++)
 				{
 					gc = GetGridCell(j, i);
-					gc.FlipGem(playerIndex);
+					if (gc != null) gc.FlipGem(playerIndex);
 				}
 				for (int j = i - 1; j >= 0; j--)
 				{
 					gc = GetGridCell(gridWidth - 1 - i, j);
-					gc.FlipGem(playerIndex);
+					if (gc != null) gc.FlipGem(playerIndex);
 				}
 				if (!KFFLODManager.IsLowEndDevice())
 				{
