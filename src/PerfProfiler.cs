@@ -61,9 +61,9 @@ public class PerfProfiler : MonoBehaviour
         
         if (time >= 1.0f)
         {
-            // Counted frames are doubled before display; for example, 30 frames in one second
-            // shows as 60fps.
-            int f = Mathf.RoundToInt(frames * 2f);
+            // Counted frames are divided by the elapsed time; for example, 30 frames in one second
+            // shows as 30fps.
+            int f = Mathf.RoundToInt(frames / time);
             fpsField.text = ""+f+"fps";
             frames = 0;
             time = 0;
