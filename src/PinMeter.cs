@@ -554,13 +554,13 @@ public class PinMeter : MonoBehaviour
 	//
 	public void SetNotchCount( int count )
 	{
-		// Ratio is taken against the old count before the rebuild: index 3 of 6 becomes floor(10 *
-		// 0.5) = 5 on a 10-notch meter.
-		float notchRatio = notchCount != 0 ? (float)currentNotchIndex/(float)notchCount : 0.5f;
+		// Ratio is taken against the old last index before the rebuild: index 3 of 6 becomes
+		// floor(9 * 0.6) = 5 on a 10-notch meter.
+		float notchRatio = notchCount > 1 ? (float)currentNotchIndex/(float)(notchCount-1) : 0.5f;
 
 		SetupNotches( count );
 
-		int newIndex = Mathf.FloorToInt( notchCount*notchRatio );
+		int newIndex = Mathf.FloorToInt( (notchCount-1)*notchRatio );
 		// The new index goes through the usual guards, so while frozen or after the match ends the
 		// old index is kept, possibly beyond the new range.
 		SetCurrentNotchIndex( newIndex, false );
