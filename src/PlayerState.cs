@@ -545,15 +545,14 @@ public class PlayerState
 			}
 			if (!Singleton<PlayerInfoScript>.Instance.StateData.IsFactionFeud)
 			{
-				// The setters store these values before badge bonuses, but the getters used on the
-				// right-hand side already include them. Each scaled value therefore holds the
-				// scaled badge bonus, and reading it back adds the bonus again.
-				ATK = Mathf.CeilToInt((float)ATK * setLoadout.AIStatsFactors[1]);
-				PWR = Mathf.CeilToInt((float)PWR * setLoadout.AIStatsFactors[2]);
-				AGI = Mathf.CeilToInt((float)AGI * setLoadout.AIStatsFactors[3]);
-				TEC = Mathf.CeilToInt((float)TEC * setLoadout.AIStatsFactors[4]);
-				RES = Mathf.CeilToInt((float)RES * setLoadout.AIStatsFactors[5]);
-				CHT = Mathf.CeilToInt((float)CHT * setLoadout.AIStatsFactors[6]);
+				// The setters store these values before badge bonuses, so the raw stored values
+				// are scaled here and the getters add the bonus once when read.
+				ATK = Mathf.CeilToInt((float)_ATK * setLoadout.AIStatsFactors[1]);
+				PWR = Mathf.CeilToInt((float)_PWR * setLoadout.AIStatsFactors[2]);
+				AGI = Mathf.CeilToInt((float)_AGI * setLoadout.AIStatsFactors[3]);
+				TEC = Mathf.CeilToInt((float)_TEC * setLoadout.AIStatsFactors[4]);
+				RES = Mathf.CeilToInt((float)_RES * setLoadout.AIStatsFactors[5]);
+				CHT = Mathf.CeilToInt((float)_CHT * setLoadout.AIStatsFactors[6]);
 			}
 			if (!Singleton<PlayerInfoScript>.Instance.StateData.IsFightCard)
 			{
@@ -817,7 +816,7 @@ public class PlayerState
 
 	public AbilityState GetAbilityState(string abilityID)
 	{
-		return AbilitySet.Find((AbilityState m) => m.Item != null && m.Item.Form != null && m.Item.Form.ID == abilityID);
+		return AbilitySet.Find((AbilityState m) => m != null && m.Item != null && m.Item.Form != null && m.Item.Form.ID == abilityID);
 	}
 
 	public bool CanUseAbility(AbilityState ability)
@@ -1268,6 +1267,7 @@ public class PlayerState
 			}
 		}
 		List<AbilityState> list = new List<AbilityState>(AbilitySet);
+		list.RemoveAll((AbilityState m) => m == null || m.Item == null);
 		list.Sort(WPGame.CompareAbilitiesByPriority);
 		int num2 = -1;
 		int num3 = 1;
@@ -1278,9 +1278,8 @@ public class PlayerState
 		// intact.
 		for (num = list.Count - 1; num >= 0; num--)
 		{
-			// Dereferences list[num].Item with no null check, so a null slot in AbilitySet would
-			// throw here. Init adds nulls for empty wrestler slots, so the sort and this loop need
-			// every entry to be non-null.
+			// Init adds nulls for empty wrestler slots, so null entries and entries without an
+			// item are removed from the copy before the sort and this loop.
 			if (list[num].Item.AbilityPriority >= 0 && num2 >= 0 && list[num].Item.AbilityPriority != num2)
 			{
 				num3++;
@@ -1297,8 +1296,11 @@ public class PlayerState
 		HP = 0;
 		foreach (AbilityState item in AbilitySet)
 		{
-			// Assumes there are no null slots, but Init adds null for empty ones.
-			item.CostFilled = 0;
+			// Init adds null for empty slots, so those are skipped.
+			if (item != null)
+			{
+				item.CostFilled = 0;
+			}
 		}
 	}
 
