@@ -1006,7 +1006,7 @@ public class PostMatchController_r16 : MonoBehaviour
 			}
 		}
 		// If every wrestler is injured, retrying is not offered.
-		if (fightCardOfLeagueID.CheckAllWrestlersInjured())
+		if (fightCardOfLeagueID == null || fightCardOfLeagueID.CheckAllWrestlersInjured())
 		{
 			bigButtonLabel.text = LORNETIALocalization.Get("!!CONTINUE");
 			bigButtonHandler = OnClickExit;
