@@ -293,14 +293,16 @@ public class PostMatchSummary : PostMatchReveal {
 	}
 
 	/// <summary>
-	/// isVictorious picks the grid, and each call clears that grid first, so the last call for a
-	/// grid wins. Null wrestlers are skipped but keep their index, so reveal staggering still
-	/// counts them.
+	/// isVictorious picks the grid and its blade list, and each call clears both first, so the last
+	/// call for a grid wins. Null wrestlers are skipped but keep their index, so reveal staggering
+	/// still counts them.
 	/// </summary>
 	private void PopulateBladeGrid(List<WrestlerItem> wrestlers, bool isVictorious, bool isOpponent, bool isWinMatch)
 	{
 		GameObject bladeArea = isVictorious ? victoriousBladeGrid : defeatedBladeGrid;
 		bladeArea.transform.DestroyAllChildren();
+		List<CharacterBladeScript> blades = isVictorious ? victoriousBlades : defeatedBlades;
+		blades.Clear();
 
 		for (int i = 0; i < wrestlers.Count; i++)
 		{
@@ -308,6 +310,7 @@ public class PostMatchSummary : PostMatchReveal {
             GameObject newBlade = bladeArea.InstantiateAsChild(UIPrefabs.GetPrefab(isWinMatch ? "frontEnd_characterBlade_postMatch" : "frontEnd_characterBlade_postMatchDefeat"));
 			CharacterBladeScript newBladeScript = newBlade.GetComponent<CharacterBladeScript>();
 			newBladeScript.Populate(wrestlers[i], isOpponent, i, false, null, false);
+			blades.Add(newBladeScript);
 			
 			bool forceFXReset = true;
 			newBladeScript.RecolorSlices(forceFXReset, forceFXReset);
@@ -336,12 +339,12 @@ public class PostMatchSummary : PostMatchReveal {
         int currHp = (int)playerStateWrestler.HP;
         if (isInjured) currHp = 0;
         float healthScaler = (float)currHp / (float)maxHP;
-        // This reads victoriousBlades/defeatedBlades, not the grids that PopulateBladeGrid fills,
-        // so the list needs at least one entry.
+        // This reads victoriousBlades/defeatedBlades, which PopulateBladeGrid fills along with the
+        // grids, so the list needs at least one entry.
         CharacterBladeScript blade = isVictoriousBlades ? victoriousBlades[0] : defeatedBlades[0];
         blade.healthInfoGroup.AnimateHealthChange(healthScaler, maxHP, currHp, 0.5f, playCharAnim ? blade : null);
-		// The work is done synchronously before the first yield, so the animation starts as soon
-		// as the method is called, not only when the enumerator is iterated.
+		// The work is done before the first yield, so the animation starts as soon as the routine
+		// is run; calling the method alone does not run it.
 		yield break;
 	}
 	
@@ -547,9 +550,7 @@ public class PostMatchSummary : PostMatchReveal {
 		result.Add(new ParallelCommand(new UITweenCommand(controller.defeatMoveTween), new UITweenCommand(superstarBackgroundDefeatTween), new ActionCommand(() => playShowDefeatTip(0.2f)),
 		    new SerialCommand( new UITweenCommand(0.4f, superstarPlayerDefeatSequencePt1Tween), new WaitCommand(pauseAfterDefeatSequencePt1))), true);
 
-		// The returned enumerator is never started, but the tint flags are still set synchronously
-		// when the method is called.
-		result.Add(new ActionCommand(() => AnimateDefeatWrestlerTint(true)));
+		result.Add(new CoroutineCommand(() => AnimateDefeatWrestlerTint(true)));
 		
 		result.Add(new UITweenCommand(superstarPlayerDefeatSequencePt2Tween));
 		result.Add(new WaitCommand(pauseAfterDefeatSequencePt2), true); // wait for end of frame
@@ -867,8 +868,8 @@ public class PostMatchSummary : PostMatchReveal {
             }
             WrestlerItem wrestler = null;
             // opponent is still null when the card has no entry for the next quest, and the
-            // foreach then throws.
-            foreach (WrestlerItem each in opponent)
+            // foreach then finds no wrestler.
+            foreach (WrestlerItem each in opponent ?? new List<WrestlerItem>())
             {
                 if (each != null)
                 {
@@ -937,11 +938,11 @@ public class PostMatchSummary : PostMatchReveal {
 		                               new UITweenCommand(0.4f, superstarPlayerDefeatSequencePt1Tween), new ActionCommand(()=>SetHealth(defeatedHealthBar, defeatedHealthLabel, Singleton<WPGame>.Instance.Players[0], true))), true);
 		
 		result.Add(new SerialCommand(new WaitCommand(pauseAfterDefeatSequencePt1)));
-		result.Add(new ActionCommand(()=>AnimateHealth(false, Singleton<WPGame>.Instance.Players[0], isInjured(Singleton<WPGame>.Instance.Players[0]), true)));
+		result.Add(new CoroutineCommand(()=>AnimateHealth(false, Singleton<WPGame>.Instance.Players[0], isInjured(Singleton<WPGame>.Instance.Players[0]), true)));
 		result.Add(new WaitCommand(animateHealthDuration));
 		result.Add(new WaitCommand(pauseAfterAnimateHealth), true);
 		
-		result.Add(new ActionCommand(() => AnimateDefeatWrestlerTint(true)));
+		result.Add(new CoroutineCommand(() => AnimateDefeatWrestlerTint(true)));
 		result.Add(new ActionCommand(() => SetHealth(livingHealthBar, livingHealthLabel, Singleton<WPGame>.Instance.Players[1])));
 		
 		result.Add(new UITweenCommand(superstarPlayerDefeatSequencePt2Tween));
@@ -1176,10 +1177,10 @@ public class PostMatchSummary : PostMatchReveal {
 		result.Add(new ParallelCommand(new UITweenCommand(controller.defeatReShowTween), new UITweenCommand(superstarBackgroundDefeatTween),
 		                               new UITweenCommand(0.4f, superstarPlayerDefeatSequencePt1Tween), new ActionCommand(()=>SetHealth(defeatedHealthBar, defeatedHealthLabel, Singleton<WPGame>.Instance.Players[0], true))), true);
 		result.Add(new WaitCommand(pauseAfterDefeatSequencePt1));
-		result.Add(new ActionCommand(()=>AnimateHealth(false, Singleton<WPGame>.Instance.Players[0], isInjured(Singleton<WPGame>.Instance.Players[0]), true)));
+		result.Add(new CoroutineCommand(()=>AnimateHealth(false, Singleton<WPGame>.Instance.Players[0], isInjured(Singleton<WPGame>.Instance.Players[0]), true)));
 		result.Add(new WaitCommand(animateHealthDuration));
 		result.Add(new WaitCommand(pauseAfterAnimateHealth), true);
-		result.Add(new ActionCommand(() => AnimateDefeatWrestlerTint(true)));
+		result.Add(new CoroutineCommand(() => AnimateDefeatWrestlerTint(true)));
 		result.Add(new ActionCommand(() => SetHealth(livingHealthBar, livingHealthLabel, Singleton<WPGame>.Instance.Players[1])));
 		
 		result.Add(new UITweenCommand(superstarPlayerDefeatSequencePt2Tween));
