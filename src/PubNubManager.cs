@@ -429,10 +429,10 @@ public class PubNubManager : MonoBehaviour
 
         bool isArray = false;
         object[] messages = jsonMessage[0] as object[];
-        if (messages != null)
+        if (messages != null && !(jsonMessage[2] is string))
         {
             if (messages.Length == 0) return result;
-            isArray = messages[0] is Dictionary<string, object>;
+            isArray = true;
         }
 
         double timeStamp = Convert.ToDouble(jsonMessage[1]);
