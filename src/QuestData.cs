@@ -247,7 +247,7 @@ public class QuestData : LoadableData {
                     }
                     break;
                 case "c9":
-                    _IsBoss = bool.Parse((string)pair.Value);
+                    _IsBoss = GetBoolValue((string)pair.Value);
                     break;
 
                 case "d1":
@@ -731,9 +731,14 @@ public class QuestData : LoadableData {
             }
         }
 
-        // If another coroutine is still loading, this skips the main bundle and passes whatever
-        // bgAssetBundle holds to the callback.
-        if (bgAssetBundle == null && loading == false)
+        // Waits for any running load first, then loads the main bundle only if it is still
+        // missing.
+        while (loading == true)
+        {
+            yield return null;
+        }
+
+        if (bgAssetBundle == null)
         {
             var ab = LORNETIAAssetBundleManager.Instance.GetAssetBundleByName(assetBundleName);
             if (ab != null)
