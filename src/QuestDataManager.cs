@@ -88,7 +88,12 @@ public abstract class QuestDataManagerBase<T> : DataManager<T, QuestData>
             return string.Empty;
         }
 
-        // Throws when the quest has no league.
+        // A quest with no league has no league name.
+        if (null == qd.League)
+        {
+            return string.Empty;
+        }
+
         string leagueID = qd.League.ID;
         return DataManager<LeagueDataManager, LeagueData>.Instance.GetLeagueNameByID(leagueID);
     }
