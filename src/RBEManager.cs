@@ -966,11 +966,12 @@ public class RBEManager : Singleton<RBEManager>
 		if (shownRBEStack.Count > 0)
 		{
 			RBEStack firstOne = shownRBEStack[0];
-			// Only the first entry is checked; a different player name deletes stored data, though
-			// the in-memory list stays loaded.
+			// Only the first entry is checked; a different player name deletes stored data and
+			// clears the in-memory list.
 			if (firstOne.UserName != PlayerInfoScript.Instance.SaveData.PlayerData.PlayerName)
 			{
 				DeleteRBEStackFromPlayerPref();
+				shownRBEStack.Clear();
 			}
 		}
 	}
