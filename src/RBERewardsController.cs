@@ -223,9 +223,9 @@ public class RBERewardsController : PopupContentScreen
             foreach (GameObject activeCell in simpleScroller.GetActiveCells())
             {
                 PVPMilestoneRewardTileScript component = activeCell.GetComponent<PVPMilestoneRewardTileScript>();
-                // This is matched by mFocusedTileIndex against the tile's index. A cell without
+                // This is matched by the focused tile's entry index against the tile's index. A cell without
                 // the tile script gives false here, but the next line still calls it.
-                bool isNext = (bool)component && component.index == mFocusedTileIndex;
+                bool isNext = (bool)component && component.index == mFocusedTile.index;
                 component.RefreshOverlayRBE(isNext, mSegmentData);
             }
             StopCoroutine("DoCenterToFocusedTile");
