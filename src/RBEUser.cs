@@ -320,24 +320,23 @@ public class RBEUser : RBEEntry
     }
 
     /// <summary>
-    /// Returns the first entry after a new minimum that does not lower it, so the result depends on
-    /// list order. For example, points 10,20 give 20, while 20,10 give null.
+    /// Returns the claimable entry with the lowest point after the one from GetNextClaimable,
+    /// whatever the list order. For example, points 10,20 and 20,10 both give 20.
     /// </summary>
     public RBEMilestoneEntry GetNextNextClaimable()
     {
+        RBEMilestoneEntry firstMilestone = GetNextClaimable();
+        RBEMilestoneEntry nextMilestone = null;
         int minPoint = 1000000;
         foreach (RBEMilestoneEntry entry in ClaimableMilestones)
         {
-            if (entry.MilestonePoint < minPoint)
+            if (entry != firstMilestone && entry.MilestonePoint < minPoint)
             {
                 minPoint = entry.MilestonePoint;
-            }
-            else
-            {
-                return entry;
+                nextMilestone = entry;
             }
         }
-        return null;
+        return nextMilestone;
     }
 
     /// <summary>
