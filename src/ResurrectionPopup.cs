@@ -142,7 +142,10 @@ public class ResurrectionPopup : PopupContentScreen
 		xpBonus = Mathf.Min(2.0f, Mathf.Max(0.2f, xpBonus));
 
 		// Calculate battle reward
-		return (int)(PlayerInfoScript.Instance.StateData.CurrentActiveQuest.XPReward * xpBonus);
+		var activeQuest = PlayerInfoScript.Instance.StateData.CurrentActiveQuest;
+		if(activeQuest == null)
+			return 0;
+		return (int)(activeQuest.XPReward * xpBonus);
 
 	}
 
