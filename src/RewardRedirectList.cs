@@ -447,9 +447,8 @@ public class RewardRedirectList : MonoBehaviour
 			onGetGrabbag = true;
 		}, true);
 		
-		// The loop waits only while the flag is true, so it never waits, because the flag starts
-		// false.
-		while(onGetGrabbag)
+		// The loop waits until the request callback has set the flag.
+		while(!onGetGrabbag)
 			yield return null;
 
 		Dictionary<string, GrabBag> available = Singleton<GrabBagManager>.Instance.purchaseableGrabBags;
