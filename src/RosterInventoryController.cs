@@ -1566,10 +1566,10 @@ public class RosterInventoryController : UIScreen
         {
             bUsed = false;
         }
-        // The outer step of 4 only decides how many rows are made. The inner loop can use fewer
-        // slots per row when a header takes slot 0, so with an era the row count can fall short.
-        // For example, 8 wrestlers give two rows of 3 and leave 2 out.
-        for (int i = 0; i < _list.Count; i += PORTRAIT_COUNT_IN_ROW)
+        // Rows are made until every wrestler is placed. The inner loop can use fewer slots per
+        // row when a header takes slot 0, so with an era the first row holds only three.
+        // For example, 8 wrestlers give rows of 3, 4 and 1.
+        for (int i = 0; count < _list.Count; i += PORTRAIT_COUNT_IN_ROW)
         {
             var row = new RosterInventoryRow();
             row.populate = new RosterInventoryRow.TilePopulateDelegate[PORTRAIT_COUNT_IN_ROW];
