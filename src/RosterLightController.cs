@@ -31,10 +31,9 @@ public class RosterLightController : Singleton<RosterLightController>
             string currentClass = Singleton<FrontEndWrestlerController>.Instance.currentClass;
             Color classColor = new Color();
             Singleton<FrontEndWrestlerController>.Instance.ClassColorAssign(currentClass, out classColor);
-            // The loop ends once either the colour or the intensity reaches its goal, since both
-            // must differ to continue.
+            // The loop ends once both the colour and the intensity have reached their goals.
             float lightIntensityGoal = 1.8f;
-            while (RosterRimLight.color != classColor && currentIntensity != lightIntensityGoal)
+            while (RosterRimLight.color != classColor || !Mathf.Approximately(currentIntensity, lightIntensityGoal))
             {
                 // Each frame moves a fraction of the remaining distance (about 2 × deltaTime), so
                 // the fade slows as it nears the goal.
