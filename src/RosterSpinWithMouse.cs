@@ -124,8 +124,8 @@ public class RosterSpinWithMouse : MonoBehaviour
 			dragging = false;
 		}
 
-		// When there is no touch, the spin stops right away, with no inertia.
-		if (sTouches.Length < 1)
+		// When there is not exactly one touch, the spin stops right away, with no inertia.
+		if (sTouches.Length != 1)
 		{
 			theSpeed = Vector3.zero;
 		}
