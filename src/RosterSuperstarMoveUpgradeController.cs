@@ -320,6 +320,7 @@ public class RosterSuperstarMoveUpgradeController : PopupContentScreen
         {
             // Keeps this popup alive while the grab bag screen takes focus.
             hideOnFocusLost = false;
+            bUpdateOnFocus = true;
 
             UIScreen.ScreenInfo info = new UIScreen.ScreenInfo();
             info.Add("grabbag", data.grabBagInfo);
@@ -427,9 +428,9 @@ public class RosterSuperstarMoveUpgradeController : PopupContentScreen
     {
         hideOnFocusLost = true;
 
-        // A refresh on focus resets the preview pots and repopulates only while the flag is false;
-        // the flag is then set back to true.
-        if(!bUpdateOnFocus)
+        // A refresh on focus resets the preview pots and repopulates only while the flag is true;
+        // the flag is then cleared.
+        if(bUpdateOnFocus)
         {
             mSS_TP_Active = mColor_TP_Active = false;
             mCurrentTP_Color = mCurrentTP_SS = mPreviewXP = 0;
@@ -437,7 +438,7 @@ public class RosterSuperstarMoveUpgradeController : PopupContentScreen
             Populate(true);
         }
 
-        bUpdateOnFocus = true;
+        bUpdateOnFocus = false;
     }
 
 #endregion
