@@ -140,6 +140,7 @@ public class RosterSuperstarMovesController : UITabScreen {
             // The tiles from the previous pass are destroyed before the new ones are made, so the
             // lists never hold tiles from two passes.
             ClearMoveTileLists();
+            selectedAbilityTile = null;
 
             // Loop through our current wrestler equipped abilities
             for (int i=0; i < mWrestler.AbilitySet.Length; i++)
@@ -160,17 +161,6 @@ public class RosterSuperstarMovesController : UITabScreen {
                 moveTileList.Add(tile);
                 // All List
                 allMoveTiles.Add(tile);
-            }
-
-            // Highlight last selected ability
-            if (selectedAbilityTile != null)
-            {
-                OnClickRosterMoveTile(selectedAbilityTile);
-            }
-            // Else default to the first move
-            else if (moveTileList.Count > 0)
-            {
-                OnClickRosterMoveTile(moveTileList[0]);
             }
 
             // Loop through our other moves
@@ -212,6 +202,23 @@ public class RosterSuperstarMovesController : UITabScreen {
                     // All List
                     allMoveTiles.Add(tile);
                 }
+            }
+
+            // The remembered ability's tile of this pass, in any of the three lists.
+            if (!isNewWrestler && selectedAbility != null)
+            {
+                selectedAbilityTile = allMoveTiles.Find(t => t.mAbility == selectedAbility);
+            }
+
+            // Highlight last selected ability
+            if (selectedAbilityTile != null)
+            {
+                OnClickRosterMoveTile(selectedAbilityTile);
+            }
+            // Else default to the first move
+            else if (moveTileList.Count > 0)
+            {
+                OnClickRosterMoveTile(moveTileList[0]);
             }
         }
 
@@ -545,7 +552,7 @@ public class RosterSuperstarMovesController : UITabScreen {
         
 
         // Check if curreny tokens pass.
-        bool tokensPassed = false;
+        bool tokensPassed = true;
 
         foreach (ItemDataStrings tokenReq in selectedAbilityCostData.RequireTokens)
         {
@@ -628,7 +635,7 @@ public class RosterSuperstarMovesController : UITabScreen {
     {
         if (selectedAbility != null && selectedAbilityCostData != null)
         {
-            bool meetsTokenRequirements = false;
+            bool meetsTokenRequirements = true;
             foreach (ItemDataStrings tokenReq in selectedAbilityCostData.RequireTokens)
             {
                 int playerQuantity = PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount(tokenReq.CurrencyID);
