@@ -776,7 +776,7 @@ public class RosterSuperstarTrainersController : UITabScreen
         // skipped.
         for( int i = 0;i < wrestler.Trainers.Length; i++) {
 			string st = string.Empty;
-			if(wrestler.Trainers[i] != null)
+			if(wrestler.Trainers[i] != null && wrestler.Trainers[i].wrestler != null)
 			{
 				st = wrestler.Trainers[i].wrestlerID + ":" + wrestler.Trainers[i].wrestler.Talent.ToString();
 				list = list + st + ",";
