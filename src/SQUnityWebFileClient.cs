@@ -50,7 +50,9 @@ public class SQUnityWebFileClient : TFWebFileServer {
   /// </summary>
   private FileCallbackHandler BindCallback(FileCallbackHandler callback) {
     return (TFWebFileResponse response) => {
-      callbackQueue.Enqueue(() => { callback(response); });
+      lock (callbackQueue) {
+        callbackQueue.Enqueue(() => { callback(response); });
+      }
     };
   }
 
@@ -72,9 +74,17 @@ public class SQUnityWebFileClient : TFWebFileServer {
     while (opCount > 0 || callbackQueue.Count > 0) {
       yield return null;
 
-      while (callbackQueue.Count > 0) {
-        Action a = callbackQueue.Dequeue();
-        a();
+      while (true) {
+        Action a;
+        lock (callbackQueue) {
+          if (callbackQueue.Count == 0) break;
+          a = callbackQueue.Dequeue();
+        }
+        try {
+          a();
+        } catch (Exception e) {
+          Debug.LogException(e);
+        }
         // Each delivered callback settles one operation counted in AddCoroutineProcessCallbacks.
         --opCount;
       }
