@@ -120,8 +120,8 @@ public class SSPreviewController : MonoBehaviour
                 preview_obj = gameObject.transform.parent.gameObject.transform.parent.gameObject.transform.parent.gameObject.InstantiateAsChild(prefab_object);
             }
 
-            // Group_Spawn_Node is used here even when it was null above.
-            Group_Spawn_Node.SetActive(true);
+            // Group_Spawn_Node is activated only when it was assigned.
+            if (Group_Spawn_Node != null) Group_Spawn_Node.SetActive(true);
         }
 
         if (preview_obj != null)
