@@ -58,6 +58,15 @@ public class ScrollTextObject : MonoBehaviour
         }
     }
 
+    void OnDisable()
+    {
+        // Unity stops coroutines on deactivation, so Update restarts the loop once active again.
+        if (ScrollCoRoutine != null)
+        {
+            bResetCoRoutine = true;
+        }
+    }
+
     public IEnumerator ScrollTextRoutine()
     {
         while (true)
