@@ -41,6 +41,7 @@ public class ScrollerController : MonoBehaviour, IEnhancedScrollerDelegate
     public void SetCellViewPrefab(string prefabName)
     {
         CellViewPrefabName = prefabName;
+        mIsCellViewPrefabInit = false;
     }
 
     private bool mIsCellViewPrefabInit = false;
@@ -48,7 +49,7 @@ public class ScrollerController : MonoBehaviour, IEnhancedScrollerDelegate
     {
         get
         {
-            // The name is resolved once; a name set after the first read takes no effect.
+            // The name is resolved on first read, and again after a new name is set.
             if(!mIsCellViewPrefabInit)
             {
                 if(!string.IsNullOrEmpty(CellViewPrefabName))
