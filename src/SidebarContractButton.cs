@@ -20,10 +20,13 @@ public class SidebarContractButton : SidebarButton
 			if(image != null)
 			{
 				WPPlayerData.WPCashContract cashContract = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.CashContract;
-				string path = cashContract.data.SideBarAttractIcon;
-				if(!LORNETIASingleton<LORNETIAResourceManager>.Instance.IsODLLoading(path, image))
+				if(cashContract != null)
 				{
-					LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadOnDemandLooseTextureToImage(path, image, null, null, false, true, null, 0.5f);
+					string path = cashContract.data.SideBarAttractIcon;
+					if(!LORNETIASingleton<LORNETIAResourceManager>.Instance.IsODLLoading(path, image))
+					{
+						LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadOnDemandLooseTextureToImage(path, image, null, null, false, true, null, 0.5f);
+					}
 				}
 			}
 		}
