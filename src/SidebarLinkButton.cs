@@ -211,6 +211,7 @@ public class SidebarLinkButton : SidebarButton
                 expirationTime = null;
                 data = null;
                 isDataSet = false;
+                return;
             }
             else if (data.ShowTimer)
             {
