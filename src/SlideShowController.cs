@@ -163,6 +163,7 @@ public class SlideShowController : Singleton<SlideShowController>
 		showPanelTween.Play();
 		
 		GetTips(tipType);
+		mCurrentTipIdx = 0;
 
 		// mStop is only checked once per tip, so StopSlideShow alone would let a tip finish its
 		// full interval. StopAndDestroyPanel calls StopCoroutine to end the loop at once.
