@@ -242,10 +242,13 @@ public class StatsPanelController : MonoBehaviour
                     // Each matching entry overwrites the icon, so the last Color entry decides the
                     // class image. If the resource lookup returns no sprite, the icon is loaded on
                     // demand instead.
-                    mImageClass.sprite = LORNETIAResourceManager.Instance.LoadResource(data.LogoTexture, typeof(Sprite)) as UnityEngine.Sprite;
-                    if (mImageClass.sprite == null)
+                    if (data != null)
                     {
-                        DataManager<EraAndStableDataManager, EraAndStableData>.Instance.LoadEraIconFromODL(data, mImageClass);
+                        mImageClass.sprite = LORNETIAResourceManager.Instance.LoadResource(data.LogoTexture, typeof(Sprite)) as UnityEngine.Sprite;
+                        if (mImageClass.sprite == null)
+                        {
+                            DataManager<EraAndStableDataManager, EraAndStableData>.Instance.LoadEraIconFromODL(data, mImageClass);
+                        }
                     }
                 }
                 else if (Regex.IsMatch(item.ID, @"^Era"))
@@ -265,10 +268,13 @@ public class StatsPanelController : MonoBehaviour
 
                     // As with the class icon, the last Era entry wins, with on-demand loading as
                     // the fallback.
-                    mImageEra.sprite = LORNETIAResourceManager.Instance.LoadResource(data.LogoTexture, typeof(Sprite)) as UnityEngine.Sprite;
-                    if (mImageEra.sprite == null)
+                    if (data != null)
                     {
-                        DataManager<EraAndStableDataManager, EraAndStableData>.Instance.LoadEraIconFromODL(data, mImageEra);
+                        mImageEra.sprite = LORNETIAResourceManager.Instance.LoadResource(data.LogoTexture, typeof(Sprite)) as UnityEngine.Sprite;
+                        if (mImageEra.sprite == null)
+                        {
+                            DataManager<EraAndStableDataManager, EraAndStableData>.Instance.LoadEraIconFromODL(data, mImageEra);
+                        }
                     }
                 }
                 else if (Regex.IsMatch(item.ID, @"^Stable"))

@@ -47,9 +47,9 @@ public class WrestlerRecruitDisplayController : Singleton<WrestlerRecruitDisplay
         {
             EraAndStableData stableOrEra = DataManager<EraAndStableDataManager, EraAndStableData>.Instance.GetData(dataCheck.ID);
             
-            // Only a stable whose ID starts with "Color" sets the class icon, loading it remotely
-            // if the local resource is missing; the first match ends the search.
-            if(System.Text.RegularExpressions.Regex.IsMatch(dataCheck.ID, @"^Color"))
+            // Only a stable whose ID starts with "Color" and has data sets the class icon, loading
+            // it remotely if the local resource is missing; the first match ends the search.
+            if(stableOrEra != null && System.Text.RegularExpressions.Regex.IsMatch(dataCheck.ID, @"^Color"))
             {
                 WrestlerClass.sprite = LORNETIAResourceManager.Instance.LoadResource(stableOrEra.LogoTexture, typeof(Sprite)) as Sprite;
 
