@@ -152,6 +152,24 @@ namespace Game.Tests
             SidebarLinkButtonScript link = Assert.Single(MainMenuController.Instance.GetComponentsInChildren<SidebarLinkButtonScript>(), l => l.SidebarLinkBtn.data.ID == "Sidebar_Gacha");
             link.SidebarLinkBtn.button.onClick.Invoke();
             Assert.True(GameHost.RunWall(() => TopName() == "frontEnd_gacha_main" && GameHost.Settled(), 20), State());
+
+            // links naming what is not loaded fall back (an unknown league to mode select, an
+            // unknown missions tab to the missions screen), and a ranked event's toast link opens
+            // its event
+            List<string> exceptions = GameHost.LoggedExceptions();
+            void Follow(string target)
+            {
+                UIManager.Instance.QueuePopToScreen<MainMenuStackRoot>();
+                Assert.True(GameHost.RunWall(GameHost.Settled), State());
+                DeepLinkManager.Instance.HandleOnDeepLinkRequested(new Uri("whiplash://dat.Action." + target), true);
+            }
+            Follow("quests/league=NoSuchLeague");
+            GameHost.Top<ModeSelectPVEController>();
+            Follow("missions/NoSuchTab");
+            GameHost.Top<MissionMainController>();
+            Follow("rbe/RBE_Event_1");
+            Assert.Equal("RBE_Event_1", GameHost.Top<RBEEventDetailsController>().SelectedEvent.ID);
+            Assert.Empty(exceptions);
         }
 
         [Fact]
