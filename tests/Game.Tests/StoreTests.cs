@@ -142,6 +142,13 @@ namespace Game.Tests
                 {
                     Assert.Equal(Account.Currencies[shard.GetItemID()], Resources.GetCurrencyAmount(shard.GetItemID()));
                 }
+                // A result tile of shards for a superstar held at its top rarity (db_Wrestler e5 6),
+                // with the shards of a promotion held, offers no promotion.
+                GameServer.Game.Wrestler(Account, "W_Horizon_Brave_3")["ID"] = "W_Horizon_Brave_6";
+                GameHost.ReloadCurrencies(roster: true);
+                GameHost.SetCurrency("Shard_Horizon_Brave", 10);
+                GachaResultTileData maxed = new GachaResultTileData(new List<RewardEntry> { new RewardEntry("Shard_Horizon_Brave", 5) });
+                Assert.Equal((6, 6, (ActivatePromoteController.Mode?)null), (maxed.Rarity, maxed.PromoteRarity, maxed.Mode));
                 Assert.Empty(exceptions);
             }
             finally
