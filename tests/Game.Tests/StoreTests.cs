@@ -471,6 +471,8 @@ namespace Game.Tests
                 CashContractDetailsController buy = GameHost.Top<CashContractDetailsController>();
                 Assert.True(GameHost.RunWall(() => buy.buyCostText.text == "$9.99"), buy.buyCostText.text);
                 Assert.Equal("For $9.99, get 3 bags: 500 Coins and 20 Gems in every bag.", buy.mainDescriptionText1.text);
+                // The last bag's prize is the last drop's bonus (db_CashContract Rewards: HealthPack:2).
+                Assert.Equal("2", buy.lastBagFeatItemAmountText.text);
                 GameServer.Server.AcceptPurchases = true;
                 KFFIAPManager.TransactionResultType? result = null;
                 WPIAPManager.Instance.onPurchaseRequestComplete += r => result = r;
