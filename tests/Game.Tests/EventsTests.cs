@@ -571,6 +571,23 @@ namespace Game.Tests
             // the player looks at them a moment (the mail fetches of the opening come back)
             GameHost.RunWall(() => false, 1);
 
+            // Both unclaimed mails checked, the claim bar's delete keeps them, here and on the
+            // server, and tells why.
+            foreach (MailRewardTileScript unclaimed in tiles())
+            {
+                unclaimed.OnCheckMarkClicked();
+            }
+            // (the list drawn again fetches the reward mailboxes; their replies are waited for)
+            HashSet<string> refetched = new HashSet<string>();
+            Action<Mailbox> onFetch = box => refetched.Add(box.Category);
+            mail.OnFetchComplete += onFetch;
+            mailScreen.OnDelete();
+            Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null), "kept popup");
+            Singleton<SimplePopupController>.Instance.OnClickOK();
+            Assert.True(GameHost.RunWall(() => refetched.SetEquals(new[] { "PVP", "FACTIONFEUD" }) && tiles().Length == 2 && GameHost.Settled()), "kept");
+            mail.OnFetchComplete -= onFetch;
+            Assert.Equal(3, player.Mail.Count);
+
             // Each tile's claim reads its mail, which the main menu's mail badge (2 unread) counts off
             // at once; the reply's rewards are credited once; the list keeps its two mails.
             int before = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency;
