@@ -200,6 +200,13 @@ namespace Game.Tests
             GameHost.EnterFrontEnd();
             GameServer.Player rival = Me;
             EnterPvpHub("Rival");
+            // Alone in PVP, the rival's Fight lists no opponent; its scroll arrow scrolls nowhere
+            // and leaves the input free.
+            GameHost.Top<PVPHubPanel>().OnClickOffensiveSS();
+            PVPOffensiveSSController none = GameHost.Top<PVPOffensiveSSController>();
+            Assert.True(GameHost.RunWall(() => none.selectedOpponent == null && GameHost.Settled()), "offensive screen");
+            none.OnClickOpponentScrollArrow(true);
+            Assert.True(GameHost.RunWall(() => !InputLock.IsLocked(), 5), "input locked after the arrow");
             GameHost.EnterFrontEnd();
             // The rival's won attack on the player as the server logs it for the defender.
             Me.BattleLog.Add(new JsonObject
