@@ -297,6 +297,12 @@ namespace Game.Tests
         public void ARankedEventsMilestoneRewardsOpenAtNoPointsWithNoneToClaim()
         {
             GameHost.EnterFrontEnd();
+            // Another player's list of seen events, left on the device for an event not over yet,
+            // is dropped at the first badge count; counting again neither throws nor brings it back.
+            PlayerPrefs.SetString("RBEStack", "[{\"UserName\":\"Someone Else\",\"eventID\":\"RBE_Other\",\"eventEnd\":\"" + (TFUtils.ServerTimeUtc.UnixTimestamp() + 3600) + "\"}]");
+            RBEManager.Instance.GetCurrentRBEStackCount();
+            RBEManager.Instance.GetCurrentRBEStackCount();
+            Assert.Empty(RBEManager.Instance.shownRBEStack);
             // With no points yet the event's milestone rewards open on its segment's two tiles,
             // none to claim.
             MainMenuController.Instance.OnClickRBE();
