@@ -199,7 +199,11 @@ namespace Game.Tests
         {
             GameHost.EnterFrontEnd();
             GameServer.Player rival = Me;
+            // The rival has taken the card off its first wrestler's first slot; the defence the
+            // server keeps for others still reads as its whole team.
+            PlayerInfoScript.Instance.SaveData.ResourcesData.UnequipCardOnSlot(0, PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers[0]);
             EnterPvpHub("Rival");
+            Assert.Equal(2, ((List<object>)MiniJSON.Json.Deserialize(rival.PvpDefensiveLoadout)).Count);
             // Alone in PVP, the rival's Fight lists no opponent; its scroll arrow scrolls nowhere
             // and leaves the input free.
             GameHost.Top<PVPHubPanel>().OnClickOffensiveSS();
