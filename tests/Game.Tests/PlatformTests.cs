@@ -82,7 +82,9 @@ namespace Game.Tests
                 Assert.False(segmentation.IsAdvertPlacementActive(WPAdsPlacementType.Store));
 
                 // the session's next start (SessionManager's data load starts the segmentation
-                // again) takes the gates
+                // again) takes the gates, also when the placements list the store twice
+                string path = Environment.GetEnvironmentVariable("LEANPLUM_VARIABLES_FILE");
+                File.WriteAllText(path, File.ReadAllText(path).Replace("\"Store:2\"", "\"Store:2,Store:1\""));
                 segmentation.Initialize();
                 Assert.True(GameHost.RunWall(() => segmentation.IsReady, 10), "segmentation not ready after the new start");
                 Assert.True(UIManager.Instance.DevFactionV2_Active);
