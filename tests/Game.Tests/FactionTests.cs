@@ -629,12 +629,26 @@ namespace Game.Tests
         public void TheFeudLeaderboardsMembersTabShowsEachMembersLevel()
         {
             GameServer.ServerHandle server = GameHost.StartServer();
+            JsonObject feudRow = GameServer.Blueprints.Table("FactionWars")[0];
+            string prepTime = feudRow["PrepTime"].GetValue<string>();
             try
             {
-                // A member of the player's faction with 350 rank XP (level 3: 100 and 200 XP pass
-                // levels 1 and 2) readies and wins a strike on another faction.
+                // The feud begins while the player's faction home is open (none ran before): the
+                // home's feud tray, told by the feud's update, counts down to the feud's end.
+                feudRow["PrepTime"] = DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss");
                 GameHost.EnterFrontEnd("gate_faction_wars");
                 CreateFactionFromTheAllianceTab("Climbers " + SessionManager.Instance.PlayerID.Substring(0, 6), string.Empty);
+                Assert.True(GameHost.RunWall(() => !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
+                BottomMenuController.Instance.OnClickAllianceMenu();
+                Assert.True(GameHost.RunWall(() => Top<FactionHomeController>() != null && !ICMultiplayer.Instance.IsBlocked() && GameHost.Settled(), 10));
+                AllianceFactionFeudTrayScript tray = Top<FactionHomeController>().FactionFeudTray;
+                feudRow["PrepTime"] = prepTime;
+                FactionFeudManager.Instance.UnifiedUpdate(FactionFeudManager.UnifiedUpdateCallbackFlag.RefreshUI);
+                Assert.True(GameHost.RunWall(() => tray.val_Timer.text.Length > 0 && GameHost.Settled(), 10), "tray: " + tray.val_Message.text);
+                Assert.Equal(LORNETIALocalization.Get("!!ENDS"), tray.val_TimerInfo.text);
+
+                // A member of the player's faction with 350 rank XP (level 3: 100 and 200 XP pass
+                // levels 1 and 2) readies and wins a strike on another faction.
                 SecondClient member = JoinSecondAccount(server, AllianceManager.Instance.PlayerAlliance.ID);
                 GameServer.PlayerStore.ById(member.PlayerId).RankXP = 350;
                 Assert.Equal(0, member.Call("JoinTeam", ICMPMessageType.JOIN_TEAM, new JsonObject())[0][1].GetValue<int>());
@@ -661,6 +675,7 @@ namespace Game.Tests
             }
             finally
             {
+                feudRow["PrepTime"] = prepTime;
                 server.Stop();
             }
         }
