@@ -550,6 +550,31 @@ namespace Game.Tests
             Assert.Equal(0, Resources.GetCurrencyAmount("Shard_Guardian_Bravo"));
             Assert.Equal(500, Resources.GetCurrencyAmount("SoftCurrency"));
             Assert.NotNull(GameServer.Game.Wrestler(Account, RECRUIT));
+
+            // A poster recruit (db_Poster P_Kaiju_Ravager) short only of the soft currency: once
+            // the player has been to the store for it, the popup opens again as a poster recruit,
+            // which takes the poster and leaves the shards.
+            const string POSTER_RECRUIT = "W_Kaiju_Ravager_3";
+            Account.Posters["P_Kaiju_Ravager"] = 1;
+            Account.Currencies["Shard_Kaiju_Ravager"] = 20;
+            bool posters = false;
+            Multiplayer.Multiplayer.GetAllPosters(SessionManager.Instance.theSession, (success, dict) => posters = success).Execute();
+            Assert.True(GameHost.RunWall(() => posters), "posters");
+            GameHost.ReloadCurrencies();
+            ActivatePromoteController.Show(ActivatePromoteController.Mode.PosterActivate, POSTER_RECRUIT);
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is ActivatePromoteController && GameHost.Settled()), "poster popup");
+            ((ActivatePromoteController)UIManager.Instance.TopScreen()).OnClickActivatePromote();
+            Assert.NotNull(SimplePopupController.Instance.CurrentPopup);
+            SimplePopupController.Instance.OnClickOK();
+            Account.Currencies["SoftCurrency"] = 1500;
+            GameHost.ReloadCurrencies();
+            Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.Store));
+            GameHost.Top<StoreMain>().Back();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is ActivatePromoteController && GameHost.Settled()), "reopened");
+            ((ActivatePromoteController)UIManager.Instance.TopScreen()).OnClickActivatePromote();
+            Assert.True(GameHost.RunWall(() => Resources.GetWrestler(POSTER_RECRUIT) != null && GameHost.Settled()), "recruited");
+            Assert.Equal(0, Account.Posters["P_Kaiju_Ravager"]);
+            Assert.Equal((20, 20), (Resources.GetCurrencyAmount("Shard_Kaiju_Ravager"), Account.Currencies["Shard_Kaiju_Ravager"]));
         }
 
         [Fact]
