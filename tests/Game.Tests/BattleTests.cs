@@ -323,6 +323,16 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => State == GameState.P2Turn || State == GameState.P2AI || State == GameState.P2PlayingMove || State == GameState.P1Turn, 20), "ability not resolved, state " + State);
             Assert.Equal(0, (int)strike.CostFilled);
             Assert.True(game.Players[1].HP < opponentHP, "no damage: " + game.Players[1].HP);
+
+            // On a later turn, with the opponent still held in a pin, the user's finisher: its
+            // GenericPin finds the opponent pinned, and the board still resumes.
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Turn, 30), "no second user turn, state " + State);
+            game.Players[1].BeginPin(3, GemType.Rainbow, 1000);
+            AbilityState finisher = game.Players[0].AbilitySet.Find(a => a != null && a.IsFinisher());
+            finisher.FillAbilityMeter(finisher.GetMaxFillAmount());
+            BattleHudController.Instance.TriggerAbilitySequence(finisher);
+            Assert.True(GameHost.RunWall(() => State == GameState.P1Ability, 5), "no finisher state, state " + State);
+            Assert.True(GameHost.RunWall(() => State != GameState.P1Ability, 20), "the finisher at a pinned opponent never ended, state " + State);
         }
 
         [Fact]
