@@ -635,6 +635,22 @@ namespace Game.Tests
             // The mail screen's back goes to the main menu.
             mailScreen.OnClickBack();
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MainMenuStackRoot && GameHost.Settled()), "back: " + UIManager.Instance.TopScreen());
+
+            // A league change mail of the running tournament from no earlier league (its first
+            // placement): the Rewards tab still lists the other reward mail.
+            player.Mail.Add(new JsonObject
+            {
+                ["id"] = "l1",
+                ["category"] = "PVP",
+                ["subject"] = "!!REWARD",
+                ["read"] = false,
+                ["custom_data"] = new JsonObject { ["notify_id"] = "LeagueChange", ["tourney"] = "Tour_1", ["league"] = "PVP_Bronze", ["prev_league"] = "", ["promoted"] = 1 },
+            });
+            MainMenuController.Instance.OnClickMail();
+            mailScreen = GameHost.Top<MailMainController>();
+            mailScreen.OnClickButton("Rewards");
+            Assert.True(GameHost.RunWall(() => tiles().Length == 1 && GameHost.Settled(), 10), "reward tiles after a league change");
+            Assert.Equal("m2", tiles()[0].MailData.Id);
             Assert.Empty(exceptions);
         }
 
