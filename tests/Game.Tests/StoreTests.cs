@@ -442,6 +442,19 @@ namespace Game.Tests
                 Assert.Equal("Bag_Token_Basic", opened[0].bagID);
                 Assert.Equal(1, Resources.GetCurrencyAmount("BagToken_Basic"));
                 Assert.Equal(1, Account.Currencies["BagToken_Basic"]);
+
+                // A second tap on Open while the bag is still being revealed opens no second bag;
+                // once the reveal is tapped through, Open takes the other token.
+                opened = null;
+                bagScreen.OnClickOpen();
+                GameHost.RunWall(() => false, 1);
+                Assert.Null(opened);
+                Assert.Equal(1, Account.Currencies["BagToken_Basic"]);
+                RevealBag(bagScreen, 3);
+                GameHost.RunWall(() => false, 2);
+                bagScreen.OnClickOpen();
+                Assert.True(GameHost.RunWall(() => opened != null, 10), "second bag");
+                Assert.Equal(0, Account.Currencies["BagToken_Basic"]);
             }
             finally
             {
