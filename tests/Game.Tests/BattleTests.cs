@@ -135,6 +135,17 @@ namespace Game.Tests
             Assert.Equal("Consumable_Damage", ConsumableTileScript.SelectedTile.Consumable.ID);
             UIManager.Instance.TopScreen().Back();
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() == prep && GameHost.Settled()), "prep screen not back");
+
+            // A link to the same quest, followed from the prep screen, opens its map and the
+            // quest; the prep screen then has its opponent again and the match can start.
+            DeepLinkManager.Instance.HandleOnDeepLinkRequested(new Uri("whiplash://dat.Action.quests/quest=" + QUEST), true);
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MapCylinderStackController && GameHost.Settled()), "no map");
+            map = (MapCylinderStackController)UIManager.Instance.TopScreen();
+            Assert.True(GameHost.RunWall(() => map.eventInfoScreen != null && map.eventInfoScreen.mInfoWindowActive && GameHost.Settled()), "no quest info");
+            map.eventInfoScreen.OnClickGo();
+            Assert.True(GameHost.RunWall(() => (prep = UIManager.Instance.GetScreen<PVEPrepScreenController>()) != null && GameHost.Settled(), 10), "no prep screen again");
+            Assert.NotNull(PlayerInfoScript.Instance.StateData.OpponentWrestlers[0]);
+            Assert.True(prep.StartButton.GetComponent<Button>().interactable, "start button off on the same quest");
             prep.OnClickStartBattle();
             Assert.True(GameHost.RunWall(() => WPGame.HasInstance && State == GameState.P1Turn, 20), "no user turn, state " + State);
             WPGame game = WPGame.Instance;
