@@ -744,6 +744,9 @@ namespace Game.Tests
                 Assert.Equal(rows.Select(r => "+ " + r.OutValue), new[] { help.ScoreAmt1Text, help.ScoreAmt2Text, help.ScoreAmt3Text, help.ScoreAmt4Text, help.ScoreAmt5Text, help.ScoreAmt6Text }.Select(t => t.text));
                 GameHost.CloseThroughTheFrame(help);
                 Assert.Same(hub, UIManager.Instance.TopScreen());
+                // The brawl, drawn again on the hub's return, keeps one row a pair of members.
+                Assert.True(GameHost.RunWall(() => GameHost.Settled(), 10));
+                Assert.Equal(Math.Min(FactionFeudManager.Instance.curAllianceMatchup.members.Length, FactionFeudManager.Instance.curOpponentMatchup.members.Length), hub.brawlTile.feudTileListParent.childCount);
                 JsonNode seenByRival = rival.Call("GetFeudState", ICMPMessageType.FF_GET_FEUD_STATE, new JsonObject())[0][2];
                 Assert.Equal(shown, seenByRival["opponent_team"]["faction_score"].GetValue<int>());
                 Assert.False(seenByRival["current_team"]["is_active"].GetValue<bool>());
