@@ -199,7 +199,18 @@ namespace Game.Tests
         {
             GameHost.EnterFrontEnd();
             GameServer.Player rival = Me;
+            // The rival has taken the card off its first wrestler's first slot; the defence the
+            // server keeps for others still reads as its whole team.
+            PlayerInfoScript.Instance.SaveData.ResourcesData.UnequipCardOnSlot(0, PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers[0]);
             EnterPvpHub("Rival");
+            Assert.Equal(2, ((List<object>)MiniJSON.Json.Deserialize(rival.PvpDefensiveLoadout)).Count);
+            // Alone in PVP, the rival's Fight lists no opponent; its scroll arrow scrolls nowhere
+            // and leaves the input free.
+            GameHost.Top<PVPHubPanel>().OnClickOffensiveSS();
+            PVPOffensiveSSController none = GameHost.Top<PVPOffensiveSSController>();
+            Assert.True(GameHost.RunWall(() => none.selectedOpponent == null && GameHost.Settled()), "offensive screen");
+            none.OnClickOpponentScrollArrow(true);
+            Assert.True(GameHost.RunWall(() => !InputLock.IsLocked(), 5), "input locked after the arrow");
             GameHost.EnterFrontEnd();
             // The rival's won attack on the player as the server logs it for the defender.
             Me.BattleLog.Add(new JsonObject
@@ -290,6 +301,12 @@ namespace Game.Tests
         public void ARankedEventsMilestoneRewardsOpenAtNoPointsWithNoneToClaim()
         {
             GameHost.EnterFrontEnd();
+            // Another player's list of seen events, left on the device for an event not over yet,
+            // is dropped at the first badge count; counting again neither throws nor brings it back.
+            PlayerPrefs.SetString("RBEStack", "[{\"UserName\":\"Someone Else\",\"eventID\":\"RBE_Other\",\"eventEnd\":\"" + (TFUtils.ServerTimeUtc.UnixTimestamp() + 3600) + "\"}]");
+            RBEManager.Instance.GetCurrentRBEStackCount();
+            RBEManager.Instance.GetCurrentRBEStackCount();
+            Assert.Empty(RBEManager.Instance.shownRBEStack);
             // With no points yet the event's milestone rewards open on its segment's two tiles,
             // none to claim.
             MainMenuController.Instance.OnClickRBE();
@@ -571,6 +588,23 @@ namespace Game.Tests
             // the player looks at them a moment (the mail fetches of the opening come back)
             GameHost.RunWall(() => false, 1);
 
+            // Both unclaimed mails checked, the claim bar's delete keeps them, here and on the
+            // server, and tells why.
+            foreach (MailRewardTileScript unclaimed in tiles())
+            {
+                unclaimed.OnCheckMarkClicked();
+            }
+            // (the list drawn again fetches the reward mailboxes; their replies are waited for)
+            HashSet<string> refetched = new HashSet<string>();
+            Action<Mailbox> onFetch = box => refetched.Add(box.Category);
+            mail.OnFetchComplete += onFetch;
+            mailScreen.OnDelete();
+            Assert.True(GameHost.RunWall(() => Singleton<SimplePopupController>.Instance.CurrentPopup != null), "kept popup");
+            Singleton<SimplePopupController>.Instance.OnClickOK();
+            Assert.True(GameHost.RunWall(() => refetched.SetEquals(new[] { "PVP", "FACTIONFEUD" }) && tiles().Length == 2 && GameHost.Settled()), "kept");
+            mail.OnFetchComplete -= onFetch;
+            Assert.Equal(3, player.Mail.Count);
+
             // Each tile's claim reads its mail, which the main menu's mail badge (2 unread) counts off
             // at once; the reply's rewards are credited once; the list keeps its two mails.
             int before = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency;
@@ -601,6 +635,22 @@ namespace Game.Tests
             // The mail screen's back goes to the main menu.
             mailScreen.OnClickBack();
             Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is MainMenuStackRoot && GameHost.Settled()), "back: " + UIManager.Instance.TopScreen());
+
+            // A league change mail of the running tournament from no earlier league (its first
+            // placement): the Rewards tab still lists the other reward mail.
+            player.Mail.Add(new JsonObject
+            {
+                ["id"] = "l1",
+                ["category"] = "PVP",
+                ["subject"] = "!!REWARD",
+                ["read"] = false,
+                ["custom_data"] = new JsonObject { ["notify_id"] = "LeagueChange", ["tourney"] = "Tour_1", ["league"] = "PVP_Bronze", ["prev_league"] = "", ["promoted"] = 1 },
+            });
+            MainMenuController.Instance.OnClickMail();
+            mailScreen = GameHost.Top<MailMainController>();
+            mailScreen.OnClickButton("Rewards");
+            Assert.True(GameHost.RunWall(() => tiles().Length == 1 && GameHost.Settled(), 10), "reward tiles after a league change");
+            Assert.Equal("m2", tiles()[0].MailData.Id);
             Assert.Empty(exceptions);
         }
 

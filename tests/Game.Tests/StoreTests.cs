@@ -142,6 +142,13 @@ namespace Game.Tests
                 {
                     Assert.Equal(Account.Currencies[shard.GetItemID()], Resources.GetCurrencyAmount(shard.GetItemID()));
                 }
+                // A result tile of shards for a superstar held at its top rarity (db_Wrestler e5 6),
+                // with the shards of a promotion held, offers no promotion.
+                GameServer.Game.Wrestler(Account, "W_Horizon_Brave_3")["ID"] = "W_Horizon_Brave_6";
+                GameHost.ReloadCurrencies(roster: true);
+                GameHost.SetCurrency("Shard_Horizon_Brave", 10);
+                GachaResultTileData maxed = new GachaResultTileData(new List<RewardEntry> { new RewardEntry("Shard_Horizon_Brave", 5) });
+                Assert.Equal((6, 6, (ActivatePromoteController.Mode?)null), (maxed.Rarity, maxed.PromoteRarity, maxed.Mode));
                 Assert.Empty(exceptions);
             }
             finally
@@ -435,6 +442,19 @@ namespace Game.Tests
                 Assert.Equal("Bag_Token_Basic", opened[0].bagID);
                 Assert.Equal(1, Resources.GetCurrencyAmount("BagToken_Basic"));
                 Assert.Equal(1, Account.Currencies["BagToken_Basic"]);
+
+                // A second tap on Open while the bag is still being revealed opens no second bag;
+                // once the reveal is tapped through, Open takes the other token.
+                opened = null;
+                bagScreen.OnClickOpen();
+                GameHost.RunWall(() => false, 1);
+                Assert.Null(opened);
+                Assert.Equal(1, Account.Currencies["BagToken_Basic"]);
+                RevealBag(bagScreen, 3);
+                GameHost.RunWall(() => false, 2);
+                bagScreen.OnClickOpen();
+                Assert.True(GameHost.RunWall(() => opened != null, 10), "second bag");
+                Assert.Equal(0, Account.Currencies["BagToken_Basic"]);
             }
             finally
             {
@@ -464,6 +484,8 @@ namespace Game.Tests
                 CashContractDetailsController buy = GameHost.Top<CashContractDetailsController>();
                 Assert.True(GameHost.RunWall(() => buy.buyCostText.text == "$9.99"), buy.buyCostText.text);
                 Assert.Equal("For $9.99, get 3 bags: 500 Coins and 20 Gems in every bag.", buy.mainDescriptionText1.text);
+                // The last bag's prize is the last drop's bonus (db_CashContract Rewards: HealthPack:2).
+                Assert.Equal("2", buy.lastBagFeatItemAmountText.text);
                 GameServer.Server.AcceptPurchases = true;
                 KFFIAPManager.TransactionResultType? result = null;
                 WPIAPManager.Instance.onPurchaseRequestComplete += r => result = r;
