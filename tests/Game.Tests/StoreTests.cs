@@ -451,9 +451,15 @@ namespace Game.Tests
                 Assert.Null(opened);
                 Assert.Equal(1, Account.Currencies["BagToken_Basic"]);
                 RevealBag(bagScreen, 3);
-                GameHost.RunWall(() => false, 2);
-                bagScreen.OnClickOpen();
-                Assert.True(GameHost.RunWall(() => opened != null, 10), "second bag");
+                // (the player taps Open until the bag's reset has played and it opens)
+                Assert.True(GameHost.RunWall(() =>
+                {
+                    if (opened == null)
+                    {
+                        bagScreen.OnClickOpen();
+                    }
+                    return opened != null;
+                }, 10), "second bag");
                 Assert.Equal(0, Account.Currencies["BagToken_Basic"]);
             }
             finally
