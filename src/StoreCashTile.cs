@@ -308,6 +308,10 @@ public class StoreCashTile : StoreTile
 			{
 				sale = false;
 				UpdateSalePanel();
+				if (currencyCountLabel != null) 
+				{
+					currencyCountLabel.text = LORNETIALocalization.GetFormattedNumber(currencyCount);
+				}
 			}
 		}
 	}
