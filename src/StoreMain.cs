@@ -501,7 +501,7 @@ public class StoreMain : UIScreen
 			// matched a product. Cash tiles are added as a fallback only when there are no offer
 			// tiles and no grab bags.
 			bool anyMatches = true;
-			for (int i = 0; i < activeOffers.Count; ++i)
+			for (int i = 0; productList != null && i < activeOffers.Count; ++i)
 			{
 				if(activeOffers[i] != null && activeOffers[i].offersData != null && activeOffers[i].offersData.HardCurrencyPackageID != null)
 				{
