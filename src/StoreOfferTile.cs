@@ -174,9 +174,9 @@ public class StoreOfferTile : StoreTile
             }
         }
         
-        if (LimitCountText != null)
+        if (LimitCountText != null && data != null)
         {            
-            // Assumes data is non-null here, although earlier fields guard against null. A stock
+            // Runs only when data is present, as earlier fields also guard against null. A stock
             // of exactly 1 reads as one-time; otherwise stock and max fill the format, e.g. 3 and
             // 5.
             LimitCountText.gameObject.SetActive(data.ShowStock);
