@@ -35,7 +35,7 @@ public class SubmitInputField : InputField
     {
         // Keyboard just closed. Either by user clicking Done or by Return key.
         if (wasFocused && (text != String.Empty) &&
-            (Input.GetKey(KeyCode.Return) || Input.GetKey(KeyCode.KeypadEnter)))
+            (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)))
         {
             m_keyboardDone.Invoke();
         }else{
