@@ -421,10 +421,12 @@ public class TeamBarController : MonoBehaviour
         if (crackedBar != null && bar != null)
         {
             // The crack effect goes on the last notch the countdown fill reached, not on
-            // failNotchCount. This assumes mHealthCountdownFillNotchReached is at least 1.
-            GameObject explodeFX = UnityExtensions.InstantiateAsChild(notches[mHealthCountdownFillNotchReached - 1].gameObject, healthCountdownCrackVFX);
+            // failNotchCount. The index is kept within the notch list.
+            int notchIndex = Mathf.Clamp(mHealthCountdownFillNotchReached - 1, 0, notches.Count - 1);
 
-            RectTransform notchTransform = notches[mHealthCountdownFillNotchReached - 1].transform as RectTransform;
+            GameObject explodeFX = UnityExtensions.InstantiateAsChild(notches[notchIndex].gameObject, healthCountdownCrackVFX);
+
+            RectTransform notchTransform = notches[notchIndex].transform as RectTransform;
 
             float centeredXPos = notchTransform.GetWidth() / 2f;
 
@@ -498,9 +500,11 @@ public class TeamBarController : MonoBehaviour
 
             if (bar != null)
             {
-                GameObject explodeFX = UnityExtensions.InstantiateAsChild(notches[mHealthCountdownFillNotchReached - 1].gameObject, healthCountdownCrackVFX);
+                int notchIndex = Mathf.Clamp(mHealthCountdownFillNotchReached - 1, 0, notches.Count - 1);
 
-                RectTransform notchTransform = notches[mHealthCountdownFillNotchReached - 1].transform as RectTransform;
+                GameObject explodeFX = UnityExtensions.InstantiateAsChild(notches[notchIndex].gameObject, healthCountdownCrackVFX);
+
+                RectTransform notchTransform = notches[notchIndex].transform as RectTransform;
 
                 float centeredXPos = notchTransform.GetWidth() / 2f;
 
