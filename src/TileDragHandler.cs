@@ -37,9 +37,9 @@ public class TileDragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, I
         if (!IsEquiped)
         {
             var delta = eventData.delta;
-            // The horizontal size is compared with the signed vertical delta, so any downward
-            // movement also counts as scrolling.
-            if (Mathf.Abs(delta.x) > eventData.delta.y)
+            // The horizontal size is compared with the vertical size, so only a mostly horizontal
+            // movement counts as scrolling.
+            if (Mathf.Abs(delta.x) > Mathf.Abs(delta.y))
             {
                 IsScrolling = true;
                 // This throws if no ScrollRect exists among the parents.
@@ -104,17 +104,17 @@ public class TileDragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, I
         // clickable.
         GetComponent<CanvasGroup>().blocksRaycasts = true;
         IsDragging = false;
-        // When IsDraggable is false, scroll state is not ended here and IsScrolling stays set.
-        if (!IsDraggable)
-        {
-            return;
-        }
-        
+        // Scroll state is ended before the IsDraggable check so IsScrolling is always cleared.
         if (IsScrolling)
         {
             ScrollRect s = GetComponentInParent<ScrollRect>();
             s.OnEndDrag(eventData);
             IsScrolling = false;
+            return;
+        }
+
+        if (!IsDraggable)
+        {
             return;
         }
 
