@@ -158,7 +158,7 @@ public class ToastController : Singleton<ToastController> {
     /// config. Mission toasts never merge with the one on screen.
     /// </summary>
     public void Show(QueueItem _item) {
-        if (mPlayingCurrent != null && mPlayingCurrent.configName == _item.configName && !_item.MissionToast) {
+        if (mPlayingRout != null && mPlayingCurrent != null && mPlayingCurrent.configName == _item.configName && !_item.MissionToast) {
             mPlayingCurrent.quantity += _item.quantity;
         }
         else {
@@ -457,12 +457,14 @@ public class ToastController : Singleton<ToastController> {
             //Idle
             mPlayingState = ShowState.Idle;
             float delayTime = idleDelay;
-            // curCfgInd is -1 when no config matched, and indexing configs with it throws here.
-            if (configs[curCfgInd].id == "MissionProgress") {
+            // curCfgInd is -1 when no config matched; the plain idleDelay is used then.
+            if (curCfgInd >= 0 && configs[curCfgInd].id == "MissionProgress") {
                 delayTime = (idleDelayForMission) ;
             }
 
-            delayTime += configs[curCfgInd].extraDelay;
+            if (curCfgInd >= 0) {
+                delayTime += configs[curCfgInd].extraDelay;
+            }
 
             mPlayingCurIdleTime = 0f;
             while (mPlayingCurIdleTime < delayTime) {
