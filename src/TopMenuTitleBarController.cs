@@ -656,9 +656,8 @@ public class TopMenuTitleBarController : Singleton<TopMenuTitleBarController>
                     if (PVEQuestInfoTile != null)
                     {
                         QuestData questData = PVEQuestInfoTile.GetLastSelectedQuest();
-                        // GetLastSelectedQuest's result is used here without a null check, unlike
-                        // in the GetLastSelectedQuest method.
-                        title = questData.LevelNo + " - " + questData.LevelName.Get(); 
+                        // With no quest selected yet, the league name is used instead.
+                        title = questData != null ? questData.LevelNo + " - " + questData.LevelName.Get() : currentFightCard.League.Name; 
                     }
                     else
                     {
