@@ -559,7 +559,7 @@ public class TourSelectController : UIScreen
 		{
 			return;
 		}
-		else if (_difficulty < DifficultyUnlocked.Length)
+		else if (_difficulty < DifficultyUnlocked.Length && DifficultyUnlocked[_difficulty])
 		{
 			bool repopulate = false;
 			if (CurrentDifficulty != _difficulty)
