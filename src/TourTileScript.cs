@@ -21,10 +21,9 @@ public class TourTileScript : MonoBehaviour
 	{
 		this.tourController = _controller;
 		this.Cell = _cell;
-		if (this.Cell.BossWrestler == null)
-		{
-			this.CheckMapLayoutData();
-		}
+		this.defeatedBoss = false;
+		this.BossGemColor = default(Color);
+		this.CheckMapLayoutData();
 		// Reset to the unlocked look and clear both lock flags first, since a tile can be
 		// repopulated with a different cell and must not keep the previous cell's state.
 		this.SetUILockState(false);
@@ -143,6 +142,7 @@ public class TourTileScript : MonoBehaviour
 			this.StatusFill.color = (this.defeatedBoss ? this.ReplayColor : this.UnlockedColor);
 			this.StatusFade.color = (this.defeatedBoss ? this.ReplayColor : this.UnlockedColor);
 			this.SelectButton.interactable = true;
+			this.PortraitImage.material = null;
 			this.FauxGoButton.SetActive(true);
 			this.ContinueBG.SetActive(!this.defeatedBoss);
 			Color color = this.defeatedBoss ? this.ReplayThemeColor : this.ContinueThemeColor;
@@ -177,7 +177,7 @@ public class TourTileScript : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Fills the cell from the league's map template when it has no boss yet: theme, boss portrait
+	/// Fills the cell from the league's map template: theme, boss portrait
 	/// and gem color, replay state and the first quest's talent score.
 	/// </summary>
 	public void CheckMapLayoutData()
