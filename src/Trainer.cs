@@ -142,9 +142,10 @@ public class Trainer
 	
 	public override int GetHashCode()
 	{
-		// Throws when wrestlerID is null, which happens for a player-owned trainer whose wrestler
-		// is not found.
-		return wrestlerID.GetHashCode() + talent;
+		// A null wrestlerID, which happens for a player-owned trainer whose wrestler
+		// is not found, contributes 0.
+		string id = wrestlerID;
+		return ( id == null ? 0 : id.GetHashCode() ) + talent;
 	}
 
 	public static bool operator==(Trainer a, Trainer b) 
