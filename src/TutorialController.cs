@@ -409,10 +409,9 @@ public class TutorialController : MisaFen.Singleton<TutorialController>
 						if (supertarTrainer != null)
 						{
 							// The target name must hold two comma-separated parts joined into
-							// "a:b"; but targetName is already cut at the first comma above, so a
-							// name holding the full "a,b" pair comes only from a search string
-							// with no other commas.
-							string[] wrestlerTrainerIndicator = targetName.Split( new char[] { ',' } );
+							// "a:b"; the full search string is split here, since targetName is
+							// already cut at the first comma above.
+							string[] wrestlerTrainerIndicator = searchString.Split( new char[] { ',' } );
 							string groupID = wrestlerTrainerIndicator[0] + ":" + wrestlerTrainerIndicator[1];
 							// Also stores the trainer name read later by the localization text
 							// fill-in.
@@ -646,7 +645,7 @@ public class TutorialController : MisaFen.Singleton<TutorialController>
 				GameObject targetObject = FindTargetObj (searchString);
 				if (targetObject == null)
 				{
-					GameObject[] results = GetTargetObject (state, true);
+					GameObject[] results = GetTargetObject (state);
 					if (results != null && results.Length > 0) 
 					{
 						targetObject = results[0];
@@ -1140,6 +1139,7 @@ public class TutorialController : MisaFen.Singleton<TutorialController>
 				if( LORNETIASingleton<SceneFlowManager>.Instance.InFrontEnd() || ShouldStart( _ts ))
 				{
 					InputLock.Lock();
+					_ts.bNeedInputLockWhenTutorialStarted = false;
 				}
                 else
                 {
@@ -1304,6 +1304,11 @@ public class TutorialController : MisaFen.Singleton<TutorialController>
 
 				if( ShouldStart( _ts ) )
 				{
+                    if (_ts.bNeedInputLockWhenTutorialStarted)
+                    {
+                        InputLock.Lock();
+                    }
+
                     if( !ShouldSkip( _ts ) )
                     {
 					    SetState( _ts, TutorialPhase.StartDelay );
