@@ -49,11 +49,13 @@ public class TutorialHand : MonoBehaviour {
             gOList.Add(gc.gameObject);
         }
         Setup(gOList, onlyallowTappingOnFirstGridCell);
+        tutorialGridCells = list;
     }
 
 
     public void Setup(List<GameObject> list, bool onlyallowTappingOnFirstGridCell) {
         tutorialHandSlideTargets = list;
+        tutorialGridCells = null;
         onlyAllowTappingOnFirstGridCell = onlyallowTappingOnFirstGridCell;
         currDir = 1;
         gcIndex = 0;
