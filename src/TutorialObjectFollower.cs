@@ -99,7 +99,7 @@ public class TutorialObjectFollower : MonoBehaviour
             }
             if (newCanvases.Length > 0)
             {
-                for (k = 0; k < newCanvases.Length; k++)
+                for (k = 0; k < newCanvases.Length && k < targetCanvases.Length; k++)
                 {
                     if (newCanvases[k] == null || targetCanvases[k] == null)
                         continue;
