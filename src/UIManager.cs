@@ -357,7 +357,7 @@ public class UIManager : MisaFen.Singleton<UIManager>
         if (this.queue == null)
         {
             // m_InitDone is static, and OnDestroy resets it only for the current instance.
-            m_InitDone = true;
+            m_InitDone = false;
             Init();
         }
     }
@@ -400,7 +400,7 @@ public class UIManager : MisaFen.Singleton<UIManager>
 
         UIScreen screen = GetScreenPrefab( sPrefabShortName );
 		// screenToPush and infoToPush are single fields that the deferred QueuePushImmediate
-		// reads. A second QueuePush made before that callback runs replaces them.
+		// reads. The deferred callback sets them again from its own copies before it runs.
 		screenToPush = screen;
         infoToPush = info;
 
@@ -425,7 +425,14 @@ public class UIManager : MisaFen.Singleton<UIManager>
         if (oldTopScreen != null && (!bKeepTopScreenActive))
         {
             // Call OnLostFocus to start the transition into the background and push in the Screen
-            oldTopScreen.OnLosingFocus( QueuePushImmediate );
+            UIScreen pushScreen = screenToPush;
+            UIScreen.ScreenInfo pushInfo = infoToPush;
+            oldTopScreen.OnLosingFocus( () =>
+            {
+                screenToPush = pushScreen;
+                infoToPush = pushInfo;
+                QueuePushImmediate();
+            } );
         }
         else
         {
@@ -478,7 +485,7 @@ public class UIManager : MisaFen.Singleton<UIManager>
     {
         // Only types that are already cached can be found. Otherwise this returns null without
         // queuing anything.
-        if (!cache.ContainsKey(type))
+        if (!cache.ContainsKey(type) || !pseudoStack.Contains(cache[type]))
         {
             // this means the screen is not in our backstack                         
             return null;
@@ -506,7 +513,7 @@ public class UIManager : MisaFen.Singleton<UIManager>
     /// <param name="type"></param>
     public void QueuePopToScreen(Type type )
     {
-        if (!cache.ContainsKey(type))
+        if (!cache.ContainsKey(type) || !pseudoStack.Contains(cache[type]))
         {
             // this means the screen is not in our backstack                         
             return;
@@ -750,8 +757,9 @@ public class UIManager : MisaFen.Singleton<UIManager>
     {
         this.queue.Clear();
         // The queue is emptied and every running push or pop coroutine on this object is stopped.
-        // isScreenBusy is left as it is.
+        // isScreenBusy is cleared so queued screens can run again.
         StopAllCoroutines();
+        this.isScreenBusy = false;
     }
 
     public void Update()
@@ -941,7 +949,7 @@ public class UIManager : MisaFen.Singleton<UIManager>
 
     public void HideScreensUnderTop()
     {
-        for (int index = 0; index < pseudoStack.Count; ++index)
+        for (int index = 1; index < pseudoStack.Count; ++index)
         {
             if (pseudoStack[index] != null)
                 pseudoStack[index].OnHideByOtherScreen();
