@@ -293,7 +293,7 @@ public class UITabManager : MonoBehaviour
 		// Closing is possible only when allowNoTabOn is set, and never while any intro or outro is
 		// playing. forceClose skips only the CanTabBeClosed check.
 		if (!allowNoTabOn || AnyTweenPlaying()) { return; }
-		if(forceClose || CanTabBeClosed(activeTabPrefabName))
+		if(forceClose || CanTabBeClosed == null || CanTabBeClosed(activeTabPrefabName))
 		{
 			onTab = null;
 		}
@@ -325,7 +325,7 @@ public class UITabManager : MonoBehaviour
 		// Requests made mid-tween are dropped, not queued. forceOpen skips only the CanTabBeOpened
 		// check.
 		if (index < 0 || tabs.Length <= index || AnyTweenPlaying()) { return; }
-		if (!forceOpen && !CanTabBeOpened.Invoke(tabs[index].tabScreenPrefabName)) { return; }
+		if (!forceOpen && CanTabBeOpened != null && !CanTabBeOpened.Invoke(tabs[index].tabScreenPrefabName)) { return; }
 		if (onTab != tabs[index])
 		{
 			// The info is stored before onTab is assigned, because the setter reads it when it
