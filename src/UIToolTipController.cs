@@ -104,6 +104,7 @@ public class UIToolTipController : Singleton<UIToolTipController>
 	private GameObject screen = null;
 
 	private float timeoutRemain = 0;
+	private int showSerial = 0;
 
 	void Start() 
 	{
@@ -145,7 +146,8 @@ public class UIToolTipController : Singleton<UIToolTipController>
         {
             playHideTweens = false;
             // The prefab screen and flicker frame are only released once the hide tween finishes.
-            hideTween.PlayWithCallback(() => { Cleanup(); });
+            var hideSerial = showSerial;
+            hideTween.PlayWithCallback(() => { if (hideSerial == showSerial) Cleanup(); });
 			if(flickerFrameCurrent != null)
 			{
 				CopyAndPlayTweenController(flickerFrameHideTween,flickerFrameCurrent.gameObject);
@@ -298,17 +300,26 @@ public class UIToolTipController : Singleton<UIToolTipController>
 	private void SetTargetAndConfig(Vector3 target, Config config)
 	{
 		this.root.position = target;
-
+		showSerial++;
+		// A close asked for in this same frame must not hide the new bubble next frame.
+		playHideTweens = false;
+		// The last bubble's prefab content goes now; a hide still playing skips its Cleanup.
+		if( screen != null )
+		{
+			GameObject.Destroy(screen);
+			screen = null;
+		}
+		var resolvedDirection = config.tailDirection;
 
 		if (config.tailDirection == TailDirection.AutoLeftRight)
 		{
 			// Uses the sign of the world position, so this assumes world x and y are zero at the
 			// middle of the screen.
-			config.tailDirection = (this.root.position.x <= 0f ? TailDirection.Left : TailDirection.Right);
+			resolvedDirection = (this.root.position.x <= 0f ? TailDirection.Left : TailDirection.Right);
 		}
 		else if (config.tailDirection == TailDirection.AutoUpDown)
 		{
-			config.tailDirection = (this.root.position.y <= 0f ? TailDirection.Down : TailDirection.Up);
+			resolvedDirection = (this.root.position.y <= 0f ? TailDirection.Down : TailDirection.Up);
 		}
 		else if (config.tailDirection == TailDirection.Auto)
 		{
@@ -334,16 +345,17 @@ public class UIToolTipController : Singleton<UIToolTipController>
 			
 			if (position.y < (-(rowRatio * position.x) + Camera.main.pixelHeight))
 			{
-				config.tailDirection = rowDirections[0];
+				resolvedDirection = rowDirections[0];
 			}
 			else
 			{
-				config.tailDirection = rowDirections[1];
+				resolvedDirection = rowDirections[1];
 			}
 		}
 
 		// The root must be positioned first, because the Auto cases read its position.
 		ApplyConfig(config);
+		tailDirection = resolvedDirection;
 	}
 
 	private void ApplyConfig(Config config)
