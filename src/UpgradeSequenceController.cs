@@ -87,8 +87,8 @@ public class UpgradeSequenceController : UIScreen
         FrontEndWrestlerController.Instance.ShowGearCam(false);
 
         List<UpgradeSequence_GearTile> gearScripts = new List<UpgradeSequence_GearTile>();
-        // Walks the slots rather than the IDs, so a slot count above six runs past the end of
-        // currencyIDs, and a push with null info leaves currencyIDs unset.
+        // Walks the slots rather than the IDs; a slot past the end of currencyIDs, or any slot after
+        // a push with null info, has no ID and keeps its tile unpopulated.
         for (int i = 0; i < GearTileSlots.Length; i++)
         {
             GameObject go = GearTileSlots[i].InstantiateAsChild(GearTilePrefab);
@@ -101,7 +101,11 @@ public class UpgradeSequenceController : UIScreen
                 isRightSide = false;
             }
 
-            gearScripts[i].Populate(currencyIDs[i], isRightSide);
+            string currencyID = (currencyIDs != null && i < currencyIDs.Count) ? currencyIDs[i] : null;
+            if (currencyID != null)
+            {
+                gearScripts[i].Populate(currencyID, isRightSide);
+            }
             // Staggers tile spawns by 0.1 s each, so six slots take 0.6 s before the tiles start.
             yield return new WaitForSeconds(0.1f);
         }
