@@ -23,6 +23,7 @@ public class VFX_MapParticleEffect : MonoBehaviour {
     public float waitTime = 1.0f;
     private bool TwinkleSwitchOn;
     private bool TwinkleSwitchOff;
+    private bool twinkleRunning;
 
     void Start()
     {
@@ -59,10 +60,19 @@ public class VFX_MapParticleEffect : MonoBehaviour {
             ColorScrollAnim();
         }
 
-        if(TwinkleSwitch)
+        if(TwinkleSwitch && !twinkleRunning)
         {
+            twinkleRunning = true;
             StartCoroutine(TwinkleCoroutine());
         }
+    }
+
+    void OnDisable()
+    {
+        // Disabling only the component leaves its coroutines running, so stop the twinkle here;
+        // Update starts one again when re-enabled.
+        StopAllCoroutines();
+        twinkleRunning = false;
     }
 
     void ColorChange()
@@ -115,5 +125,6 @@ public class VFX_MapParticleEffect : MonoBehaviour {
             TwinkleSwitchOn = true;
             TwinkleSwitchOff = false;
         }
+        twinkleRunning = false;
     }
 }
