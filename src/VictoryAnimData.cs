@@ -90,6 +90,14 @@ public class VictoryAnimData : LoadableData
                     yield return null;
                 }
 
+                // The caller that held the flag may have loaded the bundle while this one waited.
+                if (victoryAssetBundle != null)
+                {
+                    if (callback != null)
+                        callback(victoryAssetBundle, param);
+                    yield break;
+                }
+
                 loading = true;
 
                 // A coroutine cannot return a value, so the load callback writes the bundle into
