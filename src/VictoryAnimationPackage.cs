@@ -78,7 +78,7 @@ public class VictoryAnimationPackage : MonoBehaviour
             {
 				if(exclude_a)
 				{
-					return;
+					continue;
 				}
 			}
 
