@@ -642,17 +642,16 @@ public class WLUIChatController : MonoBehaviour {
                 ChatChannelManager.Instance.SubscribeToFactionChannels(AllianceManager.Instance.PlayerAlliance.Name);
             }
 
-            // This returns whenever the faction channel is subscribed, including right after
-            // subscribing above. In that case currChatChannel is not changed, though counters are
-            // still reset.
-            if (ChatChannelManager.Instance.IsSubscribedToFaction())
+            // This returns when the faction channel is still not subscribed after the attempt
+            // above. In that case currChatChannel is not changed.
+            if (!ChatChannelManager.Instance.IsSubscribedToFaction())
             {
                 return;
             }
 
-            // Prefetch messages first
-            ChatChannelManager.Instance.GetChannel(ChatChannelType.FACTION).LoadIntialMessages(ScrollerController);
+            // Prefetch messages first, through the load-more source that the channel sets
             currChatChannel = ChatChannelType.FACTION;
+            ChatChannelManager.Instance.GetChannel(ChatChannelType.FACTION).LoadIntialMessages(ScrollerController);
 
             // Replay current cached entries
             ReloadChatFromCache(ChatChannelManager.Instance.GetChannel(ChatChannelType.FACTION).chatEntries);
@@ -785,11 +784,12 @@ public class WLUIChatController : MonoBehaviour {
     }
 
     /// <summary>
-    /// On unblock the global cache is always rebuilt, whatever tab is current.
+    /// On unblock the cache of the current tab is rebuilt (the global one unless the alliance tab is current).
     /// </summary>
     public void OnUnblockedPlayer(string uuid)
     {
-        ReloadChatFromCache(ChatChannelManager.Instance.GetChannel(ChatChannelType.GLOBAL).chatEntries);
+        ChatChannelType reloadType = mCurTab == BottomMenuController.ChatTab.Alliance ? ChatChannelType.FACTION : ChatChannelType.GLOBAL;
+        ReloadChatFromCache(ChatChannelManager.Instance.GetChannel(reloadType).chatEntries);
         RefreshChatScroller(false);
     }
 
