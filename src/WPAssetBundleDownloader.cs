@@ -658,9 +658,21 @@ public class WPAssetBundleDownloader : LORNETIASingleton<WPAssetBundleDownloader
         {
             BundleConfig failedBundleConfig = param as BundleConfig;
 
-            // A failed MUSIC load shows no popup and does not start the next startup bundle.
+            // A failed MUSIC load shows no popup and moves on to the next startup bundle.
             if (failedBundleConfig.Name == "MUSIC")
             {
+                // Counted and chained as the success path does.
+                OnAssetBundleLoaded();
+                currentLoadProgress++;
+                downloadedSize += failedBundleConfig.Size;
+                if (doneCount + 1 < StartUpAssetBundleList.Count)
+                {
+                    StartUpBundleDownload();
+                }
+                else
+                {
+                    doneCount++;
+                }
                 return;
             }
 
@@ -932,11 +944,11 @@ public class WPAssetBundleDownloader : LORNETIASingleton<WPAssetBundleDownloader
         }
         bool useODBPath = LORNETIASingleton<LORNETIAResourceManager>.Instance.IsUsingAssetBundles();
         string bundleUrl = (!useODBPath) ? GetAssetBundleBaseURL() : GetODBAssetBundleBaseURL();
-        // The retry reads characterAssetBundlesToLoad at the current characterAssetBundleIndex.
-        // LoadNextCharacterAssetBundle increments that index before it starts a load.
+        // The retry reads characterAssetBundlesToLoad one below the current characterAssetBundleIndex,
+        // because LoadNextCharacterAssetBundle increments that index before it starts a load.
         LORNETIAAssetBundleManager.Instance.LoadAssetBundle(false, bundleUrl,
-            characterAssetBundlesToLoad[characterAssetBundleIndex].name,
-            LoadCharacterAssetBundleDoneCallback, characterAssetBundlesToLoad[characterAssetBundleIndex],true,true,AssetBundleType.OnDemandBundle);
+            characterAssetBundlesToLoad[characterAssetBundleIndex - 1].name,
+            LoadCharacterAssetBundleDoneCallback, characterAssetBundlesToLoad[characterAssetBundleIndex - 1],true,true,AssetBundleType.OnDemandBundle);
     }
 
     void OnAssetBundleLoaded()
