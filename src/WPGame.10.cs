@@ -35,8 +35,8 @@ public partial class WPGame : MisaFen.Singleton<WPGame>
                 List<List<GemMatch>> possibleMatchList = board.GetPossibleMatchList();
                 // The first entry of the first group is treated as the largest match. The first
                 // eligible cell in it gets the modifier, in list order, with no random choice.
-                GemMatch largestMatch = possibleMatchList[0][0];
-                for (int i = 0; i < largestMatch.matches.Count; i++)
+                GemMatch largestMatch = possibleMatchList != null && possibleMatchList.Count > 0 && possibleMatchList[0] != null && possibleMatchList[0].Count > 0 ? possibleMatchList[0][0] : null;
+                for (int i = 0; largestMatch != null && i < largestMatch.matches.Count; i++)
                 {
                     PZGameGridCell gridcell = largestMatch.matches[i];
                     if (gridcell != null && gridcell.block != null && gridcell.block.GetGemModifier(playerIndex) == GemModifier.None && !AbilityHelp.Instance.IsGridCellSelected(gridcell) && gridcell.block.CanReceiveGemModifier(gemModifier))
