@@ -568,10 +568,10 @@ public partial class WPGame : MisaFen.Singleton<WPGame>
             QuestData qd = MisaFen.Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest;
             if (qd != null)
             {
-                // The check returns true when the chosen side has one wrestler or fewer. A
+                // The check returns true when the chosen side has more than one wrestler. A
                 // positive teamId reads the player team, otherwise the opponent team.
                 int xvyTeamSize = (teamId > 0 ? qd.PlayerTeamSize : qd.GetOpponentWrestlerCount());
-                return xvyTeamSize <= 1;
+                return xvyTeamSize > 1;
             }
 
             return false;
@@ -784,9 +784,9 @@ public partial class WPGame : MisaFen.Singleton<WPGame>
         private void TriggerForceTagAnimationSequence(bool isUser)
         {
             int cur_index = (isUser ? currentPlayerIndex : currentOpponentIndex);
-            // The incoming wrestler is taken as the next slot, wrapping to 0. This does not read
-            // mTagData.newCharacterIndex, which the animation call still receives.
-            int new_index = cur_index + 1;
+            // The incoming wrestler is the teammate chosen by the lookup, stored in
+            // mTagData.newCharacterIndex, which the animation call also receives.
+            int new_index = mTagData.newCharacterIndex;
             PlayerState[] players = (isUser ? UserPlayers : OpponentPlayers);
             if (new_index >= players.Length)
             {
