@@ -785,9 +785,9 @@ public partial class WPGame : Singleton<WPGame>
 
       int teamIndex = AllPlayers[i].Type.IntValue;
 
-      // visualData is null unless the dev skin is active, and it is used whenever loading from
+      // visualData is the equipped skin visual, and it is used whenever loading from
       // ODB.
-      SkinVisualData visualData = !UIManager.Instance.DevSkin_Active? null : AllPlayers[i].Wrestler.EquipedSkinVisual;
+      SkinVisualData visualData = AllPlayers[i].Wrestler.EquipedSkinVisual;
       if (LORNETIAResourceManager.Instance.LoadSSFromODB())
       {
         yield return visualData.LoadCharacterAssetBundleAsync();
