@@ -233,18 +233,17 @@ public class WPPVEProgressionData
 	{
 		List<string> new_list = TFUtils.TryLoadList<string>(league_dict, "new");
 		Dictionary<string, object> orAddDictionary = this.GetOrAddDictionary(difficulty_dict, league_id);
-		// Dictionary.Add throws if the league node already has this key. That can happen when the
-		// same league is parsed twice into one target without a clear first, which is why
-		// DeserializePVEProgress clears the targets.
+		// Existing values are replaced, so the same league can be merged into one target more
+		// than once.
 		if (league_dict.ContainsKey("character_ids"))
 		{
 			List<string> value = TFUtils.TryLoadList<string>(league_dict, "character_ids");
-			orAddDictionary.Add("character_ids", value);
+			orAddDictionary["character_ids"] = value;
 		}
 		if (league_dict.ContainsKey("total_talent"))
 		{
 			int value2 = TFUtils.LoadInt(league_dict, "total_talent");
-			orAddDictionary.Add("total_talent", value2);
+			orAddDictionary["total_talent"] = value2;
 		}
 		if (league_dict.ContainsKey("unique_id"))
 		{
@@ -319,9 +318,11 @@ public class WPPVEProgressionData
 				bool flag2 = this.ParseLeague(book_id, difficulty_id, text, league_dict, dictionary2);
 				if (flag2)
 				{
-					// Add throws if the league is already in completed_list. Parsing the same data
-					// again into uncleared state therefore fails here.
-					dictionary3.Add(text, 1);
+					// A league already in completed_list keeps its existing count.
+					if (!dictionary3.ContainsKey(text))
+					{
+						dictionary3.Add(text, 1);
+					}
 				}
 			}
 		}
@@ -436,8 +437,7 @@ public class WPPVEProgressionData
 	}
 
 	/// <summary>
-	/// Clears both status trees before the update. ParseLeague and ParseDifficulty add keys with
-	/// Dictionary.Add, so merging a full payload into existing state would throw on duplicates.
+	/// Clears both status trees before the update, so the result holds only the incoming payload.
 	/// </summary>
 	public void DeserializePVEProgress(Dictionary<string, object> dict)
 	{
@@ -1083,12 +1083,12 @@ public class WPPVEProgressionData
 												ulong num = TFUtils.ServerTimeUtc.UnixTimestamp();
 												long num2 = (long)num;
 												long num3 = (long)num;
-												// If "ts" does not unbox as an int, num3 stays equal
-												// to now. The age test then fails and the league is
-												// kept.
+												// If "ts" cannot be converted to a number, num3 stays
+												// equal to now. The age test then fails and the league
+												// is kept.
 												try
 												{
-													num3 = (long)((int)dictionary2["ts"]);
+													num3 = Convert.ToInt64(dictionary2["ts"]);
 												}
 												catch
 												{
