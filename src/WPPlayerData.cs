@@ -317,9 +317,9 @@ public class WPPlayerData
 		public bool IsContractFinished()
 		{
 			// A contract counts as finished once every entry in RewardsSchedule has been claimed,
-			// or when it is switched off. This reads data without a null check, so callers test
-			// data first.
-			return !isActive || BagCountAlreadyClaimed >= data.RewardsSchedule.Count;
+			// or when it is switched off. A contract whose data could not be found also counts as
+			// finished.
+			return !isActive || data == null || BagCountAlreadyClaimed >= data.RewardsSchedule.Count;
 		}
 		
 		public static bool IsReadyToStartCashContract()
@@ -1028,8 +1028,8 @@ public class WPPlayerData
 		if (_xp_added <= 0)
 			return false;
 
-		// PreMatchRankXP is passed as the earlier level, and it is compared against the rank.
-		int pre_level = MisaFen.Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.PreMatchRankXP;
+		// PreMatchRankXP is turned into the earlier rank, and it is compared against the current rank.
+		int pre_level = RankXPTable != null ? GetPlayerRankFromXp(MisaFen.Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.PreMatchRankXP) : 1;
 		int curr_level = GetPlayerRank();
 		
 		return CheckForLevelUp(pre_level, curr_level, _immediate_presentation);
