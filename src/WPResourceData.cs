@@ -748,9 +748,11 @@ public class WPResourceData
         {
             Posters.Add(poster, num);
         }
-        // Dereferences WrestlerToRecruit, so every poster passed in here must have a recruit
-        // target.
-        Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.CheckForJaegerActivateFromPoster(poster.WrestlerToRecruit.ID);
+        // Only posters with a recruit target can trigger an activation check.
+        if (poster.WrestlerToRecruit != null)
+        {
+            Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.CheckForJaegerActivateFromPoster(poster.WrestlerToRecruit.ID);
+        }
 
         // A zero amount skips the toast and analytics but still registers the poster.
         if (num != 0)
@@ -771,10 +773,14 @@ public class WPResourceData
     public void SetPosterToInventory(string poster_id, int num, WPAnalyticsTransaction transaction)
     {
         PosterData pd = PosterDataManager.Instance.GetData(poster_id);
+        if (pd == null)
+        {
+            return;
+        }
 
         int val;
-        // Like currency, the server total is turned into an add or a remove. If the ID is unknown,
-        // the lookup key is null.
+        // Like currency, the server total is turned into an add or a remove. Unknown IDs are
+        // skipped.
         if (Posters.TryGetValue(pd, out val))
         {
             int diff = num - val;
@@ -1469,8 +1475,8 @@ public class WPResourceData
 
     public void EquipBadge(BadgeItem badge, int slot, WrestlerItem wrestler = null)
     {
-        // This check always looks at the current fighter, even when another fighter is passed in.
-        if (IsBadgeEquiped(badge))
+        // This check looks at the fighter passed in, or the current fighter when none is given.
+        if (IsBadgeEquiped(badge, wrestler))
         {
             return;
         }
@@ -1479,7 +1485,7 @@ public class WPResourceData
     }
     public void UnequipBadge(BadgeItem badge, int slot, WrestlerItem wrestler = null)
     {
-        if (!IsBadgeEquiped(badge))
+        if (!IsBadgeEquiped(badge, wrestler))
         {
             return;
         }
