@@ -571,7 +571,7 @@ public class WrestlerClipEventReceiver : MonoBehaviour
                 GameObject vfx = Singleton<VFXManager>.Instance.PlayVFX(vfxIndex, transform.position, Quaternion.identity);
 
                 // Effect children take this wrestler's layer so the same cameras render them.
-                Transform[] vfx_childs = vfx.GetComponentsInChildren<Transform>();
+                Transform[] vfx_childs = vfx != null ? vfx.GetComponentsInChildren<Transform>() : new Transform[0];
                 foreach (Transform child in vfx_childs)
                 {
                     child.gameObject.layer = gameObject.layer;
@@ -593,7 +593,7 @@ public class WrestlerClipEventReceiver : MonoBehaviour
                 {
                     GameObject vfx = Singleton<VFXManager>.Instance.PlayVFX(vfxIndex, propbone.position, propbone.rotation);
 
-                    Transform[] vfx_childs = vfx.GetComponentsInChildren<Transform>();
+                    Transform[] vfx_childs = vfx != null ? vfx.GetComponentsInChildren<Transform>() : new Transform[0];
                     foreach (Transform child in vfx_childs)
                     {
                         child.gameObject.layer = gameObject.layer;
