@@ -278,9 +278,9 @@ public class WrestlerIntroController : MonoBehaviour
 		{
 			SpawnedObject = unit.WrestlerSpawnPoint.InstantiateAsChild(introPrefabObj);
 			LowEndManager.FixShadersInWrestler(SpawnedObject, false);
+			SpawnedObject.ChangeLayer(unit.WrestlerSpawnPoint.gameObject.layer);
 		}
 		// If the prefab failed to load, SpawnedObject is still null here.
-		SpawnedObject.ChangeLayer(unit.WrestlerSpawnPoint.gameObject.layer);
         unit.WrestlerObj = SpawnedObject;
 
         if (use_json_data)
@@ -300,7 +300,7 @@ public class WrestlerIntroController : MonoBehaviour
 
                 Singleton<ODBManager>.Instance.LoadODBPackageFromResource(animControllerDummyList, introInfo);
 
-                if(animController != null)
+                if(animController != null && SpawnedObject != null)
                 {
                     Animator introWrestlerAnim = SpawnedObject.GetComponent<Animator>();
                     
