@@ -1891,6 +1891,10 @@ public class WrestlerItem
 				this._GearLevel = level;
 			}
 		}
+		if(dict.ContainsKey("Slot") || dict.ContainsKey("GearSlots") || dict.ContainsKey("GearLevel"))
+		{
+			PopulatePersistentBuffs();
+		}
 
 		if(MisaFen.Singleton<UIManager>.Instance.DevSkin_Active)
 		{
@@ -2469,15 +2473,15 @@ public class WrestlerItem
     }
 
     /// <summary>
-    /// Walks all 10 InnateCards entries, so it needs InnateCards to have no null entries before a
-    /// match. The unlock level is read at the same index.
+    /// Walks all 10 InnateCards entries, skipping null ones. The unlock level is read at the same
+    /// index.
     /// </summary>
     public bool IsInnateCardUnlocked(AbilityItem ability)
     {
         for (int i = 0; i < InnateCards.Length; ++i)
         {
             AbilityItem item = InnateCards[i];
-            if (item.Form.ID == ability.Form.ID)
+            if (item != null && item.Form.ID == ability.Form.ID)
             {
                 int level = this.Form.InnateCardUnlockLevels[i];
                 return (Level >= level);
@@ -2492,7 +2496,7 @@ public class WrestlerItem
         for (int i = 0; i < InnateCards.Length; ++i)
         {
             AbilityItem item = InnateCards[i];
-            if (item.Form.ID == ability.Form.ID)
+            if (item != null && item.Form.ID == ability.Form.ID)
             {
                 int level = this.Form.InnateCardUnlockLevels[i];
                 return level;
