@@ -85,7 +85,8 @@ public class WrestlerLinksData : LoadableData
         string strCat = arrData[0];
 
         // Enum.Parse is case-sensitive and throws if the prefix is not an SSLinkCategory name.
-        _Category = (SSLinkCategory)System.Enum.Parse(typeof(SSLinkCategory), strCat);
+        if (!String.IsNullOrEmpty(strCat))
+            _Category = (SSLinkCategory)System.Enum.Parse(typeof(SSLinkCategory), strCat);
 
         // Registers while the table loads, so every field above must be set first.
         DataManager<WrestlerLinksDataManager, WrestlerLinksData>.Instance.SetWrestlerLinkData(this);
