@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using MisaFen;
 using UnityEngine;
 
@@ -140,9 +141,9 @@ public class CharacterPropData : LoadableData
 			});
 			if (vecStr.Length == 3)
 			{
-				float x = float.Parse(vecStr[0]);
-				float y = float.Parse(vecStr[1]);
-				float z = float.Parse(vecStr[2]);
+				float x = float.Parse(vecStr[0], CultureInfo.InvariantCulture);
+				float y = float.Parse(vecStr[1], CultureInfo.InvariantCulture);
+				float z = float.Parse(vecStr[2], CultureInfo.InvariantCulture);
 				retVector = new Vector3(x, y, z);
 			}
 		}
