@@ -837,6 +837,14 @@ namespace Game.Tests
                 Assert.Equal("hello world", new ChatEntryInfo().Deserialize(Assert.Single(inGlobal)).Message);
                 otherClient.Publish<string>(global.channelName, ChatFrom("other-id", "anyone up for a match"), true, null, null);
                 Assert.True(GameHost.RunWall(() => Component<WLUIChatEntryItem>(Top<ChatStackController>(), t => t.ChatEntry != null && t.ChatEntry.Message == "anyone up for a match") != null, 10));
+
+                // An unblock while the chat's faction tab is shown keeps the faction's lines there.
+                Func<string, bool> shown = text => Component<WLUIChatEntryItem>(Top<ChatStackController>(), t => t.ChatEntry != null && t.ChatEntry.Message == text) != null;
+                WLUIChatController.Instance.SwitchTabToAlliance();
+                Assert.True(GameHost.RunWall(() => WLUIChatController.Instance.curTab == BottomMenuController.ChatTab.Alliance && shown("me too") && !shown("anyone up for a match"), 10));
+                PlayerInfoScript.Instance.SaveData.PlayerData.UnblockUser("third-id");
+                GameHost.RunWall(() => false, 1);
+                Assert.True(shown("me too") && !shown("anyone up for a match"));
             }
             finally
             {
