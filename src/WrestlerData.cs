@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using CodeStage.AntiCheat.ObscuredTypes;
 
 public class WrestlerData : LoadableData
@@ -668,7 +669,7 @@ public class WrestlerData : LoadableData
     {
         float ret = 0;
         // As GetIntValue: null, empty or unparsable text gives 0.
-        float.TryParse( str, out ret );
+        float.TryParse( str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ret );
         return ret;
     }
 
