@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using MisaFen;
 
@@ -254,7 +255,7 @@ public abstract class QuestLoadoutDataManagerBase<T> : DataManager<T, QuestLoado
 	public float GetFloatValue(string str)
 	{
 		float result = 0f;
-		float.TryParse(str, out result);
+		float.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result);
 		return result;
 	}
 
