@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
+using System.Globalization;
 using MisaFen;
 
 /// <summary>
@@ -161,7 +162,7 @@ public class BuffData
 			{
 				// Unlike the boost path, link values are never scaled by 0.01, so a percent link
 				// keeps its raw table number in Value.
-				float.TryParse(data.LinkResultValue1, out Value);
+				float.TryParse(data.LinkResultValue1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out Value);
 				string val2 = data.LinkResultValue2;
 				if (Enum.IsDefined(typeof(GemType), val2)) Gem = (GemType)Enum.Parse(typeof(GemType), val2);
 				else if (Enum.IsDefined(typeof(GemModifier), val2)) ModGemType = (GemModifier)Enum.Parse(typeof(GemModifier), val2);
@@ -257,7 +258,7 @@ public class BuffData
 		// RegisterBuffData runs here before the values are read, so fixed settings it makes
 		// (Rainbow for the "All" ids) can be overwritten by a gem given in LinkResultValue2.
 		tmp_data.RegisterBuffData(_era.Buff);
-		float.TryParse(_era.LinkResultValue1, out tmp_data.Value);
+		float.TryParse(_era.LinkResultValue1, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tmp_data.Value);
 		string val2 = _era.LinkResultValue2;
 		if (Enum.IsDefined(typeof(GemType), val2)) tmp_data.Gem = (GemType)Enum.Parse(typeof(GemType), val2);
 		else if (Enum.IsDefined(typeof(GemModifier), val2)) tmp_data.ModGemType = (GemModifier)Enum.Parse(typeof(GemModifier), val2);
