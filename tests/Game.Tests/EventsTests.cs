@@ -67,9 +67,10 @@ namespace Game.Tests
         /// <summary>
         /// Two players enter PVP ("Rival", then "Me"); the player's hub lists the rival's defence,
         /// and the fight against it is won with the loot gems matched for the first loot drop. The
-        /// results screen, and the exceptions the log shows from the match on.
+        /// results screen, and the exceptions the log shows from the match on. A rankXP of 0 or
+        /// more is the player's rank XP (client and server) before the match.
         /// </summary>
-        private static PostMatchController WinAPvpMatch(out List<string> exceptions)
+        private static PostMatchController WinAPvpMatch(out List<string> exceptions, int rankXP = -1)
         {
             GameHost.EnterFrontEnd();
             GameServer.Player rival = Me;
@@ -92,6 +93,11 @@ namespace Game.Tests
             PlayerInfoScript.Instance.SaveData.MultiplayerData.SetOffensiveSS(roster[0], 0);
             // The player has turned the class match-up warning off (its "don't show again").
             PlayerInfoScript.Instance.SaveData.PlayerData.DisableWarnings[2] = true;
+            if (rankXP >= 0)
+            {
+                Me.RankXP = rankXP;
+                PlayerInfoScript.Instance.SaveData.PlayerData.RankXP = rankXP;
+            }
             offensive.OnClickMatchMake();
             // The battle then loads (through the loading screen) against the opponent shown.
             Assert.True(GameHost.RunWall(() => WPGame.HasInstance, 20), "battle load: " + GameHost.ActiveScene);
@@ -110,7 +116,8 @@ namespace Game.Tests
         [Fact]
         public void AWonPvpMatchAgainstTheDefenceTheHubListsShowsTheFameTheServerCounts()
         {
-            PostMatchController post = WinAPvpMatch(out List<string> exceptions);
+            // The player holds 50 rank XP, 50 short of rank 2 (db_XPTables PlayerRank).
+            PostMatchController post = WinAPvpMatch(out List<string> exceptions, 50);
             // The results show the win's fame by the game's rules (PVPFameForVictory 10, and
             // PVPFameBonusWinStreak 2 for its streak of one) with its loot's fame bonus (1, the
             // first of PVPFameDropBonuses), and nothing throws; the hub then shows the server's.
@@ -120,6 +127,8 @@ namespace Game.Tests
             Assert.Equal("+2", post.WinStreakBonus.text);
             // and the win's rank XP (db_PlayerRankEvents PVPWin, 80), which the client holds as the server does
             Assert.Equal(("+80", Me.RankXP), (post.RankPointsGained.text, PlayerInfoScript.Instance.SaveData.PlayerData.RankXP));
+            // which takes the player from rank 1 to rank 2: one rank-up notice, for rank 2
+            Assert.Equal("2", Assert.Single(PlayerInfoScript.Instance.SaveData.PlayerData.Notices.OfType<RankupRewardNoticeNode>()).ID);
             post.OnClickExit();
             Assert.Equal("13", GameHost.Top<PVPHubPanel>().FameText.text);
             Assert.Empty(exceptions);
