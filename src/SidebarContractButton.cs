@@ -39,7 +39,7 @@ public class SidebarContractButton : SidebarButton
 		if ((Singleton<UIManager>.Instance.HCContracts_Active && (isReady != isReadySpSet)) || force)
 		{
 			WPPlayerData.WPCashContract cashContract = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.CashContract;
-			if (cashContract != null)
+			if (cashContract != null && cashContract.data != null)
 			{
 				GrabBagData grabBag = cashContract.data.RewardsSchedule[0].BaseBagData;
 
