@@ -480,6 +480,13 @@ namespace Game.Tests
                 // The login check found no contract: every db_CashContract row is offered.
                 Assert.Null(player.CashContract);
                 Assert.NotNull(player.ValidCashContractOffers.GetOffer("CC_1"));
+                // A contract the server still holds whose row the data no longer has counts as
+                // finished, here as on the server: the main menu's contract check keeps offering.
+                Account.CashContract = new System.Text.Json.Nodes.JsonObject { ["contract_id"] = "CC_Retired", ["start_time"] = 1, ["last_claimed"] = 1, ["bags_claimed"] = 1 };
+                bool checkDone = false;
+                MainMenuController.Instance.CashContractCheck(() => checkDone = true).Execute();
+                Assert.True(GameHost.RunWall(() => checkDone && player.CashContract != null), "contract check");
+                UnityEngine.Internal.Player.RunFrames(2);
 
                 // First thing, the main menu's contract button opens the buy screen of db_Offers'
                 // contract offer, priced by the billing from its db_StoreData package, telling what
