@@ -116,6 +116,10 @@ namespace Game.Tests
             // a type that is not on the stack pops nothing
             Assert.Null(ui.QueuePop(typeof(PowerOptionsScreen)));
             Assert.Equal(0, ui.QueueCount);
+            // nor does a type that is cached (warmed up) but not shown
+            ui.WarmupScreen("frontEnd_credits");
+            Assert.Null(ui.QueuePop(typeof(CreditsScreen)));
+            Assert.Equal(0, ui.QueueCount);
 
             ui.QueuePush("frontEnd_more_menu");
             Assert.True(GameHost.RunWall(() => TopName() == "frontEnd_more_menu" && GameHost.Settled(), 20), State());
