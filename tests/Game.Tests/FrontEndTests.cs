@@ -119,6 +119,7 @@ namespace Game.Tests
             // nor does a type that is cached (warmed up) but not shown
             ui.WarmupScreen("frontEnd_credits");
             Assert.Null(ui.QueuePop(typeof(CreditsScreen)));
+            ui.QueuePopToScreen<CreditsScreen>();
             Assert.Equal(0, ui.QueueCount);
 
             ui.QueuePush("frontEnd_more_menu");
