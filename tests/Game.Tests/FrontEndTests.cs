@@ -90,6 +90,14 @@ namespace Game.Tests
             Singleton<SimplePopupController>.Instance.OnClickYes();
             Assert.True(GameHost.RunWall(() => list.GetComponentsInChildren<WLUIBlockedUserItem>().Length == 0, 5), "row stays");
             Assert.False(player.IsUserBlocked("blocked-udid"));
+
+            // a toast stopped while it shows does not swallow the next toast of its kind
+            string firstToast = LORNETIALocalization.Get("!!FACTION_JOIN_REQUEST_RECEIVED"), nextToast = LORNETIALocalization.Get("!!FF_MSG_MATCH_FOUND");
+            ToastController.ShowSimpleText("!!FACTION_JOIN_REQUEST_RECEIVED");
+            Assert.True(GameHost.RunWall(() => ToastController.Instance.description.text == firstToast, 10), "no toast");
+            ToastController.Instance.Stop("SimpleText");
+            ToastController.ShowSimpleText("!!FF_MSG_MATCH_FOUND");
+            Assert.True(GameHost.RunWall(() => ToastController.Instance.description.text == nextToast, 10), "toast after a stop not shown");
         }
 
         [Fact]
