@@ -397,15 +397,23 @@ namespace Game.Tests
             SecondClient leader = null;
             try
             {
-                GameHost.EnterFrontEnd();
                 leader = new SecondClient(server, "leader-" + Guid.NewGuid().ToString("N"));
                 string name = "Open Doors " + leader.PlayerId.Substring(0, 6);
                 string factionId = leader.CreateFaction(new JsonObject { ["name"] = name });
+                // A line said in the faction's chat before the player's game starts.
+                new PubNubMessaging.Core.Pubnub(string.Empty, string.Empty, string.Empty, string.Empty, false).Publish<string>(factionId, ChatFrom("leader-id", "welcome aboard"), true, null, null);
+                GameHost.EnterFrontEnd();
                 List<object> toFaction = leader.Listen(factionId);
 
                 OpenDetailsFromSearch(name).OnClickJoin();
                 Assert.True(GameHost.RunWall(() => AllianceManager.Instance.PlayerAlliance.ID == factionId && ChatChannelManager.Instance.IsSubscribedToFaction() && GameHost.Settled(), 10));
                 Assert.True(GameHost.RunWall(() => Pushed(toFaction, ICMPMessageType.ADD_ALLIANCE_MEMBER) != null, 10));
+
+                // The chat's faction tab loads the faction's earlier lines.
+                BottomMenuController.Instance.ShowChatMenu();
+                Assert.True(GameHost.RunWall(() => Top<ChatStackController>() != null && WLUIChatController.Instance != null && WLUIChatController.Instance.curTab == BottomMenuController.ChatTab.Global && GameHost.Settled(), 10));
+                WLUIChatController.Instance.SwitchTabToAlliance();
+                Assert.True(GameHost.RunWall(() => Component<WLUIChatEntryItem>(Top<ChatStackController>(), t => t.ChatEntry != null && t.ChatEntry.Message == "welcome aboard") != null, 10));
 
                 // The leader kicks the player: the player's game leaves the faction and will say so.
                 leader.Call("KickAllianceMember", ICMPMessageType.KICK_ALLIANCE_MEMBER, new JsonObject { ["alliance_id"] = factionId, ["user_id"] = SessionManager.Instance.PlayerID });
