@@ -208,7 +208,7 @@ public class AbilityFillTileScript : MonoBehaviour
 
             // A zero threshold gives an empty bar instead of a division by zero. For example, 3
             // filled against a threshold of 4 gives 0.75.
-            float fillAmount = (FillThreshold != 0.0f) ? ((float)mDisplayedValue / (float)FillThreshold) : 0.0f;
+            float fillAmount = (FillThreshold != 0.0f) ? (mDisplayedValue / FillThreshold) : 0.0f;
 
             if (forAbilityPopup)
             {
@@ -584,7 +584,7 @@ public class AbilityFillTileScript : MonoBehaviour
             // eligibility is considered.
             bool playerCanCast = ((playerIndex >= 0) && (playerIndex < 2) && (Singleton<WPGame>.Instance.Players[playerIndex].IsAbilityEligible(Ability)));
 
-            float fillAmount = (FillThreshold != 0.0f) ? ((float)mDisplayedValue / (float)FillThreshold) : 0.0f;
+            float fillAmount = (FillThreshold != 0.0f) ? (mDisplayedValue / FillThreshold) : 0.0f;
             if (fillAmount < 1.0f || !abilityCanCast)
             {
                 return false;

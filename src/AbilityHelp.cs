@@ -131,7 +131,7 @@ public class AbilityHelp : MisaFen.Singleton<AbilityHelp>
 		if (newTallyGroup != null)
 		{
 			tallyGroupRoot.Add(newTallyGroup);
-			AbilityTallyGroup atgComponent = (AbilityTallyGroup)newTallyGroup.GetComponent<AbilityTallyGroup>();
+			AbilityTallyGroup atgComponent = newTallyGroup.GetComponent<AbilityTallyGroup>();
 			if (atgComponent != null)
 			{
 				nTallyCountInGroup = atgComponent.tallyObjects.Length;

@@ -58,13 +58,13 @@ public class AbilityItem
 	{
 		// Level 1 maps to 0 and MaxLevel maps to 1. With MaxLevel 10 and level 4 this gives 3/9 =
 		// 0.333. A single-level ability is treated as fully grown (1.0).
-		get { return Form.MaxLevel > 1 ? (float)(AbilityLevel - 1) / (float)(Form.MaxLevel - 1) : 1.0f; }
+		get { return Form.MaxLevel > 1 ? (AbilityLevel - 1) / (float)(Form.MaxLevel - 1) : 1.0f; }
 	}
 	private float NextLevelPct
 	{
 		// This is one level ahead of LevelPct, so at MaxLevel it exceeds 1. With MaxLevel 10 and
 		// level 10 it gives 10/9 = 1.11, which pushes interpolated values past their Max.
-		get { return Form.MaxLevel > 1 ? (float)AbilityLevel / (float)(Form.MaxLevel - 1) : 1.0f; }
+		get { return Form.MaxLevel > 1 ? AbilityLevel / (float)(Form.MaxLevel - 1) : 1.0f; }
 	}
 
 	private float ExpCurve
@@ -592,7 +592,7 @@ public class AbilityItem
 	/// </summary>
 	public string ReplaceTokens( string input, int _level, string _str_color = null )
 	{
-		float l = Form.MaxLevel > 1 ? (float)(_level-1) / (float)(Form.MaxLevel - 1) : 1.0f;
+		float l = Form.MaxLevel > 1 ? (_level - 1) / (float)(Form.MaxLevel - 1) : 1.0f;
 		float b = Form.MaxLevel > 1 ? (float)(Math.Pow(2, l) - 1.0) : 1.0f;
 		float g_n = b + (l - b);
 
@@ -601,7 +601,7 @@ public class AbilityItem
 		float l_m1 = _level - 2;
 		if ( l_m1 >= 0 )
 		{
-			l_m1 = Form.MaxLevel > 1 ? (float)(l_m1) / (float)(Form.MaxLevel - 1) : 1.0f;
+			l_m1 = Form.MaxLevel > 1 ? (float)(l_m1) / (Form.MaxLevel - 1) : 1.0f;
 			b = Form.MaxLevel > 1 ? (float)(Math.Pow(2, l_m1) - 1.0) : 1.0f;
 			g_n_m1 = b + (l_m1 - b);
 		}
@@ -890,7 +890,7 @@ public class AbilityItem
 		
 		int v = 0;
 
-		float _calc_damage = (float)damage;
+		float _calc_damage = damage;
 		if (LORNETIASingleton<SceneFlowManager>.Instance.GetCurrentScene() == SceneFlowManager.Scene.Battle)
 		{
 			// In battle the shown damage is boosted for the popup's player. That boosted number is

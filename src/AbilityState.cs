@@ -179,7 +179,7 @@ public class AbilityState
 		// cooling down.
 		if(item.Cost1 <= 0)
 		{
-			state.CurrentCooldown = (float)item.CoolDown;
+			state.CurrentCooldown = item.CoolDown;
 		}
 
 		item.SetAbilityLevelBonusCallback(getAbilityLevelBonusCallback);

@@ -68,7 +68,7 @@ public class BadgeItem
         {
             // Maps level 1..MaxLevel onto 0..1, e.g. level 3 of 5 gives 0.5; a single-level badge
             // counts as fully grown.
-            return Form.MaxLevel > 1 ? (float)(BadgeLevel - 1) / (float)(Form.MaxLevel - 1) : 1f;
+            return Form.MaxLevel > 1 ? (BadgeLevel - 1) / (float)(Form.MaxLevel - 1) : 1f;
         }
     }
 

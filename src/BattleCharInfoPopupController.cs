@@ -291,7 +291,7 @@ public class BattleCharInfoPopupController : MonoBehaviour
                     playerID = 1;
                     opponentID = 0;
                 }
-                originalValues[statTypeIndex] = Singleton<BoostController>.Instance.GetWrestlerDamageBoostR15(playerID, opponentID, BuffData.BuffEffectType.GemDamage, wrestler.Form.GroupID, (float)originalValues[statTypeIndex], false, type, GemModifier.None, GemType.None, AbilityType.None);
+                originalValues[statTypeIndex] = Singleton<BoostController>.Instance.GetWrestlerDamageBoostR15(playerID, opponentID, BuffData.BuffEffectType.GemDamage, wrestler.Form.GroupID, originalValues[statTypeIndex], false, type, GemModifier.None, GemType.None, AbilityType.None);
             }
 
             // Reads i + 1 to skip the Red placeholder; the i < originalValues.Length bound does

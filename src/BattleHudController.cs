@@ -822,7 +822,7 @@ public class BattleHudController : Singleton<BattleHudController>
 			int icon_count = WPGame.GetHealthCountdownMaxLootGemCount();
 			for (int i = 0; i < icon_count; ++i)
 			{
-				HealthBarNotchIcon icon = healthCountdownLootIconParent.InstantiateAsChild(healthCountdownLootIconPrefab) as HealthBarNotchIcon;
+				HealthBarNotchIcon icon = healthCountdownLootIconParent.InstantiateAsChild(healthCountdownLootIconPrefab);
 				if (icon != null)
 				{
 					icon.Init(iconVisible: false, greyIcon: false,
@@ -2838,7 +2838,7 @@ public class BattleHudController : Singleton<BattleHudController>
 		{
 			// HP is truncated to int before the ratio is taken. For example, 250.7 of 1000 gives
 			// 0.25.
-			oppHealths[ii] = (float)(int)WPGame.Instance.OpponentPlayers[ii].HP / (float)WPGame.Instance.OpponentPlayers[ii].Wrestler.HP;
+			oppHealths[ii] = (int)WPGame.Instance.OpponentPlayers[ii].HP / (float)WPGame.Instance.OpponentPlayers[ii].Wrestler.HP;
 			oppWrestlerIDs[ii] = WPGame.Instance.OpponentPlayers[ii].Wrestler.Form.ID;
 		}
 
@@ -4427,7 +4427,7 @@ public class BattleHudController : Singleton<BattleHudController>
 		GemDamageIndicator gemDamageIndicatorExisting = null;
 		if (gemDamageIndicatorExisting == null)
 		{
-			gemDamageIndicatorExisting = gridCell.transform.parent.InstantiateAsChild(gemDamageIndicator) as GemDamageIndicator;
+			gemDamageIndicatorExisting = gridCell.transform.parent.InstantiateAsChild(gemDamageIndicator);
 			if (gemDamageIndicatorExisting != null)
 			{
 				gemDamageIndicatorExisting.gameObject.name = nameTag;

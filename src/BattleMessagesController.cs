@@ -58,7 +58,7 @@ public class BattleMessagesController : Singleton<BattleMessagesController>
 		// resend it.
 		if (GeneralMessageText != null && message != null)
 		{
-			((TMP_Text)GeneralMessageText).text = message;
+			GeneralMessageText.text = message;
 		}
 		// Passing both flags plays one combined show-and-hide tween instead of the separate show
 		// and hide tweens.
@@ -142,7 +142,7 @@ public class BattleMessagesController : Singleton<BattleMessagesController>
 		if (player != null && NewGuyText != null)
 		{
 			string arg = ((player.Type != PlayerType.User) ? "!!BATTLEMESSAGE_NEWOPPONENT" : "!!BATTLEMESSAGE_NEWPLAYER");
-			((TMP_Text)NewGuyText).text = LORNETIALocalization.Get(arg);
+			NewGuyText.text = LORNETIALocalization.Get(arg);
 		}
 		if (SpecialNewOpp != null)
 		{
@@ -170,7 +170,7 @@ public class BattleMessagesController : Singleton<BattleMessagesController>
 	{
 		if (_eliminated != null && EliminatedText != null)
 		{
-			((TMP_Text)EliminatedText).text = LORNETIALocalization.Get("!!BATTLE_ELIMINATED");
+			EliminatedText.text = LORNETIALocalization.Get("!!BATTLE_ELIMINATED");
 		}
 		if ((bool)Eliminated)
 		{
@@ -258,7 +258,7 @@ public class BattleMessagesController : Singleton<BattleMessagesController>
 	{
 		if (PowerMoveText != null)
 		{
-			((TMP_Text)PowerMoveText).text = moveText;
+			PowerMoveText.text = moveText;
 		}
 	}
 
@@ -276,13 +276,13 @@ public class BattleMessagesController : Singleton<BattleMessagesController>
 		if (_target != null && _damageShow != 0 && _target.HP > 0)
 		{
 			WrestlerModel wrestlerModel = Singleton<WrestlerFightController>.Instance.Wrestlers[_target.Type.IntValue];
-			GameObject spineBone = ((Component)wrestlerModel).gameObject.FindInChildren("Puppet_Spine2");
+			GameObject spineBone = wrestlerModel.gameObject.FindInChildren("Puppet_Spine2");
 			Transform vfxTransform = ((spineBone == null) ? null : spineBone.transform);
 			// Falls back to the model root when the spine bone is absent, so the label and effect
 			// always have a position.
 			if (vfxTransform == null)
 			{
-				vfxTransform = ((Component)wrestlerModel).transform;
+				vfxTransform = wrestlerModel.transform;
 			}
 			SpawnDamageLabel(vfxTransform.gameObject, _damageShow);
 			// Type index 0 gets its own hit sound; every other index shares the other one.
@@ -302,7 +302,7 @@ public class BattleMessagesController : Singleton<BattleMessagesController>
 	{
 		Vector3 labelPosition = obj.transform.position;
 		Camera sourceCamera = LORNETIAUtils.FindCameraForLayer(obj.layer);
-		Camera canvasCamera = LORNETIAUtils.FindCameraForLayer(((Component)Singleton<ParticleCanvasController>.Instance).gameObject.layer);
+		Camera canvasCamera = LORNETIAUtils.FindCameraForLayer(Singleton<ParticleCanvasController>.Instance.gameObject.layer);
 		// When the wrestler and the particle canvas render through different cameras, the position
 		// goes through screen space to land at the same visible spot.
 		if (sourceCamera != canvasCamera)
@@ -315,13 +315,13 @@ public class BattleMessagesController : Singleton<BattleMessagesController>
 		labelPosition.x = Mathf.Clamp(labelPosition.x, -120f, 120f);
 		Transform vFXSpawnPoint = Singleton<ParticleCanvasController>.Instance.VFXSpawnPoint;
 		GameObject labelPrefab = Singleton<VFXManager>.Instance.GetBoostLevelDamageLabel();
-		GameObject label = ((Component)vFXSpawnPoint).transform.InstantiateAsChild(labelPrefab);
+		GameObject label = vFXSpawnPoint.transform.InstantiateAsChild(labelPrefab);
 		label.transform.position = labelPosition;
 		TMPro.LORNETIATextMeshProUGUI damageText = label.GetComponentInChildren<TMPro.LORNETIATextMeshProUGUI>();
 		if (damageText != null)
 		{
-			((TMP_Text)damageText).text = damage_value.ToString();
-			((Component)damageText).gameObject.SetActive(damage_value > 0);
+			damageText.text = damage_value.ToString();
+			damageText.gameObject.SetActive(damage_value > 0);
 		}
 	}
 

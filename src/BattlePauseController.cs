@@ -84,13 +84,13 @@ public class BattlePauseController : Singleton<BattlePauseController>
 	{
 		// Waits frame by frame until the frame prefab is loaded; popupFrame stays null until then,
 		// so resume or show before that fails.
-		while ((Object)(object)UIPrefabs.GetPrefab("frontEnd_popupFrame") == (Object)null)
+		while ((Object)(object)UIPrefabs.GetPrefab("frontEnd_popupFrame") == null)
 		{
 			yield return null;
 		}
 		popupFrame = PopupFrameController.CreatePopupFrame(frameRoot, contentRoot, "!!PAUSE_PAUSED", false, "frontEnd_popupFrame", null, 400f);
 		popupFrame.ChangeTitleText("!!PAUSE_PAUSED");
-		((Object)popupFrame).name = "BattlePause_ppf";
+		popupFrame.name = "BattlePause_ppf";
 	}
 
 	public void SetSfxVolume(float sfxLvl)
@@ -191,7 +191,7 @@ public class BattlePauseController : Singleton<BattlePauseController>
 
 	public bool IsShowing()
 	{
-		if ((Object)(object)popupFrame.framePanel == (Object)null)
+		if ((Object)(object)popupFrame.framePanel == null)
 		{
 			return false;
 		}
@@ -203,7 +203,7 @@ public class BattlePauseController : Singleton<BattlePauseController>
 		ResurrectionPopup resurrectionPopup = Singleton<UIManager>.Instance.TryGetScreen<ResurrectionPopup>();
 		// Pausing is blocked while the resurrection popup is open or after the match-over lock is
 		// set.
-		if ((!((Object)(object)resurrectionPopup != (Object)null) || !resurrectionPopup.ResurrectionPopupOpen) && !Singleton<WPGame>.Instance.matchOverPauseLock)
+		if ((!((Object)(object)resurrectionPopup != null) || !resurrectionPopup.ResurrectionPopupOpen) && !Singleton<WPGame>.Instance.matchOverPauseLock)
 		{
 			// Back button resumes while paused; StopPauseTimer removes it again.
 			Singleton<BackButtonManager>.Instance.AddBackCall(OnClicResume);
@@ -231,7 +231,7 @@ public class BattlePauseController : Singleton<BattlePauseController>
 			Singleton<SimplePopupController>.Instance.RemovePopup(popupData);
 			popupData = null;
 		}
-		Object.Destroy((Object)((Component)this).gameObject);
+		Object.Destroy(gameObject);
 	}
 
 	public void ClosePauseMenu()

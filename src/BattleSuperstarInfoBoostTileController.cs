@@ -18,21 +18,21 @@ public class BattleSuperstarInfoBoostTileController : MonoBehaviour
 		// An empty icon name hides the icon instead of trying to load it.
 		if (string.IsNullOrEmpty(iconName))
 		{
-			((Component)BoostIcon).gameObject.SetActive(false);
+			BoostIcon.gameObject.SetActive(false);
 		}
 		else
 		{
 			LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadOnDemandLooseTextureToImage(iconName, BoostIcon, null, loadOdlCallback);
 		}
-		((TMP_Text)BoostText).text = t;
+		BoostText.text = t;
 		if (rarity > 0)
 		{
 			// Shows the first `rarity` stars; rarity 3 with five slots lights slots 0 to 2. A
 			// rarity above the array length lights all of them.
 			for (int i = 0; i < RarityStars.Length; i++)
 			{
-				((Component)RarityStars[i]).gameObject.SetActive(i < rarity);
-				if (((Component)RarityStars[i]).gameObject.activeSelf)
+				RarityStars[i].gameObject.SetActive(i < rarity);
+				if (RarityStars[i].gameObject.activeSelf)
 				{
 					RarityStars[i].sprite = Singleton<SharedSpritesHolder>.Instance.GetRarityStarSprite(0);
 				}
@@ -50,7 +50,7 @@ public class BattleSuperstarInfoBoostTileController : MonoBehaviour
 		// A failed load hides the icon so no blank image shows.
 		if (_loadedTexture == null)
 		{
-			((Component)BoostIcon).gameObject.SetActive(false);
+			BoostIcon.gameObject.SetActive(false);
 		}
 	}
 }

@@ -238,7 +238,7 @@ public class BattleSuperstarInfoPopupController : MonoBehaviour {
                 health = (int)(Singleton<BoostController>.Instance.GetWrestlerHealthBoost(Wrestler, false, isOpponent: isOpponent) * healthFactor);
             }
             else {
-                health = (int)Singleton<BoostController>.Instance.GetWrestlerHealthBoost(Wrestler, false, isOpponent: isOpponent);
+                health = Singleton<BoostController>.Instance.GetWrestlerHealthBoost(Wrestler, false, isOpponent: isOpponent);
             }
         }
 

@@ -1074,8 +1074,8 @@ public class BoostController : Singleton<BoostController>
             _hp = _w.GetCurrentHP();
         }
         _hp_max = _w.HP;
-        float hp_f = (float)_hp;
-        float hp_max_f = (float)_hp_max;
+        float hp_f = _hp;
+        float hp_max_f = _hp_max;
         List<BuffData> temp_trainer_active_buff = DataManager<TrainerDataManager, TrainerData>.Instance.GetActiveBuff(_w, true);
         if(temp_trainer_active_buff != null && temp_trainer_active_buff.Count > 0)
         {

@@ -119,7 +119,7 @@ public class CameraAnimSmb : StateMachineBehaviour {
         // Maps turn 0 to 1 and any other turn to 0.
         other_player_id = (current_player_id == 0) ? 1 : 0;
 
-        animator.SetFloat("Player_ID", (float)current_player_id);
+        animator.SetFloat("Player_ID", current_player_id);
 
     }
 

@@ -37,7 +37,7 @@ public class CameraBlits : MonoBehaviour
         {
             // A copy of the first source is made so the saved texture has the same size and
             // format.
-            mSavedTexture = (RenderTexture) Instantiate(source);
+            mSavedTexture = Instantiate(source);
         }
 
         if(Time.frameCount % everyNframe == 0)

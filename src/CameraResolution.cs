@@ -116,7 +116,7 @@ public class CameraResolution : MonoBehaviour
             plane = g.transform;
 			var r = g.GetComponent<MeshRenderer> ();
 			r.sharedMaterial = Instantiate
-				(r.sharedMaterial) as Material;
+				(r.sharedMaterial);
 			r.sharedMaterial.name = "MaterialRT";
 		}
 		

@@ -29,8 +29,8 @@ public class DailyRewardNoticeNode : GameNoticeNode
             }
 
             UIScreen.ScreenInfo info = new UIScreen.ScreenInfo();
-            info.Add("reward", (object)aReward);
-            info.Add("notice", (object)this);
+            info.Add("reward", aReward);
+            info.Add("notice", this);
             UIManager.Instance.QueuePush(UIPrefabs.GetPrefab<UIScreen>("frontEnd_daily_reward"), info);
         }
         else

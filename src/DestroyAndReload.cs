@@ -21,10 +21,10 @@ public class DestroyAndReload : MonoBehaviour
         InputLock.Lock();
         // Unity's overloaded equality is used so that destroyed-but-referenced singletons count as
         // null.
-        if ((UnityEngine.Object)MisaFen.Singleton<LoadingManager>.Instance != (UnityEngine.Object)null)
+        if (Singleton<LoadingManager>.Instance != null)
             MisaFen.Singleton<LoadingManager>.Instance.UnloadAll();
         SessionManager instance = MisaFen.Singleton<SessionManager>.Instance;
-        if ((UnityEngine.Object)instance != (UnityEngine.Object)null)
+        if (instance != null)
             instance.Destroy();
         DetachedSingleton<GameSegmentationManager>.Instance.ResetIsReady();
         LORNETIASingleton<LORNETIAAssetBundleManager>.Instance.UnloadAllAssetBundles();
@@ -37,22 +37,22 @@ public class DestroyAndReload : MonoBehaviour
         // FindObjectsOfTypeAll also returns inactive objects and assets. The activeInHierarchy
         // check below limits destruction to live scene objects.
         UnityEngine.Object[] objectArray = UnityEngine.Resources.FindObjectsOfTypeAll(typeof(GameObject));
-        GameObject current = !((UnityEngine.Object)UnityEngine.Camera.current != (UnityEngine.Object)null) ? (GameObject)null : UnityEngine.Camera.current.gameObject;
+        GameObject current = !(Camera.current != null) ? null : UnityEngine.Camera.current.gameObject;
         foreach (UnityEngine.Object from in objectArray)
         {
             GameObject gameObject = from as GameObject;
             // Only root objects or direct children of the singleton parent are candidates. This
             // object and the current camera always survive, because the reload has to run from
             // here.
-            if (!((UnityEngine.Object)gameObject == (UnityEngine.Object)null) && !((UnityEngine.Object)gameObject == (UnityEngine.Object)this.gameObject) && ((UnityEngine.Object)this.gameObject != (UnityEngine.Object)gameObject) && !((UnityEngine.Object)gameObject == (UnityEngine.Object)current) && (!((UnityEngine.Object)gameObject.transform.parent != (UnityEngine.Object)null) || ((UnityEngine.Object)gameObject.transform.parent).name.Contains("LORNETIASingletonParent")))
+            if (!(gameObject == null) && !(gameObject == this.gameObject) && (this.gameObject != gameObject) && !(gameObject == current) && (!(gameObject.transform.parent != null) || gameObject.transform.parent.name.Contains("LORNETIASingletonParent")))
             {
                 string name = gameObject.name;
                 // Named plugin helpers, cameras, lights and core managers are kept alive across
                 // the restart. Children of the prime[31] object are kept as well.
-                if (name == "LeanplumUnityHelper" || name == "MobileAppTracker" || (name == "Chartboost" || name == "UpsightManager") || (name == "prime[31]" || name == "UnityFacebookSDKPlugin") || (name == "Main Camera" || name == "SceneCamera" || (name == "SceneLight" || name.Contains("LORNETIAResourceManager"))) || (name.Contains("LORNETIASceneManager") || name.Contains("KFFWWWManager") || (name.Contains("LORNETIACoroutineManager") || name.Contains("LORNETIAMemoryManager"))) || (name.Contains("LORNETIASingletonParent") || name.Contains("LORNETIASegmentationManager") || name.Contains("LORNETIALeanplumVariableCache") || ((UnityEngine.Object)gameObject.transform.parent != (UnityEngine.Object)null && ((UnityEngine.Object)gameObject.transform.parent).name == "prime[31]")))
+                if (name == "LeanplumUnityHelper" || name == "MobileAppTracker" || (name == "Chartboost" || name == "UpsightManager") || (name == "prime[31]" || name == "UnityFacebookSDKPlugin") || (name == "Main Camera" || name == "SceneCamera" || (name == "SceneLight" || name.Contains("LORNETIAResourceManager"))) || (name.Contains("LORNETIASceneManager") || name.Contains("KFFWWWManager") || (name.Contains("LORNETIACoroutineManager") || name.Contains("LORNETIAMemoryManager"))) || (name.Contains("LORNETIASingletonParent") || name.Contains("LORNETIASegmentationManager") || name.Contains("LORNETIALeanplumVariableCache") || (gameObject.transform.parent != null && gameObject.transform.parent.name == "prime[31]")))
                     continue;
                 if (gameObject.activeInHierarchy)
-                    UnityEngine.Object.Destroy((UnityEngine.Object)gameObject);
+                    UnityEngine.Object.Destroy(gameObject);
             }
         }
         LORNETIAHttpHealthMonitor.Reset();
@@ -70,7 +70,7 @@ public class DestroyAndReload : MonoBehaviour
     {
         InputLock.ForceUnlock();
         // Clears the stored experiment user id before the fresh start.
-        UnityEngine.PlayerPrefs.SetString("SP.ExperimentService.UserId", (string)null);
+        UnityEngine.PlayerPrefs.SetString("SP.ExperimentService.UserId", null);
         LORNETIASingleton<LORNETIASceneManager>.Instance.LoadLevel("AssetLoaderScene");
     }
 

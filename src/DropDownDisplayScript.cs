@@ -53,7 +53,7 @@ public class DropDownDisplayScript : MonoBehaviour
 		
 		// The prefab must carry a DropDownDisplayScript with DropDownItemGrid set, or the next
 		// lines throw.
-		GameObject obj = parent.InstantiateAsChild((GameObject) UIPrefabs.GetPrefab(prefabName));
+		GameObject obj = parent.InstantiateAsChild(UIPrefabs.GetPrefab(prefabName));
 		if (obj != null)
 		{
 			item = obj.GetComponent<DropDownDisplayScript>();

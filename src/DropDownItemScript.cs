@@ -53,7 +53,7 @@ public class DropDownItemScript : MonoBehaviour
 		DropDownItemScript item = null;
 		
 		// Returns null if the prefab does not instantiate or lacks this component.
-		GameObject obj = parent.InstantiateAsChild((GameObject) UIPrefabs.GetPrefab(prefabName));
+		GameObject obj = parent.InstantiateAsChild(UIPrefabs.GetPrefab(prefabName));
 		if (obj != null)
 		{
 			item = obj.GetComponent<DropDownItemScript>();

@@ -190,7 +190,7 @@ public class FactionFeudData : LoadableData
 
         DateTime utcNow = MisaFen.TFUtils.ServerTimeUtc;
         // Rounds up and never goes below 0; with a 2.3 second gap this gives 3.
-        secondsUntilEndTime = (int)Mathf.CeilToInt((float)Math.Max(0, (endTime - utcNow).TotalSeconds));
+        secondsUntilEndTime = Mathf.CeilToInt((float)Math.Max(0, (endTime - utcNow).TotalSeconds));
 
         // Create the actual slot templates
         slots = new FightCardSlotTemplateData[slotIDs.Length];

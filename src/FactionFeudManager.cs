@@ -259,7 +259,7 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
         {
             if (totalLootboxes > i)
             {
-                percentBonus += ((float)maxHP * (0.01f * MiscParams.LootBoxHealBonus[i]));
+                percentBonus += (maxHP * (0.01f * MiscParams.LootBoxHealBonus[i]));
             }
         }
         return percentBonus;
@@ -480,7 +480,7 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
         if (curFactionFeud != null)
         {
             TFServerOp fbop = Multiplayer.Multiplayer.GetIndividualFeudRosters(
-                SessionManager.Instance.theSession, curFactionFeud.ID, (MessageCallback)null);
+                SessionManager.Instance.theSession, curFactionFeud.ID, null);
             ICMultiplayer.Instance.BlockTillMessage(ICMPMessageType.FF_GET_INDIVIDUAL_ROSTER, null, fbop);
             fbop.Execute();
         }
@@ -491,7 +491,7 @@ public class FactionFeudManager : Singleton<FactionFeudManager>
         if (curFactionFeud != null)
         {
             TFServerOp fbop = Multiplayer.Multiplayer.GetIndividualFeudRosters(
-                SessionManager.Instance.theSession, curFactionFeud.ID, (MessageCallback)null);
+                SessionManager.Instance.theSession, curFactionFeud.ID, null);
             ICMultiplayer.Instance.BlockTillMessage(ICMPMessageType.FF_GET_INDIVIDUAL_ROSTER, null, fbop);
             fbop.Execute();
         }

@@ -122,7 +122,7 @@ public class FactionPerksDataManager : DataManager<FactionPerksDataManager, Fact
     {
         if (_exp_to_next > 0)
         {
-            return (float)_exp / (float)_exp_to_next;
+            return _exp / (float)_exp_to_next;
         }
         else
         {

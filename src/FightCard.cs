@@ -492,9 +492,9 @@ public class FightCard
             wCount++;
             totalTalent += this.Wrestlers[i].Talent;
         }
-        float avgTal = wCount <= 0 ? 0 : (float)totalTalent / (float)wCount;
-        float maxHotTal = (float)this.highestTalent;
-        float expectedRatio = (float)1 + (maxHotTal - avgTal) / (float)maxHotTal;
+        float avgTal = wCount <= 0 ? 0 : totalTalent / (float)wCount;
+        float maxHotTal = highestTalent;
+        float expectedRatio = 1 + (maxHotTal - avgTal) / (float)maxHotTal;
         if (index <= 1)
         {
             result = Convert.ToInt32(avgTal*lidt);
@@ -502,7 +502,7 @@ public class FightCard
         else
         {
             int prevMatch = GetTalentOfMatch(index - 1);
-            float percentage = ((float)index / (float)this.League.Quests.Count);
+            float percentage = (index / (float)this.League.Quests.Count);
 
             result = Convert.ToInt32(expectedRatio * percentage * (0.5f * ((float)avgTal + maxHotTal)) * moda + prevMatch);
         }
@@ -532,7 +532,7 @@ public class FightCard
             {
                 total = wrestlers.Sum<WrestlerItem>((w) => w == null ? 0 : w.Talent);
                 if (totalElseAverage == false)
-                    total = Mathf.RoundToInt((float)total / (float)wrestlers.Count<WrestlerItem>((w) => w != null));
+                    total = Mathf.RoundToInt(total / (float)wrestlers.Count<WrestlerItem>((w) => w != null));
             }
         }
 

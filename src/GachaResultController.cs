@@ -333,7 +333,7 @@ public class GachaResultTileData
 					Rarity = existingWrestler.Form.Rarity;
 
 					int evoMaxRarity = DataManager<WrestlerDataManager, WrestlerData>.Instance.GetData(WrestlerItem.GetWrestlerIDWithSSGroupRarity(groupId, existingWrestler.StartedRarity)).EvoMaxRarity;
-					WrestlerData promotable = existingWrestler.Form as WrestlerData;
+					WrestlerData promotable = existingWrestler.Form;
 					// Checks only one rarity step; Mode becomes Promote only when the shards cover
 					// that step's cost.
 					if (promotable != null && promotable.Rarity < evoMaxRarity)

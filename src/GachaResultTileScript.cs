@@ -112,8 +112,8 @@ public class GachaResultTileScript : MonoBehaviour
             // Both fills are clamped, so an amount past the cost shows a full bar while the text
             // still shows the real count, e.g. "12 / 10".
             ProgbarVal.text = $"{data.InventoryShardAmount} / {baseCost}";
-            ProgbarFillOld.SetLocalScaleX(Mathf.Clamp01((float)data.PreGachaInventoryShardAmount / (float)baseCost));
-            ProgbarFillNew.SetLocalScaleX(Mathf.Clamp01((float)data.InventoryShardAmount / (float)baseCost));
+            ProgbarFillOld.SetLocalScaleX(Mathf.Clamp01(data.PreGachaInventoryShardAmount / (float)baseCost));
+            ProgbarFillNew.SetLocalScaleX(Mathf.Clamp01(data.InventoryShardAmount / (float)baseCost));
         }
         else
         {
@@ -122,7 +122,7 @@ public class GachaResultTileScript : MonoBehaviour
             {
                 // With no cost the new amount counts as the whole bar, so 3 before and 6 after
                 // draws the old fill at half and the new fill full.
-                ProgbarFillOld.SetLocalScaleX(Mathf.Clamp01((float)data.PreGachaInventoryShardAmount / (float)data.InventoryShardAmount));
+                ProgbarFillOld.SetLocalScaleX(Mathf.Clamp01(data.PreGachaInventoryShardAmount / (float)data.InventoryShardAmount));
                 ProgbarFillNew.SetLocalScaleX(1);
             }
             else
@@ -136,7 +136,7 @@ public class GachaResultTileScript : MonoBehaviour
         {
             // This ratio is not guarded for a zero cost; with a zero cost and a positive amount,
             // Clamp01 of the infinite ratio gives 1.
-            ShardProgressBar.Populate(data.InventoryShardAmount, baseCost, Mathf.Clamp01((float)data.InventoryShardAmount / (float)baseCost), false);
+            ShardProgressBar.Populate(data.InventoryShardAmount, baseCost, Mathf.Clamp01(data.InventoryShardAmount / (float)baseCost), false);
         }
 
         // set shard total

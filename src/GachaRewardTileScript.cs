@@ -136,7 +136,7 @@ public class GachaRewardTileScript : MonoBehaviour
         ShardProgressBar.ShardBarRoot.SetActive(true);
         // The ratio is clamped to 0–1. A zero total cost gives an infinite or NaN ratio before the
         // clamp.
-        ShardProgressBar.Populate(shardAmount, totalAmount, Mathf.Clamp01((float)shardAmount * 1.0f / ((float)totalAmount * 1.0f)), true);
+        ShardProgressBar.Populate(shardAmount, totalAmount, Mathf.Clamp01(shardAmount * 1.0f / (totalAmount * 1.0f)), true);
     }
 
     //Due to ambiguity with poster rarity enum

@@ -232,7 +232,7 @@ public class GameAchievementDataDataManager : DataManager<GameAchievementDataDat
             else
             {
                 //  if current quests unlock quest on same book, that quest is not last quest of league. 
-                LeagueData next_league = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(_quest.UnlockLeagueID) as LeagueData;
+                LeagueData next_league = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(_quest.UnlockLeagueID);
                 // A quest that unlocks a league in another book ends its tour. If either book ID
                 // is empty, it is not counted as the last stage. GetData is expected to find the
                 // unlocked league here.
@@ -556,7 +556,7 @@ public class GameAchievementDataDataManager : DataManager<GameAchievementDataDat
 		
 		// The score is the combined talent of all wrestlers, widened to long as submitScore
 		// expects.
-		Prime31.PlayGameServices.submitScore( managedId, (long)totalTalent );
+		Prime31.PlayGameServices.submitScore( managedId, totalTalent);
     }
     
     

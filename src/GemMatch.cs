@@ -920,7 +920,7 @@ public class GemMatch {
                                 // Limit the fill amount to the amount remaining.
                                 abilFillValue = remainingFill;
                             }
-                            totalFill += ((float)abilFillValue * 0.1f);
+                            totalFill += (abilFillValue * 0.1f);
                         }
                     }
                 }

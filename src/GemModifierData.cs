@@ -137,7 +137,7 @@ public class GemModifierData : LoadableData
         // The row holds a comma-separated list. Blank entries and stray spaces are dropped, so "A,
         // ,B" yields A and B.
         string[] strArrays = TFUtils.LoadString(dict, "ValidGemIDs", string.Empty).Split(new char[] { ',' });
-        for (int i = 0; i < (int)strArrays.Length; i++)
+        for (int i = 0; i < strArrays.Length; i++)
         {
             string str = strArrays[i].Trim();
             if (!string.IsNullOrEmpty(str))
@@ -251,7 +251,7 @@ public class GemModifierData : LoadableData
     private string ParseDescription(PZGameBlock block, string desc, float LevelGrowth)
     {
         WPGame singleton = Singleton<WPGame>.Instance;
-        if (singleton != null && singleton.Players != null && block != null && block.ownerPlayerIndex >= 0 && block.ownerPlayerIndex < (int)singleton.Players.Length)
+        if (singleton != null && singleton.Players != null && block != null && block.ownerPlayerIndex >= 0 && block.ownerPlayerIndex < singleton.Players.Length)
         {
             int num = block.ownerPlayerIndex;
             object gemModifierParam1 = block.gemModifierParam1;
@@ -416,32 +416,32 @@ public class GemModifierData : LoadableData
                                         // Interpolates from Min to Max by LevelGrowth and
                                         // truncates the step. With Min 10, Max 20 and growth 0.55,
                                         // this shows 10 + (int)5.5 = 15.
-                                        empty = (triggerScript.TriggerVal1.Min + (int)((float)(triggerScript.TriggerVal1.Max - triggerScript.TriggerVal1.Min) * LevelGrowth)).ToString();
+                                        empty = (triggerScript.TriggerVal1.Min + (int)((triggerScript.TriggerVal1.Max - triggerScript.TriggerVal1.Min) * LevelGrowth)).ToString();
                                         break;
                                     }
                                 case "val2":
                                     {
-                                        empty = (triggerScript.TriggerVal2.Min + (int)((float)(triggerScript.TriggerVal2.Max - triggerScript.TriggerVal2.Min) * LevelGrowth)).ToString();
+                                        empty = (triggerScript.TriggerVal2.Min + (int)((triggerScript.TriggerVal2.Max - triggerScript.TriggerVal2.Min) * LevelGrowth)).ToString();
                                         break;
                                     }
                                 case "val3":
                                     {
-                                        empty = (triggerScript.TriggerVal3.Min + (int)((float)(triggerScript.TriggerVal3.Max - triggerScript.TriggerVal3.Min) * LevelGrowth)).ToString();
+                                        empty = (triggerScript.TriggerVal3.Min + (int)((triggerScript.TriggerVal3.Max - triggerScript.TriggerVal3.Min) * LevelGrowth)).ToString();
                                         break;
                                     }
                                 case "val4":
                                     {
-                                        empty = (triggerScript.TriggerVal4.Min + (int)((float)(triggerScript.TriggerVal4.Max - triggerScript.TriggerVal4.Min) * LevelGrowth)).ToString();
+                                        empty = (triggerScript.TriggerVal4.Min + (int)((triggerScript.TriggerVal4.Max - triggerScript.TriggerVal4.Min) * LevelGrowth)).ToString();
                                         break;
                                     }
                                 case "val5":
                                     {
-                                        empty = (triggerScript.TriggerVal5.Min + (int)((float)(triggerScript.TriggerVal5.Max - triggerScript.TriggerVal5.Min) * LevelGrowth)).ToString();
+                                        empty = (triggerScript.TriggerVal5.Min + (int)((triggerScript.TriggerVal5.Max - triggerScript.TriggerVal5.Min) * LevelGrowth)).ToString();
                                         break;
                                     }
                                 case "val6":
                                     {
-                                        empty = (triggerScript.TriggerVal6.Min + (int)((float)(triggerScript.TriggerVal6.Max - triggerScript.TriggerVal6.Min) * LevelGrowth)).ToString();
+                                        empty = (triggerScript.TriggerVal6.Min + (int)((triggerScript.TriggerVal6.Max - triggerScript.TriggerVal6.Min) * LevelGrowth)).ToString();
                                         break;
                                     }
                             }
@@ -495,7 +495,7 @@ public class GemModifierData : LoadableData
             {
                 // The short is widened to int before negating, so -32768 becomes 32768 instead of
                 // overflowing.
-                return (-(int)((short)o)).ToString();
+                return (-(short)o).ToString();
             }
             if (o.GetType() == typeof(long))
             {

@@ -42,7 +42,7 @@ public class GrabBagModalTileScript : MonoBehaviour
 		{
 			if (!mButton)
 			{
-				mButton = GetComponent<Button>() as Button;
+				mButton = GetComponent<Button>();
 			}
 
 			return mButton;

@@ -28,7 +28,7 @@ public class HUDCharacterFlyoutScript : MonoBehaviour
 
 	public void Populate(PlayerState player)
 	{
-		GameObject charTile = Instantiate(characterTilePrefab) as GameObject;
+		GameObject charTile = Instantiate(characterTilePrefab);
 		charTile.transform.localPosition = Vector3.zero;
 		charTile.transform.SetParent(characterTileParent, false);
 		charTile.SetActive(true);
@@ -51,7 +51,7 @@ public class HUDCharacterFlyoutScript : MonoBehaviour
 			if (ability == null)
 				break; // Stop looping, teams may not be the same size
 
-			charTile = Instantiate(moveTilePrefab, t) as GameObject;
+			charTile = Instantiate(moveTilePrefab, t);
 			AbilityFillTileScript fillTile = charTile.GetComponent<AbilityFillTileScript>();
 			fillTile.Init(ability, cnt, (int)player.Type, false, AbilityFillTileScript.UseType.staticDisplay);
 			++cnt;

@@ -23,7 +23,7 @@ public class HUDEnemyAbilityFlyoutScript : MonoBehaviour
 		int cnt = 0;
 		foreach (AbilityState ability in player.AbilitySet)
 		{
-			GameObject aT = Instantiate(abilityFlyoutTilePrefab, flyoutTileGrid) as GameObject;
+			GameObject aT = Instantiate(abilityFlyoutTilePrefab, flyoutTileGrid);
 			aT.SetActive(true);
 			HUDAbilityFlyoutScript abilityTile = aT.GetComponent<HUDAbilityFlyoutScript>();
 			abilityTile.Populate(ability, cnt);

@@ -17,7 +17,7 @@ public class HUDEnemyCharFlyoutScript : MonoBehaviour
 	{
 		foreach (PlayerState player in players)
 		{
-			GameObject charFlyoutTile = Instantiate(characterFlyoutTile, flyoutTileGrid) as GameObject;
+			GameObject charFlyoutTile = Instantiate(characterFlyoutTile, flyoutTileGrid);
 			charFlyoutTile.SetActive(true);
 			HUDCharacterFlyoutScript flyOutScript = charFlyoutTile.GetComponent<HUDCharacterFlyoutScript>();
 			flyOutScript.Populate(player);

@@ -19,7 +19,7 @@ public class HUDEnemyTeamController : HUDCommonTeamController
 		// Other holo flyouts are closed first so they do not overlap this one.
 		Singleton<BattleHudController>.Instance.HideHoloHUDFlyouts();
 
-		GameObject flyOut = Instantiate(enemyCharacterFlyoutPrefab, characterFlyoutParent) as GameObject;
+		GameObject flyOut = Instantiate(enemyCharacterFlyoutPrefab, characterFlyoutParent);
 		HUDEnemyCharFlyoutScript aiPlayerFlyOut = flyOut.GetComponent<HUDEnemyCharFlyoutScript>();
 		List<PlayerState> players = new List<PlayerState>();
 

@@ -49,21 +49,21 @@ public class HealthBarNotchIcon : MonoBehaviour
 						if (nextHealthCountdownLootIconIndex >= 0)
 						{
 							Singleton<BattleHudController>.Instance.IncrementHealthCountdownLootIconCount();
-							Singleton<BattleHudController>.Instance.LaunchFXForLootIcon(((Component)this).transform.parent, nextHealthCountdownLootIconIndex, owner);
+							Singleton<BattleHudController>.Instance.LaunchFXForLootIcon(this.transform.parent, nextHealthCountdownLootIconIndex, owner);
 						}
 					}
 				}
 				else
 				{
-					if ((Object)(object)iconImage != (Object)null)
+					if ((Object)(object)iconImage != null)
 					{
-						((Behaviour)iconImage).enabled = true;
+						iconImage.enabled = true;
 					}
-					if ((Object)(object)maxText != (Object)null)
+					if ((Object)(object)maxText != null)
 					{
-						((Behaviour)maxText).enabled = false;
+						maxText.enabled = false;
 					}
-					if ((Object)(object)showTween != (Object)null)
+					if ((Object)(object)showTween != null)
 					{
 						// The count goes up before the tween starts, so the callback's decrement
 						// balances it even if it runs during the call.
@@ -80,32 +80,32 @@ public class HealthBarNotchIcon : MonoBehaviour
 					// show the icon.
 					break;
 				}
-				if ((Object)(object)iconImage != (Object)null)
+				if ((Object)(object)iconImage != null)
 				{
-					((Behaviour)iconImage).enabled = true;
+					iconImage.enabled = true;
 				}
-				if ((Object)(object)maxText != (Object)null)
+				if ((Object)(object)maxText != null)
 				{
-					((Behaviour)maxText).enabled = true;
+					maxText.enabled = true;
 				}
-				if ((Object)(object)showMaxedTween != (Object)null)
+				if ((Object)(object)showMaxedTween != null)
 				{
 					busyCounter++;
 					showMaxedTween.PlayWithCallback(TweenDoneCallback, true);
 				}
 				break;
 			case 0:
-				if ((Object)(object)iconImage != (Object)null)
+				if ((Object)(object)iconImage != null)
 				{
-					((Behaviour)iconImage).enabled = false;
+					iconImage.enabled = false;
 				}
-				if ((Object)(object)maxText != (Object)null)
+				if ((Object)(object)maxText != null)
 				{
-					((Behaviour)maxText).enabled = false;
+					maxText.enabled = false;
 				}
-				if ((Object)(object)connectorImage != (Object)null)
+				if ((Object)(object)connectorImage != null)
 				{
-					((Component)connectorImage).gameObject.SetActive(!hideConnector);
+					connectorImage.gameObject.SetActive(!hideConnector);
 				}
 				break;
 			}
@@ -124,21 +124,21 @@ public class HealthBarNotchIcon : MonoBehaviour
 
 	public Transform GetLootGemTransform()
 	{
-		if (!((Object)(object)iconImage != (Object)null))
+		if (!((Object)(object)iconImage != null))
 		{
-			return ((Component)this).transform;
+			return this.transform;
 		}
-		return ((Component)iconImage).transform;
+		return iconImage.transform;
 	}
 
 	public bool IsVisible()
 	{
-		if ((Object)(object)iconImage != (Object)null && ((Behaviour)iconImage).enabled)
+		if ((Object)(object)iconImage != null && iconImage.enabled)
 		{
-			if ((Object)(object)maxText != (Object)null)
+			if ((Object)(object)maxText != null)
 			{
 				// A maxed icon does not count as visible.
-				return !((Behaviour)maxText).enabled;
+				return !maxText.enabled;
 			}
 			return true;
 		}
@@ -152,6 +152,6 @@ public class HealthBarNotchIcon : MonoBehaviour
 
 	public void LaunchAddFX()
 	{
-		((Component)this).gameObject.InstantiateAsChild(Singleton<BattleHudController>.Instance.FlyAddPrefab);
+		this.gameObject.InstantiateAsChild(Singleton<BattleHudController>.Instance.FlyAddPrefab);
 	}
 }

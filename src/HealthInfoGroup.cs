@@ -545,7 +545,7 @@ public class HealthInfoGroup : MonoBehaviour
         {
             // Bar width is the health ratio clamped to 0..1, e.g. 300 of 1200 gives a scale of
             // 0.25. A maxHP of 0 divides to NaN or infinity before the clamp.
-            healthBar.transform.localScale = new Vector3(Mathf.Clamp01((float)HPWithBoost / (float)maxHP), 1f, 1f);
+            healthBar.transform.localScale = new Vector3(Mathf.Clamp01(HPWithBoost / (float)maxHP), 1f, 1f);
         }
 
         MirrorHealthBar();
@@ -707,7 +707,7 @@ public class HealthInfoGroup : MonoBehaviour
             else
             {
                 // Player does not have health pack. Dragon Coins to convert to health pack confirmation modal!
-                StoreData store = DataManager<StoreDataManager, StoreData>.Instance.GetData(MiscParams.Upsell_HealthPack) as StoreData;
+                StoreData store = DataManager<StoreDataManager, StoreData>.Instance.GetData(MiscParams.Upsell_HealthPack);
                 // With no upsell store entry configured the click does nothing.
                 if (store != null)
                 {
@@ -1150,7 +1150,7 @@ public class HealthInfoGroup : MonoBehaviour
         {
             // Slot index over (count + 1) spreads blades evenly: slot 0 of 3 gives 0.25 and an
             // offset of 47.5; slot 2 gives 0.75 and -47.5.
-            float framePos = ((int)charBlade.Slot + 1f) / (bladeCount + 1f);
+            float framePos = (charBlade.Slot + 1f) / (bladeCount + 1f);
 
             if (HealthPopupFrameOffset != null)
             {
@@ -1161,10 +1161,10 @@ public class HealthInfoGroup : MonoBehaviour
 
             if (UIManager.Instance.GetScreen<PVEPrepScreenController>() != null)
             {
-                Singleton<UIManager>.Instance.GetScreen<PVEPrepScreenController>().ReOrderPlayerBlades((int)charBlade.Slot, true);
+                Singleton<UIManager>.Instance.GetScreen<PVEPrepScreenController>().ReOrderPlayerBlades(charBlade.Slot, true);
             } else if (UIManager.Instance.GetScreen<PVPOffensiveSSController>() != null)
             {
-                Singleton<UIManager>.Instance.GetScreen<PVPOffensiveSSController>().ReOrderPlayerBlades((int)charBlade.Slot, true);
+                Singleton<UIManager>.Instance.GetScreen<PVPOffensiveSSController>().ReOrderPlayerBlades(charBlade.Slot, true);
             }
         }
     }

@@ -225,7 +225,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
         var dataResult = dataEnumerator.Current as List<object>;
         // This advance comes after the list is taken, so it does not affect what is processed.
         dataEnumerator.MoveNext();
-        List<object> restList = (List<object>)dataResult;
+        List<object> restList = dataResult;
         foreach (var restObj in restList)
         {
             if (Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.ProcessUpdateWrestler((Dictionary<string, object>)restObj))   // update wp with new wrestler obj.

@@ -22,7 +22,7 @@ public class IntroPanelLoader : Singleton<IntroPanelLoader> {
             if (UICameraFromScene != null)
             {
 
-                Canvas canv = go.GetComponent<Canvas>() as Canvas;
+                Canvas canv = go.GetComponent<Canvas>();
                 if (canv != null)
                 {
                     canv.worldCamera = UICameraFromScene;

@@ -26,7 +26,7 @@ public class LORNETIASceneManager : LORNETIASingleton<LORNETIASceneManager>
 		   do {
 			  b = a;
 			  a = System.Threading.Interlocked.CompareExchange (ref cbo, (LoadLevelAsyncCallback) Delegate.Combine (b, value), a);
-		   } while ((object) a != (object) b);
+		   } while (a != (object) b);
 		}
 		remove {
 		   LoadLevelAsyncCallback a = cbo;
@@ -34,7 +34,7 @@ public class LORNETIASceneManager : LORNETIASingleton<LORNETIASceneManager>
 		   do {
 			  b = a;
 			  a = System.Threading.Interlocked.CompareExchange (ref cbo, (LoadLevelAsyncCallback) Delegate.Remove (b, value), a);
-		   } while ((object) a != (object) b);
+		   } while (a != (object) b);
 		}
 	}
 

@@ -76,7 +76,7 @@ public class LORNETIAText : Text
 
 			mText = base.GetComponent<LORNETIAText>();
 			// Each refit starts from this size, so text can grow back after shrinking.
-			mOriginalFontSize = (int)mText.fontSize;
+			mOriginalFontSize = mText.fontSize;
 			mRectTransform = base.GetComponent<RectTransform>();
 
 			// With the lock marker, nothing is sized here and base.Start is not called.
@@ -202,7 +202,7 @@ public class LORNETIAText : Text
 	{
 		float preferredWidth = mText.preferredWidth;
 		int characterCount = mText.text.Length;
-		float eachCharacterWidth = (preferredWidth / (float)characterCount) * 1.2f;
+		float eachCharacterWidth = (preferredWidth / characterCount) * 1.2f;
 
 		string[] words = mText.text.Split(" "[0]);
 

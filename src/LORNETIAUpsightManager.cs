@@ -104,7 +104,7 @@ public static class UpsightExtensions {
 		TimeSpan span = dateTime - UnixEpoch;
 		// Adds the days, hours, minutes and seconds parts, dropping milliseconds; e.g. 1 day 2 h 3
 		// min 4 s gives 86400+7200+180+4 = 93784.
-		return (long)span.Seconds + ((long)span.Minutes * 60L) + ((long)span.Hours * 60L * 60L) + ((long)span.Days * 24L * 60L * 60L);
+		return span.Seconds + (span.Minutes * 60L) + (span.Hours * 60L * 60L) + (span.Days * 24L * 60L * 60L);
 	}
 
 	public static DateTime ToDateTime(this long timestamp) {

@@ -253,7 +253,7 @@ public class LoadingScreenController : Singleton<LoadingScreenController>
 						{
 							// The ID passed as the callback parameter has to equal the name given
 							// to AddToLoadList, or the done count never matches.
-							wrestler.EquipedSkinVisual.LoadCharacterAssetBundleAsync(PreloadDoneCallback, (object)wrestler.EquipedSkinVisual.ID, string.Empty, _retryOnError);
+							wrestler.EquipedSkinVisual.LoadCharacterAssetBundleAsync(PreloadDoneCallback, wrestler.EquipedSkinVisual.ID, string.Empty, _retryOnError);
 						}
 
 						// Abilities
@@ -282,7 +282,7 @@ public class LoadingScreenController : Singleton<LoadingScreenController>
 								// Ability animator for skip and taunt
 								if(ability.Form.abilityAnimBundle == null && !string.IsNullOrEmpty(ability.Form.AnimTrigger) && AddToLoadList(ability.Form.AnimTrigger))
 								{
-									ability.Form.LoadAbilityAssetBundleAsync(PreloadDoneCallback, (object)ability.Form.AnimTrigger, _retryOnError);
+									ability.Form.LoadAbilityAssetBundleAsync(PreloadDoneCallback, ability.Form.AnimTrigger, _retryOnError);
 								}
 							}
 						}
@@ -292,7 +292,7 @@ public class LoadingScreenController : Singleton<LoadingScreenController>
 							// Strike base, in case there are missing props for this strike type in Database
 							if(AddToLoadList(wrestler.Form.ID + "_STRIKE"))
 							{
-								wrestler.EquipedSkinVisual.LoadODBAssetBundleAsync(ODBPackageType.STRIKE, PreloadDoneCallback, (object)(wrestler.Form.ID + "STRIKE"), _retryOnError);
+								wrestler.EquipedSkinVisual.LoadODBAssetBundleAsync(ODBPackageType.STRIKE, PreloadDoneCallback, wrestler.Form.ID + "STRIKE", _retryOnError);
 							}
 
 							// Covers every strike prop slot, 4 by 2.
@@ -306,7 +306,7 @@ public class LoadingScreenController : Singleton<LoadingScreenController>
 									{
 										if(AddToLoadList(propData.ID))
 										{
-											propData.LoadODBAssetBundleAsync(PreloadDoneCallback, (object)propData.ID);
+											propData.LoadODBAssetBundleAsync(PreloadDoneCallback, propData.ID);
 										}
 									}
 								}
@@ -323,14 +323,14 @@ public class LoadingScreenController : Singleton<LoadingScreenController>
 				{
 					if(AddToLoadList(propData.ID))
 					{
-						propData.LoadODBAssetBundleAsync(PreloadDoneCallback, (object)propData.ID);
+						propData.LoadODBAssetBundleAsync(PreloadDoneCallback, propData.ID);
 					}
 				}
 
 				// preload battle background
 				if(Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest != null && AddToLoadList(Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ID + "_BattleBG"))
 				{
-					Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.LoadBattleBGAssetBundleAsync(PreloadDoneCallback, (object)(Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ID + "_BattleBG"));
+					Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.LoadBattleBGAssetBundleAsync(PreloadDoneCallback, Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ID + "_BattleBG");
 				}
 			}
 
@@ -343,7 +343,7 @@ public class LoadingScreenController : Singleton<LoadingScreenController>
 				MapThemeData theme = DataManager<MapThemeDataManager, MapThemeData>.Instance.GetData(currentTemplate.BGTheme, true);
 				if(theme.mapAssetBundle == null && AddToLoadList(theme.ID))
 				{
-					theme.LoadMapAssetBundleAsync(PreloadDoneCallback, (object)theme.ID);
+					theme.LoadMapAssetBundleAsync(PreloadDoneCallback, theme.ID);
 				}
 			}
 		}

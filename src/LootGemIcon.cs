@@ -53,7 +53,7 @@ public class LootGemIcon : MonoBehaviour
     }
 
     // Clamped at 0 below the range but not above 1; a disabled requirement shows empty.
-    float currentProgressTowardNextLoot = requiredLootGemCount <= 0 ? 0.0f : Mathf.Max(0.0f, (float)(num - progressStart) / (float)(requiredLootGemCount - progressStart));
+    float currentProgressTowardNextLoot = requiredLootGemCount <= 0 ? 0.0f : Mathf.Max(0.0f, (num - progressStart) / (float)(requiredLootGemCount - progressStart));
 
     if (lootGemFill != null)
       lootGemFill.fillAmount = currentProgressTowardNextLoot;

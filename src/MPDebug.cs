@@ -297,7 +297,7 @@ public class MPDebug : DetachedSingleton<MPDebug>
         string cardID = (card != null) ? card.Form.ID : "null";
         data.Append("\"" + cardID + "\",");
         int level = (card != null) ? card.AbilityLevel : 0;
-        data.Append((int)level);
+        data.Append(level);
         return data.ToString();
     }
 
@@ -307,7 +307,7 @@ public class MPDebug : DetachedSingleton<MPDebug>
         string trainerID = (_trainer != null) ? _trainer.wrestlerID : "null";
         data.Append("\"" + trainerID + "\",");
         int level = (_trainer != null) ? _trainer.talent : 0;
-        data.Append((int)level);
+        data.Append(level);
         return data.ToString();
     }
 
@@ -317,7 +317,7 @@ public class MPDebug : DetachedSingleton<MPDebug>
         string badgeID = (badge != null) ? badge.Form.ID : "null";
         data.Append("\"" + badgeID + "\",");
         int level = (badge != null) ? badge.BadgeLevel : 0;
-        data.Append((int)level);
+        data.Append(level);
         return data.ToString();
     }
 
@@ -399,7 +399,7 @@ public class MPDebug : DetachedSingleton<MPDebug>
 
         // Scales the current league's bot talent cap against the largest cap. For example, a cap
         // of 50 out of 100 with a top rarity of 6 gives ceil(3.0) = 3.
-        float ratio = (float)currLeagTalent / (float)max;
+        float ratio = currLeagTalent / (float)max;
 
         int scaledRarity = UnityEngine.Mathf.CeilToInt(wrestlerMax * ratio);
         return scaledRarity;

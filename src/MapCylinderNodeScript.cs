@@ -303,7 +303,7 @@ public class MapCylinderNodeScript : MonoBehaviour
 
 				Lines[i].positionCount = vertIncrement;
 				for ( int k = 0; k < nLines; k++ ) {
-					Vector3 pos = iTween.PointOnPath( segmentPath, (float)k / (float)nLines );
+					Vector3 pos = iTween.PointOnPath( segmentPath, k / (float)nLines );
 					Lines[i].SetPosition( lineIncrement, pos );
 
 					lineIncrement++;
@@ -768,7 +768,7 @@ public class MapCylinderNodeScript : MonoBehaviour
 			for ( int k = 0; k < LineSegmentCounts[p][j] - 1; k++ ) {
 				currentVertCount++;
 				mWalkLines[n].positionCount = currentVertCount;
-				Vector3 pos = iTween.PointOnPath( segmentPath, (float)k / (float)LineSegmentCounts[p][j] );
+				Vector3 pos = iTween.PointOnPath( segmentPath, k / (float)LineSegmentCounts[p][j] );
 				mWalkLines[n].SetPosition( currentVertCount - 1, pos );
 
 				yield return new WaitForSeconds( timeIncrement );
@@ -823,7 +823,7 @@ public class MapCylinderNodeScript : MonoBehaviour
 				segmentPath[1] = LinePath[i][j + 1];
 
 				for ( int k = 0; k < LineSegmentCounts[i][j]; k++ ) {
-					Vector3 pos = iTween.PointOnPath( segmentPath, (float)k / (float)LineSegmentCounts[i][j] );
+					Vector3 pos = iTween.PointOnPath( segmentPath, k / (float)LineSegmentCounts[i][j] );
 					Lines[i].SetPosition( lineIncrement, pos );
 					lineIncrement++;
 				}

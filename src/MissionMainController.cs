@@ -882,9 +882,9 @@ public class MissionInfo
 		newMission.ID = _id;
 		newMission.Data = from_tag;
 
-        newMission.IsLimitedTime = TFUtils.LoadBool((Dictionary<string, object>) _progress, "is_LTE", false);
+        newMission.IsLimitedTime = TFUtils.LoadBool(_progress, "is_LTE", false);
 
-        string cool_down_str = TFUtils.LoadString((Dictionary<string, object>) _progress, "cool_down_end", string.Empty);
+        string cool_down_str = TFUtils.LoadString(_progress, "cool_down_end", string.Empty);
         if (!string.IsNullOrEmpty(cool_down_str))
         {
             // The cool-down is kept as a Unix timestamp and zeroed once it is not in the future.

@@ -646,7 +646,7 @@ public class MissionTileController : MonoBehaviour
         progress.text = string.Format("{0}/{1}", scalarPoint, targetCount);
         if (progressDup != null)
             progressDup.text = progress.text;
-        progressBarImage.fillAmount = Mathf.Clamp01((float)scalarPoint / (float)targetCount);
+        progressBarImage.fillAmount = Mathf.Clamp01(scalarPoint / (float)targetCount);
 
         title.text = LORNETIALocalization.Get(Cell.Event.EventName);
 

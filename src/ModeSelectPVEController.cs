@@ -106,7 +106,7 @@ public class ModeSelectPVEController : UIScreen
         {
             // Sets the focus through the typed property, which clears the other two focus fields.
             // Only one focus kind is ever held at a time.
-            ModeSelectPVETile tile = value as ModeSelectPVETile;
+            ModeSelectPVETile tile = value;
             if (tile is PVEEventTileScript)
                 FocusLeague = (tile as PVEEventTileScript).tileData.League;
             else if (tile is FightCardSelectTile)

@@ -778,7 +778,7 @@ public class PVEPrepScreenWrestlerSlot : MonoBehaviour
                 return;
             }
 
-            GameObject popupGameObject = (GameObject)UnityExtensions.InstantiateAsChild(PopupParent, popup);
+            GameObject popupGameObject = PopupParent.InstantiateAsChild(popup);
             BattleSuperstarInfoPopupController popupController = popupGameObject.GetComponent<BattleSuperstarInfoPopupController>(); 
             popupController.Show(Wrestler, is_opponent);
         }

@@ -481,7 +481,7 @@ public class PVPHubPanel : UIScreen {
                 FameText.text = ICMultiplayer.lastTournamentPlayerData.fame.ToString();
             }
             if (FameFill != null) {
-				FameFill.fillAmount = (float)progress / (float)(goal);
+				FameFill.fillAmount = progress / (float)(goal);
 			}
 		}
 		else

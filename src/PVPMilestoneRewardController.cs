@@ -171,7 +171,7 @@ public class PVPMilestoneRewardController : PopupContentScreen
         // check resource load result. can be null if asset corrupted.
         if (_go != null)
         {
-            PVPMilestoneRewardTileScript entry = _go.GetComponent<PVPMilestoneRewardTileScript>() as PVPMilestoneRewardTileScript;
+            PVPMilestoneRewardTileScript entry = _go.GetComponent<PVPMilestoneRewardTileScript>();
             if (entry != null)
             {
                 // The tile after the focused one (index + 1) is flagged separately, which allows

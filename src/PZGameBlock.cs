@@ -326,7 +326,7 @@ public class PZGameBlock : MonoBehaviour
 				// UpdateGemText reads to decide whether the countdown number shows.
 				int strength = gemModifierParam1.GetType() == typeof(int) ? (int)gemModifierParam1 : -1;
 
-				gemModifierParam2 = strength > 0 ? (object)true : (object)false;
+				gemModifierParam2 = strength > 0 ? true : false;
 
 				if (strength > 0)
 				{
@@ -962,7 +962,7 @@ public class PZGameBlock : MonoBehaviour
                     PZGameGemModifierIcon icon = SharedSpritesHolder.Instance.GetGemModifierIconPrefab(gemModifier);
                     if(icon != null)
                     {
-                        gemModifierIcon = parentTransform.InstantiateAsChild(icon) as PZGameGemModifierIcon;
+                        gemModifierIcon = parentTransform.InstantiateAsChild(icon);
                         if (gemModifierIcon != null)
                         {
                             gemModifierIcon.transform.localPosition = Vector3.zero;
@@ -1773,7 +1773,7 @@ public class PZGameBlock : MonoBehaviour
     /// </summary>
     static float GetInterpolatedParamsValue(int min, int max, float levelGrowth)
     {
-        return (float)min + ( (float)(max - min) * levelGrowth );
+        return min + ((max - min) * levelGrowth );
     }
 
     public bool WillBeDestroyed(int targetPlayerIndex)

@@ -921,7 +921,7 @@ public class PZGameBoard : MonoBehaviour
 
 		if (blockPrefab != null)
 		{
-			PZGameBlock block = gridCell.transform.InstantiateAsChild(blockPrefab) as PZGameBlock;
+			PZGameBlock block = gridCell.transform.InstantiateAsChild(blockPrefab);
 			if (block != null)
 			{
 				SetupBlock(block, gridCell, gemID, row, col, new Vector3(x, y, BLOCK_Z), blockColorOverride, ownerPlayerIndex);
@@ -2430,10 +2430,10 @@ public class PZGameBoard : MonoBehaviour
 		if (boardBounds.size.x > 0 && boardBounds.size.y > 0)
 		{
 			float gui_scale = PZGame.GUIScale;
-            float screen_width = (float)Screen.width;
+            float screen_width = Screen.width;
             float viewport_height = Screen.height - ( ( TOP_UI_HEIGHT + BOTTOM_UI_HEIGHT ) * gui_scale );
 			float viewport_ratio = screen_width / viewport_height;
-            float screen_ratio = (float)Screen.width * 1.0f / (float)Screen.height;
+            float screen_ratio = Screen.width * 1.0f / Screen.height;
             float board_ratio = boardBounds.size.x / boardBounds.size.y;
 
 			float size;
@@ -2441,7 +2441,7 @@ public class PZGameBoard : MonoBehaviour
 			if (viewport_ratio >= board_ratio)
 			{
 				size = boardBounds.extents.y;
-				float screenHeight = (float)Screen.height;
+				float screenHeight = Screen.height;
 
                 float viewport_ratioF = ( ( screenHeight - ( ( TOP_UI_HEIGHT + BOTTOM_UI_HEIGHT ) * gui_scale ) ) / screenHeight );
 

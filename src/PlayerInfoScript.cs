@@ -97,7 +97,7 @@ public class PlayerInfoScript : Singleton<PlayerInfoScript>
         // The wait is counted in frames, not seconds. At a targetFrameRate of 30 and _wait of 2.0
         // this gives 60 frames. A negative targetFrameRate makes wait negative, so only
         // IsSigningIn keeps the loop going.
-        int wait = (int)((float)Application.targetFrameRate * _wait);
+        int wait = (int)(Application.targetFrameRate * _wait);
         // The loop ends as soon as the segmentation user ID is ready. Otherwise it runs until the
         // frame budget is spent and no platform sign-in is in progress.
         while((count < wait || LORNETIAGameCenterManager.Instance.IsSigningIn) &&

@@ -532,8 +532,8 @@ public class PlayerState
 			if (!Singleton<PlayerInfoScript>.Instance.StateData.IsFightCard && !Singleton<PlayerInfoScript>.Instance.StateData.IsFactionFeud)
 			{
 				// Rounds up after scaling, so HP 101 with factor 0.5 becomes 51, not 50.
-				HP = Mathf.CeilToInt((float)(int)HP * setLoadout.AIStatsFactors[0]);
-				MaxHP = Mathf.CeilToInt((float)(int)MaxHP * setLoadout.AIStatsFactors[0]);
+				HP = Mathf.CeilToInt((int)HP * setLoadout.AIStatsFactors[0]);
+				MaxHP = Mathf.CeilToInt((int)MaxHP * setLoadout.AIStatsFactors[0]);
 			}
 			else if (Singleton<PlayerInfoScript>.Instance.StateData.IsFactionFeud)
 			{
@@ -541,7 +541,7 @@ public class PlayerState
 			}
 			else
 			{
-				HP = Mathf.CeilToInt((float)(int)HP * setLoadout.AIStatsFactors[0]);
+				HP = Mathf.CeilToInt((int)HP * setLoadout.AIStatsFactors[0]);
 			}
 			if (!Singleton<PlayerInfoScript>.Instance.StateData.IsFactionFeud)
 			{
@@ -1063,7 +1063,7 @@ public class PlayerState
 		}
 		// This is the average damage over the turns counted so far. It returns zero before the
 		// first turn so it never divides by zero.
-		return (float)(int)totalDamageDealt / (float)(int)TurnCount;
+		return (int)totalDamageDealt / (float)(int)TurnCount;
 	}
 
 	public int GetAILookaheadLevel()

@@ -381,18 +381,18 @@ public class PostMatchController : MonoBehaviour
 		if(win)
 		{
 			if (Singleton<PlayerInfoScript>.Instance.StateData.IsPVP)
-				(DataManager<GameAchievementDataDataManager, GameAchievementData>.Instance as GameAchievementDataDataManager).SetAchievement(AchievementConditionType.Win_PVP, 1);
+				DataManager<GameAchievementDataDataManager, GameAchievementData>.Instance.SetAchievement(AchievementConditionType.Win_PVP, 1);
 			else
 			{
-				(DataManager<GameAchievementDataDataManager, GameAchievementData>.Instance as GameAchievementDataDataManager).SetAchievement(AchievementConditionType.Win_PVE, 1);
-				(DataManager<GameAchievementDataDataManager, GameAchievementData>.Instance as GameAchievementDataDataManager).SetAchievement(AchievementConditionType.Daily_Win_PVE, 1);
+				DataManager<GameAchievementDataDataManager, GameAchievementData>.Instance.SetAchievement(AchievementConditionType.Win_PVE, 1);
+				DataManager<GameAchievementDataDataManager, GameAchievementData>.Instance.SetAchievement(AchievementConditionType.Daily_Win_PVE, 1);
 
 				QuestData quest = Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest;
 				if (quest != null && quest.IsBoss)
 				{
 					if (!Singleton<PlayerInfoScript>.Instance.StateData.IsFightCard)
 					{
-						(DataManager<GameAchievementDataDataManager, GameAchievementData>.Instance as GameAchievementDataDataManager).CheckPVE_FactionMS(quest);
+						DataManager<GameAchievementDataDataManager, GameAchievementData>.Instance.CheckPVE_FactionMS(quest);
 					}
 				}
 			}
@@ -1286,7 +1286,7 @@ public class PostMatchController : MonoBehaviour
 				addedPlayer += mAddPerFramePlayer;
 			}
 
-			addedIntPlayer = (int) Mathf.CeilToInt(addedPlayer);
+			addedIntPlayer = Mathf.CeilToInt(addedPlayer);
 
 			if (addedIntPlayer > destroyedLootGemCount)
 				addedIntPlayer = destroyedLootGemCount;
@@ -1294,7 +1294,7 @@ public class PostMatchController : MonoBehaviour
 			LootGemCounter.RewardAdded = addedIntPlayer;
 			// SmoothStep eases the fill. The value is still the gem fraction of the top milestone,
 			// so 15 of 30 fills half.
-			LootGemCounterFill.fillAmount = Mathf.SmoothStep(0.0f, 1.0f,(float)addedIntPlayer/(float)maxRequiredGem);
+			LootGemCounterFill.fillAmount = Mathf.SmoothStep(0.0f, 1.0f, addedIntPlayer / (float)maxRequiredGem);
 
 			// Unlocks box i once the count reaches milestone i, provided a tile exists for it.
 			// Each tick tween plays only once because mTicksTweenDone has three slots, one per
@@ -1350,13 +1350,13 @@ public class PostMatchController : MonoBehaviour
 				addedPlayer += mAddPerFramePlayer;
 			}
 
-			addedIntPlayer = (int) Mathf.CeilToInt(addedPlayer);
+			addedIntPlayer = Mathf.CeilToInt(addedPlayer);
 
 			if (addedIntPlayer > destroyedLootGemCount)
 				addedIntPlayer = destroyedLootGemCount;
 
 			PVPLootGemCounter.RewardAdded = addedIntPlayer;
-			PVPLootGemCounterFill.fillAmount = Mathf.SmoothStep(0.0f, 1.0f,(float)addedIntPlayer/(float)maxRequiredGem);
+			PVPLootGemCounterFill.fillAmount = Mathf.SmoothStep(0.0f, 1.0f, addedIntPlayer / (float)maxRequiredGem);
 
 			for(int i = 0; i < requiredGemCountList.Count ; i++)
 			{

@@ -338,7 +338,7 @@ public class PostMatchSummary : PostMatchReveal {
         int maxHP = (int)playerStateWrestler.MaxHP;
         int currHp = (int)playerStateWrestler.HP;
         if (isInjured) currHp = 0;
-        float healthScaler = (float)currHp / (float)maxHP;
+        float healthScaler = currHp / (float)maxHP;
         // This reads victoriousBlades/defeatedBlades, which PopulateBladeGrid fills along with the
         // grids, so the list needs at least one entry.
         CharacterBladeScript blade = isVictoriousBlades ? victoriousBlades[0] : defeatedBlades[0];
@@ -784,7 +784,7 @@ public class PostMatchSummary : PostMatchReveal {
     {
 		float animateNotorierty = ICMultiplayer.lastPVPBattleReward.rankpoint - ICMultiplayer.lastPVPBattleReward.rankpointdelta;
         float duration = 1f;
-        float speed = (float)ICMultiplayer.lastPVPBattleReward.rankpointdelta / duration;
+        float speed = ICMultiplayer.lastPVPBattleReward.rankpointdelta / duration;
         while (animateNotorierty > ICMultiplayer.lastPVPBattleReward.rankpoint)
         {
             animateNotorierty = Mathf.Max(animateNotorierty + (Time.deltaTime * speed), ICMultiplayer.lastPVPBattleReward.rankpoint);

@@ -68,7 +68,7 @@ public class PubNubManager_v2 : PubNubManager
 		// if start is present, we should specify the end as well. to simulate load more history messages
 		// if past, end at the beginning of history OR at the end of history 
 		// if future, direction is true, end at the last timestamp of history
-		param.end = direction > 0 ? (long)(DateTime.MaxValue.UnixTimestamp() * 10000000) : 0;
+		param.end = direction > 0 ? DateTime.MaxValue.UnixTimestamp() * 10000000 : 0;
 		param.count = count;
 		// With reverse set, the service returns messages after start, which gives newer ones.
 		// Without it, the messages before start are returned.

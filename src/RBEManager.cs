@@ -814,7 +814,7 @@ public class RBEManager : Singleton<RBEManager>
 				if (needShow)
 					a = 1;
 			}
-			retVal += Mathf.Max((int)a, (int)m);
+			retVal += Mathf.Max(a, m);
 		}
 
 		return retVal;

@@ -42,7 +42,7 @@ public class RBERewardTileCell : MultiViewScrollerData
 	/// <summary>
 	/// For example, 3 rows of 136 plus the 37 title bar gives 445.
 	/// </summary>
-	public float Height => (float)rowCount * RewardTileHeight + titleBarHeight;
+	public float Height => rowCount * RewardTileHeight + titleBarHeight;
 
 	public override string GetPrefabName()
 	{

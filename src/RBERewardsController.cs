@@ -109,7 +109,7 @@ public class RBERewardsController : PopupContentScreen
             // Leaderboard entries are sorted by LeaderboardMin, highest first, and this happens
             // even in milestone mode. The sort must finish before the indexing below.
             mSegmentData.LeaderboardReward.LeaderboardEntries.Sort((RBELeaderboardEntry a, RBELeaderboardEntry b) => b.LeaderboardMin.CompareTo(a.LeaderboardMin));
-            rBERewardTileCell.BoardEntry = ((mPanelMode != RBEPanelMode.Milestone) ? ((RBEBoardEntry)mSegmentData.LeaderboardReward.LeaderboardEntries[num3]) : ((RBEBoardEntry)mSegmentData.MilestoneReward.MilestoneEntries[num3]));
+            rBERewardTileCell.BoardEntry = ((mPanelMode != RBEPanelMode.Milestone) ? mSegmentData.LeaderboardReward.LeaderboardEntries[num3] : mSegmentData.MilestoneReward.MilestoneEntries[num3]);
             rBERewardTileCell.DataPopulateCallback = PopulateRewardEntryTile;
             rBERewardTileCell.RewardCount = ((mPanelMode != RBEPanelMode.Milestone) ? mSegmentData.LeaderboardReward.LeaderboardEntries[num3].RewardEntries.Count : mSegmentData.MilestoneReward.MilestoneEntries[num3].RewardEntries.Count);
             rBERewardTileCell.PanelMode = mPanelMode;

@@ -24,7 +24,7 @@ public class RankupRewardNoticeNode : GameNoticeNode
 	{
 		// The notice is removed and the save written before the flag is cleared, so the popup is
 		// not shown again after a restart.
-		Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.RemoveNotice((GameNoticeNode)this);
+		Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.RemoveNotice(this);
 
 		Singleton<PlayerInfoScript>.Instance.SaveWP(null);
 

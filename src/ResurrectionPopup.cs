@@ -136,7 +136,7 @@ public class ResurrectionPopup : PopupContentScreen
 		if(playerTalentDelta == 0)
 			playerTalentDelta = 1;
 
-		float xpBonus = (float)talentDelta / (float)playerTalentDelta;
+		float xpBonus = talentDelta / (float)playerTalentDelta;
 
 		// We clamp the bonus
 		xpBonus = Mathf.Min(2.0f, Mathf.Max(0.2f, xpBonus));

@@ -149,7 +149,7 @@ public class RewardManager
 		}
 		// With no player whose MaxHP is above zero, num2 is 0 and percent becomes NaN, which then
 		// fails every threshold and yields zero stars.
-		float percent = num / (float)num2;
+		float percent = num / num2;
 		result = GetStarCount(percent);
 		return result;
 	}

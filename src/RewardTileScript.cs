@@ -115,9 +115,9 @@ public class RewardTileScript : MonoBehaviour
             float x2 = MilestoneAnchors[1].localPosition.x;
             // SmoothStep runs from anchor 1 at zero gems to anchor 0 at MaxLootGemCount, so ticks
             // are eased rather than spaced linearly; req/Max of 0.5 lands midway.
-            float x3 = Mathf.SmoothStep(x2, x, (float)req1 / (float)MaxLootGemCount);
-            float x4 = Mathf.SmoothStep(x2, x, (float)req2 / (float)MaxLootGemCount);
-            float x5 = Mathf.SmoothStep(x2, x, (float)req3 / (float)MaxLootGemCount);
+            float x3 = Mathf.SmoothStep(x2, x, req1 / (float)MaxLootGemCount);
+            float x4 = Mathf.SmoothStep(x2, x, req2 / (float)MaxLootGemCount);
+            float x5 = Mathf.SmoothStep(x2, x, req3 / (float)MaxLootGemCount);
             MilestoneTicks[0].localPosition = new Vector3(x3, MilestoneTicks[0].localPosition.y, MilestoneTicks[0].localPosition.z);
             MilestoneTicks[1].localPosition = new Vector3(x4, MilestoneTicks[1].localPosition.y, MilestoneTicks[1].localPosition.z);
             MilestoneTicks[2].localPosition = new Vector3(x5, MilestoneTicks[2].localPosition.y, MilestoneTicks[2].localPosition.z);

@@ -75,7 +75,7 @@ public class RosterSuperstarMoveEquipController : PopupContentScreen
         int index = 0;
         for (; index < wrestler.Form.AbilitySlot; index ++ )
         {
-            if ((object)wrestler.AbilitySet[index] == (object)cell.ability) 
+            if (wrestler.AbilitySet[index] == cell.ability) 
                 break;
         }
 

@@ -147,7 +147,7 @@ public class RosterSuperstarMovesController : UITabScreen {
             {
                 AbilityItem tempAI = mWrestler.AbilitySet[i];
                 bool isThisMoveSelected = (tempAI == selectedAbility);
-                GameObject tileGO = (GameObject)UnityExtensions.InstantiateAsChild(EquippedMovesGrid, MoveTilePrefab);
+                GameObject tileGO = EquippedMovesGrid.InstantiateAsChild(MoveTilePrefab);
                 RosterMovesTileScript tile = tileGO.GetComponent<RosterMovesTileScript>();
                 tile.gameObject.SetActive(true);
                 tile.unlocked = true;
@@ -171,7 +171,7 @@ public class RosterSuperstarMovesController : UITabScreen {
                 // Removed for bug CB-6234, use separate list for locked moves; otherwise state is garbled and d00ds
                 if (unequippedAbility.unlocked && !PlayerInfoScript.Instance.SaveData.ResourcesData.IsCardEquiped(unequippedAbility.ability, mWrestler))
                 {
-                    GameObject tileGO = (GameObject)UnityExtensions.InstantiateAsChild(LockedMovesGrid, MoveTilePrefab);
+                    GameObject tileGO = LockedMovesGrid.InstantiateAsChild(MoveTilePrefab);
                     RosterMovesTileScript tile = tileGO.GetComponent<RosterMovesTileScript>();
                     tile.gameObject.SetActive(true);
                     tile.unlocked = unequippedAbility.unlocked;
@@ -186,7 +186,7 @@ public class RosterSuperstarMovesController : UITabScreen {
                 }
                 else if (!unequippedAbility.unlocked)
                 {
-                    GameObject tileGO = (GameObject)UnityExtensions.InstantiateAsChild(LockedMovesGrid, MoveTilePrefab);
+                    GameObject tileGO = LockedMovesGrid.InstantiateAsChild(MoveTilePrefab);
                     RosterMovesTileScript tile = tileGO.GetComponent<RosterMovesTileScript>();
                     tile.gameObject.SetActive(true);
                     tile.unlocked = unequippedAbility.unlocked;
@@ -395,7 +395,7 @@ public class RosterSuperstarMovesController : UITabScreen {
             MoveMaxedOutBlock.SetActive(false);
             LockedBlock.SetActive(true);
 
-            GameObject unlockReq = (GameObject)UnityExtensions.InstantiateAsChild(UnlockRequirementGrid, RequirementPrefab);
+            GameObject unlockReq = UnlockRequirementGrid.InstantiateAsChild(RequirementPrefab);
             RosterMovesRequirementTileScript unlockTokenTile = unlockReq.GetComponent<RosterMovesRequirementTileScript>();
             unlockTokenTile.gameObject.SetActive(true);
             unlockTokenTile.val_RequirementText.text = LORNETIALocalization.Get("!!MOVES_REQ_JAEGER_RARITY");
@@ -435,7 +435,7 @@ public class RosterSuperstarMovesController : UITabScreen {
                 {
                     int playerQuantity = PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount(tokenReq.CurrencyID);
 
-                    GameObject tokenReqGo = (GameObject)UnityExtensions.InstantiateAsChild(UpgradeTokenGrid, UpgradeTokenPrefab);
+                    GameObject tokenReqGo = UpgradeTokenGrid.InstantiateAsChild(UpgradeTokenPrefab);
                     RosterMovesTokenTileScript tokenTile = tokenReqGo.GetComponent<RosterMovesTokenTileScript>();
                     tokenTile.gameObject.SetActive(true);
 
@@ -480,7 +480,7 @@ public class RosterSuperstarMovesController : UITabScreen {
                             break;
                     }
 
-                    GameObject requirementGo = (GameObject)UnityExtensions.InstantiateAsChild(UpgradeRequirementGrid, RequirementPrefab);
+                    GameObject requirementGo = UpgradeRequirementGrid.InstantiateAsChild(RequirementPrefab);
                     requirementGo.GetComponent<RosterMovesRequirementTileScript>().RarityStarGroup.SetActive(false);
                     requirementGo.gameObject.SetActive(true);
                     // Each value is read as an int, with 1 as the default when it cannot be read.
@@ -888,7 +888,7 @@ public class RosterSuperstarMovesController : UITabScreen {
 		foreach (string curr in tokens)
 		{
 			InventoryItem item = new InventoryItem(curr);
-			RewardEntry reward  = new RewardEntry(item as InventoryItem, 0);
+			RewardEntry reward  = new RewardEntry(item, 0);
 			rewards.Add(reward);
 		}
         screen_info.Add("target_currencyList", rewards);

@@ -700,7 +700,7 @@ public partial class RosterSuperstarTrainersSelectController : PopupContentScree
 
 		// Cycles through filters; passing the last real one wraps back to All, e.g. Gem_Damage (7)
 		// becomes 8, which is Count, and is reset to 0.
-		mFilterType = (FilterType)(mFilterType + 1);
+		mFilterType = mFilterType + 1;
 		if (mFilterType >= FilterType.Count) {
 			mFilterType = FilterType.All;
 		}

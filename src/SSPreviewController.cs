@@ -630,7 +630,7 @@ public class SSPreviewController : MonoBehaviour
             // Shards divided by requirement, clamped to 0..1; the two *100 factors cancel.
             // Example: 30 shards against 50 gives 0.6, and 80 against 50 clamps to 1. A
             // requirement of 0 gives infinity or NaN before the clamp.
-            float percentage = Mathf.Clamp01((((float)playerShards) * 100f) / (((float)requirement) * 100f));
+            float percentage = Mathf.Clamp01((playerShards * 100f) / (requirement * 100f));
             ShardProgressBar.Populate(playerShards, requirement, percentage, true);
         }
 

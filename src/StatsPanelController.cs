@@ -476,7 +476,7 @@ public class StatsPanelController : MonoBehaviour
 
         // The fill is the HP fraction, e.g. 30 of 120 gives 0.25. Float division by a cap of 0
         // gives NaN or infinity rather than an exception.
-        _bar.fillAmount = (float)current / (float)cap;
+        _bar.fillAmount = current / (float)cap;
 
         // At full HP only the number is shown ("120") and false is returned. Otherwise the text
         // reads "30 / 120" and true is returned, meaning the wrestler is below cap.

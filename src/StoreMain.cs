@@ -1685,11 +1685,11 @@ public class StoreMain : UIScreen
 					// 200×100. Wide sprites keep the width and the others keep the height.
 					if (sprite.bounds.size.x > sprite.bounds.size.y)
 					{
-						rect.sizeDelta = new Vector2(originalSizeDelta.x, originalSizeDelta.x * sprite.bounds.size.y / (float)sprite.bounds.size.x);
+						rect.sizeDelta = new Vector2(originalSizeDelta.x, originalSizeDelta.x * sprite.bounds.size.y / sprite.bounds.size.x);
 					}
 					else if (sprite.bounds.size.y > 0)
 					{
-						rect.sizeDelta = new Vector2(originalSizeDelta.y * sprite.bounds.size.x / (float)sprite.bounds.size.y, originalSizeDelta.y);
+						rect.sizeDelta = new Vector2(originalSizeDelta.y * sprite.bounds.size.x / sprite.bounds.size.y, originalSizeDelta.y);
 					}
 				}
 			}

@@ -237,7 +237,7 @@ public class TeamBarController : MonoBehaviour
             
             for (int i = 0; i < notchesPerHealthBar; i++)
             {
-                var notch = parent.InstantiateAsChild(notchPrefab) as HealthBarNotch;
+                var notch = parent.InstantiateAsChild(notchPrefab);
 
                 if (notch != null)
                 {
@@ -249,7 +249,7 @@ public class TeamBarController : MonoBehaviour
 
                     if (iconprefab != null)
                     {
-                        var iconinstance = notch.transform.InstantiateAsChild(iconprefab) as HealthBarNotchIcon;
+                        var iconinstance = notch.transform.InstantiateAsChild(iconprefab);
 
                         if (iconinstance != null)
                         {

@@ -1974,7 +1974,7 @@ public class TutorialController : MisaFen.Singleton<TutorialController>
                             {
                                 if (wrestlerBlade.Wrestler != null)
                                 {
-                                    float tHealth = (float)wrestlerBlade.Wrestler.GetCurrentHP() / (float)wrestlerBlade.Wrestler.HP;
+                                    float tHealth = wrestlerBlade.Wrestler.GetCurrentHP() / (float)wrestlerBlade.Wrestler.HP;
                                     if (tHealth < lowHealth)
                                     {
                                         lowHealth = tHealth;

@@ -1328,7 +1328,7 @@ public class UIManager : MisaFen.Singleton<UIManager>
             // copied into the cylinder screen's info, unless that info already has TargetQuest.
             if( _cylinderScreen != null && !_cylinderScreen.info.KeyExists("TargetQuest") )
             {                                
-                QuestData _quest = (QuestData)_rewardScreen.info.Get<QuestData>("Quest");
+                QuestData _quest = _rewardScreen.info.Get<QuestData>("Quest");
                 _cylinderScreen.info.Add( "TargetQuest", _quest );
             }
         }          

@@ -105,7 +105,7 @@ public static class UIPrefabs
             string jsonStr = TFUtils.GetJsonFileContent( jsonPath );
             
             // The file must hold a JSON array of objects, or the cast throws.
-            List<object> data = (List<object>)(object)Json.Deserialize(jsonStr);
+            List<object> data = (List<object>)Json.Deserialize(jsonStr);
 
             foreach (object obj in data)
             {

@@ -48,7 +48,7 @@ public abstract class UIScreen : MonoBehaviour
         // Set on the prefab before Instantiate so the copy's Awake already sees it; the prefab
         // itself keeps the value.
         screenPrefab.deactivateOnAwake = deactivate;
-        GameObject obj = UnityEngine.Object.Instantiate(screenPrefab.gameObject) as GameObject;
+        GameObject obj = UnityEngine.Object.Instantiate(screenPrefab.gameObject);
         LORNETIAResourceManager.ApplyFastUIShaderToChildren(obj);
         UIScreen screen = obj.GetComponent<UIScreen>();
         FixCanvasLayer(obj);

@@ -158,7 +158,7 @@ public class UIToolTipController : Singleton<UIToolTipController>
 		{
 			// Seconds left until the event ends, measured against server time; the timer line is
 			// rebuilt every frame under the original text.
-			var timespan = (long)endTime.Value.UnixTimestamp() - (long)TFUtils.ServerTimeUtc.UnixTimestamp();
+			var timespan = endTime.Value.UnixTimestamp() - (long)TFUtils.ServerTimeUtc.UnixTimestamp();
             if (timespan >= 0)
             {
                 string timer = LORNETIALocalization.Get("!!TIMER_COUNTDOWN");
@@ -333,7 +333,7 @@ public class UIToolTipController : Singleton<UIToolTipController>
 				new TailDirection[2] { TailDirection.Down, TailDirection.Right }
 			};
 			TailDirection[] rowDirections;
-			float rowRatio = (float) Camera.main.pixelHeight / (float) Camera.main.pixelWidth;
+			float rowRatio = Camera.main.pixelHeight / (float) Camera.main.pixelWidth;
 			if (position.y > (rowRatio * position.x))
 			{
 				rowDirections = mapping[0];

@@ -57,7 +57,7 @@ public abstract class UITweener : MonoBehaviour
     /// </summary>
     protected Transform cachedTarget
     {
-        get { return target != null ? (Transform)target : transform; }
+        get { return target != null ? target : transform; }
     }
 
     /// <summary>

@@ -165,7 +165,7 @@ public class VFXManager : MisaFen.Singleton<VFXManager> {
         GameObject vfx_inst;
         if( vfx_list.Length > index && vfx_list[index] != null)
         {
-            vfx_inst = Object.Instantiate(vfx_list[index], pos, Quaternion.identity) as GameObject;
+            vfx_inst = Object.Instantiate(vfx_list[index], pos, Quaternion.identity);
         }
         else
         {
@@ -185,7 +185,7 @@ public class VFXManager : MisaFen.Singleton<VFXManager> {
         {
             if (vfx_trigger_name == list.VFX_Trigger_Name)
             {
-                vfx_inst = Object.Instantiate(list.VFX_Prefab, transform.position, transform.rotation) as GameObject;
+                vfx_inst = Object.Instantiate(list.VFX_Prefab, transform.position, transform.rotation);
                 return vfx_inst;
             }
             else
@@ -207,7 +207,7 @@ public class VFXManager : MisaFen.Singleton<VFXManager> {
 
         if (vfx != null)
         {
-            vfx_inst = Object.Instantiate(vfx, pos, Quaternion.identity) as GameObject;
+            vfx_inst = Object.Instantiate(vfx, pos, Quaternion.identity);
         }
 
         vfx = null;

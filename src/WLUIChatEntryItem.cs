@@ -253,7 +253,7 @@ public class WLUIChatEntryItem : MonoBehaviour
         AllianceHelpProgressText.text = current.ToString() + " / " + max.ToString();
         // Fill is current/max clamped by the Image to 0..1, e.g. 3 of 5 gives 0.6; a max of 0
         // yields a non-finite value.
-        AllianceHelpProgressBar.fillAmount = ((float)current / (float)max);
+        AllianceHelpProgressBar.fillAmount = (current / (float)max);
     }
 
     public void UpdateTimeStamp()

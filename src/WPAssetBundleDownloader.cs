@@ -1482,7 +1482,7 @@ public class WPAssetBundleDownloader : LORNETIASingleton<WPAssetBundleDownloader
 			// downloadedSize 2, currentAssetBundleSize 1, a load progress of 0.5 and a total of 5,
 			// the result is (2 + 0.5) / 5 = 0.5.
 			float totalProgress = totalDownloadSize > 0 ?
-				(float)(downloadedSize + LORNETIAAssetBundleManager.Instance.GetLoadProgress(true, false) * currentAssetBundleSize) / (float)totalDownloadSize
+				(float)(downloadedSize + LORNETIAAssetBundleManager.Instance.GetLoadProgress(true, false) * currentAssetBundleSize) / totalDownloadSize
 				: 0.0f;
             currAssetBundleDownloadedSize = (int)(currentAssetBundleSize * LORNETIAAssetBundleManager.Instance.GetLoadProgress(true, false));
             // currProgress only ever rises, so the reported bar never moves backwards between
@@ -1498,7 +1498,7 @@ public class WPAssetBundleDownloader : LORNETIASingleton<WPAssetBundleDownloader
             // A zero total skips the division. progress then keeps its last value.
             if (totalDownloadSize > 0)
             {
-                float actualProgress = (float)downloadedSize / (float)totalDownloadSize;
+                float actualProgress = downloadedSize / (float)totalDownloadSize;
                 if (actualProgress > currProgress)
                 {
                     progress = actualProgress;

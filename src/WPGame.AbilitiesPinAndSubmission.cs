@@ -44,7 +44,7 @@ public partial class WPGame : Singleton<WPGame>
             // used so the match can go on.
             if (LORNETIAResourceManager.Instance.LoadSSFromODB() && charBundle == null)
             {
-                prefab = LORNETIAResourceManager.Instance.LoadResource((AssetBundle)null, "PlaceholderPackages/PH_Character", AssetBundleType.None, true);
+                prefab = LORNETIAResourceManager.Instance.LoadResource(null, "PlaceholderPackages/PH_Character", AssetBundleType.None, true);
             }
             else
             {

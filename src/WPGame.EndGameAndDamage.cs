@@ -950,7 +950,7 @@ public partial class WPGame : MisaFen.Singleton<WPGame> {
                 // A remainder between 0 and 1 would never be dealt on its own, so it is rounded up
                 // into this hit and the pool is emptied.
                 if((double)damageRemaining < 1 && (double)damageRemaining > 0) {
-                    damageRemaining = (ObscuredDouble)(double)0;
+                    damageRemaining = (ObscuredDouble)0;
                     damageValue = damageValue + 1;
                 }   
 
@@ -965,13 +965,13 @@ public partial class WPGame : MisaFen.Singleton<WPGame> {
                 }
                 else if (IsUsingLadderUI())
                 {
-                        bhc.GenericFlyFX(playerAttack, ((Transform)bhc.GetHeroPortrait((int)playerAttack.allPlayersIndex).particleTarget).position,
+                        bhc.GenericFlyFX(playerAttack, bhc.GetHeroPortrait((int)playerAttack.allPlayersIndex).particleTarget.position,
                             LadderUIController.Instance.scrollbarInfo[playerAttack.Type.IntValue].scrollbar.handleRect,
                             GemType.None, FlyFXDoneCallback, damageValue, bhc.AttackFlyFXPrefab);
                 }
 				else
 				{
-                    bhc.GenericFlyFX(playerAttack, ((Transform)bhc.GetHeroPortrait((int)playerAttack.allPlayersIndex).particleTarget).position,
+                    bhc.GenericFlyFX(playerAttack, bhc.GetHeroPortrait((int)playerAttack.allPlayersIndex).particleTarget.position,
 						bhc.GetHeroPortrait((int)playerHit.allPlayersIndex).particleTarget,
 						GemType.None, FlyFXDoneCallback, damageValue, bhc.AttackFlyFXPrefab);
 				}
@@ -995,7 +995,7 @@ public partial class WPGame : MisaFen.Singleton<WPGame> {
             {
                 healingRemaining = (ObscuredDouble)((double)healingRemaining - adjustedHealingValue);
                 if ((double)healingRemaining < 1 && (double)healingRemaining > 0) {
-                    healingRemaining = (ObscuredDouble)(double)0;
+                    healingRemaining = (ObscuredDouble)0;
                     adjustedHealingValue = adjustedHealingValue + 1;
                 }
 
@@ -1007,13 +1007,13 @@ public partial class WPGame : MisaFen.Singleton<WPGame> {
                 }
                 else if (IsUsingLadderUI())
                 {
-                    bhc.GenericFlyFX(playerHit, ((Transform)bhc.GetHeroPortrait((int)playerAttack.allPlayersIndex).particleTarget).position, 
+                    bhc.GenericFlyFX(playerHit, bhc.GetHeroPortrait((int)playerAttack.allPlayersIndex).particleTarget.position, 
                         LadderUIController.Instance.scrollbarInfo[playerHit.Type.IntValue].scrollbar.handleRect,
                         GemType.None, FlyFXDoneCallback, -adjustedHealingValue, bhc.AttackFlyFXPrefab);
                 }
                 else
                 {
-                    bhc.GenericFlyFX(playerHit, ((Transform)bhc.GetHeroPortrait((int)playerAttack.allPlayersIndex).particleTarget).position,
+                    bhc.GenericFlyFX(playerHit, bhc.GetHeroPortrait((int)playerAttack.allPlayersIndex).particleTarget.position,
                         bhc.GetHeroPortrait((int)playerHit.allPlayersIndex).particleTarget,
                         GemType.None, FlyFXDoneCallback, -adjustedHealingValue, bhc.AttackFlyFXPrefab);
                 }

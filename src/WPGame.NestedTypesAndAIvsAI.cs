@@ -343,7 +343,7 @@ public partial class WPGame : Singleton<WPGame>
                 + "," + stats.extraTurnsTaken
                 + "," + stats.fourMatchCount
                 + "," + stats.totalDamageDealt
-                + "," + ((stats.turnCount > 0) ? ((float)stats.totalDamageDealt / (float)stats.turnCount) : 0f).ToString("F2")
+                + "," + ((stats.turnCount > 0) ? (stats.totalDamageDealt / (float)stats.turnCount) : 0f).ToString("F2")
                 + "," + stats.destroyedGemCount + ","
                 ;
             // Gem types missing from the dictionary are written as 0 so every enum value has a
@@ -653,7 +653,7 @@ public partial class WPGame : Singleton<WPGame>
         {
             // The saved wrestler's HP is set to 0 and saved, so giving up carries the defeat into
             // persistent data.
-            WrestlerItem wrestler = (WrestlerItem)PlayerInfoScript.Instance.SaveData.ResourcesData.GetWrestler(p.Wrestler.Form.ID);
+            WrestlerItem wrestler = PlayerInfoScript.Instance.SaveData.ResourcesData.GetWrestler(p.Wrestler.Form.ID);
             if (wrestler != null)
             {
                 wrestler.SetCurrentHP(0);

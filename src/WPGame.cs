@@ -699,7 +699,7 @@ public partial class WPGame : Singleton<WPGame>
 				continue;
 			}
 
-			AbilityItem ai = new AbilityItem((AbilityData)consumableData.ConsumableAbility, false, true);
+			AbilityItem ai = new AbilityItem(consumableData.ConsumableAbility, false, true);
 			AbilityState state = AbilityState.Create(PlayerType.User, string.Empty, ai, true);
 
 			// Each consumable gets the smaller of the limit and the owned amount: with a limit of

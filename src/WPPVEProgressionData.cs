@@ -525,7 +525,7 @@ public class WPPVEProgressionData
 			return;
 		}
 		string key = "ts";
-		long num = (long)TFUtils.ServerTimeUtc.UnixTimestamp();
+		long num = TFUtils.ServerTimeUtc.UnixTimestamp();
 		if (!_o.ContainsKey(key))
 		{
 			_o.Add(key, num);
@@ -1859,7 +1859,7 @@ public class WPPVEProgressionData
 		{
 			return 0f;
 		}
-		return (float)_out_current / (float)_out_total;
+		return _out_current / (float)_out_total;
 	}
 
 	/// <summary>
@@ -1886,7 +1886,7 @@ public class WPPVEProgressionData
 		{
 			return 0f;
 		}
-		return (float)_out_current / (float)_out_total;
+		return _out_current / (float)_out_total;
 	}
 
 	public bool LeagueUnlocked(int _difficulty, LeagueData _league)

@@ -152,9 +152,9 @@ public class WPPlayerData
 	public void SaveJoinRequest(string _faction_id)
 	{
 		if (JoinRequestedFactions.ContainsKey(_faction_id)) {
-			JoinRequestedFactions[_faction_id] = (uint) MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
+			JoinRequestedFactions[_faction_id] = MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
 		} else {
-			JoinRequestedFactions.Add(_faction_id, (uint) MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp());
+			JoinRequestedFactions.Add(_faction_id, MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp());
 		}
 		
 		MisaFen.Singleton<PlayerInfoScript>.Instance.SaveWP();
@@ -170,7 +170,7 @@ public class WPPlayerData
 		// The request time and the current server time are both Unix seconds truncated to uint.
 		// With FactionJoinRequestBlockMin 30, a new request is allowed once 1800 seconds have
 		// passed.
-		long diff = ((uint) MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp()) - prevRequestTime;
+		long diff = MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp() - prevRequestTime;
 		if (diff >= MiscParams.FactionJoinRequestBlockMin * 60) {
 			return true;
 		}
@@ -267,7 +267,7 @@ public class WPPlayerData
 			if(!CheckBaseBagAvailability())
 				return;
 
-			LastTimeClaimed = (uint)MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
+			LastTimeClaimed = MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
 			BagCountAlreadyClaimed++;
 		}
 		
@@ -619,7 +619,7 @@ public class WPPlayerData
 		{
 			Dictionary<string, object> dict = noticeObj as Dictionary<string, object>;
 			string key = dict.LoadString("KEY");
-			int value = dict.LoadInt("VALUE", (int)1);
+			int value = dict.LoadInt("VALUE", 1);
 			_dict.Add(key, value);
 		}
 	}
@@ -634,7 +634,7 @@ public class WPPlayerData
 	
 	public void SetTimeForLevelUp()
 	{
-		LevelupAt = (uint) MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
+		LevelupAt = MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
 		if (MisaFen.LORNETIASingleton<MisaFen.SceneFlowManager>.Instance.InFrontEnd() && MisaFen.Singleton<BottomMenuController>.HasInstance)
 		{
 			MisaFen.Singleton<BottomMenuController>.Instance.RefreshMenuUnlockStatus();
@@ -643,12 +643,12 @@ public class WPPlayerData
 	
 	public void SetTimeForCreation()
 	{
-		CreatedAt = (uint) MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
+		CreatedAt = MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
 	}
 	
 	public void SetTimeForFTE()
 	{
-		FTECompleteAt = (uint) MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
+		FTECompleteAt = MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
 	}
 	
 	public double GetTimeSinceLastFTEComplete {
@@ -822,14 +822,14 @@ public class WPPlayerData
 	public void ResetDailyGachaRespawnTime()
 	{
 		var currencyName = MiscParams.DailyGachaCurrencyName;
-		DailyGachaLastReceivedTime = (uint) MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
+		DailyGachaLastReceivedTime = MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
 		MisaFen.Singleton<PlayerInfoScript>.Instance.SaveWP();
 	}
 
 	/// <summary>Get the amount of seconds a Daily Gacha token will be available</summary>
 	public int GetDailyGachaTokenAvailableTime()
 	{
-		uint currTime = (uint) MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
+		uint currTime = MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
 		int respawnTime = MiscParams.DailyGachaRespawnMin * 60;
 		// This returns 0 when the respawn window has passed. With a window of 60 minutes and a
 		// claim 1000 seconds ago it returns 3600 - 1000 = 2600.
@@ -859,21 +859,21 @@ public class WPPlayerData
 	public void ResetChatStackCounter()
 	{
 		MisaFen.Singleton<StackCountManager>.Instance.Set(StackCountType.stack_GlobalChat, 0);
-		ChatLastReceivedAt = (uint) MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
+		ChatLastReceivedAt = MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
 		MisaFen.Singleton<PlayerInfoScript>.Instance.SaveWP();
 	}
 	
 	public void ResetAllianceChatStackCounter()
 	{
 		MisaFen.Singleton<StackCountManager>.Instance.Set(StackCountType.Stack_AllianceChat, 0);
-		AllianceChatLastReceivedAt = (uint) MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
+		AllianceChatLastReceivedAt = MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
 		MisaFen.Singleton<PlayerInfoScript>.Instance.SaveWP();
 	}
 	
 	public void ResetFactionFeudChatStackCounter()
 	{
 		MisaFen.Singleton<StackCountManager>.Instance.Set(StackCountType.stack_FactionFeudChat, 0);
-		FactionFeudChatLastReceivedAt = (uint) MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
+		FactionFeudChatLastReceivedAt = MisaFen.TFUtils.ServerTimeUtc.UnixTimestamp();
 		MisaFen.Singleton<PlayerInfoScript>.Instance.SaveWP();
 	}
 

@@ -1590,7 +1590,7 @@ public class WPResourceData
         int roster_size = Wrestlers.Count;
         // Capacity is min plus roster size times the ratio, truncated and clamped to [min, max].
         // For example, with min 10, ratio 0.5 and 7 fighters, (int)13.5 gives 13.
-        int hp_bank_size = (int)((float)MiscParams.HealthPackBankMin + ((float)roster_size * _ratio));
+        int hp_bank_size = (int)(MiscParams.HealthPackBankMin + (roster_size * _ratio));
 
         int ret_hp_bank = MiscParams.HealthPackBankMin;
         if (hp_bank_size > ret_hp_bank)

@@ -27,7 +27,7 @@ public class WPUnityAnalyticsManager : LORNETIAUnityAnalyticsManager
 	{
 		if (name == "player_id") {
 			// Clearing "player_id" resets the engine user id to null. Other names are ignored.
-			Analytics.SetUserId ((string)null);
+			Analytics.SetUserId (null);
 		}
 	}
 

@@ -3,5 +3,5 @@
 /// </summary>
 public enum WarningTypes
 {
-    CONSUMABLE = (int)WPPlayerData.DisableWarningType.Consumable,
+    CONSUMABLE = PlayerData.DisableWarningType.Consumable,
 }

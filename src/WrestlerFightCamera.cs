@@ -424,8 +424,8 @@ public class AnimTriggerInfo {
 			IntParams.Add("Sub_Start_Type", 0);
 		}
 
-		FloatParams.Add("Ability_Index", (float) ability.Index);
-		IntParams.Add("Ability_ID", (int) ability.Index);
+		FloatParams.Add("Ability_Index", ability.Index);
+		IntParams.Add("Ability_ID", ability.Index);
 	}
 
 	public AnimTriggerInfo(MisaFen.PlayerType _player, string _trigger_name = "", int _tier = -1, int _var = -1) {

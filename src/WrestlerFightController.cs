@@ -883,7 +883,7 @@ public class WrestlerFightController : Singleton<WrestlerFightController>
         }
 
         // The P2 camera table is consulted only for strikes while player index 1 drives the turn.
-        if((int)animType == (int)AnimationType.Strike && WPGame.Instance.GetCurrentPlayerIndex() == 1) //Strike + attacked by P2
+        if(animType == (int)AnimationType.Strike && WPGame.Instance.GetCurrentPlayerIndex() == 1) //Strike + attacked by P2
         {
             if (isCharacterKaiju)
             {
@@ -1435,8 +1435,8 @@ public class WrestlerFightController : Singleton<WrestlerFightController>
             if (animtor == null) continue;
 
             // The tier arrives one-based. Tier 3 becomes 2 on the animators.
-            animtor.SetFloat("Tier_Index", (int)(tier - 1));    //Separate from below.
-            animtor.SetInteger("Tier_ID", (int)(tier - 1));
+            animtor.SetFloat("Tier_Index", tier - 1);    //Separate from below.
+            animtor.SetInteger("Tier_ID", tier - 1);
         }
         MisaFen.Singleton<WrestlerFightCamera>.Instance.RegisterTierIndex(tier);
 
@@ -1448,16 +1448,16 @@ public class WrestlerFightController : Singleton<WrestlerFightController>
 
         for (int i = 0; i < WrestlersByType.Length; i++)
         {
-            for (int j = 0; j < WrestlersByType[(int)i].Count; j++)
+            for (int j = 0; j < WrestlersByType[i].Count; j++)
             {
-                Animator animator = WrestlersByType[(int)i][j].animator;
+                Animator animator = WrestlersByType[i][j].animator;
                 if (animator == null)
                 {
                     continue;
                 }
 
-                animator.SetFloat("Player_Index", (int)i);      //Separate from below.
-                animator.SetInteger("Player_ID", (int)i);
+                animator.SetFloat("Player_Index", i);      //Separate from below.
+                animator.SetInteger("Player_ID", i);
 
                 float character_type = animator.GetFloat("Character_Type");
                 // During a tag switch the Character_Type already written by PlayTagSwitch is kept

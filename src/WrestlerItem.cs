@@ -338,7 +338,7 @@ public class WrestlerItem
 	{
 		get
 		{
-			return (float)(Level - 1) / (float)(MaxLevel - 1);
+			return (Level - 1) / (float)(MaxLevel - 1);
 		}
 	}
 
@@ -1223,7 +1223,7 @@ public class WrestlerItem
 			return false;
 		}
 
-		if ((int)modifier == (int)GemModifier.None)
+		if (modifier == (int)GemModifier.None)
 		{
 			return false;
 		}
@@ -1584,8 +1584,8 @@ public class WrestlerItem
 		IsBot = true;
 
 		// Example: target 1000 with gear_pct 0.3 gives a gear target of 300.
-		int gearTargetTalent = (int)((float)targetTalent * gear_pct);
-		int	moveTargetTalent = (int)((float)targetTalent * ability_pct);
+		int gearTargetTalent = (int)(targetTalent * gear_pct);
+		int	moveTargetTalent = (int)(targetTalent * ability_pct);
 
 		SetMinTalentOnWrestler();
 		int minTalent = Talent;
@@ -1636,9 +1636,9 @@ public class WrestlerItem
 		int maxTotalMoveAndLevelTalent = maxLevelTalent + maxMoveTalent;
 		// Maps the remaining talent onto the min..max range of level plus move power. Example: min
 		// 200, max 600, remaining 400 gives ratio 0.5. Equal min and max divide by zero.
-		float ratio = (float)(total_current_target_talent - minTotalMoveAndLevelTalent) / 
+		float ratio = (total_current_target_talent - minTotalMoveAndLevelTalent) / 
 						(float)(maxTotalMoveAndLevelTalent - minTotalMoveAndLevelTalent);
-		int targetMoveTalent = minMoveTalent + (int)((float)(maxMoveTalent - minMoveTalent) * ratio);
+		int targetMoveTalent = minMoveTalent + (int)((maxMoveTalent - minMoveTalent) * ratio);
 
 		List<AbilityItem> MaxedAbilities = new List<AbilityItem>();
 		bool MaxedOutAllAbilities = false;
@@ -1847,7 +1847,7 @@ public class WrestlerItem
 			}
 			else
 			{
-				uniqueID = TFUtils.LoadInt(dict, "UniqueID", (int)0);
+				uniqueID = TFUtils.LoadInt(dict, "UniqueID", 0);
 				_uidString = uniqueID.ToString();
 			}
 
@@ -2560,7 +2560,7 @@ public class WrestlerItem
     /// </summary>
     private int CalculateHPWithPersistentBoost(int _current, int _base)
     {
-        float _ = (float)_current / (float)_base;
+        float _ = _current / (float)_base;
         return Math.Max(_current, (int)(HP * _));
     }
 
@@ -2593,7 +2593,7 @@ public class WrestlerItem
 			if (MiscParams.HPRecoveryScalingWithHP) {
 				int max = Form.MaxHP;
 				if (max != 0) {
-					float percent = (float)HP_BASE / (float)max;
+					float percent = HP_BASE / (float)max;
 					HPRegen *= percent;
 				}
 			}
@@ -2605,7 +2605,7 @@ public class WrestlerItem
         // The result is in HP units: seconds elapsed times HP per second.
         float recovered = passedTime * HPRegen;
 
-        uint calculated = (uint)((uint)(int)CurrentHP + (uint)recovered);
+        uint calculated = (uint)(int)CurrentHP + (uint)recovered;
 
 		// If the clock reads earlier than HPUpdatedTime, the unsigned subtraction above has
 		// wrapped. This branch moves HPUpdatedTime back by the same offset and recomputes using
@@ -2735,7 +2735,7 @@ public class WrestlerItem
 			}
 
 			HPInjuredTime = 0;
-            float missedTime = (float)(-timeUntilRecovery);
+            float missedTime = -timeUntilRecovery;
             int recoveredHP = (int)(missedTime * HPRegen);
             if (recoveredHP < 1)
             {
@@ -2835,12 +2835,12 @@ public class WrestlerItem
 
         // Splits the refunded talent points greedily into posters worth 100, 50, 25, 10, 5 and 1.
         // Example: 187 gives one 100, one 50, one 25, one 10 and two 1s.
-        int p100 = (int)((int)spentTP / value100);
-        int p50 = (int)((int)spentTP % value100 / value50);
-        int p25 = (int)((int)spentTP % value100 % value50 / value25);
-        int p10 = (int)((int)spentTP % value100 % value50 % value25 / value10);
-        int p5 = (int)((int)spentTP % value100 % value50 % value25 % value10 / value5);
-        int p1 = (int)((int)spentTP % value100 % value50 % value25 % value10 % value5 / value1);
+        int p100 = (int)(spentTP / value100);
+        int p50 = (int)(spentTP % value100 / value50);
+        int p25 = (int)(spentTP % value100 % value50 / value25);
+        int p10 = (int)(spentTP % value100 % value50 % value25 / value10);
+        int p5 = (int)(spentTP % value100 % value50 % value25 % value10 / value5);
+        int p1 = (int)(spentTP % value100 % value50 % value25 % value10 % value5 / value1);
 
         string posterstring = string.Empty;
 

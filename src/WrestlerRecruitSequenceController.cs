@@ -110,7 +110,7 @@ public class WrestlerRecruitSequenceController : MonoBehaviour
         // Renderer.material clones each material, and AutoReleaseMaterial is added to handle those
         // copies.
         mShatterObj.AddComponent<AutoReleaseMaterial>();
-        ScreenFadeController.Instance.HideBlackFade((EventDelegate.Callback)TriggerRecruitCo, false);
+        ScreenFadeController.Instance.HideBlackFade(TriggerRecruitCo, false);
 
     }
 
@@ -247,7 +247,7 @@ public class WrestlerRecruitSequenceController : MonoBehaviour
         StartCoroutine(FadeOutRecruitBGM(mBGMClip, 1.0f));
 
         StartCoroutine(RestoreMusicVolume(1.0f));
-        ScreenFadeController.Instance.ShowBlackFade((EventDelegate.Callback)HideRecruitCam, true);
+        ScreenFadeController.Instance.ShowBlackFade(HideRecruitCam, true);
         if (OnClickScreenToDismissEvent != null)
         {
             OnClickScreenToDismissEvent();
@@ -289,7 +289,7 @@ public class WrestlerRecruitSequenceController : MonoBehaviour
             }
         }
 
-        ScreenFadeController.Instance.HideBlackFade((EventDelegate.Callback)EnableInputDelay, true);
+        ScreenFadeController.Instance.HideBlackFade(EnableInputDelay, true);
 
         // Cleared before teardown, since ResetRecruitScene destroys the scene controllers.
         SequenceActive = false;

@@ -1207,7 +1207,7 @@ public class WrestlerTileScript : MonoBehaviour
         BoostController.Instance.GetWrestlerHealthWithTrainerBuffR15(Wrestler, out CurrentHealth, out health, bIsBattlePVELoss);
         mHealth.text = string.Format("{0}/{1}", CurrentHealth, health);
         // The bar scales on x by current over max, clamped to 0..1; 45 of 90 HP gives half width.
-        mHealthBar.transform.localScale = new Vector3(Mathf.Clamp((float)CurrentHealth / (float)health, 0.0f, 1.0f), 1.0f, 1.0f);
+        mHealthBar.transform.localScale = new Vector3(Mathf.Clamp(CurrentHealth / (float)health, 0.0f, 1.0f), 1.0f, 1.0f);
 
         UpdateWrestlerStatus();
 

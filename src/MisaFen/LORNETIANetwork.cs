@@ -364,7 +364,7 @@ namespace MisaFen
 		void Update ()
 		{
 			// Queued requests also keep the screen awake, not only active ones.
-			int sleepTimeout = (wwwList.Count <= 0) ? (int)SleepTimeout.SystemSetting : (int)SleepTimeout.NeverSleep;
+			int sleepTimeout = (wwwList.Count <= 0) ? SleepTimeout.SystemSetting : SleepTimeout.NeverSleep;
 			
 			if (currSleepTimeout != sleepTimeout) {
 				currSleepTimeout = sleepTimeout;
@@ -486,9 +486,9 @@ namespace MisaFen
 										string val = dict [key] as string;
 										
 										if (val != null) {
-											wwwResult.SetValue (key, (string)val);
+											wwwResult.SetValue (key, val);
 										} else {
-											wwwResult.SetValue (key, (string)null);
+											wwwResult.SetValue (key, null);
 										}
 									}
 								}

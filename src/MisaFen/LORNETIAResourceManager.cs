@@ -1553,7 +1553,7 @@ namespace MisaFen
       if (KFFLODManager.IsLowFPS())
       {
         var go = obj as GameObject;
-        if (go != null as GameObject)
+        if (go != null)
         {
           ApplyFastUIShaderToChildren(go);
         }
@@ -1566,7 +1566,7 @@ namespace MisaFen
         return;
       }
 
-      if (!(LORNETIAResourceManager.Instance as LORNETIAResourceManager).IsUsingAssetBundles()) {
+      if (!Instance.IsUsingAssetBundles()) {
         return;
       }
 
@@ -1582,7 +1582,7 @@ namespace MisaFen
         return;
       }
 
-      if (!(LORNETIAResourceManager.Instance as LORNETIAResourceManager).IsUsingAssetBundles()) {
+      if (!Instance.IsUsingAssetBundles()) {
         return;
       }
 
@@ -1757,7 +1757,7 @@ namespace MisaFen
       if (KFFLODManager.IsLowEndDevice())
       {
         var go = resource as GameObject;
-        if (go != null as GameObject)
+        if (go != null)
         {
           var allObj = go.GetComponentsInChildren<Transform>();
           foreach (Transform obj in allObj)
@@ -1777,7 +1777,7 @@ namespace MisaFen
     public static void DebugMobileShader(UnityEngine.Object resource)
     {
       var go = resource as GameObject;
-      if(go !=  null as GameObject)
+      if(go !=  null)
       {
         var shader = UnityEngine.Shader.Find("LORNETIA/Mobile/Diffuse Color");
         var rnds = go.GetComponentsInChildren<SkinnedMeshRenderer>();

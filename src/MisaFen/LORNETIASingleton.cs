@@ -106,7 +106,7 @@ namespace MisaFen
             // throws.
             if (typeOverride != null)
             {
-                objType = (System.Type)typeOverride;
+                objType = typeOverride;
             }
 
             if (the_instance == null)
