@@ -144,9 +144,9 @@ public partial class ICMultiplayer
 
 				// The callback fires after any update for the player's alliance, even when the
 				// value was unchanged.
-				if (bcv != null)
+				if (onProcessUpdateAllianceData != null)
 				{
-					bcv();
+					onProcessUpdateAllianceData();
 				}
 			}
 		}
@@ -232,9 +232,9 @@ public partial class ICMultiplayer
 					}
 				}
 
-				if (bde != null)
+				if (onProcessTransferOwnership != null)
 				{
-					bde(_oldOwnerID, _newOwnerID);
+					onProcessTransferOwnership(_oldOwnerID, _newOwnerID);
 				}
 			}   
 		}
@@ -255,9 +255,9 @@ public partial class ICMultiplayer
 			// On failure the server status is mapped to a faction result and passed to the
 			// rank-change listener, unlike most handlers here which only look up the message.
 			ICMultiplayer.AllianceProcessResult _msgId = GetfactionErrorCode(_errorCode);
-			if(bcu != null)
+			if(onProcessPlayerAlliance != null)
 			{
-				bcu(_msgId);
+				onProcessPlayerAlliance(_msgId);
 			}	
 		}
 		else
@@ -314,13 +314,13 @@ public partial class ICMultiplayer
 				userData.Role = _new_role;
 				userData.Rank = AllianceUserData.RoleToRank(userData.Role);
 
-				if(bcx != null)
+				if(onProcessSetMemberRankV2 != null)
 				{
-					bcx(userData, t_old_role);
+					onProcessSetMemberRankV2(userData, t_old_role);
 				}
-				if(bcw != null)
+				if(onProcessSetMemberRank != null)
 				{
-					bcw(userData, t_old_rank);
+					onProcessSetMemberRank(userData, t_old_rank);
 				}
 			}
 			else
@@ -329,9 +329,9 @@ public partial class ICMultiplayer
 				userData.Rank = _new_rank;
 				userData.Role = AllianceUserData.RankToRole(userData.Rank);
 
-				if(bcw != null)
+				if(onProcessSetMemberRank != null)
 				{
-					bcw(userData, t_old_rank);
+					onProcessSetMemberRank(userData, t_old_rank);
 				}
 			}
 		}

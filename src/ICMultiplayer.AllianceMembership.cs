@@ -23,7 +23,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
         dataEnumerator.MoveNext();
 
         List<AllianceData> alliances = null;
-        // A literal "[]" reply leaves alliances null, so bdf receives null rather than an empty
+        // A literal "[]" reply leaves alliances null, so onProcessOtherAlliances receives null rather than an empty
         // list. OtherAlliances is then left untouched. Any other text, including "[ ]" with a
         // space, is parsed as a list.
         if (result != "[]")
@@ -47,10 +47,10 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
             AllianceManager.Instance.OtherAlliances.AddRange(alliances);
         }
 
-        // bdf is invoked with null when the reply was "[]".
-        if (bdf != null)
+        // onProcessOtherAlliances is invoked with null when the reply was "[]".
+        if (onProcessOtherAlliances != null)
         {
-            bdf(alliances);
+            onProcessOtherAlliances(alliances);
         }
     }
     
@@ -67,7 +67,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
         List<AllianceData> alliances = null;
         AllianceManager.Instance.OpenAlliances.Clear();
         // A non-array or unparsable reply gives null here. That is treated like an empty list: no
-        // exception, and bdg receives null.
+        // exception, and onProcessOpenAlliances receives null.
         var allianceJSONs = Json.Deserialize(result) as List<object>;
         if (allianceJSONs != null && allianceJSONs.Count > 0)
         {
@@ -83,16 +83,16 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
             AllianceManager.Instance.OpenAlliances.AddRange(alliances);
         }
 
-        // bdg receives null, not an empty list, whenever no alliances were parsed.
-        if (bdg != null)
+        // onProcessOpenAlliances receives null, not an empty list, whenever no alliances were parsed.
+        if (onProcessOpenAlliances != null)
         {
-            bdg(alliances);
+            onProcessOpenAlliances(alliances);
         }
     }
 
     /// <summary>
     /// A name search shares the open-alliance handling, so its results replace OpenAlliances and
-    /// are reported through bdg.
+    /// are reported through onProcessOpenAlliances.
     /// </summary>
     [CommMessageHandler(new ICMPMessageType[] { ICMPMessageType.GET_OPEN_ALLIANCES_BY_NAME })]
     protected void ProcessOpenAlliancesByName(ICMPMessageType message, List<object>.Enumerator dataEnumerator)
@@ -133,7 +133,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 
     /// <summary>
     /// Reply to a join request. Payload on success: alliance ID, alliance name, and an optional
-    /// message threshold. bcu is always called with either a success or a mapped error result.
+    /// message threshold. onProcessPlayerAlliance is always called with either a success or a mapped error result.
     /// </summary>
     [CommMessageHandler(new ICMPMessageType[] { ICMPMessageType.JOIN_ALLIANCE })]
     protected void ProcessJoinAlliance(ICMPMessageType message, List<object>.Enumerator dataEnumerator)
@@ -144,7 +144,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
         int errorCode = messageResponse.errorCode;
 
         // A nonzero error code means the payload carries no alliance fields, so it is not read.
-        // The looked-up message is not used. Only the mapped result reaches bcu.
+        // The looked-up message is not used. Only the mapped result reaches onProcessPlayerAlliance.
         if (errorCode != 0)
         {
             string errorMessage = string.Empty;
@@ -173,9 +173,9 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
             joinAllianceResult = AllianceProcessResult.SuccessJoinAlliance;
         }
 
-        if (bcu != null)
+        if (onProcessPlayerAlliance != null)
         {
-            bcu(joinAllianceResult);
+            onProcessPlayerAlliance(joinAllianceResult);
         }
     }
 
@@ -232,11 +232,11 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
             WPAnalyticsManager.Instance.TrackAllianceDataV2("Kick Out", null, AllianceManager.Instance.PreUpdateAllianceDataForAnalytics);
         }
 
-        if (bdd != null)
+        if (onProcessRemoveAllianceMember != null)
         {
-            // bdd is given PlayerAlliance.ID after Reset but before it is set to " ". Whatever
+            // onProcessRemoveAllianceMember is given PlayerAlliance.ID after Reset but before it is set to " ". Whatever
             // Reset leaves in the ID is what listeners see.
-            bdd(AllianceManager.Instance.PlayerAlliance.ID, Singleton<SessionManager>.Instance.PlayerID, isKicked);
+            onProcessRemoveAllianceMember(AllianceManager.Instance.PlayerAlliance.ID, Singleton<SessionManager>.Instance.PlayerID, isKicked);
         }
 
         // A single space, not empty, is the "no alliance" value. The Trim in the guard above
@@ -430,7 +430,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 
     #region Backend -> Frontend Notifications
     /// <summary>
-    /// Reply to sending an application. bcu always fires, with SuccessRequestJoin or the mapped
+    /// Reply to sending an application. onProcessPlayerAlliance always fires, with SuccessRequestJoin or the mapped
     /// error.
     /// </summary>
     [CommMessageHandler(new ICMPMessageType[] { ICMPMessageType.APPLY_TO_ALLIANCE_SENT })]
@@ -461,14 +461,14 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
             applyResult = AllianceProcessResult.SuccessRequestJoin;
         }
 
-        if (bcu != null)
+        if (onProcessPlayerAlliance != null)
         {
-            bcu(applyResult);
+            onProcessPlayerAlliance(applyResult);
         }
     }
 
     /// <summary>
-    /// Another player applied to an alliance. The applicant is recorded, and bcy raised, only if
+    /// Another player applied to an alliance. The applicant is recorded, and onProcessAllianceApplicationReceived raised, only if
     /// the alliance is the player's own. Add is called without a Contains check, so a repeated
     /// notice may add a duplicate.
     /// </summary>
@@ -486,9 +486,9 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
         {
             AllianceManager.Instance.PlayerAlliance.PendingJoinUserIds.Add(playerUserID);
 
-            if (bcy != null)
+            if (onProcessAllianceApplicationReceived != null)
             {
-                bcy(playerUserID);
+                onProcessAllianceApplicationReceived(playerUserID);
             }
         }
     }
@@ -585,7 +585,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 
     /// <summary>
     /// Reply to approving an applicant. The applicant is removed from PlayerAlliance without
-    /// comparing allianceID with the player's alliance. bcz gets both IDs.
+    /// comparing allianceID with the player's alliance. onProcessApproveAllianceInviteSent gets both IDs.
     /// </summary>
     [CommMessageHandler(new ICMPMessageType[] { ICMPMessageType.APPROVE_INVITE_TO_ALLIANCE_SENT })]
     protected void ProcessApproveAllianceInviteSent(ICMPMessageType message, List<object>.Enumerator dataEnumerator)
@@ -609,9 +609,9 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
             AllianceData allianceData = AllianceManager.Instance.PlayerAlliance;
             allianceData.PendingJoinUserIds.Remove(userID);
 
-            if (bcz != null)
+            if (onProcessApproveAllianceInviteSent != null)
             {
-                bcz(allianceID, userID);
+                onProcessApproveAllianceInviteSent(allianceID, userID);
             }
         }
     }
@@ -664,16 +664,16 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
             JoinAlliance(allianceId, allianceName);
             WPAnalyticsManager.Instance.TrackAllianceDataV2("Join", null, null);
 
-            if (bdb != null)
+            if (onProcessAllianceJoinRequestAccepted != null)
             {
-                bdb(allianceId, allianceName);
+                onProcessAllianceJoinRequestAccepted(allianceId, allianceName);
             }
         }
     }
 
     /// <summary>
     /// Reply to rejecting an applicant. Payload: alliance ID, a skipped field, then the user ID.
-    /// bda fires only on an alliance match.
+    /// onProcessRejectAllianceInviteSent fires only on an alliance match.
     /// </summary>
     [CommMessageHandler(new ICMPMessageType[] { ICMPMessageType.REJECT_INVITE_TO_ALLIANCE_SENT })]
     protected void ProcessRejectAllianceInviteSent(ICMPMessageType message, List<object>.Enumerator dataEnumerator)
@@ -706,9 +706,9 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
                     allianceData.PendingJoinUserIds.Remove(playerUserID);
                 }
 
-                if (bda != null)
+                if (onProcessRejectAllianceInviteSent != null)
                 {
-                    bda(playerUserID);
+                    onProcessRejectAllianceInviteSent(playerUserID);
                 }
             }
         }
@@ -808,9 +808,9 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
             ICMultiplayer.Instance.PlayerFactionLastUpdatedTime = new DateTime();
             AllianceManager.Instance.AddAllianceUserDataIfNotExist(userData);
 
-            if (bdc != null)
+            if (onProcessAddAllianceMember != null)
             {
-                bdc(userData);
+                onProcessAddAllianceMember(userData);
             }
         }
     }
@@ -850,9 +850,9 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
             AllianceManager.Instance.PlayerAlliance.MemberIds.Remove(userID);
             AllianceManager.Instance.RemoveAllianceUserData(userID);
 
-            if (bdd != null)
+            if (onProcessRemoveAllianceMember != null)
             {
-                bdd(allianceID, userID, removeSelf);
+                onProcessRemoveAllianceMember(allianceID, userID, removeSelf);
             }
         }
 
@@ -1033,11 +1033,11 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
                     }
                 }
 
-                // bcv fires even when the update was for another alliance, as long as the
+                // onProcessUpdateAllianceData fires even when the update was for another alliance, as long as the
                 // AllianceManager exists.
-                if (bcv != null)
+                if (onProcessUpdateAllianceData != null)
                 {
-                    bcv();
+                    onProcessUpdateAllianceData();
                 }
             }
         }

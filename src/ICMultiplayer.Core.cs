@@ -88,20 +88,6 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
     public event Action<List<GrabBagPurchasableData>> onProcessGrabBagPurchasable { add { onProcessGrabbagPurchasable += value; } remove { onProcessGrabbagPurchasable -= value; } }
     public event Action<List<GrabBagOpenData>, WPAnalyticsTransaction> onProcessMissionRewardGrabBagOpen;
 
-    // The alliance handlers raise the alliance events under these names.
-    private Action<AllianceProcessResult> bcu { get { return onProcessPlayerAlliance; } }
-    private Action bcv { get { return onProcessUpdateAllianceData; } }
-    private Action<AllianceUserData, int> bcw { get { return onProcessSetMemberRank; } }
-    private Action<AllianceUserData, string> bcx { get { return onProcessSetMemberRankV2; } }
-    private Action<string> bcy { get { return onProcessAllianceApplicationReceived; } }
-    private Action<string, string> bcz { get { return onProcessApproveAllianceInviteSent; } }
-    private Action<string> bda { get { return onProcessRejectAllianceInviteSent; } }
-    private Action<string, string> bdb { get { return onProcessAllianceJoinRequestAccepted; } }
-    private Action<AllianceUserData> bdc { get { return onProcessAddAllianceMember; } }
-    private Action<string, string, bool> bdd { get { return onProcessRemoveAllianceMember; } }
-    private Action<string, string> bde { get { return onProcessTransferOwnership; } }
-    private Action<List<AllianceData>> bdf { get { return onProcessOtherAlliances; } }
-    private Action<List<AllianceData>> bdg { get { return onProcessOpenAlliances; } }
     #endregion
 
     #region replies and messages
