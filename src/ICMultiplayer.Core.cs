@@ -65,9 +65,6 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
     public WPAnalyticsTransaction OnGoingTransaction;
 
     #region events
-    private Action bcl;
-    private Action bco;
-    private Action<List<RewardEntry>> bcp;
     private Action<string, OffersData, string> bdh;
     private Action<LeaderboardType, WPLeaderboard> onLeaderboard;
     private Action<WrestlerItem> onWrestlerUnlocked;
@@ -77,11 +74,11 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
     /// <summary>
     /// Raised by inventory updates (true for partial); nothing listens to it.
     /// </summary>
-    private Action<bool> bcm;
+    private Action<bool> onInventoryUpdate;
 
-    public event Action onProcessGetPVP { add { bcl += value; } remove { bcl -= value; } }
-    public event Action onGetAllWrestlers { add { bco += value; } remove { bco -= value; } }
-    public event Action<List<RewardEntry>> onProcessSimBattleUpdate { add { bcp += value; } remove { bcp -= value; } }
+    public event Action onProcessGetPVP;
+    public event Action onGetAllWrestlers;
+    public event Action<List<RewardEntry>> onProcessSimBattleUpdate;
     public event Action<LeaderboardType, WPLeaderboard> onProcessLeaderboard { add { onLeaderboard += value; } remove { onLeaderboard -= value; } }
     public event Action<WrestlerItem> onEvoWrestler { add { onWrestlerUnlocked += value; } remove { onWrestlerUnlocked -= value; } }
     public event Action<List<GrabBagOpenData>, WPAnalyticsTransaction> onProcessGrabBagOpen { add { onProcessGrabbagOpen += value; } remove { onProcessGrabbagOpen -= value; } }

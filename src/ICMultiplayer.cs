@@ -556,7 +556,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 
         // Only the guaranteed reward of the last battle survives in mQuestRewards, so the callback
         // gets at most one guaranteed entry, placed first.
-        if (bcp != null)
+        if (onProcessSimBattleUpdate != null)
         {
             RewardManager.mQuestRewards.BaseRewardsCount = totalBaseRewardCount;
 			RewardManager.mQuestRewards.ItemLooted = combinedRewards;
@@ -579,7 +579,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 			}
 			if (allRewards.Count > 0)
 			{
-				bcp(allRewards);
+				onProcessSimBattleUpdate(allRewards);
 			}
 		}
 
@@ -646,7 +646,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 
         }
 
-        if (bcp != null)
+        if (onProcessSimBattleUpdate != null)
         {
             var rewards = new List<RewardEntry>();
             rewards.AddRange(guaranteedRewards);
@@ -661,7 +661,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 
             if (rewards.Count > 0)
             {
-                bcp(rewards);
+                onProcessSimBattleUpdate(rewards);
             }
         }
 

@@ -348,8 +348,8 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
         }
 
         // The callback fires on both success and failure so waiting UI is always released.
-        if (bcl != null) {
-        	bcl();
+        if (onProcessGetPVP != null) {
+        	onProcessGetPVP();
         }
 	}
 
@@ -388,7 +388,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 		PlayerInfoScript.Instance.SaveData.ResourcesData.DeserializeWrestlers (wrestlerDataList);
 
 		// The wrestler-list callback runs after the roster is rebuilt, so it sees the new data.
-		if(bco!=null)bco();
+		if(onGetAllWrestlers!=null)onGetAllWrestlers();
 
         // A faction feud update is queued only when the feature is on, a feud is running and the
         // player belongs to an alliance with a real id.
@@ -650,10 +650,10 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 
         PlayerInfoScript.Instance.SaveData.ResourcesData.ProcessUpdateInventory (dataDic, transaction);
 
-		if (bcm != null)
+		if (onInventoryUpdate != null)
 		{
 			// false marks a full inventory refresh; the partial handler passes true.
-			bcm (false);
+			onInventoryUpdate (false);
 		}
 	}
 
@@ -678,9 +678,9 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 
         PlayerInfoScript.Instance.SaveData.ResourcesData.ProcessUpdateInventory (dataDic, OnGoingTransaction);
 
-		if (bcm != null)
+		if (onInventoryUpdate != null)
 		{
-			bcm (true);
+			onInventoryUpdate (true);
 		}
 	}
 
