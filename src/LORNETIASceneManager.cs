@@ -13,7 +13,7 @@ public class LORNETIASceneManager : LORNETIASingleton<LORNETIASceneManager>
 	public delegate void LoadLevelAsyncCallback();
 	
 	[System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-	private LoadLevelAsyncCallback cbo;
+	private LoadLevelAsyncCallback onLevelLoaded;
 	
 	/// <summary>
 	/// Lock-free add and remove: CompareExchange retries until no other thread has swapped the
@@ -21,19 +21,19 @@ public class LORNETIASceneManager : LORNETIASingleton<LORNETIASceneManager>
 	/// </summary>
 	public event LoadLevelAsyncCallback levelLoadedCallback {
 		add {
-		   LoadLevelAsyncCallback a =  cbo;
+		   LoadLevelAsyncCallback a =  onLevelLoaded;
 		   LoadLevelAsyncCallback b;
 		   do {
 			  b = a;
-			  a = System.Threading.Interlocked.CompareExchange (ref cbo, (LoadLevelAsyncCallback) Delegate.Combine (b, value), a);
+			  a = System.Threading.Interlocked.CompareExchange (ref onLevelLoaded, (LoadLevelAsyncCallback) Delegate.Combine (b, value), a);
 		   } while (a != (object) b);
 		}
 		remove {
-		   LoadLevelAsyncCallback a = cbo;
+		   LoadLevelAsyncCallback a = onLevelLoaded;
 		   LoadLevelAsyncCallback b;
 		   do {
 			  b = a;
-			  a = System.Threading.Interlocked.CompareExchange (ref cbo, (LoadLevelAsyncCallback) Delegate.Remove (b, value), a);
+			  a = System.Threading.Interlocked.CompareExchange (ref onLevelLoaded, (LoadLevelAsyncCallback) Delegate.Remove (b, value), a);
 		   } while (a != (object) b);
 		}
 	}
@@ -246,7 +246,7 @@ public class LORNETIASceneManager : LORNETIASingleton<LORNETIASceneManager>
 		mLevelLoadCounter--;
 		
 		// Every handler fires after every load, whichever method started it.
-		if (this.cbo != null) this.cbo();
+		if (this.onLevelLoaded != null) this.onLevelLoaded();
 	}
 	
 	private IEnumerator DoLevelLoadAdditive(string levelName)
@@ -259,7 +259,7 @@ public class LORNETIASceneManager : LORNETIASingleton<LORNETIASceneManager>
 
 		mLevelLoadCounter--;
 		
-		if (this.cbo != null) this.cbo();
+		if (this.onLevelLoaded != null) this.onLevelLoaded();
 	}
 	
 	private IEnumerator DoLevelLoadAsync(AsyncOperation ao)
@@ -270,7 +270,7 @@ public class LORNETIASceneManager : LORNETIASingleton<LORNETIASceneManager>
 
         mLevelLoadCounter--;
 
-		if (this.cbo != null) this.cbo();
+		if (this.onLevelLoaded != null) this.onLevelLoaded();
 	}
 
 	void FixAudioMixersInLevel()
