@@ -53,18 +53,18 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 	public WPOpponentItemInfo[] ReadOpponentItemsList(List<object> itemsData)
 	{
 		IEnumerator<object> enumerator = itemsData.GetEnumerator();
-		WPOpponentItemInfo[] array = new WPOpponentItemInfo[itemsData.Count / 2];
-		int num = 0;
+		WPOpponentItemInfo[] items = new WPOpponentItemInfo[itemsData.Count / 2];
+		int index = 0;
 		while (enumerator.MoveNext())
 		{
-			WPOpponentItemInfo wPOpponentItemInfo = new WPOpponentItemInfo();
-			wPOpponentItemInfo.ID = Convert.ToString(enumerator.Current);
+			WPOpponentItemInfo item = new WPOpponentItemInfo();
+			item.ID = Convert.ToString(enumerator.Current);
 			enumerator.MoveNext();
-			wPOpponentItemInfo.level = Convert.ToInt32(enumerator.Current);
-			array[num] = wPOpponentItemInfo;
-			num++;
+			item.level = Convert.ToInt32(enumerator.Current);
+			items[index] = item;
+			index++;
 		}
-		return array;
+		return items;
 	}
 	
 	[CommMessageHandler(ICMPMessageType.GET_BATTLE_LOG)]
@@ -75,107 +75,107 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 		{
 			return;
 		}
-		WPBattleLog wPBattleLog = new WPBattleLog();
-		List<object> list = (List<object>)dataEnumerator.Current;
-		foreach (object item in list)
+		WPBattleLog battleLog = new WPBattleLog();
+		List<object> entries = (List<object>)dataEnumerator.Current;
+		foreach (object entryJson in entries)
 		{
-			WPBattleLogEntry wPBattleLogEntry = new WPBattleLogEntry();
-			string json = Convert.ToString(item);
-			Dictionary<string, object> dictionary = (Dictionary<string, object>)Json.Deserialize(json);
-			wPBattleLogEntry.win = Convert.ToBoolean(dictionary["win"]);
+			WPBattleLogEntry entry = new WPBattleLogEntry();
+			string json = Convert.ToString(entryJson);
+			Dictionary<string, object> entryData = (Dictionary<string, object>)Json.Deserialize(json);
+			entry.win = Convert.ToBoolean(entryData["win"]);
 			// The timestamp is parsed in the invariant culture and then tagged as UTC without
 			// conversion.
-			wPBattleLogEntry.battleTime = DateTime.SpecifyKind(DateTime.Parse(Convert.ToString(dictionary["timestamp"]), CultureInfo.InvariantCulture), DateTimeKind.Utc);
-			wPBattleLogEntry.revengeId = Convert.ToString(dictionary["revenge_id"]);
-			wPBattleLogEntry.rankpointdelta = Convert.ToInt32(dictionary["elo_delta"]);
-			wPBattleLogEntry.opponentrankpoint = Convert.ToInt32(dictionary["opponent_elo"]);
+			entry.battleTime = DateTime.SpecifyKind(DateTime.Parse(Convert.ToString(entryData["timestamp"]), CultureInfo.InvariantCulture), DateTimeKind.Utc);
+			entry.revengeId = Convert.ToString(entryData["revenge_id"]);
+			entry.rankpointdelta = Convert.ToInt32(entryData["elo_delta"]);
+			entry.opponentrankpoint = Convert.ToInt32(entryData["opponent_elo"]);
 			// Older entries with no "defender" key count as defender when a revenge id is present.
-			wPBattleLogEntry.defender = ((!dictionary.ContainsKey("defender")) ? (!string.IsNullOrEmpty(wPBattleLogEntry.revengeId)) : Convert.ToBoolean(dictionary["defender"]));
-			wPBattleLogEntry.elosnapshot = Convert.ToInt32(dictionary["current_elo"]);
-			if (dictionary.ContainsKey("my_league_id"))
+			entry.defender = ((!entryData.ContainsKey("defender")) ? (!string.IsNullOrEmpty(entry.revengeId)) : Convert.ToBoolean(entryData["defender"]));
+			entry.elosnapshot = Convert.ToInt32(entryData["current_elo"]);
+			if (entryData.ContainsKey("my_league_id"))
 			{
-				wPBattleLogEntry.currentLeagueName = Convert.ToString(dictionary["my_league_id"]);
+				entry.currentLeagueName = Convert.ToString(entryData["my_league_id"]);
 			}
 			else
 			{
-				wPBattleLogEntry.currentLeagueName = string.Empty;
+				entry.currentLeagueName = string.Empty;
 			}
-			if (dictionary.ContainsKey("total_player_talent"))
+			if (entryData.ContainsKey("total_player_talent"))
 			{
-				wPBattleLogEntry.totalplayertalent = Convert.ToInt32(dictionary["total_player_talent"]);
+				entry.totalplayertalent = Convert.ToInt32(entryData["total_player_talent"]);
 			}
 			else
 			{
-				wPBattleLogEntry.totalplayertalent = 0;
+				entry.totalplayertalent = 0;
 			}
-			if (dictionary.ContainsKey("wrestlers"))
+			if (entryData.ContainsKey("wrestlers"))
 			{
 				try
 				{
 					// "wrestlers" arrives either as a JSON-looking string or as a list. The string
 					// form is flattened by stripping brackets and quotes, so names containing
 					// commas would split.
-					string text = (string)dictionary["wrestlers"];
-					text = text.Replace("[", string.Empty);
-					text = text.Replace("]", string.Empty);
-					text = text.Replace("\"", string.Empty);
-					wPBattleLogEntry.wrestlers = text.Split(',');
+					string wrestlersText = (string)entryData["wrestlers"];
+					wrestlersText = wrestlersText.Replace("[", string.Empty);
+					wrestlersText = wrestlersText.Replace("]", string.Empty);
+					wrestlersText = wrestlersText.Replace("\"", string.Empty);
+					entry.wrestlers = wrestlersText.Split(',');
 				}
 				catch (InvalidCastException)
 				{
-					List<object> list2 = (List<object>)dictionary["wrestlers"];
-					List<string> list3 = new List<string>();
-					foreach (object item2 in list2)
+					List<object> wrestlerList = (List<object>)entryData["wrestlers"];
+					List<string> wrestlerNames = new List<string>();
+					foreach (object wrestler in wrestlerList)
 					{
-						list3.Add((string)item2);
+						wrestlerNames.Add((string)wrestler);
 					}
-					wPBattleLogEntry.wrestlers = list3.ToArray();
+					entry.wrestlers = wrestlerNames.ToArray();
 				}
 			}
-			wPBattleLogEntry.opponent = new WPOpponentData();
-			wPBattleLogEntry.opponent.playerName = Convert.ToString(dictionary["opponent_name"]);
-			wPBattleLogEntry.opponent.currentLeagueName = Convert.ToString(dictionary["opponent_league_id"]);
-			wPBattleLogEntry.opponent.talent = Convert.ToInt32(dictionary["opponent_talent"]);
-			wPBattleLogEntry.opponent.ID = Convert.ToString(dictionary["opponent_id"]);
-			List<object> list4 = (List<object>)Json.Deserialize(Convert.ToString(dictionary["opponent_data"]));
-			wPBattleLogEntry.opponent.numWrestlers = list4.Count;
-			List<WPOpponentWrestlerData> list5 = new List<WPOpponentWrestlerData>();
-			foreach (object item3 in list4)
+			entry.opponent = new WPOpponentData();
+			entry.opponent.playerName = Convert.ToString(entryData["opponent_name"]);
+			entry.opponent.currentLeagueName = Convert.ToString(entryData["opponent_league_id"]);
+			entry.opponent.talent = Convert.ToInt32(entryData["opponent_talent"]);
+			entry.opponent.ID = Convert.ToString(entryData["opponent_id"]);
+			List<object> opponentWrestlers = (List<object>)Json.Deserialize(Convert.ToString(entryData["opponent_data"]));
+			entry.opponent.numWrestlers = opponentWrestlers.Count;
+			List<WPOpponentWrestlerData> wrestlerDataList = new List<WPOpponentWrestlerData>();
+			foreach (object opponentWrestler in opponentWrestlers)
 			{
-				Dictionary<string, object> dictionary2 = (Dictionary<string, object>)item3;
-				WPOpponentWrestlerData wPOpponentWrestlerData = new WPOpponentWrestlerData();
-				wPOpponentWrestlerData.ID = Convert.ToString(dictionary2["ID"]);
-				wPOpponentWrestlerData.level = Convert.ToInt32(dictionary2["level"]);
-				List<WPOpponentItemInfo> list6 = new List<WPOpponentItemInfo>();
-				List<object> list7 = (List<object>)dictionary2["cards"];
-				int num = 0;
+				Dictionary<string, object> wrestlerDict = (Dictionary<string, object>)opponentWrestler;
+				WPOpponentWrestlerData wrestlerData = new WPOpponentWrestlerData();
+				wrestlerData.ID = Convert.ToString(wrestlerDict["ID"]);
+				wrestlerData.level = Convert.ToInt32(wrestlerDict["level"]);
+				List<WPOpponentItemInfo> cards = new List<WPOpponentItemInfo>();
+				List<object> cardData = (List<object>)wrestlerDict["cards"];
+				int index = 0;
 				// Cards and badges are flat id/level pairs, read two at a time like
 				// ReadOpponentItemsList.
-				while (num < list7.Count)
+				while (index < cardData.Count)
 				{
-					WPOpponentItemInfo wPOpponentItemInfo = new WPOpponentItemInfo();
-					wPOpponentItemInfo.ID = Convert.ToString(list7[num++]);
-					wPOpponentItemInfo.level = Convert.ToInt32(list7[num++]);
-					list6.Add(wPOpponentItemInfo);
+					WPOpponentItemInfo card = new WPOpponentItemInfo();
+					card.ID = Convert.ToString(cardData[index++]);
+					card.level = Convert.ToInt32(cardData[index++]);
+					cards.Add(card);
 				}
-				wPOpponentWrestlerData.cards = list6.ToArray();
-				List<WPOpponentItemInfo> list8 = new List<WPOpponentItemInfo>();
-				List<object> list9 = (List<object>)dictionary2["badges"];
-				num = 0;
-				while (num < list9.Count)
+				wrestlerData.cards = cards.ToArray();
+				List<WPOpponentItemInfo> badges = new List<WPOpponentItemInfo>();
+				List<object> badgeData = (List<object>)wrestlerDict["badges"];
+				index = 0;
+				while (index < badgeData.Count)
 				{
-					WPOpponentItemInfo wPOpponentItemInfo2 = new WPOpponentItemInfo();
-					wPOpponentItemInfo2.ID = Convert.ToString(list9[num++]);
-					wPOpponentItemInfo2.level = Convert.ToInt32(list9[num++]);
-					list8.Add(wPOpponentItemInfo2);
+					WPOpponentItemInfo badge = new WPOpponentItemInfo();
+					badge.ID = Convert.ToString(badgeData[index++]);
+					badge.level = Convert.ToInt32(badgeData[index++]);
+					badges.Add(badge);
 				}
-				wPOpponentWrestlerData.badges = list8.ToArray();
-				list5.Add(wPOpponentWrestlerData);
+				wrestlerData.badges = badges.ToArray();
+				wrestlerDataList.Add(wrestlerData);
 			}
-			wPBattleLogEntry.opponent.wrestlerData = list5.ToArray();
-			wPBattleLog.AddEntry(wPBattleLogEntry);
+			entry.opponent.wrestlerData = wrestlerDataList.ToArray();
+			battleLog.AddEntry(entry);
 		}
-		MisaFen.Singleton<PVPHubController>.Instance.BattleLog = wPBattleLog;
+		MisaFen.Singleton<PVPHubController>.Instance.BattleLog = battleLog;
 	}
 	#endregion
 
@@ -258,21 +258,21 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
             }
             return;
         }
-        Dictionary<string, object> dictionary = (Dictionary<string, object>)dataEnumerator.Current;
-        List<object> list = TFUtils.LoadList<object>(dictionary, "opponents");
+        Dictionary<string, object> reply = (Dictionary<string, object>)dataEnumerator.Current;
+        List<object> opponents = TFUtils.LoadList<object>(reply, "opponents");
         // The list is reset before the empty check, so an empty reply clears any earlier
         // opponents.
         MisaFen.Singleton<PVPHubController>.Instance.RequestedOpponents = new List<WPOpponentData>();
-        if (list == null || list.Count <= 0)
+        if (opponents == null || opponents.Count <= 0)
         {
             return;
         }
-        foreach (object item in list)
+        foreach (object opponentData in opponents)
         {
-            WPOpponentData wPOpponentData = ParseOpponentData((Dictionary<string, object>)item);
-            if (wPOpponentData != null)
+            WPOpponentData opponent = ParseOpponentData((Dictionary<string, object>)opponentData);
+            if (opponent != null)
             {
-                MisaFen.Singleton<PVPHubController>.Instance.RequestedOpponents.Add(wPOpponentData);
+                MisaFen.Singleton<PVPHubController>.Instance.RequestedOpponents.Add(opponent);
             }
         }
     }
@@ -373,11 +373,11 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 		bool wrestlerChanged = false;
 		List<object> restList = (List<object>)dataEnumerator.Current;
 		dataEnumerator.MoveNext();
-		IEnumerator<object> enumerator2 = restList.GetEnumerator();
-		while (enumerator2.MoveNext())
+		IEnumerator<object> restEnumerator = restList.GetEnumerator();
+		while (restEnumerator.MoveNext())
 		{
-			object current2 = enumerator2.Current;
-			Dictionary<string, object> restObj = (Dictionary<string, object>)current2;
+			object current = restEnumerator.Current;
+			Dictionary<string, object> restObj = (Dictionary<string, object>)current;
 			// update wp with new wrestler obj.
 			if (MisaFen.Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.ProcessUpdateWrestler(restObj))
 			{
