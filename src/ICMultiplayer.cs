@@ -80,8 +80,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 		foreach (object entryJson in entries)
 		{
 			WPBattleLogEntry entry = new WPBattleLogEntry();
-			string json = Convert.ToString(entryJson);
-			Dictionary<string, object> entryData = (Dictionary<string, object>)Json.Deserialize(json);
+			Dictionary<string, object> entryData = (Dictionary<string, object>)Json.Deserialize(Convert.ToString(entryJson));
 			entry.win = Convert.ToBoolean(entryData["win"]);
 			// The timestamp is parsed in the invariant culture and then tagged as UTC without
 			// conversion.
@@ -225,8 +224,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
         var dataResult = dataEnumerator.Current as List<object>;
         // This advance comes after the list is taken, so it does not affect what is processed.
         dataEnumerator.MoveNext();
-        List<object> restList = dataResult;
-        foreach (var restObj in restList)
+        foreach (var restObj in dataResult)
         {
             if (Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.ProcessUpdateWrestler((Dictionary<string, object>)restObj))   // update wp with new wrestler obj.
             {
@@ -346,8 +344,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 
         else
         {
-            var offerButton = Singleton<PostMatchPanelLoader>.Instance.GetController<PostMatchController>();
-            offerButton.ShowPostMatchScreen(isVictory, lastPVPBattleReward);
+            Singleton<PostMatchPanelLoader>.Instance.GetController<PostMatchController>().ShowPostMatchScreen(isVictory, lastPVPBattleReward);
         }
     }
 
@@ -376,8 +373,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 		IEnumerator<object> restEnumerator = restList.GetEnumerator();
 		while (restEnumerator.MoveNext())
 		{
-			object current = restEnumerator.Current;
-			Dictionary<string, object> restObj = (Dictionary<string, object>)current;
+			Dictionary<string, object> restObj = (Dictionary<string, object>)restEnumerator.Current;
 			// update wp with new wrestler obj.
 			if (MisaFen.Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.ProcessUpdateWrestler(restObj))
 			{
@@ -404,8 +400,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 			}
 			else
 			{
-				var offerButton = Singleton<PostMatchPanelLoader>.Instance.GetController<PostMatchController>();
-				offerButton.ShowPostMatchScreen(isVictory, lastPVPBattleReward);
+				Singleton<PostMatchPanelLoader>.Instance.GetController<PostMatchController>().ShowPostMatchScreen(isVictory, lastPVPBattleReward);
 			}
 		}
 		else if (matchType == "pve")
@@ -449,8 +444,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 			}
 			else
 			{
-				var overlay = Singleton<PostMatchPanelLoader>.Instance.GetController<PostMatchController>();
-				overlay.ShowPostMatchScreen(isVictory, null);
+				Singleton<PostMatchPanelLoader>.Instance.GetController<PostMatchController>().ShowPostMatchScreen(isVictory, null);
 			}
 		}
 		else if (matchType == "ff")
@@ -808,8 +802,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 		}
         foreach (object rData in resultsList)
         {
-			string result = Convert.ToString(rData);
-			Dictionary<string, object> item = (Dictionary<string, object>)Json.Deserialize(result);
+			Dictionary<string, object> item = (Dictionary<string, object>)Json.Deserialize(Convert.ToString(rData));
 
 			RewardEntry reward = GachaResultToRewardEntry(item);
 			// Entries that map to no reward are dropped, so the looted count can be smaller than
