@@ -153,18 +153,18 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 			newData.ID = Convert.ToString (wData ["ID"]);
 			newData.level = Convert.ToInt32 (wData ["level"]);
 
-			string w = "GearLvl";
-			if (wData.ContainsKey(w))
+			string key = "GearLvl";
+			if (wData.ContainsKey(key))
 			{
-				newData.gearLevel = Convert.ToInt32 (wData [w]);
+				newData.gearLevel = Convert.ToInt32 (wData [key]);
 			}
 			newData.cards = ReadOpponentItemsList (cardList);
 			newData.badges = ReadOpponentItemsList (badgeList);
 
-            w = "GearSlots";
-            if (wData.ContainsKey(w))
+            key = "GearSlots";
+            if (wData.ContainsKey(key))
 			{
-                newData.gearSlots = DeserializeBoolArray(wData[w]);
+                newData.gearSlots = DeserializeBoolArray(wData[key]);
 			}
 			else
 			{
@@ -209,15 +209,15 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 	/// Accepts either a JSON list (each element converted to bool) or a bool array; null yields an
 	/// empty array rather than null.
 	/// </summary>
-	public bool[] DeserializeBoolArray(System.Object obj)
+	public bool[] DeserializeBoolArray(System.Object value)
     {
         List<bool> boolList = new List<bool>();
         
-        if (obj != null)
+        if (value != null)
 		{
-            if (obj is List<System.Object>)
+            if (value is List<System.Object>)
             {
-                List<System.Object> dataList = (List<System.Object>)obj;
+                List<System.Object> dataList = (List<System.Object>)value;
 
                 for (int i = 0; i < dataList.Count; ++i)
                 {
@@ -226,7 +226,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
             }
             else
             {
-                bool[] boolArray = (bool[])obj;
+                bool[] boolArray = (bool[])value;
 
                 for (int i = 0; i < boolArray.Length; ++i)
                 {
@@ -733,7 +733,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 			Dictionary<string,System.Object> dataBefore = dataDic["Before"] as Dictionary<string,System.Object>;
 			Dictionary<string,System.Object> dataAfter = dataDic["After"] as Dictionary<string,System.Object>;
 
-			WrestlerItem w = PlayerInfoScript.Instance.SaveData.ResourcesData.GetWrestler(wid);
+			WrestlerItem wrestler = PlayerInfoScript.Instance.SaveData.ResourcesData.GetWrestler(wid);
 
 			sb.Append (wid);
 			sb.AppendLine();
@@ -744,22 +744,22 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 			DateTime dtBefore = TFUtils.ServerTimestamp (injuredTimeBefore*1000);
 			long injuredTimeAfter = TFUtils.LoadLong (dataAfter, "HPInjuredTime");
 			DateTime dtAfter = TFUtils.ServerTimestamp (injuredTimeAfter*1000);
-			string i1 = injuredTimeBefore!=0 ? dtBefore.ToString("yy/MM/dd HH:mm") : "0";
-			string i2 = injuredTimeAfter!=0 ? dtAfter.ToString("yy/MM/dd HH:mm") : "0";
-			sb.AppendFormat ("HPInjuredTime: {0} to {1}", i1, i2);
+			string timeBefore = injuredTimeBefore!=0 ? dtBefore.ToString("yy/MM/dd HH:mm") : "0";
+			string timeAfter = injuredTimeAfter!=0 ? dtAfter.ToString("yy/MM/dd HH:mm") : "0";
+			sb.AppendFormat ("HPInjuredTime: {0} to {1}", timeBefore, timeAfter);
 			sb.AppendLine();
 
 			injuredTimeBefore = TFUtils.LoadLong (dataBefore, "HPUpdateTime");
 			dtBefore = TFUtils.ServerTimestamp (injuredTimeBefore*1000);
 			injuredTimeAfter = TFUtils.LoadLong (dataAfter, "HPUpdateTime");
 			dtAfter = TFUtils.ServerTimestamp (injuredTimeAfter*1000);
-			i1 = injuredTimeBefore!=0 ? dtBefore.ToString("yy/MM/dd HH:mm") : "0";
-			i2 = injuredTimeAfter!=0 ? dtAfter.ToString("yy/MM/dd HH:mm") : "0";
-			sb.AppendFormat ("HPUpdateTime: {0} to {1}", i1, i2);
+			timeBefore = injuredTimeBefore!=0 ? dtBefore.ToString("yy/MM/dd HH:mm") : "0";
+			timeAfter = injuredTimeAfter!=0 ? dtAfter.ToString("yy/MM/dd HH:mm") : "0";
+			sb.AppendFormat ("HPUpdateTime: {0} to {1}", timeBefore, timeAfter);
 			sb.AppendLine();
 
 			// Shows server before and after HP next to the client's current HP for comparison.
-			sb.AppendFormat("CurrentHP: {0} to {1} vs {2}", dataBefore["CurrentHP"], dataAfter["CurrentHP"], w.GetCurrentHP ());
+			sb.AppendFormat("CurrentHP: {0} to {1} vs {2}", dataBefore["CurrentHP"], dataAfter["CurrentHP"], wrestler.GetCurrentHP ());
 			sb.AppendLine();
 
 			sb.AppendLine();
