@@ -92,8 +92,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 		oData.talent = Convert.ToInt32 (opponentDataRaw ["talent"]);
         oData.elo = Convert.ToInt32 (opponentDataRaw["elo"]);
 
-        string leagueName = Convert.ToString (opponentDataRaw ["league_id"]);
-        oData.currentLeagueName = leagueName;
+        oData.currentLeagueName = Convert.ToString (opponentDataRaw ["league_id"]);
 
         var eloExpected = (Dictionary<string, System.Object>)opponentDataRaw["elos_expected"];
         oData.rankpointWinDelta = Convert.ToInt32 (eloExpected ["p1_win_delta"]);
@@ -382,8 +381,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 		}
 		
 		Dictionary<string,System.Object> dataDic = (Dictionary<string,System.Object>)dataEnumerator.Current;
-		string serialized = Convert.ToString (dataDic ["wrestler_data"]);
-		List<System.Object> wrestlerDataList = (List<System.Object>)Json.Deserialize (serialized);
+		List<System.Object> wrestlerDataList = (List<System.Object>)Json.Deserialize (Convert.ToString (dataDic ["wrestler_data"]));
 
 		PlayerInfoScript.Instance.SaveData.ResourcesData.DeserializeWrestlers (wrestlerDataList);
 
@@ -607,9 +605,8 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 			return;
 		}
 
-		string check = Convert.ToString (dataEnumerator.Current);
 		// A payload of "0" means nothing changed; the list cast is done only otherwise.
-		if (check != "0") {
+		if (Convert.ToString (dataEnumerator.Current) != "0") {
 			bool success = false;
 			List<System.Object> dataList = (List<System.Object>)dataEnumerator.Current;
 
