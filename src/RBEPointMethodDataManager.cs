@@ -74,26 +74,26 @@ public class RBEPointMethodData : LoadableData
 	{
 		get
 		{
-			string empty = string.Empty;
+			string label = string.Empty;
 			switch (CompletionCondition)
 			{
 			case "levelSS":
-				empty = LORNETIALocalization.Get("!!LEVEL");
+				label = LORNETIALocalization.Get("!!LEVEL");
 				break;
 			case "win":
-				empty = LORNETIALocalization.Get("!!WIN");
+				label = LORNETIALocalization.Get("!!WIN");
 				break;
 			case "levelAbility":
-				empty = LORNETIALocalization.Get("!!LEVEL");
+				label = LORNETIALocalization.Get("!!LEVEL");
 				break;
 			case "Talent":
-				empty = LORNETIALocalization.Get("!!TALENT");
+				label = LORNETIALocalization.Get("!!TALENT");
 				break;
 			case "Rarity":
-				empty = LORNETIALocalization.Get("!!RARITY");
+				label = LORNETIALocalization.Get("!!RARITY");
 				break;
 			}
-			return empty;
+			return label;
 		}
 	}
 
@@ -103,160 +103,156 @@ public class RBEPointMethodData : LoadableData
 	/// </summary>
 	public string ParseCompletionType(string input)
 	{
-		string empty = string.Empty;
-		string[] array = input.Split(':');
-		string empty2 = string.Empty;
-		string empty3 = string.Empty;
+		string display = string.Empty;
+		string[] parts = input.Split(':');
+		string key = string.Empty;
+		string value = string.Empty;
 		// Only the first two colon-separated parts are read; any further parts are dropped.
-		if (array.Length > 1)
+		if (parts.Length > 1)
 		{
-			empty2 = array[0];
-			empty3 = array[1];
+			key = parts[0];
+			value = parts[1];
 		}
 		else
 		{
-			empty = input;
+			display = input;
 			if (ConditionType == MissionType.ExpendItem || ConditionType == MissionType.ObtainItem)
 			{
-				CurrencyData data = DataManager<CurrencyDataManager, CurrencyData>.Instance.GetData(empty);
-				if (data != null)
+				CurrencyData currency = DataManager<CurrencyDataManager, CurrencyData>.Instance.GetData(display);
+				if (currency != null)
 				{
-					empty = data.CurrencyName.ToUpper();
+					display = currency.CurrencyName.ToUpper();
 				}
 			}
 		}
-		if (empty2 != null)
+		if (key != null)
 		{
-			string leagueNameByQuestID2;
-			int num;
-			bool flag;
-			switch (empty2)
+			string leagueName;
+			int managerIndex;
+			switch (key)
 			{
 			case "difficulty":
-				if (empty3 == "normal")
+				if (value == "normal")
 				{
-					empty += LORNETIALocalization.Get("!!MODE_NORMAL");
+					display += LORNETIALocalization.Get("!!MODE_NORMAL");
 					break;
 				}
-				if (empty3 == "hard")
+				if (value == "hard")
 				{
-					empty += LORNETIALocalization.Get("!!MODE_HARD");
+					display += LORNETIALocalization.Get("!!MODE_HARD");
 					break;
 				}
-				if (empty3 == "hell")
+				if (value == "hell")
 				{
-					empty += LORNETIALocalization.Get("!!MODE_HELL");
+					display += LORNETIALocalization.Get("!!MODE_HELL");
 				}
 				break;
 			// Colour and rarity values are checked one after the other. Any value that matches
 			// neither check keeps the empty text.
 			case "group":
-				if (!(empty3 == "Color_Black"))
+				if (!(value == "Color_Black"))
 				{
-					if (empty3 == "Color_Red")
+					if (value == "Color_Red")
 					{
-						empty = GetSSClassName("Red");
+						display = GetSSClassName("Red");
 					}
-					else if (empty3 == "Color_Yellow")
+					else if (value == "Color_Yellow")
 					{
-						empty = GetSSClassName("Yellow");
+						display = GetSSClassName("Yellow");
 					}
-					else if (empty3 == "Color_Purple")
+					else if (value == "Color_Purple")
 					{
-						empty = GetSSClassName("Purple");
+						display = GetSSClassName("Purple");
 					}
-					else if (empty3 == "Color_Green")
+					else if (value == "Color_Green")
 					{
-						empty = GetSSClassName("Green");
+						display = GetSSClassName("Green");
 					}
-					else if (empty3 == "Color_Blue")
+					else if (value == "Color_Blue")
 					{
-						empty = GetSSClassName("Blue");
+						display = GetSSClassName("Blue");
 					}
 				}
 				else
 				{
-					empty = GetSSClassName("Black");
+					display = GetSSClassName("Black");
 				}
 				// Rarity values become the bare digit, e.g. "group:Rarity_2" gives "2".
-				if (empty3 == "Rarity_1")
+				if (value == "Rarity_1")
 				{
-					empty = "1";
+					display = "1";
 				}
-				else if (empty3 == "Rarity_2")
+				else if (value == "Rarity_2")
 				{
-					empty = "2";
+					display = "2";
 				}
-				else if (empty3 == "Rarity_3")
+				else if (value == "Rarity_3")
 				{
-					empty = "3";
+					display = "3";
 				}
 				break;
 			case "league":
-				empty = LORNETIALocalization.Get(DataManager<LeagueDataManager, LeagueData>.Instance.GetLeagueNameByID(empty3));
+				display = LORNETIALocalization.Get(DataManager<LeagueDataManager, LeagueData>.Instance.GetLeagueNameByID(value));
 				break;
 			// The quest ID is looked up in each quest manager in turn, and the first that returns
 			// a league name wins. The quest number comes from that same manager.
 			case "quest":
 			{
-				leagueNameByQuestID2 = string.Empty;
+				leagueName = string.Empty;
 				string questNumber = string.Empty;
-				num = -1;
-				flag = false;
-				leagueNameByQuestID2 = DataManager<QuestDataManager, QuestData>.Instance.GetLeagueNameByQuestID(empty3);
-				flag = leagueNameByQuestID2 != string.Empty;
-				if (flag)
+				managerIndex = -1;
+				leagueName = DataManager<QuestDataManager, QuestData>.Instance.GetLeagueNameByQuestID(value);
+				if (leagueName != string.Empty)
 				{
-					num = 0;
+					managerIndex = 0;
 				}
 				else
 				{
-					leagueNameByQuestID2 = DataManager<QuestDataManager_1, QuestData>.Instance.GetLeagueNameByQuestID(empty3);
-					if (leagueNameByQuestID2 != string.Empty)
+					leagueName = DataManager<QuestDataManager_1, QuestData>.Instance.GetLeagueNameByQuestID(value);
+					if (leagueName != string.Empty)
 					{
-						num = 1;
+						managerIndex = 1;
 					}
 					else
 					{
-						leagueNameByQuestID2 = DataManager<QuestDataManager_2, QuestData>.Instance.GetLeagueNameByQuestID(empty3);
-						if (leagueNameByQuestID2 != string.Empty)
+						leagueName = DataManager<QuestDataManager_2, QuestData>.Instance.GetLeagueNameByQuestID(value);
+						if (leagueName != string.Empty)
 						{
-							num = 2;
+							managerIndex = 2;
 						}
 					}
 				}
 				// If no manager knows the quest, the text is the lookup of an empty key followed
 				// by " #" and an empty number.
-				if (num != -1)
+				if (managerIndex != -1)
 				{
-					switch (num)
+					switch (managerIndex)
 					{
 					case 0:
-						questNumber = DataManager<QuestDataManager, QuestData>.Instance.GetQuestNumberByQuestID(empty3);
+						questNumber = DataManager<QuestDataManager, QuestData>.Instance.GetQuestNumberByQuestID(value);
 						break;
 					case 1:
-						questNumber = DataManager<QuestDataManager_1, QuestData>.Instance.GetQuestNumberByQuestID(empty3);
+						questNumber = DataManager<QuestDataManager_1, QuestData>.Instance.GetQuestNumberByQuestID(value);
 						break;
 					case 2:
-						questNumber = DataManager<QuestDataManager_2, QuestData>.Instance.GetQuestNumberByQuestID(empty3);
+						questNumber = DataManager<QuestDataManager_2, QuestData>.Instance.GetQuestNumberByQuestID(value);
 						break;
 					}
 				}
-				empty = LORNETIALocalization.Get(leagueNameByQuestID2) + " #" + questNumber;
+				display = LORNETIALocalization.Get(leagueName) + " #" + questNumber;
 				break;
 			}
 			case "tier":
-				empty = empty3;
+				display = value;
 				break;
 			}
 		}
-		return empty;
+		return display;
 	}
 
 	private string ColorHexTag(Color32 color)
 	{
-		string text = ColorToHex(color);
-		return "<color=#" + text + ">";
+		return "<color=#" + ColorToHex(color) + ">";
 	}
 
 	private string ColorToHex(Color32 color)
@@ -285,10 +281,10 @@ public class RBEPointMethodData : LoadableData
 		// BonusPoint is the fallback score. A non-zero Score column replaces it, e.g. BonusPoint 5
 		// with Score 20 gives 20, and Score 0 keeps 5.
 		_Score = TFUtils.LoadInt(dict, "BonusPoint", 0);
-		int num = TFUtils.LoadInt(dict, "Score", 0);
-		if (num != 0)
+		int score = TFUtils.LoadInt(dict, "Score", 0);
+		if (score != 0)
 		{
-			_Score = num;
+			_Score = score;
 		}
 		LinkUri = TFUtils.LoadString(dict, "LinkUri", string.Empty);
 		// Unknown or empty conditions default to Victory.
