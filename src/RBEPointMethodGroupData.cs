@@ -14,14 +14,14 @@ public class RBEPointMethodGroupEntry
 
 	private RBEPointMethodData _PointMethod;
 
-	public RBEPointMethodGroupEntry(Dictionary<string, object> dict, int n)
+	public RBEPointMethodGroupEntry(Dictionary<string, object> dict, int pointMethodID)
 	{
-		_PointMethodID = n;
-		string empty = string.Empty;
-		empty = TFUtils.LoadString(dict, "PointType", string.Empty);
-		if (!string.IsNullOrEmpty(empty))
+		_PointMethodID = pointMethodID;
+		string pointType = string.Empty;
+		pointType = TFUtils.LoadString(dict, "PointType", string.Empty);
+		if (!string.IsNullOrEmpty(pointType))
 		{
-			_PointMethod = DataManager<RBEPointMethodDataManager, RBEPointMethodData>.Instance.GetData(empty);
+			_PointMethod = DataManager<RBEPointMethodDataManager, RBEPointMethodData>.Instance.GetData(pointType);
 		}
 	}
 
@@ -75,35 +75,35 @@ public class RBEPointMethodGroupDataManager : DataManager<RBEPointMethodGroupDat
 
 	protected override void ParseRows(List<object> jlist)
 	{
-		RBEPointMethodGroupData rBEPointMethodGroupData = null;
-		int num = 0;
-		foreach (object j in jlist)
+		RBEPointMethodGroupData group = null;
+		int rowInGroup = 0;
+		foreach (object rowObject in jlist)
 		{
-			Dictionary<string, object> dictionary = (Dictionary<string, object>)j;
-			string text = TFUtils.LoadString(dictionary, "PointMethodGroup", string.Empty);
-			if (rBEPointMethodGroupData == null || text != currentId)
+			Dictionary<string, object> row = (Dictionary<string, object>)rowObject;
+			string groupId = TFUtils.LoadString(row, "PointMethodGroup", string.Empty);
+			if (group == null || groupId != currentId)
 			{
-				num = 1;
-				rBEPointMethodGroupData = new RBEPointMethodGroupData(text);
+				rowInGroup = 1;
+				group = new RBEPointMethodGroupData(groupId);
 				// The group is added to the database on its first row, and later rows of the same
 				// group append to that same object.
-				AddToDatabase(rBEPointMethodGroupData, dictionary);
+				AddToDatabase(group, row);
 			}
 			else
 			{
-				num++;
+				rowInGroup++;
 			}
-			currentId = text;
-			RBEPointMethodData rBEPointMethodData = null;
-			string text2 = TFUtils.LoadString(dictionary, "PointType", string.Empty);
+			currentId = groupId;
+			RBEPointMethodData pointMethod = null;
+			string pointType = TFUtils.LoadString(row, "PointType", string.Empty);
 			// Rows with an empty or unknown PointType are skipped, so the group lists only
 			// resolved methods.
-			if (!string.IsNullOrEmpty(text2))
+			if (!string.IsNullOrEmpty(pointType))
 			{
-				rBEPointMethodData = DataManager<RBEPointMethodDataManager, RBEPointMethodData>.Instance.GetData(text2);
-				if (rBEPointMethodData != null)
+				pointMethod = DataManager<RBEPointMethodDataManager, RBEPointMethodData>.Instance.GetData(pointType);
+				if (pointMethod != null)
 				{
-					rBEPointMethodGroupData.AddPointMethodData(rBEPointMethodData);
+					group.AddPointMethodData(pointMethod);
 				}
 			}
 		}
