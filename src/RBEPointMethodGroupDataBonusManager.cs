@@ -23,33 +23,33 @@ public class RBEPointMethodGroupDataBonusManager : DataManager<RBEPointMethodGro
 
 	protected override void ParseRows(List<object> jlist)
 	{
-		RBEPointMethodGroupData rBEPointMethodGroupData = null;
-		int num = 0;
-		foreach (object j in jlist)
+		RBEPointMethodGroupData group = null;
+		int rowInGroup = 0;
+		foreach (object rowObject in jlist)
 		{
-			Dictionary<string, object> dictionary = (Dictionary<string, object>)j;
-			string text = TFUtils.LoadString(dictionary, "PointMethodGroup", string.Empty);
-			if (rBEPointMethodGroupData == null || text != currentId)
+			Dictionary<string, object> row = (Dictionary<string, object>)rowObject;
+			string groupId = TFUtils.LoadString(row, "PointMethodGroup", string.Empty);
+			if (group == null || groupId != currentId)
 			{
-				num = 1;
-				rBEPointMethodGroupData = new RBEPointMethodGroupData(text);
-				AddToDatabase(rBEPointMethodGroupData, dictionary);
+				rowInGroup = 1;
+				group = new RBEPointMethodGroupData(groupId);
+				AddToDatabase(group, row);
 			}
 			else
 			{
-				num++;
+				rowInGroup++;
 			}
-			currentId = text;
-			RBEPointMethodData data = null;
-			string text2 = TFUtils.LoadString(dictionary, "PointType", string.Empty);
-			if (!string.IsNullOrEmpty(text2))
+			currentId = groupId;
+			RBEPointMethodData pointMethod = null;
+			string pointType = TFUtils.LoadString(row, "PointType", string.Empty);
+			if (!string.IsNullOrEmpty(pointType))
 			{
 				// Unlike the event groups, an empty or unknown PointType still adds a null entry
 				// here. List positions therefore match row positions, and callers must handle
 				// nulls.
-				data = DataManager<RBEPointMethodDataManager, RBEPointMethodData>.Instance.GetData(text2);
+				pointMethod = DataManager<RBEPointMethodDataManager, RBEPointMethodData>.Instance.GetData(pointType);
 			}
-			rBEPointMethodGroupData.AddPointMethodData(data);
+			group.AddPointMethodData(pointMethod);
 		}
 	}
 }
