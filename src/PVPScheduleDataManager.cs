@@ -29,21 +29,20 @@ public class PVPScheduleDataManager : DataManager<PVPScheduleDataManager, PVPSch
 	/// </summary>
 	protected override void ParseRows(List<object> jlist)
 	{
-		PVPScheduleData pVPScheduleData = null;
+		PVPScheduleData season = null;
 		foreach (object item in jlist)
 		{
 			// Rows must be JSON objects; anything else throws on this cast.
-			Dictionary<string, object> dictionary = (Dictionary<string, object>)item;
-			string text = TFUtils.LoadString(dictionary, "SeasonID");
-			if (pVPScheduleData == null || text != "^")
+			Dictionary<string, object> row = (Dictionary<string, object>)item;
+			string seasonId = TFUtils.LoadString(row, "SeasonID");
+			if (season == null || seasonId != "^")
 			{
-				string text2 = TFUtils.LoadString(dictionary, "LeaderboardRewardTable");
-				string text3 = TFUtils.LoadString(dictionary, "SeasonDisplayName");
-				pVPScheduleData = new PVPScheduleData(text, text3, text2);
-				AddToDatabase(pVPScheduleData, dictionary);
+				string rewardTableId = TFUtils.LoadString(row, "LeaderboardRewardTable");
+				string seasonName = TFUtils.LoadString(row, "SeasonDisplayName");
+				season = new PVPScheduleData(seasonId, seasonName, rewardTableId);
+				AddToDatabase(season, row);
 			}
-			PVPTournamentEntry entry = new PVPTournamentEntry(dictionary, convertTime: true);
-			pVPScheduleData.AddTournamentEntry(entry);
+			season.AddTournamentEntry(new PVPTournamentEntry(row, convertTime: true));
 		}
 	}
 }
