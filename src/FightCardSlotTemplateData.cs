@@ -40,15 +40,15 @@ public class FightCardSlotTemplateData : LoadableData
             _Title = string.Empty;
 
         // A missing Tier defaults to 1. A missing Slots value defaults to 0.
-        int? tit = TFUtils.TryLoadInt(paramsDict, "Tier");
-        if (tit != null)
-            _Tier = tit.Value;
+        int? tier = TFUtils.TryLoadInt(paramsDict, "Tier");
+        if (tier != null)
+            _Tier = tier.Value;
         else
             _Tier = 1;
 
-        int? sit = TFUtils.TryLoadInt(paramsDict, "Slots");
-        if (sit != null)
-            _Slots = sit.Value;
+        int? slots = TFUtils.TryLoadInt(paramsDict, "Slots");
+        if (slots != null)
+            _Slots = slots.Value;
         else
             _Slots = 0;
 
@@ -57,63 +57,63 @@ public class FightCardSlotTemplateData : LoadableData
         SlotReqs = new List<FightCardSlotRequirement>();
 
         // Bonus is a ';'-separated list of IDs, trimmed. "a; b" gives ["a", "b"].
-        string str = TFUtils.LoadString(paramsDict, "Bonus", string.Empty);
-        if (!string.IsNullOrEmpty(str))
+        string listText = TFUtils.LoadString(paramsDict, "Bonus", string.Empty);
+        if (!string.IsNullOrEmpty(listText))
         {
-            var split = str.Split(';');
-            for(int i = 0; i < split.Length; i++)
+            var ids = listText.Split(';');
+            for(int i = 0; i < ids.Length; i++)
             {
-                BonusIDs.Add(split[i].Trim());
+                BonusIDs.Add(ids[i].Trim());
             }
         }
 
         // Req holds ';'-separated slot requirements, each a ','-separated list of "group:" or
         // "superstar:" tokens. Empty entries are skipped.
-        str = TFUtils.TryLoadString(paramsDict, "Req");
-        var reqs = string.IsNullOrEmpty(str) ? new string[]{}: str.Split(';');
+        listText = TFUtils.TryLoadString(paramsDict, "Req");
+        var reqs = string.IsNullOrEmpty(listText) ? new string[]{}: listText.Split(';');
 
         foreach (var req in reqs)
         {
             if (string.IsNullOrEmpty(req))
                 continue;
 
-            FightCardSlotRequirement set = new FightCardSlotRequirement();
-            int num = 1;
-            var split = req.Split(',');
+            FightCardSlotRequirement slotReq = new FightCardSlotRequirement();
+            int slotCount = 1;
+            var tokens = req.Split(',');
             
-            foreach (var split2 in split)
+            foreach (var token in tokens)
             {
-                if (split2.Contains("group:"))
+                if (token.Contains("group:"))
                 {
                     // Token form is "group:ID{N...". Only the single character after '{' is kept
                     // as the count, so counts are one digit. "group:G{3}" adds group G with count
                     // 3.
-                    var split3 = split2.Split(':');
-                    split3 = split3[1].Split('{');
-                    split3[1] = split3[1].Remove(1);
-                    num = int.Parse(split3[1]);
-                    var group = split3[0];
-                    set.EraGroupIDs.Add(group);
+                    var parts = token.Split(':');
+                    parts = parts[1].Split('{');
+                    parts[1] = parts[1].Remove(1);
+                    slotCount = int.Parse(parts[1]);
+                    var group = parts[0];
+                    slotReq.EraGroupIDs.Add(group);
                 }
                     
-                else if (split2.Contains("superstar:"))
+                else if (token.Contains("superstar:"))
                 {
-                    var split3 = split2.Split(':');
-                    set.SuperStarID = split3[1];
+                    var parts = token.Split(':');
+                    slotReq.SuperStarID = parts[1];
                 }
             }
 
             
-            // One requirement is added, plus num-1 copies. A count of 3 yields three slots with
+            // One requirement is added, plus slotCount-1 copies. A count of 3 yields three slots with
             // identical requirements. When several group tokens appear, the last one's count wins.
-            SlotReqs.Add(set);
-            if (num > 1)
+            SlotReqs.Add(slotReq);
+            if (slotCount > 1)
             {
-                for (int i = 0; i < num - 1; i++)
+                for (int i = 0; i < slotCount - 1; i++)
                 {
                     // The copies get their own EraGroupIDs lists, so editing one slot's groups
                     // does not affect the others.
-                    SlotReqs.Add(new FightCardSlotRequirement(set));
+                    SlotReqs.Add(new FightCardSlotRequirement(slotReq));
                 }
             }
         }
@@ -135,9 +135,9 @@ public class FightCardSlotRequirement
     {
         SuperStarID = slot.SuperStarID;
         EraGroupIDs = new List<string>();
-        foreach (var str in slot.EraGroupIDs)
+        foreach (var groupID in slot.EraGroupIDs)
         {
-            EraGroupIDs.Add(str);
+            EraGroupIDs.Add(groupID);
         }
     }
 
