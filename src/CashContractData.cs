@@ -158,45 +158,45 @@ public class CashContractData : LoadableData
 			_Currency = GetData<CurrencyDataManager, CurrencyData>(itemID);
 		}
 		_RewardsSchedule = new List<CashContractReward>();
-		// A missing "Rewards" key throws, and a value that is not a list leaves list null and
+		// A missing "Rewards" key throws, and a value that is not a list leaves rewards null and
 		// fails on Count.
-		List<object> list = dict["Rewards"] as List<object>;
-		for (int i = 0; i < list.Count; i++)
+		List<object> rewards = dict["Rewards"] as List<object>;
+		for (int i = 0; i < rewards.Count; i++)
 		{
-			CashContractReward cashContractReward = new CashContractReward();
+			CashContractReward drop = new CashContractReward();
 			// Each entry reads like "bag:x,bonus1,bonus2"; the first comma field picks the base
 			// bag, the rest are bonus items.
-			string[] array = list[i].ToString().Split(',');
-			for (int j = 0; j < array.Length; j++)
+			string[] fields = rewards[i].ToString().Split(',');
+			for (int j = 0; j < fields.Length; j++)
 			{
-				string iD = array[j];
+				string field = fields[j];
 				if (j == 0)
 				{
 					// Only the part before the first colon is used, matched against the currency
 					// ID of a grab bag.
-					string[] array2 = iD.Split(':');
+					string[] parts = field.Split(':');
 					// The first grab bag with that currency wins; bags with no currency are
 					// skipped.
-					GrabBagData grabBagData = DataManager<GrabBagDataManager, GrabBagData>.Instance.GetDatabase().Find((GrabBagData m) => m.Curency != null && m.Curency.ID == array2[0]);
+					GrabBagData bag = DataManager<GrabBagDataManager, GrabBagData>.Instance.GetDatabase().Find((GrabBagData m) => m.Curency != null && m.Curency.ID == parts[0]);
 					// When no bag matches, BaseBagData stays null but the drop is still added, so
 					// NumDrops counts it.
-					if (grabBagData != null)
+					if (bag != null)
 					{
-						cashContractReward.BaseBagData = grabBagData;
+						drop.BaseBagData = bag;
 					}
 				}
 				else
 				{
-					RewardEntry rewardEntry = CreateRewardEntry(iD);
+					RewardEntry rewardEntry = CreateRewardEntry(field);
 					// Entries that cannot be turned into a reward are dropped silently.
 					if (rewardEntry != null)
 					{
-						cashContractReward.BonusItems.Add(rewardEntry);
+						drop.BonusItems.Add(rewardEntry);
 					}
 				}
 			}
 			// Drops are kept in table order, so index i is the i-th drop.
-			_RewardsSchedule.Add(cashContractReward);
+			_RewardsSchedule.Add(drop);
 		}
 	}
 }
