@@ -72,8 +72,7 @@ public class StartupSceneController : MonoBehaviour
     void Startup()
     {
         // A missing key reads as 0, which gives 60 fps; only a stored 1 caps it at 30.
-        int num = PlayerPrefs.GetInt("forceLowFPS");
-        if (num == 1)
+        if (PlayerPrefs.GetInt("forceLowFPS") == 1)
         {
             Application.targetFrameRate = 30;
         }
