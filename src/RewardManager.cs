@@ -59,7 +59,6 @@ public class RewardManager
 		// later additions.
 		mQuestRewards = new QuestRewards();
 		mCurrentQuest = questData;
-		RewardEntry rewardEntry = null;
 		if (Singleton<PlayerInfoScript>.Instance.StateData.IsPVP && win)
 		{
 			for (int i = 0; i < MiscParams.PVPFameDropReq.Length; i++)
@@ -67,8 +66,7 @@ public class RewardManager
 				int bonus = MiscParams.PVPFameDropBonuses[i];
 				try
 				{
-					rewardEntry = new RewardEntry("PVPFamePoint", bonus, 0, -1, PosterUsageType.None, 0, ignoreError: false);
-					mQuestRewards.ItemLooted.Add(rewardEntry);
+					mQuestRewards.ItemLooted.Add(new RewardEntry("PVPFamePoint", bonus, 0, -1, PosterUsageType.None, 0, ignoreError: false));
 				}
 				catch (System.ArgumentException)
 				{
@@ -106,24 +104,23 @@ public class RewardManager
 
 	public static List<int> GetListOfRequiredGemCount()
 	{
-		List<int> list = new List<int>();
+		List<int> requiredGemCounts = new List<int>();
 		int oneLootDropReq = MiscParams.OneLootDropReq;
 		int twoLootDropReq = MiscParams.TwoLootDropReq;
 		int threeLootDropReq = MiscParams.ThreeLootDropReq;
-		list.Add(oneLootDropReq);
-		list.Add(twoLootDropReq);
-		list.Add(threeLootDropReq);
-		return list;
+		requiredGemCounts.Add(oneLootDropReq);
+		requiredGemCounts.Add(twoLootDropReq);
+		requiredGemCounts.Add(threeLootDropReq);
+		return requiredGemCounts;
 	}
 
 	public static void AddPVPBattleReward(WPBattleReward battleReward, bool win)
 	{
 		// Grants one fame entry per earned loot drop, capped at the number of configured bonuses.
-		int num = Mathf.Min(MiscParams.PVPFameDropBonuses.Length, GetLootCount());
-		for (int i = 0; i < num; i++)
+		int fameDrops = Mathf.Min(MiscParams.PVPFameDropBonuses.Length, GetLootCount());
+		for (int i = 0; i < fameDrops; i++)
 		{
-			RewardEntry item = new RewardEntry("PVPFamePoint", MiscParams.PVPFameDropBonuses[i], 0, -1, PosterUsageType.None, 0, ignoreError: false);
-			mQuestRewards.CurrencyLooted.Add(item);
+			mQuestRewards.CurrencyLooted.Add(new RewardEntry("PVPFamePoint", MiscParams.PVPFameDropBonuses[i], 0, -1, PosterUsageType.None, 0, ignoreError: false));
 		}
 	}
 
@@ -133,35 +130,33 @@ public class RewardManager
 		{
 			return 0;
 		}
-		int result = 0;
-		float num = 0f;
-		int num2 = 0;
+		float hpShareSum = 0f;
+		int shareCount = 0;
 		foreach (PlayerState player in Singleton<WPGame>.Instance.Teams[0].players)
 		{
 			if (player.MaxHP > 0)
 			{
 				// Each player's share counts equally regardless of pool size: 50/100 and 300/300
 				// average to 0.75.
-				float num3 = (float)player.HP / (float)player.MaxHP;
-				num += num3;
-				num2++;
+				float hpShare = (float)player.HP / (float)player.MaxHP;
+				hpShareSum += hpShare;
+				shareCount++;
 			}
 		}
-		// With no player whose MaxHP is above zero, num2 is 0 and percent becomes NaN, which then
+		// With no player whose MaxHP is above zero, shareCount is 0 and percent becomes NaN, which then
 		// fails every threshold and yields zero stars.
-		float percent = num / num2;
-		result = GetStarCount(percent);
-		return result;
+		float percent = hpShareSum / shareCount;
+		return GetStarCount(percent);
 	}
 
 	public static int GetStarCount(float percent)
 	{
-		int num = 0;
+		int stars = 0;
 		// Star thresholds are whole percents scaled to fractions; a value of 60 means the team
 		// must average at least 0.6 of its HP.
 		if (percent >= MiscParams.OneStarHPReq * 0.01f)
 		{
-			num++;
+			stars++;
 		}
 		// Any resurrection on the player's team caps the result at one star, however much health
 		// remains.
@@ -169,36 +164,36 @@ public class RewardManager
 		{
 			if (percent >= MiscParams.TwoStarHPReq * 0.01f)
 			{
-				num++;
+				stars++;
 			}
 			if (percent >= MiscParams.ThreeStarHPReq * 0.01f)
 			{
-				num++;
+				stars++;
 			}
 		}
-		return num;
+		return stars;
 	}
 
 	public static int GetPinCount()
 	{
-		int num = 0;
+		int pins = 0;
 		// Team 1 is the opposing side, so this counts pins scored against opponents;
 		// GetPinnedCount does the same for team 0.
 		foreach (PlayerState player in Singleton<WPGame>.Instance.Teams[1].players)
 		{
-			num += player.pinCount;
+			pins += player.pinCount;
 		}
-		return num;
+		return pins;
 	}
 
 	public static int GetPinnedCount()
 	{
-		int num = 0;
+		int pins = 0;
 		foreach (PlayerState player in Singleton<WPGame>.Instance.Teams[0].players)
 		{
-			num += player.pinCount;
+			pins += player.pinCount;
 		}
-		return num;
+		return pins;
 	}
 
 	public static QuestRewards GetPVPOpponentRankReward(WPBattleReward battleReward)
@@ -206,8 +201,7 @@ public class RewardManager
 		QuestRewards questRewards = new QuestRewards();
 		// The opponent's delta may be negative; the absolute value is shown as a positive point
 		// count.
-		RewardEntry item = new RewardEntry("PVPRankPoint", Mathf.Abs(battleReward.rankpointdeltaopponent), 0, -1, PosterUsageType.None, 0, ignoreError: false);
-		questRewards.CurrencyLooted.Add(item);
+		questRewards.CurrencyLooted.Add(new RewardEntry("PVPRankPoint", Mathf.Abs(battleReward.rankpointdeltaopponent), 0, -1, PosterUsageType.None, 0, ignoreError: false));
 		return questRewards;
 	}
 
@@ -220,8 +214,7 @@ public class RewardManager
 		RewardRangeEntry rewardRangeEntry = _list.Find((RewardRangeEntry o) => o.Entry.GetItemID() == _entry.GetItemID());
 		if (rewardRangeEntry == null)
 		{
-			int amount = _entry.Amount;
-			rewardRangeEntry = new RewardRangeEntry(_entry, amount);
+			rewardRangeEntry = new RewardRangeEntry(_entry, _entry.Amount);
 			_list.Add(rewardRangeEntry);
 		}
 		else
@@ -238,8 +231,7 @@ public class RewardManager
 		{
 			return false;
 		}
-		RewardRangeEntry rewardRangeEntry = _list.Find((RewardRangeEntry o) => o.Entry.GetItemID() == _id);
-		return rewardRangeEntry != null;
+		return _list.Find((RewardRangeEntry o) => o.Entry.GetItemID() == _id) != null;
 	}
 
 	public static void SortRewardList(List<RewardRangeEntry> _list)
