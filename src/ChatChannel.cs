@@ -282,27 +282,27 @@ public class ChatChannel : ChatChannelLoadMoreMessages
     /// </summary>
     protected object DeserializeAndStripTimeToken(string message)
     {
-        object obj = Json.Deserialize(message);
-        if (!(obj is Dictionary<string, object>))
-            return obj;
+        object payload = Json.Deserialize(message);
+        if (!(payload is Dictionary<string, object>))
+            return payload;
 
-        Dictionary<string, object> dict = (Dictionary<string, object>)obj;
-        if (!dict.ContainsKey("timetoken"))
-            return obj;
+        Dictionary<string, object> historyItem = (Dictionary<string, object>)payload;
+        if (!historyItem.ContainsKey("timetoken"))
+            return payload;
 
-        obj = dict["message"];
-        long timeToken = ParseTimeToken(dict["timetoken"]);
+        payload = historyItem["message"];
+        long timeToken = ParseTimeToken(historyItem["timetoken"]);
 
-        if (obj is string)
-            obj = Json.Deserialize((string)obj);
+        if (payload is string)
+            payload = Json.Deserialize((string)payload);
 
-        if (obj is Dictionary<string, object>)
+        if (payload is Dictionary<string, object>)
         {
-            ((Dictionary<string, object>)obj)["timetoken"] = timeToken;
+            ((Dictionary<string, object>)payload)["timetoken"] = timeToken;
         }
-        else if (obj is List<object>)
+        else if (payload is List<object>)
         {
-            List<object> list = (List<object>)obj;
+            List<object> list = (List<object>)payload;
             if (list.Count > 0)
             {
                 IEnumerator<object> iter = list.GetEnumerator();
@@ -337,7 +337,7 @@ public class ChatChannel : ChatChannelLoadMoreMessages
             }
         }
 
-        return obj;
+        return payload;
     }
 
     /// <summary>
