@@ -18,24 +18,24 @@ public class MPDebug : DetachedSingleton<MPDebug>
         int index = UnityEngine.Random.Range(0, DataManager<WrestlerDataManager, WrestlerData>.Instance.GetDatabase().Count);
         WrestlerData data = DataManager<WrestlerDataManager, WrestlerData>.Instance.GetData(index);
 
-        WrestlerItem w = new WrestlerItem(data, 0);
+        WrestlerItem wrestler = new WrestlerItem(data, 0);
         BadgeItem[] randomBadges = GetRandomBadges();
 
         // Fills BadgeSet from index 0, which assumes it has room for up to four badges, the most
         // GetRandomBadges returns.
         for (int i = 0; i < randomBadges.Length; i++)
         {
-            w.BadgeSet[i] = randomBadges[i];
+            wrestler.BadgeSet[i] = randomBadges[i];
         }
 
-        AbilityItem[] randomLoadout = GetRandomLoadout(w);
+        AbilityItem[] randomLoadout = GetRandomLoadout(wrestler);
 
         for (int a = 0; a < randomLoadout.Length; a++)
         {
-            w.AbilitySet[a] = randomLoadout[a];
+            wrestler.AbilitySet[a] = randomLoadout[a];
         }
 
-        return w;
+        return wrestler;
     }
 
 
@@ -43,18 +43,17 @@ public class MPDebug : DetachedSingleton<MPDebug>
     {
         // Random.Range with ints excludes the upper bound, so this gives one to four badges. The
         // level likewise falls between 0 and MaxLevel - 1.
-        int num = UnityEngine.Random.Range(1, 5);
-        var badgeItems = new BadgeItem[num];
+        int badgeCount = UnityEngine.Random.Range(1, 5);
+        var badgeItems = new BadgeItem[badgeCount];
 
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < badgeCount; i++)
         {
             int index = UnityEngine.Random.Range(0, DataManager<BadgeDataManager, BadgeData>.Instance.GetDatabase().Count);
             BadgeData data = DataManager<BadgeDataManager, BadgeData>.Instance.GetData(index);
 
             badgeItems[i] = new BadgeItem(data);
 
-            index = UnityEngine.Random.Range(0, data.MaxLevel);
-            badgeItems[i].BadgeLevel = index;
+            badgeItems[i].BadgeLevel = UnityEngine.Random.Range(0, data.MaxLevel);
         }
         return badgeItems;
     }
@@ -72,8 +71,7 @@ public class MPDebug : DetachedSingleton<MPDebug>
             if (innateCard == null)
             { continue;}
 
-            bool isUnlocked = wrestler.IsInnateCardUnlocked(innateCard);
-            if (isUnlocked)
+            if (wrestler.IsInnateCardUnlocked(innateCard))
             {
                 innateCards.Add(innateCard);
             }       
@@ -149,41 +147,41 @@ public class MPDebug : DetachedSingleton<MPDebug>
 
         for(int i = 0; i < dummyWrestlers.Count; i++)
         {
-            WrestlerItem wr = dummyWrestlers[i];
+            WrestlerItem wrestler = dummyWrestlers[i];
             if (i > 0)
                 wrestlerStr.Append(",");
             wrestlerStr.Append("{");
-            wrestlerStr.Append("\"cards\":" + SerializeCardItemListForPVP(wr.AbilitySet) + ",");
+            wrestlerStr.Append("\"cards\":" + SerializeCardItemListForPVP(wrestler.AbilitySet) + ",");
             
             // Trainer and skin fields are written only while a UIManager exists, and skin fields
             // only when DevSkin_Active is set.
             if (Singleton<UIManager>.HasInstance)
             {
-                if (wr.Trainers != null && wr.Trainers.Length > 0)
+                if (wrestler.Trainers != null && wrestler.Trainers.Length > 0)
                 {
-                    wrestlerStr.Append("\"trainers\":" + SerializeTrainerListForPVP(wr.Trainers) + ",");
+                    wrestlerStr.Append("\"trainers\":" + SerializeTrainerListForPVP(wrestler.Trainers) + ",");
                 }
 
                 if (Singleton<UIManager>.Instance.DevSkin_Active)
                 {
-                    if (wr.EquipedSkinVisual != null)
+                    if (wrestler.EquipedSkinVisual != null)
                     {
-                        wrestlerStr.Append("\"SkinVisualID\":\"" + wr.EquipedSkinVisual.ID + "\",");
+                        wrestlerStr.Append("\"SkinVisualID\":\"" + wrestler.EquipedSkinVisual.ID + "\",");
                     }
 
-                    if(wr.acquiredSkinIDs.Length > 0)
+                    if(wrestler.acquiredSkinIDs.Length > 0)
                     {
-                        wrestlerStr.Append("\"SkinBoostCount\":" + wr.acquiredSkinIDs.Length + ",");
+                        wrestlerStr.Append("\"SkinBoostCount\":" + wrestler.acquiredSkinIDs.Length + ",");
                     }
                 }
             }
 
-            wrestlerStr.Append("\"StartStar\":" + wr.StartedRarity.ToString() + ",");
-            wrestlerStr.Append("\"ID\":\"" + wr.Form.ID + "\",");
-            wrestlerStr.Append("\"badges\":" + SerializeBadgeItemListForPVP(wr.BadgeSet) + ",");
-            wrestlerStr.Append("\"GearLvl\":" + wr.GearLevel.ToString() + ",");
-            wrestlerStr.Append("\"GearSlots\":" + SerializeGearInfo(wr) + ",");
-            wrestlerStr.Append("\"level\":" + wr.Level);
+            wrestlerStr.Append("\"StartStar\":" + wrestler.StartedRarity.ToString() + ",");
+            wrestlerStr.Append("\"ID\":\"" + wrestler.Form.ID + "\",");
+            wrestlerStr.Append("\"badges\":" + SerializeBadgeItemListForPVP(wrestler.BadgeSet) + ",");
+            wrestlerStr.Append("\"GearLvl\":" + wrestler.GearLevel.ToString() + ",");
+            wrestlerStr.Append("\"GearSlots\":" + SerializeGearInfo(wrestler) + ",");
+            wrestlerStr.Append("\"level\":" + wrestler.Level);
             wrestlerStr.Append("}");
         }
         wrestlerStr.Append("]");
@@ -212,17 +210,17 @@ public class MPDebug : DetachedSingleton<MPDebug>
         return data.ToString();
     }
 
-    string SerializeGearInfo(WrestlerItem w)
+    string SerializeGearInfo(WrestlerItem wrestler)
     {
         StringBuilder data = new StringBuilder();
         data.Append("[");
-        for (int i = 0; i < w.GearSlotState.Length; i++)
+        for (int i = 0; i < wrestler.GearSlotState.Length; i++)
         {
             if (i > 0)
             {
                 data.Append(",");
             }
-            if(w.GearSlotState[i])
+            if(wrestler.GearSlotState[i])
             {
                 data.Append("1");
             }
@@ -401,8 +399,7 @@ public class MPDebug : DetachedSingleton<MPDebug>
         // of 50 out of 100 with a top rarity of 6 gives ceil(3.0) = 3.
         float ratio = currLeagTalent / (float)max;
 
-        int scaledRarity = UnityEngine.Mathf.CeilToInt(wrestlerMax * ratio);
-        return scaledRarity;
+        return UnityEngine.Mathf.CeilToInt(wrestlerMax * ratio);
     }
     
     WrestlerItem FindWrestlerInRange(int talent, PVPLeaderboardData currentLeague)
@@ -467,8 +464,7 @@ public class MPDebug : DetachedSingleton<MPDebug>
         List<WrestlerData> wrestlerMatches = mAvailableWrestlers.FindAll(m => m.Rarity == rarity);
         int randomIndex = UnityEngine.Random.Range(0, wrestlerMatches.Count);
         WrestlerData data = wrestlerMatches[randomIndex];
-        WrestlerItem w = new WrestlerItem(data, 0);
-        return w;
+        return new WrestlerItem(data, 0);
     }
 
     
@@ -546,8 +542,7 @@ public class MPDebug : DetachedSingleton<MPDebug>
         /*again get the info from leagueId and fill in appropriate fake date for ourself*/
         for (int i = 0; i < 99; i++)
         {
-            var entry = GenerateLeaderboardEntry(leagueId);
-            leaderboardEntries.Add(entry);
+            leaderboardEntries.Add(GenerateLeaderboardEntry(leagueId));
         }
 
         /*add my data*/
@@ -589,9 +584,7 @@ public class MPDebug : DetachedSingleton<MPDebug>
         int promotionTH = dataForLeague.PromotionThreshold;
 
         // Score falls from the demotion threshold up to one less than the promotion threshold.
-        int rndScore = UnityEngine.Random.Range(demotionTH, promotionTH);
-
-        entry.rankpoint = rndScore;
+        entry.rankpoint = UnityEngine.Random.Range(demotionTH, promotionTH);
 
         return entry;
     }
@@ -615,8 +608,8 @@ public class MPDebug : DetachedSingleton<MPDebug>
         {
             WPNotificationLeagueChange leagueChange = new WPNotificationLeagueChange();
             List<PVPLeaderboardData> leaderboardDataList = DataManager<PVPLeaderboardDataManager, PVPLeaderboardData>.Instance.GetDatabase();
-            int generatedRand2 = UnityEngine.Random.Range(0, leaderboardDataList.Count);
-            leagueChange.leagueId = leaderboardDataList[generatedRand2].ID;
+            int leagueIndex = UnityEngine.Random.Range(0, leaderboardDataList.Count);
+            leagueChange.leagueId = leaderboardDataList[leagueIndex].ID;
             leagueChange.notifyType = WPNotification.NotifyType.LeagueChange;
             PVPTournamentEntry active = ICMultiplayer.lastActiveTournamentEntry;
             if (active != null)
@@ -629,17 +622,16 @@ public class MPDebug : DetachedSingleton<MPDebug>
         if (notificationIndexToGenerate[1] == 0)
         {
             WPNotificationMilestoneReward milestoneReward = new WPNotificationMilestoneReward();
-            PVPMilestoneRewardData dataList = DataManager<PVPMilestoneRewardDataManager, PVPMilestoneRewardData>.Instance.GetData("MilestoneModelA", true);
-            int generatedRand3 = UnityEngine.Random.Range(0, dataList.MilestoneEntries.Count);
-            milestoneReward.fameRequired = dataList.MilestoneEntries[generatedRand3].FamePointRequired;
+            PVPMilestoneRewardData milestoneTable = DataManager<PVPMilestoneRewardDataManager, PVPMilestoneRewardData>.Instance.GetData("MilestoneModelA", true);
+            int milestoneIndex = UnityEngine.Random.Range(0, milestoneTable.MilestoneEntries.Count);
+            milestoneReward.fameRequired = milestoneTable.MilestoneEntries[milestoneIndex].FamePointRequired;
             milestoneReward.rewards = new List<string>();
-            foreach (RewardEntry re in dataList.MilestoneEntries[generatedRand3].RewardEntries)
+            foreach (RewardEntry reward in milestoneTable.MilestoneEntries[milestoneIndex].RewardEntries)
             {
                 // Only currency rewards are listed, each as "ID:amount".
-                if (re.ItemRewarded.Currency != null)
+                if (reward.ItemRewarded.Currency != null)
                 {
-                    string entry = re.ItemRewarded.Currency.ID + ":" + re.Amount;
-                    milestoneReward.rewards.Add(entry);
+                    milestoneReward.rewards.Add(reward.ItemRewarded.Currency.ID + ":" + reward.Amount);
                 }
             }
             milestoneReward.notifyType = WPNotification.NotifyType.MilestoneReward;
@@ -665,19 +657,18 @@ public class MPDebug : DetachedSingleton<MPDebug>
         if (notificationIndexToGenerate[2] == 0)
         {
             WPNotificationLeaderboardReward leaderboardReward = new WPNotificationLeaderboardReward();
-            PVPLeaderboardRewardData dataList = DataManager<PVPLeaderboardRewardDataManager, PVPLeaderboardRewardData>.Instance.GetData("LeaderboardRewardA", true);
-            int generatedRand4 = UnityEngine.Random.Range(0, dataList.LeaderboardEntries.Count);
+            PVPLeaderboardRewardData rewardTable = DataManager<PVPLeaderboardRewardDataManager, PVPLeaderboardRewardData>.Instance.GetData("LeaderboardRewardA", true);
+            int rewardIndex = UnityEngine.Random.Range(0, rewardTable.LeaderboardEntries.Count);
             leaderboardReward.rewards = new List<string>();
-            foreach (RewardEntry re in dataList.LeaderboardEntries[generatedRand4].RewardEntries)
+            foreach (RewardEntry reward in rewardTable.LeaderboardEntries[rewardIndex].RewardEntries)
             {
-                if (re.ItemRewarded.Currency != null)
+                if (reward.ItemRewarded.Currency != null)
                 {
-                    string entry = re.ItemRewarded.Currency.ID + ":" + re.Amount;
-                    leaderboardReward.rewards.Add(entry);
+                    leaderboardReward.rewards.Add(reward.ItemRewarded.Currency.ID + ":" + reward.Amount);
                 }
             }
             leaderboardReward.notifyType = WPNotification.NotifyType.LeaderboardReward;
-            leaderboardReward.leagueId = dataList.LeaderboardEntries[generatedRand4].LeaderboardLeague.ID;
+            leaderboardReward.leagueId = rewardTable.LeaderboardEntries[rewardIndex].LeaderboardLeague.ID;
             PVPTournamentEntry active = ICMultiplayer.lastActiveTournamentEntry;
             if (active != null)
             {
