@@ -55,7 +55,7 @@ namespace MisaFen
 			{
 				// Returned when the result does not start with ERROR_ID then ERROR_MSG, or the ID
 				// does not parse; IsValid is true only for ID 0.
-				int ret = -1234567980;
+				int errorID = -1234567980;
 				
 				// Only the first two entries are checked, and only in this order.
 				if (entries.Count >= 2) {
@@ -65,19 +65,19 @@ namespace MisaFen
 						LORNETIADictionaryEntry entryMsg = entries [1];
 						
 						if (entryMsg.key == "ERROR_MSG") {
-							string val = entry.value;
+							string idText = entry.value;
 							
-							if (val != null) {
+							if (idText != null) {
 								try {
-									ret = int.Parse (val);
+									errorID = int.Parse (idText);
 								} catch (System.Exception) {
-									ret = -1234567980;
+									errorID = -1234567980;
 								}
 							}
 						}
 					}
 				}
-				return ret;
+				return errorID;
 			}
 		}
 
@@ -144,17 +144,17 @@ namespace MisaFen
 			
 			// A new object is created only in play mode; in the editor this may return null.
 			if (Application.isPlaying && the_instance == null) {
-				GameObject obj = new GameObject ();
+				GameObject networkObject = new GameObject ();
 				
-				if (obj) {
-					the_instance = obj.AddComponent (typeof(LORNETIANetwork)) as LORNETIANetwork;
+				if (networkObject) {
+					the_instance = networkObject.AddComponent (typeof(LORNETIANetwork)) as LORNETIANetwork;
 				}
 				
-				if (obj) {
+				if (networkObject) {
 					// Kept far from scene content and alive across scene loads.
-					obj.transform.position = new Vector3 (999999.0f, 999999.0f, 999999.0f);
-					obj.name = "AutomaticallyCreatedLORNETIANetwork";
-					DontDestroyOnLoad (obj);
+					networkObject.transform.position = new Vector3 (999999.0f, 999999.0f, 999999.0f);
+					networkObject.name = "AutomaticallyCreatedLORNETIANetwork";
+					DontDestroyOnLoad (networkObject);
 				}
 			}
 			
@@ -218,8 +218,8 @@ namespace MisaFen
                 if (postData != null && headers != null)
 				{
 					Dictionary<string, string> _headers = new Dictionary<string, string>();
-                    foreach (DictionaryEntry parm in headers)
-						_headers.Add((string)parm.Key, (string)parm.Value);
+                    foreach (DictionaryEntry header in headers)
+						_headers.Add((string)header.Key, (string)header.Value);
 					www = new WWW(url, postData, _headers);
 				} else if(form != null) {
 					www = new WWW(url, form);
@@ -265,9 +265,7 @@ namespace MisaFen
 		}
 
         public WWWInfo SendHTTPSRequest(string url, WWWInfo.RequestCallback WWWRequestCallback, object callbackParam, Dictionary<string, string> postData) {
-			WWWInfo info = null;
-
-			return info;
+			return null;
 		}
 		
 		/// <summary>
@@ -413,8 +411,8 @@ namespace MisaFen
 								www = WWW.LoadFromCacheOrDownload (url, info.version);
 							} else if (info.postData != null && info.headers != null) {
 								Dictionary<string, string> _headers = new Dictionary<string, string>();
-		                    	foreach (DictionaryEntry parm in info.headers)
-									_headers.Add((string)parm.Key, (string)parm.Value);
+		                    	foreach (DictionaryEntry header in info.headers)
+									_headers.Add((string)header.Key, (string)header.Value);
 					
 								www = new WWW(url, info.postData, _headers);
 							} else if (info.form != null) {
@@ -446,7 +444,7 @@ namespace MisaFen
 				           ((info.www != null) && (info.www.isDone || info.www.error != null))) {
 					// Done when a non-HTTPS entry has no WWW, an HTTPS entry has its result, or
 					// the WWW is done or has an error.
-					object obj = null;
+					object response = null;
 					string err = null;
 					bool hasResult = true;
 					string result = null;
@@ -461,7 +459,7 @@ namespace MisaFen
 					if (result != null) {
 						if (info.rawRequest)
 						{
-							obj = info.www;
+							response = info.www;
 							err = (info.www == null) ? null : info.www.error;
 						}
 						else
@@ -475,18 +473,18 @@ namespace MisaFen
 								// The JSON deserializer puts the data into a Dictionary<string, object>.
 								// Copy the Key-Value data into the LORNETIADictionary format, which is easier
 								// for calling code to retrieve.
-								Dictionary<string, object> dict = jsonObj as Dictionary<string, object>;
+								Dictionary<string, object> fields = jsonObj as Dictionary<string, object>;
 								
 								WWWRequestResult wwwResult = null;
 								
-								if (dict != null) {
+								if (fields != null) {
 									wwwResult = new WWWRequestResult ();
 									
-									foreach (string key in dict.Keys) {
-										string val = dict [key] as string;
+									foreach (string key in fields.Keys) {
+										string text = fields [key] as string;
 										
-										if (val != null) {
-											wwwResult.SetValue (key, val);
+										if (text != null) {
+											wwwResult.SetValue (key, text);
 										} else {
 											wwwResult.SetValue (key, null);
 										}
@@ -494,7 +492,7 @@ namespace MisaFen
 								}
 								err = (info.isHttps == true) ? null : ((info.www == null) ? null : info.www.error);
 								if(wwwResult != null){
-									obj = wwwResult;
+									response = wwwResult;
 									// Built only after every key has been set.
 									wwwResult.CreateDictionary();
 								}
@@ -519,7 +517,7 @@ namespace MisaFen
 
 					if (info.callback != null) {
 						if (hasResult) {
-							info.callback (info, obj, err, info.callbackParam);
+							info.callback (info, response, err, info.callbackParam);
 						}
 					}
 				}
@@ -529,8 +527,7 @@ namespace MisaFen
 		//Convert string to bytes
 		static byte[] StringToUTF8 (string str)
 		{
-			System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding ();
-			return encoding.GetBytes (str);
+			return new System.Text.UTF8Encoding ().GetBytes (str);
 		}
 
 		//
