@@ -248,9 +248,7 @@ namespace MisaFen
 
       while (time < _time)
       {
-        float p = time / _time;
-
-        iconColor.a = p;
+        iconColor.a = time / _time;
 
         if (_image != null)
         {
@@ -296,9 +294,7 @@ namespace MisaFen
 
         while (time < _time)
         {
-          float p = time / _time;
-
-          iconColor.a = p;
+          iconColor.a = time / _time;
 
           if (_image != null)
           {
@@ -327,9 +323,7 @@ namespace MisaFen
 
     public void RemoveOdlLoadingIcon(Image _image)
     { 
-      bool containsKey = odlInProgress.ContainsKey(_image);
-
-      if (containsKey)
+      if (odlInProgress.ContainsKey(_image))
       {
         odlInProgress.Remove(_image);
       }
@@ -340,17 +334,16 @@ namespace MisaFen
       return odlInProgress.ContainsKey(_image) && odlInProgress[_image].spritePath == sprite;
     }
 
-    void AttachAutoDestroyODL(GameObject go, Sprite sp)
+    void AttachAutoDestroyODL(GameObject go, Sprite sprite)
     {
       AutoDestroyODL comp = gameObject.AddComponent(typeof(AutoDestroyODL)) as AutoDestroyODL;
 
-      comp.StoreSP(sp, go);
+      comp.StoreSP(sprite, go);
     }
     
 		private string GetCallstack()
 		{
-			var retString = string.Empty;
-			return retString;
+			return string.Empty;
 		} 
 		
 		private class LoadAssetBundleCallbackParam
@@ -362,12 +355,12 @@ namespace MisaFen
 		
 		private void LoadAssetBundleCallback(bool success, string errMsg, AssetBundle assetBundle, object param)
 		{
-			LoadAssetBundleCallbackParam p = param as LoadAssetBundleCallbackParam;
-			if (null != p)
+			LoadAssetBundleCallbackParam result = param as LoadAssetBundleCallbackParam;
+			if (null != result)
 			{
-				p.success = success;
-				p.errMsg  = errMsg;
-				p.assetBundle = assetBundle;
+				result.success = success;
+				result.errMsg  = errMsg;
+				result.assetBundle = assetBundle;
 			}
 		}
 
@@ -409,8 +402,7 @@ namespace MisaFen
         String lPath = Path.Combine(Application.temporaryCachePath, filename);
         if(File.Exists(lPath))
         {
-          Byte[] readFileData = File.ReadAllBytes(lPath);
-          tLoaded = readFileData;
+          tLoaded = File.ReadAllBytes(lPath);
         }
       }
       catch (Exception)
@@ -479,25 +471,22 @@ namespace MisaFen
     //-----------------------------------------------------------------------
     
     
-    private string GetParentPath(GameObject obj)
+    private string GetParentPath(GameObject target)
     {
-      var parent = obj.transform.parent;
+      var parent = target.transform.parent;
       if (parent == null)
       {
-        return obj.name;
+        return target.name;
       }
 
-      var parentPath = parent.name + "/" + obj.name;
-      
-      return parentPath;
+      return parent.name + "/" + target.name;
     }
     //-----------------------------------------------------------------------
     public static void DumpStackTrace()
     {
-			string str = Environment.StackTrace;
-			string[] arr = str.Split('\n');
+			string[] frames = Environment.StackTrace.Split('\n');
 			int count = 1;
-			foreach(string call in arr)
+			foreach(string call in frames)
 			{
 				count++;
 			}
@@ -540,8 +529,7 @@ namespace MisaFen
         {
           var prevData = odlInProgress[_image];
           StopLoadResourceCoroutine(prevData.trackingID, true);
-          var odlimagedata = odlInProgress[_image];
-          loadingIconSprite = odlimagedata.loadingObject;
+          loadingIconSprite = odlInProgress[_image].loadingObject;
           odlInProgress.Remove(_image);
         }
         else
@@ -553,27 +541,27 @@ namespace MisaFen
         
       }
 
-      Dictionary<string, object> dicParam = new Dictionary<string, object>();
+      Dictionary<string, object> loadParams = new Dictionary<string, object>();
       
-      dicParam["image"] = _image;
+      loadParams["image"] = _image;
 
-      dicParam["callback"] = loadTextureCallback;
-      dicParam["callbackParam"] = loadTextureCallbackParam;
+      loadParams["callback"] = loadTextureCallback;
+      loadParams["callbackParam"] = loadTextureCallbackParam;
 
-      dicParam["loading_gc"] = loadingIconSprite;
+      loadParams["loading_gc"] = loadingIconSprite;
 
-      dicParam["texture_name"] = path;
+      loadParams["texture_name"] = path;
 
-      dicParam["disableProgressBar"] = disableProgressBar;
+      loadParams["disableProgressBar"] = disableProgressBar;
 
-      dicParam["url"] = WPAssetBundleDownloader.GetOnDemandLooseAssetBundleName(path);
+      loadParams["url"] = WPAssetBundleDownloader.GetOnDemandLooseAssetBundleName(path);
       
-      dicParam["fadeInTime"] = fadeInTime;
+      loadParams["fadeInTime"] = fadeInTime;
 
       var trackingId = this.StartLoadResourceCoroutine(
         path, typeof(Texture), WPAssetBundleDownloader.GetOnDemandLooseAssetBundleName(path),
         LoadOnDemandLooseTextureToImageGenericCallBack,
-        dicParam, retryOnError, AssetBundleType.OnDemandLoose, cacheAssetBundle: true, unloadAssetBundle: true);
+        loadParams, retryOnError, AssetBundleType.OnDemandLoose, cacheAssetBundle: true, unloadAssetBundle: true);
 
       if (_image != null)
       {
@@ -600,37 +588,37 @@ namespace MisaFen
       GameObject loadingIconSprite = null;
       if (_rawimg != null && _rawimg.GetType() == typeof(RawImage))
       {
-        var tempRimg = _rawimg as RawImage;
-        tempRimg.enabled = false;
+        var rawImage = _rawimg as RawImage;
+        rawImage.enabled = false;
         
-        loadingIconSprite = tempRimg.gameObject.transform.InstantiateAsChild(Singleton<SharedSpritesHolder>.Instance.LoadingIconPrefab);
+        loadingIconSprite = rawImage.gameObject.transform.InstantiateAsChild(Singleton<SharedSpritesHolder>.Instance.LoadingIconPrefab);
       }
 
-      Dictionary<string, object> dicParam = new Dictionary<string, object>();
-      dicParam["image"] = _rawimg;
+      Dictionary<string, object> loadParams = new Dictionary<string, object>();
+      loadParams["image"] = _rawimg;
 
-      dicParam["callback"] = loadTextureCallback;
-      dicParam["callbackParam"] = loadTextureCallbackParam;
+      loadParams["callback"] = loadTextureCallback;
+      loadParams["callbackParam"] = loadTextureCallbackParam;
 
-      dicParam["loading_gc"] = loadingIconSprite;
+      loadParams["loading_gc"] = loadingIconSprite;
 
-      dicParam["texture_name"] = path;
+      loadParams["texture_name"] = path;
 
-      dicParam["disableProgressBar"] = disableProgressBar;
+      loadParams["disableProgressBar"] = disableProgressBar;
 
-      dicParam["url"] = WPAssetBundleDownloader.GetOnDemandLooseAssetBundleName(path);
+      loadParams["url"] = WPAssetBundleDownloader.GetOnDemandLooseAssetBundleName(path);
 
       return this.StartLoadResourceCoroutine(
         path, typeof(Texture), WPAssetBundleDownloader.GetOnDemandLooseAssetBundleName(path),
         LoadOnDemandLooseTextureToRawImageGenericCallBack,
-        dicParam, retryOnError, AssetBundleType.OnDemandLoose, cacheAssetBundle: true, unloadAssetBundle: true);
+        loadParams, retryOnError, AssetBundleType.OnDemandLoose, cacheAssetBundle: true, unloadAssetBundle: true);
     }
 
     public void LoadOnDemandLooseTextureToImageGenericCallBack(
       object loadedResource, object _params)
     {
 
-      var dic = (Dictionary<string, object>)_params;
+      var loadParams = (Dictionary<string, object>)_params;
 
       var loadedTexture = loadedResource as Texture;
       Image img = null;
@@ -642,38 +630,38 @@ namespace MisaFen
       object callBackParam = null;
 
       Action<string, Texture, object> olodLoadCallback = null;
-      var fadeInTime = (float)dic["fadeInTime"];
-      if (dic.ContainsKey("texture_name"))
+      var fadeInTime = (float)loadParams["fadeInTime"];
+      if (loadParams.ContainsKey("texture_name"))
       {
-        _texture_name = dic["texture_name"] as string;
+        _texture_name = loadParams["texture_name"] as string;
       }
 
-      if (dic.ContainsKey("url"))
+      if (loadParams.ContainsKey("url"))
       {
-        _url = dic["url"] as string;
+        _url = loadParams["url"] as string;
       }
 
-      if (dic.ContainsKey("call_stack"))
+      if (loadParams.ContainsKey("call_stack"))
       {
-        _call_stack = dic["call_stack"] as string;
+        _call_stack = loadParams["call_stack"] as string;
       }
 
-      if (dic.ContainsKey("image"))
+      if (loadParams.ContainsKey("image"))
       {
-        img = dic["image"] as Image;
+        img = loadParams["image"] as Image;
       }
 
-      if (dic.ContainsKey("loading_gc"))
+      if (loadParams.ContainsKey("loading_gc"))
       {
-        loadingIconSpriteObject = dic["loading_gc"] as UnityEngine.GameObject;
+        loadingIconSpriteObject = loadParams["loading_gc"] as UnityEngine.GameObject;
       }
 
-      if (dic.ContainsKey("callback"))
+      if (loadParams.ContainsKey("callback"))
       {
-        olodLoadCallback = (Action<string, Texture, object>)dic["callback"];
+        olodLoadCallback = (Action<string, Texture, object>)loadParams["callback"];
       }
 
-      dic.TryGetValue("callbackParam", out callBackParam);
+      loadParams.TryGetValue("callbackParam", out callBackParam);
 
       if (loadingIconSpriteObject != null)
       {
@@ -710,20 +698,20 @@ namespace MisaFen
             {
               Destroy(img.sprite);
             }
-            Sprite sp = null;
+            Sprite sprite = null;
             if (createSpriteWithRectFull)
             {
-              sp = Sprite.Create(theTex2D, new Rect(0, 0, theTex2D.width, theTex2D.height), 
+              sprite = Sprite.Create(theTex2D, new Rect(0, 0, theTex2D.width, theTex2D.height), 
                 new Vector2(0.5f, 0.5f), 100.0f, 0, SpriteMeshType.FullRect); 
 
             }
             else
             {
-              sp = Sprite.Create(theTex2D, new Rect(0, 0, theTex2D.width, theTex2D.height), 
+              sprite = Sprite.Create(theTex2D, new Rect(0, 0, theTex2D.width, theTex2D.height), 
                 new Vector2(0.5f, 0.5f));  
 
             }
-            img.sprite = sp;
+            img.sprite = sprite;
            
             // mark with a name to be tracked and destroyed in resetSprite
             img.sprite.name = "ODLSprite___" + (!String.IsNullOrEmpty(_texture_name) ? _texture_name : String.Empty);
@@ -733,7 +721,7 @@ namespace MisaFen
               StartCoroutine(ImageFadeinSequence(img, fadeInTime));
             }
 
-            AttachAutoDestroyODL(img.gameObject, sp);
+            AttachAutoDestroyODL(img.gameObject, sprite);
 
           }
         }
@@ -759,44 +747,44 @@ namespace MisaFen
       object loadedResource, object _params)
     {
 
-      var dic = (Dictionary<string, object>)_params;
+      var loadParams = (Dictionary<string, object>)_params;
 
       var loadedTexture = loadedResource as Texture;
       RawImage img = null;
-      Material rawps = null;
+      Material material = null;
       GameObject loadingIconSpriteObject = null;
       string _texture_name = null;
       string _url = null;
       object callBackParam = null;
       Action<string, Texture, object> olodLoadCallback = null;
 
-      if (dic.ContainsKey("texture_name"))
+      if (loadParams.ContainsKey("texture_name"))
       {
-        _texture_name = dic["texture_name"] as string;
+        _texture_name = loadParams["texture_name"] as string;
       }
 
-      if (dic.ContainsKey("url"))
+      if (loadParams.ContainsKey("url"))
       {
-        _url = dic["url"] as string;
+        _url = loadParams["url"] as string;
       }
 
-      if (dic.ContainsKey("image"))
+      if (loadParams.ContainsKey("image"))
       {
-        img = dic["image"] as RawImage;
-        rawps = dic["image"] as Material;
+        img = loadParams["image"] as RawImage;
+        material = loadParams["image"] as Material;
       }
 
-      if (dic.ContainsKey("loading_gc"))
+      if (loadParams.ContainsKey("loading_gc"))
       {
-        loadingIconSpriteObject = dic["loading_gc"] as UnityEngine.GameObject;
+        loadingIconSpriteObject = loadParams["loading_gc"] as UnityEngine.GameObject;
       }
 
-      if (dic.ContainsKey("callback"))
+      if (loadParams.ContainsKey("callback"))
       {
-        olodLoadCallback = (Action<string, Texture, object>)dic["callback"];
+        olodLoadCallback = (Action<string, Texture, object>)loadParams["callback"];
       }
 
-      dic.TryGetValue("callbackParam", out callBackParam);
+      loadParams.TryGetValue("callbackParam", out callBackParam);
 
       if (loadingIconSpriteObject != null)
       {
@@ -825,9 +813,9 @@ namespace MisaFen
         }
         else
         {
-          if (rawps != null)
+          if (material != null)
           {
-            rawps.mainTexture = loadedTexture;
+            material.mainTexture = loadedTexture;
           }
         }
         
@@ -1015,7 +1003,7 @@ namespace MisaFen
       System.Type t = null,
       AssetBundleType assetBundleType = AssetBundleType.None)
     {
-      AsyncOperation ret = null;
+      AsyncOperation request = null;
 
       var fixedPath = FixPath(path, false, assetBundleType);
 
@@ -1037,56 +1025,56 @@ namespace MisaFen
 
         if (t != null)
         {
-          ret = assetBundle.LoadAssetAsync(fixedPath, t);
+          request = assetBundle.LoadAssetAsync(fixedPath, t);
         }
         else
         {
-          ret = assetBundle.LoadAssetAsync(fixedPath);
+          request = assetBundle.LoadAssetAsync(fixedPath);
         }
 
-        if(ret == null && KFFLODManager.IsLowEndDevice())
+        if(request == null && KFFLODManager.IsLowEndDevice())
         {
           if (t != null)
           {
-            ret = assetBundle.LoadAssetAsync(path, t);
+            request = assetBundle.LoadAssetAsync(path, t);
           }
           else
           {
-            ret = assetBundle.LoadAssetAsync(path);
+            request = assetBundle.LoadAssetAsync(path);
           }
         }
 
-        if (ret != null)
+        if (request != null)
         {
-          return ret;
+          return request;
         }
       } 
 
-      ret = UnityEngine.Resources.LoadAsync(GetResourceName(path));
+      request = UnityEngine.Resources.LoadAsync(GetResourceName(path));
 
       if (t != null)
       {
-        ret = UnityEngine.Resources.LoadAsync(GetResourceName(path), t);
+        request = UnityEngine.Resources.LoadAsync(GetResourceName(path), t);
       }
       else
       {
-        ret = UnityEngine.Resources.LoadAsync(GetResourceName(path));
+        request = UnityEngine.Resources.LoadAsync(GetResourceName(path));
       }
 
-      if(ret == null && KFFLODManager.IsLowEndDevice())
+      if(request == null && KFFLODManager.IsLowEndDevice())
       {
         if (t != null)
         {
-          ret = UnityEngine.Resources.LoadAsync(path, t);
+          request = UnityEngine.Resources.LoadAsync(path, t);
         }
         else
         {
-          ret = UnityEngine.Resources.LoadAsync(path);
+          request = UnityEngine.Resources.LoadAsync(path);
         }
       }
 
 
-      return ret;
+      return request;
     }
 
 
@@ -1298,7 +1286,7 @@ namespace MisaFen
         
         if (assetBundle != null)
         {
-          AssetBundleRequest ret = null;
+          AssetBundleRequest bundleRequest = null;
 
           if (fixedPath != null)
           {
@@ -1307,36 +1295,36 @@ namespace MisaFen
 
           if (t != null)
           {
-            ret = assetBundle.LoadAssetAsync(fixedPath, t);
+            bundleRequest = assetBundle.LoadAssetAsync(fixedPath, t);
           }
           else
           {
-            ret = assetBundle.LoadAssetAsync(fixedPath);
+            bundleRequest = assetBundle.LoadAssetAsync(fixedPath);
           }
 
-          if (ret == null && KFFLODManager.IsLowEndDevice())
+          if (bundleRequest == null && KFFLODManager.IsLowEndDevice())
           {
             if (t != null)
             {
-              ret = assetBundle.LoadAssetAsync(path, t);
+              bundleRequest = assetBundle.LoadAssetAsync(path, t);
             }
             else
             {
-              ret = assetBundle.LoadAssetAsync(path);
+              bundleRequest = assetBundle.LoadAssetAsync(path);
             }
           }
 
-          if (ret != null)
+          if (bundleRequest != null)
           {
-            yield return ret;
+            yield return bundleRequest;
 
-            var rureteurs = assetBundle != null && ret != null ? ret.asset : null;
-            if (rureteurs != null)
+            var loadedAsset = assetBundle != null && bundleRequest != null ? bundleRequest.asset : null;
+            if (loadedAsset != null)
             {
-              FixLoadedResource(rureteurs);
+              FixLoadedResource(loadedAsset);
               if (loadResourceCallback != null)
               {
-                loadResourceCallback(rureteurs, loadResourceCallbackParam);
+                loadResourceCallback(loadedAsset, loadResourceCallbackParam);
               }
 
               if (assetBundle != null)
@@ -1368,41 +1356,41 @@ namespace MisaFen
         }
 
         // go to default load path
-        ResourceRequest ret2 = null;
+        ResourceRequest resourceRequest = null;
 
         if (t != null)
         {
-          ret2 = UnityEngine.Resources.LoadAsync(GetResourceName(path), t);
+          resourceRequest = UnityEngine.Resources.LoadAsync(GetResourceName(path), t);
         }
         else
         {
-          ret2 = UnityEngine.Resources.LoadAsync(GetResourceName(path));
+          resourceRequest = UnityEngine.Resources.LoadAsync(GetResourceName(path));
         }
 
-        if (ret2 == null && KFFLODManager.IsLowEndDevice())
+        if (resourceRequest == null && KFFLODManager.IsLowEndDevice())
         {
           if (t != null)
           {
-            ret2 = UnityEngine.Resources.LoadAsync(path, t);
+            resourceRequest = UnityEngine.Resources.LoadAsync(path, t);
           }
           else
           {
-            ret2 = UnityEngine.Resources.LoadAsync(path);
+            resourceRequest = UnityEngine.Resources.LoadAsync(path);
           }
         }
 
-        if (ret2 != null)
+        if (resourceRequest != null)
         {
-          yield return ret2;
+          yield return resourceRequest;
 
-          var dupateTur = ret2 != null ? ret2.asset : null;
+          var loadedAsset = resourceRequest != null ? resourceRequest.asset : null;
 
-          if (dupateTur != null)
+          if (loadedAsset != null)
           {
-            FixLoadedResource(dupateTur);
+            FixLoadedResource(loadedAsset);
             if (loadResourceCallback != null)
             {
-              loadResourceCallback(dupateTur, loadResourceCallbackParam);
+              loadResourceCallback(loadedAsset, loadResourceCallbackParam);
             }
 
             yield break;
@@ -1548,11 +1536,11 @@ namespace MisaFen
       return false;
     }
 
-    private static void ApplyFastUIShaderForFPS(UnityEngine.Object obj)
+    private static void ApplyFastUIShaderForFPS(UnityEngine.Object resource)
     { 
       if (KFFLODManager.IsLowFPS())
       {
-        var go = obj as GameObject;
+        var go = resource as GameObject;
         if (go != null)
         {
           ApplyFastUIShaderToChildren(go);
@@ -1560,9 +1548,9 @@ namespace MisaFen
       }
     }
 
-    private static void FixAudioMixers(UnityEngine.Object[] objs) {
+    private static void FixAudioMixers(UnityEngine.Object[] resources) {
 
-      if (objs == null) {
+      if (resources == null) {
         return;
       }
 
@@ -1570,15 +1558,14 @@ namespace MisaFen
         return;
       }
 
-      for (var i = 0; i < objs.Length; i++) {
-        UnityEngine.Object obj = objs[i];
-        FixAudioMixers(obj);
+      for (var i = 0; i < resources.Length; i++) {
+        FixAudioMixers(resources[i]);
       }
     }
 
-    public static void FixAudioMixers(UnityEngine.Object obj) {
+    public static void FixAudioMixers(UnityEngine.Object resource) {
 
-      if (obj == null) {
+      if (resource == null) {
         return;
       }
 
@@ -1591,23 +1578,23 @@ namespace MisaFen
         return;
       }
 
-      var obj2 = obj as GameObject;
+      var root = resource as GameObject;
 
-      if (obj2 != null) {
+      if (root != null) {
 
-        var gl = obj2.GetComponentsInChildren(typeof(AudioSource), true);
+        var components = root.GetComponentsInChildren(typeof(AudioSource), true);
 
-        foreach (Component com in gl) {
+        foreach (Component component in components) {
 
-          var au = com as AudioSource;
+          var audioSource = component as AudioSource;
 
-          if (au != null && au.outputAudioMixerGroup != null)
+          if (audioSource != null && audioSource.outputAudioMixerGroup != null)
           {
-            var allGroups = audioMixer.FindMatchingGroups(au.outputAudioMixerGroup.name);
+            var allGroups = audioMixer.FindMatchingGroups(audioSource.outputAudioMixerGroup.name);
 
             if (allGroups != null && allGroups.Length > 0)
             {
-              au.outputAudioMixerGroup = allGroups[0];
+              audioSource.outputAudioMixerGroup = allGroups[0];
             }
           }
         }
@@ -1723,22 +1710,22 @@ namespace MisaFen
       }
     }
 
-    public static UnityEngine.Object GetAsset(AsyncOperation a)
+    public static UnityEngine.Object GetAsset(AsyncOperation operation)
     {
-      var request1 = a as ResourceRequest;
-      if (request1 != null) {
+      var resourceRequest = operation as ResourceRequest;
+      if (resourceRequest != null) {
 
 
-        var asset1 = request1.asset;
-        FixLoadedResource(asset1);
-        return asset1;
+        var asset = resourceRequest.asset;
+        FixLoadedResource(asset);
+        return asset;
       }
 
-      var request2 = a as AssetBundleRequest;
-      if (request2 != null) {
-        var asset2 = request2.asset;
-        FixLoadedResource(asset2);
-        return asset2;
+      var bundleRequest = operation as AssetBundleRequest;
+      if (bundleRequest != null) {
+        var asset = bundleRequest.asset;
+        FixLoadedResource(asset);
+        return asset;
       }
 
       return null;
@@ -1759,13 +1746,12 @@ namespace MisaFen
         var go = resource as GameObject;
         if (go != null)
         {
-          var allObj = go.GetComponentsInChildren<Transform>();
-          foreach (Transform obj in allObj)
+          var transforms = go.GetComponentsInChildren<Transform>();
+          foreach (Transform child in transforms)
           {
-            bool destroyLow = obj.gameObject.tag == "DestroyInLow";
-            if (destroyLow)
+            if (child.gameObject.tag == "DestroyInLow")
             {
-              obj.gameObject.SetActive(obj.gameObject.tag != "DestroyInLow");
+              child.gameObject.SetActive(child.gameObject.tag != "DestroyInLow");
             }
           }
 
