@@ -171,10 +171,10 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 
 	public void CheckUnlockSequence() {
 		WPPVEProgressionData prog = PlayerInfoScript.Instance.SaveData.PVEProgressionData;
-		object obj = null;
+		object difficultyValue = null;
 		string unlock_book = prog.GetUnlockFeature ("unlock_book");
 		string unlock_league = prog.GetUnlockFeature ("unlock_league");
-		string unlock_difficulty = prog.GetUnlockFeature ("unlock_difficulty", out obj);
+		string unlock_difficulty = prog.GetUnlockFeature ("unlock_difficulty", out difficultyValue);
 		string clear_daily = prog.GetUnlockFeature ("clear_daily_league");
 		// Daily-clear and difficulty unlocks only apply to the league currently shown.
 		if (clear_daily != null && clear_daily != CurrentLeague.ID)clear_daily=null;
@@ -202,7 +202,7 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 			|| !string.IsNullOrEmpty (unlock_difficulty)
 			|| !string.IsNullOrEmpty (clear_daily))
 		{
-			StartCoroutine (UnlockSequence (unlock_book, unlock_league, unlock_difficulty, clear_daily, obj));
+			StartCoroutine (UnlockSequence (unlock_book, unlock_league, unlock_difficulty, clear_daily, difficultyValue));
 		}
 		else
 		{
@@ -221,7 +221,7 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 			yield return null;
 	}
 
-	public IEnumerator UnlockSequence(string unlock_book, string unlock_league, string unlock_difficulty, string clear_daily, object _obj)
+	public IEnumerator UnlockSequence(string unlock_book, string unlock_league, string unlock_difficulty, string clear_daily, object difficultyValue)
 	{
 		WPPVEProgressionData prog = PlayerInfoScript.Instance.SaveData.PVEProgressionData;
 
@@ -236,10 +236,10 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 			int diff = 1;
 			// Difficulty defaults to 1 but TryParse sets it to 0 on failure; a non-string object
 			// makes the cast throw.
-			int.TryParse ((string)_obj, out diff);
-			ModeSelectPVEController mm = UIManager.Instance.TryGetScreen<ModeSelectPVEController> ();
-			if (mm != null)
-				mm.SetDifficultyUnlockSequence (unlock_difficulty, diff);
+			int.TryParse ((string)difficultyValue, out diff);
+			ModeSelectPVEController modeSelect = UIManager.Instance.TryGetScreen<ModeSelectPVEController> ();
+			if (modeSelect != null)
+				modeSelect.SetDifficultyUnlockSequence (unlock_difficulty, diff);
 			startUnlockSequence = true;
 			prog.RemoveUnlockFeature ("unlock_difficulty", unlock_difficulty);
 		} 
@@ -253,9 +253,9 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 				title = LORNETIALocalization.Get ("!!BOSS_DEFEATED_BOOK");
 
 			body += ("\n" + LORNETIALocalization.Get ("!!UNLOCK_BOOK"));
-			ModeSelectPVEController mm = UIManager.Instance.TryGetScreen<ModeSelectPVEController> ();
-			if (mm != null)
-				mm.SetBookUnlockSequence (unlock_book);
+			ModeSelectPVEController modeSelect = UIManager.Instance.TryGetScreen<ModeSelectPVEController> ();
+			if (modeSelect != null)
+				modeSelect.SetBookUnlockSequence (unlock_book);
 			startUnlockSequence = true;
 			prog.RemoveUnlockFeature ("unlock_book", unlock_book);
 		} else if (!string.IsNullOrEmpty (unlock_league)) {  // New Tour quest
@@ -263,9 +263,9 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 				title = LORNETIALocalization.Get ("!!BOSS_DEFEATED_CHAPTER");
 
 			body += ("\n" + LORNETIALocalization.Get ("!!UNLOCK_CHAPTER"));
-			ModeSelectPVEController mm = UIManager.Instance.TryGetScreen<ModeSelectPVEController> ();
-			if (mm != null)
-				mm.SetLeagueUnlockSequence (unlock_league);
+			ModeSelectPVEController modeSelect = UIManager.Instance.TryGetScreen<ModeSelectPVEController> ();
+			if (modeSelect != null)
+				modeSelect.SetLeagueUnlockSequence (unlock_league);
 			startUnlockSequence = true;
 			prog.RemoveUnlockFeature ("unlock_league", unlock_league);
 		} else if (!string.IsNullOrEmpty (clear_daily)) {    // Daily
@@ -297,12 +297,12 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 		// Next nodes are shown as locked while the walk line plays, and their real status is
 		// restored afterwards, so the reveal happens after the line reaches them.
 		List<MapCylinderNodeScript> next_nodes = GetNextNodes (_node);
-		foreach (MapCylinderNodeScript iter in next_nodes) {
-			map_progresses.Add (iter.MapNodeData.ProgressionStatus);
-			iter.MapNodeData.ProgressionStatus = MapProgression.Locked;
-			iter.RefreshOverlay ();
-			iter.HidePortraitTile ();
-			iter.LockPortraitTileVisibilityUpdate (true);
+		foreach (MapCylinderNodeScript nextNode in next_nodes) {
+			map_progresses.Add (nextNode.MapNodeData.ProgressionStatus);
+			nextNode.MapNodeData.ProgressionStatus = MapProgression.Locked;
+			nextNode.RefreshOverlay ();
+			nextNode.HidePortraitTile ();
+			nextNode.LockPortraitTileVisibilityUpdate (true);
 		}
 
 		foreach (var line in _node.Lines)
@@ -319,12 +319,11 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 		WPPVEProgressionData prog = PlayerInfoScript.Instance.SaveData.PVEProgressionData;
 		int diff = PlayerInfoScript.Instance.SaveData.PlayerData.GetGameDifficulty();
 		// Removing the flag here keeps the presentation from replaying for this quest.
-		Dictionary<string, object> ent = prog.GetQuestDictInNewList(diff, _node.MapNodeData.Quest);
-		if (ent != null && ent.ContainsKey("clearfirsttime"))
-			ent.Remove ("clearfirsttime");
+		Dictionary<string, object> questEntry = prog.GetQuestDictInNewList(diff, _node.MapNodeData.Quest);
+		if (questEntry != null && questEntry.ContainsKey("clearfirsttime"))
+			questEntry.Remove ("clearfirsttime");
 
-		bool debugging = DebugFirstClearedFlow;
-		if (debugging)
+		if (DebugFirstClearedFlow)
 		{
 			// Int Random.Range excludes the max, so debug stars are 1 to 3.
 			int star = UnityEngine.Random.Range(1, 4);
@@ -339,9 +338,9 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 			int i = 0;
 			foreach (var vfx in VFXes)
 			{
-				ParticleSystem.MainModule bb = vfx.main;
+				ParticleSystem.MainModule mainModule = vfx.main;
 				// Each particle system gets its own colour by index from the node.
-				bb.startColor = _node.GetVFXColor (i++);
+				mainModule.startColor = _node.GetVFXColor (i++);
 			}
 
 			// The effect must share the node's layer to be seen by the map camera.
@@ -381,8 +380,8 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 
 	private void UpdateQuestMapNodeUnlockStatus() {
 		bool firstTimeCleared = true;
-		foreach (var mn in MapNodeScripts) {
-			if (mn.MapNodeData.NodeType != CylinderMapNodeType.Quest)
+		foreach (var node in MapNodeScripts) {
+			if (node.MapNodeData.NodeType != CylinderMapNodeType.Quest)
 				continue;
 
 			int difficulty = PlayerInfoScript.Instance.SaveData.PlayerData.GetGameDifficulty();
@@ -391,34 +390,34 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 			// forced open with -1 stars, so the chapter always has a playable start. The unlock
 			// sound plays every time this branch runs.
 			if (firstTimeCleared && !LeagueLocked) {
-				if(!prog.IsQuestUnlocked(difficulty, mn.MapNodeData.Quest)) {
-					prog.AddQuestToCompList (difficulty, mn.MapNodeData.Quest, -1);
+				if(!prog.IsQuestUnlocked(difficulty, node.MapNodeData.Quest)) {
+					prog.AddQuestToCompList (difficulty, node.MapNodeData.Quest, -1);
 				}
 
 				firstTimeCleared = false;
 				LORNETIASoundPlayer.Instance.PlayOneShot(QuestUnlockSound, false);
 			}
 
-			if (mn.MapNodeData.Quest == null)
+			if (node.MapNodeData.Quest == null)
 				continue;
 
-			List<WrestlerItem> enterWrestlerList = mn.MapNodeData.Quest.GetWrestlerListForEnterQuest ();
-			bool abletoFightQuest = mn.MapNodeData.Quest.CanFightThisMatch (enterWrestlerList.ToArray ());
-			int playersg;
+			List<WrestlerItem> enterWrestlerList = node.MapNodeData.Quest.GetWrestlerListForEnterQuest ();
+			bool abletoFightQuest = node.MapNodeData.Quest.CanFightThisMatch (enterWrestlerList.ToArray ());
+			int stars;
 			// A quest with stars counts as Completed; an unlocked one that the current roster
 			// cannot enter becomes UnlockedCantPlay.
-			bool unlock = prog.GetQuestStarCount(difficulty, mn.MapNodeData.Quest, out playersg);
+			bool unlock = prog.GetQuestStarCount(difficulty, node.MapNodeData.Quest, out stars);
 			
 			if (unlock) {
-				mn.MapNodeData.ProgressionStatus = MapProgression.Unlocked;
-				if (playersg > 0) {
-					mn.MapNodeData.ProgressionStatus = MapProgression.Completed;
+				node.MapNodeData.ProgressionStatus = MapProgression.Unlocked;
+				if (stars > 0) {
+					node.MapNodeData.ProgressionStatus = MapProgression.Completed;
 				}
 				else if (!abletoFightQuest) {
-					mn.MapNodeData.ProgressionStatus = MapProgression.UnlockedCantPlay;
+					node.MapNodeData.ProgressionStatus = MapProgression.UnlockedCantPlay;
 				}
 			} else {
-				mn.MapNodeData.ProgressionStatus = MapProgression.Locked;
+				node.MapNodeData.ProgressionStatus = MapProgression.Locked;
 			}
 		}
 	}
@@ -427,11 +426,11 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 		if(forceProgressionUpdate)
 			UpdateQuestMapNodeUnlockStatus();
 
-		foreach (var mn in MapNodeScripts) {
-			if (mn != null) {
-				mn.RefreshOverlay ();
-                mn.RefreshLineStatus();
-                mn.RefreshQuestSelectedStatus();
+		foreach (var node in MapNodeScripts) {
+			if (node != null) {
+				node.RefreshOverlay ();
+                node.RefreshLineStatus();
+                node.RefreshQuestSelectedStatus();
 			}
 		}
 	}
@@ -540,11 +539,11 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 	public void ShowFactionXPPresentation()
 	{
 		if (AllianceManager.Instance.PlayerAlliance.hasRealAllianceName ()) {
-			int faction = PlayerInfoScript.Instance.SaveData.PVEProgressionData.EarnedFactionXP;
+			int earnedXP = PlayerInfoScript.Instance.SaveData.PVEProgressionData.EarnedFactionXP;
 			// Earned XP is consumed whether or not it is shown, so it is never presented twice.
 			PlayerInfoScript.Instance.SaveData.PVEProgressionData.EarnedFactionXP = 0;
-			if (faction > 0) {
-				MisaFen.Singleton<BottomMenuController>.Instance.CreateMapExpPresentation (faction);
+			if (earnedXP > 0) {
+				MisaFen.Singleton<BottomMenuController>.Instance.CreateMapExpPresentation (earnedXP);
 			}
 		}
 	}
@@ -553,9 +552,9 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 	{
 		QuestData quickNavQuest = null;
 
-		FightModeSelectController_R3 mc = UIManager.Instance.TryGetScreen<FightModeSelectController_R3> ();
-		if (mc != null)
-			quickNavQuest = mc.QuickNavQuest;
+		FightModeSelectController_R3 fightModeSelect = UIManager.Instance.TryGetScreen<FightModeSelectController_R3> ();
+		if (fightModeSelect != null)
+			quickNavQuest = fightModeSelect.QuickNavQuest;
 
 		// An explicit target from Populate takes priority over the furthest reached quest.
 		QuestData foundQ = targetQuest ?? PlayerInfoScript.Instance.SaveData.PVEProgressionData.FindFurthestQuest (CurrentLeague);
@@ -575,9 +574,9 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 			quickNavQuest.League != null &&
 			quickNavQuest.League.QuestsWithDifficulty != null &&
 			difficulty < quickNavQuest.League.QuestsWithDifficulty.Length) {
-			List<QuestData> iter = quickNavQuest.League.QuestsWithDifficulty [difficulty];
-			if (iter != null)
-				foundQ = iter.Find (m => m.ID == quickNavQuest.ID);
+			List<QuestData> difficultyQuests = quickNavQuest.League.QuestsWithDifficulty [difficulty];
+			if (difficultyQuests != null)
+				foundQ = difficultyQuests.Find (m => m.ID == quickNavQuest.ID);
 		}
 
 		CheckRatingRequestTrigger ();
@@ -920,17 +919,17 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 		// Re-resolving the shader by name rebinds materials to the shader available at runtime;
 		// unknown names keep the old shader.
 		if (mat != null && mat.shader != null) {
-			Shader s = Shader.Find(mat.shader.name);
+			Shader shader = Shader.Find(mat.shader.name);
 
-			if (s != null) {
-				mat.shader = s;
+			if (shader != null) {
+				mat.shader = shader;
 			}
 		}
     }
 
     public void DebugMapPopulate() {
-        LeagueData tl = DataManager<LeagueDataManager, LeagueData>.Instance.GetData("League_NXT");
-		Populate (tl, PlayerInfoScript.Instance.SaveData.PlayerData.SelectedDifficulty);
+        LeagueData league = DataManager<LeagueDataManager, LeagueData>.Instance.GetData("League_NXT");
+		Populate (league, PlayerInfoScript.Instance.SaveData.PlayerData.SelectedDifficulty);
 
     }
 	/// <summary>
@@ -941,17 +940,17 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 		CylinderRootNode.transform.localRotation = Quaternion.Euler (0, 0, 0);
 		CylinderSpinScript.ResetRotation (true); 
         for (int i = 0; i < mNodes.Count; i++) {
-			GameObject n = mNodes[i];
+			GameObject node = mNodes[i];
 
-			MapCylinderNodeScript mapNodeScript = n.GetComponent<MapCylinderNodeScript>();
+			MapCylinderNodeScript mapNodeScript = node.GetComponent<MapCylinderNodeScript>();
 			if (mapNodeScript != null)
 				mapNodeScript.RemoveDependencies ();
 
-			MapCylinderObjectScript bgcyl = n.GetComponent<MapCylinderObjectScript> ();
+			MapCylinderObjectScript bgcyl = node.GetComponent<MapCylinderObjectScript> ();
 			if (bgcyl != null)
 				bgcyl.DeleteUnparentedObject ();
 
-            GameObject.Destroy(n);
+            GameObject.Destroy(node);
         }
         
         mNodes.Clear();
@@ -961,11 +960,11 @@ public class MapCylinderController : Singleton<MapCylinderController> {
         MapCylinderNodeScript.ClickedTile = null;
         mQuestSelected = false;
 	}
-	public void SetActiveFor2DCanvas(bool _tf) {
+	public void SetActiveFor2DCanvas(bool _active) {
 		Canvas canvas = MapCylinderController.Instance.GetComponentInChildren<Canvas>();
 
 		if (canvas != null) {
-			canvas.enabled = _tf;
+			canvas.enabled = _active;
 		}
 	}
     
@@ -1054,21 +1053,21 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 
 		// Layout entries whose cell is absent from GridDict are skipped entirely, including the
 		// league link on their quest.
-		foreach (KeyValuePair<string, MapNodeClass> iter in mapTemplateData.MapNodesAssignDict) {
-			string key = GetGridKeyString (iter.Value.Col, iter.Value.Row);
+		foreach (KeyValuePair<string, MapNodeClass> entry in mapTemplateData.MapNodesAssignDict) {
+			string key = GetGridKeyString (entry.Value.Col, entry.Value.Row);
 			if (GridDict.ContainsKey (key)) {
-				GameObject node = GetMapNodeObject (key, iter.Value, themeData, league);
+				GameObject node = GetMapNodeObject (key, entry.Value, themeData, league);
 
 				if (node != null) {
 					MapCylinderNodeScript nodeScript = node.GetComponent<MapCylinderNodeScript> ();
 					if (nodeScript != null) {
-						nodeScript.MapNodeData = iter.Value;
+						nodeScript.MapNodeData = entry.Value;
 						MapNodeScripts.Add (nodeScript);
 					}
 					mNodes.Add (node);
 				}
-				if (iter.Value.Quest != null)
-					iter.Value.Quest.League = league;
+				if (entry.Value.Quest != null)
+					entry.Value.Quest.League = league;
 			}
 		}
 		PopulateMapBG (themeData);
@@ -1078,13 +1077,13 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 		UpdateQuestMapNodeUnlockStatus ();
 
 		int i = 0;
-        foreach(MapCylinderNodeScript n in MapNodeScripts)
+        foreach(MapCylinderNodeScript nodeScript in MapNodeScripts)
         {
 			// linearIndex follows MapNodeScripts order, the same order used below when matching
 			// the fight card's quest index.
-			n.linearIndex = i;
+			nodeScript.linearIndex = i;
 			++i;
-			n.Populate (null);
+			nodeScript.Populate (null);
         }
 		// The bundle is released once all prefabs have been instantiated from it.
 		themeData.UnloadMapAssetBundle ();
@@ -1098,11 +1097,11 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 			WPPVEProgressionData prog = PlayerInfoScript.Instance.SaveData.PVEProgressionData;
 			int difficulty = PlayerInfoScript.Instance.SaveData.PlayerData.GetGameDifficulty ();
 			QuestData quest = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty (PlayerInfoScript.Instance.SaveData.PVEProgressionData.LastActiveQuest, difficulty);
-			Dictionary<string, object> ent = prog.GetQuestDictInNewList (difficulty, quest);
+			Dictionary<string, object> questEntry = prog.GetQuestDictInNewList (difficulty, quest);
 			// The clearfirsttime flag on the last active quest triggers the walk-line presentation
 			// once; flags for the whole league are cleared so it does not repeat on the next
 			// populate.
-			if (ent != null && ent.ContainsKey ("clearfirsttime")) {
+			if (questEntry != null && questEntry.ContainsKey ("clearfirsttime")) {
 				StartUnlockedWalkline = true;
 				prog.ClearAllFlagInLeague("clearfirsttime", difficulty, quest.League);
 				string qid = PlayerInfoScript.Instance.SaveData.PVEProgressionData.LastActiveQuest;
@@ -1165,17 +1164,17 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 		}
 	}
     
-	public static void OpenCylinderMap(QuestData _q, int _diff, LeagueData _l=null) {
-		LeagueData l = _l;
-		if(l==null && _q!=null) {
-			l = _q.League;
+	public static void OpenCylinderMap(QuestData _quest, int _diff, LeagueData _league=null) {
+		LeagueData league = _league;
+		if(league==null && _quest!=null) {
+			league = _quest.League;
 		}
 
 		// open map
 		UIScreen.ScreenInfo info = new UIScreen.ScreenInfo();
 		info.Add("MenuType", MenuType.PVECylinderMap);
-		info.Add("League", l);
-		info.Add ("TargetQuest", _q);
+		info.Add("League", league);
+		info.Add ("TargetQuest", _quest);
 		info.Add ("Difficulty", _diff);
 		UIManager.Instance.QueuePush (UIPrefabs.GetPrefab<UIScreen>("frontEnd_cylinder"), info);
 	}
@@ -1234,8 +1233,7 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 			// Enum.Parse throws if "nt" is not a CylinderMapNodeType name.
 			CylinderMapNodeType nodetype = (CylinderMapNodeType)Enum.Parse (typeof(CylinderMapNodeType), TFUtils.LoadString (itemDict, "nt"));
 			if (!mapTemplateData.MapNodesAssignDict.ContainsKey (node_id)) {
-				MapNodeClass newNode = new MapNodeClass ();
-				mapTemplateData.MapNodesAssignDict.Add (node_id, newNode);
+				mapTemplateData.MapNodesAssignDict.Add (node_id, new MapNodeClass ());
 			}
 			// Existing entries are kept and only have their coordinates refreshed, so assignment
 			// data loaded elsewhere survives a reload.
@@ -1318,8 +1316,8 @@ public class MapCylinderController : Singleton<MapCylinderController> {
 			mNodes.Add (NodeObjectCylinder);
 			ObjectsListNotInChild = cylinderScript.ObjectsToUnParent;
 			if (ObjectsListNotInChild != null) {
-				foreach (GameObject obj in ObjectsListNotInChild) {
-					obj.transform.localRotation = CylinderRootNode.transform.localRotation;
+				foreach (GameObject unparentedObject in ObjectsListNotInChild) {
+					unparentedObject.transform.localRotation = CylinderRootNode.transform.localRotation;
 				}
 			}
 		}
@@ -1343,27 +1341,27 @@ public class MapCylinderController : Singleton<MapCylinderController> {
     }
 
     public GameObject GetQuestObject(string questId) {
-		foreach (MapCylinderNodeScript n in MapNodeScripts) {
-			if(n != null && n.MapNodeData.Quest != null && n.MapNodeData.Quest.ID == questId) {
-				return n.gameObject;
+		foreach (MapCylinderNodeScript node in MapNodeScripts) {
+			if(node != null && node.MapNodeData.Quest != null && node.MapNodeData.Quest.ID == questId) {
+				return node.gameObject;
             }
         }
         return null;
     }
 
 	public MapCylinderNodeScript GetQuestByName(string _name) {
-		foreach (MapCylinderNodeScript n in MapNodeScripts) {
-			if(n != null && n.MapNodeData.Quest != null && n.MapNodeData.Quest.LevelNo == _name) {
-				return n;
+		foreach (MapCylinderNodeScript node in MapNodeScripts) {
+			if(node != null && node.MapNodeData.Quest != null && node.MapNodeData.Quest.LevelNo == _name) {
+				return node;
 			}
 		}
 		return null;
 	}
 
 	public MapCylinderNodeScript GetQuestNode(string questId) {
-		foreach (MapCylinderNodeScript n in MapNodeScripts) {
-			if(n != null && n.MapNodeData.Quest != null && n.MapNodeData.Quest.ID == questId) {
-				return n;
+		foreach (MapCylinderNodeScript node in MapNodeScripts) {
+			if(node != null && node.MapNodeData.Quest != null && node.MapNodeData.Quest.ID == questId) {
+				return node;
 			}
 		}
 		return null;
@@ -1534,9 +1532,9 @@ public class MapCylinderController : Singleton<MapCylinderController> {
     
 	private void TintMapObjects (Color colorPrimary1, Color colorPrimary2, Color colorSecondary1, Color colorSecondary2) {
 
-		foreach (GameObject n in tintableObjects) 
+		foreach (GameObject tintable in tintableObjects) 
 		{
-			TintObjects (n, colorPrimary1, colorSecondary1);
+			TintObjects (tintable, colorPrimary1, colorSecondary1);
 		}		
 
 		Transform streets = this.transform.Find ("BG_Cylinder_Streets");
