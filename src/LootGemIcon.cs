@@ -41,8 +41,8 @@ public class LootGemIcon : MonoBehaviour
     WPGame.TeamInfo teamInfo = WPGame.HasInstance ? Singleton<WPGame>.Instance.GetTeam(PlayerType.User) : null;
     if (teamInfo == null)
       return;
-    int num = (int)teamInfo.displayedLootGemCount;
-    int currChecked = (requiredLootGemCount > 0 && num >= requiredLootGemCount) ? 1 : 0;
+    int displayedGems = (int)teamInfo.displayedLootGemCount;
+    int currChecked = (requiredLootGemCount > 0 && displayedGems >= requiredLootGemCount) ? 1 : 0;
     if (currChecked != isChecked)
     {
       isChecked = currChecked;
@@ -53,7 +53,7 @@ public class LootGemIcon : MonoBehaviour
     }
 
     // Clamped at 0 below the range but not above 1; a disabled requirement shows empty.
-    float currentProgressTowardNextLoot = requiredLootGemCount <= 0 ? 0.0f : Mathf.Max(0.0f, (num - progressStart) / (float)(requiredLootGemCount - progressStart));
+    float currentProgressTowardNextLoot = requiredLootGemCount <= 0 ? 0.0f : Mathf.Max(0.0f, (displayedGems - progressStart) / (float)(requiredLootGemCount - progressStart));
 
     if (lootGemFill != null)
       lootGemFill.fillAmount = currentProgressTowardNextLoot;
