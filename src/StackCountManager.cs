@@ -13,9 +13,9 @@ public class StackCountManager : Singleton<StackCountManager>
     /// </summary>
     private static int GetIndex(StackCountType type)
     {
-        int num = (int)type;
+        int bits = (int)type;
         int index = 0;
-        while ((num >>= 1) > 0)
+        while ((bits >>= 1) > 0)
             index++;
         return index;
     }
