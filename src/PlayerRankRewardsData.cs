@@ -41,18 +41,18 @@ public class PlayerRankRewardsData : LoadableData
 		{
 			// Within each index the reward is added before the token, which fixes the order of the
 			// popup tiles.
-			string str2 = TFUtils.LoadString(dict, "Reward" + index, string.Empty);
+			string entry = TFUtils.LoadString(dict, "Reward" + index, string.Empty);
 
-			if (str2 != string.Empty)
+			if (entry != string.Empty)
 			{
-				AddRewardEntry(str2, ID);
+				AddRewardEntry(entry, ID);
 			}
 
-			str2 = TFUtils.LoadString(dict, "Token" + index, string.Empty);
+			entry = TFUtils.LoadString(dict, "Token" + index, string.Empty);
 
-			if (str2 != string.Empty)
+			if (entry != string.Empty)
 			{
-				AddRewardEntry(str2, ID);
+				AddRewardEntry(entry, ID);
 			}
 		}
 
@@ -60,20 +60,20 @@ public class PlayerRankRewardsData : LoadableData
 		_Description = TFUtils.LoadString(dict, "Description", string.Empty);
 	}
 
-	private void AddRewardEntry(string str, string _source)
+	private void AddRewardEntry(string entry, string _source)
 	{
 		// An entry is "itemId" or "itemId:amount"; with no colon the amount defaults to 1.
-		string[] array = str.Split(':');
+		string[] parts = entry.Split(':');
 
 		int amt = 1;
 
-		if (array.Length > 1)
+		if (parts.Length > 1)
 		{
 			// If the amount fails to parse, TryParse leaves it at 0 rather than 1.
-			int.TryParse(array[1], out amt);
+			int.TryParse(parts[1], out amt);
 		}
 
-		RewardEntry rewardEntry = CreateRewardEntry(array[0], amt, 0, -1, PosterUsageType.None, 0, false);
+		RewardEntry rewardEntry = CreateRewardEntry(parts[0], amt, 0, -1, PosterUsageType.None, 0, false);
 
 		// Entries that CreateRewardEntry rejects are dropped quietly.
 		if (rewardEntry != null)
