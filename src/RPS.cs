@@ -24,19 +24,19 @@ public class RPS{
 		return strongAgainstDict[EraAndStableColorID1] == EraAndStableColorID2;
 	}
 	public static bool IsAtDisadvantage(List<string> playerClasses,List<string> opponentClasses){
-		int num = 0;
+		int score = 0;
 		foreach(string item in playerClasses){
-			foreach(string item2 in opponentClasses){
+			foreach(string opponentClass in opponentClasses){
 				// Each pair scores +1 if ours beats theirs and -1 if theirs beats ours. Example:
 				// red beats blue, ours [red, green] vs theirs [blue, red] gives +1 -1 = 0, not a
 				// disadvantage.
-				int num2 = (!IsStrongAgainst(item, item2)) ? 0 : 1;
-				int num3 = (!IsStrongAgainst(item2, item)) ? 0 : -1;
-				num += num2 + num3;
+				int gain = (!IsStrongAgainst(item, opponentClass)) ? 0 : 1;
+				int loss = (!IsStrongAgainst(opponentClass, item)) ? 0 : -1;
+				score += gain + loss;
 			}
 		}
 		// A tie or an empty list yields false, only a net negative score counts.
-		return num < 0;
+		return score < 0;
 	}
 	public static string GetStrongAgainstColor(string EraAndStableColorID){
 		if (strongAgainstDict == null) return null;
@@ -77,15 +77,15 @@ public class RPS{
 	}
 	private static EraAndStableData GetClass(WPOpponentWrestlerData owd){
 		if (owd != null) {
-			WrestlerData d = DataManager<WrestlerDataManager, WrestlerData>.Instance.GetData (owd.ID, true);
-			if (d!=null) {
-				WrestlerItem wrestlerItem = new WrestlerItem (d, 0);
+			WrestlerData wrestlerData = DataManager<WrestlerDataManager, WrestlerData>.Instance.GetData (owd.ID, true);
+			if (wrestlerData!=null) {
+				WrestlerItem wrestlerItem = new WrestlerItem (wrestlerData, 0);
 				// Only the first stable whose ID starts with "Color" counts as the opponent's
 				// class.
 				if (wrestlerItem != null && wrestlerItem.Form != null && wrestlerItem.Form.Stables != null) {
 					int i = 0;
-					int num = wrestlerItem.Form.Stables.Length;
-					while (i < num) {
+					int stableCount = wrestlerItem.Form.Stables.Length;
+					while (i < stableCount) {
 						EraAndStableData eraAndStableData = wrestlerItem.Form.Stables [i];
 						if (eraAndStableData != null && Regex.IsMatch (eraAndStableData.ID, "^Color")) {
 							EraAndStableData data = DataManager<EraAndStableDataManager, EraAndStableData>.Instance.GetData (eraAndStableData.ID, true);
