@@ -54,8 +54,7 @@ public class FX_RandomControl : MonoBehaviour
             if (SlideTween != null)
             {
                 // animator handles when they're visible
-                Animator anim = GetComponentInChildren<Animator>(true);
-                anim.enabled = false;
+                GetComponentInChildren<Animator>(true).enabled = false;
             }
 
             mIsLowEnd = KFFLODManager.IsLowEndDevice();
