@@ -94,22 +94,22 @@ public class PopupFrameController : MonoBehaviour
 
 	public static PopupFrameController CreatePopupScreenFrame(UIScreen uiScreen, GameObject frameRoot, GameObject contentRoot, string title = null, bool showCloseButton = false, string prefabName = "frontEnd_popupFrame", float titleWidth = 400f)
 	{
-		GameObject gameObject = frameRoot.InstantiateAsChild(UIPrefabs.GetPrefab(prefabName));
-		PopupFrameController popupFrameController = gameObject.GetComponent<PopupFrameController>();
+		GameObject frame = frameRoot.InstantiateAsChild(UIPrefabs.GetPrefab(prefabName));
+		PopupFrameController popupFrameController = frame.GetComponent<PopupFrameController>();
 		if (popupFrameController != null)
 		{
 			// Content is placed under the frame's own content root so that it moves and tweens
 			// with the frame.
 			contentRoot.transform.SetParent(popupFrameController.contentRoot.transform);
-			bool flag = true;
+			bool useFrameTweens = true;
 			PopupContentScreen popupContentScreen = uiScreen as PopupContentScreen;
 			if (popupContentScreen != null)
 			{
 				// Only a PopupContentScreen can opt out of frame tweens; any other UIScreen always
 				// uses the frame's show and hide tweens.
-				flag = popupContentScreen.useFrameTweens;
+				useFrameTweens = popupContentScreen.useFrameTweens;
 			}
-			if (flag)
+			if (useFrameTweens)
 			{
 				uiScreen.IntroTween = popupFrameController.showPopupTween;
 				uiScreen.OutroTween = popupFrameController.hidePopupTween;
@@ -142,14 +142,14 @@ public class PopupFrameController : MonoBehaviour
 
 	public static PopupFrameController CreatePopupFrame(GameObject frameRoot, GameObject contentRoot, string title = "", bool showCloseButton = false, string prefabName = "frontEnd_popupFrame", GameObject prefab = null, float titleWidth = 400f)
 	{
-		GameObject gameObject = null;
+		GameObject framePrefab = null;
 		// An explicit prefab takes priority over the named prefab lookup.
-		gameObject = ((!(prefab == null)) ? prefab : UIPrefabs.GetPrefab(prefabName));
+		framePrefab = ((!(prefab == null)) ? prefab : UIPrefabs.GetPrefab(prefabName));
 		PopupFrameController popupFrameController = null;
-		if (gameObject != null)
+		if (framePrefab != null)
 		{
-			GameObject gameObject2 = frameRoot.InstantiateAsChild(gameObject);
-			popupFrameController = gameObject2.GetComponent<PopupFrameController>();
+			GameObject frame = frameRoot.InstantiateAsChild(framePrefab);
+			popupFrameController = frame.GetComponent<PopupFrameController>();
 			if (popupFrameController != null)
 			{
 				contentRoot.transform.SetParent(popupFrameController.contentRoot.transform);
