@@ -22,14 +22,14 @@ public class HSVColorUtility : MonoBehaviour
 	/// </summary>
 	public static Color MixColorHueSat(Color inColor, Color hueColor)
 	{
-		Vector3 vector = new Vector3(0f, 0f, 0f);
-		HSVColorUtility.RGBToHSV(inColor, out vector.x, out vector.y, out vector.z);
-		Vector3 vector2 = new Vector3(0f, 0f, 0f);
-		HSVColorUtility.RGBToHSV(hueColor, out vector2.x, out vector2.y, out vector2.z);
-		Color white = new Color(0f, 0f, 0f, 0f);
-		white = HSVColorUtility.HSVToRGB(vector2.x, vector2.y, vector.z);
-		white.a = inColor.a;
-		return white;
+		Vector3 inHSV = new Vector3(0f, 0f, 0f);
+		HSVColorUtility.RGBToHSV(inColor, out inHSV.x, out inHSV.y, out inHSV.z);
+		Vector3 hueHSV = new Vector3(0f, 0f, 0f);
+		HSVColorUtility.RGBToHSV(hueColor, out hueHSV.x, out hueHSV.y, out hueHSV.z);
+		Color result = new Color(0f, 0f, 0f, 0f);
+		result = HSVColorUtility.HSVToRGB(hueHSV.x, hueHSV.y, inHSV.z);
+		result.a = inColor.a;
+		return result;
 	}
 
 	public static Color adjustAlpha(Color thisColor, float thisAlpha)
@@ -42,150 +42,149 @@ public class HSVColorUtility : MonoBehaviour
 	/// </summary>
 	public static float colorIntensity(Color sourceColor)
 	{
-		float num = Mathf.Abs(sourceColor.r * 2f - 1f);
-		float num2 = Mathf.Abs(sourceColor.g * 2f - 1f);
-		float num3 = Mathf.Abs(sourceColor.b * 2f - 1f);
-		return (num + num2 + num3) / 3f;
+		float redIntensity = Mathf.Abs(sourceColor.r * 2f - 1f);
+		float greenIntensity = Mathf.Abs(sourceColor.g * 2f - 1f);
+		float blueIntensity = Mathf.Abs(sourceColor.b * 2f - 1f);
+		return (redIntensity + greenIntensity + blueIntensity) / 3f;
 	}
 
 	public static Color colorMatchOnGrayTexture(Color sourceColor, float grayValue)
 	{
-		Vector3 vector = new Vector3(0f, 0f, 0f);
-		HSVColorUtility.RGBToHSV(sourceColor, out vector.x, out vector.y, out vector.z);
-		Color color = sourceColor * grayValue;
-		Vector3 vector2 = new Vector3(0f, 0f, 0f);
-		HSVColorUtility.RGBToHSV(color, out vector2.x, out vector2.y, out vector2.z);
-		Vector3 vector3 = new Vector3(0f, 0f, 0f);
-		vector3.x = vector.x - vector2.x;
-		vector3.y = vector.y - vector2.y;
-		vector3.z = vector.z - vector2.z;
-		Vector3 vector4 = new Vector3(0f, 0f, 0f);
-		vector4.x = Mathf.Clamp01(vector.x + vector3.x);
-		vector4.y = Mathf.Clamp01(vector.y + vector3.y);
+		Vector3 sourceHSV = new Vector3(0f, 0f, 0f);
+		HSVColorUtility.RGBToHSV(sourceColor, out sourceHSV.x, out sourceHSV.y, out sourceHSV.z);
+		Color scaledColor = sourceColor * grayValue;
+		Vector3 scaledHSV = new Vector3(0f, 0f, 0f);
+		HSVColorUtility.RGBToHSV(scaledColor, out scaledHSV.x, out scaledHSV.y, out scaledHSV.z);
+		Vector3 hsvShift = new Vector3(0f, 0f, 0f);
+		hsvShift.x = sourceHSV.x - scaledHSV.x;
+		hsvShift.y = sourceHSV.y - scaledHSV.y;
+		hsvShift.z = sourceHSV.z - scaledHSV.z;
+		Vector3 resultHSV = new Vector3(0f, 0f, 0f);
+		resultHSV.x = Mathf.Clamp01(sourceHSV.x + hsvShift.x);
+		resultHSV.y = Mathf.Clamp01(sourceHSV.y + hsvShift.y);
 		// grayValue must not be zero, or this divides by zero.
-		vector4.z = Mathf.Clamp01(vector.z + vector3.z * (1f / grayValue));
-		Color white = new Color(0f, 0f, 0f, 0f);
-		white = HSVColorUtility.HSVToRGB(vector4.x, vector4.y, vector4.z);
-		white.a = sourceColor.a;
-		return white;
+		resultHSV.z = Mathf.Clamp01(sourceHSV.z + hsvShift.z * (1f / grayValue));
+		Color result = new Color(0f, 0f, 0f, 0f);
+		result = HSVColorUtility.HSVToRGB(resultHSV.x, resultHSV.y, resultHSV.z);
+		result.a = sourceColor.a;
+		return result;
 	}
 
 	public static Color adjustLumToGrayValue(Color sourceColor, float targetGV)
 	{
-		Vector3 vector = new Vector3(0f, 0f, 0f);
-		HSVColorUtility.RGBToHSV(sourceColor, out vector.x, out vector.y, out vector.z);
-		Color white = new Color(0f, 0f, 0f, 0f);
-		white = HSVColorUtility.HSVToRGB(vector.x, vector.y, Mathf.Clamp01(targetGV));
-		white.a = sourceColor.a;
-		return white;
+		Vector3 hsv = new Vector3(0f, 0f, 0f);
+		HSVColorUtility.RGBToHSV(sourceColor, out hsv.x, out hsv.y, out hsv.z);
+		Color result = new Color(0f, 0f, 0f, 0f);
+		result = HSVColorUtility.HSVToRGB(hsv.x, hsv.y, Mathf.Clamp01(targetGV));
+		result.a = sourceColor.a;
+		return result;
 	}
 
 	public static Color adjustLumHSV(Color sourceColor, float lumPct)
 	{
-		Vector3 vector = new Vector3(0f, 0f, 0f);
-		HSVColorUtility.RGBToHSV(sourceColor, out vector.x, out vector.y, out vector.z);
+		Vector3 hsv = new Vector3(0f, 0f, 0f);
+		HSVColorUtility.RGBToHSV(sourceColor, out hsv.x, out hsv.y, out hsv.z);
 		// Above 1, lumPct moves V toward 1 by that fraction of the gap; below 1 it moves V toward
 		// 0. For V = 0.6 and lumPct 1.5, V becomes 0.6 + 0.4 * 0.5 = 0.8.
-		float num = 1f - vector.z;
-		float num2 = vector.z;
-		float num3 = 1f;
+		float roomUp = 1f - hsv.z;
+		float roomDown = hsv.z;
+		float shift = 1f;
 		if (lumPct > 1f)
 		{
 			lumPct -= 1f;
-			num3 = num * lumPct;
+			shift = roomUp * lumPct;
 		}
 		else if (lumPct < 1f)
 		{
 			lumPct = 1f - lumPct;
-			num3 = -num2 * lumPct;
+			shift = -roomDown * lumPct;
 		}
 		else
 		{
 			return sourceColor;
 		}
-		Color white = new Color(0f, 0f, 0f, 0f);
-		white = HSVColorUtility.HSVToRGB(vector.x, vector.y, Mathf.Clamp01(vector.z + num3));
-		white.a = sourceColor.a;
-		return white;
+		Color result = new Color(0f, 0f, 0f, 0f);
+		result = HSVColorUtility.HSVToRGB(hsv.x, hsv.y, Mathf.Clamp01(hsv.z + shift));
+		result.a = sourceColor.a;
+		return result;
 	}
 
 	public Color adjustLumHSVInvert(Color sourceColor, float lumPct)
 	{
 		// This mirrors the percentage around 1, so 1.2 becomes 0.8.
-		float num = 2f - lumPct;
-		return HSVColorUtility.adjustLumHSV(sourceColor, num);
+		return HSVColorUtility.adjustLumHSV(sourceColor, 2f - lumPct);
 	}
 
 	public static Color popLumHSV(Color sourceColor, float popAmt, bool alsoModSat = false)
 	{
-		Vector3 vector = new Vector3(0f, 0f, 0f);
-		HSVColorUtility.RGBToHSV(sourceColor, out vector.x, out vector.y, out vector.z);
-		Color white = new Color(0f, 0f, 0f, 0f);
-		white = HSVColorUtility.HSVToRGB(vector.x, vector.y, Mathf.Clamp01(vector.z + popAmt));
-		white.a = sourceColor.a;
+		Vector3 hsv = new Vector3(0f, 0f, 0f);
+		HSVColorUtility.RGBToHSV(sourceColor, out hsv.x, out hsv.y, out hsv.z);
+		Color result = new Color(0f, 0f, 0f, 0f);
+		result = HSVColorUtility.HSVToRGB(hsv.x, hsv.y, Mathf.Clamp01(hsv.z + popAmt));
+		result.a = sourceColor.a;
 		if (alsoModSat)
 		{
 			// Brightness that overflows past 1 is taken off saturation, so a strong pop washes the
 			// colour toward white.
-			float num = 0f;
-			if (vector.z + popAmt > 1f)
+			float overflow = 0f;
+			if (hsv.z + popAmt > 1f)
 			{
-				num = vector.z + popAmt - 1f;
+				overflow = hsv.z + popAmt - 1f;
 			}
-			Vector3 vector2 = new Vector3(0f, 0f, 0f);
-			HSVColorUtility.RGBToHSV(white, out vector2.x, out vector2.y, out vector2.z);
-			white = HSVColorUtility.HSVToRGB(vector2.x, Mathf.Clamp01(vector2.y - num), vector2.z);
+			Vector3 resultHSV = new Vector3(0f, 0f, 0f);
+			HSVColorUtility.RGBToHSV(result, out resultHSV.x, out resultHSV.y, out resultHSV.z);
+			result = HSVColorUtility.HSVToRGB(resultHSV.x, Mathf.Clamp01(resultHSV.y - overflow), resultHSV.z);
 		}
-		return white;
+		return result;
 	}
 
 	public static Color adjustSatHSV(Color sourceColor, float satPct)
 	{
-		Vector3 vector = new Vector3(0f, 0f, 0f);
-		HSVColorUtility.RGBToHSV(sourceColor, out vector.x, out vector.y, out vector.z);
+		Vector3 hsv = new Vector3(0f, 0f, 0f);
+		HSVColorUtility.RGBToHSV(sourceColor, out hsv.x, out hsv.y, out hsv.z);
 		// Works the same way as adjustLumHSV, but on saturation.
-		float num = 1f - vector.y;
-		float num2 = vector.y;
-		float num3 = 1f;
+		float roomUp = 1f - hsv.y;
+		float roomDown = hsv.y;
+		float shift = 1f;
 		if (satPct > 1f)
 		{
 			satPct -= 1f;
-			num3 = num * satPct;
+			shift = roomUp * satPct;
 		}
 		else if (satPct < 1f)
 		{
 			satPct = 1f - satPct;
-			num3 = -num2 * satPct;
+			shift = -roomDown * satPct;
 		}
 		else
 		{
 			return sourceColor;
 		}
-		Color white = new Color(0f, 0f, 0f, 0f);
-		white = HSVColorUtility.HSVToRGB(vector.x, Mathf.Clamp01(vector.y + num3), vector.z);
-		white.a = sourceColor.a;
-		return white;
+		Color result = new Color(0f, 0f, 0f, 0f);
+		result = HSVColorUtility.HSVToRGB(hsv.x, Mathf.Clamp01(hsv.y + shift), hsv.z);
+		result.a = sourceColor.a;
+		return result;
 	}
 
 	public static Color OffsetHue(Color sourceColor, float offsetPct)
 	{
-		Vector3 vector = new Vector3(0f, 0f, 0f);
-		HSVColorUtility.RGBToHSV(sourceColor, out vector.x, out vector.y, out vector.z);
-		float num = vector.x;
-		num += offsetPct;
+		Vector3 hsv = new Vector3(0f, 0f, 0f);
+		HSVColorUtility.RGBToHSV(sourceColor, out hsv.x, out hsv.y, out hsv.z);
+		float hue = hsv.x;
+		hue += offsetPct;
 		// Wraps values above 1 and below 0 back into the 0..1 range.
-		if (num > 1f)
+		if (hue > 1f)
 		{
-			num = Mathf.Clamp01(num - 1f);
+			hue = Mathf.Clamp01(hue - 1f);
 		}
-		else if (num < 0f)
+		else if (hue < 0f)
 		{
-			num = Mathf.Clamp01(num + 1f);
+			hue = Mathf.Clamp01(hue + 1f);
 		}
-		Color white = new Color(0f, 0f, 0f, 0f);
-		white = HSVColorUtility.HSVToRGB(num, vector.y, vector.z);
-		white.a = sourceColor.a;
-		return white;
+		Color result = new Color(0f, 0f, 0f, 0f);
+		result = HSVColorUtility.HSVToRGB(hue, hsv.y, hsv.z);
+		result.a = sourceColor.a;
+		return result;
 	}
 
 	public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
@@ -211,21 +210,21 @@ public class HSVColorUtility : MonoBehaviour
 		V = dominantcolor;
 		if (V != 0f)
 		{
-			float num = 0f;
+			float min = 0f;
 			if (colorone > colortwo)
 			{
-				num = colortwo;
+				min = colortwo;
 			}
 			else
 			{
-				num = colorone;
+				min = colorone;
 			}
-			float num2 = V - num;
-			if (num2 != 0f)
+			float chroma = V - min;
+			if (chroma != 0f)
 			{
-				S = num2 / V;
+				S = chroma / V;
 				// The hue is computed in sixths, then divided by 6 and wrapped into 0..1.
-				H = offset + (colorone - colortwo) / num2;
+				H = offset + (colorone - colortwo) / chroma;
 			}
 			else
 			{
@@ -257,61 +256,61 @@ public class HSVColorUtility : MonoBehaviour
 		{
 			return Color.black;
 		}
-		Color black = Color.black;
-		float num = H * 6f;
-		int num2 = Mathf.FloorToInt(num);
-		float num3 = num - num2;
-		float num4 = V * (1f - S);
-		float num5 = V * (1f - S * num3);
-		float num6 = V * (1f - S * (1f - num3));
+		Color rgb = Color.black;
+		float scaledHue = H * 6f;
+		int sector = Mathf.FloorToInt(scaledHue);
+		float fraction = scaledHue - sector;
+		float low = V * (1f - S);
+		float falling = V * (1f - S * fraction);
+		float rising = V * (1f - S * (1f - fraction));
 		// The index is shifted by one so that a hue just below 0 (case 0) or at or above 1 (cases
 		// 6 and 7) still maps to a colour; a hue outside those cases leaves black.
-		switch (num2 + 1)
+		switch (sector + 1)
 		{
 		case 0:
-			black.r = V;
-			black.g = num4;
-			black.b = num5;
+			rgb.r = V;
+			rgb.g = low;
+			rgb.b = falling;
 			break;
 		case 1:
-			black.r = V;
-			black.g = num6;
-			black.b = num4;
+			rgb.r = V;
+			rgb.g = rising;
+			rgb.b = low;
 			break;
 		case 2:
-			black.r = num5;
-			black.g = V;
-			black.b = num4;
+			rgb.r = falling;
+			rgb.g = V;
+			rgb.b = low;
 			break;
 		case 3:
-			black.r = num4;
-			black.g = V;
-			black.b = num6;
+			rgb.r = low;
+			rgb.g = V;
+			rgb.b = rising;
 			break;
 		case 4:
-			black.r = num4;
-			black.g = num5;
-			black.b = V;
+			rgb.r = low;
+			rgb.g = falling;
+			rgb.b = V;
 			break;
 		case 5:
-			black.r = num6;
-			black.g = num4;
-			black.b = V;
+			rgb.r = rising;
+			rgb.g = low;
+			rgb.b = V;
 			break;
 		case 6:
-			black.r = V;
-			black.g = num4;
-			black.b = num5;
+			rgb.r = V;
+			rgb.g = low;
+			rgb.b = falling;
 			break;
 		case 7:
-			black.r = V;
-			black.g = num6;
-			black.b = num4;
+			rgb.r = V;
+			rgb.g = rising;
+			rgb.b = low;
 			break;
 		}
-		black.r = Mathf.Clamp(black.r, 0f, 1f);
-		black.g = Mathf.Clamp(black.g, 0f, 1f);
-		black.b = Mathf.Clamp(black.b, 0f, 1f);
-		return black;
+		rgb.r = Mathf.Clamp(rgb.r, 0f, 1f);
+		rgb.g = Mathf.Clamp(rgb.g, 0f, 1f);
+		rgb.b = Mathf.Clamp(rgb.b, 0f, 1f);
+		return rgb;
 	}
 }
