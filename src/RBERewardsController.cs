@@ -80,40 +80,39 @@ public class RBERewardsController : PopupContentScreen
     {
         mEntryCellList.Clear();
         // Which list is counted depends on the mode, and the loop below must index that same list.
-        int num = ((mPanelMode != RBEPanelMode.Milestone) ? mSegmentData.LeaderboardReward.LeaderboardEntries.Count : mSegmentData.MilestoneReward.MilestoneEntries.Count);
-        float num2;
+        int entryCount = ((mPanelMode != RBEPanelMode.Milestone) ? mSegmentData.LeaderboardReward.LeaderboardEntries.Count : mSegmentData.MilestoneReward.MilestoneEntries.Count);
+        float tileHeight;
         if (mPanelMode == RBEPanelMode.Milestone)
         {
             simpleScroller.SetCellViewPrefab(RewardsTileMilestone);
-            LayoutElement component = RewardsTileMilestone.GetComponent<LayoutElement>();
-            num2 = 136f;
+            LayoutElement tileLayout = RewardsTileMilestone.GetComponent<LayoutElement>();
+            tileHeight = 136f;
         }
         else
         {
             simpleScroller.SetCellViewPrefab(RewardsTileLeaderboard);
-            LayoutElement component2 = RewardsTileLeaderboard.GetComponent<LayoutElement>();
-            num2 = component2.preferredHeight;
+            tileHeight = RewardsTileLeaderboard.GetComponent<LayoutElement>().preferredHeight;
         }
         // Milestone tiles use a fixed height of 136, while leaderboard tiles take the prefab's
         // preferred height.
-        simpleScroller.SetTileSize(new Vector2(0f, num2));
+        simpleScroller.SetTileSize(new Vector2(0f, tileHeight));
         // Both template prefabs are switched on while cells are set up, then switched off again at
         // the end of this method.
         RewardsTileMilestone.SetActive(value: true);
         RewardsTileLeaderboard.SetActive(value: true);
         // Cells are built from the last entry to the first, so cell 0 holds the highest index.
-        for (int num3 = num - 1; num3 >= 0; num3--)
+        for (int entryIndex = entryCount - 1; entryIndex >= 0; entryIndex--)
         {
             RBERewardTileCell rBERewardTileCell = new RBERewardTileCell();
-            rBERewardTileCell.index = num3;
+            rBERewardTileCell.index = entryIndex;
             // Leaderboard entries are sorted by LeaderboardMin, highest first, and this happens
             // even in milestone mode. The sort must finish before the indexing below.
             mSegmentData.LeaderboardReward.LeaderboardEntries.Sort((RBELeaderboardEntry a, RBELeaderboardEntry b) => b.LeaderboardMin.CompareTo(a.LeaderboardMin));
-            rBERewardTileCell.BoardEntry = ((mPanelMode != RBEPanelMode.Milestone) ? mSegmentData.LeaderboardReward.LeaderboardEntries[num3] : mSegmentData.MilestoneReward.MilestoneEntries[num3]);
+            rBERewardTileCell.BoardEntry = ((mPanelMode != RBEPanelMode.Milestone) ? mSegmentData.LeaderboardReward.LeaderboardEntries[entryIndex] : mSegmentData.MilestoneReward.MilestoneEntries[entryIndex]);
             rBERewardTileCell.DataPopulateCallback = PopulateRewardEntryTile;
-            rBERewardTileCell.RewardCount = ((mPanelMode != RBEPanelMode.Milestone) ? mSegmentData.LeaderboardReward.LeaderboardEntries[num3].RewardEntries.Count : mSegmentData.MilestoneReward.MilestoneEntries[num3].RewardEntries.Count);
+            rBERewardTileCell.RewardCount = ((mPanelMode != RBEPanelMode.Milestone) ? mSegmentData.LeaderboardReward.LeaderboardEntries[entryIndex].RewardEntries.Count : mSegmentData.MilestoneReward.MilestoneEntries[entryIndex].RewardEntries.Count);
             rBERewardTileCell.PanelMode = mPanelMode;
-            rBERewardTileCell.RewardTileHeight = num2;
+            rBERewardTileCell.RewardTileHeight = tileHeight;
             rBERewardTileCell.ColumnCount = 1;
             mEntryCellList.Add(rBERewardTileCell);
         }
@@ -141,49 +140,49 @@ public class RBERewardsController : PopupContentScreen
     private void SetFocusTile()
     {
         RBEUser rBEUser = Singleton<RBEManager>.Instance.GetRBEUser(mEvent.ID);
-        for (int num = mEntryCellList.Count - 1; num >= 0; num--)
+        for (int cellIndex = mEntryCellList.Count - 1; cellIndex >= 0; cellIndex--)
         {
-            RBERewardTileCell rBERewardTileCell = mEntryCellList[num];
+            RBERewardTileCell rBERewardTileCell = mEntryCellList[cellIndex];
             if (mPanelMode == RBEPanelMode.Milestone)
             {
-                int num2 = ((rBEUser == null) ? 0 : rBEUser.Score);
+                int userScore = ((rBEUser == null) ? 0 : rBEUser.Score);
                 RBEMilestoneEntry rBEMilestoneEntry = rBERewardTileCell.BoardEntry as RBEMilestoneEntry;
                 // If a milestone is claimable, it is focused. Otherwise the next milestone above
                 // the user's score is focused, and a missing user counts as score 0.
-                RBEMilestoneEntry rBEMilestoneEntry2 = ((rBEUser == null) ? null : rBEUser.GetNextClaimable());
-                if (rBEMilestoneEntry2 != null && rBEMilestoneEntry2.MilestonePoint == rBEMilestoneEntry.MilestonePoint)
+                RBEMilestoneEntry nextClaimable = ((rBEUser == null) ? null : rBEUser.GetNextClaimable());
+                if (nextClaimable != null && nextClaimable.MilestonePoint == rBEMilestoneEntry.MilestonePoint)
                 {
                     mFocusedTile = rBERewardTileCell;
-                    mFocusedTileIndex = num;
+                    mFocusedTileIndex = cellIndex;
                 }
-                if (rBEMilestoneEntry2 == null)
+                if (nextClaimable == null)
                 {
-                    RBEMilestoneEntry nextMilestoneEntry = mSegmentData.MilestoneReward.GetNextMilestoneEntry(num2);
+                    RBEMilestoneEntry nextMilestoneEntry = mSegmentData.MilestoneReward.GetNextMilestoneEntry(userScore);
                     if (nextMilestoneEntry != null && nextMilestoneEntry.MilestonePoint == rBEMilestoneEntry.MilestonePoint)
                     {
                         mFocusedTile = rBERewardTileCell;
-                        mFocusedTileIndex = num;
+                        mFocusedTileIndex = cellIndex;
                     }
                 }
                 continue;
             }
-            int num3 = ((rBEUser == null) ? 0 : rBEUser.Rank);
+            int rank = ((rBEUser == null) ? 0 : rBEUser.Rank);
             // Rank 0 means no rank from the RBE user, so the last fetched leaderboard is searched
             // by the player's name instead.
-            if (num3 == 0)
+            if (rank == 0)
             {
                 RBEEntry rBEEntry = Singleton<RBEManager>.Instance.lastRBELeaderboard.LeaderboardEntries.Find((RBEEntry m) => m.UserName == Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.Name);
                 if (rBEEntry != null)
                 {
-                    num3 = rBEEntry.Rank;
+                    rank = rBEEntry.Rank;
                 }
             }
             RBELeaderboardEntry rBELeaderboardEntry = rBERewardTileCell.BoardEntry as RBELeaderboardEntry;
-            RBELeaderboardEntry currentLeaderboardEntry = mSegmentData.LeaderboardReward.GetCurrentLeaderboardEntry(num3);
+            RBELeaderboardEntry currentLeaderboardEntry = mSegmentData.LeaderboardReward.GetCurrentLeaderboardEntry(rank);
             if (currentLeaderboardEntry != null && currentLeaderboardEntry.LeaderboardMin == rBELeaderboardEntry.LeaderboardMin)
             {
                 mFocusedTile = rBERewardTileCell;
-                mFocusedTileIndex = num;
+                mFocusedTileIndex = cellIndex;
             }
         }
     }
@@ -193,19 +192,19 @@ public class RBERewardsController : PopupContentScreen
         RBERewardTileCell rBERewardTileCell = _data as RBERewardTileCell;
         if (_go != null)
         {
-            PVPMilestoneRewardTileScript component = _go.GetComponent<PVPMilestoneRewardTileScript>();
-            RBELeaderboardRewardsTileScript component2 = _go.GetComponent<RBELeaderboardRewardsTileScript>();
-            if (component != null)
+            PVPMilestoneRewardTileScript milestoneTile = _go.GetComponent<PVPMilestoneRewardTileScript>();
+            RBELeaderboardRewardsTileScript leaderboardTile = _go.GetComponent<RBELeaderboardRewardsTileScript>();
+            if (milestoneTile != null)
             {
-                component.Populate(mEvent, rBERewardTileCell, mSegmentData, Color.white, rBERewardTileCell.index, mFocusedTile == rBERewardTileCell);
+                milestoneTile.Populate(mEvent, rBERewardTileCell, mSegmentData, Color.white, rBERewardTileCell.index, mFocusedTile == rBERewardTileCell);
                 // Removing the handler before adding it keeps recycled cell views from running
                 // OnClaimedMilestone more than once.
-                component.onClaimed -= OnClaimedMilestone;
-                component.onClaimed += OnClaimedMilestone;
+                milestoneTile.onClaimed -= OnClaimedMilestone;
+                milestoneTile.onClaimed += OnClaimedMilestone;
             }
-            else if (component2 != null)
+            else if (leaderboardTile != null)
             {
-                component2.Populate(mEvent, (RBELeaderboardEntry)rBERewardTileCell.BoardEntry, mSegmentData);
+                leaderboardTile.Populate(mEvent, (RBELeaderboardEntry)rBERewardTileCell.BoardEntry, mSegmentData);
             }
         }
     }
@@ -222,17 +221,16 @@ public class RBERewardsController : PopupContentScreen
         {
             foreach (GameObject activeCell in simpleScroller.GetActiveCells())
             {
-                PVPMilestoneRewardTileScript component = activeCell.GetComponent<PVPMilestoneRewardTileScript>();
+                PVPMilestoneRewardTileScript milestoneTile = activeCell.GetComponent<PVPMilestoneRewardTileScript>();
                 // This is matched by the focused tile's entry index against the tile's index. A cell without
                 // the tile script gives false here, but the next line still calls it.
-                bool isNext = (bool)component && component.index == mFocusedTile.index;
-                component.RefreshOverlayRBE(isNext, mSegmentData);
+                bool isNext = (bool)milestoneTile && milestoneTile.index == mFocusedTile.index;
+                milestoneTile.RefreshOverlayRBE(isNext, mSegmentData);
             }
             StopCoroutine("DoCenterToFocusedTile");
             StartCoroutine("DoCenterToFocusedTile");
         }
-        RBEEventDetailsController rBEEventDetailsController = Singleton<UIManager>.Instance.TryGetScreen<RBEEventDetailsController>();
-        rBEEventDetailsController.PopulateRewardSection();
+        Singleton<UIManager>.Instance.TryGetScreen<RBEEventDetailsController>().PopulateRewardSection();
     }
 
     private IEnumerator DoCenterToFocusedTile()
