@@ -45,8 +45,8 @@ public class WrestlerClipEventReceiver : MonoBehaviour
             
             // Destroy is deferred to the end of the frame, so clearing the dictionary right after
             // is allowed.
-            foreach (KeyValuePair<string, GameObject> obj in BattlePropsDict) {
-                Destroy(obj.Value);
+            foreach (KeyValuePair<string, GameObject> entry in BattlePropsDict) {
+                Destroy(entry.Value);
             }
             BattlePropsDict.Clear();
         }
@@ -57,7 +57,7 @@ public class WrestlerClipEventReceiver : MonoBehaviour
         Singleton<WrestlerFightController>.Instance.OnAnimSequenceCompleted();
     }
 
-    public void SetAbilityProp(bool flag)
+    public void SetAbilityProp(bool active)
     {
         Transform propChild = FindChildObject(mAnim.gameObject.transform, "Ability_Prop");
         if(propChild == null)
@@ -65,7 +65,7 @@ public class WrestlerClipEventReceiver : MonoBehaviour
             return ;
         }
 
-        propChild.gameObject.SetActive(flag);
+        propChild.gameObject.SetActive(active);
     }
 
     public void HideUnhideOBJ(AnimationEvent animationEvent)
@@ -74,23 +74,23 @@ public class WrestlerClipEventReceiver : MonoBehaviour
     }
 
     /// <summary>
-    /// A flag of 0 hides the named child and any other value shows it; the search includes inactive
+    /// A visibility of 0 hides the named child and any other value shows it; the search includes inactive
     /// children, and the result is always null.
     /// </summary>
-    public GameObject HideUnhideOBJ(int flag, string filterName)
+    public GameObject HideUnhideOBJ(int visibility, string filterName)
     {
-        // var: false = hide, true = unhide
+        // visible: false = hide, true = unhide
         Transform propChild = FindChildObject(transform, filterName);
 
-        bool var;
+        bool visible;
 
-        if(flag == 0) 
-            var = false;
+        if(visibility == 0) 
+            visible = false;
         else
-            var = true;
+            visible = true;
 
         if(propChild)
-            propChild.gameObject.SetActive(var);
+            propChild.gameObject.SetActive(visible);
 
         return null;
     }
@@ -170,7 +170,7 @@ public class WrestlerClipEventReceiver : MonoBehaviour
     public void WeaponOn(AnimationEvent animationEvent)
     {
         int weapon_index = animationEvent.intParameter;
-        bool flag = true;
+        bool allowedOnSkin = true;
         // If there is a string parameter, it is a a list of skins that the weapon shouldn't appear on.
         if (animationEvent.stringParameter != string.Empty)
         {
@@ -179,11 +179,11 @@ public class WrestlerClipEventReceiver : MonoBehaviour
             string[] entries = inputParam.Split(splitter);
             foreach(var entry in entries){
                 if(Character_SS_ID.Contains(entry)){
-                    flag = false;
+                    allowedOnSkin = false;
                 }
             }
         }
-        if(flag)
+        if(allowedOnSkin)
         { 
             SwapList list = new SwapList();
             SetWeaponSwapList(weapon_index, out list);
@@ -230,7 +230,7 @@ public class WrestlerClipEventReceiver : MonoBehaviour
     {
         int weapon_index = animationEvent.intParameter;
 
-        bool flag = true;
+        bool allowedOnSkin = true;
         if (animationEvent.stringParameter != string.Empty)
         {
             string inputParam = animationEvent.stringParameter;
@@ -240,12 +240,12 @@ public class WrestlerClipEventReceiver : MonoBehaviour
             {
                 if (Character_SS_ID.Contains(entry))
                 {
-                    flag = false;
+                    allowedOnSkin = false;
                 }
             }
         }
 
-        if (flag)
+        if (allowedOnSkin)
         {
             SwapList list = new SwapList();
             SetWeaponSwapList(weapon_index, out list);
@@ -268,7 +268,7 @@ public class WrestlerClipEventReceiver : MonoBehaviour
     public void WeaponVFXOn(AnimationEvent animationEvent)
     {
         int weapon_index = animationEvent.intParameter;
-        bool flag = true;
+        bool allowedOnSkin = true;
         if (animationEvent.stringParameter != string.Empty)
         {
             string inputParam = animationEvent.stringParameter;
@@ -278,12 +278,12 @@ public class WrestlerClipEventReceiver : MonoBehaviour
             {
                 if (Character_SS_ID.Contains(entry))
                 {
-                    flag = false;
+                    allowedOnSkin = false;
                 }
             }
         }
 
-        if (flag)
+        if (allowedOnSkin)
         {
             SwapList list = new SwapList();
             SetWeaponSwapList(weapon_index, out list);
@@ -306,7 +306,7 @@ public class WrestlerClipEventReceiver : MonoBehaviour
     {
         int weapon_index = animationEvent.intParameter;
 
-        bool flag = true;
+        bool allowedOnSkin = true;
         if (animationEvent.stringParameter != string.Empty)
         {
             string inputParam = animationEvent.stringParameter;
@@ -316,12 +316,12 @@ public class WrestlerClipEventReceiver : MonoBehaviour
             {
                 if (Character_SS_ID.Contains(entry))
                 {
-                    flag = false;
+                    allowedOnSkin = false;
                 }
             }
         }
 
-        if (flag)
+        if (allowedOnSkin)
         {
             SwapList list = new SwapList();
             SetWeaponSwapList(weapon_index, out list);
@@ -341,17 +341,15 @@ public class WrestlerClipEventReceiver : MonoBehaviour
 
     public void PlayIndexedLeaf(AnimationEvent animationEvent)
     {
-        int indexvar = animationEvent.intParameter;
+        int leafIndex = animationEvent.intParameter;
         // For example a parameter of 2 fires "Leaf_Trigger_2".
-        string trigger = "Leaf_Trigger_" + indexvar;
-        mAnim.SetTrigger(trigger);
+        mAnim.SetTrigger("Leaf_Trigger_" + leafIndex);
     }
 
     public void PlayLeaf(AnimationEvent animationEvent)
     {
         string leafState = animationEvent.stringParameter;
-        string trigger = "Leaf_" + leafState;
-        mAnim.SetTrigger(trigger);
+        mAnim.SetTrigger("Leaf_" + leafState);
     }
 
     public void PlayIndexedVFX(AnimationEvent animationEvent)
@@ -699,10 +697,10 @@ public class WrestlerClipEventReceiver : MonoBehaviour
         // the matching value.
         if (System.Enum.IsDefined(typeof(FacialAnimTrigger), trigger))
         {
-            FacialAnimTrigger t = (FacialAnimTrigger)System.Enum.Parse(typeof(FacialAnimTrigger), trigger);
+            FacialAnimTrigger facialTrigger = (FacialAnimTrigger)System.Enum.Parse(typeof(FacialAnimTrigger), trigger);
 
             mAnim.SetTrigger("FacialAnim_Trigger");
-            mAnim.SetInteger("FacialAnim_ID", (int)t);
+            mAnim.SetInteger("FacialAnim_ID", (int)facialTrigger);
         }
     }
 
@@ -719,18 +717,18 @@ public class WrestlerClipEventReceiver : MonoBehaviour
 
     public void SetNamedBoolean(AnimationEvent animationEvent)
     {
-        bool var = false;
+        bool value = false;
         if(animationEvent.intParameter != 0)
         {
-            var = true;
+            value = true;
         }
 
-        mAnim.SetBool(animationEvent.stringParameter, var);
+        mAnim.SetBool(animationEvent.stringParameter, value);
 
         // A non-zero float also copies the bool to the camera align node.
         if (animationEvent.floatParameter != 0)
         {
-            Singleton<WrestlerFightCamera>.Instance.StyleCam.CamAlignNodeAnim.SetBool(animationEvent.stringParameter, var);
+            Singleton<WrestlerFightCamera>.Instance.StyleCam.CamAlignNodeAnim.SetBool(animationEvent.stringParameter, value);
         }
     }
 	
