@@ -87,10 +87,10 @@ public class RewardTileScript : MonoBehaviour
         }
     }
 
-    public void SetButtonInteractive(bool _tf)
+    public void SetButtonInteractive(bool interactive)
     {
-        SelectButton.interactable = _tf;
-        ButtonScale.enabled = _tf;
+        SelectButton.interactable = interactive;
+        ButtonScale.enabled = interactive;
     }
 
     public void SetMilestoneTicks(int req1, int req2, int req3)
@@ -111,16 +111,16 @@ public class RewardTileScript : MonoBehaviour
             {
                 MilestoneTexts[2].text = req3.ToString();
             }
-            float x = MilestoneAnchors[0].localPosition.x;
-            float x2 = MilestoneAnchors[1].localPosition.x;
+            float maxGemsX = MilestoneAnchors[0].localPosition.x;
+            float zeroGemsX = MilestoneAnchors[1].localPosition.x;
             // SmoothStep runs from anchor 1 at zero gems to anchor 0 at MaxLootGemCount, so ticks
             // are eased rather than spaced linearly; req/Max of 0.5 lands midway.
-            float x3 = Mathf.SmoothStep(x2, x, req1 / (float)MaxLootGemCount);
-            float x4 = Mathf.SmoothStep(x2, x, req2 / (float)MaxLootGemCount);
-            float x5 = Mathf.SmoothStep(x2, x, req3 / (float)MaxLootGemCount);
-            MilestoneTicks[0].localPosition = new Vector3(x3, MilestoneTicks[0].localPosition.y, MilestoneTicks[0].localPosition.z);
-            MilestoneTicks[1].localPosition = new Vector3(x4, MilestoneTicks[1].localPosition.y, MilestoneTicks[1].localPosition.z);
-            MilestoneTicks[2].localPosition = new Vector3(x5, MilestoneTicks[2].localPosition.y, MilestoneTicks[2].localPosition.z);
+            float tick1X = Mathf.SmoothStep(zeroGemsX, maxGemsX, req1 / (float)MaxLootGemCount);
+            float tick2X = Mathf.SmoothStep(zeroGemsX, maxGemsX, req2 / (float)MaxLootGemCount);
+            float tick3X = Mathf.SmoothStep(zeroGemsX, maxGemsX, req3 / (float)MaxLootGemCount);
+            MilestoneTicks[0].localPosition = new Vector3(tick1X, MilestoneTicks[0].localPosition.y, MilestoneTicks[0].localPosition.z);
+            MilestoneTicks[1].localPosition = new Vector3(tick2X, MilestoneTicks[1].localPosition.y, MilestoneTicks[1].localPosition.z);
+            MilestoneTicks[2].localPosition = new Vector3(tick3X, MilestoneTicks[2].localPosition.y, MilestoneTicks[2].localPosition.z);
         }
     }
 
@@ -138,7 +138,7 @@ public class RewardTileScript : MonoBehaviour
         mAnimAmount = _anim_amount;
         Reward = entry;
         Sprite sprite = null;
-        bool flag = false;
+        bool iconLoaded = false;
         if ((bool)RarityParent)
         {
             RarityParent.SetActive(false);
@@ -160,7 +160,7 @@ public class RewardTileScript : MonoBehaviour
         {
             if (entry.ItemRewarded.Poster != null)
             {
-                flag = true;
+                iconLoaded = true;
                 LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadOnDemandLooseTextureToImage(entry.ItemRewarded.Poster.PosterTexture, Icon, null, null, retryOnError: false, disableProgressBar: true, null, 0.5f);
                 SetRarityStars(entry.ItemRewarded.Poster);
             }
@@ -170,7 +170,7 @@ public class RewardTileScript : MonoBehaviour
             }
             else if (entry.ItemRewarded.Currency != null)
             {
-                flag = true;
+                iconLoaded = true;
                 sprite = null;
                 if ((bool)Icon)
                 {
@@ -178,14 +178,14 @@ public class RewardTileScript : MonoBehaviour
                 }
             }
         }
-        // flag marks that the icon has already been drawn, so the plain sprite fallback is used
+        // iconLoaded marks that the icon has already been drawn, so the plain sprite fallback is used
         // only when nothing was loaded.
-        if (!flag && entry.ItemRewarded != null)
+        if (!iconLoaded && entry.ItemRewarded != null)
         {
-            flag = true;
+            iconLoaded = true;
             entry.ItemRewarded.LoadItemTextureToImage(Icon);
         }
-        if (!flag && (bool)Icon && (bool)sprite)
+        if (!iconLoaded && (bool)Icon && (bool)sprite)
         {
             Icon.sprite = sprite;
         }
@@ -255,7 +255,7 @@ public class RewardTileScript : MonoBehaviour
 
     private void SetRarityStars(PosterData poster)
     {
-        int num = 0;
+        int rarity = 0;
         if (poster.WrestlerToRecruit == null)
         {
             return;
@@ -264,16 +264,16 @@ public class RewardTileScript : MonoBehaviour
         {
             RarityParent.SetActive(true);
         }
-        num = poster.Rarity;
+        rarity = poster.Rarity;
         for (int i = 0; i < RarityStars.Length; i++)
         {
-            RarityStars[i].SetActive(num > i);
-            if (num > i)
+            RarityStars[i].SetActive(rarity > i);
+            if (rarity > i)
             {
-                Image component = RarityStars[i].GetComponent<Image>();
-                if ((bool)component)
+                Image starImage = RarityStars[i].GetComponent<Image>();
+                if ((bool)starImage)
                 {
-                    component.sprite = Singleton<SharedSpritesHolder>.Instance.GetRarityStarSprite(0);
+                    starImage.sprite = Singleton<SharedSpritesHolder>.Instance.GetRarityStarSprite(0);
                 }
             }
         }
@@ -294,17 +294,17 @@ public class RewardTileScript : MonoBehaviour
                 }
                 // The level's full span is earned plus remaining XP; 40 earned with 60 remaining
                 // displays "40 / 100".
-                int num = xPLevelData.mXPEarnedWithinCurrentLevel + xPLevelData.mRemainingXPToLevelUp;
-                string arg = string.Format(CultureInfo.CurrentCulture, "{0} / {1}", xPLevelData.mXPEarnedWithinCurrentLevel.ToString(), num.ToString());
+                int levelSpan = xPLevelData.mXPEarnedWithinCurrentLevel + xPLevelData.mRemainingXPToLevelUp;
+                string xpText = string.Format(CultureInfo.CurrentCulture, "{0} / {1}", xPLevelData.mXPEarnedWithinCurrentLevel.ToString(), levelSpan.ToString());
                 // Without a separate delta label the added amount is appended to the main text
                 // instead.
                 if ((bool)Amount && !AmountDelta)
                 {
-                    Amount.text = arg + " (+ " + RewardAdded.ToString() + ")";
+                    Amount.text = xpText + " (+ " + RewardAdded.ToString() + ")";
                 }
                 else if ((bool)Amount && (bool)AmountDelta)
                 {
-                    Amount.text = arg;
+                    Amount.text = xpText;
                     AmountDelta.text = "+" + RewardAdded.ToString();
                 }
                 if ((bool)CurrencyFillBar)
