@@ -169,11 +169,9 @@ public class TourTileScript : MonoBehaviour
 		{
 			// Dark variants scale RGB by ThemeColorDarkFrac, e.g. (0.8, 0.4, 0.2) at 0.25 becomes
 			// (0.2, 0.1, 0.05); alpha is reset to 1 by this constructor.
-			Color color = new Color(_color.r * this.ThemeColorDarkFrac, _color.g * this.ThemeColorDarkFrac, _color.b * this.ThemeColorDarkFrac);
-			themeColorImagesDark[i].color = color;
+			themeColorImagesDark[i].color = new Color(_color.r * this.ThemeColorDarkFrac, _color.g * this.ThemeColorDarkFrac, _color.b * this.ThemeColorDarkFrac);
 		}
-		Color color2 = new Color(_color.r * this.ThemeColorDarkFrac, _color.g * this.ThemeColorDarkFrac, _color.b * this.ThemeColorDarkFrac);
-		this.StatusTextBG.color = color2;
+		this.StatusTextBG.color = new Color(_color.r * this.ThemeColorDarkFrac, _color.g * this.ThemeColorDarkFrac, _color.b * this.ThemeColorDarkFrac);
 	}
 
 	/// <summary>
@@ -214,11 +212,10 @@ public class TourTileScript : MonoBehaviour
 		{
 			while (enumerator.MoveNext())
 			{
-				object obj = enumerator.Current;
-				Dictionary<string, object> dictionary = obj as Dictionary<string, object>;
-				bool isBossNode = TFUtils.LoadBool(dictionary, "b", false);
+				Dictionary<string, object> node = enumerator.Current as Dictionary<string, object>;
+				bool isBossNode = TFUtils.LoadBool(node, "b", false);
 				// Nodes with no id are treated as "Q1".
-				string nodeId = TFUtils.LoadString(dictionary, "nid", "Q1");
+				string nodeId = TFUtils.LoadString(node, "nid", "Q1");
 				if (isBossNode)
 				{
 					MapNodeTemplateData mapNodeTemplateData = DataManager<MapNodeTemplateDataManager, MapNodeTemplateData>.Instance.GetData(league.ID, true);
@@ -233,9 +230,8 @@ public class TourTileScript : MonoBehaviour
 				{
 					// Drops the first character of ids like "Q7" to get 7; ids that fail to parse
 					// count as 0.
-					string s = nodeId.Remove(0, 1);
 					int questIndex = 0;
-					int.TryParse(s, out questIndex);
+					int.TryParse(nodeId.Remove(0, 1), out questIndex);
 					if (highestQuestIndex < questIndex)
 					{
 						highestQuestIndex = questIndex;
@@ -254,18 +250,17 @@ public class TourTileScript : MonoBehaviour
 	/// Returns true only when the node maps to quest data for the current difficulty; the boss
 	/// counts as defeated once that quest has any stars.
 	/// </summary>
-	private bool GetBossInfo(string _id, MapNodeTemplateData _temp)
+	private bool GetBossInfo(string _id, MapNodeTemplateData _template)
 	{
-		if (_temp.MapNodesAssignDict.ContainsKey(_id))
+		if (_template.MapNodesAssignDict.ContainsKey(_id))
 		{
-			MapNodeClass mapNodeClass = _temp.MapNodesAssignDict[_id];
+			MapNodeClass mapNodeClass = _template.MapNodesAssignDict[_id];
 			QuestData dataWithDifficulty = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty(mapNodeClass.qid, Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetGameDifficulty());
 			if (dataWithDifficulty != null)
 			{
 				this.Cell.BossWrestler = DataManager<WrestlerDataManager, WrestlerData>.Instance.GetData(dataWithDifficulty.SetLoadout.WrestlerID, true);
 				WrestlerItem wrestlerItem = new WrestlerItem(dataWithDifficulty.SetLoadout);
-				GemType mainGemType = wrestlerItem.GetMainGemType();
-				this.BossGemColor = this.GetColorFromGem(mainGemType);
+				this.BossGemColor = this.GetColorFromGem(wrestlerItem.GetMainGemType());
 				int starCount = 0;
 				Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.GetQuestStarCount(Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetGameDifficulty(), dataWithDifficulty, out starCount);
 				this.defeatedBoss = (starCount > 0);
@@ -302,11 +297,11 @@ public class TourTileScript : MonoBehaviour
 		return result;
 	}
 
-	private bool GetRecommendedTalentInfo(string _id, MapNodeTemplateData _temp)
+	private bool GetRecommendedTalentInfo(string _id, MapNodeTemplateData _template)
 	{
-		if (_temp.MapNodesAssignDict.ContainsKey(_id))
+		if (_template.MapNodesAssignDict.ContainsKey(_id))
 		{
-			MapNodeClass mapNodeClass = _temp.MapNodesAssignDict[_id];
+			MapNodeClass mapNodeClass = _template.MapNodesAssignDict[_id];
 			QuestData dataWithDifficulty = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty(mapNodeClass.qid, Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetGameDifficulty());
 			if (dataWithDifficulty != null)
 			{
