@@ -250,10 +250,10 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 			UnityEngine.Transform child = base.gameObject.transform.GetChild(i);
 			if (child != null)
 			{
-				UnityEngine.GameObject gameObject = child.gameObject;
-				if (Regex.IsMatch(gameObject.name, "_Root$"))
+				UnityEngine.GameObject childObject = child.gameObject;
+				if (Regex.IsMatch(childObject.name, "_Root$"))
 				{
-					this.mRoot = gameObject;
+					this.mRoot = childObject;
 					break;
 				}
 			}
@@ -372,24 +372,24 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 			base.gameObject.SendMessage("MenuInitializeFunc", null, UnityEngine.SendMessageOptions.DontRequireReceiver);
 			this.mNeedInitialize = false;
 		}
-		bool flag = false;
+		bool rootVisible = false;
 		if (this.mRoot != null && this.mRoot.activeInHierarchy)
 		{
-			flag = true;
+			rootVisible = true;
 		}
 		// Tweens and show messages are skipped when the root is already visible, so re-showing an
 		// open menu does not replay the animation.
-		if (_depth >= 0 && !flag)
+		if (_depth >= 0 && !rootVisible)
 		{
 			if (this.ShowTweens != null)
 			{
 				UITweenController[] showTweens = this.ShowTweens;
 				for (int i = 0; i < showTweens.Length; i++)
 				{
-					UITweenController uITweenController = showTweens[i];
-					if (uITweenController != null)
+					UITweenController tween = showTweens[i];
+					if (tween != null)
 					{
-						uITweenController.Play();
+						tween.Play();
 					}
 				}
 				if (this.ShowTweens.Length > 0)
@@ -398,24 +398,24 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 				}
 			}
 			base.gameObject.SendMessage("MenuShowFunc", null, UnityEngine.SendMessageOptions.DontRequireReceiver);
-			foreach (UnityEngine.Transform transform in base.gameObject.transform)
+			foreach (UnityEngine.Transform child in base.gameObject.transform)
 			{
-				transform.gameObject.SendMessage("MenuShowFunc", null, UnityEngine.SendMessageOptions.DontRequireReceiver);
+				child.gameObject.SendMessage("MenuShowFunc", null, UnityEngine.SendMessageOptions.DontRequireReceiver);
 			}
 		}
 		if (_depth > 0 && this.mSubMenues != null)
 		{
-			foreach (MenuBaseScript current in this.mSubMenues)
+			foreach (MenuBaseScript subMenu in this.mSubMenues)
 			{
-				if(current != null && current.Type == CurrentMenu)
+				if(subMenu != null && subMenu.Type == CurrentMenu)
 				{
-					current.ShowMenuWithLayerDepth(_depth - 1);
+					subMenu.ShowMenuWithLayerDepth(_depth - 1);
 				}
 			}
 		}
 		if (_depth == 0)
 		{
-			bool flag2 = true;
+			bool recordThisMenu = true;
 			// When a default tab exists, the history records the tab rather than this menu.
 			if (this.mTabMenues != null && this.CurrentTabMenu != MenuType.None)
 			{
@@ -424,10 +424,10 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 				{
 					menuBase.ShowTabMenu();
 					MisaFen.Singleton<BottomMenuController>.Instance.SetMenuHistory(menuBase, false);
-					flag2 = false;
+					recordThisMenu = false;
 				}
 			}
-			if (flag2)
+			if (recordThisMenu)
 			{
 				MisaFen.Singleton<BottomMenuController>.Instance.SetMenuHistory(this, false);
 			}
@@ -463,11 +463,11 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 		MenuBaseScript menuBase = MisaFen.Singleton<BottomMenuController>.Instance.GetMenuBase(this.MenuParent);
 		if (menuBase != null && menuBase.mTabMenues != null)
 		{
-			foreach (MenuBaseScript current in menuBase.mTabMenues)
+			foreach (MenuBaseScript tabMenu in menuBase.mTabMenues)
 			{
-				if (this.MenuType != current.MenuType && current.IsActive)
+				if (this.MenuType != tabMenu.MenuType && tabMenu.IsActive)
 				{
-					current.Hide();
+					tabMenu.Hide();
 				}
 			}
 			// The current tab is only updated when the parent already has one. A parent with no
@@ -487,10 +487,10 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 			UITweenController[] showTweens = this.ShowTweens;
 			for (int i = 0; i < showTweens.Length; i++)
 			{
-				UITweenController uITweenController = showTweens[i];
-				if (uITweenController != null)
+				UITweenController tween = showTweens[i];
+				if (tween != null)
 				{
-					uITweenController.Play();
+					tween.Play();
 				}
 			}
 		}
@@ -503,10 +503,10 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 			UITweenController[] hideTweens = this.HideTweens;
 			for (int i = 0; i < hideTweens.Length; i++)
 			{
-				UITweenController uITweenController = hideTweens[i];
-				if (uITweenController != null)
+				UITweenController tween = hideTweens[i];
+				if (tween != null)
 				{
-					uITweenController.Play();
+					tween.Play();
 				}
 			}
 		}
@@ -539,10 +539,10 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 				UITweenController[] showTweens = this.ShowTweens;
 				for (int i = 0; i < showTweens.Length; i++)
 				{
-					UITweenController uITweenController = showTweens[i];
-					if (uITweenController != null)
+					UITweenController tween = showTweens[i];
+					if (tween != null)
 					{
-						uITweenController.Play();
+						tween.Play();
 					}
 				}
 			}
@@ -550,11 +550,11 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 		}
 		if (_depth > 0 && this.mSubMenues != null)
 		{
-			foreach (MenuBaseScript current in this.mSubMenues)
+			foreach (MenuBaseScript subMenu in this.mSubMenues)
 			{
-				if (current != null && current.Type == CurrentMenu)
+				if (subMenu != null && subMenu.Type == CurrentMenu)
 				{
-					current.ShowMenuWithLayerDepthForceTween(_depth - 1);
+					subMenu.ShowMenuWithLayerDepthForceTween(_depth - 1);
 				}
 			}
 		}
@@ -572,21 +572,21 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 	{
 		if (this.mSubMenues != null)
 		{
-			foreach (MenuBaseScript current in this.mSubMenues)
+			foreach (MenuBaseScript subMenu in this.mSubMenues)
 			{
-				if (current != null)
+				if (subMenu != null)
 				{
-					current.Hide();
+					subMenu.Hide();
 				}
 			}
 		}
 		if (this.mTabMenues != null)
 		{
-			foreach (MenuBaseScript current in this.mTabMenues)
+			foreach (MenuBaseScript tabMenu in this.mTabMenues)
 			{
-				if (current != null)
+				if (tabMenu != null)
 				{
-					current.Hide();
+					tabMenu.Hide();
 				}
 			}
 		}
@@ -601,23 +601,23 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 		}
 		// Hide effects run only when the root is visible, unless AlwaysPlayShowTween forces them.
 		// Children are hidden either way.
-		bool flag = true;
+		bool playHideEffects = true;
 		if (this.mRoot == null)
 		{
-			flag = false;
+			playHideEffects = false;
 		}
 		else
 		{
 			if (!this.mRoot.activeInHierarchy)
 			{
-				flag = false;
+				playHideEffects = false;
 			}
 		}
 		if (this.AlwaysPlayShowTween)
 		{
-			flag = true;
+			playHideEffects = true;
 		}
-		if (flag)
+		if (playHideEffects)
 		{
 			base.gameObject.SendMessage("MenuHideFunc", null, UnityEngine.SendMessageOptions.DontRequireReceiver);
 			// A menu with AutoHide set to false gets its hide message, but its hide tweens do not
@@ -627,10 +627,10 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 				UITweenController[] hideTweens = this.HideTweens;
 				for (int i = 0; i < hideTweens.Length; i++)
 				{
-					UITweenController uITweenController = hideTweens[i];
-					if (uITweenController != null)
+					UITweenController tween = hideTweens[i];
+					if (tween != null)
 					{
-						uITweenController.Play();
+						tween.Play();
 					}
 				}
 			}
@@ -638,21 +638,21 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 		}
 		if (this.mSubMenues != null)
 		{
-			foreach (MenuBaseScript current in this.mSubMenues)
+			foreach (MenuBaseScript subMenu in this.mSubMenues)
 			{
-				if (current != null)
+				if (subMenu != null)
 				{
-					current.Hide();
+					subMenu.Hide();
 				}
 			}
 		}
 		if (this.mTabMenues != null)
 		{
-			foreach (MenuBaseScript current2 in this.mTabMenues)
+			foreach (MenuBaseScript tabMenu in this.mTabMenues)
 			{
-				if (current2 != null)
+				if (tabMenu != null)
 				{
-					current2.Hide();
+					tabMenu.Hide();
 				}
 			}
 		}
@@ -670,22 +670,22 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 		if (this.mRoot == null)
 			this.GetRootGameObject();
 
-		bool flag = true;
+		bool playHideEffects = true;
 		if (this.mRoot == null)
 		{
-			flag = false;
+			playHideEffects = false;
 		}
 		else
 		{
 			if (!this.mRoot.activeInHierarchy)
 			{
-				flag = false;
+				playHideEffects = false;
 			}
 		}
 		if (this.AlwaysPlayShowTween)
-			flag = true;
+			playHideEffects = true;
 
-		if (flag)
+		if (playHideEffects)
 		{
 			base.gameObject.SendMessage("MenuHideFunc", null, UnityEngine.SendMessageOptions.DontRequireReceiver);
 			if (this.mAutoHideWhenParentHide && this.HideTweens != null)
@@ -701,21 +701,21 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 
 		if (this.mSubMenues != null)
 		{
-			foreach (MenuBaseScript current in this.mSubMenues)
+			foreach (MenuBaseScript subMenu in this.mSubMenues)
 			{
-				if (current != null)
+				if (subMenu != null)
 				{
-					current.Hide();
+					subMenu.Hide();
 				}
 			}
 		}
 		if (this.mTabMenues != null)
 		{
-			foreach (MenuBaseScript current in this.mTabMenues)
+			foreach (MenuBaseScript tabMenu in this.mTabMenues)
 			{
-				if (current != null)
+				if (tabMenu != null)
 				{
-					current.Hide();
+					tabMenu.Hide();
 				}
 			}
 		}
@@ -739,10 +739,10 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 
 	public void EnableRaycaster(bool show)
 	{
-		UnityEngine.UI.GraphicRaycaster component = base.GetComponent<UnityEngine.UI.GraphicRaycaster>();
-		if (component != null)
+		UnityEngine.UI.GraphicRaycaster raycaster = base.GetComponent<UnityEngine.UI.GraphicRaycaster>();
+		if (raycaster != null)
 		{
-			component.enabled = show;
+			raycaster.enabled = show;
 		}
 	}
 
@@ -779,24 +779,22 @@ public class MenuBaseScript : UnityEngine.MonoBehaviour
 	}
 
 	/// <summary>
-	/// Neither array nor its entries are checked for null here.
+	/// Neither tween array nor its entries are checked for null here.
 	/// </summary>
 	public bool CheckMenuTweenActivity()
 	{
-		UITweenController[] array = this.ShowTweens;
-		for (int i = 0; i < array.Length; i++)
+		UITweenController[] tweens = this.ShowTweens;
+		for (int i = 0; i < tweens.Length; i++)
 		{
-			UITweenController uITweenController = array[i];
-			if (uITweenController.AnyTweenPlaying())
+			if (tweens[i].AnyTweenPlaying())
 			{
 				return true;
 			}
 		}
-		array = this.HideTweens;
-		for (int i = 0; i < array.Length; i++)
+		tweens = this.HideTweens;
+		for (int i = 0; i < tweens.Length; i++)
 		{
-			UITweenController uITweenController2 = array[i];
-			if (uITweenController2.AnyTweenPlaying())
+			if (tweens[i].AnyTweenPlaying())
 			{
 				return true;
 			}
