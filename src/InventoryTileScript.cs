@@ -84,21 +84,21 @@ public class InventoryTileScript : MonoBehaviour
 
 	public void SwitchStackDisplay()
 	{
-		bool flag = false;
+		bool isBagToken = false;
 		// Bag tokens show their count as a bubble stack; every other item shows a plain number.
 		if (data is CurrencyData currencyData && currencyData.CurrencyCategory == CurrencyCategoryEnum.BagToken)
 		{
-			flag = true;
+			isBagToken = true;
 		}
 		if (StackObjectBlack != null)
 		{
-			StackObjectBlack.SetActive(!flag);
+			StackObjectBlack.SetActive(!isBagToken);
 		}
 		if (StackSpawner != null)
 		{
-			StackSpawner.gameObject.SetActive(flag);
+			StackSpawner.gameObject.SetActive(isBagToken);
 		}
-		ItemAmount.gameObject.SetActive(!flag);
+		ItemAmount.gameObject.SetActive(!isBagToken);
 	}
 
 	public void SetHighlightActive(bool aActive)
@@ -232,8 +232,7 @@ public class InventoryTileScript : MonoBehaviour
 		bool done = false;
 		while (!done)
 		{
-			bool max = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.IsHealthPackBankMax();
-			if (max)
+			if (Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.IsHealthPackBankMax())
 			{
 				if (HealthPack_Timer != null)
 				{
@@ -242,10 +241,10 @@ public class InventoryTileScript : MonoBehaviour
 			}
 			else
 			{
-				int num = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetTimeToRefillHealthPack();
+				int secondsToRefill = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetTimeToRefillHealthPack();
 				// When the refill time reaches zero, one server refresh starts; RegenTimerUpdating
 				// blocks repeats until it is cleared.
-				if (num <= 0 && !RegenTimerUpdating)
+				if (secondsToRefill <= 0 && !RegenTimerUpdating)
 				{
 					if (base.gameObject.activeInHierarchy)
 					{
@@ -254,7 +253,7 @@ public class InventoryTileScript : MonoBehaviour
 				}
 				else if (HealthPack_Timer != null)
 				{
-					HealthPack_Timer.text = LORNETIALocalization.Get("!!NEW_IN") + PlayerInfoScript.BuildSeasonDaysString(num);
+					HealthPack_Timer.text = LORNETIALocalization.Get("!!NEW_IN") + PlayerInfoScript.BuildSeasonDaysString(secondsToRefill);
 				}
 			}
 			if ((bool)ItemAmount)
@@ -297,9 +296,9 @@ public class InventoryTileScript : MonoBehaviour
 	{
 		// The flag clears only while the inventory screen exists; a currency update is requested
 		// either way.
-		UIScreen uIScreen = MisaFen.Singleton<UIManager>.Instance.TryGetScreen<InventoryController>();
+		UIScreen inventoryScreen = MisaFen.Singleton<UIManager>.Instance.TryGetScreen<InventoryController>();
 
-		if (uIScreen != null)
+		if (inventoryScreen != null)
 		{
 			RegenTimerUpdating = false;
 		}
@@ -331,12 +330,12 @@ public class InventoryTileScript : MonoBehaviour
 				uint now = UnityExtensions.UnixTimestamp(TFUtils.ServerTimeUtc);
 				// Clamped to zero to stop unsigned wrap-around, e.g. next 100, now 130 gives 0,
 				// not a huge value.
-				int value = (int)((nextTicketT <= now) ? 0 : (nextTicketT - now));
-				if (value > 0)
+				int secondsLeft = (int)((nextTicketT <= now) ? 0 : (nextTicketT - now));
+				if (secondsLeft > 0)
 				{
 					// Not null-checked here; it is set only when HealthPack_Timer is set.
 					HealthPackTimerObject.SetActive(value: true);
-					HealthPack_Timer.text = LORNETIALocalization.Get("!!NEW_IN") + PlayerInfoScript.BuildSeasonDaysString(value);
+					HealthPack_Timer.text = LORNETIALocalization.Get("!!NEW_IN") + PlayerInfoScript.BuildSeasonDaysString(secondsLeft);
 				}
 				else
 				{
@@ -364,8 +363,7 @@ public class InventoryTileScript : MonoBehaviour
 			int count = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetCurrencyAmount("FactionToken");
 			// Max is judged locally from RegenerationMax, e.g. a count of 5 with a max of 5 shows
 			// MAX.
-			bool max = count >= cdata.RegenerationMax;
-			if (max)
+			if (count >= cdata.RegenerationMax)
 			{
 				if (HealthPack_Timer != null)
 				{
@@ -378,12 +376,12 @@ public class InventoryTileScript : MonoBehaviour
 			}
 			else
 			{
-				int num = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetTimeToRefillRegenerationCurrency("FactionToken", cdata.RegenerationTimeInMin);
+				int secondsToRefill = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetTimeToRefillRegenerationCurrency("FactionToken", cdata.RegenerationTimeInMin);
 				if (HealthPackTimerObject != null)
 				{
 					// A negative time starts a refresh each second, since this path does not check
 					// RegenTimerUpdating.
-					if (num < 0)
+					if (secondsToRefill < 0)
 					{
 						HealthPackTimerObject.SetActive(value: false);
 						if (base.gameObject.activeInHierarchy)
@@ -395,7 +393,7 @@ public class InventoryTileScript : MonoBehaviour
 					{
 						if (HealthPack_Timer != null)
 						{
-							HealthPack_Timer.text = LORNETIALocalization.Get("!!NEW_IN") + PlayerInfoScript.BuildSeasonDaysString(num);
+							HealthPack_Timer.text = LORNETIALocalization.Get("!!NEW_IN") + PlayerInfoScript.BuildSeasonDaysString(secondsToRefill);
 						}
 						HealthPackTimerObject.SetActive(value: true);
 					}
