@@ -100,40 +100,36 @@ public class WPPVEProgressionData
 	private void DeserializeAlreadyCollectedItems(object[] nodeArray)
 	{
 		this.AlreadyCollectedItems.Clear();
-		foreach (object obj in nodeArray)
+		foreach (object node in nodeArray)
 		{
-			string item = (string)obj;
-			this.AlreadyCollectedItems.Add(item);
+			this.AlreadyCollectedItems.Add((string)node);
 		}
 	}
 
 	private void DeserializeCompletedMapNodes(List<string> _list, object[] nodeArray)
 	{
 		_list.Clear();
-		foreach (object obj in nodeArray)
+		foreach (object node in nodeArray)
 		{
-			string item = (string)obj;
-			_list.Add(item);
+			_list.Add((string)node);
 		}
 	}
 
 	private void DeserializeUnlockedAndNeverPlayedMapNodes(List<string> _list, object[] nodeArray)
 	{
 		_list.Clear();
-		foreach (object obj in nodeArray)
+		foreach (object node in nodeArray)
 		{
-			string item = (string)obj;
-			_list.Add(item);
+			_list.Add((string)node);
 		}
 	}
 
 	private void DeserializeUnlockedMapNodes(List<string> _list, object[] nodeArray)
 	{
 		_list.Clear();
-		foreach (object obj in nodeArray)
+		foreach (object node in nodeArray)
 		{
-			string item = (string)obj;
-			_list.Add(item);
+			_list.Add((string)node);
 		}
 	}
 
@@ -186,42 +182,38 @@ public class WPPVEProgressionData
 	/// </summary>
 	private int ParseQuest(string book_id, string difficulty_id, string league_id, string quest_id, List<string> new_list, Dictionary<string, object> quest_dict, Dictionary<string, object> league_dict)
 	{
-		Dictionary<string, object> orAddDictionary = this.GetOrAddDictionary(league_dict, quest_id);
-		int num = 0;
+		Dictionary<string, object> quest_node = this.GetOrAddDictionary(league_dict, quest_id);
+		int star = 0;
 		if (quest_dict.ContainsKey("opponent_damage"))
 		{
-			List<float> value = TFUtils.LoadList<float>(quest_dict, "opponent_damage");
-			orAddDictionary["opponent_damage"] = value;
-			num = -1;
+			quest_node["opponent_damage"] = TFUtils.LoadList<float>(quest_dict, "opponent_damage");
+			star = -1;
 		}
 		if (quest_dict.ContainsKey("winner_ids"))
 		{
-			List<string> value2 = TFUtils.LoadList<string>(quest_dict, "winner_ids");
-			orAddDictionary["winner_ids"] = value2;
+			quest_node["winner_ids"] = TFUtils.LoadList<string>(quest_dict, "winner_ids");
 		}
 		if (quest_dict.ContainsKey("played"))
 		{
-			int value3 = TFUtils.LoadInt(quest_dict, "played");
-			orAddDictionary["played"] = value3;
+			quest_node["played"] = TFUtils.LoadInt(quest_dict, "played");
 		}
 		if (quest_dict.ContainsKey("refresh_time"))
 		{
-			string value4 = TFUtils.LoadString(quest_dict, "refresh_time");
-			orAddDictionary["refresh_time"] = value4;
+			quest_node["refresh_time"] = TFUtils.LoadString(quest_dict, "refresh_time");
 		}
 		// The "new" list takes priority over any "stars" the server sent, so a quest listed as new
 		// is always stored with star -1.
 		if (new_list != null && new_list.Contains(quest_id))
 		{
-			num = -1;
-			orAddDictionary["star"] = num;
+			star = -1;
+			quest_node["star"] = star;
 		}
 		else if (quest_dict.ContainsKey("stars"))
 		{
-			num = Convert.ToInt32(quest_dict["stars"]);
-			orAddDictionary["star"] = num;
+			star = Convert.ToInt32(quest_dict["stars"]);
+			quest_node["star"] = star;
 		}
-		return num;
+		return star;
 	}
 
 	/// <summary>
@@ -232,18 +224,16 @@ public class WPPVEProgressionData
 	private bool ParseLeague(string book_id, string difficulty_id, string league_id, Dictionary<string, object> league_dict, Dictionary<string, object> difficulty_dict)
 	{
 		List<string> new_list = TFUtils.TryLoadList<string>(league_dict, "new");
-		Dictionary<string, object> orAddDictionary = this.GetOrAddDictionary(difficulty_dict, league_id);
+		Dictionary<string, object> league_node = this.GetOrAddDictionary(difficulty_dict, league_id);
 		// Existing values are replaced, so the same league can be merged into one target more
 		// than once.
 		if (league_dict.ContainsKey("character_ids"))
 		{
-			List<string> value = TFUtils.TryLoadList<string>(league_dict, "character_ids");
-			orAddDictionary["character_ids"] = value;
+			league_node["character_ids"] = TFUtils.TryLoadList<string>(league_dict, "character_ids");
 		}
 		if (league_dict.ContainsKey("total_talent"))
 		{
-			int value2 = TFUtils.LoadInt(league_dict, "total_talent");
-			orAddDictionary["total_talent"] = value2;
+			league_node["total_talent"] = TFUtils.LoadInt(league_dict, "total_talent");
 		}
 		if (league_dict.ContainsKey("unique_id"))
 		{
@@ -257,27 +247,26 @@ public class WPPVEProgressionData
 		}
 		if (league_dict.ContainsKey("quests"))
 		{
-			Dictionary<string, object> dictionary = league_dict["quests"] as Dictionary<string, object>;
-			int num = 0;
-			foreach (string text in dictionary.Keys)
+			Dictionary<string, object> quests = league_dict["quests"] as Dictionary<string, object>;
+			int starred_count = 0;
+			foreach (string quest_id in quests.Keys)
 			{
-				Dictionary<string, object> dictionary2 = dictionary[text] as Dictionary<string, object>;
-				int num2 = this.ParseQuest(book_id, difficulty_id, league_id, text, new_list, dictionary2, orAddDictionary);
-				if (num2 > 0)
+				Dictionary<string, object> quest_dict = quests[quest_id] as Dictionary<string, object>;
+				if (this.ParseQuest(book_id, difficulty_id, league_id, quest_id, new_list, quest_dict, league_node) > 0)
 				{
-					num++;
+					starred_count++;
 				}
 			}
-			LeagueData data = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(league_id, true);
-			if (data != null)
+			LeagueData league = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(league_id, true);
+			if (league != null)
 			{
 				// difficulty_id here is the mapped index ("0", "1" or "2") from difficulty_map,
 				// not the server's name for the difficulty.
-				int num3 = Convert.ToInt32(difficulty_id);
-				if (data.QuestsWithDifficulty != null)
+				int difficulty_index = Convert.ToInt32(difficulty_id);
+				if (league.QuestsWithDifficulty != null)
 				{
-					int count = data.QuestsWithDifficulty[num3].Count;
-					if (num >= count)
+					int count = league.QuestsWithDifficulty[difficulty_index].Count;
+					if (starred_count >= count)
 					{
 						return true;
 					}
@@ -295,33 +284,31 @@ public class WPPVEProgressionData
 	{
 		if (difficulty_dict.ContainsKey("leagues"))
 		{
-			bool flag = true;
-			Dictionary<string, object> dictionary = difficulty_dict["leagues"] as Dictionary<string, object>;
-			Dictionary<string, object> dictionary2 = null;
-			Dictionary<string, object> dictionary3 = null;
+			bool heading_per_league = true;
+			Dictionary<string, object> leagues = difficulty_dict["leagues"] as Dictionary<string, object>;
+			Dictionary<string, object> difficulty_node = null;
+			Dictionary<string, object> completed_list = null;
 			if (head_dict != null)
 			{
-				dictionary2 = this.GetOrAddDictionary(head_dict, difficulty_id);
-				dictionary3 = this.GetOrAddDictionary(dictionary2, "completed_list");
-				flag = false;
+				difficulty_node = this.GetOrAddDictionary(head_dict, difficulty_id);
+				completed_list = this.GetOrAddDictionary(difficulty_node, "completed_list");
+				heading_per_league = false;
 			}
-			foreach (string text in dictionary.Keys)
+			foreach (string league_id in leagues.Keys)
 			{
-				if (flag)
+				if (heading_per_league)
 				{
-					string dictHeadingFromLeague = this.GetDictHeadingFromLeague(text);
-					head_dict = this.GetOrAddDictionary(base_dict, dictHeadingFromLeague);
-					dictionary2 = this.GetOrAddDictionary(head_dict, difficulty_id);
-					dictionary3 = this.GetOrAddDictionary(dictionary2, "completed_list");
+					head_dict = this.GetOrAddDictionary(base_dict, this.GetDictHeadingFromLeague(league_id));
+					difficulty_node = this.GetOrAddDictionary(head_dict, difficulty_id);
+					completed_list = this.GetOrAddDictionary(difficulty_node, "completed_list");
 				}
-				Dictionary<string, object> league_dict = dictionary[text] as Dictionary<string, object>;
-				bool flag2 = this.ParseLeague(book_id, difficulty_id, text, league_dict, dictionary2);
-				if (flag2)
+				Dictionary<string, object> league_dict = leagues[league_id] as Dictionary<string, object>;
+				if (this.ParseLeague(book_id, difficulty_id, league_id, league_dict, difficulty_node))
 				{
 					// A league already in completed_list keeps its existing count.
-					if (!dictionary3.ContainsKey(text))
+					if (!completed_list.ContainsKey(league_id))
 					{
-						dictionary3.Add(text, 1);
+						completed_list.Add(league_id, 1);
 					}
 				}
 			}
@@ -351,14 +338,14 @@ public class WPPVEProgressionData
 	{
 		if (book_dict.ContainsKey("difficulties"))
 		{
-			Dictionary<string, object> dictionary = book_dict["difficulties"] as Dictionary<string, object>;
-			foreach (string key in dictionary.Keys)
+			Dictionary<string, object> difficulties = book_dict["difficulties"] as Dictionary<string, object>;
+			foreach (string key in difficulties.Keys)
 			{
-				Dictionary<string, object> dictionary2 = dictionary[key] as Dictionary<string, object>;
-				if (dictionary2.ContainsKey("leagues"))
+				Dictionary<string, object> difficulty_dict = difficulties[key] as Dictionary<string, object>;
+				if (difficulty_dict.ContainsKey("leagues"))
 				{
-					Dictionary<string, object> dictionary3 = dictionary2["leagues"] as Dictionary<string, object>;
-					foreach (string league_id in dictionary3.Keys)
+					Dictionary<string, object> leagues = difficulty_dict["leagues"] as Dictionary<string, object>;
+					foreach (string league_id in leagues.Keys)
 					{
 						return this.GetDictHeadingFromLeague(league_id);
 					}
@@ -373,21 +360,20 @@ public class WPPVEProgressionData
 	/// </summary>
 	private void ParseBook(Dictionary<string, object> base_dict, string book_id, List<string> new_books, Dictionary<string, object> book_dict)
 	{
-		Dictionary<string, object> dictionary = null;
+		Dictionary<string, object> head_dict = null;
 		if (book_id != "Default")
 		{
-			string dictHeading = this.GetDictHeading(book_id, book_dict);
-			dictionary = this.GetOrAddDictionary(base_dict, dictHeading);
+			head_dict = this.GetOrAddDictionary(base_dict, this.GetDictHeading(book_id, book_dict));
 		}
 		if (book_dict.ContainsKey("difficulties"))
 		{
-			Dictionary<string, object> dictionary2 = book_dict["difficulties"] as Dictionary<string, object>;
-			foreach (string key in dictionary2.Keys)
+			Dictionary<string, object> difficulties = book_dict["difficulties"] as Dictionary<string, object>;
+			foreach (string key in difficulties.Keys)
 			{
-				Dictionary<string, object> dictionary3 = dictionary2[key] as Dictionary<string, object>;
+				Dictionary<string, object> difficulty_dict = difficulties[key] as Dictionary<string, object>;
 				// Server difficulty names must be one of the difficulty_map keys. Any other name
 				// throws KeyNotFoundException.
-				this.ParseDifficulty(base_dict, book_id, WPPVEProgressionData.difficulty_map[key], dictionary3, dictionary);
+				this.ParseDifficulty(base_dict, book_id, WPPVEProgressionData.difficulty_map[key], difficulty_dict, head_dict);
 			}
 		}
 	}
@@ -402,37 +388,35 @@ public class WPPVEProgressionData
 		List<string> new_books = TFUtils.TryLoadList<string>(dict, "new");
 		if (dict.ContainsKey("books"))
 		{
-			Dictionary<string, object> dictionary = dict["books"] as Dictionary<string, object>;
-			foreach (string book_id in dictionary.Keys)
+			Dictionary<string, object> books = dict["books"] as Dictionary<string, object>;
+			foreach (string book_id in books.Keys)
 			{
-				Dictionary<string, object> book_dict = dictionary[book_id] as Dictionary<string, object>;
+				Dictionary<string, object> book_dict = books[book_id] as Dictionary<string, object>;
 				this.ParseBook(this.MapNodeStatus, book_id, new_books, book_dict);
 			}
 		}
 		if (dict.ContainsKey("lte_persistent_data"))
 		{
-			Dictionary<string, object> dictionary2 = dict["lte_persistent_data"] as Dictionary<string, object>;
-			if (dictionary2 != null && dictionary2.ContainsKey("books"))
+			Dictionary<string, object> persistent_data = dict["lte_persistent_data"] as Dictionary<string, object>;
+			if (persistent_data != null && persistent_data.ContainsKey("books"))
 			{
-				Dictionary<string, object> dictionary3 = dictionary2["books"] as Dictionary<string, object>;
-				foreach (string book_id2 in dictionary3.Keys)
+				Dictionary<string, object> persistent_books = persistent_data["books"] as Dictionary<string, object>;
+				foreach (string book_id in persistent_books.Keys)
 				{
-					Dictionary<string, object> book_dict2 = dictionary3[book_id2] as Dictionary<string, object>;
-					this.ParseBook(this.MapNodePersistentStatus, book_id2, new_books, book_dict2);
+					Dictionary<string, object> book_dict = persistent_books[book_id] as Dictionary<string, object>;
+					this.ParseBook(this.MapNodePersistentStatus, book_id, new_books, book_dict);
 				}
 			}
 		}
 		if (dict.ContainsKey("last_active_quest"))
 		{
-			List<string> list = TFUtils.LoadList<string>(dict, "last_active_quest");
 			// Only the last entry of the server list is kept. An empty list makes Enumerable.Last
 			// throw InvalidOperationException.
-			this.LastActiveQuest = Enumerable.Last<string>(list);
+			this.LastActiveQuest = Enumerable.Last<string>(TFUtils.LoadList<string>(dict, "last_active_quest"));
 		}
 		if (dict.ContainsKey("last_active_quest_main"))
 		{
-			List<string> list2 = TFUtils.LoadList<string>(dict, "last_active_quest_main");
-			this.LastActiveQuestMain = Enumerable.Last<string>(list2);
+			this.LastActiveQuestMain = Enumerable.Last<string>(TFUtils.LoadList<string>(dict, "last_active_quest_main"));
 		}
 	}
 
@@ -454,23 +438,23 @@ public class WPPVEProgressionData
 	/// </summary>
 	public void RefreshPVEProgress(MessageCallback callback = null)
 	{
-		TFServerOp pveprogress = Multiplayer.Multiplayer.GetPVEProgress(Singleton<SessionManager>.Instance.theSession, callback);
-		Singleton<ICMultiplayer>.Instance.BlockTillMessage(ICMPMessageType.GET_PVE_PROGRESS, null, pveprogress);
-		pveprogress.Execute();
+		TFServerOp serverOp = Multiplayer.Multiplayer.GetPVEProgress(Singleton<SessionManager>.Instance.theSession, callback);
+		Singleton<ICMultiplayer>.Instance.BlockTillMessage(ICMPMessageType.GET_PVE_PROGRESS, null, serverOp);
+		serverOp.Execute();
 	}
 
 	private void SetIntToTargetObject(object _o, string _key, int _value)
 	{
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)_o;
-		if (dictionary != null)
+		Dictionary<string, object> node = (Dictionary<string, object>)_o;
+		if (node != null)
 		{
-			if (!dictionary.ContainsKey(_key))
+			if (!node.ContainsKey(_key))
 			{
-				dictionary.Add(_key, _value);
+				node.Add(_key, _value);
 			}
 			else
 			{
-				dictionary[_key] = _value;
+				node[_key] = _value;
 			}
 		}
 	}
@@ -482,36 +466,35 @@ public class WPPVEProgressionData
 	/// </summary>
 	private object GetTargetObject(object _o, string _type, bool _add)
 	{
-		object obj = null;
+		object child = null;
 		if (_o == null)
 		{
-			return obj;
+			return child;
 		}
 		// A non-dictionary _o makes this cast throw InvalidCastException; the null check below
 		// only catches null.
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)_o;
-		if (dictionary != null)
+		Dictionary<string, object> node = (Dictionary<string, object>)_o;
+		if (node != null)
 		{
-			if (!dictionary.ContainsKey(_type))
+			if (!node.ContainsKey(_type))
 			{
 				if (_add)
 				{
-					obj = new Dictionary<string, object>();
-					dictionary.Add(_type, obj);
+					child = new Dictionary<string, object>();
+					node.Add(_type, child);
 				}
 			}
 			else
 			{
-				obj = dictionary[_type];
+				child = node[_type];
 			}
 		}
-		return obj;
+		return child;
 	}
 
 	public void AddQuestToCompList(int _difficulty, string _quest, int _starCount = -1)
 	{
-		QuestData dataWithDifficulty = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty(_quest, _difficulty);
-		this.AddQuestToCompList(_difficulty, dataWithDifficulty, _starCount);
+		this.AddQuestToCompList(_difficulty, DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty(_quest, _difficulty), _starCount);
 	}
 
 	/// <summary>
@@ -525,14 +508,14 @@ public class WPPVEProgressionData
 			return;
 		}
 		string key = "ts";
-		long num = TFUtils.ServerTimeUtc.UnixTimestamp();
+		long now = TFUtils.ServerTimeUtc.UnixTimestamp();
 		if (!_o.ContainsKey(key))
 		{
-			_o.Add(key, num);
+			_o.Add(key, now);
 		}
 		else
 		{
-			_o[key] = num;
+			_o[key] = now;
 		}
 	}
 
@@ -562,19 +545,19 @@ public class WPPVEProgressionData
 		{
 			return false;
 		}
-		object targetObject = this.GetTargetObject(_sourceDict, _quest.League.QuestLine.ToString(), true);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(_sourceDict, _quest.League.QuestLine.ToString(), true);
+		if (questlineNode == null)
 		{
 			return false;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), true);
-		object targetObject3 = this.GetTargetObject(targetObject2, _quest.League.ID, false);
-		object targetObject4 = this.GetTargetObject(targetObject3, _quest.ID, false);
-		if (targetObject4 == null)
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), true);
+		object leagueNode = this.GetTargetObject(difficultyNode, _quest.League.ID, false);
+		object questNode = this.GetTargetObject(leagueNode, _quest.ID, false);
+		if (questNode == null)
 		{
 			return false;
 		}
-		_starCount = this.GetQuestStarCount(targetObject4);
+		_starCount = this.GetQuestStarCount(questNode);
 		return true;
 	}
 
@@ -614,26 +597,24 @@ public class WPPVEProgressionData
 		{
 			return;
 		}
-		object targetObject = this.GetTargetObject(this.MapNodeStatus, _league.QuestLine.ToString(), true);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(this.MapNodeStatus, _league.QuestLine.ToString(), true);
+		if (questlineNode == null)
 		{
 			return;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), true);
-		object targetObject3 = this.GetTargetObject(targetObject2, "completed_list", true);
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)targetObject3;
-		if (dictionary == null)
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), true);
+		Dictionary<string, object> completedList = (Dictionary<string, object>)this.GetTargetObject(difficultyNode, "completed_list", true);
+		if (completedList == null)
 		{
 			return;
 		}
-		if (!dictionary.ContainsKey(_league.ID))
+		if (!completedList.ContainsKey(_league.ID))
 		{
-			dictionary.Add(_league.ID, 1);
+			completedList.Add(_league.ID, 1);
 		}
 		else
 		{
-			int num = (int)dictionary[_league.ID] + 1;
-			dictionary[_league.ID] = num;
+			completedList[_league.ID] = (int)completedList[_league.ID] + 1;
 		}
 	}
 
@@ -647,15 +628,14 @@ public class WPPVEProgressionData
 		{
 			return false;
 		}
-		object targetObject = this.GetTargetObject(this.MapNodeStatus, _league.QuestLine.ToString(), true);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(this.MapNodeStatus, _league.QuestLine.ToString(), true);
+		if (questlineNode == null)
 		{
 			return false;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), true);
-		object targetObject3 = this.GetTargetObject(targetObject2, "completed_list", false);
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)targetObject3;
-		return dictionary != null && dictionary.ContainsKey(_league.ID);
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), true);
+		Dictionary<string, object> completedList = (Dictionary<string, object>)this.GetTargetObject(difficultyNode, "completed_list", false);
+		return completedList != null && completedList.ContainsKey(_league.ID);
 	}
 
 	/// <summary>
@@ -687,9 +667,9 @@ public class WPPVEProgressionData
 		LeagueData league = _quest.League;
 		if (LeagueDataManager.IsLeagueActive(league))
 		{
-			int num = -1;
-			this.GetQuestStarCount(_diff, _quest, out num);
-			if (num < 1)
+			int starCount = -1;
+			this.GetQuestStarCount(_diff, _quest, out starCount);
+			if (starCount < 1)
 			{
 				this.AddQuestToNewList(_diff, _quest, "clearfirsttime", 1);
 			}
@@ -720,21 +700,20 @@ public class WPPVEProgressionData
 		{
 			return;
 		}
-		object targetObject = this.GetTargetObject(this.MapNodeStatus, _quest.League.QuestLine.ToString(), true);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(this.MapNodeStatus, _quest.League.QuestLine.ToString(), true);
+		if (questlineNode == null)
 		{
 			return;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), true);
-		object targetObject3 = this.GetTargetObject(targetObject2, _quest.League.ID, true);
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)targetObject3;
-		if (dictionary == null)
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), true);
+		Dictionary<string, object> leagueNode = (Dictionary<string, object>)this.GetTargetObject(difficultyNode, _quest.League.ID, true);
+		if (leagueNode == null)
 		{
 			return;
 		}
-		if (dictionary.ContainsKey(_quest.ID))
+		if (leagueNode.ContainsKey(_quest.ID))
 		{
-			dictionary.Remove(_quest.ID);
+			leagueNode.Remove(_quest.ID);
 		}
 	}
 
@@ -753,45 +732,45 @@ public class WPPVEProgressionData
 		{
 			return;
 		}
-		object targetObject = this.GetTargetObject(this.MapNodeStatus, _quest.League.QuestLine.ToString(), true);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(this.MapNodeStatus, _quest.League.QuestLine.ToString(), true);
+		if (questlineNode == null)
 		{
 			return;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), true);
-		object targetObject3 = this.GetTargetObject(targetObject2, _quest.League.ID, true);
-		object targetObject4 = this.GetTargetObject(targetObject3, _quest.ID, true);
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), true);
+		object leagueNode = this.GetTargetObject(difficultyNode, _quest.League.ID, true);
+		object questNode = this.GetTargetObject(leagueNode, _quest.ID, true);
 		// The timestamp sits on the league node, so any quest activity keeps the whole league from
 		// being cleared as stale.
-		this.UpdateTimeStamp((Dictionary<string, object>)targetObject3);
-		this.UpdateQuestStarCount((Dictionary<string, object>)targetObject4, _starCount);
+		this.UpdateTimeStamp((Dictionary<string, object>)leagueNode);
+		this.UpdateQuestStarCount((Dictionary<string, object>)questNode, _starCount);
 		if (_starCount >= 0)
 		{
 			// The next difficulty opens only when every quest of the current difficulty has more
 			// than zero stars. For example, 4 of 4 gives a rate of 1.0 and unlocks; 3 of 4 gives
 			// 0.75 and does not. The config check in CanLeagueUnlock must also allow it.
-			int num = _difficulty + 1;
-			if (num < MiscParams.DifficultyTypeCount && !this.IsLeagueUnlocked(num, _quest.League))
+			int nextDifficulty = _difficulty + 1;
+			if (nextDifficulty < MiscParams.DifficultyTypeCount && !this.IsLeagueUnlocked(nextDifficulty, _quest.League))
 			{
-				int num2;
-				int num3;
-				float num4 = this.LeagueQuestClearNodeRate(_difficulty, _quest.League, out num2, out num3);
-				if (num4 >= 1f && DataManager<MiscParams, DummyData>.Instance.CanLeagueUnlock(num, _quest.League))
+				int questCount;
+				int clearedCount;
+				float clearRate = this.LeagueQuestClearNodeRate(_difficulty, _quest.League, out questCount, out clearedCount);
+				if (clearRate >= 1f && DataManager<MiscParams, DummyData>.Instance.CanLeagueUnlock(nextDifficulty, _quest.League))
 				{
-					this.AddUnlockedLeague(num, _quest.League);
-					this.AddLeagueToNewList(num, _quest.League, "new", 1);
-					Singleton<PVEStackCountManager>.Instance.AddUnseenMap(_quest.League.BookID, _quest.League.ID, num);
+					this.AddUnlockedLeague(nextDifficulty, _quest.League);
+					this.AddLeagueToNewList(nextDifficulty, _quest.League, "new", 1);
+					Singleton<PVEStackCountManager>.Instance.AddUnseenMap(_quest.League.BookID, _quest.League.ID, nextDifficulty);
 					// Leagues inside a book put the "new_difficulty" badge on the book ID; leagues
 					// without a book put it on the league itself.
 					if (!string.IsNullOrEmpty(_quest.League.BookID))
 					{
-						this.AddLeagueToNewList(num, _quest.League.BookID, "new_difficulty", 1);
-						this.SetUnlockFeature("unlock_difficulty", _quest.League.ID, num.ToString());
+						this.AddLeagueToNewList(nextDifficulty, _quest.League.BookID, "new_difficulty", 1);
+						this.SetUnlockFeature("unlock_difficulty", _quest.League.ID, nextDifficulty.ToString());
 					}
 					else
 					{
-						this.AddLeagueToNewList(num, _quest.League, "new_difficulty", 1);
-						this.SetUnlockFeature("unlock_difficulty", _quest.League.ID, num.ToString());
+						this.AddLeagueToNewList(nextDifficulty, _quest.League, "new_difficulty", 1);
+						this.SetUnlockFeature("unlock_difficulty", _quest.League.ID, nextDifficulty.ToString());
 					}
 				}
 			}
@@ -805,28 +784,28 @@ public class WPPVEProgressionData
 					this.AddUnlockedLeague(_difficulty, _quest.UnlockLeagueID);
 					this.AddLeagueToNewList(_difficulty, _quest.UnlockLeagueID, "new", 1);
 					Singleton<PVEStackCountManager>.Instance.AddUnseenMap(_quest.League.BookID, _quest.UnlockLeagueID, _difficulty);
-					// data is used without a null check, so UnlockLeagueID must name a league
+					// unlockedLeague is used without a null check, so UnlockLeagueID must name a league
 					// known to LeagueDataManager.
-					LeagueData data = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(_quest.UnlockLeagueID, true);
+					LeagueData unlockedLeague = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(_quest.UnlockLeagueID, true);
 					// A notice of type "unlock_book" is queued only when the unlocked league
 					// belongs to a different, non-empty book. Otherwise the notice is of type
 					// "unlock_league".
-					if (data.BookID != _quest.League.BookID && !string.IsNullOrEmpty(data.BookID) && !string.IsNullOrEmpty(_quest.League.BookID))
+					if (unlockedLeague.BookID != _quest.League.BookID && !string.IsNullOrEmpty(unlockedLeague.BookID) && !string.IsNullOrEmpty(_quest.League.BookID))
 					{
-						this.SetUnlockFeature("unlock_book", data.BookID, "1");
+						this.SetUnlockFeature("unlock_book", unlockedLeague.BookID, "1");
 					}
 					else
 					{
-						this.SetUnlockFeature("unlock_league", data.ID, "1");
+						this.SetUnlockFeature("unlock_league", unlockedLeague.ID, "1");
 					}
 				}
 			}
-			int num5;
-			int num6;
-			float num7 = this.LeagueQuestCompRate(_difficulty, _quest.League, out num5, out num6, false);
-			int num8;
-			int num9;
-			float num10 = this.LeagueQuestClearNodeRate(_difficulty, _quest.League, out num8, out num9);
+			int maxStars;
+			int earnedStars;
+			float starRate = this.LeagueQuestCompRate(_difficulty, _quest.League, out maxStars, out earnedStars, false);
+			int questCount;
+			int clearedCount;
+			float clearRate = this.LeagueQuestClearNodeRate(_difficulty, _quest.League, out questCount, out clearedCount);
 			// Main leagues are never added to completed_list here. Daily leagues complete when
 			// every quest is cleared. Special, Recurrent and Event leagues need every star. For
 			// example, 4 quests at 3 stars each means 12 of 12.
@@ -835,13 +814,13 @@ public class WPPVEProgressionData
 			case QuestLineEnum.Main:
 				break;
 			case QuestLineEnum.Special:
-				if (num7 >= 1f)
+				if (starRate >= 1f)
 				{
 					this.AddLeagueToCompList(_difficulty, _quest.League);
 				}
 				break;
 			case QuestLineEnum.Daily:
-				if (num10 >= 1f)
+				if (clearRate >= 1f)
 				{
 					this.AddLeagueToCompList(_difficulty, _quest.League);
 					if (this.IsLeagueCompleteAllDifficulties(_quest.League))
@@ -851,13 +830,13 @@ public class WPPVEProgressionData
 				}
 				break;
 			case QuestLineEnum.Recurrent:
-				if (num7 >= 1f)
+				if (starRate >= 1f)
 				{
 					this.AddLeagueToCompList(_difficulty, _quest.League);
 				}
 				break;
 			case QuestLineEnum.Event:
-				if (num7 >= 1f)
+				if (starRate >= 1f)
 				{
 					this.AddLeagueToCompList(_difficulty, _quest.League);
 				}
@@ -871,8 +850,7 @@ public class WPPVEProgressionData
 
 	public void AddQuestToNewList(int _difficulty, string _quest)
 	{
-		QuestData dataWithDifficulty = DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty(_quest, _difficulty);
-		this.AddQuestToNewList(_difficulty, dataWithDifficulty, "new", 1);
+		this.AddQuestToNewList(_difficulty, DataManager<QuestDataManager, QuestData>.Instance.GetDataWithDifficulty(_quest, _difficulty), "new", 1);
 	}
 
 	/// <summary>
@@ -889,18 +867,17 @@ public class WPPVEProgressionData
 		{
 			return;
 		}
-		object targetObject = this.GetTargetObject(this.NewLabelStatus, _quest.League.QuestLine.ToString(), true);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(this.NewLabelStatus, _quest.League.QuestLine.ToString(), true);
+		if (questlineNode == null)
 		{
 			return;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), true);
-		object targetObject3 = this.GetTargetObject(targetObject2, _quest.League.ID, true);
-		object targetObject4 = this.GetTargetObject(targetObject3, _quest.ID, true);
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)targetObject4;
-		if (dictionary != null && !dictionary.ContainsKey(_key))
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), true);
+		object leagueNode = this.GetTargetObject(difficultyNode, _quest.League.ID, true);
+		Dictionary<string, object> questNode = (Dictionary<string, object>)this.GetTargetObject(leagueNode, _quest.ID, true);
+		if (questNode != null && !questNode.ContainsKey(_key))
 		{
-			dictionary.Add(_key, _value);
+			questNode.Add(_key, _value);
 		}
 	}
 
@@ -914,18 +891,17 @@ public class WPPVEProgressionData
 		{
 			return;
 		}
-		object targetObject = this.GetTargetObject(this.NewLabelStatus, _quest.League.QuestLine.ToString(), true);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(this.NewLabelStatus, _quest.League.QuestLine.ToString(), true);
+		if (questlineNode == null)
 		{
 			return;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), true);
-		object targetObject3 = this.GetTargetObject(targetObject2, _quest.League.ID, true);
-		object targetObject4 = this.GetTargetObject(targetObject3, _quest.ID, true);
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)targetObject4;
-		if (dictionary != null && dictionary.ContainsKey(_key))
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), true);
+		object leagueNode = this.GetTargetObject(difficultyNode, _quest.League.ID, true);
+		Dictionary<string, object> questNode = (Dictionary<string, object>)this.GetTargetObject(leagueNode, _quest.ID, true);
+		if (questNode != null && questNode.ContainsKey(_key))
 		{
-			dictionary.Remove(_key);
+			questNode.Remove(_key);
 		}
 	}
 
@@ -976,8 +952,7 @@ public class WPPVEProgressionData
 		}
 		else
 		{
-			int num = TFUtils.LoadInt(questDictInStatusList, "played");
-			_remaining = _quest.ReplayLimit - num;
+			_remaining = _quest.ReplayLimit - TFUtils.LoadInt(questDictInStatusList, "played");
 		}
 		return true;
 	}
@@ -996,15 +971,14 @@ public class WPPVEProgressionData
 		{
 			return null;
 		}
-		object targetObject = this.GetTargetObject(_dict, _quest.League.QuestLine.ToString(), true);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(_dict, _quest.League.QuestLine.ToString(), true);
+		if (questlineNode == null)
 		{
 			return null;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), _autoadd);
-		object targetObject3 = this.GetTargetObject(targetObject2, _quest.League.ID, _autoadd);
-		object targetObject4 = this.GetTargetObject(targetObject3, _quest.ID, _autoadd);
-		return (Dictionary<string, object>)targetObject4;
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), _autoadd);
+		object leagueNode = this.GetTargetObject(difficultyNode, _quest.League.ID, _autoadd);
+		return (Dictionary<string, object>)this.GetTargetObject(leagueNode, _quest.ID, _autoadd);
 	}
 
 	public Dictionary<string, object> GetLeagueDictInNewList(int _difficulty, LeagueData _league, bool _autoadd)
@@ -1023,14 +997,13 @@ public class WPPVEProgressionData
 		{
 			return null;
 		}
-		object targetObject = this.GetTargetObject(_dict, _league.QuestLine.ToString(), _autoadd);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(_dict, _league.QuestLine.ToString(), _autoadd);
+		if (questlineNode == null)
 		{
 			return null;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), _autoadd);
-		object targetObject3 = this.GetTargetObject(targetObject2, _league.ID, _autoadd);
-		return (Dictionary<string, object>)targetObject3;
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), _autoadd);
+		return (Dictionary<string, object>)this.GetTargetObject(difficultyNode, _league.ID, _autoadd);
 	}
 
 	/// <summary>
@@ -1041,65 +1014,64 @@ public class WPPVEProgressionData
 	/// </summary>
 	public void ClearLimitedTimeLeagueProgress()
 	{
-		List<string> list = new List<string>();
-		list.Add(QuestLineEnum.Daily.ToString());
-		list.Add(QuestLineEnum.Recurrent.ToString());
-		list.Add(QuestLineEnum.Event.ToString());
+		List<string> questlines = new List<string>();
+		questlines.Add(QuestLineEnum.Daily.ToString());
+		questlines.Add(QuestLineEnum.Recurrent.ToString());
+		questlines.Add(QuestLineEnum.Event.ToString());
 		for (int i = 0; i < MiscParams.DifficultyTypeCount; i++)
 		{
-			List<string> list2 = new List<string>();
-			foreach (string text in list)
+			List<string> staleLeagues = new List<string>();
+			foreach (string questline in questlines)
 			{
-				object targetObject = this.GetTargetObject(this.MapNodeStatus, text, false);
-				if (targetObject != null)
+				object questlineNode = this.GetTargetObject(this.MapNodeStatus, questline, false);
+				if (questlineNode != null)
 				{
-					object targetObject2 = this.GetTargetObject(targetObject, i.ToString(), false);
-					Dictionary<string, object> dictionary = (Dictionary<string, object>)targetObject2;
-					if (dictionary != null)
+					Dictionary<string, object> difficultyNode = (Dictionary<string, object>)this.GetTargetObject(questlineNode, i.ToString(), false);
+					if (difficultyNode != null)
 					{
-						using (Dictionary<string, object>.Enumerator enumerator2 = dictionary.GetEnumerator())
+						using (Dictionary<string, object>.Enumerator enumerator = difficultyNode.GetEnumerator())
 						{
-							while (enumerator2.MoveNext())
+							while (enumerator.MoveNext())
 							{
-								KeyValuePair<string, object> keyValuePair = enumerator2.Current;
+								KeyValuePair<string, object> keyValuePair = enumerator.Current;
 								// "completed_list" sits alongside the league nodes but is not a
 								// league, so it is skipped.
 								if (!(keyValuePair.Key == "completed_list"))
 								{
-									string key = keyValuePair.Key;
-									LeagueData data = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(key, true);
+									string leagueId = keyValuePair.Key;
+									LeagueData league = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(leagueId, true);
 									// Leagues that LeagueDataManager no longer knows are kept.
-									if (data != null)
+									if (league != null)
 									{
-										if (!data.Active)
+										if (!league.Active)
 										{
-											list2.Add(key);
+											staleLeagues.Add(leagueId);
 										}
 										else
 										{
-											Dictionary<string, object> dictionary2 = (Dictionary<string, object>)keyValuePair.Value;
-											if (dictionary2 != null && dictionary2.ContainsKey("ts"))
+											Dictionary<string, object> leagueNode = (Dictionary<string, object>)keyValuePair.Value;
+											if (leagueNode != null && leagueNode.ContainsKey("ts"))
 											{
-												ulong num = TFUtils.ServerTimeUtc.UnixTimestamp();
-												long num2 = (long)num;
-												long num3 = (long)num;
-												// If "ts" cannot be converted to a number, num3 stays
+												ulong serverNow = TFUtils.ServerTimeUtc.UnixTimestamp();
+												long now = (long)serverNow;
+												long stamp = (long)serverNow;
+												// If "ts" cannot be converted to a number, stamp stays
 												// equal to now. The age test then fails and the league
 												// is kept.
 												try
 												{
-													num3 = Convert.ToInt64(dictionary2["ts"]);
+													stamp = Convert.ToInt64(leagueNode["ts"]);
 												}
 												catch
 												{
 												}
-												// The num2 > num3 check keeps a stamp from the
+												// The now > stamp check keeps a stamp from the
 												// future from counting as old. For example, now
 												// 1,000,000 and ts 400,000 give 600,000 > 518,400,
 												// so the league is removed.
-												if (num2 > num3 && num2 - num3 > 518400L)
+												if (now > stamp && now - stamp > 518400L)
 												{
-													list2.Add(key);
+													staleLeagues.Add(leagueId);
 												}
 											}
 										}
@@ -1108,11 +1080,11 @@ public class WPPVEProgressionData
 							}
 						}
 					}
-					foreach (string key2 in list2)
+					foreach (string leagueId in staleLeagues)
 					{
-						dictionary.Remove(key2);
+						difficultyNode.Remove(leagueId);
 					}
-					list2.Clear();
+					staleLeagues.Clear();
 				}
 			}
 		}
@@ -1124,33 +1096,32 @@ public class WPPVEProgressionData
 	/// </summary>
 	public void Debug_ClearAllLimitedTimeLeagueProgress()
 	{
-		List<string> list = new List<string>();
-		list.Add(QuestLineEnum.Daily.ToString());
-		list.Add(QuestLineEnum.Recurrent.ToString());
-		list.Add(QuestLineEnum.Event.ToString());
+		List<string> questlines = new List<string>();
+		questlines.Add(QuestLineEnum.Daily.ToString());
+		questlines.Add(QuestLineEnum.Recurrent.ToString());
+		questlines.Add(QuestLineEnum.Event.ToString());
 		string text = Json.Serialize(this.MapNodeStatus);
 		for (int i = 0; i < MiscParams.DifficultyTypeCount; i++)
 		{
-			List<string> list2 = new List<string>();
-			foreach (string text2 in list)
+			List<string> keysToRemove = new List<string>();
+			foreach (string questline in questlines)
 			{
-				object targetObject = this.GetTargetObject(this.MapNodeStatus, text2, false);
-				if (targetObject != null)
+				object questlineNode = this.GetTargetObject(this.MapNodeStatus, questline, false);
+				if (questlineNode != null)
 				{
-					object targetObject2 = this.GetTargetObject(targetObject, i.ToString(), false);
-					Dictionary<string, object> dictionary = (Dictionary<string, object>)targetObject2;
-					if (dictionary != null)
+					Dictionary<string, object> difficultyNode = (Dictionary<string, object>)this.GetTargetObject(questlineNode, i.ToString(), false);
+					if (difficultyNode != null)
 					{
-						foreach (KeyValuePair<string, object> keyValuePair in dictionary)
+						foreach (KeyValuePair<string, object> keyValuePair in difficultyNode)
 						{
-							list2.Add(keyValuePair.Key);
+							keysToRemove.Add(keyValuePair.Key);
 						}
 					}
-					foreach (string key in list2)
+					foreach (string key in keysToRemove)
 					{
-						dictionary.Remove(key);
+						difficultyNode.Remove(key);
 					}
-					list2.Clear();
+					keysToRemove.Clear();
 				}
 			}
 		}
@@ -1170,20 +1141,20 @@ public class WPPVEProgressionData
 			{
 				// Entries whose value is not a dictionary are skipped through the failed cast
 				// instead of aborting the loop.
-				Dictionary<string, object> dictionary = null;
+				Dictionary<string, object> questNode = null;
 				try
 				{
-					dictionary = (Dictionary<string, object>)keyValuePair.Value;
+					questNode = (Dictionary<string, object>)keyValuePair.Value;
 				}
 				catch
 				{
 					continue;
 				}
-				if (dictionary != null)
+				if (questNode != null)
 				{
-					if (dictionary.ContainsKey(_key))
+					if (questNode.ContainsKey(_key))
 					{
-						dictionary.Remove(_key);
+						questNode.Remove(_key);
 					}
 				}
 			}
@@ -1208,17 +1179,17 @@ public class WPPVEProgressionData
 	}
 
 	/// <summary>
-	/// The non-short-circuit ordering (call first, then || flag) makes every type get cleared. The
+	/// The non-short-circuit ordering (call first, then || anyCleared) makes every type get cleared. The
 	/// save runs only when something actually changed.
 	/// </summary>
 	public void ClearAllUnlockFeatures()
 	{
-		bool flag = false;
-		flag = (this.ClearAllUnlockFeatures("unlock_book") || flag);
-		flag = (this.ClearAllUnlockFeatures("unlock_league") || flag);
-		flag = (this.ClearAllUnlockFeatures("clear_daily_league") || flag);
-		flag = (this.ClearAllUnlockFeatures("unlock_difficulty") || flag);
-		if (flag)
+		bool anyCleared = false;
+		anyCleared = (this.ClearAllUnlockFeatures("unlock_book") || anyCleared);
+		anyCleared = (this.ClearAllUnlockFeatures("unlock_league") || anyCleared);
+		anyCleared = (this.ClearAllUnlockFeatures("clear_daily_league") || anyCleared);
+		anyCleared = (this.ClearAllUnlockFeatures("unlock_difficulty") || anyCleared);
+		if (anyCleared)
 		{
 			Singleton<PlayerInfoScript>.Instance.SaveWP(null);
 		}
@@ -1231,12 +1202,11 @@ public class WPPVEProgressionData
 	/// </summary>
 	public string GetUnlockFeature(string _type)
 	{
-		object targetObject = this.GetTargetObject(this.NewLabelStatus, "unlock_seq", false);
-		object targetObject2 = this.GetTargetObject(targetObject, _type, true);
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)targetObject2;
-		if (dictionary != null)
+		object unlockSeq = this.GetTargetObject(this.NewLabelStatus, "unlock_seq", false);
+		Dictionary<string, object> features = (Dictionary<string, object>)this.GetTargetObject(unlockSeq, _type, true);
+		if (features != null)
 		{
-			foreach (KeyValuePair<string, object> keyValuePair in dictionary)
+			foreach (KeyValuePair<string, object> keyValuePair in features)
 			{
 				if (keyValuePair.Key != null)
 				{
@@ -1250,12 +1220,11 @@ public class WPPVEProgressionData
 	public string GetUnlockFeature(string _type, out object _value)
 	{
 		_value = null;
-		object targetObject = this.GetTargetObject(this.NewLabelStatus, "unlock_seq", false);
-		object targetObject2 = this.GetTargetObject(targetObject, _type, true);
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)targetObject2;
-		if (dictionary != null)
+		object unlockSeq = this.GetTargetObject(this.NewLabelStatus, "unlock_seq", false);
+		Dictionary<string, object> features = (Dictionary<string, object>)this.GetTargetObject(unlockSeq, _type, true);
+		if (features != null)
 		{
-			foreach (KeyValuePair<string, object> keyValuePair in dictionary)
+			foreach (KeyValuePair<string, object> keyValuePair in features)
 			{
 				if (keyValuePair.Key != null)
 				{
@@ -1269,12 +1238,11 @@ public class WPPVEProgressionData
 
 	public void RemoveUnlockFeature(string _type, string _key)
 	{
-		object targetObject = this.GetTargetObject(this.NewLabelStatus, "unlock_seq", false);
-		object targetObject2 = this.GetTargetObject(targetObject, _type, true);
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)targetObject2;
-		if (dictionary != null && dictionary.ContainsKey(_key))
+		object unlockSeq = this.GetTargetObject(this.NewLabelStatus, "unlock_seq", false);
+		Dictionary<string, object> features = (Dictionary<string, object>)this.GetTargetObject(unlockSeq, _type, true);
+		if (features != null && features.ContainsKey(_key))
 		{
-			dictionary.Remove(_key);
+			features.Remove(_key);
 		}
 	}
 
@@ -1284,16 +1252,15 @@ public class WPPVEProgressionData
 	/// </summary>
 	public void SetUnlockFeature(string _type, string _feature, string _value)
 	{
-		object targetObject = this.GetTargetObject(this.NewLabelStatus, "unlock_seq", true);
-		object targetObject2 = this.GetTargetObject(targetObject, _type, true);
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)targetObject2;
-		if (dictionary != null)
+		object unlockSeq = this.GetTargetObject(this.NewLabelStatus, "unlock_seq", true);
+		Dictionary<string, object> features = (Dictionary<string, object>)this.GetTargetObject(unlockSeq, _type, true);
+		if (features != null)
 		{
-			if (dictionary.ContainsKey(_feature))
+			if (features.ContainsKey(_feature))
 			{
-				dictionary.Remove(_feature);
+				features.Remove(_feature);
 			}
-			dictionary.Add(_feature, _value);
+			features.Add(_feature, _value);
 		}
 	}
 
@@ -1303,39 +1270,38 @@ public class WPPVEProgressionData
 	/// </summary>
 	public int CountNeverPlayedQuestInLeague(int _difficulty, LeagueData _league)
 	{
-		int num = 0;
+		int count = 0;
 		if (_league == null)
 		{
-			return num;
+			return count;
 		}
 		Dictionary<string, object> leagueDictInStatusList = this.GetLeagueDictInStatusList(_difficulty, _league, false);
 		if (leagueDictInStatusList != null)
 		{
 			foreach (KeyValuePair<string, object> keyValuePair in leagueDictInStatusList)
 			{
-				Dictionary<string, object> dictionary = null;
+				Dictionary<string, object> questNode = null;
 				try
 				{
-					dictionary = (Dictionary<string, object>)keyValuePair.Value;
+					questNode = (Dictionary<string, object>)keyValuePair.Value;
 				}
 				catch
 				{
 					continue;
 				}
-				if (dictionary != null)
+				if (questNode != null)
 				{
-					if (dictionary.ContainsKey("star"))
+					if (questNode.ContainsKey("star"))
 					{
-						int num2 = TFUtils.LoadInt(dictionary, "star", -1);
-						if (num2 < 0)
+						if (TFUtils.LoadInt(questNode, "star", -1) < 0)
 						{
-							num++;
+							count++;
 						}
 					}
 				}
 			}
 		}
-		return num;
+		return count;
 	}
 
 	/// <summary>
@@ -1347,60 +1313,58 @@ public class WPPVEProgressionData
 	/// </summary>
 	public LeagueData FindFurthestLeague(int _diff = 0)
 	{
-		QuestData data = DataManager<QuestDataManager, QuestData>.Instance.GetData("Q_Book_1_A_001", true);
+		QuestData firstQuest = DataManager<QuestDataManager, QuestData>.Instance.GetData("Q_Book_1_A_001", true);
 		if (!Singleton<TutorialController>.Instance.IsFTUEComplete() && Singleton<UIManager>.Instance.FTUE_V2)
 		{
-			data = DataManager<QuestDataManager, QuestData>.Instance.GetData("Q_FTUE_001", true);
+			firstQuest = DataManager<QuestDataManager, QuestData>.Instance.GetData("Q_FTUE_001", true);
 		}
-		LeagueData data2 = data.League;
-		bool flag = false;
+		LeagueData furthestLeague = firstQuest.League;
+		bool done = false;
 		if (_diff == 0)
 		{
-			while (!flag)
+			while (!done)
 			{
-				List<QuestData> quests = data2.Quests;
-				QuestData questData = quests.Find((QuestData m) => m.IsBoss);
-				int num = 0;
-				Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.GetQuestStarCount(_diff, questData, out num);
-				if (num <= 0)
+				QuestData boss = furthestLeague.Quests.Find((QuestData m) => m.IsBoss);
+				int bossStars = 0;
+				Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.GetQuestStarCount(_diff, boss, out bossStars);
+				if (bossStars <= 0)
 				{
-					flag = true;
+					done = true;
 				}
 				else
 				{
-					LeagueData data3 = data2;
+					LeagueData previousLeague = furthestLeague;
 					// Stops at the last known league when the boss unlocks nothing that
 					// LeagueDataManager knows.
-					data2 = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(questData.UnlockLeagueID, true);
-					if (data2 == null)
+					furthestLeague = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(boss.UnlockLeagueID, true);
+					if (furthestLeague == null)
 					{
-						data2 = data3;
-						flag = true;
+						furthestLeague = previousLeague;
+						done = true;
 					}
 				}
 			}
 		}
 		else
 		{
-			LeagueData leagueData = data.League;
-			LeagueData league = leagueData;
-			while (!flag)
+			LeagueData lastUnlocked = firstQuest.League;
+			LeagueData league = lastUnlocked;
+			while (!done)
 			{
-				List<QuestData> quests2 = league.Quests;
-				QuestData questData2 = quests2.Find((QuestData m) => m.IsBoss);
-				if (this.IsLeagueUnlocked(_diff, questData2.League.ID))
+				QuestData boss = league.Quests.Find((QuestData m) => m.IsBoss);
+				if (this.IsLeagueUnlocked(_diff, boss.League.ID))
 				{
-					leagueData = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(questData2.League.ID, true);
+					lastUnlocked = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(boss.League.ID, true);
 				}
-				league = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(questData2.UnlockLeagueID, true);
+				league = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(boss.UnlockLeagueID, true);
 				if (league == null)
 				{
-					data2 = leagueData;
-					flag = true;
+					furthestLeague = lastUnlocked;
+					done = true;
 				}
 			}
 		}
-		return data2;
+		return furthestLeague;
 	}
 
 	/// <summary>
@@ -1409,60 +1373,58 @@ public class WPPVEProgressionData
 	/// </summary>
 	public QuestData FindFurthestQuest(LeagueData league = null)
 	{
-		QUEST_DIFFICULTY_TYPE quest_DIFFICULTY_TYPE = (league == null) ? QUEST_DIFFICULTY_TYPE.DEFAULT : (QUEST_DIFFICULTY_TYPE)Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetGameDifficulty();
-		LeagueData leagueData = this.FindFurthestLeague((int)quest_DIFFICULTY_TYPE);
+		QUEST_DIFFICULTY_TYPE difficulty = (league == null) ? QUEST_DIFFICULTY_TYPE.DEFAULT : (QUEST_DIFFICULTY_TYPE)Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetGameDifficulty();
+		LeagueData leagueData = this.FindFurthestLeague((int)difficulty);
 		if (league != null)
 		{
 			leagueData = league;
 		}
-		List<QuestData> questsWithDifficulty = leagueData.QuestsWithDifficulty[(int)quest_DIFFICULTY_TYPE];
 		// The entry quest is the one whose ID ends in "01", with the map node "Q1" as a fallback.
 		// At default difficulty it is unlocked here when the league itself is already unlocked.
-		QuestData questData = questsWithDifficulty.Find((QuestData m) => m.ID.EndsWith("01"));
-		if (questData == null)
+		QuestData entryQuest = leagueData.QuestsWithDifficulty[(int)difficulty].Find((QuestData m) => m.ID.EndsWith("01"));
+		if (entryQuest == null)
 		{
 			MapNodeClass mapNodeClass = null;
 			leagueData.MapTemplateData.MapNodesAssignDict.TryGetValue("Q1", out mapNodeClass);
 			if (mapNodeClass != null)
 			{
-				questData = mapNodeClass.Quest;
+				entryQuest = mapNodeClass.Quest;
 			}
 		}
-		if (quest_DIFFICULTY_TYPE == QUEST_DIFFICULTY_TYPE.DEFAULT)
+		if (difficulty == QUEST_DIFFICULTY_TYPE.DEFAULT)
 		{
-			bool flag = !Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.IsLeagueUnlocked((int)quest_DIFFICULTY_TYPE, leagueData);
-			if (!this.IsQuestUnlocked((int)quest_DIFFICULTY_TYPE, questData, null) && !flag)
+			bool leagueLocked = !Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.IsLeagueUnlocked((int)difficulty, leagueData);
+			if (!this.IsQuestUnlocked((int)difficulty, entryQuest, null) && !leagueLocked)
 			{
-				this.AddQuestToCompList((int)quest_DIFFICULTY_TYPE, questData, -1);
+				this.AddQuestToCompList((int)difficulty, entryQuest, -1);
 			}
 		}
 		QuestData result = null;
-		using (List<QuestData>.Enumerator enumerator = leagueData.QuestsWithDifficulty[(int)quest_DIFFICULTY_TYPE].GetEnumerator())
+		using (List<QuestData>.Enumerator enumerator = leagueData.QuestsWithDifficulty[(int)difficulty].GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				QuestData questData2 = enumerator.Current;
-				bool flag2 = Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.IsQuestUnlocked((int)quest_DIFFICULTY_TYPE, questData2, null);
-				if (flag2)
+				QuestData quest = enumerator.Current;
+				if (Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.IsQuestUnlocked((int)difficulty, quest, null))
 				{
-					int num = 0;
-					Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.GetQuestStarCount((int)quest_DIFFICULTY_TYPE, questData2, out num);
-					if (num <= 0)
+					int stars = 0;
+					Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.GetQuestStarCount((int)difficulty, quest, out stars);
+					if (stars <= 0)
 					{
-						string text = string.Empty;
+						string nodeId = string.Empty;
 						foreach (KeyValuePair<string, MapNodeClass> keyValuePair in leagueData.MapTemplateData.MapNodesAssignDict)
 						{
-							if (keyValuePair.Value.NodeType == MAP_NODE_TYPE.QUEST && keyValuePair.Value.qid == questData2.ID)
+							if (keyValuePair.Value.NodeType == MAP_NODE_TYPE.QUEST && keyValuePair.Value.qid == quest.ID)
 							{
-								text = keyValuePair.Key;
+								nodeId = keyValuePair.Key;
 								break;
 							}
 						}
 						// result is overwritten on each match, so it ends up as the last quest in
 						// list order that is unlocked, has no stars and sits on the main path.
-						if (!string.IsNullOrEmpty(text) && leagueData.MapTemplateData.MapNodesAssignDict[text].PathType == MAP_PATH_TYPE.MAIN_PATH)
+						if (!string.IsNullOrEmpty(nodeId) && leagueData.MapTemplateData.MapNodesAssignDict[nodeId].PathType == MAP_PATH_TYPE.MAIN_PATH)
 						{
-							result = questData2;
+							result = quest;
 						}
 					}
 				}
@@ -1471,8 +1433,7 @@ public class WPPVEProgressionData
 		// When every main-path quest is cleared or locked, the boss is the target.
 		if (result == null)
 		{
-			List<QuestData> questsWithDifficulty2 = leagueData.QuestsWithDifficulty[(int)quest_DIFFICULTY_TYPE];
-			result = questsWithDifficulty2.Find((QuestData m) => m.IsBoss);
+			result = leagueData.QuestsWithDifficulty[(int)difficulty].Find((QuestData m) => m.IsBoss);
 		}
 		return result;
 	}
@@ -1483,48 +1444,45 @@ public class WPPVEProgressionData
 	/// </summary>
 	public QuestData FindLastQuest(int _diff = 0)
 	{
-		QuestData data = DataManager<QuestDataManager, QuestData>.Instance.GetData("Q_Book_1_A_001", true);
-		QuestData questData = data;
-		LeagueData leagueData = data.League;
-		bool flag = false;
+		QuestData firstQuest = DataManager<QuestDataManager, QuestData>.Instance.GetData("Q_Book_1_A_001", true);
+		QuestData lastBoss = firstQuest;
+		LeagueData leagueData = firstQuest.League;
+		bool done = false;
 		if (_diff == 0)
 		{
-			while (!flag)
+			while (!done)
 			{
-				List<QuestData> quests = leagueData.Quests;
-				QuestData questData2 = quests.Find((QuestData m) => m.IsBoss);
-				questData = questData2;
-				leagueData = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(questData2.UnlockLeagueID, true);
+				QuestData boss = leagueData.Quests.Find((QuestData m) => m.IsBoss);
+				lastBoss = boss;
+				leagueData = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(boss.UnlockLeagueID, true);
 				if (leagueData == null)
 				{
-					flag = true;
+					done = true;
 				}
 			}
 		}
 		else
 		{
-			LeagueData leagueData2 = data.League;
-			LeagueData league = leagueData2;
-			while (!flag)
+			LeagueData bossLeague = firstQuest.League;
+			LeagueData league = bossLeague;
+			while (!done)
 			{
-				List<QuestData> quests2 = league.Quests;
-				QuestData questData3 = quests2.Find((QuestData m) => m.IsBoss);
-				questData = questData3;
-				leagueData2 = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(questData3.League.ID, true);
-				league = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(questData3.UnlockLeagueID, true);
+				QuestData boss = league.Quests.Find((QuestData m) => m.IsBoss);
+				lastBoss = boss;
+				bossLeague = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(boss.League.ID, true);
+				league = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(boss.UnlockLeagueID, true);
 				if (league == null)
 				{
-					flag = true;
+					done = true;
 				}
 			}
 		}
-		return questData;
+		return lastBoss;
 	}
 
 	public void AddLeagueToNewList(int _difficulty, string _league, string _key, int _value)
 	{
-		LeagueData data = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(_league, true);
-		this.AddLeagueToNewList(_difficulty, data, _key, _value);
+		this.AddLeagueToNewList(_difficulty, DataManager<LeagueDataManager, LeagueData>.Instance.GetData(_league, true), _key, _value);
 	}
 
 	public void AddLeagueToNewList(int _difficulty, LeagueData _league, string _key, int _value)
@@ -1533,17 +1491,16 @@ public class WPPVEProgressionData
 		{
 			return;
 		}
-		object targetObject = this.GetTargetObject(this.NewLabelStatus, _league.QuestLine.ToString(), true);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(this.NewLabelStatus, _league.QuestLine.ToString(), true);
+		if (questlineNode == null)
 		{
 			return;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), true);
-		object targetObject3 = this.GetTargetObject(targetObject2, _league.ID, true);
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)targetObject3;
-		if (dictionary != null && !dictionary.ContainsKey(_key))
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), true);
+		Dictionary<string, object> leagueNode = (Dictionary<string, object>)this.GetTargetObject(difficultyNode, _league.ID, true);
+		if (leagueNode != null && !leagueNode.ContainsKey(_key))
 		{
-			dictionary.Add(_key, _value);
+			leagueNode.Add(_key, _value);
 		}
 	}
 
@@ -1553,62 +1510,58 @@ public class WPPVEProgressionData
 		{
 			return;
 		}
-		object targetObject = this.GetTargetObject(this.NewLabelStatus, _league.QuestLine.ToString(), true);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(this.NewLabelStatus, _league.QuestLine.ToString(), true);
+		if (questlineNode == null)
 		{
 			return;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), true);
-		object targetObject3 = this.GetTargetObject(targetObject2, _league.ID, true);
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)targetObject3;
-		if (dictionary != null && dictionary.ContainsKey(_key))
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), true);
+		Dictionary<string, object> leagueNode = (Dictionary<string, object>)this.GetTargetObject(difficultyNode, _league.ID, true);
+		if (leagueNode != null && leagueNode.ContainsKey(_key))
 		{
-			dictionary.Remove(_key);
+			leagueNode.Remove(_key);
 		}
 	}
 
 	public void AddLeagueToNewListWithKey(int _difficulty, string _questline, string _id, string _key, int _value)
 	{
-		object targetObject = this.GetTargetObject(this.NewLabelStatus, _questline, true);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(this.NewLabelStatus, _questline, true);
+		if (questlineNode == null)
 		{
 			return;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), true);
-		object targetObject3 = this.GetTargetObject(targetObject2, _id, true);
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)targetObject3;
-		if (dictionary != null && !dictionary.ContainsKey(_key))
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), true);
+		Dictionary<string, object> leagueNode = (Dictionary<string, object>)this.GetTargetObject(difficultyNode, _id, true);
+		if (leagueNode != null && !leagueNode.ContainsKey(_key))
 		{
-			dictionary.Add(_key, _value);
+			leagueNode.Add(_key, _value);
 		}
 	}
 
 	public bool IsKeyExistInNewList(int _difficulty, string _questline, string _id, string _key)
 	{
-		object targetObject = this.GetTargetObject(this.NewLabelStatus, _questline, true);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(this.NewLabelStatus, _questline, true);
+		if (questlineNode == null)
 		{
 			return false;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), true);
-		object targetObject3 = this.GetTargetObject(targetObject2, _id, true);
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)targetObject3;
-		return dictionary != null && dictionary.ContainsKey(_key);
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), true);
+		Dictionary<string, object> leagueNode = (Dictionary<string, object>)this.GetTargetObject(difficultyNode, _id, true);
+		return leagueNode != null && leagueNode.ContainsKey(_key);
 	}
 
 	public void RemoveKeyInNewList(int _difficulty, string _questline, string _id, string _key)
 	{
-		object targetObject = this.GetTargetObject(this.NewLabelStatus, _questline, true);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(this.NewLabelStatus, _questline, true);
+		if (questlineNode == null)
 		{
 			return;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), true);
-		object targetObject3 = this.GetTargetObject(targetObject2, _id, true);
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)targetObject3;
-		if (dictionary != null && dictionary.ContainsKey(_key))
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), true);
+		Dictionary<string, object> leagueNode = (Dictionary<string, object>)this.GetTargetObject(difficultyNode, _id, true);
+		if (leagueNode != null && leagueNode.ContainsKey(_key))
 		{
-			dictionary.Remove(_key);
+			leagueNode.Remove(_key);
 		}
 	}
 
@@ -1637,15 +1590,14 @@ public class WPPVEProgressionData
 		{
 			return null;
 		}
-		object targetObject = this.GetTargetObject(_sourceDict, leagueData.QuestLine.ToString(), true);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(_sourceDict, leagueData.QuestLine.ToString(), true);
+		if (questlineNode == null)
 		{
 			return null;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), true);
-		object targetObject3 = this.GetTargetObject(targetObject2, leagueData.ID, false);
-		object targetObject4 = this.GetTargetObject(targetObject3, _quest.ID, false);
-		return targetObject4;
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), true);
+		object leagueNode = this.GetTargetObject(difficultyNode, leagueData.ID, false);
+		return this.GetTargetObject(leagueNode, _quest.ID, false);
 	}
 
 	/// <summary>
@@ -1658,17 +1610,17 @@ public class WPPVEProgressionData
 		{
 			return 0;
 		}
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)_o;
-		if (dictionary == null)
+		Dictionary<string, object> questNode = (Dictionary<string, object>)_o;
+		if (questNode == null)
 		{
 			return 0;
 		}
 		string key = "star";
-		if (!dictionary.ContainsKey(key))
+		if (!questNode.ContainsKey(key))
 		{
 			return 0;
 		}
-		return (int)dictionary[key];
+		return (int)questNode[key];
 	}
 
 	/// <summary>
@@ -1681,8 +1633,7 @@ public class WPPVEProgressionData
 		{
 			leagueData = _q.League;
 		}
-		object questDictObject = this.GetQuestDictObject(_difficulty, _q, leagueData);
-		return questDictObject != null;
+		return this.GetQuestDictObject(_difficulty, _q, leagueData) != null;
 	}
 
 	/// <summary>
@@ -1695,19 +1646,17 @@ public class WPPVEProgressionData
 		{
 			return false;
 		}
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)_o;
-		if (dictionary == null)
+		Dictionary<string, object> questNode = (Dictionary<string, object>)_o;
+		if (questNode == null)
 		{
 			return false;
 		}
-		string key = "star";
-		return dictionary.ContainsKey(key);
+		return questNode.ContainsKey("star");
 	}
 
 	public bool IsLeagueUnlocked(int _difficulty, string _league)
 	{
-		LeagueData data = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(_league, true);
-		return this.IsLeagueUnlocked(_difficulty, data);
+		return this.IsLeagueUnlocked(_difficulty, DataManager<LeagueDataManager, LeagueData>.Instance.GetData(_league, true));
 	}
 
 	/// <summary>
@@ -1720,19 +1669,18 @@ public class WPPVEProgressionData
 		{
 			return false;
 		}
-		object targetObject = this.GetTargetObject(this.MapNodeStatus, _league.QuestLine.ToString(), true);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(this.MapNodeStatus, _league.QuestLine.ToString(), true);
+		if (questlineNode == null)
 		{
 			return false;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), true);
-		return this.GetTargetObject(targetObject2, _league.ID, false) != null;
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), true);
+		return this.GetTargetObject(difficultyNode, _league.ID, false) != null;
 	}
 
 	public void AddUnlockedLeague(int _difficulty, string _league)
 	{
-		LeagueData data = DataManager<LeagueDataManager, LeagueData>.Instance.GetData(_league, true);
-		this.AddUnlockedLeague(_difficulty, data);
+		this.AddUnlockedLeague(_difficulty, DataManager<LeagueDataManager, LeagueData>.Instance.GetData(_league, true));
 	}
 
 	public void AddUnlockedLeague(int _difficulty, LeagueData _league)
@@ -1741,14 +1689,14 @@ public class WPPVEProgressionData
 		{
 			return;
 		}
-		object targetObject = this.GetTargetObject(this.MapNodeStatus, _league.QuestLine.ToString(), true);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(this.MapNodeStatus, _league.QuestLine.ToString(), true);
+		if (questlineNode == null)
 		{
 			return;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), true);
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), true);
 		// Creating the node is the unlock. The result is discarded on purpose.
-		this.GetTargetObject(targetObject2, _league.ID, true);
+		this.GetTargetObject(difficultyNode, _league.ID, true);
 		DataManager<GameAchievementDataDataManager, GameAchievementData>.Instance.CheckLeagueProgressAchievement();
 	}
 
@@ -1759,8 +1707,7 @@ public class WPPVEProgressionData
 		{
 			// The cast throws unless the value is a List<string>. Both ParseLeague and
 			// SetFightCardWrestlerList store that type.
-			List<string> list = (List<string>)leagueDictInStatusList["character_ids"];
-			return list.ToArray();
+			return ((List<string>)leagueDictInStatusList["character_ids"]).ToArray();
 		}
 		return null;
 	}
@@ -1814,14 +1761,13 @@ public class WPPVEProgressionData
 		{
 			return null;
 		}
-		object targetObject = this.GetTargetObject(this.MapNodeStatus, _league.QuestLine.ToString(), true);
-		if (targetObject == null)
+		object questlineNode = this.GetTargetObject(this.MapNodeStatus, _league.QuestLine.ToString(), true);
+		if (questlineNode == null)
 		{
 			return null;
 		}
-		object targetObject2 = this.GetTargetObject(targetObject, _difficulty.ToString(), true);
-		object targetObject5 = this.GetTargetObject(targetObject2, _league.ID, false);
-		return (Dictionary<string, object>)targetObject5;
+		object difficultyNode = this.GetTargetObject(questlineNode, _difficulty.ToString(), true);
+		return (Dictionary<string, object>)this.GetTargetObject(difficultyNode, _league.ID, false);
 	}
 
 	/// <summary>
@@ -1839,16 +1785,16 @@ public class WPPVEProgressionData
 			foreach (QuestData questData in _league.QuestsWithDifficulty[_difficulty])
 			{
 				_out_total += MiscParams.QuestResultStarCount;
-				object obj = null;
+				object questNode = null;
 				if (!_lifetime)
 				{
-					obj = this.GetQuestDictObject(_difficulty, questData, _league);
+					questNode = this.GetQuestDictObject(_difficulty, questData, _league);
 				}
 				else
 				{
-					obj = this.GetQuestPersistentDictObject(_difficulty, questData, _league);
+					questNode = this.GetQuestPersistentDictObject(_difficulty, questData, _league);
 				}
-				int questStarCount = this.GetQuestStarCount(obj);
+				int questStarCount = this.GetQuestStarCount(questNode);
 				if (questStarCount >= 0)
 				{
 					_out_current += questStarCount;
@@ -1875,8 +1821,7 @@ public class WPPVEProgressionData
 			foreach (QuestData questData in _league.QuestsWithDifficulty[_difficulty])
 			{
 				_out_total++;
-				object questDictObject = this.GetQuestDictObject(_difficulty, questData, _league);
-				if (this.GetQuestStarCount(questDictObject) > 0)
+				if (this.GetQuestStarCount(this.GetQuestDictObject(_difficulty, questData, _league)) > 0)
 				{
 					_out_current++;
 				}
@@ -1891,8 +1836,7 @@ public class WPPVEProgressionData
 
 	public bool LeagueUnlocked(int _difficulty, LeagueData _league)
 	{
-		Dictionary<string, object> leagueStatusObjects = this.GetLeagueStatusObjects(_difficulty, _league);
-		return leagueStatusObjects != null;
+		return this.GetLeagueStatusObjects(_difficulty, _league) != null;
 	}
 
 	public bool IsLeagueCompleteAll(LeagueData league, int difficulty = 0)
@@ -1907,52 +1851,52 @@ public class WPPVEProgressionData
 	/// </summary>
 	public bool CanSim(LeagueData league, int difficulty)
 	{
-		int num;
-		int num2;
-		bool flag = (league.IsFightCard || league.LimitedTimeLeague) ? true : false;
-		this.LeagueQuestCompRate(difficulty, league, out num, out num2, flag);
-		return num2 == num;
+		int maxStars;
+		int earnedStars;
+		bool useLifetime = (league.IsFightCard || league.LimitedTimeLeague) ? true : false;
+		this.LeagueQuestCompRate(difficulty, league, out maxStars, out earnedStars, useLifetime);
+		return earnedStars == maxStars;
 	}
 
 	public bool CanSim(QuestData quest, int difficulty)
 	{
-		bool flag = false;
+		bool isFightCard = false;
 		if (quest.League != null && quest.League.IsFightCard)
 		{
-			flag = true;
+			isFightCard = true;
 		}
-		bool flag2 = false;
+		bool isLimitedTime = false;
 		if (quest.League != null && quest.League.LimitedTimeLeague)
 		{
-			flag2 = true;
+			isLimitedTime = true;
 		}
-		int num;
-		if (flag || flag2)
+		int stars;
+		if (isFightCard || isLimitedTime)
 		{
-			this.GetQuestPersistentStarCount(difficulty, quest, out num);
+			this.GetQuestPersistentStarCount(difficulty, quest, out stars);
 		}
 		else
 		{
-			this.GetQuestStarCount(difficulty, quest, out num);
+			this.GetQuestStarCount(difficulty, quest, out stars);
 		}
 		// A missing quest reports -1, so it never qualifies.
-		return num >= MiscParams.QuestResultStarCount;
+		return stars >= MiscParams.QuestResultStarCount;
 	}
 
 	public int GetSimCount(LeagueData league, int difficulty)
 	{
-		int num = 0;
+		int simCount = 0;
 		if (league.QuestsWithDifficulty != null)
 		{
 			foreach (QuestData quest in league.QuestsWithDifficulty[difficulty])
 			{
 				if (this.CanSim(quest, difficulty))
 				{
-					num++;
+					simCount++;
 				}
 			}
 		}
-		return num;
+		return simCount;
 	}
 
 	private string _LastActiveQuest;
