@@ -29,11 +29,11 @@ public class HealthBarNotchIcon : MonoBehaviour
 	{
 		owner = _owner;
 		// 0 is hidden, 1 is shown and 2 is maxed; a visible grey icon gives 2.
-		int num = ((iconVisible && (maxVisible || greyIcon)) ? 2 : (iconVisible ? 1 : 0));
+		int state = ((iconVisible && (maxVisible || greyIcon)) ? 2 : (iconVisible ? 1 : 0));
 		// A repeated call with the same state does nothing, so the tween and sound never replay.
-		if (shown != num)
+		if (shown != state)
 		{
-			shown = num;
+			shown = state;
 			switch (shown)
 			{
 			case 1:
