@@ -29,10 +29,10 @@ public class HUDCommonTeamController : MonoBehaviour {
 		foreach(Transform tile in characterTileParents) {
 			if(n < players.Length) {
 				tile.gameObject.SetActive(true);
-				var obj = Instantiate(characterTilePrefab, tile);
-				obj.transform.localPosition = Vector3.zero;
-				obj.SetActive(true);
-				var heroCard = obj.GetComponent<HeroPortraitScript>();
+				var portraitObject = Instantiate(characterTilePrefab, tile);
+				portraitObject.transform.localPosition = Vector3.zero;
+				portraitObject.SetActive(true);
+				var heroCard = portraitObject.GetComponent<HeroPortraitScript>();
 				heroPortraits.Add(heroCard);
 			}
 			else {
