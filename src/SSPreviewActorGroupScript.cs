@@ -65,18 +65,18 @@ public class SSPreviewPanel
     /// A negative count means all stars. A count above the array size is clamped, so count 7 with 5
     /// stars sets 5. Stars past the count are left unchanged.
     /// </summary>
-    public void DisplayStars(bool flag = false, int count = -1, Sprite star_image = null)
+    public void DisplayStars(bool show = false, int count = -1, Sprite star_image = null)
     {
         int length = count >= 0 ? count : ss_stars.Length; 
         if (length > ss_stars.Length) length = ss_stars.Length;
 
         for (int i = 0; i < length; i++)
         {
-            ss_stars[i].SetActive(flag);
+            ss_stars[i].SetActive(show);
 
             // The sprite is swapped only when showing stars, and only on objects that have an
             // Image component.
-            if (flag && star_image != null)
+            if (show && star_image != null)
             {
                 var img = ss_stars[i].GetComponent<Image>();
                 if (img != null) img.sprite = star_image;
