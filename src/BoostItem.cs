@@ -79,12 +79,10 @@ public class BoostItem
 	/// </summary>
 	public static object ParseValData(string input)
 	{
-		object obj = 0;
-		int result = 0;
-		if (int.TryParse(input, out result))
+		int number = 0;
+		if (int.TryParse(input, out number))
 		{
-			obj = result;
-			return obj;
+			return number;
 		}
 		if (Enum.IsDefined(typeof(GemType), input))
 		{
@@ -128,17 +126,15 @@ public class BoostItem
 	public void Deserialize(Dictionary<string, object> dict)
 	{
 		ID = MisaFen.TFUtils.LoadString(dict, "ID", string.Empty);
-		string text = MisaFen.TFUtils.LoadString(dict, "Start", string.Empty);
-		if (text != string.Empty)
+		string savedTime = MisaFen.TFUtils.LoadString(dict, "Start", string.Empty);
+		if (savedTime != string.Empty)
 		{
-			DateTime a = ParseSavedTime(text);
-			start = DateTime.SpecifyKind(a, DateTimeKind.Utc);
+			start = DateTime.SpecifyKind(ParseSavedTime(savedTime), DateTimeKind.Utc);
 		}
-		text = MisaFen.TFUtils.LoadString(dict, "End", string.Empty);
-		if (text != string.Empty)
+		savedTime = MisaFen.TFUtils.LoadString(dict, "End", string.Empty);
+		if (savedTime != string.Empty)
 		{
-			DateTime value = ParseSavedTime(text);
-			end = DateTime.SpecifyKind(value, DateTimeKind.Utc);
+			end = DateTime.SpecifyKind(ParseSavedTime(savedTime), DateTimeKind.Utc);
 		}
 		BoostData boostData = null;
 		// If no boost data has this ID, only ID, start and end are set and the rest keep their
