@@ -66,13 +66,13 @@ public class QuestLoadoutData : LoadableData
 	/// <summary>
 	/// The factors list is held as given, not copied.
 	/// </summary>
-	public QuestLoadoutData(string loadoutID, string wrestlerId, int wrestlerLevel, string skinId, int numSkinsForBoost, int aiLevel, List<float> floats)
+	public QuestLoadoutData(string loadoutID, string wrestlerId, int wrestlerLevel, string skinId, int numSkinsForBoost, int aiLevel, List<float> aiStatsFactors)
 	{
 		base.ID = loadoutID;
 		_WrestlerID = wrestlerId;
 		_WrestlerLevel = wrestlerLevel;
 		AILevel = aiLevel;
-		_AIStatsFactors = floats;
+		_AIStatsFactors = aiStatsFactors;
 		_SkinID = skinId;
 		_SkinBoostCount = numSkinsForBoost;
 	}
@@ -106,21 +106,21 @@ public abstract class QuestLoadoutDataManagerBase<T> : DataManager<T, QuestLoado
 
 	public QuestLoadoutData GetDataWithDifficulty(string _id, int _difficulty)
 	{
-		Dictionary<string, QuestLoadoutData> value = null;
+		Dictionary<string, QuestLoadoutData> loadouts = null;
 		string key = _difficulty.ToString();
 		// Both a missing difficulty and a missing ID throw, so the null return below is not
 		// reached by a lookup that got past these checks.
-		if (!DataDict.TryGetValue(key, out value))
+		if (!DataDict.TryGetValue(key, out loadouts))
 		{
 			throw new System.ArgumentException();
 		}
-		if (!value.TryGetValue(_id, out var value2))
+		if (!loadouts.TryGetValue(_id, out _))
 		{
 			throw new System.ArgumentException();
 		}
-		if (value.ContainsKey(_id))
+		if (loadouts.ContainsKey(_id))
 		{
-			return value[_id];
+			return loadouts[_id];
 		}
 		return null;
 	}
@@ -130,17 +130,17 @@ public abstract class QuestLoadoutDataManagerBase<T> : DataManager<T, QuestLoado
 		QuestLoadoutData questLoadoutData = null;
 		foreach (object jo in jlist)
 		{
-			Dictionary<string, object> dictionary = (Dictionary<string, object>)jo;
-			string str = string.Empty;
-			string text = string.Empty;
+			Dictionary<string, object> row = (Dictionary<string, object>)jo;
+			string loadoutID = string.Empty;
+			string wrestlerID = string.Empty;
 			string t1_Entry = string.Empty;
 			int int_WrestlerLevel = 1;
 			int int_AILevel = 0;
-			string str2 = string.Empty;
+			string trainerCell = string.Empty;
 			int trainerGearLevel = 1;
 			string skinID = string.Empty;
 			int skinCount = 0;
-			float[] array = new float[7]
+			float[] aiStatsFactors = new float[7]
 			{
 				1f,
 				1f,
@@ -150,39 +150,39 @@ public abstract class QuestLoadoutDataManagerBase<T> : DataManager<T, QuestLoado
 				1f,
 				1f
 			};
-			foreach (KeyValuePair<string, object> item in dictionary)
+			foreach (KeyValuePair<string, object> item in row)
 			{
 				switch (item.Key)
 				{
 				case "LoadoutID":
-					str = (string)item.Value;
+					loadoutID = (string)item.Value;
 					break;
 				case "a0":
-					text = (string)item.Value;
+					wrestlerID = (string)item.Value;
 					break;
 				case "a1":
 					int_WrestlerLevel = GetIntValue((string)item.Value);
 					break;
 				case "b0":
-					array[0] = GetFloatValue((string)item.Value);
+					aiStatsFactors[0] = GetFloatValue((string)item.Value);
 					break;
 				case "b1":
-					array[1] = GetFloatValue((string)item.Value);
+					aiStatsFactors[1] = GetFloatValue((string)item.Value);
 					break;
 				case "b2":
-					array[2] = GetFloatValue((string)item.Value);
+					aiStatsFactors[2] = GetFloatValue((string)item.Value);
 					break;
 				case "b3":
-					array[3] = GetFloatValue((string)item.Value);
+					aiStatsFactors[3] = GetFloatValue((string)item.Value);
 					break;
 				case "b4":
-					array[4] = GetFloatValue((string)item.Value);
+					aiStatsFactors[4] = GetFloatValue((string)item.Value);
 					break;
 				case "b5":
-					array[5] = GetFloatValue((string)item.Value);
+					aiStatsFactors[5] = GetFloatValue((string)item.Value);
 					break;
 				case "b6":
-					array[6] = GetFloatValue((string)item.Value);
+					aiStatsFactors[6] = GetFloatValue((string)item.Value);
 					break;
 				case "a2":
 					int_AILevel = GetIntValue((string)item.Value);
@@ -191,7 +191,7 @@ public abstract class QuestLoadoutDataManagerBase<T> : DataManager<T, QuestLoado
 					t1_Entry = (string)item.Value;
 					break;
 				case "c1":
-					str2 = (string)item.Value;
+					trainerCell = (string)item.Value;
 					break;
 				case "c2":
 					trainerGearLevel = GetIntValue((string)item.Value);
@@ -206,12 +206,12 @@ public abstract class QuestLoadoutDataManagerBase<T> : DataManager<T, QuestLoado
 			}
 			// A row whose LoadoutID is "^" continues the previous loadout instead of starting a
 			// new one; the first row always starts one, so questLoadoutData is never null below.
-			if (questLoadoutData == null || str != "^")
+			if (questLoadoutData == null || loadoutID != "^")
 			{
 				// Factors missing from the row stay at 1, so an absent b0..b6 column means no
 				// scaling; a present but unparsable one becomes 0.
-				questLoadoutData = new QuestLoadoutData(str, text, int_WrestlerLevel, skinID, skinCount, int_AILevel, new List<float>(array));
-				AddToDatabase(questLoadoutData, dictionary);
+				questLoadoutData = new QuestLoadoutData(loadoutID, wrestlerID, int_WrestlerLevel, skinID, skinCount, int_AILevel, new List<float>(aiStatsFactors));
+				AddToDatabase(questLoadoutData, row);
 			}
 			// Rows without an a3 value still add a null entry, which keeps entry positions aligned
 			// with row positions within a loadout.
@@ -221,8 +221,7 @@ public abstract class QuestLoadoutDataManagerBase<T> : DataManager<T, QuestLoado
 			}
 			else
 			{
-				QuestLoadoutEntry entry = new QuestLoadoutEntry(questLoadoutData, dictionary);
-				questLoadoutData.AddEntry(entry);
+				questLoadoutData.AddEntry(new QuestLoadoutEntry(questLoadoutData, row));
 			}
 			// The loadout keeps the highest c2 value seen across all of its rows, never lowering
 			// it.
@@ -232,11 +231,11 @@ public abstract class QuestLoadoutDataManagerBase<T> : DataManager<T, QuestLoado
 			}
 			// Only "name:level" with exactly one colon adds a trainer, so an empty cell adds none;
 			// a non-numeric level makes int.Parse throw and stops the load.
-			string[] array2 = str2.Split(':');
-			if (array2.Length == 2)
+			string[] trainerParts = trainerCell.Split(':');
+			if (trainerParts.Length == 2)
 			{
-				string name = array2[0];
-				int level = int.Parse(array2[1]);
+				string name = trainerParts[0];
+				int level = int.Parse(trainerParts[1]);
 				questLoadoutData.Trainers.Add(new Trainer(name, level, false, false));
 			}
 		}
