@@ -171,8 +171,7 @@ public class BuffData
                 {
 					// Value2 is parsed only from non-empty text. With empty text it keeps its
 					// default of 0.
-					string str = val2.ToString();
-					if (!String.IsNullOrEmpty(str))
+					if (!String.IsNullOrEmpty(val2.ToString()))
 					{
 	                	float.TryParse(val2, out Value2);
 					}
@@ -218,8 +217,7 @@ public class BuffData
 			SSGroupData SSGdata = DataManager<SSGroupDataManager, SSGroupData>.Instance.GetData(_trainer.SSGroup);
 			if (SSGdata != null)
 			{
-				string picName = SSGdata.PortraitTexture;
-				spIcon = SharedSpritesHolder.Instance.GetWrestlerPortrait(picName);
+				spIcon = SharedSpritesHolder.Instance.GetWrestlerPortrait(SSGdata.PortraitTexture);
 			}
 			
 			RegisterBuffData(_trainer.BuffID);
@@ -264,8 +262,7 @@ public class BuffData
 		else if (Enum.IsDefined(typeof(GemModifier), val2)) tmp_data.ModGemType = (GemModifier)Enum.Parse(typeof(GemModifier), val2);
 		else 
         {
-			string str = val2.ToString();
-			if (!String.IsNullOrEmpty(str))
+			if (!String.IsNullOrEmpty(val2.ToString()))
 			{
             	float.TryParse(val2, out tmp_data.Value2);
 			}
@@ -867,9 +864,9 @@ public class TrainerData : LoadableData
 		}
 	}
 
-	private bool ParseContractBreakCost(string str, out CurrencyData currency, out int amount)
+	private bool ParseContractBreakCost(string costText, out CurrencyData currency, out int amount)
 	{
-		string[] parts = str.Split(new char[] { ':' });
+		string[] parts = costText.Split(new char[] { ':' });
 		if (parts.Length != 2)
 		{
 			currency = null;
