@@ -136,13 +136,13 @@ public class GemModifierData : LoadableData
         this.ValidGemIDs = new List<string>();
         // The row holds a comma-separated list. Blank entries and stray spaces are dropped, so "A,
         // ,B" yields A and B.
-        string[] strArrays = TFUtils.LoadString(dict, "ValidGemIDs", string.Empty).Split(new char[] { ',' });
-        for (int i = 0; i < strArrays.Length; i++)
+        string[] gemIDs = TFUtils.LoadString(dict, "ValidGemIDs", string.Empty).Split(new char[] { ',' });
+        for (int i = 0; i < gemIDs.Length; i++)
         {
-            string str = strArrays[i].Trim();
-            if (!string.IsNullOrEmpty(str))
+            string gemID = gemIDs[i].Trim();
+            if (!string.IsNullOrEmpty(gemID))
             {
-                this.ValidGemIDs.Add(str);
+                this.ValidGemIDs.Add(gemID);
             }
         }
         // The list must stay sorted, because IsValidGemID and IsValidGemType rely on BinarySearch.
@@ -152,8 +152,8 @@ public class GemModifierData : LoadableData
         this.TexturePath1 = string.Concat("UI/", TFUtils.LoadString(dict, "Texture1", string.Empty));
         this.TexturePath2 = string.Concat("UI/", TFUtils.LoadString(dict, "Texture2", string.Empty));
         // A missing AffectedPlayer column defaults to Both.
-        string str1 = TFUtils.LoadString(dict, "AffectedPlayer", GemModifierData.AffectedPlayer.Both.ToString());
-        this.affectedPlayer = (GemModifierData.AffectedPlayer)Enum.Parse(typeof(GemModifierData.AffectedPlayer), str1);
+        string affectedPlayerName = TFUtils.LoadString(dict, "AffectedPlayer", GemModifierData.AffectedPlayer.Both.ToString());
+        this.affectedPlayer = (GemModifierData.AffectedPlayer)Enum.Parse(typeof(GemModifierData.AffectedPlayer), affectedPlayerName);
         this.AIPriority_AffectsSelf = TFUtils.LoadInt(dict, "AIPriority_AffectsSelf", 0);
         this.AIPriority_AffectsOpponent = TFUtils.LoadInt(dict, "AIPriority_AffectsOpponent", 0);
         this.Description_AffectsSelf = TFUtils.LoadString(dict, "Description_AffectsSelf", string.Empty);
@@ -173,8 +173,8 @@ public class GemModifierData : LoadableData
     public bool IsValidGemType(GemType gemType)
     {
         // Gem types with no gem data count as invalid.
-        GemData instance = DataManager<GemDataManager, GemData>.Instance.GetDataByGemType(gemType);
-        if (instance == null || this.ValidGemIDs.BinarySearch(instance.ID) < 0)
+        GemData gemData = DataManager<GemDataManager, GemData>.Instance.GetDataByGemType(gemType);
+        if (gemData == null || this.ValidGemIDs.BinarySearch(gemData.ID) < 0)
         {
             return false;
         }
@@ -250,18 +250,18 @@ public class GemModifierData : LoadableData
     /// </summary>
     private string ParseDescription(PZGameBlock block, string desc, float LevelGrowth)
     {
-        WPGame singleton = Singleton<WPGame>.Instance;
-        if (singleton != null && singleton.Players != null && block != null && block.ownerPlayerIndex >= 0 && block.ownerPlayerIndex < singleton.Players.Length)
+        WPGame game = Singleton<WPGame>.Instance;
+        if (game != null && game.Players != null && block != null && block.ownerPlayerIndex >= 0 && block.ownerPlayerIndex < game.Players.Length)
         {
-            int num = block.ownerPlayerIndex;
+            int ownerIndex = block.ownerPlayerIndex;
             object gemModifierParam1 = block.gemModifierParam1;
             object gemModifierParam2 = block.gemModifierParam2;
             // "Your" and "Their" always mean players 0 and 1, while "Owner" and "Opponent" follow
             // the block's owner.
             desc = desc.Replace("<YourWrestlerName>", Singleton<WPGame>.Instance.Players[0].Wrestler.Form.Name);
             desc = desc.Replace("<TheirWrestlerName>", Singleton<WPGame>.Instance.Players[1].Wrestler.Form.Name);
-            desc = desc.Replace("<OwnerWrestlerName>", Singleton<WPGame>.Instance.Players[num].Wrestler.Form.Name);
-            desc = desc.Replace("<OpponentWrestlerName>", Singleton<WPGame>.Instance.Players[(num == 0 ? 1 : 0)].Wrestler.Form.Name);
+            desc = desc.Replace("<OwnerWrestlerName>", Singleton<WPGame>.Instance.Players[ownerIndex].Wrestler.Form.Name);
+            desc = desc.Replace("<OpponentWrestlerName>", Singleton<WPGame>.Instance.Players[(ownerIndex == 0 ? 1 : 0)].Wrestler.Form.Name);
             if (gemModifierParam1 != null)
             {
                 desc = desc.Replace("<GemModifierParam1>", GemModifierData.ConvertToString(gemModifierParam1, false));
@@ -277,138 +277,138 @@ public class GemModifierData : LoadableData
                 desc = desc.Replace("<InterpolatedParams>", ((int)block.GetInterpolatedParamsValue()).ToString());
             }
             desc = desc.Replace("<Counter>", block.Counter.ToString());
-            string str = "<GetTriggerScriptParam(";
-            string str1 = ")>";
+            string openMark = "<GetTriggerScriptParam(";
+            string closeMark = ")>";
             // Each pass handles the first "<GetTriggerScriptParam(" and the first ")>". The loop
             // stops when the closing mark is missing or comes before the opener. Otherwise the
             // whole token is replaced, which removes it and moves the loop on, even when the
             // result is an error text.
-            while (desc.IndexOf(str) >= 0)
+            while (desc.IndexOf(openMark) >= 0)
             {
-                int num1 = desc.IndexOf(str1);
-                if (num1 < 0 || desc.IndexOf(str) >= num1)
+                int closeIndex = desc.IndexOf(closeMark);
+                if (closeIndex < 0 || desc.IndexOf(openMark) >= closeIndex)
                 {
                     break;
                 }
-                string str2 = desc.Substring(desc.IndexOf(str) + str.Length, num1 - desc.IndexOf(str) - str.Length);
+                string argumentText = desc.Substring(desc.IndexOf(openMark) + openMark.Length, closeIndex - desc.IndexOf(openMark) - openMark.Length);
                 // The token takes exactly two arguments: which gem modifier param names the
                 // trigger script, and which field of that script to show.
-                string[] strArrays = str2.Split(new char[] { ',' });
-                string empty = string.Empty;
-                if (strArrays.Length < 2)
+                string[] arguments = argumentText.Split(new char[] { ',' });
+                string replacement = string.Empty;
+                if (arguments.Length < 2)
                 {
-                    empty = "[GetTriggerScriptParam error - too few parameters (requires 2)]";
+                    replacement = "[GetTriggerScriptParam error - too few parameters (requires 2)]";
                 }
-                else if (strArrays.Length > 2)
+                else if (arguments.Length > 2)
                 {
-                    empty = "[GetTriggerScriptParam error - too many parameters (requires 2)]";
+                    replacement = "[GetTriggerScriptParam error - too many parameters (requires 2)]";
                 }
                 else
                 {
-                    strArrays[0] = strArrays[0].Trim();
-                    strArrays[1] = strArrays[1].Trim();
-                    string empty1 = string.Empty;
+                    arguments[0] = arguments[0].Trim();
+                    arguments[1] = arguments[1].Trim();
+                    string scriptName = string.Empty;
                     // If argument 1 is not a listed name, the script name stays empty. The lookup
                     // below can then still run and overwrite this error text.
-                    if (GemModifierData.validParam1Names.IndexOf<string>(strArrays[0]) == -1)
+                    if (GemModifierData.validParam1Names.IndexOf<string>(arguments[0]) == -1)
                     {
-                        empty = string.Concat("[GetTriggerScriptParam error - invalid parameter 1: ", strArrays[0], "]");
+                        replacement = string.Concat("[GetTriggerScriptParam error - invalid parameter 1: ", arguments[0], "]");
                     }
-                    else if (GemModifierData.validParam2Names.IndexOf<string>(strArrays[1]) == -1)
+                    else if (GemModifierData.validParam2Names.IndexOf<string>(arguments[1]) == -1)
                     {
-                        empty = string.Concat("[GetTriggerScriptParam error - invalid parameter 2: ", strArrays[1], "]");
+                        replacement = string.Concat("[GetTriggerScriptParam error - invalid parameter 2: ", arguments[1], "]");
                     }
                     else
                     {
-                        string str3 = strArrays[0];
-                        if (str3 != null)
+                        string scriptParamName = arguments[0];
+                        if (scriptParamName != null)
                         {
-                            if (str3 == "GemModifierParam1")
+                            if (scriptParamName == "GemModifierParam1")
                             {
-                                empty1 = GemModifierData.ConvertToString(gemModifierParam1, false);
+                                scriptName = GemModifierData.ConvertToString(gemModifierParam1, false);
                             }
-                            else if (str3 == "GemModifierParam2")
+                            else if (scriptParamName == "GemModifierParam2")
                             {
-                                empty1 = GemModifierData.ConvertToString(gemModifierParam2, false);
+                                scriptName = GemModifierData.ConvertToString(gemModifierParam2, false);
                             }
                         }
                     }
                     // A script that isn't found leaves the replacement as it is, either empty or
                     // the error text.
-                    TriggerScriptData triggerScript = TriggerScriptLookup.GetTriggerScript(empty1, block.gemModifierAbilityState);
+                    TriggerScriptData triggerScript = TriggerScriptLookup.GetTriggerScript(scriptName, block.gemModifierAbilityState);
                     if (triggerScript != null)
                     {
-                        string str4 = strArrays[1];
-                        if (str4 != null)
+                        string fieldName = arguments[1];
+                        if (fieldName != null)
                         {
-                            switch (str4)
+                            switch (fieldName)
                             {
                                 case "Description":
                                     {
                                         // When the ability state has an item, the item fills the
                                         // tokens in the script description. Without one, the
                                         // description is only localized.
-                                        empty = (block.gemModifierAbilityState == null || block.gemModifierAbilityState.Item == null ? LORNETIALocalization.Get(triggerScript.Description) : block.gemModifierAbilityState.Item.ReplaceTokens(triggerScript.Description, triggerScript, 0, false, 0f, null, null, false, false, null));
+                                        replacement = (block.gemModifierAbilityState == null || block.gemModifierAbilityState.Item == null ? LORNETIALocalization.Get(triggerScript.Description) : block.gemModifierAbilityState.Item.ReplaceTokens(triggerScript.Description, triggerScript, 0, false, 0f, null, null, false, false, null));
                                         break;
                                     }
                                 case "TriggerMinVal1":
                                     {
-                                        empty = GemModifierData.ConvertToString(triggerScript.TriggerVal1.MinVal, false);
+                                        replacement = GemModifierData.ConvertToString(triggerScript.TriggerVal1.MinVal, false);
                                         break;
                                     }
                                 case "TriggerMaxVal1":
                                     {
-                                        empty = GemModifierData.ConvertToString(triggerScript.TriggerVal1.MaxVal, false);
+                                        replacement = GemModifierData.ConvertToString(triggerScript.TriggerVal1.MaxVal, false);
                                         break;
                                     }
                                 case "TriggerMinVal2":
                                     {
-                                        empty = GemModifierData.ConvertToString(triggerScript.TriggerVal2.MinVal, false);
+                                        replacement = GemModifierData.ConvertToString(triggerScript.TriggerVal2.MinVal, false);
                                         break;
                                     }
                                 case "TriggerMaxVal2":
                                     {
-                                        empty = GemModifierData.ConvertToString(triggerScript.TriggerVal2.MaxVal, false);
+                                        replacement = GemModifierData.ConvertToString(triggerScript.TriggerVal2.MaxVal, false);
                                         break;
                                     }
                                 case "TriggerMinVal3":
                                     {
-                                        empty = GemModifierData.ConvertToString(triggerScript.TriggerVal3.MinVal, false);
+                                        replacement = GemModifierData.ConvertToString(triggerScript.TriggerVal3.MinVal, false);
                                         break;
                                     }
                                 case "TriggerMaxVal3":
                                     {
-                                        empty = GemModifierData.ConvertToString(triggerScript.TriggerVal3.MaxVal, false);
+                                        replacement = GemModifierData.ConvertToString(triggerScript.TriggerVal3.MaxVal, false);
                                         break;
                                     }
                                 case "TriggerMinVal4":
                                     {
-                                        empty = GemModifierData.ConvertToString(triggerScript.TriggerVal4.MinVal, false);
+                                        replacement = GemModifierData.ConvertToString(triggerScript.TriggerVal4.MinVal, false);
                                         break;
                                     }
                                 case "TriggerMaxVal4":
                                     {
-                                        empty = GemModifierData.ConvertToString(triggerScript.TriggerVal4.MaxVal, false);
+                                        replacement = GemModifierData.ConvertToString(triggerScript.TriggerVal4.MaxVal, false);
                                         break;
                                     }
                                 case "TriggerMinVal5":
                                     {
-                                        empty = GemModifierData.ConvertToString(triggerScript.TriggerVal5.MinVal, false);
+                                        replacement = GemModifierData.ConvertToString(triggerScript.TriggerVal5.MinVal, false);
                                         break;
                                     }
                                 case "TriggerMaxVal5":
                                     {
-                                        empty = GemModifierData.ConvertToString(triggerScript.TriggerVal5.MaxVal, false);
+                                        replacement = GemModifierData.ConvertToString(triggerScript.TriggerVal5.MaxVal, false);
                                         break;
                                     }
                                 case "TriggerMinVal6":
                                     {
-                                        empty = GemModifierData.ConvertToString(triggerScript.TriggerVal6.MinVal, false);
+                                        replacement = GemModifierData.ConvertToString(triggerScript.TriggerVal6.MinVal, false);
                                         break;
                                     }
                                 case "TriggerMaxVal6":
                                     {
-                                        empty = GemModifierData.ConvertToString(triggerScript.TriggerVal6.MaxVal, false);
+                                        replacement = GemModifierData.ConvertToString(triggerScript.TriggerVal6.MaxVal, false);
                                         break;
                                     }
                                 case "val1":
@@ -416,39 +416,39 @@ public class GemModifierData : LoadableData
                                         // Interpolates from Min to Max by LevelGrowth and
                                         // truncates the step. With Min 10, Max 20 and growth 0.55,
                                         // this shows 10 + (int)5.5 = 15.
-                                        empty = (triggerScript.TriggerVal1.Min + (int)((triggerScript.TriggerVal1.Max - triggerScript.TriggerVal1.Min) * LevelGrowth)).ToString();
+                                        replacement = (triggerScript.TriggerVal1.Min + (int)((triggerScript.TriggerVal1.Max - triggerScript.TriggerVal1.Min) * LevelGrowth)).ToString();
                                         break;
                                     }
                                 case "val2":
                                     {
-                                        empty = (triggerScript.TriggerVal2.Min + (int)((triggerScript.TriggerVal2.Max - triggerScript.TriggerVal2.Min) * LevelGrowth)).ToString();
+                                        replacement = (triggerScript.TriggerVal2.Min + (int)((triggerScript.TriggerVal2.Max - triggerScript.TriggerVal2.Min) * LevelGrowth)).ToString();
                                         break;
                                     }
                                 case "val3":
                                     {
-                                        empty = (triggerScript.TriggerVal3.Min + (int)((triggerScript.TriggerVal3.Max - triggerScript.TriggerVal3.Min) * LevelGrowth)).ToString();
+                                        replacement = (triggerScript.TriggerVal3.Min + (int)((triggerScript.TriggerVal3.Max - triggerScript.TriggerVal3.Min) * LevelGrowth)).ToString();
                                         break;
                                     }
                                 case "val4":
                                     {
-                                        empty = (triggerScript.TriggerVal4.Min + (int)((triggerScript.TriggerVal4.Max - triggerScript.TriggerVal4.Min) * LevelGrowth)).ToString();
+                                        replacement = (triggerScript.TriggerVal4.Min + (int)((triggerScript.TriggerVal4.Max - triggerScript.TriggerVal4.Min) * LevelGrowth)).ToString();
                                         break;
                                     }
                                 case "val5":
                                     {
-                                        empty = (triggerScript.TriggerVal5.Min + (int)((triggerScript.TriggerVal5.Max - triggerScript.TriggerVal5.Min) * LevelGrowth)).ToString();
+                                        replacement = (triggerScript.TriggerVal5.Min + (int)((triggerScript.TriggerVal5.Max - triggerScript.TriggerVal5.Min) * LevelGrowth)).ToString();
                                         break;
                                     }
                                 case "val6":
                                     {
-                                        empty = (triggerScript.TriggerVal6.Min + (int)((triggerScript.TriggerVal6.Max - triggerScript.TriggerVal6.Min) * LevelGrowth)).ToString();
+                                        replacement = (triggerScript.TriggerVal6.Min + (int)((triggerScript.TriggerVal6.Max - triggerScript.TriggerVal6.Min) * LevelGrowth)).ToString();
                                         break;
                                     }
                             }
                         }
                     }
                 }
-                desc = desc.Replace(string.Concat(str, str2, str1), empty);
+                desc = desc.Replace(string.Concat(openMark, argumentText, closeMark), replacement);
             }
         }
         return desc;
@@ -456,57 +456,57 @@ public class GemModifierData : LoadableData
 
     /// <summary>
     /// Formats a parameter for display. GemModifier and GemType values show their display names
-    /// when the data exists. With negate set, numbers are negated and bools are flipped. o must not
+    /// when the data exists. With negate set, numbers are negated and bools are flipped. value must not
     /// be null.
     /// </summary>
-    public static string ConvertToString(object o, bool negate = false)
+    public static string ConvertToString(object value, bool negate = false)
     {
-        if (o.GetType() == typeof(GemModifier))
+        if (value.GetType() == typeof(GemModifier))
         {
-            GemModifierData data = DataManager<GemModifierDataManager, GemModifierData>.Instance.GetData(o.ToString(), true);
+            GemModifierData data = DataManager<GemModifierDataManager, GemModifierData>.Instance.GetData(value.ToString(), true);
             if (data != null)
             {
                 return data.DisplayName;
             }
         }
-        if (o.GetType() == typeof(GemType))
+        if (value.GetType() == typeof(GemType))
         {
-            GemData instance = DataManager<GemDataManager, GemData>.Instance.GetDataByGemType((GemType)o);
-            if (instance != null)
+            GemData gemData = DataManager<GemDataManager, GemData>.Instance.GetDataByGemType((GemType)value);
+            if (gemData != null)
             {
-                return instance.DisplayName;
+                return gemData.DisplayName;
             }
         }
         if (negate)
         {
-            if (o.GetType() == typeof(int))
+            if (value.GetType() == typeof(int))
             {
-                return (-(int)o).ToString();
+                return (-(int)value).ToString();
             }
-            if (o.GetType() == typeof(float))
+            if (value.GetType() == typeof(float))
             {
-                return (-(float)o).ToString();
+                return (-(float)value).ToString();
             }
-            if (o.GetType() == typeof(double))
+            if (value.GetType() == typeof(double))
             {
-                return (-(double)o).ToString();
+                return (-(double)value).ToString();
             }
-            if (o.GetType() == typeof(short))
+            if (value.GetType() == typeof(short))
             {
                 // The short is widened to int before negating, so -32768 becomes 32768 instead of
                 // overflowing.
-                return (-(short)o).ToString();
+                return (-(short)value).ToString();
             }
-            if (o.GetType() == typeof(long))
+            if (value.GetType() == typeof(long))
             {
-                return (-(long)o).ToString();
+                return (-(long)value).ToString();
             }
-            if (o.GetType() == typeof(bool))
+            if (value.GetType() == typeof(bool))
             {
-                return (!(bool)o).ToString();
+                return (!(bool)value).ToString();
             }
         }
-        return o.ToString();
+        return value.ToString();
     }
 
     /// <summary>
