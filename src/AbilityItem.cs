@@ -308,8 +308,7 @@ public class AbilityItem
 	}
 	public int AbilityMaxLevel( WrestlerItem _w )
 	{
-		int _max_level = GetAbilityLevelCap( this, _w );
-		return _max_level;
+		return GetAbilityLevelCap( this, _w );
 	}
 
 	public bool IsAtMaxLevel(WrestlerItem _w)
@@ -601,7 +600,7 @@ public class AbilityItem
 		float l_m1 = _level - 2;
 		if ( l_m1 >= 0 )
 		{
-			l_m1 = Form.MaxLevel > 1 ? (float)(l_m1) / (Form.MaxLevel - 1) : 1.0f;
+			l_m1 = Form.MaxLevel > 1 ? l_m1 / (Form.MaxLevel - 1) : 1.0f;
 			b = Form.MaxLevel > 1 ? (float)(Math.Pow(2, l_m1) - 1.0) : 1.0f;
 			g_n_m1 = b + (l_m1 - b);
 		}
@@ -702,14 +701,14 @@ public class AbilityItem
 			Return_State |= state;
 		}
 
-		string o = Form != null ? ReplaceTokens( input, _tsd, l_d, true, LevelGrowth, c, b, true, showUpgrade, bu ) : null;
+		string parsed = Form != null ? ReplaceTokens( input, _tsd, l_d, true, LevelGrowth, c, b, true, showUpgrade, bu ) : null;
 		Nest_Count--;
         // Nested calls leave _state as NO_CHANGE and report through Return_State instead.
         if (Nest_Count <= 0)
         {
             _state = Return_State;
         }
-        return o;
+        return parsed;
 	}
 
 	/// <summary>
@@ -829,16 +828,16 @@ public class AbilityItem
 
 	// Converts the passed parameter to its string representation.
 	//
-	// @param[in] o
+	// @param[in] value
 	//   The object to convert to a string
 	//
 	// @param[in] negate
 	//   Whether we should take the object value as its negative form (i.e. -50)
 
 	
-	private string ConvertToString( object o, bool negate = false)
+	private string ConvertToString( object value, bool negate = false)
 	{
-		return GemModifierData.ConvertToString(o, negate);
+		return GemModifierData.ConvertToString(value, negate);
 	}
 	
 	public int CalcDamage( TriggerScriptData tsd )
