@@ -414,10 +414,10 @@ public class PlayerState
 
 	public float GetBaseStat(WrestlerStat stat)
 	{
-		int num = (int)stat;
-		if (num >= 0 && num < mBaseStats.Length)
+		int statIndex = (int)stat;
+		if (statIndex >= 0 && statIndex < mBaseStats.Length)
 		{
-			return mBaseStats[num];
+			return mBaseStats[statIndex];
 		}
 		return 0f;
 	}
@@ -465,8 +465,7 @@ public class PlayerState
 		{
 			if (passiveAbility != null)
 			{
-				AbilityState item = AbilityState.Create(Type, Wrestler.Form.GroupID, passiveAbility, isConsumable: false);
-				PassiveAbilitySet.Add(item);
+				PassiveAbilitySet.Add(AbilityState.Create(Type, Wrestler.Form.GroupID, passiveAbility, isConsumable: false));
 			}
 			else
 			{
@@ -504,11 +503,11 @@ public class PlayerState
 				item.Reset();
 			}
 		}
-		foreach (AbilityState item2 in PassiveAbilitySet)
+		foreach (AbilityState passiveAbility in PassiveAbilitySet)
 		{
-			if (item2 != null)
+			if (passiveAbility != null)
 			{
-				item2.Reset();
+				passiveAbility.Reset();
 			}
 		}
 	}
@@ -619,16 +618,16 @@ public class PlayerState
 
 	public List<AbilityState> GetUseableAbilitySlots()
 	{
-		List<AbilityState> list = new List<AbilityState>();
+		List<AbilityState> useableAbilities = new List<AbilityState>();
 		for (int i = 0; i < AbilitySet.Count; i++)
 		{
 			AbilityState ability = AbilitySet[i];
 			if (ability != null && CanUseAbility(ability))
 			{
-				list.Add(ability);
+				useableAbilities.Add(ability);
 			}
 		}
-		return list;
+		return useableAbilities;
 	}
 
 	public int GetUseableAbilitySlot(bool prioritize = false)
@@ -636,39 +635,39 @@ public class PlayerState
 		List<AbilityState> useableAbilitySlots = GetUseableAbilitySlots();
 		if (useableAbilitySlots.Count > 0)
 		{
-			int num = 0;
+			int chosenIndex = 0;
 			if (prioritize)
 			{
-				foreach (AbilityState item in useableAbilitySlots)
+				foreach (AbilityState ability in useableAbilitySlots)
 				{
-					item.CacheAIAbilityPriority();
+					ability.CacheAIAbilityPriority();
 				}
 				useableAbilitySlots.Sort(CompareAbilityStates);
-				int num2 = 0;
-				int num3 = -1;
+				int tiedCount = 0;
+				int topPriority = -1;
 				// Counts the leading run of entries with the same Priority as the first one.
-				foreach (AbilityState item2 in useableAbilitySlots)
+				foreach (AbilityState ability in useableAbilitySlots)
 				{
-					if (num3 < 0)
+					if (topPriority < 0)
 					{
-						num3 = item2.Priority;
+						topPriority = ability.Priority;
 					}
-					if (item2.Priority == num3)
+					if (ability.Priority == topPriority)
 					{
-						num2++;
+						tiedCount++;
 						continue;
 					}
 					break;
 				}
-				if (num2 > 1)
+				if (tiedCount > 1)
 				{
 					// Picks at random among the abilities tied for the top priority. The list is
 					// sorted highest first, so the tied group is at the front and its size is
-					// num2.
-					num = LORNETIARandom.GetRandomIndex(num2);
+					// tiedCount.
+					chosenIndex = LORNETIARandom.GetRandomIndex(tiedCount);
 				}
 			}
-			return Singleton<WPGame>.Instance.GetAbilitySlotIndex(useableAbilitySlots[num], this);
+			return Singleton<WPGame>.Instance.GetAbilitySlotIndex(useableAbilitySlots[chosenIndex], this);
 		}
 		return -1;
 	}
@@ -849,9 +848,9 @@ public class PlayerState
 
 	public static float CalculateStatBonus(WrestlerItem wrestler, WrestlerStat stat)
 	{
-		float num = 0f;
-		Dictionary<string, object> dictionary = new Dictionary<string, object>();
-		dictionary["WrestlerStat"] = stat;
+		float bonus = 0f;
+		Dictionary<string, object> scriptParams = new Dictionary<string, object>();
+		scriptParams["WrestlerStat"] = stat;
 		foreach (BadgeItem badge in wrestler.BadgeSet)
 		{
 			if (badge == null || badge.Form == null)
@@ -865,18 +864,17 @@ public class PlayerState
 				{
 					continue;
 				}
-				object obj = badge.CallScriptFunction(i, dictionary);
-				if (obj != null)
+				object scriptResult = badge.CallScriptFunction(i, scriptParams);
+				if (scriptResult != null)
 				{
 					// Each script result must be a boxed float, because unboxing another type
 					// throws an InvalidCastException. Bonuses from all badges are added together
 					// and can be negative.
-					float num2 = (float)obj;
-					num += num2;
+					bonus += (float)scriptResult;
 				}
 			}
 		}
-		return num;
+		return bonus;
 	}
 
 	public void AddBleed(int percentChance, int damage, int turnCount)
@@ -940,9 +938,9 @@ public class PlayerState
 	{
 		// Searches from newest to oldest and skips spent entries. A null callback matches any
 		// active effect.
-		for (int num = recurringEffectList.Count - 1; num >= 0; num--)
+		for (int i = recurringEffectList.Count - 1; i >= 0; i--)
 		{
-			RecurringEffectInfo recurringEffectInfo = recurringEffectList[num];
+			RecurringEffectInfo recurringEffectInfo = recurringEffectList[i];
 			if (recurringEffectInfo.turnsLeft > 0 && (effectCallback == null || recurringEffectInfo.effectCallback == effectCallback))
 			{
 				return recurringEffectInfo;
@@ -953,10 +951,10 @@ public class PlayerState
 
 	public int CalculateBleedDamage()
 	{
-		int num = 0;
-		for (int num2 = bleedList.Count - 1; num2 >= 0; num2--)
+		int totalDamage = 0;
+		for (int i = bleedList.Count - 1; i >= 0; i--)
 		{
-			BleedInfo bleedInfo = bleedList[num2];
+			BleedInfo bleedInfo = bleedList[i];
 			if (bleedInfo.turnsLeft > 0)
 			{
 				// The turn is used up whether or not the bleed roll hits. The roll hits when a
@@ -965,46 +963,46 @@ public class PlayerState
 				bleedInfo.turnsLeft--;
 				if (LORNETIARandom.GetRandomIndex(100) < bleedInfo.percentChance)
 				{
-					num += bleedInfo.damage;
+					totalDamage += bleedInfo.damage;
 				}
 			}
 			if (bleedInfo.turnsLeft <= 0)
 			{
-				bleedList.RemoveAt(num2);
+				bleedList.RemoveAt(i);
 			}
 		}
-		return num;
+		return totalDamage;
 	}
 
 	public int CalculateDamageBoostPercent(GemType color)
 	{
-		int num = 0;
-		for (int num2 = damageBoostList.Count - 1; num2 >= 0; num2--)
+		int totalPercent = 0;
+		for (int i = damageBoostList.Count - 1; i >= 0; i--)
 		{
-			DamageBoostInfo damageBoostInfo = damageBoostList[num2];
+			DamageBoostInfo damageBoostInfo = damageBoostList[i];
 			// GemType.None adds up the boosts of every active color. Otherwise only boosts whose
 			// color matches under MatchAny count. Example: boosts of 20 and 15 for the same color
 			// give 35.
 			if (damageBoostInfo.turnsLeft > 0 && (color == GemType.None || PZGameBlock.DoBlockColorsMatch(damageBoostInfo.color, color, PZGameBlock.BlockColorMatchType.MatchAny)))
 			{
-				num += damageBoostInfo.damageBoostPercent;
+				totalPercent += damageBoostInfo.damageBoostPercent;
 			}
 		}
-		return num;
+		return totalPercent;
 	}
 
 	public void ProcessDamageBoost()
 	{
-		for (int num = damageBoostList.Count - 1; num >= 0; num--)
+		for (int i = damageBoostList.Count - 1; i >= 0; i--)
 		{
-			DamageBoostInfo damageBoostInfo = damageBoostList[num];
+			DamageBoostInfo damageBoostInfo = damageBoostList[i];
 			if (damageBoostInfo.turnsLeft > 0)
 			{
 				damageBoostInfo.turnsLeft--;
 			}
 			if (damageBoostInfo.turnsLeft <= 0)
 			{
-				damageBoostList.RemoveAt(num);
+				damageBoostList.RemoveAt(i);
 			}
 		}
 	}
@@ -1013,9 +1011,9 @@ public class PlayerState
 	{
 		// Each of these loops runs backwards so that RemoveAt does not shift the entries still to
 		// be visited.
-		for (int num = recurringEffectList.Count - 1; num >= 0; num--)
+		for (int i = recurringEffectList.Count - 1; i >= 0; i--)
 		{
-			RecurringEffectInfo recurringEffectInfo = recurringEffectList[num];
+			RecurringEffectInfo recurringEffectInfo = recurringEffectList[i];
 			// An effect flagged ignoreWhenPinned is skipped while either fighter is pinned or in
 			// submission. It is still removed once its turns reach zero.
 			if (!(bool)recurringEffectInfo.ignoreWhenPinned || (!(bool)pinned && !(bool)inSubmission && !(bool)otherPlayer.pinned && !(bool)otherPlayer.inSubmission))
@@ -1024,7 +1022,7 @@ public class PlayerState
 			}
 			if (recurringEffectInfo.turnsLeft <= 0)
 			{
-				recurringEffectList.RemoveAt(num);
+				recurringEffectList.RemoveAt(i);
 			}
 		}
 	}
@@ -1155,25 +1153,25 @@ public class PlayerState
 
 	public float CalculateRPSMultiplier(PlayerState opponent)
 	{
-		WrestlerItem wrestlerItem = ((opponent != null) ? opponent.Wrestler : null);
+		WrestlerItem opponentWrestler = ((opponent != null) ? opponent.Wrestler : null);
 		// The multiplier is cached per opponent wrestler and is recomputed only when that wrestler
 		// changes. The cache is kept by reference, not by content.
-		if (wrestlerItem != lastRPSOpponent)
+		if (opponentWrestler != lastRPSOpponent)
 		{
-			lastRPSOpponent = wrestlerItem;
+			lastRPSOpponent = opponentWrestler;
 			rpsMultiplier = 0f;
 			if (opponent != null && opponent.Wrestler != null && Wrestler != null)
 			{
 				EraAndStableData classData = Wrestler.GetClassData();
-				EraAndStableData classData2 = opponent.Wrestler.GetClassData();
-				if (classData != null && classData2 != null && RPS.IsStrongAgainst(classData.ID, classData2.ID) && DataManager<RPSDataManager, RPSData>.Instance.ContainsKey(classData.ID))
+				EraAndStableData opponentClassData = opponent.Wrestler.GetClassData();
+				if (classData != null && opponentClassData != null && RPS.IsStrongAgainst(classData.ID, opponentClassData.ID) && DataManager<RPSDataManager, RPSData>.Instance.ContainsKey(classData.ID))
 				{
 					RPSData data = DataManager<RPSDataManager, RPSData>.Instance.GetData(classData.ID, true);
 					if (data != null)
 					{
 						// DamageBonusPercent is a whole-number percent, so 25 becomes 0.25. The
 						// result stays 0 unless this class is strong against the opponent's class.
-						rpsMultiplier = (float)data.DamageBonusPercent * 0.01f;
+						rpsMultiplier = data.DamageBonusPercent * 0.01f;
 					}
 				}
 			}
@@ -1240,19 +1238,19 @@ public class PlayerState
 
 	private void CalcAbilityPriorityOrdinals()
 	{
-		int num;
+		int i;
 		if (Singleton<PlayerInfoScript>.Instance.StateData.IsPVP)
 		{
 			// In PVP, the first three tray slots take their AbilityPriority from the PVP config.
 			// This overwrites the value on the shared AbilityItem, not on a per-match copy.
-			for (num = 0; num < AbilitySet.Count && num < 3; num++)
+			for (i = 0; i < AbilitySet.Count && i < 3; i++)
 			{
-				AbilityState abilityState = AbilitySet[num];
+				AbilityState abilityState = AbilitySet[i];
 				if (abilityState == null || abilityState.Item == null)
 				{
 					continue;
 				}
-				switch (num)
+				switch (i)
 				{
 				case 0:
 					abilityState.Item.AbilityPriority = DataManager<PVPConfigDataManager, DummyData>.Instance.MoveTrayPos1;
@@ -1266,26 +1264,26 @@ public class PlayerState
 				}
 			}
 		}
-		List<AbilityState> list = new List<AbilityState>(AbilitySet);
-		list.RemoveAll((AbilityState m) => m == null || m.Item == null);
-		list.Sort(WPGame.CompareAbilitiesByPriority);
-		int num2 = -1;
-		int num3 = 1;
+		List<AbilityState> sortedAbilities = new List<AbilityState>(AbilitySet);
+		sortedAbilities.RemoveAll((AbilityState m) => m == null || m.Item == null);
+		sortedAbilities.Sort(WPGame.CompareAbilitiesByPriority);
+		int previousPriority = -1;
+		int ordinal = 1;
 		// Walks the sorted copy from the end so that ordinals grow as AbilityPriority changes.
 		// Example: priorities 5,5,3 seen back to front as 3,5,5 give ordinals 1,2,2. A negative
 		// priority always gets ordinal 1 and does not advance the counter. The ordinal is written
 		// to the shared AbilityState objects, so sorting a copy leaves AbilitySet's slot order
 		// intact.
-		for (num = list.Count - 1; num >= 0; num--)
+		for (i = sortedAbilities.Count - 1; i >= 0; i--)
 		{
 			// Init adds nulls for empty wrestler slots, so null entries and entries without an
 			// item are removed from the copy before the sort and this loop.
-			if (list[num].Item.AbilityPriority >= 0 && num2 >= 0 && list[num].Item.AbilityPriority != num2)
+			if (sortedAbilities[i].Item.AbilityPriority >= 0 && previousPriority >= 0 && sortedAbilities[i].Item.AbilityPriority != previousPriority)
 			{
-				num3++;
+				ordinal++;
 			}
-			list[num].AbilityPriorityOrdinal = ((list[num].Item.AbilityPriority >= 0) ? num3 : 1);
-			num2 = list[num].Item.AbilityPriority;
+			sortedAbilities[i].AbilityPriorityOrdinal = ((sortedAbilities[i].Item.AbilityPriority >= 0) ? ordinal : 1);
+			previousPriority = sortedAbilities[i].Item.AbilityPriority;
 		}
 	}
 
