@@ -1069,8 +1069,7 @@ public class PZGameBlock : MonoBehaviour
     // block scores
     public int GetBlockScore(int matchIndex)
     {
-        int score = 100;
-        return score;
+        return 100;
     }
 
     // Colors
@@ -1142,23 +1141,23 @@ public class PZGameBlock : MonoBehaviour
 	/// <summary>
 	/// Returns the bit position when exactly one bit is set, else -1. Example: 8 (1&lt;&lt;3) gives
 	/// 3; 12 clears bit 2 at index 2, stays 8 != 4, then gives -1 at index 3 once nothing matches
-	/// before the flag empties... in practice any multi-bit or zero flag returns -1, so blended
+	/// before remainingBits empties... in practice any multi-bit or zero flag returns -1, so blended
 	/// types fall back to white.
 	/// </summary>
 	static int GetBlockColorIndex(GemType color)
 	{
 		int index = 0;
-		int flag = (int)color;
-		while (flag != 0)
+		int remainingBits = (int)color;
+		while (remainingBits != 0)
 		{
-			if (flag == (1 << index))
+			if (remainingBits == (1 << index))
 			{
 				return index;
 			}
 			// Clears the lowest candidate bit so the loop stops once no single-bit match is
 			// possible; a value with a higher set bit only matches when all lower bits were
 			// already zero.
-			flag &= ~(1 << index);
+			remainingBits &= ~(1 << index);
 			++index;
 		}
 		return -1;
@@ -1783,9 +1782,7 @@ public class PZGameBlock : MonoBehaviour
 
     public string GetDamageString(PlayerState player)
     {
-        string damageString = gemType != GemType.Rainbow ? ((int)CalculateDamage(player)).ToString() : "???";
-
-        return damageString;
+        return gemType != GemType.Rainbow ? ((int)CalculateDamage(player)).ToString() : "???";
     }
 
     public PZGameBoard.SavedBlockInfo SaveBlock()
