@@ -113,11 +113,11 @@ public class AbilityTriggerScript
 
     public static void SwapGemColor(Dictionary<string, object> values)
     {
-        GemType type1 = (GemType)values["TriggerMinVal1"];
+        GemType originalType = (GemType)values["TriggerMinVal1"];
         GemType replacementType = (GemType)values["TriggerMinVal2"];
         ScriptTriggerType triggerType = (ScriptTriggerType)values["TriggerType"];
         // Recolours every gem of the first colour to the replacement, with no boost.
-        PZGameBoard.Instance.SwapGemColor(type1, replacementType, triggerType);
+        PZGameBoard.Instance.SwapGemColor(originalType, replacementType, triggerType);
     }
 
     public static void DealDamage(Dictionary<string, object> values)
@@ -1381,50 +1381,50 @@ public class AbilityTriggerScript
                         int playerIndex = Singleton<WPGame>.Instance.currentAbilityOwner.Type == PlayerType.Opponent ? 1 : 0;
                         PlayerState player = Singleton<WPGame>.Instance.Players[playerIndex];
 
-                        int count2 = player.AbilitySet.Count;
-                        for (int j = 0; j < count2; j++)
+                        int ownerAbilityCount = player.AbilitySet.Count;
+                        for (int j = 0; j < ownerAbilityCount; j++)
                         {
-                            AbilityState abilityState2 = player.AbilitySet[j];
-                            if (abilityState2 != null)
+                            AbilityState ownerAbilityState = player.AbilitySet[j];
+                            if (ownerAbilityState != null)
                             {
-                                if (abilityState2.Item.Form.CType == gemType)
+                                if (ownerAbilityState.Item.Form.CType == gemType)
                                 {
                                     Dictionary<string, object> param = new Dictionary<string, object>();
-                                    param["ability"] = abilityState2;
+                                    param["ability"] = ownerAbilityState;
                                     param["actualAmount"] = actualAmount;
                                     param["color"] = gemType;
 
                                     BattleHudController bhc = Singleton<BattleHudController>.Instance;
-                                    GameObject gameObject1 = null;
+                                    GameObject enemyIcon = null;
                                     HeroPortraitScript hp = bhc.GetHeroPortrait((int)enemy.allPlayersIndex);
                                     // The icon index matches the ability slot index. A missing
                                     // portrait or icon leaves the object null.
                                     if (hp != null && i < hp.abilityIcons.Length && hp.abilityIcons[i] != null)
                                     {
-                                        gameObject1 = hp.abilityIcons[i].gameObject;
+                                        enemyIcon = hp.abilityIcons[i].gameObject;
                                     }
 
-                                    GameObject gameObject2 = null;
+                                    GameObject ownerIcon = null;
                                     hp = bhc.GetHeroPortrait((int)player.allPlayersIndex);
                                     if (hp != null && j < hp.abilityIcons.Length && hp.abilityIcons[j] != null)
                                     {
-                                        gameObject2 = hp.abilityIcons[j].gameObject;
+                                        ownerIcon = hp.abilityIcons[j].gameObject;
                                     }
 
                                     // When either icon is missing there is no fly FX. The drained
                                     // amount is then never added to the owner, because the fill
                                     // happens only in FlyFXDoneCallback.
-                                    if (gameObject1 != null && gameObject2 != null)
+                                    if (enemyIcon != null && ownerIcon != null)
                                     {
                                         // Low-end devices skip the flight and fill at once.
                                         if (KFFLODManager.IsLowEndDevice())
                                         {
-                                            FlyFXDoneCallback(player, param, gameObject2.transform);
+                                            FlyFXDoneCallback(player, param, ownerIcon.transform);
                                         }
                                         else
                                         {
-                                            // Note the strange ordering... this is because the bhc posts this to the gameObject2's transform, but it should come from the gameObject1's position.
-                                            bhc.GenericFlyFX(player, gameObject1.transform.position, gameObject2.transform, gemType, FlyFXDoneCallback, param, bhc.AttackFlyFXPrefab);
+                                            // Note the strange ordering... this is because the bhc posts this to the ownerIcon's transform, but it should come from the enemyIcon's position.
+                                            bhc.GenericFlyFX(player, enemyIcon.transform.position, ownerIcon.transform, gemType, FlyFXDoneCallback, param, bhc.AttackFlyFXPrefab);
                                         }
                                     }
                                 }
