@@ -57,16 +57,16 @@ public class ICWaitIndicator : Singleton<ICWaitIndicator>
 			UnityEngine.Object.Destroy(this.BG.gameObject);
 			this.BG = null;
 		}
-		Transform transform = base.transform.Find("CanvasGroup_Dark");
-		if (transform != null)
+		Transform darkGroup = base.transform.Find("CanvasGroup_Dark");
+		if (darkGroup != null)
 		{
-			Transform transform2 = transform.Find("LoadingIcon");
-			if (transform2 != null)
+			Transform loadingIcon = darkGroup.Find("LoadingIcon");
+			if (loadingIcon != null)
 			{
-				Transform transform3 = transform2.Find("Spinning_Root");
-				if (transform3 != null)
+				Transform spinningRoot = loadingIcon.Find("Spinning_Root");
+				if (spinningRoot != null)
 				{
-					this.largeLoadingIcon = transform3.gameObject;
+					this.largeLoadingIcon = spinningRoot.gameObject;
 				}
 			}
 		}
