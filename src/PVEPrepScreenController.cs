@@ -2453,11 +2453,11 @@ public class PVEPrepScreenController : UIScreen
     #region Minor Warnings
     public static bool IsHealthWarningRequired(float _current, float _full)
     {
-        float res = _full - _current;
+        float missingHp = _full - _current;
         // A warning is raised when the missing HP exceeds the BattlePrepHealthWarning fraction of
         // full HP. For example, a fraction of 0.5 with 800/2000 HP gives 1200 > 1000, so it warns.
-        float val = MiscParams.BattlePrepHealthWarning * _full;
-        if(res > val)
+        float warningThreshold = MiscParams.BattlePrepHealthWarning * _full;
+        if(missingHp > warningThreshold)
         {
             return true;
         }
@@ -2707,11 +2707,11 @@ public class PVEPrepScreenController : UIScreen
 			// The tutorial checks act only when the star count comes back below 0, which they
 			// treat as a quest never played.
 			if (stars < 0) {
-				int hQ = int.MaxValue;
+				int playerTalent = int.MaxValue;
 				// The player's talent is read back from its label text. If parsing fails, TryParse
 				// leaves 0, which passes the 200 check.
-				int.TryParse(val_TalentPlayer.text, out hQ);
-				if (hQ <= 200 && data.PlayerWrestlers[0].CanLevelup())
+				int.TryParse(val_TalentPlayer.text, out playerTalent);
+				if (playerTalent <= 200 && data.PlayerWrestlers[0].CanLevelup())
                 {
 					string id = "Conditional_LevelUp";
 					var block = DataManager<TutorialDataManager, TutorialState>.Instance.GetBlock(id);
