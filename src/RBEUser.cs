@@ -2,7 +2,6 @@ using MisaFen;
 using System;
 using System.Collections.Generic;
 using System.Text;
-using ICMessageCallback = ICMultiplayer.OnShouldUnblockUI;
 
 public class RBEUser : RBEEntry
 {
@@ -381,7 +380,7 @@ public class RBEUser : RBEEntry
 
         MisaFen.Singleton<ICMultiplayer>.Instance.BlockTillMessage(
             ICMPMessageType.CLAIM_RULES_BASED_EVENT_MILESTONE_REWARD,
-            default(ICMessageCallback),
+            default(ICMultiplayer.OnShouldUnblockUI),
             op);
 
         op.Execute();
@@ -401,7 +400,7 @@ public class RBEUser : RBEEntry
 
             MisaFen.Singleton<ICMultiplayer>.Instance.BlockTillMessage(
                 ICMPMessageType.GET_RULES_BASED_EVENTS_PROGRESS,
-                default(ICMessageCallback),
+                default(ICMultiplayer.OnShouldUnblockUI),
                 op);
 
             op.Execute();
