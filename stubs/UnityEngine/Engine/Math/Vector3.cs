@@ -68,8 +68,8 @@ namespace UnityEngine
 
         public static Vector3 Normalize(Vector3 value)
         {
-            float num = value.magnitude;
-            return num > kEpsilon ? value / num : zero;
+            float length = value.magnitude;
+            return length > kEpsilon ? value / length : zero;
         }
 
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
