@@ -146,12 +146,12 @@ namespace UnityEngine
 
         public static float LerpAngle(float a, float b, float t)
         {
-            float num = Repeat(b - a, 360f);
-            if (num > 180f)
+            float delta = Repeat(b - a, 360f);
+            if (delta > 180f)
             {
-                num -= 360f;
+                delta -= 360f;
             }
-            return a + num * Clamp01(t);
+            return a + delta * Clamp01(t);
         }
 
         public static float InverseLerp(float a, float b, float value)
