@@ -46,11 +46,11 @@ public class BlockedUserListController : PopupContentScreen
 		{
 			var item = enumerator.Current;
 			GameObject child = ScrollView.InstantiateAsChild(PrefabBlockedUserEntry);
-			WLUIBlockedUserItem component = child.GetComponent<WLUIBlockedUserItem>();
-			if (component != null)
+			WLUIBlockedUserItem entry = child.GetComponent<WLUIBlockedUserItem>();
+			if (entry != null)
 			{
-				component.UUID = item.Key;
-				component.Name.text = item.Value;
+				entry.UUID = item.Key;
+				entry.Name.text = item.Value;
 			}
 		}
 	}
@@ -72,15 +72,15 @@ public class BlockedUserListController : PopupContentScreen
 	/// </summary>
 	private void OnBlockUser(string udid)
 	{
-		string val;
-		if (Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.FindBlockedUserName(udid, out val))
+		string userName;
+		if (Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.FindBlockedUserName(udid, out userName))
 		{
 			GameObject child = ScrollView.InstantiateAsChild(PrefabBlockedUserEntry);
-			WLUIBlockedUserItem component = child.GetComponent<WLUIBlockedUserItem>();
-			if (component != null)
+			WLUIBlockedUserItem entry = child.GetComponent<WLUIBlockedUserItem>();
+			if (entry != null)
 			{
-				component.UUID = udid;
-				component.Name.text = val;
+				entry.UUID = udid;
+				entry.Name.text = userName;
 			}
 		}
 	}
@@ -89,9 +89,7 @@ public class BlockedUserListController : PopupContentScreen
 	{
 		// Removes only the first row with a matching id; a blocked user is expected to appear
 		// once.
-		WLUIBlockedUserItem[] componentsInChildren = ScrollView.GetComponentsInChildren<WLUIBlockedUserItem>();
-		WLUIBlockedUserItem[] array = componentsInChildren;
-		foreach (WLUIBlockedUserItem item in array)
+		foreach (WLUIBlockedUserItem item in ScrollView.GetComponentsInChildren<WLUIBlockedUserItem>())
 		{
 			if (item.UUID == udid)
 			{
