@@ -2033,9 +2033,9 @@ public class WrestlerFightController : Singleton<WrestlerFightController>
 
         // This reaches every Animator in the scene, including the camera. Previous speeds are not
         // stored, so turning it off always sets 1.
-        Animator[] obj = (Animator[])GameObject.FindObjectsOfType(typeof(Animator));
+        Animator[] animators = (Animator[])GameObject.FindObjectsOfType(typeof(Animator));
 
-        foreach (Animator ani in obj)
+        foreach (Animator ani in animators)
         {
             ani.speed = delta;
         }
