@@ -82,18 +82,16 @@ public class WPFacebookManager : LORNETIAFacebookManager
     public void LoginCheckAuthCallback(Dictionary<string, object> dict, HttpStatusCode status)
     {
         // A response without "data" is ignored, so the player sees nothing on a failed check.
-        bool result = dict.ContainsKey("data");
-        if (!result) {
+        if (!dict.ContainsKey("data")) {
             return;
         }
-        Dictionary<string, object> dictionary = (Dictionary<string, object>)dict["data"];
-        if (dictionary.ContainsKey("is_new")) {
-            bool result2 = Convert.ToBoolean(dictionary["is_new"]);
-            if (!result2) {
+        Dictionary<string, object> data = (Dictionary<string, object>)dict["data"];
+        if (data.ContainsKey("is_new")) {
+            if (!Convert.ToBoolean(data["is_new"])) {
                 // The "user_id" cast assumes the server sends a string; any other type throws
                 // here.
-                string text = (string)dictionary["user_id"];
-                if (Singleton<SessionManager>.Instance.theSession.ThePlayer.playerId == text) {
+                string userId = (string)data["user_id"];
+                if (Singleton<SessionManager>.Instance.theSession.ThePlayer.playerId == userId) {
                     MisaFen.Singleton<MisaFen.MainThread>.Instance.Call(delegate {
                     });
                 }
