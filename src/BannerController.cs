@@ -31,10 +31,10 @@ public class BannerController : MonoBehaviour
 	/// </summary>
 	public static BannerController CreateAndShowBanner(GameObject parent, string bannerText, float autoHideTime = -1f)
 	{
-		GameObject gameObject = parent.InstantiateAsChild(UIPrefabs.GetPrefab("frontEnd_banner"));
-		BannerController component = gameObject.GetComponent<BannerController>();
-		component.ShowBanner(bannerText, autoHideTime);
-		return component;
+		GameObject bannerObject = parent.InstantiateAsChild(UIPrefabs.GetPrefab("frontEnd_banner"));
+		BannerController banner = bannerObject.GetComponent<BannerController>();
+		banner.ShowBanner(bannerText, autoHideTime);
+		return banner;
 	}
 
 	public void ShowBanner(string bannerText, float autoHideTime = -1f)
