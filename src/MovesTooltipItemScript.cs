@@ -34,13 +34,13 @@ public class MovesTooltipItemScript : MonoBehaviour
 	/// </summary>
 	public void Populate(AbilityItem ability, bool isPassive = false)
 	{
-		string text = string.Empty;
+		string descriptionColorTag = string.Empty;
 		if (!isPassive)
 		{
-			GameObject gameObject = MoveAttachPoint.InstantiateAsChild(MoveTilePrefab);
-			MoveTileScript component = gameObject.GetComponent<MoveTileScript>();
-			component.CardType = MoveCardType.DisplayOnly;
-			component.Populate(ability);
+			GameObject moveTileObject = MoveAttachPoint.InstantiateAsChild(MoveTilePrefab);
+			MoveTileScript moveTile = moveTileObject.GetComponent<MoveTileScript>();
+			moveTile.CardType = MoveCardType.DisplayOnly;
+			moveTile.Populate(ability);
 			PassiveIcon.color = Color.clear;
 			bgFill.color = ability.Form.GetGemColor();
 		}
@@ -51,10 +51,10 @@ public class MovesTooltipItemScript : MonoBehaviour
 				PassiveIcon.sprite = (Sprite)LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadResource(ability.Form.MoveCardIconTexture, typeof(Sprite));
 			}
 			// The open colour tag greys the description and is left unclosed.
-			text = "<color=#ffffff80>";
+			descriptionColorTag = "<color=#ffffff80>";
 			bgFill.color = Color.clear;
 		}
 		// Title in the gem colour with the level, then a newline, then the parsed description.
-		val_Desc.text = string.Format("<color=#{0}><b>{1}</b></color>" + text + "{2}", ability.Form.GetGemColorForText().ToHexString(), LORNETIALocalization.Get(ability.Form.Name) + " " + LORNETIALocalization.Get("!!LV") + ability.AbilityLevel + "\\n", ability.GetParsedDescription());
+		val_Desc.text = string.Format("<color=#{0}><b>{1}</b></color>" + descriptionColorTag + "{2}", ability.Form.GetGemColorForText().ToHexString(), LORNETIALocalization.Get(ability.Form.Name) + " " + LORNETIALocalization.Get("!!LV") + ability.AbilityLevel + "\\n", ability.GetParsedDescription());
 	}
 }
