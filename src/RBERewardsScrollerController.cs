@@ -9,11 +9,10 @@ public class RBERewardsScrollerController : MultiViewScrollerController
 	/// </summary>
 	public override float GetCellViewHeight(EnhancedScroller scroller, int dataIndex)
 	{
-		RBERewardTileCell obj = data[dataIndex] as RBERewardTileCell;
-		ScrollerTileCellView autoLayoutCellView = GetAutoLayoutCellView(obj.GetPrefabName());
-		LayoutElement component = autoLayoutCellView.GetComponent<LayoutElement>();
-		component.minHeight = obj.Height;
-		float cellViewHeight = base.GetCellViewHeight(scroller, dataIndex);
-		return cellViewHeight;
+		RBERewardTileCell cell = data[dataIndex] as RBERewardTileCell;
+		ScrollerTileCellView autoLayoutCellView = GetAutoLayoutCellView(cell.GetPrefabName());
+		LayoutElement layoutElement = autoLayoutCellView.GetComponent<LayoutElement>();
+		layoutElement.minHeight = cell.Height;
+		return base.GetCellViewHeight(scroller, dataIndex);
 	}
 }
