@@ -37,19 +37,19 @@ public class PostMatchRewardScrollerTile : MonoBehaviour {
         val_RewardType.text = rewardType;
         // Tiles without a crate go to RewardSpawnPoint; tiles with any crate go to
         // LootRewardSpawnPoint.
-        Transform transform = (lootCrateType == LootCrateType.None) ? RewardSpawnPoint.transform : LootRewardSpawnPoint.transform;
-        int result = 0;
-        // Null, empty or non-numeric text leaves result at 0, so the tile then shows a count of 0.
-        int.TryParse(text, out result);
-        ItemTileScript itemTileScript = ItemTileScript.CreateItemTile(transform.transform);
-        ItemNumberOrientation orientation = (ItemNumberOrientation)((!isXP) ? 1 : 7);
+        Transform spawnPoint = (lootCrateType == LootCrateType.None) ? RewardSpawnPoint.transform : LootRewardSpawnPoint.transform;
+        int count = 0;
+        // Null, empty or non-numeric text leaves count at 0, so the tile then shows a count of 0.
+        int.TryParse(text, out count);
+        ItemTileScript itemTileScript = ItemTileScript.CreateItemTile(spawnPoint.transform);
+        ItemNumberOrientation orientation = (!isXP) ? ItemNumberOrientation.Overlapping : (ItemNumberOrientation)7;
         if (isXP) {
             itemTileScript.OverrideImageColorAndMaterial(colorXP, materialXP);
             itemTileScript.OverrideTextColor(colorXPtext);
             // XP counts read as "+N", for example "+250".
             itemTileScript.OverrideCountPrefixAndSuffix("+", string.Empty);
         }
-        itemTileScript.Populate("reward", sprite, result, orientation, onClick);
+        itemTileScript.Populate("reward", sprite, count, orientation, onClick);
     }
     
     public void Populate(LootCrateType lootCrateType, string rewardType, RewardEntry reward = null, bool spaceyLayout = false, bool showShadow = false) {
@@ -57,8 +57,8 @@ public class PostMatchRewardScrollerTile : MonoBehaviour {
         SetLootCrateBGByType(lootCrateType, reward != null);
         val_RewardType.text = rewardType;
         if (reward != null) {
-            Transform transform = (lootCrateType == LootCrateType.None) ? RewardSpawnPoint.transform : LootRewardSpawnPoint.transform;
-            ItemTileScript itemTileScript = ItemTileScript.CreateItemTile(transform.transform);
+            Transform spawnPoint = (lootCrateType == LootCrateType.None) ? RewardSpawnPoint.transform : LootRewardSpawnPoint.transform;
+            ItemTileScript itemTileScript = ItemTileScript.CreateItemTile(spawnPoint.transform);
             itemTileScript.Populate(reward, ItemNumberOrientation.Overlapping);
         }
     }
