@@ -680,15 +680,15 @@ public class TutorialController : MisaFen.Singleton<TutorialController>
 					point = cam.WorldToScreenPoint (point);
 				}
 
-				float halfscreenheight;
+				float canvasHeight;
 				Rect rect = TutPanel.TUTORIAL_CANVAS.pixelRect;
-				// Despite its name this is the full canvas height; a target below 20% of it, such
-				// as y below 384 on a 1920-pixel canvas, gets the top-to-bottom hand.
-				halfscreenheight = rect.height;
+				// A target below 20% of the full canvas height, such as y below 384 on a 1920-pixel
+				// canvas, gets the top-to-bottom hand.
+				canvasHeight = rect.height;
 
 				int chevronIndex = 0;
 
-				if(point.y < halfscreenheight * 0.2f) {
+				if(point.y < canvasHeight * 0.2f) {
 					chevronIndex = 1;
 				}
 
@@ -1553,17 +1553,17 @@ public class TutorialController : MisaFen.Singleton<TutorialController>
                     }
 				}
                 
-				// Despite its name, this picks a random non-finisher ability, and the board then
-				// favors potential matches of that ability's color.
-				AbilityState mostPowerfulAbility = (nonFinsiherAbilities.Count > 0) ? nonFinsiherAbilities[LORNETIARandom.GetRandomIndex(nonFinsiherAbilities.Count)] : null;
-				GemType str = ((mostPowerfulAbility != null) ? mostPowerfulAbility.Item.Form.CType : GemType.None);
+				// Picks a random non-finisher ability, and the board then favors potential matches of
+				// that ability's color.
+				AbilityState randomAbility = (nonFinsiherAbilities.Count > 0) ? nonFinsiherAbilities[LORNETIARandom.GetRandomIndex(nonFinsiherAbilities.Count)] : null;
+				GemType gemType = ((randomAbility != null) ? randomAbility.Item.Form.CType : GemType.None);
 
-				PZGameBoard.Instance.forcePotentialMatchGemType = str;
+				PZGameBoard.Instance.forcePotentialMatchGemType = gemType;
 				
 				// Kept in static fields so later states and text fill-ins can use the same ability
 				// and color.
-				Fight2GemType = str;
-				Fight2Ability = mostPowerfulAbility;
+				Fight2GemType = gemType;
+				Fight2Ability = randomAbility;
                 
 			Fight2AbilityName = (Fight2Ability != null && Fight2Ability.Item != null && Fight2Ability.Item.Form != null && Fight2Ability.Item.Form.Name != null) ? Fight2Ability.Item.Form.Name : string.Empty;
                 
