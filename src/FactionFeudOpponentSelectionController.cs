@@ -422,12 +422,10 @@ public class FactionFeudOpponentSelectionController : PopupContentScreen
 
         int returnValue = -1;
         
-        // Despite the names, this holds the lowest valid index and is the wrap target for Next;
-        // e.g. valid {2,5,7} from 7 wraps to 2.
-        int indexOfLastValid = validMemberIndexes[0];
-        // This holds the highest valid index and is the wrap target for Prev; e.g. valid {2,5,7}
-        // from 2 wraps to 7.
-        int indexOfFirstValid = validMemberIndexes[validMemberIndexes.Count - 1];
+        // The wrap target for Next; e.g. valid {2,5,7} from 7 wraps to 2.
+        int lowestValidIndex = validMemberIndexes[0];
+        // The wrap target for Prev; e.g. valid {2,5,7} from 2 wraps to 7.
+        int highestValidIndex = validMemberIndexes[validMemberIndexes.Count - 1];
         
         for (int i = 0; i < validMemberIndexes.Count; i++)
         {
@@ -447,9 +445,9 @@ public class FactionFeudOpponentSelectionController : PopupContentScreen
         }
 
         // If IsNext, max out at first index
-        if (isNext && returnValue == -1) { returnValue = indexOfLastValid; }
+        if (isNext && returnValue == -1) { returnValue = lowestValidIndex; }
         // If Is Prev, Min out at last index
-        if (!isNext && returnValue == -1) { returnValue = indexOfFirstValid; }
+        if (!isNext && returnValue == -1) { returnValue = highestValidIndex; }
         
         // This should all be fallback
         return returnValue;
