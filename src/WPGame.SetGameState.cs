@@ -812,9 +812,8 @@ public partial class WPGame : Singleton< WPGame >
 			return;
 		}
 
-		// True for every phase except BattleStart, despite the name; the checks below rely on that
-		// inverted meaning.
-		bool battleStart = battlePhase != AbilityBattlePhase.BattleStart;
+		// Cooldowns are checked in every phase except BattleStart.
+		bool checkCooldown = battlePhase != AbilityBattlePhase.BattleStart;
 
 		// Cooldown filtering is skipped only for the BattleStart phase; for that phase every
 		// matching passive is queued and its cooldown is forced to zero, so battle-start passives
@@ -831,12 +830,12 @@ public partial class WPGame : Singleton< WPGame >
 				continue;
 			}
 
-			if( battleStart && passive.CurrentCooldown > 0 )
+			if( checkCooldown && passive.CurrentCooldown > 0 )
 			{
 				continue;
 			}
 
-			if( !battleStart )
+			if( !checkCooldown )
 			{
 				passive.CurrentCooldown = 0;
 			}
