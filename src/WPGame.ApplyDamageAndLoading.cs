@@ -107,7 +107,7 @@ public partial class WPGame : Singleton<WPGame>
   #endregion
 
   #region Overridable
-  private static Predicate<PZGameBlock> bbl;
+  private static Predicate<PZGameBlock> isNotNull;
 
   public bool DoBlockGemsExist(PlayerState player)
   {
@@ -115,15 +115,15 @@ public partial class WPGame : Singleton<WPGame>
 
     List<PZGameBlock> blockBlocks = PZGameBoard.Instance.GetModifiedGems(GemModifier.Block, playerValue);
 
-    if (bbl == null)
+    if (isNotNull == null)
     {
-      bbl = delegate(PZGameBlock b)
+      isNotNull = delegate(PZGameBlock b)
       {
         return b != null;
       };
     }
 
-    if (blockBlocks.Exists(bbl))
+    if (blockBlocks.Exists(isNotNull))
     {
       return true;
     }
