@@ -23,9 +23,9 @@ public class DestroyAndReload : MonoBehaviour
         // null.
         if (Singleton<LoadingManager>.Instance != null)
             MisaFen.Singleton<LoadingManager>.Instance.UnloadAll();
-        SessionManager instance = MisaFen.Singleton<SessionManager>.Instance;
-        if (instance != null)
-            instance.Destroy();
+        SessionManager sessionManager = MisaFen.Singleton<SessionManager>.Instance;
+        if (sessionManager != null)
+            sessionManager.Destroy();
         DetachedSingleton<GameSegmentationManager>.Instance.ResetIsReady();
         LORNETIASingleton<LORNETIAAssetBundleManager>.Instance.UnloadAllAssetBundles();
         // The current asset bundle mode is recorded before bundles are switched off. No step shown
@@ -37,22 +37,22 @@ public class DestroyAndReload : MonoBehaviour
         // FindObjectsOfTypeAll also returns inactive objects and assets. The activeInHierarchy
         // check below limits destruction to live scene objects.
         UnityEngine.Object[] objectArray = UnityEngine.Resources.FindObjectsOfTypeAll(typeof(GameObject));
-        GameObject current = !(Camera.current != null) ? null : UnityEngine.Camera.current.gameObject;
+        GameObject currentCamera = !(Camera.current != null) ? null : UnityEngine.Camera.current.gameObject;
         foreach (UnityEngine.Object from in objectArray)
         {
-            GameObject gameObject = from as GameObject;
+            GameObject sceneObject = from as GameObject;
             // Only root objects or direct children of the singleton parent are candidates. This
             // object and the current camera always survive, because the reload has to run from
             // here.
-            if (!(gameObject == null) && !(gameObject == this.gameObject) && (this.gameObject != gameObject) && !(gameObject == current) && (!(gameObject.transform.parent != null) || gameObject.transform.parent.name.Contains("LORNETIASingletonParent")))
+            if (!(sceneObject == null) && !(sceneObject == this.gameObject) && (this.gameObject != sceneObject) && !(sceneObject == currentCamera) && (!(sceneObject.transform.parent != null) || sceneObject.transform.parent.name.Contains("LORNETIASingletonParent")))
             {
-                string name = gameObject.name;
+                string name = sceneObject.name;
                 // Named plugin helpers, cameras, lights and core managers are kept alive across
                 // the restart. Children of the prime[31] object are kept as well.
-                if (name == "LeanplumUnityHelper" || name == "MobileAppTracker" || (name == "Chartboost" || name == "UpsightManager") || (name == "prime[31]" || name == "UnityFacebookSDKPlugin") || (name == "Main Camera" || name == "SceneCamera" || (name == "SceneLight" || name.Contains("LORNETIAResourceManager"))) || (name.Contains("LORNETIASceneManager") || name.Contains("KFFWWWManager") || (name.Contains("LORNETIACoroutineManager") || name.Contains("LORNETIAMemoryManager"))) || (name.Contains("LORNETIASingletonParent") || name.Contains("LORNETIASegmentationManager") || name.Contains("LORNETIALeanplumVariableCache") || (gameObject.transform.parent != null && gameObject.transform.parent.name == "prime[31]")))
+                if (name == "LeanplumUnityHelper" || name == "MobileAppTracker" || (name == "Chartboost" || name == "UpsightManager") || (name == "prime[31]" || name == "UnityFacebookSDKPlugin") || (name == "Main Camera" || name == "SceneCamera" || (name == "SceneLight" || name.Contains("LORNETIAResourceManager"))) || (name.Contains("LORNETIASceneManager") || name.Contains("KFFWWWManager") || (name.Contains("LORNETIACoroutineManager") || name.Contains("LORNETIAMemoryManager"))) || (name.Contains("LORNETIASingletonParent") || name.Contains("LORNETIASegmentationManager") || name.Contains("LORNETIALeanplumVariableCache") || (sceneObject.transform.parent != null && sceneObject.transform.parent.name == "prime[31]")))
                     continue;
-                if (gameObject.activeInHierarchy)
-                    UnityEngine.Object.Destroy(gameObject);
+                if (sceneObject.activeInHierarchy)
+                    UnityEngine.Object.Destroy(sceneObject);
             }
         }
         LORNETIAHttpHealthMonitor.Reset();
