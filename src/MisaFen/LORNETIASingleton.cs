@@ -141,23 +141,23 @@ namespace MisaFen
                         parent = LORNETIASingleton<MonoBehaviour>.singletonParent;
                     }
 
-                    GameObject gameObject = new GameObject();
-                    if (gameObject != null)
+                    GameObject instanceObject = new GameObject();
+                    if (instanceObject != null)
                     {
                         // AddComponent runs the new component's Awake before the_instance is
                         // assigned here, with creatingInstance still true.
-                        the_instance = (T)(object)(gameObject.AddComponent(objType));
+                        the_instance = (T)(object)(instanceObject.AddComponent(objType));
                         if (parent != null)
                         {
-                            gameObject.transform.SetParent(parent);
+                            instanceObject.transform.SetParent(parent);
                         }
-                        gameObject.transform.position = new Vector3(999999f, 999999f, 999999f);
-                        gameObject.name = "AutomaticallyCreated" + objType.ToString();
+                        instanceObject.transform.position = new Vector3(999999f, 999999f, 999999f);
+                        instanceObject.name = "AutomaticallyCreated" + objType.ToString();
                         // A parented object already survives scene loads through the persistent
                         // parent. Only unparented ones need their own DontDestroyOnLoad.
-                        if (gameObject.transform.parent == null)
+                        if (instanceObject.transform.parent == null)
                         {
-                            DontDestroyOnLoad(gameObject);
+                            DontDestroyOnLoad(instanceObject);
                         }
                     }
                     // Not reset if AddComponent throws, which would block every later
