@@ -43,8 +43,7 @@ namespace MisaFen
         {
             // Passes the runtime type rather than SuperManifest, so a derived instance is
             // serialized as its own type.
-            var str = JSONSerializer.Serialize(GetType(), this, true);
-            return str;
+            return JSONSerializer.Serialize(GetType(), this, true);
         }
 
         /// <summary>
