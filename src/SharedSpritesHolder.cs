@@ -233,8 +233,7 @@ public class SharedSpritesHolder : Singleton<SharedSpritesHolder>
 	{
 		// RosterSectionIcons must be ordered like the sectionType enum values, with no bounds
 		// check.
-		int bleh = (int)sec;
-		return RosterSectionIcons[bleh];
+		return RosterSectionIcons[(int)sec];
 	}
 	
 	// Get Gem Modifier Index
