@@ -116,18 +116,18 @@ public class MissionTileCell : ScrollerDataBase
 	{
 		if (this.Progress != null)
 		{
-			RBESegmentEntry rBESegmentEntry = this.Event.SegmentData.SegmentEntries.Find(delegate(RBESegmentEntry m)
+			RBESegmentEntry segmentEntry = this.Event.SegmentData.SegmentEntries.Find(delegate(RBESegmentEntry m)
 			{
 				return m.SegmentID == this.Progress.Segment;
 			});
-			if (rBESegmentEntry == null)
+			if (segmentEntry == null)
 			{
 				// Indexing the first segment throws if the event has no segments.
-				rBESegmentEntry = this.Event.SegmentData.SegmentEntries[0];
+				segmentEntry = this.Event.SegmentData.SegmentEntries[0];
 			}
-			if (rBESegmentEntry != null)
+			if (segmentEntry != null)
 			{
-				RBEMilestoneData milestoneReward = rBESegmentEntry.MilestoneReward;
+				RBEMilestoneData milestoneReward = segmentEntry.MilestoneReward;
 				if (milestoneReward != null)
 				{
 					return milestoneReward;
@@ -167,17 +167,17 @@ public class MissionTileCell : ScrollerDataBase
 		}
 		if (this.MSEntry == null)
 		{
-			RBESegmentEntry rBESegmentEntry = this.Event.SegmentData.SegmentEntries.Find(delegate(RBESegmentEntry m)
+			RBESegmentEntry segmentEntry = this.Event.SegmentData.SegmentEntries.Find(delegate(RBESegmentEntry m)
 			{
 				return m.SegmentID == segment;
 			});
-			if (rBESegmentEntry == null)
+			if (segmentEntry == null)
 			{
-				rBESegmentEntry = this.Event.SegmentData.SegmentEntries[0];
+				segmentEntry = this.Event.SegmentData.SegmentEntries[0];
 			}
-			if (rBESegmentEntry != null)
+			if (segmentEntry != null)
 			{
-				RBEMilestoneData milestoneReward = rBESegmentEntry.MilestoneReward;
+				RBEMilestoneData milestoneReward = segmentEntry.MilestoneReward;
 				if (milestoneReward != null)
 				{
 					// Targets the next milestone above the points; past the last one, the previous
