@@ -212,15 +212,15 @@ public class PlayerContextualMenu
 	/// </summary>
 	private static void GetAlliance(string allianceId, MessageCallback callback)
 	{
-		TFServerOp tFServerOp = Multiplayer.Multiplayer.GetAlliance(SessionManager.Instance.theSession, allianceId, callback);
-		ICMultiplayer.Instance.BlockTillMessage(ICMPMessageType.GET_ALLIANCE, null, tFServerOp);
-		tFServerOp.Execute();
+		TFServerOp op = Multiplayer.Multiplayer.GetAlliance(SessionManager.Instance.theSession, allianceId, callback);
+		ICMultiplayer.Instance.BlockTillMessage(ICMPMessageType.GET_ALLIANCE, null, op);
+		op.Execute();
 	}
 
 	private static void GetPlayerData(string userId, MessageCallback callback)
 	{
-		TFServerOp tFServerOp = Multiplayer.Multiplayer.GetPlayerProfileById(SessionManager.Instance.theSession, userId, callback);
-		ICMultiplayer.Instance.BlockTillMessage(ICMPMessageType.GET_PLAYER_PROFILE_BY_ID, null, tFServerOp);
-		tFServerOp.Execute();
+		TFServerOp op = Multiplayer.Multiplayer.GetPlayerProfileById(SessionManager.Instance.theSession, userId, callback);
+		ICMultiplayer.Instance.BlockTillMessage(ICMPMessageType.GET_PLAYER_PROFILE_BY_ID, null, op);
+		op.Execute();
 	}
 }
