@@ -313,9 +313,9 @@ public class BattleMessagesController : Singleton<BattleMessagesController>
 		// Clamped to a fixed box so the label stays in view whatever the bone position.
 		labelPosition.y = Mathf.Clamp(labelPosition.y, 100f, 200f);
 		labelPosition.x = Mathf.Clamp(labelPosition.x, -120f, 120f);
-		Transform vFXSpawnPoint = Singleton<ParticleCanvasController>.Instance.VFXSpawnPoint;
+		Transform spawnPoint = Singleton<ParticleCanvasController>.Instance.VFXSpawnPoint;
 		GameObject labelPrefab = Singleton<VFXManager>.Instance.GetBoostLevelDamageLabel();
-		GameObject label = vFXSpawnPoint.transform.InstantiateAsChild(labelPrefab);
+		GameObject label = spawnPoint.transform.InstantiateAsChild(labelPrefab);
 		label.transform.position = labelPosition;
 		TMPro.LORNETIATextMeshProUGUI damageText = label.GetComponentInChildren<TMPro.LORNETIATextMeshProUGUI>();
 		if (damageText != null)
