@@ -154,9 +154,9 @@ public class FactionRequestHelpController : PopupContentScreen
             return null;
 
         tut_ss_id = mSSList[_index].wrester.Form.ID;
-        var transform = mScroller.GetContainerRoot;
-        var traverse = transform.GetComponentsInChildren<WrestlerTileScript>(true);
-        foreach (var t in traverse)
+        var containerRoot = mScroller.GetContainerRoot;
+        var tiles = containerRoot.GetComponentsInChildren<WrestlerTileScript>(true);
+        foreach (var t in tiles)
         {
             if (t.Wrestler.Form.ID == tut_ss_id)
             {
@@ -172,9 +172,9 @@ public class FactionRequestHelpController : PopupContentScreen
     /// </summary>
     public bool IsTUT_SS_StillInjured()
     {
-        var transform = mScroller.GetContainerRoot;
-        var traverse = transform.GetComponentsInChildren<WrestlerTileScript>(true);
-        foreach (var t in traverse)
+        var containerRoot = mScroller.GetContainerRoot;
+        var tiles = containerRoot.GetComponentsInChildren<WrestlerTileScript>(true);
+        foreach (var t in tiles)
         {
             if (t.Wrestler.Form.ID == tut_ss_id)
             {
