@@ -86,12 +86,12 @@ public class PVPTournamentEntry
 		{
 			// These IDs are tried in order because time zone names differ by platform, IANA style
 			// or Windows style. Lookup failures are swallowed so the next ID can be tried.
-			string[] array = new string[3] { "America/Los_Angeles", "America_Pacific", "Pacific Standard Time\\Dynamic DST" };
-			for (int i = 0; timeZoneInfo == null && i < array.Length; i++)
+			string[] timeZoneIds = new string[3] { "America/Los_Angeles", "America_Pacific", "Pacific Standard Time\\Dynamic DST" };
+			for (int i = 0; timeZoneInfo == null && i < timeZoneIds.Length; i++)
 			{
 				try
 				{
-					timeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(array[i]);
+					timeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(timeZoneIds[i]);
 				}
 				catch (Exception)
 				{
