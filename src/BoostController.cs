@@ -214,8 +214,7 @@ public class BoostController : Singleton<BoostController>
         }
         else
         {
-            PVEPrepScreenController pVEPrepScreenController = Singleton<UIManager>.Instance.TryGetScreen<PVEPrepScreenController>();
-            if (pVEPrepScreenController)
+            if (Singleton<UIManager>.Instance.TryGetScreen<PVEPrepScreenController>())
             {
                 if (item.event_type == Boost_Event_Type.PVP)
                 {
