@@ -435,8 +435,7 @@ public class FrontEndWrestlerController : Singleton<FrontEndWrestlerController> 
 			anim.SetFloat("Wrestler_Scale", wrestler.Form.SizeScale);
 
 			// Check if turn on animation Offset
-			WrestlerAnimOffset mOffsetFlag = anim.gameObject.GetComponent<WrestlerAnimOffset>();
-			if(mOffsetFlag)
+			if(anim.gameObject.GetComponent<WrestlerAnimOffset>())
 			{
 				anim.SetBool("AnimOffset", true);
 			}
