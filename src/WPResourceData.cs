@@ -735,18 +735,18 @@ public class WPResourceData
         }
     }
 
-    public void AddPosterLocal(PosterData poster, int num, WPAnalyticsTransaction transaction)
+    public void AddPosterLocal(PosterData poster, int amount, WPAnalyticsTransaction transaction)
     {
         bool containsPoster = Posters.ContainsKey(poster);
         if (containsPoster)
         {
             int currentValue = Posters[poster];
-            // Adds to any existing count, so a negative num lowers the count with no floor.
-            Posters[poster] = currentValue + num;
+            // Adds to any existing count, so a negative amount lowers the count with no floor.
+            Posters[poster] = currentValue + amount;
         }
         else
         {
-            Posters.Add(poster, num);
+            Posters.Add(poster, amount);
         }
         // Only posters with a recruit target can trigger an activation check.
         if (poster.WrestlerToRecruit != null)
@@ -755,10 +755,10 @@ public class WPResourceData
         }
 
         // A zero amount skips the toast and analytics but still registers the poster.
-        if (num != 0)
+        if (amount != 0)
         {
             ToastController.ShowItemReceived();
-            WPAnalyticsManager.Instance.TrackGameTransaction(poster.ID, poster.Name, num, Posters[poster], null, transaction);
+            WPAnalyticsManager.Instance.TrackGameTransaction(poster.ID, poster.Name, amount, Posters[poster], null, transaction);
             WPAnalyticsManager.Instance.SetProperty("posters_balance", GetTotalPosterCount());
         }
 
@@ -770,7 +770,7 @@ public class WPResourceData
         }
     }
 
-    public void SetPosterToInventory(string poster_id, int num, WPAnalyticsTransaction transaction)
+    public void SetPosterToInventory(string poster_id, int amount, WPAnalyticsTransaction transaction)
     {
         PosterData pd = PosterDataManager.Instance.GetData(poster_id);
         if (pd == null)
@@ -778,12 +778,12 @@ public class WPResourceData
             return;
         }
 
-        int val;
+        int heldAmount;
         // Like currency, the server total is turned into an add or a remove. Unknown IDs are
         // skipped.
-        if (Posters.TryGetValue(pd, out val))
+        if (Posters.TryGetValue(pd, out heldAmount))
         {
-            int diff = num - val;
+            int diff = amount - heldAmount;
 
             if (diff > 0)
             {
@@ -794,9 +794,9 @@ public class WPResourceData
                 RemovePosterLocal(pd, -diff, transaction);
             }
         }
-        else if (num > 0)
+        else if (amount > 0)
         {
-            AddPosterLocal(pd, num, transaction);
+            AddPosterLocal(pd, amount, transaction);
         }
     }
 
@@ -857,16 +857,16 @@ public class WPResourceData
 
     }
 
-    public void RemovePosterLocal(PosterData poster, int num, WPAnalyticsTransaction transaction)
+    public void RemovePosterLocal(PosterData poster, int amount, WPAnalyticsTransaction transaction)
     {
         if (Posters.ContainsKey(poster))
         {
             // A removal larger than the held count is ignored completely: nothing changes and
             // nothing is logged.
-            if (num <= Posters[poster])
+            if (amount <= Posters[poster])
             {
-                Posters[poster] -= num;
-                WPAnalyticsManager.Instance.TrackGameTransaction(poster.ID, poster.Name, -num, Posters[poster], null, transaction);
+                Posters[poster] -= amount;
+                WPAnalyticsManager.Instance.TrackGameTransaction(poster.ID, poster.Name, -amount, Posters[poster], null, transaction);
                 WPAnalyticsManager.Instance.SetProperty("posters_balance", GetTotalPosterCount());
 
                 Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.UpdateHangerStackCount();
