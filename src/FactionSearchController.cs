@@ -198,20 +198,20 @@ public class FactionSearchController : UIScreen
         factionScrollerController.Reset();	
     }
 
-    void ShowRandomPublicFactions(int num)
+    void ShowRandomPublicFactions(int count)
     {
         List<AllianceData> currentFactions = AllianceManager.Instance.OpenAlliances ?? new List<AllianceData>();
 
         int startingIdx = 0;
 
-        // E.g. 50 open guilds and num 20 give a start between 0 and 29, since Random.Range
+        // E.g. 50 open guilds and count 20 give a start between 0 and 29, since Random.Range
         // excludes its upper bound, so the 20 items always fit.
-        if (currentFactions.Count >= num)
-            startingIdx = Random.Range(0, currentFactions.Count - num);
+        if (currentFactions.Count >= count)
+            startingIdx = Random.Range(0, currentFactions.Count - count);
         else
-            num = currentFactions.Count;
+            count = currentFactions.Count;
 
-        ShowFromCache(currentFactions, num, startingIdx);
+        ShowFromCache(currentFactions, count, startingIdx);
     }
 	#endregion
 
