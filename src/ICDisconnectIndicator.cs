@@ -28,7 +28,7 @@ public class ICDisconnectIndicator : Singleton<ICDisconnectIndicator>
 		}
 		// A 401 status goes to the session prompt with reload and quit instead of the retry
 		// prompt.
-		if ((int)inRetryServerOp.Status() == 401)
+		if (inRetryServerOp.Status() == System.Net.HttpStatusCode.Unauthorized)
 		{
 			this.ShowUnauthorized(false);
 			return;
@@ -37,7 +37,7 @@ public class ICDisconnectIndicator : Singleton<ICDisconnectIndicator>
 		LORNETIAHttpHealthMonitor.Disable();
 		string text = LORNETIALocalization.Get("!!SERVER_ERROR");
 		string message = string.Format(LORNETIALocalization.Get("!!SERVER_RESPONSE"), inRetryServerOp.Status().ToString() + "\n" + inRetryServerOp.Response());
-		if ((int)inRetryServerOp.Status() == 408)
+		if (inRetryServerOp.Status() == System.Net.HttpStatusCode.RequestTimeout)
 		{
 			text = LORNETIALocalization.Get("!!WARNING_CONNECTIONERROR");
 			message = LORNETIALocalization.Get("!!SERVER_RESPONSE_REQUEST_TIMEOUT");
