@@ -35,18 +35,18 @@ public class ICDisconnectIndicator : Singleton<ICDisconnectIndicator>
 		}
 		// Pauses the health monitor so it does not raise a second prompt while this one is up.
 		LORNETIAHttpHealthMonitor.Disable();
-		string text = LORNETIALocalization.Get("!!SERVER_ERROR");
+		string title = LORNETIALocalization.Get("!!SERVER_ERROR");
 		string message = string.Format(LORNETIALocalization.Get("!!SERVER_RESPONSE"), inRetryServerOp.Status().ToString() + "\n" + inRetryServerOp.Response());
 		if (inRetryServerOp.Status() == System.Net.HttpStatusCode.RequestTimeout)
 		{
-			text = LORNETIALocalization.Get("!!WARNING_CONNECTIONERROR");
+			title = LORNETIALocalization.Get("!!WARNING_CONNECTIONERROR");
 			message = LORNETIALocalization.Get("!!SERVER_RESPONSE_REQUEST_TIMEOUT");
 		}
 		// The retry delegate clears this flag before it calls back, so a retry that fails can show
 		// the prompt again.
 		this.isShowing = true;
 		WPAnalyticsManager.Instance.TrackErrorNotification("server_disconnected", string.Empty, "server_disconnected", string.Empty);
-		Singleton<SimplePopupController>.Instance.ShowServerErrorMessage(text, message, inRetryServerOp.Response(), delegate()
+		Singleton<SimplePopupController>.Instance.ShowServerErrorMessage(title, message, inRetryServerOp.Response(), delegate()
 		{
 			this.isShowing = false;
 			retryCallBack();
