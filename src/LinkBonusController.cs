@@ -48,15 +48,12 @@ public class LinkBonusItem
     /// </summary>
     public static object ParseValData(string input)
     {
-        object val_2 = 0;
-
         int attempted_convert = 0;
 
         // Determine whether or not the string input is a valid param.
         if (int.TryParse(input, out attempted_convert))
         {
-            val_2 = attempted_convert;
-            return val_2;
+            return attempted_convert;
         }
         if (Enum.IsDefined(typeof(GemType), input))
         {
