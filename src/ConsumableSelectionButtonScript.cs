@@ -41,9 +41,8 @@ public class ConsumableSelectionButtonScript : MonoBehaviour
         // arrays indexed by i hold three elements.
         ConsumableSelectionManager.FillSelectionsToMax();
 
-        // Counts the filled slots, not the highest index. Empty ids sit as blank strings and are
-        // skipped.
-        int lastUsedSlot = 0;
+        // Empty ids sit as blank strings and are skipped.
+        int filledSlotCount = 0;
         List<string> selectedIds = PlayerInfoScript.Instance.SaveData.PlayerData.SelectedConsumableIDs;
         for (int i = 0; i < selectedIds.Count; i++)
         {
@@ -70,7 +69,7 @@ public class ConsumableSelectionButtonScript : MonoBehaviour
                 mConsumableTiles[i].gameObject.SetActive(true);
                 mConsumableTiles[i].Populate(consumable, ConsumableTileMode.PrepDisplay);
 
-                ++lastUsedSlot;
+                ++filledSlotCount;
             }
             else
             {
@@ -92,9 +91,9 @@ public class ConsumableSelectionButtonScript : MonoBehaviour
 
         // No items shows the empty prompt. At least one shows the plus icon. The add button stays
         // until all three slots are filled.
-        consumableEmptyPrompt.SetActive(lastUsedSlot == 0);
-        consumablePlus.SetActive(lastUsedSlot > 0);
-        consumablePlusButton.SetActive(lastUsedSlot < ConsumableSelectionManager.CONSUMABLE_BATTLE_SLOTS);
+        consumableEmptyPrompt.SetActive(filledSlotCount == 0);
+        consumablePlus.SetActive(filledSlotCount > 0);
+        consumablePlusButton.SetActive(filledSlotCount < ConsumableSelectionManager.CONSUMABLE_BATTLE_SLOTS);
     }
 
     /// <summary>
