@@ -180,9 +180,8 @@ public class GachaWeightTable : LoadableData
         //Now extract the top items
         List<RewardEntry> items = new List<RewardEntry> ();        
 
-        // Holds a weight, not a priority. It tracks the last weight taken so that ties at the
-        // cutoff are kept.
-        int currentPriority = temp[0].Weight;  
+        // Tracks the last weight taken so that ties at the cutoff are kept.
+        int currentWeight = temp[0].Weight;  
 
         int b = 0; 
         
@@ -194,12 +193,12 @@ public class GachaWeightTable : LoadableData
             // only entries tied for the lowest weight are taken.
             for (b = 0; b < temp.Count; ++b)
             {
-                if (b >= _max && currentPriority != temp[b].Weight)
+                if (b >= _max && currentWeight != temp[b].Weight)
                 {
                     break;
                 }
 
-                currentPriority = temp[b].Weight;
+                currentWeight = temp[b].Weight;
                 items.Add(temp[b]);
             }
         }
