@@ -127,35 +127,33 @@ public class FightCardData : LoadableData
         colorInString = TFUtils.LoadString(paramsDict, "SecondaryColor_2");
         _SecondaryColor_2 = GetColorFromString(colorInString);
 
-        // The variable name is reused from the colour parsing, but here it holds the StartTime
-        // text.
-        colorInString = TFUtils.LoadString(paramsDict, "StartTime", string.Empty);
-        if (colorInString != string.Empty)
+        string timeText = TFUtils.LoadString(paramsDict, "StartTime", string.Empty);
+        if (timeText != string.Empty)
         {
             // A value that is not a date is read as a comma-separated day list such as
             // "Monday,Friday". Only the first day is kept, and the card becomes daily.
             try
             {				
-                StartTime = DateTime.Parse(colorInString, CultureInfo.InvariantCulture);				
+                StartTime = DateTime.Parse(timeText, CultureInfo.InvariantCulture);				
             }
             catch (Exception)
             {
                 Daily = true;
-                string[] dayOfWeeks = colorInString.Split(',');
+                string[] dayOfWeeks = timeText.Split(',');
                 DayActive = (DayOfWeek)Enum.Parse(typeof(DayOfWeek), dayOfWeeks[0], true);
             }
         }
 
-        colorInString = TFUtils.LoadString(paramsDict, "EndTime", string.Empty);
-        if (colorInString != string.Empty)
+        timeText = TFUtils.LoadString(paramsDict, "EndTime", string.Empty);
+        if (timeText != string.Empty)
         {
             try
             {			
-                EndTime = DateTime.Parse(colorInString, CultureInfo.InvariantCulture);				
+                EndTime = DateTime.Parse(timeText, CultureInfo.InvariantCulture);				
             }
             catch (Exception)
             {
-                string[] dayOfWeeks = colorInString.Split(',');
+                string[] dayOfWeeks = timeText.Split(',');
                 DayActive = (DayOfWeek)Enum.Parse(typeof(DayOfWeek), dayOfWeeks[0], true);
             }
         }
