@@ -520,8 +520,7 @@ public class RBEManager : Singleton<RBEManager>
 
 	public RBEUser GetRBEUser(string eventID) 
 	{
-		RBEUser ret = lastRBEUserData.Find(m => m.EventID == eventID);
-		return ret;
+		return lastRBEUserData.Find(m => m.EventID == eventID);
 	}
 
 	public RBEUser GetPresentedRBEUser(string eventID)
@@ -533,8 +532,7 @@ public class RBEManager : Singleton<RBEManager>
 			LoadRBEProgressionFromPlayerPref();
 		}
 
-		RBEUser ret = presentedRBEUserData.Find(m => m.EventID == eventID);
-		return ret;
+		return presentedRBEUserData.Find(m => m.EventID == eventID);
 	}
 
 	//in case of we have new unseenRBE, the playerpref wont contain its user data
