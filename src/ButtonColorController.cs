@@ -64,10 +64,10 @@ public class ButtonColorController : MonoBehaviour
 		{
 			// Only a change in interactability starts a fade, so a steady state costs one check
 			// per frame.
-			bool flag = this.mButton.IsInteractable();
-			if (this.mButtonStatus != flag)
+			bool interactable = this.mButton.IsInteractable();
+			if (this.mButtonStatus != interactable)
 			{
-				this.mButtonStatus = flag;
+				this.mButtonStatus = interactable;
 				this.StartColorBannerTween();
 			}
 		}
@@ -118,11 +118,11 @@ public class ButtonColorController : MonoBehaviour
 			yield return null;
 		}
 		// After the loop the end colour is set exactly, since the last eased step ends short of 1.
-		foreach (Image image2 in this.mImages)
+		foreach (Image image in this.mImages)
 		{
-			if (image2 != null)
+			if (image != null)
 			{
-				image2.color = this.mColor2;
+				image.color = this.mColor2;
 			}
 		}
 		foreach (TMPro.LORNETIATextMeshProUGUI kfftextMeshProUGUI in this.mTexts)
