@@ -111,14 +111,14 @@ public class MainMenuStackRoot : UIScreen
 	public override void Back()
 	{
 		SimplePopupController popupController = MisaFen.Singleton<SimplePopupController>.Instance;
-		string str = MisaFen.LORNETIALocalization.Get("!!QUIT_GAME_TITLE");
-		string str2 = MisaFen.LORNETIALocalization.Get("!!QUIT_GAME_MESSAGE");
+		string title = MisaFen.LORNETIALocalization.Get("!!QUIT_GAME_TITLE");
+		string message = MisaFen.LORNETIALocalization.Get("!!QUIT_GAME_MESSAGE");
 
 
 		if (quitCallback == null)
 			quitCallback = new SimplePopupController.PopupButtonCallback(UnityEngine.Application.Quit);
 
-		popupController.ShowPrompt(str, str2, quitCallback, null, SimplePopupController.PopupPriority.Normal);
+		popupController.ShowPrompt(title, message, quitCallback, null, SimplePopupController.PopupPriority.Normal);
 	}
 
 	/// <summary>
