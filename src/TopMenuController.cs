@@ -296,9 +296,8 @@ public class TopMenuController : Singleton<TopMenuController>
     {
         string strHardCurrency;
         // Formatted with group separators, unlike the truncated top-bar value.
-        int num = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency;
         // For example, 1234567 becomes "1,234,567" in an en-US culture.
-        strHardCurrency = num.ToString("N0");
+        strHardCurrency = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency.ToString("N0");
         string tmpText = LORNETIALocalization.Get("!!TOTAL_SC") + ' ' + strHardCurrency;
         UIToolTipController.Instance.Show(TotalSCTipTarget, TotalSCTipConfig, tmpText);
     }
@@ -306,8 +305,7 @@ public class TopMenuController : Singleton<TopMenuController>
     public void OnClickTotalHC()
     {
         string strHardCurrency;
-        int num = PlayerInfoScript.Instance.SaveData.ResourcesData.HardCurrency;
-        strHardCurrency = num.ToString("N0");
+        strHardCurrency = PlayerInfoScript.Instance.SaveData.ResourcesData.HardCurrency.ToString("N0");
         string tmpText = LORNETIALocalization.Get("!!TOTAL_HC") + ' ' + strHardCurrency;
         UIToolTipController.Instance.Show(TotalHCTipTarget, TotalHCTipConfig, tmpText);
     }
