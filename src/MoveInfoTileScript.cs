@@ -74,10 +74,10 @@ public class MoveInfoTileScript : MonoBehaviour
         // rest of the tile's life.
         foreach (var item in MoveTileGreyedOutOnLocked)
         {
-            var obj = moveTile.gameObject.FindInChildren(item);
-            if (obj != null)
+            var child = moveTile.gameObject.FindInChildren(item);
+            if (child != null)
             {
-                var graphic = obj.GetComponent<Graphic>();
+                var graphic = child.GetComponent<Graphic>();
                 if (graphic != null)
                 {
                     greyedOutOnLockedList.Add(graphic);
@@ -249,9 +249,9 @@ public class MoveInfoTileScript : MonoBehaviour
 		    MoveCost.text = cell.ability.Cost1.ToString();
 		}
 		
-		foreach (var obj in MoveCostObjs)
+		foreach (var costObject in MoveCostObjs)
 		{
-			obj.SetActive(_show);
+			costObject.SetActive(_show);
 		}
 	}
 	
