@@ -81,7 +81,7 @@ public class PVPOpponentMatchTileScript : MonoBehaviour
 			pvpController = base.transform.parent.GetComponentInParent<PVPOffensiveSSController>();
 		}
 		mData = aData;
-		List<WrestlerItem> list = new List<WrestlerItem>();
+		List<WrestlerItem> items = new List<WrestlerItem>();
 		if (mData.wrestlerData != null)
 		{
 			for (int i = 0; i < mData.wrestlerData.Length; i++)
@@ -94,29 +94,26 @@ public class PVPOpponentMatchTileScript : MonoBehaviour
 				// from their data.
 				if (mData.wrestlerData[i].wrestlerItem != null)
 				{
-					list.Add(mData.wrestlerData[i].wrestlerItem);
+					items.Add(mData.wrestlerData[i].wrestlerItem);
 					continue;
 				}
-				WrestlerData data = DataManager<WrestlerDataManager, WrestlerData>.Instance.GetData(mData.wrestlerData[i].ID);
-				if (data != null)
+				if (DataManager<WrestlerDataManager, WrestlerData>.Instance.GetData(mData.wrestlerData[i].ID) != null)
 				{
-					WrestlerItem item = new WrestlerItem(mData.wrestlerData[i], 0, _player_owned_ss);
-					list.Add(item);
+					items.Add(new WrestlerItem(mData.wrestlerData[i], 0, _player_owned_ss));
 				}
 			}
 		}
-		opponentItems = list;
+		opponentItems = items;
 		// Old cards are destroyed and the blade list is cleared before new ones are added, so
 		// blade index i always matches opponentItems index i.
 		OpponentCharacterBladeGrid.transform.DestroyAllChildren();
 		opponentBlades.Clear();
 		for (int i = 0; i < opponentItems.Count; i++)
 		{
-			GameObject gameObject = OpponentCharacterBladeGrid.InstantiateAsChild(UIPrefabs.GetPrefab("frontEnd_characterBlade_opponent"));
-			CharacterBladeScript component = gameObject.GetComponent<CharacterBladeScript>();
-			opponentBlades.Add(component);
-			component.Populate(opponentItems[i], isOpponent: true, i);
-			component.onClickRPS = component.ShowRPSPopup;
+			CharacterBladeScript blade = OpponentCharacterBladeGrid.InstantiateAsChild(UIPrefabs.GetPrefab("frontEnd_characterBlade_opponent")).GetComponent<CharacterBladeScript>();
+			opponentBlades.Add(blade);
+			blade.Populate(opponentItems[i], isOpponent: true, i);
+			blade.onClickRPS = blade.ShowRPSPopup;
 		}
 		if ((bool)OpponentName)
 		{
@@ -194,21 +191,21 @@ public class PVPOpponentMatchTileScript : MonoBehaviour
 	/// </summary>
 	private void Update()
 	{
-		float num = 1.2f;
-		float num2 = 0.1f;
-		if (!(base.gameObject.transform.position.x < num) || !(base.gameObject.transform.position.x > 0f - num))
+		float hideDistance = 1.2f;
+		float opaqueDistance = 0.1f;
+		if (!(base.gameObject.transform.position.x < hideDistance) || !(base.gameObject.transform.position.x > 0f - hideDistance))
 		{
 			InfoRoot.SetActive(value: false);
 			return;
 		}
-		if (base.gameObject.transform.position.x < num2 && base.gameObject.transform.position.x > 0f - num2)
+		if (base.gameObject.transform.position.x < opaqueDistance && base.gameObject.transform.position.x > 0f - opaqueDistance)
 		{
 			InfoRoot.SetActive(value: true);
 			InfoRoot.GetComponent<CanvasGroup>().alpha = 1f;
 			return;
 		}
-		float num3 = (Mathf.Abs(base.gameObject.transform.position.x) - num2) / (num - num2);
+		float fade = (Mathf.Abs(base.gameObject.transform.position.x) - opaqueDistance) / (hideDistance - opaqueDistance);
 		InfoRoot.SetActive(value: true);
-		InfoRoot.GetComponent<CanvasGroup>().alpha = 1f - num3;
+		InfoRoot.GetComponent<CanvasGroup>().alpha = 1f - fade;
 	}
 }
