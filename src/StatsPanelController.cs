@@ -579,8 +579,7 @@ public class StatsPanelController : MonoBehaviour
                         continue;
                     }
 
-                    GameObject g = EraAndStableTileGrid.transform.InstantiateAsChild(EraAndStableTilePrefab);
-                    EraAndStableTileScript script = g.GetComponent<EraAndStableTileScript>();
+                    EraAndStableTileScript script = EraAndStableTileGrid.transform.InstantiateAsChild(EraAndStableTilePrefab).GetComponent<EraAndStableTileScript>();
                     script.Populate(item);
                 }
             }
@@ -665,8 +664,7 @@ public class StatsPanelController : MonoBehaviour
         // The conversion to Color32 maps each channel to 0–255, and alpha is dropped. For example,
         // (1, 0, 0) gives "FF0000".
         Color32 color32 = (Color32)color;
-        string hex = color32.r.ToString("X2") + color32.g.ToString("X2") + color32.b.ToString("X2");
-        return hex;
+        return color32.r.ToString("X2") + color32.g.ToString("X2") + color32.b.ToString("X2");
     }
 
     public void PlayLevelUpVFX()
