@@ -65,9 +65,9 @@ public class PostMatchSingleItem : PostMatchReveal {
     /// Flow types not registered in Awake get an empty reveal command.
     /// </summary>
     public override PostMatchRevealCommand Create(PostMatchController_r16 controller) {
-        Func<PostMatchController_r16, PostMatchRevealCommand> value;
-        if (factory.TryGetValue(controller.flowType, out value)) {
-            return value(controller);
+        Func<PostMatchController_r16, PostMatchRevealCommand> createReveal;
+        if (factory.TryGetValue(controller.flowType, out createReveal)) {
+            return createReveal(controller);
         }
         return new PostMatchRevealCommand();
     }
@@ -132,8 +132,7 @@ public class PostMatchSingleItem : PostMatchReveal {
         {
             this.rewardBannerTitle.text = LORNETIALocalization.Get("!!PM_SINGLE_ITEM_FIRST_TIME").ToUpper();
         }
-        ItemTileScript itemTileScript = ItemTileScript.CreateItemTile(rewardRoot.transform);
-        itemTileScript.Populate(reward, ItemNumberOrientation.Below);
+        ItemTileScript.CreateItemTile(rewardRoot.transform).Populate(reward, ItemNumberOrientation.Below);
         return true;
     }
 
@@ -143,15 +142,14 @@ public class PostMatchSingleItem : PostMatchReveal {
         }
         // The shown delta comes from ICMultiplayer.lastPVPBattleReward, not from pvpReward;
         // pvpReward is only checked for null.
-        int num = ICMultiplayer.lastPVPBattleReward.rankpointdelta;
+        int rankDelta = ICMultiplayer.lastPVPBattleReward.rankpointdelta;
         // A zero rank change shows nothing, for a win or a loss.
-        if (num == 0) {
+        if (rankDelta == 0) {
             return false;
         }
         singleItemTitle.text = string.Empty;
         rewardBannerTitle.text = LORNETIALocalization.Get(isVictory ? "!!PM_SINGLE_ITEM_NOTORIETY" : "!!PM_SINGLE_ITEM_NOTORIETY_LOST").ToUpper();
-        ItemTileScript itemTileScript = ItemTileScript.CreateItemTile(rewardRoot);
-        itemTileScript.Populate("noteriety", notorietyIcon, num, ItemNumberOrientation.Overlapping);
+        ItemTileScript.CreateItemTile(rewardRoot).Populate("noteriety", notorietyIcon, rankDelta, ItemNumberOrientation.Overlapping);
         return true;
     }
 
@@ -172,21 +170,21 @@ public class PostMatchSingleItem : PostMatchReveal {
         List<FactionFeudScoringData> dataForScoringId = DataManager<FactionFeudScoringDataManager, FactionFeudScoringData>.Instance.getDataForScoringId(curFactionFeud.scoringID);
         // Multiplier; 0 means no multiplier is shown. Every branch reads the same
         // "score_multiplier" key, so the last positive value read wins.
-        int num = 0;
+        int multiplier = 0;
         foreach (FactionFeudScoringData item in dataForScoringId) {
             int outValue = item.OutValue;
-            int num2 = 0;
+            int score = 0;
             string text = string.Empty;
             switch (item.Parameter) {
                 case "FW_Damage":
                     if (warScoreBreakdown.ContainsKey("damage_score")) {
-                        int num3 = TFUtils.LoadInt(warScoreBreakdown, "damage_score");
-                        int num4 = TFUtils.LoadInt(warScoreBreakdown, "score_multiplier");
-                        if (num3 > 0) {
-                            num2 = num3;
+                        int damageScore = TFUtils.LoadInt(warScoreBreakdown, "damage_score");
+                        int scoreMultiplier = TFUtils.LoadInt(warScoreBreakdown, "score_multiplier");
+                        if (damageScore > 0) {
+                            score = damageScore;
                         }
-                        if (num4 > 0) {
-                            num = num4;
+                        if (scoreMultiplier > 0) {
+                            multiplier = scoreMultiplier;
                         }
                     }
                     // Only the damage header is formatted with the entry's InValue.
@@ -194,43 +192,43 @@ public class PostMatchSingleItem : PostMatchReveal {
                     break;
                 case "FW_DefeatOpponent":
                     if (warScoreBreakdown.ContainsKey("ss_defeat_score")) {
-                        int num5 = TFUtils.LoadInt(warScoreBreakdown, "ss_defeat_score");
-                        int num6 = TFUtils.LoadInt(warScoreBreakdown, "score_multiplier");
-                        if (num5 > 0) {
-                            num2 = num5;
+                        int defeatScore = TFUtils.LoadInt(warScoreBreakdown, "ss_defeat_score");
+                        int scoreMultiplier = TFUtils.LoadInt(warScoreBreakdown, "score_multiplier");
+                        if (defeatScore > 0) {
+                            score = defeatScore;
                         }
-                        if (num6 > 0) {
-                            num = num6;
+                        if (scoreMultiplier > 0) {
+                            multiplier = scoreMultiplier;
                         }
                     }
                     text = LORNETIALocalization.Get("!!FF_BRAWL_INFO_SCORE_HEADER7");
                     break;
                 case "FW_GemMatchBonus":
-                    // Only InValue 4 and 5 are handled; any other value adds no row because num2
+                    // Only InValue 4 and 5 are handled; any other value adds no row because score
                     // stays 0.
                     switch (item.InValue) {
                         case 4:
                             if (warScoreBreakdown.ContainsKey("match_4_score")) {
-                                int num7 = TFUtils.LoadInt(warScoreBreakdown, "match_4_score");
-                                int num8 = TFUtils.LoadInt(warScoreBreakdown, "score_multiplier");
-                                if (num7 > 0) {
-                                    num2 = num7;
+                                int match4Score = TFUtils.LoadInt(warScoreBreakdown, "match_4_score");
+                                int scoreMultiplier = TFUtils.LoadInt(warScoreBreakdown, "score_multiplier");
+                                if (match4Score > 0) {
+                                    score = match4Score;
                                 }
-                                if (num8 > 0) {
-                                    num = num8;
+                                if (scoreMultiplier > 0) {
+                                    multiplier = scoreMultiplier;
                                 }
                             }
                             text = LORNETIALocalization.Get("!!FF_BRAWL_INFO_SCORE_HEADER5");
                             break;
                         case 5:
                             if (warScoreBreakdown.ContainsKey("match_5_score")) {
-                                int num9 = TFUtils.LoadInt(warScoreBreakdown, "match_5_score");
-                                int num10 = TFUtils.LoadInt(warScoreBreakdown, "score_multiplier");
-                                if (num9 > 0) {
-                                    num2 = num9;
+                                int match5Score = TFUtils.LoadInt(warScoreBreakdown, "match_5_score");
+                                int scoreMultiplier = TFUtils.LoadInt(warScoreBreakdown, "score_multiplier");
+                                if (match5Score > 0) {
+                                    score = match5Score;
                                 }
-                                if (num10 > 0) {
-                                    num = num10;
+                                if (scoreMultiplier > 0) {
+                                    multiplier = scoreMultiplier;
                                 }
                             }
                             text = LORNETIALocalization.Get("!!FF_BRAWL_INFO_SCORE_HEADER6");
@@ -240,22 +238,21 @@ public class PostMatchSingleItem : PostMatchReveal {
             }
             // Rows are added only for positive scores. Each row shows the base and the multiplied
             // value, for example 150 and 150 * 3 = 450. With no multiplier the second value is 0.
-            if (num2 > 0) {
-                GameObject gameObject = warScoreMetricLayoutGroup.transform.InstantiateAsChild(warScoreMetricTileTemplate);
-                gameObject.SetActive(true);
-                WarScoreMetricTileScript component = gameObject.GetComponent<WarScoreMetricTileScript>();
-                component.Populate(text, num2, num2 * num);
+            if (score > 0) {
+                GameObject row = warScoreMetricLayoutGroup.transform.InstantiateAsChild(warScoreMetricTileTemplate);
+                row.SetActive(true);
+                row.GetComponent<WarScoreMetricTileScript>().Populate(text, score, score * multiplier);
             }
         }
         ItemTileScript itemTileScript = ItemTileScript.CreateItemTile(rewardRoot);
-        if (num > 0) {
-            warscoreMultiplierText.text = LORNETIALocalization.Get("!!FF_POSTMATCH_WARSCORE_MULTIPLIER").Replace("<val1>", num.ToString());
+        if (multiplier > 0) {
+            warscoreMultiplierText.text = LORNETIALocalization.Get("!!FF_POSTMATCH_WARSCORE_MULTIPLIER").Replace("<val1>", multiplier.ToString());
             warScoreMultiplierShowTween.Play();
             // Integer division gives the displayed starting value, for example 1000 / 3 = 333. The
             // coroutine then counts it up to the full 1000.
-            int num11 = warScore.Value / num;
-            itemTileScript.Populate("warscore", warScoreIcon, num11, ItemNumberOrientation.Overlapping);
-            StartCoroutine(MultiplyWarScoreItemText(num11, warScore.Value));
+            int startScore = warScore.Value / multiplier;
+            itemTileScript.Populate("warscore", warScoreIcon, startScore, ItemNumberOrientation.Overlapping);
+            StartCoroutine(MultiplyWarScoreItemText(startScore, warScore.Value));
             isWarScoreMultiplied = true;
         } else {
             itemTileScript.Populate("warscore", warScoreIcon, warScore.Value, ItemNumberOrientation.Overlapping);
