@@ -177,12 +177,12 @@ public class RosterSuperstarTrainersController : UITabScreen
 	/// </summary>
 	private void SetGemStats(GemStats statTexts, float[] values, float[] baseValues, bool percent = false)
 	{
-		var array = statTexts.ToArray();
+		var labels = statTexts.ToArray();
 
 		for (int type = 0; type < 7; type++)
 		{
 			// Skips slot 0 and any label not assigned in the inspector.
-			if (array[type] == null) continue;
+			if (labels[type] == null) continue;
 
 			float current = values[type];
 			float original = baseValues[type];
@@ -194,9 +194,9 @@ public class RosterSuperstarTrainersController : UITabScreen
 				color = positiveGemStatColorHex;
 
             if (!percent)
-            	array[type].text = string.Format("<color={0}>{1}</color>", color, current.ToString());
+            	labels[type].text = string.Format("<color={0}>{1}</color>", color, current.ToString());
             else 
-				array[type].text = string.Format("<color={0}>{1}%</color>", color, (current * 100.0f).ToString());
+				labels[type].text = string.Format("<color={0}>{1}%</color>", color, (current * 100.0f).ToString());
 
 		}
 	}
@@ -310,12 +310,11 @@ public class RosterSuperstarTrainersController : UITabScreen
 			// null when this branch runs.
 			if (isActiveDown || isActiveUp)
 			{
-				GameObject gs = UnityExtensions.InstantiateAsChild(targetObject.transform, GemStatAnimationTemplate);
-				gs.SetActive(true);
-				gs.transform.localPosition = Vector3.zero;
-				RosterSuperstarTrainersGemStatAnim scr = gs.GetComponent<RosterSuperstarTrainersGemStatAnim>();
-				scr.Populate(SS3DAniIndex, targetValue, isActiveUp);
-				GemStatAnimations.Add(gs);
+				GameObject badge = UnityExtensions.InstantiateAsChild(targetObject.transform, GemStatAnimationTemplate);
+				badge.SetActive(true);
+				badge.transform.localPosition = Vector3.zero;
+				badge.GetComponent<RosterSuperstarTrainersGemStatAnim>().Populate(SS3DAniIndex, targetValue, isActiveUp);
+				GemStatAnimations.Add(badge);
 			}
 		}
 	}
@@ -469,8 +468,7 @@ public class RosterSuperstarTrainersController : UITabScreen
 	private void PopulateEquippedMoves( WrestlerItem wrestler, IEnumerable<BuffData> _buffs_now, IEnumerable<BuffData> _buffs_new )
 	{
 		trainerMoveTileGroup.DestroyAllChildren();
-		var innates = wrestler.Form.InnateCards;
-		int innateCount = innates.Count;
+		int innateCount = wrestler.Form.InnateCards.Count;
 		List<string> containedMoveIds = new List<string>();
 		List<int> indices = new List<int>();
 		int moveTileIndex = 0;
@@ -526,18 +524,16 @@ public class RosterSuperstarTrainersController : UITabScreen
 			yield break;
 		}
 		int targetIndex = indices[0];
-		RectTransform trans = this.MoveScrollRect.content.GetChild(0) as RectTransform;
-		float transHeight = trans.GetHeight();
+		float tileHeight = (this.MoveScrollRect.content.GetChild(0) as RectTransform).GetHeight();
 
 		// If the first changed move already fits in the viewport, stay at the top.
-		if (targetIndex * transHeight <= MoveScrollRect.viewport.GetHeight())
+		if (targetIndex * tileHeight <= MoveScrollRect.viewport.GetHeight())
 		{
 			this.MoveScrollRect.verticalNormalizedPosition = 1f;
 			yield break;
 		}
 		// Integer division: this is 0 unless targetIndex equals childCount, which gives 1.
-		float targetPosition = targetIndex / this.MoveScrollRect.content.childCount;
-		this.MoveScrollRect.verticalNormalizedPosition = targetPosition;
+		this.MoveScrollRect.verticalNormalizedPosition = targetIndex / this.MoveScrollRect.content.childCount;
 	}
 
 	private void PopulateGems( WrestlerItem wrestler )
@@ -554,15 +550,13 @@ public class RosterSuperstarTrainersController : UITabScreen
 		this.buffedOffenseStats[5] = this.baseOffenseStats[5] = wrestler.RES;
 		this.buffedOffenseStats[6] = this.baseOffenseStats[6] = wrestler.CHT;
 
-		List<WrestlerItem> setTrainers = GetSetTrainers();
-		List<BuffData> buffs = GetBuffsForTrainers( setTrainers );
+		List<BuffData> buffs = GetBuffsForTrainers( GetSetTrainers() );
 		GetOffensiveDefensiveStats( buffs, ref this.buffedOffenseStats, ref this.buffedDefenseStats );
 
 		float[] selectOffensiveStats = new float[7];
 		float[] selectDefensiveStats = new float[7];
 
-		List<WrestlerItem> selectedTrainers = GetSelectedTrainers();
-		buffs = GetBuffsForTrainers( selectedTrainers );
+		buffs = GetBuffsForTrainers( GetSelectedTrainers() );
 		GetOffensiveDefensiveStats( buffs, ref selectOffensiveStats, ref selectDefensiveStats );
 
 		// Label colour compares the preview against the unbuffed base, while badges below compare
@@ -584,8 +578,7 @@ public class RosterSuperstarTrainersController : UITabScreen
 		for( int i = (int)GemType.Black ; i <= (int)GemType.Purple ; i <<= 1 )
 		{
 			GemType gemType = (GemType)i;
-			WrestlerStat type = PlayerState.GetWrestlerStatForGemType( gemType );
-			int index = (int)type;
+			int index = (int)PlayerState.GetWrestlerStatForGemType( gemType );
 			// Always uses base offense as input, so stacked buffs are computed from the raw stat,
 			// not from previous results.
 			MisaFen.Singleton<BoostController>.Instance.GetBoostPreviewEffectR15(
@@ -715,10 +708,9 @@ public class RosterSuperstarTrainersController : UITabScreen
 
 	public List<GameObject> GetBuffedObject()
 	{
-		List<GameObject> _list = new List<GameObject>();
+		List<GameObject> buffedObjects = new List<GameObject>();
 
-		List<WrestlerItem> selectedTrainers = GetSelectedTrainers();
-		List<BuffData> buffs = GetBuffsForTrainers(selectedTrainers);
+		List<BuffData> buffs = GetBuffsForTrainers(GetSelectedTrainers());
 		foreach (var buff in buffs)
 		{
 			GameObject target = null;
@@ -741,17 +733,17 @@ public class RosterSuperstarTrainersController : UITabScreen
 			}
 			if (target != null)
 			{
-				_list.Add(target);
+				buffedObjects.Add(target);
 			}
 		}
 		// Falls back to the defense power label so callers always get at least one object.
-		if (_list.Count < 1)
+		if (buffedObjects.Count < 1)
 		{
 			//If no effect is active
-			_list.Add( defenseGems.power.gameObject );
+			buffedObjects.Add( defenseGems.power.gameObject );
 		}
 
-		return _list;
+		return buffedObjects;
 	}
 
 	public void	OnClickShareBuilds() {
@@ -771,18 +763,18 @@ public class RosterSuperstarTrainersController : UITabScreen
         chatEntry.AllianceId = MisaFen.Singleton<AllianceManager>.Instance.PlayerAlliance.ID;
         chatEntry.TimeOfSubmission = TFUtils.ServerTimeUtc; 
         chatEntry.Type = ChatEntryInfo.EType.TrainerBuilds_v2;
-        string list = string.Empty;
+        string message = string.Empty;
         // Message format is "wrestlerID:talent," per trainer, with a trailing comma and null slots
         // skipped.
         for( int i = 0;i < wrestler.Trainers.Length; i++) {
-			string st = string.Empty;
+			string entry = string.Empty;
 			if(wrestler.Trainers[i] != null && wrestler.Trainers[i].wrestler != null)
 			{
-				st = wrestler.Trainers[i].wrestlerID + ":" + wrestler.Trainers[i].wrestler.Talent.ToString();
-				list = list + st + ",";
+				entry = wrestler.Trainers[i].wrestlerID + ":" + wrestler.Trainers[i].wrestler.Talent.ToString();
+				message = message + entry + ",";
 			}
         }
-		chatEntry.Message = list;
+		chatEntry.Message = message;
 		chatEntry.Polarity = ChatEntryInfo.PolarityType.Neutral;
 		chatEntry.SSID = wrestler.Form.ID;
         MisaFen.Singleton<ChatChannelManager>.Instance.GetChannel(ChatChannelType.FACTION).Publish(chatEntry.Serialize());
