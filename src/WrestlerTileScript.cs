@@ -450,18 +450,18 @@ public class WrestlerTileScript : MonoBehaviour
     private void SetSortDisplayTypeForRosterInventory()
     {
         SortTypeEnum sortType = SortTypeEnum.Talent;
-        RosterInventoryController com = MisaFen.Singleton<UIManager>.Instance.TryGetScreen<RosterInventoryController>();
-        if (com != null)
+        RosterInventoryController rosterInventory = MisaFen.Singleton<UIManager>.Instance.TryGetScreen<RosterInventoryController>();
+        if (rosterInventory != null)
         {
-            sortType = com.GetPrimarySort();
+            sortType = rosterInventory.GetPrimarySort();
         }
         SetSortDisplayType(sortType);
     }
 
     public bool IsMatchSortType(SortTypeEnum _type)
     {
-        RosterInventoryController com = MisaFen.Singleton<UIManager>.Instance.TryGetScreen<RosterInventoryController>();
-        return (com != null && com.GetPrimarySort() == _type);
+        RosterInventoryController rosterInventory = MisaFen.Singleton<UIManager>.Instance.TryGetScreen<RosterInventoryController>();
+        return (rosterInventory != null && rosterInventory.GetPrimarySort() == _type);
     }
 
     private void SetSortDisplayType(SortTypeEnum _type)
@@ -702,9 +702,7 @@ public class WrestlerTileScript : MonoBehaviour
 
     private void UpdateIconScale()
     {
-        var w = MisaFen.Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetWrestler(Wrestler.Form.ID);
-
-        if (w == null)
+        if (MisaFen.Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetWrestler(Wrestler.Form.ID) == null)
         {
             WrestlerPortrait.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
         }
@@ -800,9 +798,7 @@ public class WrestlerTileScript : MonoBehaviour
     /// </summary>
     private void UpdateShardUI()
     {
-        CurrencyData cur = Wrestler.Form.ShardType;
-
-        var curHeldAmount = MisaFen.Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetCurrencyAmount(cur.ID);
+        var curHeldAmount = MisaFen.Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetCurrencyAmount(Wrestler.Form.ShardType.ID);
 
         int reqAmount = 0;
 
@@ -915,10 +911,10 @@ public class WrestlerTileScript : MonoBehaviour
         // new defense screen
         if (MisaFen.Singleton<UIManager>.Instance.PVP_Hub_V2_Active)
         {
-            RosterInventoryController instance = MisaFen.Singleton<UIManager>.Instance.TryGetScreen<RosterInventoryController>();
-            if (instance != null)
+            RosterInventoryController rosterInventory = MisaFen.Singleton<UIManager>.Instance.TryGetScreen<RosterInventoryController>();
+            if (rosterInventory != null)
             {
-                if (instance.GetCurrentInventoryMode() == RosterInventoryController.MenuMode.PVP_DefenseSelect)
+                if (rosterInventory.GetCurrentInventoryMode() == RosterInventoryController.MenuMode.PVP_DefenseSelect)
                 {
                     return;
                 }
@@ -1029,11 +1025,11 @@ public class WrestlerTileScript : MonoBehaviour
                 break;
             case WrestlerTileMode.PrepScreenWrestlerSelect:
                 //Always get the instance as oppose to referencing it just incase it gets destroyed while this object is being deleted
-                PVEPrepScreenController instance = Singleton<UIManager>.Instance.TryGetScreen<PVEPrepScreenController>();
-                if (instance != null)
+                PVEPrepScreenController prepScreen = Singleton<UIManager>.Instance.TryGetScreen<PVEPrepScreenController>();
+                if (prepScreen != null)
                 {
                     //Set our selected wrestler
-                    int index = instance.SelectedSlot - 1;
+                    int index = prepScreen.SelectedSlot - 1;
 
                     //Check if we can set this wrestler into this slot
                     bool availableToSet = true;
@@ -1049,7 +1045,7 @@ public class WrestlerTileScript : MonoBehaviour
                     if (availableToSet && !mLocked)
                     {
                         MisaFen.Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.SetCurrentWrestler(Wrestler, index);
-                        instance.PopulateBlades(this.Wrestler, index);
+                        prepScreen.PopulateBlades(this.Wrestler, index);
                     }
                     else
                     {
@@ -1059,10 +1055,9 @@ public class WrestlerTileScript : MonoBehaviour
                 }
                 break;
             case WrestlerTileMode.OffensiveSS:
-                PVPOffensiveSSSlot offensiveSSslot = GetComponentInParent<PVPOffensiveSSSlot>();
                 // The static SelectedSlot must be set before Populate, which reads it to fill the
                 // chosen slot.
-                PVPOffensiveSSSlot.SelectedSlot = offensiveSSslot.Slot;
+                PVPOffensiveSSSlot.SelectedSlot = GetComponentInParent<PVPOffensiveSSSlot>().Slot;
                 PVPOffensiveSSController pvpOffensiveSSController = MisaFen.Singleton<UIManager>.Instance.TryGetScreen<PVPOffensiveSSController>();
                 if (pvpOffensiveSSController != null)
                 {
@@ -1070,17 +1065,17 @@ public class WrestlerTileScript : MonoBehaviour
                 }
                 break;
             case WrestlerTileMode.OffensiveSSWrestlerSelect:
-                PVPOffensiveSSController instance2 = MisaFen.Singleton<UIManager>.Instance.TryGetScreen<PVPOffensiveSSController>();
+                PVPOffensiveSSController offenseScreen = MisaFen.Singleton<UIManager>.Instance.TryGetScreen<PVPOffensiveSSController>();
 
 
-                if (mLocked == false && instance2 != null)
+                if (mLocked == false && offenseScreen != null)
                 {
                     //Set our selected wrestler
-                    int index = instance2.SelectedSlot - 1;
+                    int index = offenseScreen.SelectedSlot - 1;
                     MisaFen.Singleton<PlayerInfoScript>.Instance.SaveData.MultiplayerData.SetOffensiveSS(this.Wrestler, index);
                     // The line-up is saved at once so it survives an app restart.
                     MisaFen.Singleton<PlayerInfoScript>.Instance.SaveWP(); //Save to state as we dont wanna lose this info between app starts
-                    instance2.Populate(WrestlerSlotMode.OffensiveSS);
+                    offenseScreen.Populate(WrestlerSlotMode.OffensiveSS);
                 }
                 else
                 {
@@ -1090,13 +1085,13 @@ public class WrestlerTileScript : MonoBehaviour
 
                 break;
             case WrestlerTileMode.DefensiveSSWrestlerSelect:
-                PVPOffensiveSSController instance3 = MisaFen.Singleton<UIManager>.Instance.TryGetScreen<PVPOffensiveSSController>();
+                PVPOffensiveSSController defenseScreen = MisaFen.Singleton<UIManager>.Instance.TryGetScreen<PVPOffensiveSSController>();
 
 
-                if (mLocked == false && instance3 != null)
+                if (mLocked == false && defenseScreen != null)
                 {
                     //Set our selected wrestler
-                    instance3.SetSelectedDefensiveSS(this.Wrestler);
+                    defenseScreen.SetSelectedDefensiveSS(this.Wrestler);
                 }
                 else
                 {
@@ -1119,8 +1114,7 @@ public class WrestlerTileScript : MonoBehaviour
 
         mSelected = false;
 
-        Button tileButton = GetComponent<Button>();
-        tileButton.interactable = TileMode != WrestlerTileMode.MatchMakingDisplayOnly && TileMode != WrestlerTileMode.MoveMain;
+        GetComponent<Button>().interactable = TileMode != WrestlerTileMode.MatchMakingDisplayOnly && TileMode != WrestlerTileMode.MoveMain;
 
         // OffensiveSS and display-only tiles are never marked selected.
         if (TileMode == WrestlerTileMode.OffensiveSS || TileMode == WrestlerTileMode.MatchMakingDisplayOnly)
@@ -1215,9 +1209,7 @@ public class WrestlerTileScript : MonoBehaviour
 
     public void UpdateInjuredStatus()
     {
-        int TimeUntilRecovery = Wrestler.GetTimeUntilRecoveryFromInjury();
-
-        mTimeToRecover.text = PlayerInfoScript.BuildSeasonDaysString(TimeUntilRecovery);
+        mTimeToRecover.text = PlayerInfoScript.BuildSeasonDaysString(Wrestler.GetTimeUntilRecoveryFromInjury());
 
         UpdateWrestlerStatus();
     }
