@@ -75,8 +75,7 @@ public class WrestlerItem
 
 		HPUpdatedTime = 0;
 		HPInjuredTime = 0;
-		int XPtoReach = DataManager<JaegerLevelDataManager, JaegerLevelData>.Instance.GetXPToReachLevel(opData.level);
-		Xp = XPtoReach;
+		Xp = DataManager<JaegerLevelDataManager, JaegerLevelData>.Instance.GetXPToReachLevel(opData.level);
 
 		PopulateOpponentAbilitySet(opData.cards);
 		PopulatePassiveAbility();
@@ -131,10 +130,9 @@ public class WrestlerItem
 		{
 			if(opData.badges[i] != null)
 			{
-				BadgeData resData = DataManager<BadgeDataManager, BadgeData>.Instance.GetData(opData.badges[i].ID);
-				BadgeItem res = new BadgeItem(resData);
-				res.BadgeLevel = opData.badges[i].level;
-				BadgeSet[i] = res;
+				BadgeItem badge = new BadgeItem(DataManager<BadgeDataManager, BadgeData>.Instance.GetData(opData.badges[i].ID));
+				badge.BadgeLevel = opData.badges[i].level;
+				BadgeSet[i] = badge;
 			}
 		}
 
@@ -508,19 +506,19 @@ public class WrestlerItem
 			while (gemType <= GemType.Purple)
 			{
 				stat_index = (int)PlayerState.GetWrestlerStatForGemType(gemType);
-				float final = 0.0f;
-				float final2 = 0.0f;
-				MisaFen.Singleton<BoostController>.Instance.GetBoostPreviewEffectR15 (BuffData.BuffEffectType.GemDamage, affBuff, tempBase[stat_index], false,gemType, GemModifier.None, GemType.None, AbilityType.None, out final2,out final);
+				float defenseBoost = 0.0f;
+				float boostedStat = 0.0f;
+				MisaFen.Singleton<BoostController>.Instance.GetBoostPreviewEffectR15 (BuffData.BuffEffectType.GemDamage, affBuff, tempBase[stat_index], false,gemType, GemModifier.None, GemType.None, AbilityType.None, out boostedStat,out defenseBoost);
 				// Casting both values to int before subtracting truncates each one separately.
 				// Example: 12.7 minus 10.2 gives 12 - 10 = 2.
-				difference = (int)final2 - (int)tempBase[stat_index];
+				difference = (int)boostedStat - (int)tempBase[stat_index];
 				if(difference > 0)
 				{
 					useful = false;
 				}
 				PersistentParameterBoost[stat_index]+= difference;
 
-				difference = (int)final;
+				difference = (int)defenseBoost;
 				PersistentParameterDefenseBoost[stat_index]+= difference;
 				if(difference > 0)
 				{
@@ -637,8 +635,7 @@ public class WrestlerItem
 
 		if(!string.IsNullOrEmpty(_loadout_number) && !string.IsNullOrEmpty(_source_number))
 		{
-			string target = Regex.Replace(_trimmed_source, _number_regex, _loadout_number);
-			return target;
+			return Regex.Replace(_trimmed_source, _number_regex, _loadout_number);
 		}
 
 		return _source;
@@ -652,8 +649,7 @@ public class WrestlerItem
 	{
 		_id = _id.TrimEnd();
 		string _number_regex = "_([0-9]+)Star_";
-		string target = Regex.Replace(_id, _number_regex, "_" + Form.Rarity.ToString() + "Star_");
-		return target;
+		return Regex.Replace(_id, _number_regex, "_" + Form.Rarity.ToString() + "Star_");
 	}
 
 	/// <summary>
@@ -734,9 +730,7 @@ public class WrestlerItem
 	#region Basic Getters
 	public bool CanLevelup()
 	{
-		int maxLevelwCurrentInventory = DataManager<JaegerLevelDataManager, JaegerLevelData>.Instance.GetMaxLevelWithCurrentInventory(this);
-
-		return maxLevelwCurrentInventory > Level;
+		return DataManager<JaegerLevelDataManager, JaegerLevelData>.Instance.GetMaxLevelWithCurrentInventory(this) > Level;
 	}
 
 	public string Prefab
@@ -813,9 +807,7 @@ public class WrestlerItem
 
 	public bool HasODBForSkin(ODBPackageType type)
 	{
-		AssetBundle ab = this.EquipedSkinVisual.GetODBPackage(type);
-
-		return (ab != null);
+		return (this.EquipedSkinVisual.GetODBPackage(type) != null);
 	}
 
 	public string PortraitTextureODL
@@ -851,9 +843,7 @@ public class WrestlerItem
 	{
 		get
 		{
-			int talentscore = DataManager<WrestlerDataManager, WrestlerData>.Instance.GetMovePower(this);
-
-			return talentscore;
+			return DataManager<WrestlerDataManager, WrestlerData>.Instance.GetMovePower(this);
 		}
 
 	}
@@ -863,8 +853,7 @@ public class WrestlerItem
 		{
 			int power = DataManager<WrestlerDataManager, WrestlerData>.Instance.GetPower(this);
 			int gear_power = JaegerGearDataDataManager.GetPower(this, -1);
-			int talentscore = power + gear_power;
-			return talentscore;
+			return power + gear_power;
 		}
 	}
 
@@ -925,8 +914,7 @@ public class WrestlerItem
 
 	public void SetWrestlerLevel(int wrestlerLevel, int aiLevel)
 	{
-		int XPtoReach = DataManager<JaegerLevelDataManager, JaegerLevelData>.Instance.GetXPToReachLevel(wrestlerLevel);
-		Xp = XPtoReach;
+		Xp = DataManager<JaegerLevelDataManager, JaegerLevelData>.Instance.GetXPToReachLevel(wrestlerLevel);
 		AILevel = aiLevel;
 	}
 
@@ -1008,8 +996,7 @@ public class WrestlerItem
 		List<AbilityItem> activeAbilities = new List<AbilityItem>();
 		for (int i = 0; i < 5; i++) {
 			if (i < cards.Length) {
-				AbilityData currentData = DataManager<AbilityDataManager, AbilityData>.Instance.GetData(cards [i].ID);
-				AbilityItem currentItem = new AbilityItem (currentData, false, false);
+				AbilityItem currentItem = new AbilityItem (DataManager<AbilityDataManager, AbilityData>.Instance.GetData(cards [i].ID), false, false);
 				currentItem.AbilityLevel = cards [i].level;
 				if (activeAbilities.Count < Form.AbilitySlot) {
 					activeAbilities.Add(currentItem);
@@ -1926,8 +1913,7 @@ public class WrestlerItem
 
 			for(int id = 0; id < _trainers.Count; id++)
 			{
-				bool locked = MiscParams.IsTrainerSlotLocked(id);
-				if(!locked && _trainers[ id ] != null && !string.IsNullOrEmpty(_trainers[ id ].wrestlerID))
+				if(!MiscParams.IsTrainerSlotLocked(id) && _trainers[ id ] != null && !string.IsNullOrEmpty(_trainers[ id ].wrestlerID))
 				{
 					this.Trainers[ id ] = new Trainer(_trainers[ id ].wrestlerID, _trainers[ id ].talent, _player_owned, false);
 				}
@@ -1941,8 +1927,7 @@ public class WrestlerItem
 	/// </summary>
 	void Deserialize(Dictionary<string, object> dict)
 	{
-		string id = TFUtils.LoadString(dict, "ID", string.Empty);
-		Form = DataManager<WrestlerDataManager, WrestlerData>.Instance.GetData(id, true);
+		Form = DataManager<WrestlerDataManager, WrestlerData>.Instance.GetData(TFUtils.LoadString(dict, "ID", string.Empty), true);
 		UniqueId = TFUtils.LoadString(dict, "UniqueID", "0");
 
 		// CurrentHP defaults to 0 when the key is missing. With no injury time, a zero
@@ -1990,11 +1975,11 @@ public class WrestlerItem
 		// skipped, and the set is capped at AbilitySlot.
 		for(int i = 0; i < Loadout.Length; i++)
 		{
-			AbilityItem itema = allAbilities.ToList().Find(m => m != null && m.Form.ID == Loadout[i]);
-			if(itema != null &&
+			AbilityItem ability = allAbilities.ToList().Find(m => m != null && m.Form.ID == Loadout[i]);
+			if(ability != null &&
 				newAbilitySets.Count < Form.AbilitySlot)
 			{
-				newAbilitySets.Add(itema);
+				newAbilitySets.Add(ability);
 			}
 		}
 
@@ -2003,8 +1988,7 @@ public class WrestlerItem
 
 		for(int i = 0; i < BadgeLoadout.Length; ++i)
 		{
-			BadgeItem badgeItem = PlayerInfoScript.Instance.SaveData.ResourcesData.GetBadge(BadgeLoadout[i]);
-			BadgeSet[i] = badgeItem;
+			BadgeSet[i] = PlayerInfoScript.Instance.SaveData.ResourcesData.GetBadge(BadgeLoadout[i]);
 		}
 
 
@@ -2039,9 +2023,7 @@ public class WrestlerItem
 				EquipSkin();
 			}
 
-			bool skin_locked = TFUtils.LoadBool(dict, "SkinLocked", false);
-
-			this.IsSkinLocked = skin_locked;
+			this.IsSkinLocked = TFUtils.LoadBool(dict, "SkinLocked", false);
 		}
 
 		PopulatePersistentBuffs();
@@ -2183,13 +2165,11 @@ public class WrestlerItem
 			object[] src;
 			if( dict[key] is List<object> )
 			{
-				List<object> r = (List<object>)dict[key];
-				src = r.ToArray();
+				src = ((List<object>)dict[key]).ToArray();
 			}
 			else if(dict[key] is List<Dictionary<string, object>>)
 			{
-				List<Dictionary<string, object>> r = (List<Dictionary<string, object>>)dict[key];
-				src = r.ToArray();
+				src = ((List<Dictionary<string, object>>)dict[key]).ToArray();
 			}
 			else
 			{
@@ -2220,12 +2200,12 @@ public class WrestlerItem
 	private void SavePassiveAbilityToDict(Dictionary<string, object> dict)
 	{
 		List<Dictionary<string, object>> items = new List<Dictionary<string, object>>();
-		foreach(var p in PassiveAbilitySet)
+		foreach(var passive in PassiveAbilitySet)
 		{
-			if(p != null)
+			if(passive != null)
 			{
 				Dictionary<string, object> item = new Dictionary<string, object>();
-				p.SaveToDict(item);
+				passive.SaveToDict(item);
                 items.Add(item);
 			}
 			else
@@ -2237,19 +2217,17 @@ public class WrestlerItem
 	}
 	AbilityItem[] DeserializePassiveAbilityItemArray(Dictionary<string, object> dict, string key)
 	{
-		List<AbilityItem> array = new List<AbilityItem>();
+		List<AbilityItem> passives = new List<AbilityItem>();
 		if(dict.ContainsKey (key))
 		{
 			object[] src;
 			if( dict[key] is List<object> )
 			{
-				List<object> r = (List<object>)dict[key];
-				src = r.ToArray();
+				src = ((List<object>)dict[key]).ToArray();
 			}
 			else if(dict[key] is List<Dictionary<string, object>>)
 			{
-				List<Dictionary<string, object>> r = (List<Dictionary<string, object>>)dict[key];
-				src = r.ToArray();
+				src = ((List<Dictionary<string, object>>)dict[key]).ToArray();
 			}
 			else
 			{
@@ -2263,16 +2241,15 @@ public class WrestlerItem
 				// save and reload round trip.
 				if(item_dict == null || item_dict.Count == 0)
 				{
-					array.Add(null);
+					passives.Add(null);
 				}
 				else
 				{
-					AbilityItem item = new AbilityItem( item_dict, true);
-					array.Add(item);
+					passives.Add(new AbilityItem( item_dict, true));
 				}
 			}
 		}
-		return array.ToArray();
+		return passives.ToArray();
 	}
     #endregion
 
@@ -2335,8 +2312,7 @@ public class WrestlerItem
                 }
                 try
                 {
-                    int rarity = System.Convert.ToInt32(split[split.Length - 1]);
-                    return Form.Rarity >= rarity;
+                    return Form.Rarity >= System.Convert.ToInt32(split[split.Length - 1]);
                 }
                 catch
                 {
@@ -2498,8 +2474,7 @@ public class WrestlerItem
             AbilityItem item = InnateCards[i];
             if (item != null && item.Form.ID == ability.Form.ID)
             {
-                int level = this.Form.InnateCardUnlockLevels[i];
-                return level;
+                return this.Form.InnateCardUnlockLevels[i];
             }
         }
         return -1;
@@ -2560,8 +2535,8 @@ public class WrestlerItem
     /// </summary>
     private int CalculateHPWithPersistentBoost(int _current, int _base)
     {
-        float _ = _current / (float)_base;
-        return Math.Max(_current, (int)(HP * _));
+        float fraction = _current / (float)_base;
+        return Math.Max(_current, (int)(HP * fraction));
     }
 
     public int GetCurrentHP()
@@ -2671,8 +2646,7 @@ public class WrestlerItem
         uint curTime = InFightCard || InFactionFeud ? 0 : TFUtils.ServerTimeUtc.UnixTimestamp();
         // Unsigned subtraction: when the recovery time has passed, this wraps around, and the int
         // cast turns it back into a negative number of seconds overdue.
-        uint totalRecoveryTime = GetTimeOfRecovery() - curTime;
-        return (int)totalRecoveryTime;
+        return (int)(GetTimeOfRecovery() - curTime);
     }
 
     /// <summary>
@@ -2751,17 +2725,15 @@ public class WrestlerItem
     private int GetRecoveryTimeFromInjury()
     {
         float minute = DataManager<MiscParams, DummyData>.Instance.GetInjuryMinute(Form.Rarity);
-        int second = (int)(minute * 60);
-
-        return second;
+        return (int)(minute * 60);
     }
     #endregion
 
-	public void HealWrestler(int val)
+	public void HealWrestler(int healAmount)
 	{
 		// The heal is capped at the missing HP. When CurrentHP already exceeds HP, the amount is
 		// negative and lowers CurrentHP.
-		int amount = Mathf.Min( val , this.GetStat( WrestlerStat.HP ) - this.CurrentHP );
+		int amount = Mathf.Min( healAmount , this.GetStat( WrestlerStat.HP ) - this.CurrentHP );
 
 		this.CurrentHP = this.CurrentHP + amount;
 	}
@@ -2820,8 +2792,7 @@ public class WrestlerItem
         {
             if (ai != null)
             {
-				int level = ai.AbilityLevel;
-				spentTP = spentTP + TPBase.GetSpentTP(level);
+				spentTP = spentTP + TPBase.GetSpentTP(ai.AbilityLevel);
             }
         }
         spentTP = (int)(spentTP * MiscParams.SellPercentageofTP);
@@ -2964,9 +2935,7 @@ public class WrestlerItem
 
         int curGemIndex = SharedSpritesHolder.Instance.GetGemTypeIndex(GetMainGemType());
 
-        string curStyle = this.Form.SSGroup.SuperstarStyle;
-
-        return SharedSpritesHolder.Instance.GetClassIconNameFromEra(curGemIndex, curStyle);
+        return SharedSpritesHolder.Instance.GetClassIconNameFromEra(curGemIndex, this.Form.SSGroup.SuperstarStyle);
     }
 
     public EraAndStableData GetEraData()
@@ -3131,15 +3100,12 @@ public class WrestlerItem
 	}
 	public static string GetClassAndStyleInfo(GemType _gem, string _ss_style)
 	{
-		string locid = GetClassLocID(_gem) + "_" + _ss_style.ToUpper();
-		return LORNETIALocalization.Get(locid);
+		return LORNETIALocalization.Get(GetClassLocID(_gem) + "_" + _ss_style.ToUpper());
 	}
 
     public string GetSubclassName()
     {
-        string subclassName = this.Form.SSGroup.SuperstarStyle;
-
-        return GetSubclassName(subclassName);
+        return GetSubclassName(this.Form.SSGroup.SuperstarStyle);
     }
 
     public static string GetSubclassName(string style)
@@ -3354,8 +3320,8 @@ public class WrestlerItem
 
         if(IsPlayerOwned)
         {
-            WrestlerData d = DataManager<WrestlerDataManager, WrestlerData>.Instance.GetData(_TraineeID, true);
-            return PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers.Find(m => m.Form.GroupID == d.GroupID);
+            WrestlerData traineeData = DataManager<WrestlerDataManager, WrestlerData>.Instance.GetData(_TraineeID, true);
+            return PlayerInfoScript.Instance.SaveData.ResourcesData.Wrestlers.Find(m => m.Form.GroupID == traineeData.GroupID);
         }
         return null;
     }
