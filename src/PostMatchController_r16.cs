@@ -134,8 +134,8 @@ public class PostMatchController_r16 : MonoBehaviour
 			{
 				return 0;
 			}
-			int num = Mathf.Min(VSWinStreak, VSMaxWinStreak);
-			return DataManager<PVPConfigDataManager, DummyData>.Instance.fameBonus * num;
+			int cappedStreak = Mathf.Min(VSWinStreak, VSMaxWinStreak);
+			return DataManager<PVPConfigDataManager, DummyData>.Instance.fameBonus * cappedStreak;
 		}
 	}
 
@@ -171,9 +171,7 @@ public class PostMatchController_r16 : MonoBehaviour
 		// are added later, when those prefabs load.
 		if (reveals.Count == 0)
 		{
-			PostMatchReveal[] componentsInChildren = GetComponentsInChildren<PostMatchReveal>();
-			PostMatchReveal[] array = componentsInChildren;
-			foreach (PostMatchReveal postMatchReveal in array)
+			foreach (PostMatchReveal postMatchReveal in GetComponentsInChildren<PostMatchReveal>())
 			{
 				reveals.Add(postMatchReveal.GetType(), postMatchReveal);
 			}
@@ -194,16 +192,16 @@ public class PostMatchController_r16 : MonoBehaviour
 	public PostMatchRevealCommand CreateInitialReveal(bool pHideAndReShowDefeatBanner = true)
 	{
 		hideAndReshowDefeatBanner = pHideAndReShowDefeatBanner;
-		List<Command> list = new List<Command>();
-		list.Add(CreateReveal<PostMatchModeInfo>());
-		list.Add(CreateReveal<PostMatchOutcome>());
+		List<Command> openingSteps = new List<Command>();
+		openingSteps.Add(CreateReveal<PostMatchModeInfo>());
+		openingSteps.Add(CreateReveal<PostMatchOutcome>());
 		// When skipServer is set, Run calls MatchResultReceived itself right after the flow
 		// starts, so nothing is waited for here.
 		if (!skipServer)
 		{
 			// Subscribe and unsubscribe are passed as a pair so the wait command can detach its
 			// callback once the event has fired.
-			list.Add(new WaitForEventCommand(delegate(Action callback)
+			openingSteps.Add(new WaitForEventCommand(delegate(Action callback)
 			{
 				onMatchResultReceived += callback;
 			}, delegate(Action callback)
@@ -212,7 +210,7 @@ public class PostMatchController_r16 : MonoBehaviour
 			}));
 		}
 		PostMatchRevealCommand postMatchRevealCommand = new PostMatchRevealCommand();
-		postMatchRevealCommand.Add(new ParallelCommand(list.ToArray()), false);
+		postMatchRevealCommand.Add(new ParallelCommand(openingSteps.ToArray()), false);
 		postMatchRevealCommand.Add(new ActionCommand(delegate
 		{
 			DestroySS();
@@ -279,9 +277,7 @@ public class PostMatchController_r16 : MonoBehaviour
 		if (itemsObj == null)
 		{
 			itemsObj = itemsRoot.InstantiateAsChild(UIPrefabs.GetPrefab(itemsPrefabName));
-			PostMatchReveal[] componentsInChildren = itemsObj.GetComponentsInChildren<PostMatchReveal>();
-			PostMatchReveal[] array = componentsInChildren;
-			foreach (PostMatchReveal postMatchReveal in array)
+			foreach (PostMatchReveal postMatchReveal in itemsObj.GetComponentsInChildren<PostMatchReveal>())
 			{
 				reveals.Add(postMatchReveal.GetType(), postMatchReveal);
 			}
@@ -300,9 +296,7 @@ public class PostMatchController_r16 : MonoBehaviour
 		if (summaryObj == null)
 		{
 			summaryObj = summaryRoot.InstantiateAsChild(UIPrefabs.GetPrefab(summaryPrefabName));
-			PostMatchReveal[] componentsInChildren = summaryObj.GetComponentsInChildren<PostMatchReveal>();
-			PostMatchReveal[] array = componentsInChildren;
-			foreach (PostMatchReveal postMatchReveal in array)
+			foreach (PostMatchReveal postMatchReveal in summaryObj.GetComponentsInChildren<PostMatchReveal>())
 			{
 				reveals.Add(postMatchReveal.GetType(), postMatchReveal);
 			}
@@ -350,14 +344,14 @@ public class PostMatchController_r16 : MonoBehaviour
 		// WonQuestInLastPVEBattle.
 		if (!Singleton<PlayerInfoScript>.Instance.StateData.IsPVP && isVictory)
 		{
-			QuestData currentActiveQuest2 = Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest;
+			QuestData currentActiveQuest = Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest;
 			if (!Singleton<PlayerInfoScript>.Instance.StateData.IsPVP && !Singleton<PlayerInfoScript>.Instance.StateData.IsFactionFeud)
 			{
 				int gameDifficulty = Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetGameDifficulty();
-				Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.ProcessUnlocks(gameDifficulty, currentActiveQuest2, RewardManager.GetStarCount(isVictory));
+				Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.ProcessUnlocks(gameDifficulty, currentActiveQuest, RewardManager.GetStarCount(isVictory));
 				if (!Singleton<PlayerInfoScript>.Instance.StateData.IsFightCard)
 				{
-					Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.WonQuestInLastPVEBattle = currentActiveQuest2.ID;
+					Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.WonQuestInLastPVEBattle = currentActiveQuest.ID;
 				}
 			}
 			// Called only inside the win branch, so HandleAnalytics always receives true here and
@@ -368,7 +362,7 @@ public class PostMatchController_r16 : MonoBehaviour
 		// This condition reduces to "victory or PVP". PVE losses build no reward list.
 		if ((isVictory && !Singleton<PlayerInfoScript>.Instance.StateData.IsPVP) || Singleton<PlayerInfoScript>.Instance.StateData.IsPVP)
 		{
-			List<RewardManager.QuestRewards> list = new List<RewardManager.QuestRewards>();
+			List<RewardManager.QuestRewards> rewards = new List<RewardManager.QuestRewards>();
 			if (isVictory)
 			{
 				RewardManager.DebugForceReward();
@@ -386,34 +380,34 @@ public class PostMatchController_r16 : MonoBehaviour
 			if (Singleton<PlayerInfoScript>.Instance.StateData.IsFactionFeud)
 			{
 				RewardManager.QuestRewards questRewards = new RewardManager.QuestRewards();
-				List<RewardEntry> list2 = new List<RewardEntry>();
+				List<RewardEntry> healthBoxes = new List<RewardEntry>();
 				try
 				{
-					RewardEntry item = new RewardEntry("FF_LootBox_Health", 2, 0, -1, PosterUsageType.None, 0, false);
-					RewardEntry item2 = new RewardEntry("FF_LootBox_Health", 3, 0, -1, PosterUsageType.None, 0, false);
-					RewardEntry item3 = new RewardEntry("FF_LootBox_Health", 5, 0, -1, PosterUsageType.None, 0, false);
-					list2.Add(item);
-					list2.Add(item2);
-					list2.Add(item3);
+					RewardEntry twoBoxes = new RewardEntry("FF_LootBox_Health", 2, 0, -1, PosterUsageType.None, 0, false);
+					RewardEntry threeBoxes = new RewardEntry("FF_LootBox_Health", 3, 0, -1, PosterUsageType.None, 0, false);
+					RewardEntry fiveBoxes = new RewardEntry("FF_LootBox_Health", 5, 0, -1, PosterUsageType.None, 0, false);
+					healthBoxes.Add(twoBoxes);
+					healthBoxes.Add(threeBoxes);
+					healthBoxes.Add(fiveBoxes);
 				}
 				catch (ArgumentException)
 				{
 				}
-				questRewards.ItemLooted = list2;
+				questRewards.ItemLooted = healthBoxes;
 				RewardManager.mQuestRewards = questRewards;
 			}
-			list.Add(RewardManager.mQuestRewards);
+			rewards.Add(RewardManager.mQuestRewards);
 		}
 		string fightCardTransId = string.Empty;
 		if (Singleton<WPGame>.Instance.fightCardMode && Singleton<PlayerInfoScript>.Instance.StateData.IsFightCard)
 		{
-			QuestData currentActiveQuest3 = Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest;
-			if (currentActiveQuest3 != null)
+			QuestData currentActiveQuest = Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest;
+			if (currentActiveQuest != null)
 			{
-				FightCard fightCardOfLeagueID = Singleton<FightCardManager>.Instance.GetFightCardOfLeagueID(currentActiveQuest3.League.ID);
-				if (fightCardOfLeagueID != null)
+				FightCard fightCard = Singleton<FightCardManager>.Instance.GetFightCardOfLeagueID(currentActiveQuest.League.ID);
+				if (fightCard != null)
 				{
-					fightCardTransId = fightCardOfLeagueID.TransactionID;
+					fightCardTransId = fightCard.TransactionID;
 				}
 			}
 		}
@@ -467,18 +461,18 @@ public class PostMatchController_r16 : MonoBehaviour
 			WPAnalyticsManager.Instance.SetUserAttributeForLeanplum("lp.failed_same_quest_count", Singleton<PlayerInfoScript>.Instance.StateData.FailedQuestCount, false);
 			WPAnalyticsManager.Instance.SetUserAttributeForLeanplum("lp.completed_quest", Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ID, false);
 			WPPVEProgressionData pVEProgressionData = Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData;
-			string unlockFeature = pVEProgressionData.GetUnlockFeature("unlock_book");
-			string unlockFeature2 = pVEProgressionData.GetUnlockFeature("unlock_league");
+			string unlockedBook = pVEProgressionData.GetUnlockFeature("unlock_book");
+			string unlockedLeague = pVEProgressionData.GetUnlockFeature("unlock_league");
 			string completedCircuit = string.Empty;
 			// The circuit and tour attributes are sent as empty strings unless this win unlocked a
 			// league or a book.
-			if (!string.IsNullOrEmpty(unlockFeature2))
+			if (!string.IsNullOrEmpty(unlockedLeague))
 			{
 				completedCircuit = Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuestLeague.ID;
 			}
 			WPAnalyticsManager.Instance.SetUserAttributeForLeanplum("lp.completed_circuit", completedCircuit, false);
 			string completedTour = string.Empty;
-			if (!string.IsNullOrEmpty(unlockFeature))
+			if (!string.IsNullOrEmpty(unlockedBook))
 			{
 				completedTour = Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuestLeague.BookID;
 			}
@@ -538,9 +532,9 @@ public class PostMatchController_r16 : MonoBehaviour
 		// ordinary finish.
 		if (reveals != null)
 		{
-			foreach (PostMatchReveal value in reveals.Values)
+			foreach (PostMatchReveal reveal in reveals.Values)
 			{
-				value.isLeavingBattleScene = true;
+				reveal.isLeavingBattleScene = true;
 			}
 		}
 		if (currFlow != null)
@@ -629,17 +623,17 @@ public class PostMatchController_r16 : MonoBehaviour
 				Singleton<PlayerInfoScript>.Instance.StateData.IsFactionFeud = false;
 				if (DeepLinkManager.CachedTargetURI == null)
 				{
-					SceneFlowManager.ReturnLocation returnLocation2;
+					SceneFlowManager.ReturnLocation feudReturnLocation;
 					if (Singleton<AllianceManager>.Instance == null || Singleton<AllianceManager>.Instance.PlayerAlliance == null || string.IsNullOrEmpty(Singleton<AllianceManager>.Instance.PlayerAlliance.ID) || Singleton<AllianceManager>.Instance.PlayerAlliance.ID == " ")
 					{
-						returnLocation2 = SceneFlowManager.ReturnLocation.MainMenu;
+						feudReturnLocation = SceneFlowManager.ReturnLocation.MainMenu;
 					}
 					else
 					{
-						returnLocation2 = SceneFlowManager.ReturnLocation.FactionFeud;
+						feudReturnLocation = SceneFlowManager.ReturnLocation.FactionFeud;
 					}
 					LORNETIASingleton<SceneFlowManager>.Instance.SetReturnLocation(SceneFlowManager.ReturnLocation.NotSet);
-					GotoFrontEnd.To(returnLocation2);
+					GotoFrontEnd.To(feudReturnLocation);
 					// Returns so the fade below is skipped, because GotoFrontEnd has already
 					// navigated.
 					return;
@@ -692,38 +686,38 @@ public class PostMatchController_r16 : MonoBehaviour
 		this.returnLocation = returnLocation;
 		if (!Singleton<TutorialController>.Instance.IsFTUEComplete())
 		{
-			string text = string.Empty;
+			string ftueBlockID = string.Empty;
 			// Only the three FTUE quests listed below map to a tutorial block. Any other quest
-			// leaves text empty.
+			// leaves ftueBlockID empty.
 			string questID = Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest.ID;
 			if (questID != null)
 			{
 				if (questID == "Q_FTUE_000")
 				{
-					text = "Fight1";
+					ftueBlockID = "Fight1";
 					if (Singleton<UIManager>.Instance.FTUE_V2)
 					{
-						text = "Fight1_v2";
+						ftueBlockID = "Fight1_v2";
 					}
 				}
 				else if (questID == "Q_FTUE_001")
 				{
-					text = "Fight2";
+					ftueBlockID = "Fight2";
 					if (Singleton<UIManager>.Instance.FTUE_V2)
 					{
-						text = "Fight2_v2";
+						ftueBlockID = "Fight2_v2";
 					}
 				}
 				else if (questID == "Q_FTUE_003")
 				{
-					text = "Fight4";
+					ftueBlockID = "Fight4";
 					if (Singleton<UIManager>.Instance.FTUE_V2)
 					{
-						text = "Fight4_v2";
+						ftueBlockID = "Fight4_v2";
 					}
 				}
 			}
-			StartCoroutine(StartFrontendSequenceInFTUE(text));
+			StartCoroutine(StartFrontendSequenceInFTUE(ftueBlockID));
 			return;
 		}
 		Singleton<PlayerInfoScript>.Instance.SaveData.PVEProgressionData.RefreshPVEProgress(null);
@@ -823,8 +817,7 @@ public class PostMatchController_r16 : MonoBehaviour
 
 	private RewardEntry GetTheRoadFirstTimeRewardEntry()
 	{
-		RewardEntry guaranteedRewardEntry = RewardManager.mQuestRewards.GuaranteedRewardEntry;
-		return guaranteedRewardEntry;
+		return RewardManager.mQuestRewards.GuaranteedRewardEntry;
 	}
 
 	/// <summary>
@@ -833,19 +826,18 @@ public class PostMatchController_r16 : MonoBehaviour
 	/// </summary>
 	private RewardEntry GetFightCardFirstTimeRewardEntry()
 	{
-		int num = 0;
+		int questIndex = 0;
 		QuestData currentActiveQuest = Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest;
-		FightCard fightCardOfLeagueID = Singleton<FightCardManager>.Instance.GetFightCardOfLeagueID(currentActiveQuest.League.ID);
+		FightCard fightCard = Singleton<FightCardManager>.Instance.GetFightCardOfLeagueID(currentActiveQuest.League.ID);
 		for (int i = 0; i < currentActiveQuest.League.Quests.Count; i++)
 		{
 			if (currentActiveQuest.League.Quests[i].ID == currentActiveQuest.ID)
 			{
-				num = i;
+				questIndex = i;
 				break;
 			}
 		}
-		FightCardRewardsData.RewardItem rewardItem = fightCardOfLeagueID.GetRewardTier().Items[num];
-		return rewardItem.reward;
+		return fightCard.GetRewardTier().Items[questIndex].reward;
 	}
 
 	private void SetTitleInfo(Type flowType)
@@ -879,8 +871,7 @@ public class PostMatchController_r16 : MonoBehaviour
 					title = selectedOpponent.playerName;
 				}
 				subtitle = LORNETIALocalization.Get(data.LeagueName);
-				PVPTournamentEntry obj = ICMultiplayer.lastActiveTournamentEntry;
-				logoPath = obj.LogoArt;
+				logoPath = ICMultiplayer.lastActiveTournamentEntry.LogoArt;
 			}
 			else if (Singleton<PlayerInfoScript>.Instance.StateData.IsFactionFeud)
 			{
@@ -919,9 +910,9 @@ public class PostMatchController_r16 : MonoBehaviour
 		}
 		if (Singleton<PlayerInfoScript>.Instance.StateData.IsFightCard)
 		{
-			FightCard fightCardOfLeagueID = Singleton<FightCardManager>.Instance.GetFightCardOfLeagueID(currentActiveQuest.League.ID);
+			FightCard fightCard = Singleton<FightCardManager>.Instance.GetFightCardOfLeagueID(currentActiveQuest.League.ID);
 			subtitle = LORNETIALocalization.Get("!!NAV_TITLE_FIGHT_CLUB");
-			logoPath = fightCardOfLeagueID.Data.BattleHubImageOTA;
+			logoPath = fightCard.Data.BattleHubImageOTA;
 		}
 		else if (currentActiveQuest.League != null)
 		{
@@ -990,13 +981,12 @@ public class PostMatchController_r16 : MonoBehaviour
 		smallButtonLabel.text = LORNETIALocalization.Get("!!PM_SUMMARY_VIEW_BLITZ");
 		smallButtonHandler = OnClickFightCardViewBlitz;
 		QuestData currentActiveQuest = Singleton<PlayerInfoScript>.Instance.StateData.CurrentActiveQuest;
-		FightCard fightCardOfLeagueID = Singleton<FightCardManager>.Instance.GetFightCardOfLeagueID(currentActiveQuest.League.ID);
+		FightCard fightCard = Singleton<FightCardManager>.Instance.GetFightCardOfLeagueID(currentActiveQuest.League.ID);
 		// The daily quest line returns to the fight menu. Other fight cards return to the fight
 		// card hub.
-		if (fightCardOfLeagueID != null && fightCardOfLeagueID.League != null)
+		if (fightCard != null && fightCard.League != null)
 		{
-			QuestLineEnum questLine = fightCardOfLeagueID.League.QuestLine;
-			if (questLine == QuestLineEnum.Daily)
+			if (fightCard.League.QuestLine == QuestLineEnum.Daily)
 			{
 				smallButtonHandler = OnClickDailyFightCardViewBlitz;
 			}
@@ -1006,7 +996,7 @@ public class PostMatchController_r16 : MonoBehaviour
 			}
 		}
 		// If every wrestler is injured, retrying is not offered.
-		if (fightCardOfLeagueID == null || fightCardOfLeagueID.CheckAllWrestlersInjured())
+		if (fightCard == null || fightCard.CheckAllWrestlersInjured())
 		{
 			bigButtonLabel.text = LORNETIALocalization.Get("!!CONTINUE");
 			bigButtonHandler = OnClickExit;
