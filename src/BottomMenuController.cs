@@ -212,21 +212,21 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		{
 			UpdateMenuUnlockStatus();
 		}
-		int num = (int)type;
-		if (mMenuUnlocked[num])
+		int menuIndex = (int)type;
+		if (mMenuUnlocked[menuIndex])
 		{
 			return true;
 		}
-		if (string.IsNullOrEmpty(mMenuUnlockLevel[num]))
+		if (string.IsNullOrEmpty(mMenuUnlockLevel[menuIndex]))
 		{
-			mMenuUnlocked[num] = true;
+			mMenuUnlocked[menuIndex] = true;
 			return true;
 		}
-		int num2 = int.MaxValue;
-		int.TryParse(mMenuUnlockLevel[num], out num2);
-		if (Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetPlayerRank() >= num2)
+		int requiredRank = int.MaxValue;
+		int.TryParse(mMenuUnlockLevel[menuIndex], out requiredRank);
+		if (Singleton<PlayerInfoScript>.Instance.SaveData.PlayerData.GetPlayerRank() >= requiredRank)
 		{
-			mMenuUnlocked[num] = true;
+			mMenuUnlocked[menuIndex] = true;
 			return true;
 		}
 		return false;
@@ -249,34 +249,34 @@ public class BottomMenuController : Singleton<BottomMenuController>
 	protected override void Awake()
 	{
 		base.Awake();
-		int num = 0;
+		int menuIndex = 0;
 		isExpandLocked = false;
-		List<MenuBaseScript> list = new List<MenuBaseScript>();
+		List<MenuBaseScript> menus = new List<MenuBaseScript>();
 		// FindObjectsOfType skips inactive objects, so children are also collected with
 		// includeInactive to reach menus that start hidden; the Contains checks keep each script
 		// once.
-		MenuBaseScript[] array = UnityEngine.Object.FindObjectsOfType<MenuBaseScript>();
-		for (int i = 0; i < array.Length; i++)
+		MenuBaseScript[] foundMenus = UnityEngine.Object.FindObjectsOfType<MenuBaseScript>();
+		for (int i = 0; i < foundMenus.Length; i++)
 		{
-			if (!list.Contains(array[i]))
+			if (!menus.Contains(foundMenus[i]))
 			{
-				list.Add(array[i]);
+				menus.Add(foundMenus[i]);
 			}
-			MenuBaseScript[] componentsInChildren = array[i].gameObject.GetComponentsInChildren<MenuBaseScript>(includeInactive: true);
+			MenuBaseScript[] componentsInChildren = foundMenus[i].gameObject.GetComponentsInChildren<MenuBaseScript>(includeInactive: true);
 			for (int j = 0; j < componentsInChildren.Length; j++)
 			{
-				if (!list.Contains(componentsInChildren[j]))
+				if (!menus.Contains(componentsInChildren[j]))
 				{
-					list.Add(componentsInChildren[j]);
+					menus.Add(componentsInChildren[j]);
 				}
 			}
 		}
 		mMenus = new MenuBaseScript[100];
-		foreach (MenuBaseScript item in list)
+		foreach (MenuBaseScript item in menus)
 		{
 			if (mMenus[(int)item.MenuType] != null)
 			{
-				string arg = $"You are overwriting existing menu. May be there is double somewhere.\n\tmenu name [{item.MenuType}]\tobject name[{item.gameObject.name}]\tother object name[{mMenus[(int)item.MenuType].gameObject.name}]";
+				string warning = $"You are overwriting existing menu. May be there is double somewhere.\n\tmenu name [{item.MenuType}]\tobject name[{item.gameObject.name}]\tother object name[{mMenus[(int)item.MenuType].gameObject.name}]";
 			}
 			mMenus[(int)item.MenuType] = item;
 			// Only Main and Home keep their raycasters on at start; other menus get input only
@@ -305,15 +305,15 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		AddTopLayerMenu(MenuType.Alliance);
 		AddTopLayerMenu(MenuType.More);
 		AddTopLayerMenu(MenuType.Mailbox);
-		num = 18;
-		if (mMenus[num] != null)
+		menuIndex = 18;
+		if (mMenus[menuIndex] != null)
 		{
-			mMenus[num].AddSubMenu(MenuType.Alliance_Chat_InBottomMenu, true);
-			num = 65;
-			mMenus[num].AddSubMenu(MenuType.Alliance_Chat_World_InBottomMenu, true);
-			mMenus[num].AddSubMenu(MenuType.Alliance_Chat_Alliance_InBottomMenu, true);
-			mMenus[num].AddSubMenu(MenuType.Alliance_Chat_Private_InBottomMenu, true);
-			mMenus[num].AddSubMenu(MenuType.Alliance_Chat_Room_InBottomMenu, true);
+			mMenus[menuIndex].AddSubMenu(MenuType.Alliance_Chat_InBottomMenu, true);
+			menuIndex = 65;
+			mMenus[menuIndex].AddSubMenu(MenuType.Alliance_Chat_World_InBottomMenu, true);
+			mMenus[menuIndex].AddSubMenu(MenuType.Alliance_Chat_Alliance_InBottomMenu, true);
+			mMenus[menuIndex].AddSubMenu(MenuType.Alliance_Chat_Private_InBottomMenu, true);
+			mMenus[menuIndex].AddSubMenu(MenuType.Alliance_Chat_Room_InBottomMenu, true);
 		}
 		// The bar starts shown, which the Show/Hide guards in ShowBottomMenuButtons rely on.
 		mStatus = BottomMenuStatus.Show;
@@ -425,10 +425,10 @@ public class BottomMenuController : Singleton<BottomMenuController>
 	private void InitStackSpawnerDict()
 	{
 		stackSpawnerDict = new Dictionary<MenuType, StackBubbleSpawner>();
-		MenuTypeToStackSpawner[] array = stackSpawners;
-		for (int i = 0; i < array.Length; i++)
+		MenuTypeToStackSpawner[] spawners = stackSpawners;
+		for (int i = 0; i < spawners.Length; i++)
 		{
-			MenuTypeToStackSpawner menuTypeToStackSpawner = array[i];
+			MenuTypeToStackSpawner menuTypeToStackSpawner = spawners[i];
 			stackSpawnerDict.Add(menuTypeToStackSpawner.menuType, menuTypeToStackSpawner.stackSpawner);
 		}
 	}
@@ -453,8 +453,7 @@ public class BottomMenuController : Singleton<BottomMenuController>
 	/// </summary>
 	private void OnRosterStackCountChanged(int count)
 	{
-		int count2 = Singleton<StackCountManager>.Instance.Get(StackCountType.Stack_Roster);
-		UpdateStackCount(MenuType.Roster, count2);
+		UpdateStackCount(MenuType.Roster, Singleton<StackCountManager>.Instance.Get(StackCountType.Stack_Roster));
 	}
 
 	private void OnBattleStackCountChanged(int count)
@@ -535,34 +534,34 @@ public class BottomMenuController : Singleton<BottomMenuController>
 	/// </summary>
 	public void UpdateStackCount(MenuType menuType, int newCount)
 	{
-		StackBubbleSpawner stackIndexFromMenuType = GetStackIndexFromMenuType(menuType);
-		if (stackIndexFromMenuType != null)
+		StackBubbleSpawner spawner = GetStackIndexFromMenuType(menuType);
+		if (spawner != null)
 		{
 			if (menuType == MenuType.FightModal)
 			{
 				if (Singleton<PVEStackCountManager>.Instance.IsMainCampaignUnseen() && newCount == 0)
 				{
-					stackIndexFromMenuType.SetCountString("!");
+					spawner.SetCountString("!");
 				}
 				else
 				{
-					stackIndexFromMenuType.SetCount(newCount);
+					spawner.SetCount(newCount);
 				}
 			}
 			else if (menuType == MenuType.PVECircuitSelect_Missions)
 			{
 				if (Singleton<PVEStackCountManager>.Instance.IsLTEEventUnseen() && newCount == 0)
 				{
-					stackIndexFromMenuType.SetCountString("!");
+					spawner.SetCountString("!");
 				}
 				else
 				{
-					stackIndexFromMenuType.SetCount(newCount);
+					spawner.SetCount(newCount);
 				}
 			}
 			else
 			{
-				stackIndexFromMenuType.SetCount(newCount);
+				spawner.SetCount(newCount);
 			}
 		}
 	}
@@ -650,8 +649,7 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		{
 			mMenuUnlockLevel[j] = string.Empty;
 		}
-		MenuType[] array = mLockedMenus;
-		foreach (MenuType menuType in array)
+		foreach (MenuType menuType in mLockedMenus)
 		{
 			mMenuUnlocked[(int)menuType] = false;
 		}
@@ -703,10 +701,8 @@ public class BottomMenuController : Singleton<BottomMenuController>
 	/// </summary>
 	public bool IsMenuReady(string _menu)
 	{
-		MenuType menuTypeFromString = GetMenuTypeFromString(_menu);
-		MenuBaseScript menuBaseScript = mMenus[(int)menuTypeFromString];
-		UITweenController[] showTweens = menuBaseScript.ShowTweens;
-		foreach (UITweenController uITweenController in showTweens)
+		MenuBaseScript menuBaseScript = mMenus[(int)GetMenuTypeFromString(_menu)];
+		foreach (UITweenController uITweenController in menuBaseScript.ShowTweens)
 		{
 			if (!(uITweenController == null) && uITweenController.AnyTweenPlaying())
 			{
@@ -758,18 +754,16 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		{
 			return false;
 		}
-		UITweenController[] showTweens = menuBaseScript.ShowTweens;
-		foreach (UITweenController uITweenController in showTweens)
+		foreach (UITweenController uITweenController in menuBaseScript.ShowTweens)
 		{
 			if (uITweenController.AnyTweenPlaying())
 			{
 				return true;
 			}
 		}
-		showTweens = menuBaseScript.HideTweens;
-		foreach (UITweenController uITweenController2 in showTweens)
+		foreach (UITweenController uITweenController in menuBaseScript.HideTweens)
 		{
-			if (uITweenController2.AnyTweenPlaying())
+			if (uITweenController.AnyTweenPlaying())
 			{
 				return true;
 			}
@@ -827,19 +821,18 @@ public class BottomMenuController : Singleton<BottomMenuController>
 			mMenuLocked = false;
 			return;
 		}
-		List<MenuBaseScript> list = new List<MenuBaseScript>();
-		foreach (MenuBaseScript mActivatedMenu in mActivatedMenus)
+		List<MenuBaseScript> finishedMenus = new List<MenuBaseScript>();
+		foreach (MenuBaseScript activatedMenu in mActivatedMenus)
 		{
-			UITweenController[] showTweens = mActivatedMenu.ShowTweens;
-			foreach (UITweenController uITweenController in showTweens)
+			foreach (UITweenController uITweenController in activatedMenu.ShowTweens)
 			{
 				if (!uITweenController.AnyTweenPlaying())
 				{
-					list.Add(mActivatedMenu);
+					finishedMenus.Add(activatedMenu);
 				}
 			}
 		}
-		foreach (MenuBaseScript item in list)
+		foreach (MenuBaseScript item in finishedMenus)
 		{
 			mActivatedMenus.Remove(item);
 		}
@@ -873,22 +866,22 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		{
 			MenuHistory.RemoveAt(MenuHistory.Count - 1);
 		}
-		List<MenuType> list = new List<MenuType>();
+		List<MenuType> chain = new List<MenuType>();
 		MenuBaseScript menuBaseScript = _menu;
 		while (menuBaseScript != null)
 		{
 			if (menuBaseScript.IsActive || _force_set)
 			{
-				list.Insert(0, menuBaseScript.MenuType);
+				chain.Insert(0, menuBaseScript.MenuType);
 			}
 			menuBaseScript = mMenus[(int)menuBaseScript.MenuParent];
 		}
-		MenuHistory.Insert(0, list.ToArray());
+		MenuHistory.Insert(0, chain.ToArray());
 		// MenuHistoryID changes only when something was recorded; BackToPreviousMenu compares it
 		// to see whether reopening menus already wrote history.
-		if (list.Count > 0)
+		if (chain.Count > 0)
 		{
-			CurrentForcusedMenu = list[list.Count - 1];
+			CurrentForcusedMenu = chain[chain.Count - 1];
 			MenuHistoryID++;
 		}
 	}
@@ -912,10 +905,10 @@ public class BottomMenuController : Singleton<BottomMenuController>
 
 	public MenuBaseScript GetMenuBase(MenuType _type)
 	{
-		int num = (int)_type;
-		if (num < mMenus.Length)
+		int index = (int)_type;
+		if (index < mMenus.Length)
 		{
-			return mMenus[num];
+			return mMenus[index];
 		}
 		return null;
 	}
@@ -1016,8 +1009,7 @@ public class BottomMenuController : Singleton<BottomMenuController>
 			OnClickButton(MenuType.No_Alliance);
 			return;
 		}
-		RBEEventDetailsController rBEEventDetailsController = Singleton<UIManager>.Instance.TryGetScreen<RBEEventDetailsController>();
-		if (rBEEventDetailsController != null)
+		if (Singleton<UIManager>.Instance.TryGetScreen<RBEEventDetailsController>() != null)
 		{
 			Singleton<UIManager>.Instance.QueuePopToScreen(typeof(RBEEventDetailsController));
 		}
@@ -1044,7 +1036,6 @@ public class BottomMenuController : Singleton<BottomMenuController>
 	/// </summary>
 	public void HandleOnClickLockedMenu(string _str)
 	{
-		string arg = _str;
 		Vector3 position = Vector3.zero;
 		Touch[] touches = UnityEngine.Input.touches;
 		foreach (Touch touch in touches)
@@ -1053,25 +1044,24 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		}
 		position.z = 0f;
 		position.y += 50f;
-		Singleton<SimplePopupController>.Instance.ShowNotice(position, arg);
+		Singleton<SimplePopupController>.Instance.ShowNotice(position, _str);
 		Singleton<MisaFen.LORNETIASoundPlayer>.Instance.PlayErrorSound();
 	}
 
 	public void HandleOnClickLockedMenu(MenuType _type)
 	{
-		string text = mMenuUnlockLevel[(int)_type];
-		string text2 = LORNETIALocalization.Get("!!LOCKED");
-		if (!string.IsNullOrEmpty(text))
+		string unlockLevel = mMenuUnlockLevel[(int)_type];
+		string notice = LORNETIALocalization.Get("!!LOCKED");
+		if (!string.IsNullOrEmpty(unlockLevel))
 		{
-			text2 = string.Format(LORNETIALocalization.Get("!!UNLOCK_AT"), text);
+			notice = string.Format(LORNETIALocalization.Get("!!UNLOCK_AT"), unlockLevel);
 		}
-		HandleOnClickLockedMenu(text2);
+		HandleOnClickLockedMenu(notice);
 	}
 
 	public bool IsChatMenuActive()
 	{
-		ChatStackController chatStackController = Singleton<UIManager>.Instance.TryGetScreen<ChatStackController>();
-		return chatStackController != null;
+		return Singleton<UIManager>.Instance.TryGetScreen<ChatStackController>() != null;
 	}
 
 	public IEnumerator HideChatWindowAndWaitToFinish()
@@ -1152,15 +1142,15 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		temp_menu_type = menu_type;
 		if (usingStackFlag)
 		{
-			UIScreen uIScreen = Singleton<UIManager>.Instance.TopScreen();
-			if (uIScreen != null)
+			UIScreen topScreen = Singleton<UIManager>.Instance.TopScreen();
+			if (topScreen != null)
 			{
 				bool isPlaying = true;
-				uIScreen.OnMenuChange(delegate
+				topScreen.OnMenuChange(delegate
 				{
 					isPlaying = false;
 				});
-				while (isPlaying && uIScreen != null)
+				while (isPlaying && topScreen != null)
 				{
 					yield return null;
 				}
@@ -1170,11 +1160,11 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		if (shade)
 		{
 			bool done = false;
-			UIScreen scr = null;
+			UIScreen waitedScreen = null;
 			while (!done)
 			{
-				scr = Singleton<UIManager>.Instance.TopScreen();
-				if (scr != null && scr.m_PrefabShortName == _screen_name_to_wait)
+				waitedScreen = Singleton<UIManager>.Instance.TopScreen();
+				if (waitedScreen != null && waitedScreen.m_PrefabShortName == _screen_name_to_wait)
 				{
 					done = true;
 				}
@@ -1185,7 +1175,7 @@ public class BottomMenuController : Singleton<BottomMenuController>
 			done = false;
 			while (!done)
 			{
-				if (!scr.IntroTween.AnyTweenPlaying())
+				if (!waitedScreen.IntroTween.AnyTweenPlaying())
 				{
 					done = true;
 				}
@@ -1231,8 +1221,7 @@ public class BottomMenuController : Singleton<BottomMenuController>
 			FightClubController fightClubController = Singleton<UIManager>.Instance.TryGetScreen<FightClubController>();
 			if (fightClubController != null && !fightClubController.isLeaveAlreadyConfirmed)
 			{
-				bool flag = menuTypeFromString == MenuType.Main;
-				if (fightClubController.CheckAndShowWarning(flag))
+				if (fightClubController.CheckAndShowWarning(menuTypeFromString == MenuType.Main))
 				{
 					fightClubController.postLeaveActionType = menuTypeFromString;
 					fightClubController.postLeaveActionScreenInfo = inf;
@@ -1287,18 +1276,17 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		// Focus moves input: the old focused menu loses its raycaster and the new one gains it.
 		if (CurrentForcusedMenu != temp_menu_type)
 		{
-			MenuBaseScript menuBase = GetMenuBase(CurrentForcusedMenu);
-			if (menuBase != null)
+			MenuBaseScript oldMenu = GetMenuBase(CurrentForcusedMenu);
+			if (oldMenu != null)
 			{
-				menuBase.EnableRaycaster(show: false);
+				oldMenu.EnableRaycaster(show: false);
 			}
-			MenuBaseScript menuBase2 = GetMenuBase(temp_menu_type);
-			if (menuBase2 != null)
+			MenuBaseScript newMenu = GetMenuBase(temp_menu_type);
+			if (newMenu != null)
 			{
-				menuBase2.EnableRaycaster(show: true);
+				newMenu.EnableRaycaster(show: true);
 			}
-			int num = (int)temp_menu_type;
-			MenuBaseScript menuBaseScript = mMenus[num];
+			MenuBaseScript menuBaseScript = mMenus[(int)temp_menu_type];
 			// Scene menus other than Store are shown in place; top-layer menus hide their
 			// siblings, while the chosen one only hides its children.
 			if (menuBaseScript != null && menuBaseScript.MenuType != MenuType.Store)
@@ -1336,17 +1324,17 @@ public class BottomMenuController : Singleton<BottomMenuController>
 			}
 			// Menus without a scene object, and Store, open as pushed screens from DynamicPrefabs;
 			// a type with no prefab entry does nothing.
-			string text = null;
+			string prefabID = null;
 			MenuTypePrefabs[] dynamicPrefabs = DynamicPrefabs;
 			for (int i = 0; i < dynamicPrefabs.Length; i++)
 			{
 				MenuTypePrefabs menuTypePrefabs = dynamicPrefabs[i];
 				if (menuTypePrefabs.menuType == temp_menu_type)
 				{
-					text = menuTypePrefabs.prefabID;
+					prefabID = menuTypePrefabs.prefabID;
 				}
 			}
-			if (text == null)
+			if (prefabID == null)
 			{
 				return;
 			}
@@ -1370,12 +1358,11 @@ public class BottomMenuController : Singleton<BottomMenuController>
 			{
 				screenInfo.Add("mode", ModeSelectPVEController.Mode.LTE);
 			}
-			Singleton<UIManager>.Instance.QueuePush(text, screenInfo);
+			Singleton<UIManager>.Instance.QueuePush(prefabID, screenInfo);
 		}
 		else if (usingStackFlag && CurrentForcusedMenu == temp_menu_type)
 		{
-			int num2 = (int)temp_menu_type;
-			MenuBaseScript menuBaseScript2 = mMenus[num2];
+			MenuBaseScript menuBaseScript = mMenus[(int)temp_menu_type];
 		}
 	}
 
@@ -1431,8 +1418,7 @@ public class BottomMenuController : Singleton<BottomMenuController>
 	public void MenuForceOpen(string _type)
 	{
 		MenuType menuTypeFromString = GetMenuTypeFromString(_type);
-		int num = (int)menuTypeFromString;
-		MenuBaseScript menuBaseScript = mMenus[num];
+		MenuBaseScript menuBaseScript = mMenus[(int)menuTypeFromString];
 		if (menuBaseScript != null)
 		{
 			if (IsTopLayerMenu(menuTypeFromString))
@@ -1636,12 +1622,10 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		{
 			return;
 		}
-		MenuType[] array = MenuHistory[1];
-		MenuType mHOME_MENU = this.mHOME_MENU;
-		MenuType[] array2 = array;
-		foreach (MenuType menuType in array2)
+		MenuType lastMenu = this.mHOME_MENU;
+		foreach (MenuType menuType in MenuHistory[1])
 		{
-			mHOME_MENU = menuType;
+			lastMenu = menuType;
 			if (!mMenus[(int)menuType].IsActive)
 			{
 				// Input is force-unlocked so each ShowSingleMenu call in the chain is not rejected
@@ -1652,7 +1636,7 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		}
 		if (menuHistoryID == MenuHistoryID)
 		{
-			SetMenuHistory(mHOME_MENU);
+			SetMenuHistory(lastMenu);
 		}
 	}
 
@@ -1677,8 +1661,7 @@ public class BottomMenuController : Singleton<BottomMenuController>
 			OverlapMenus.RemoveAt(index);
 			return;
 		}
-		MenuType currentForcusedMenu = CurrentForcusedMenu;
-		if (currentForcusedMenu == MenuType.Main)
+		if (CurrentForcusedMenu == MenuType.Main)
 		{
 			return;
 		}
@@ -1687,20 +1670,20 @@ public class BottomMenuController : Singleton<BottomMenuController>
 			OnClickButton(mHOME_MENU);
 			return;
 		}
-		MenuBaseScript menuBase2 = GetMenuBase(CurrentForcusedMenu);
-		MenuType menuParent = menuBase2.MenuParent;
-		MenuBaseScript menuBase3 = GetMenuBase(menuParent);
-		if (menuBase2.IsTabMenu && menuBase2.GetCurrentTabMenu == MenuType.Main)
+		MenuBaseScript fromMenu = GetMenuBase(CurrentForcusedMenu);
+		MenuType menuParent = fromMenu.MenuParent;
+		MenuBaseScript parentMenu = GetMenuBase(menuParent);
+		if (fromMenu.IsTabMenu && fromMenu.GetCurrentTabMenu == MenuType.Main)
 		{
-			menuBase2 = GetMenuBase(menuParent);
-			menuParent = menuBase2.MenuParent;
-			menuBase3 = GetMenuBase(menuParent);
+			fromMenu = GetMenuBase(menuParent);
+			menuParent = fromMenu.MenuParent;
+			parentMenu = GetMenuBase(menuParent);
 		}
 		if (IsTopLayerMenu(CurrentForcusedMenu))
 		{
 			OnClickButton(mHOME_MENU);
 		}
-		else if (menuBase3 != null)
+		else if (parentMenu != null)
 		{
 			ShowSingleMenu(menuParent, _hide_current_menu: true);
 		}
@@ -1742,16 +1725,15 @@ public class BottomMenuController : Singleton<BottomMenuController>
 			return;
 		}
 		timeTillUpdateLootStackCount = 60f;
-		int activeGachaTokenCount = Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetActiveGachaTokenCount();
-		Singleton<StackCountManager>.Instance.Set(StackCountType.Stack_Loot, activeGachaTokenCount);
+		Singleton<StackCountManager>.Instance.Set(StackCountType.Stack_Loot, Singleton<PlayerInfoScript>.Instance.SaveData.ResourcesData.GetActiveGachaTokenCount());
 	}
 
 	private StackBubbleSpawner GetStackIndexFromMenuType(MenuType _menu)
 	{
-		StackBubbleSpawner value;
-		if (stackSpawnerDict.TryGetValue(_menu, out value))
+		StackBubbleSpawner spawner;
+		if (stackSpawnerDict.TryGetValue(_menu, out spawner))
 		{
-			return value;
+			return spawner;
 		}
 		return null;
 	}
@@ -1785,8 +1767,7 @@ public class BottomMenuController : Singleton<BottomMenuController>
 		UIScreen nonOverlayPopupTopScreen = Singleton<UIManager>.Instance.GetNonOverlayPopupTopScreen();
 		if (!(nonOverlayPopupTopScreen == null))
 		{
-			bool flag = nonOverlayPopupTopScreen.m_PrefabShortName == "frontEnd_main_menu_root" || nonOverlayPopupTopScreen.m_PrefabShortName == "frontEnd_chat";
-			if (flag)
+			if (nonOverlayPopupTopScreen.m_PrefabShortName == "frontEnd_main_menu_root" || nonOverlayPopupTopScreen.m_PrefabShortName == "frontEnd_chat")
 			{
 				ShowBottomMenuButtons();
 			}
@@ -1799,9 +1780,9 @@ public class BottomMenuController : Singleton<BottomMenuController>
 
 	private void ButtonStackVFX(GameObject buttonStack)
 	{
-		GameObject gameObject = buttonStack.transform.InstantiateAsChild(ButtonStackVfxPrefab);
-		gameObject.transform.SetParent(Singleton<ParticleCanvasController>.Instance.transform);
-		gameObject.ChangeLayer(Singleton<ParticleCanvasController>.Instance.gameObject.layer);
+		GameObject vfx = buttonStack.transform.InstantiateAsChild(ButtonStackVfxPrefab);
+		vfx.transform.SetParent(Singleton<ParticleCanvasController>.Instance.transform);
+		vfx.ChangeLayer(Singleton<ParticleCanvasController>.Instance.gameObject.layer);
 	}
 
 	private void DelayBrightenGlobalBG()
@@ -1836,9 +1817,9 @@ public class BottomMenuController : Singleton<BottomMenuController>
 			Singleton<StackCountManager>.Instance.Set(StackCountType.Stack_AllianceHelp, activeCnt);
 			if ((bool)helpNotificationCountBadge)
 			{
-				bool flag = activeCnt > 0;
-				helpNotificationCountBadge.SetActive(flag);
-				if (flag && (bool)helpNotificationCountBadgeLabel)
+				bool hasActiveRequests = activeCnt > 0;
+				helpNotificationCountBadge.SetActive(hasActiveRequests);
+				if (hasActiveRequests && (bool)helpNotificationCountBadgeLabel)
 				{
 					helpNotificationCountBadgeLabel.text = activeCnt.ToString();
 				}
@@ -1849,20 +1830,19 @@ public class BottomMenuController : Singleton<BottomMenuController>
 
 	public void CreateMapExpPresentation(int _amount)
 	{
-		GameObject gameObject = FactionXP_RootNode.InstantiateAsChild(FactionXP_prefab);
-		MapExperienceController component = gameObject.GetComponent<MapExperienceController>();
-		if (component != null)
+		MapExperienceController mapExperience = FactionXP_RootNode.InstantiateAsChild(FactionXP_prefab).GetComponent<MapExperienceController>();
+		if (mapExperience != null)
 		{
-			component.Populate(1f, _amount);
+			mapExperience.Populate(1f, _amount);
 		}
 	}
 
 	public Vector3 GetMapExpMenuItemPosition(MapExperienceType _type)
 	{
-		int num = (int)_type;
-		if (nodeMapExperienceTargetRoot[num] != null)
+		int index = (int)_type;
+		if (nodeMapExperienceTargetRoot[index] != null)
 		{
-			return nodeMapExperienceTargetRoot[num].transform.position;
+			return nodeMapExperienceTargetRoot[index].transform.position;
 		}
 		return Vector3.zero;
 	}
@@ -1875,10 +1855,10 @@ public class BottomMenuController : Singleton<BottomMenuController>
 	{
 		if (MisaFen.Singleton<BottomMenuController>.Instance.CheckMenuStatus() != BottomMenuStatus.Show)
 		{
-			int num = (int)_type;
-			if (showMapExperienceTweens[num] != null)
+			int index = (int)_type;
+			if (showMapExperienceTweens[index] != null)
 			{
-				showMapExperienceTweens[num].Play();
+				showMapExperienceTweens[index].Play();
 			}
 		}
 	}
@@ -1887,10 +1867,10 @@ public class BottomMenuController : Singleton<BottomMenuController>
 	{
 		if (MisaFen.Singleton<BottomMenuController>.Instance.CheckMenuStatus() != BottomMenuStatus.Show)
 		{
-			int num = (int)_type;
-			if (hideMapExperienceTweens[num] != null)
+			int index = (int)_type;
+			if (hideMapExperienceTweens[index] != null)
 			{
-				hideMapExperienceTweens[num].Play();
+				hideMapExperienceTweens[index].Play();
 			}
 		}
 	}
