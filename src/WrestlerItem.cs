@@ -2593,7 +2593,7 @@ public class WrestlerItem
 			passedTime = offset;
 
 			recovered = passedTime * HPRegen;
-			calculated = (uint)((float)CurrentHP + (float)recovered);
+			calculated = (uint)((float)CurrentHP + recovered);
 		} else if (calculated >= HP_BASE) {
 
 			HPUpdatedTime = 0;
