@@ -294,11 +294,11 @@ public class TopMenuController : Singleton<TopMenuController>
 
     public void OnClickTotalSC()
     {
-        string strHardCurrency;
+        string strSoftCurrency;
         // Formatted with group separators, unlike the truncated top-bar value.
         // For example, 1234567 becomes "1,234,567" in an en-US culture.
-        strHardCurrency = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency.ToString("N0");
-        string tmpText = LORNETIALocalization.Get("!!TOTAL_SC") + ' ' + strHardCurrency;
+        strSoftCurrency = PlayerInfoScript.Instance.SaveData.ResourcesData.SoftCurrency.ToString("N0");
+        string tmpText = LORNETIALocalization.Get("!!TOTAL_SC") + ' ' + strSoftCurrency;
         UIToolTipController.Instance.Show(TotalSCTipTarget, TotalSCTipConfig, tmpText);
     }
 

@@ -704,14 +704,14 @@ public class WrestlerItem
 				}
 			}
 
-			List<AbilityItem> removed = new List<AbilityItem>();
+			List<AbilityItem> kept = new List<AbilityItem>();
 
 			for(int i = 0; i < Form.Rarity && i < AbilitySet.Count(); i++)
 			{
-				removed.Add(AbilitySet[i]);
+				kept.Add(AbilitySet[i]);
 			}
 
-			AbilitySet = removed.ToArray();
+			AbilitySet = kept.ToArray();
 
 			// Existing passives are replaced only when the loadout provided at least one.
 			if(passives.Count>0)
@@ -1011,18 +1011,18 @@ public class WrestlerItem
 	/// </summary>
 	public void PopulateDefaultAbilitySet()
 	{
-		List<AbilityItem> removed = new List<AbilityItem>();
+		List<AbilityItem> abilities = new List<AbilityItem>();
 		for(int i = 0; i < InnateCards.Length; i++)
 		{
 			AbilityItem ability = InnateCards[ i ];
 			if(ability != null &&
 				IsInnateCardUnlocked(ability) &&
-				removed.Count < Form.AbilitySlot)
+				abilities.Count < Form.AbilitySlot)
 			{
-				removed.Add(ability);
+				abilities.Add(ability);
 			}
 		}
-		AbilitySet = removed.ToArray();
+		AbilitySet = abilities.ToArray();
 	}
 	/// <summary>
 	/// Stops at the first null innate entry. Levels of 0 or less are raised to 1. More than 10
