@@ -591,7 +591,7 @@ public class AbilityItem
 	/// </summary>
 	public string ReplaceTokens( string input, int _level, string _str_color = null )
 	{
-		float l = Form.MaxLevel > 1 ? (_level - 1) / (float)(Form.MaxLevel - 1) : 1.0f;
+		float l = Form.MaxLevel > 1 ? (_level-1) / (float)(Form.MaxLevel - 1) : 1.0f;
 		float b = Form.MaxLevel > 1 ? (float)(Math.Pow(2, l) - 1.0) : 1.0f;
 		float g_n = b + (l - b);
 

@@ -231,7 +231,7 @@ public class BattlePauseController : Singleton<BattlePauseController>
 			Singleton<SimplePopupController>.Instance.RemovePopup(popupData);
 			popupData = null;
 		}
-		Object.Destroy(gameObject);
+		Object.Destroy(this.gameObject);
 	}
 
 	public void ClosePauseMenu()

@@ -21,7 +21,7 @@ public class DestroyAndReload : MonoBehaviour
         InputLock.Lock();
         // Unity's overloaded equality is used so that destroyed-but-referenced singletons count as
         // null.
-        if (Singleton<LoadingManager>.Instance != null)
+        if (MisaFen.Singleton<LoadingManager>.Instance != null)
             MisaFen.Singleton<LoadingManager>.Instance.UnloadAll();
         SessionManager sessionManager = MisaFen.Singleton<SessionManager>.Instance;
         if (sessionManager != null)
@@ -37,7 +37,7 @@ public class DestroyAndReload : MonoBehaviour
         // FindObjectsOfTypeAll also returns inactive objects and assets. The activeInHierarchy
         // check below limits destruction to live scene objects.
         UnityEngine.Object[] objectArray = UnityEngine.Resources.FindObjectsOfTypeAll(typeof(GameObject));
-        GameObject currentCamera = !(Camera.current != null) ? null : UnityEngine.Camera.current.gameObject;
+        GameObject currentCamera = !(UnityEngine.Camera.current != null) ? null : UnityEngine.Camera.current.gameObject;
         foreach (UnityEngine.Object from in objectArray)
         {
             GameObject sceneObject = from as GameObject;

@@ -493,7 +493,7 @@ public class FightCard
             totalTalent += this.Wrestlers[i].Talent;
         }
         float avgTal = wCount <= 0 ? 0 : totalTalent / (float)wCount;
-        float maxHotTal = highestTalent;
+        float maxHotTal = this.highestTalent;
         float expectedRatio = 1 + (maxHotTal - avgTal) / (float)maxHotTal;
         if (index <= 1)
         {

@@ -109,7 +109,7 @@ public class GachaTileScript : MonoBehaviour
                 CurrentCurrency = PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount( data.eventStatus.Event.Currency.ID );
             }
             if ( stackSpawner != null )
-                stackSpawner.SetCount( (int)Mathf.Floor(CurrentCurrency / (float)data.eventStatus.Event.Cost ), false );
+                stackSpawner.SetCount( (int)Mathf.Floor( CurrentCurrency / (float)data.eventStatus.Event.Cost ), false );
             if ( newLabel != null )
                 newLabel.SetActive( false );
 

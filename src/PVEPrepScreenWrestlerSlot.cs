@@ -778,7 +778,7 @@ public class PVEPrepScreenWrestlerSlot : MonoBehaviour
                 return;
             }
 
-            GameObject popupGameObject = PopupParent.InstantiateAsChild(popup);
+            GameObject popupGameObject = UnityExtensions.InstantiateAsChild(PopupParent, popup);
             BattleSuperstarInfoPopupController popupController = popupGameObject.GetComponent<BattleSuperstarInfoPopupController>(); 
             popupController.Show(Wrestler, is_opponent);
         }

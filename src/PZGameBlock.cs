@@ -1772,7 +1772,7 @@ public class PZGameBlock : MonoBehaviour
     /// </summary>
     static float GetInterpolatedParamsValue(int min, int max, float levelGrowth)
     {
-        return min + ((max - min) * levelGrowth );
+        return min + ( (max - min) * levelGrowth );
     }
 
     public bool WillBeDestroyed(int targetPlayerIndex)

@@ -556,7 +556,7 @@ public class PinMeter : MonoBehaviour
 	{
 		// Ratio is taken against the old last index before the rebuild: index 3 of 6 becomes
 		// floor(9 * 0.6) = 5 on a 10-notch meter.
-		float notchRatio = notchCount > 1 ? currentNotchIndex / (float)(notchCount-1) : 0.5f;
+		float notchRatio = notchCount > 1 ? currentNotchIndex/(float)(notchCount-1) : 0.5f;
 
 		SetupNotches( count );
 

@@ -1294,7 +1294,7 @@ public class PostMatchController : MonoBehaviour
 			LootGemCounter.RewardAdded = addedIntPlayer;
 			// SmoothStep eases the fill. The value is still the gem fraction of the top milestone,
 			// so 15 of 30 fills half.
-			LootGemCounterFill.fillAmount = Mathf.SmoothStep(0.0f, 1.0f, addedIntPlayer / (float)maxRequiredGem);
+			LootGemCounterFill.fillAmount = Mathf.SmoothStep(0.0f, 1.0f,addedIntPlayer/(float)maxRequiredGem);
 
 			// Unlocks box i once the count reaches milestone i, provided a tile exists for it.
 			// Each tick tween plays only once because mTicksTweenDone has three slots, one per
@@ -1356,7 +1356,7 @@ public class PostMatchController : MonoBehaviour
 				addedIntPlayer = destroyedLootGemCount;
 
 			PVPLootGemCounter.RewardAdded = addedIntPlayer;
-			PVPLootGemCounterFill.fillAmount = Mathf.SmoothStep(0.0f, 1.0f, addedIntPlayer / (float)maxRequiredGem);
+			PVPLootGemCounterFill.fillAmount = Mathf.SmoothStep(0.0f, 1.0f,addedIntPlayer/(float)maxRequiredGem);
 
 			for(int i = 0; i < requiredGemCountList.Count ; i++)
 			{

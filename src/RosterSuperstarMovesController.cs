@@ -147,7 +147,7 @@ public class RosterSuperstarMovesController : UITabScreen {
             {
                 AbilityItem tempAI = mWrestler.AbilitySet[i];
                 bool isThisMoveSelected = (tempAI == selectedAbility);
-                GameObject tileGO = EquippedMovesGrid.InstantiateAsChild(MoveTilePrefab);
+                GameObject tileGO = UnityExtensions.InstantiateAsChild(EquippedMovesGrid, MoveTilePrefab);
                 RosterMovesTileScript tile = tileGO.GetComponent<RosterMovesTileScript>();
                 tile.gameObject.SetActive(true);
                 tile.unlocked = true;
@@ -171,7 +171,7 @@ public class RosterSuperstarMovesController : UITabScreen {
                 // Removed for bug CB-6234, use separate list for locked moves; otherwise state is garbled and d00ds
                 if (unequippedAbility.unlocked && !PlayerInfoScript.Instance.SaveData.ResourcesData.IsCardEquiped(unequippedAbility.ability, mWrestler))
                 {
-                    GameObject tileGO = LockedMovesGrid.InstantiateAsChild(MoveTilePrefab);
+                    GameObject tileGO = UnityExtensions.InstantiateAsChild(LockedMovesGrid, MoveTilePrefab);
                     RosterMovesTileScript tile = tileGO.GetComponent<RosterMovesTileScript>();
                     tile.gameObject.SetActive(true);
                     tile.unlocked = unequippedAbility.unlocked;
@@ -186,7 +186,7 @@ public class RosterSuperstarMovesController : UITabScreen {
                 }
                 else if (!unequippedAbility.unlocked)
                 {
-                    GameObject tileGO = LockedMovesGrid.InstantiateAsChild(MoveTilePrefab);
+                    GameObject tileGO = UnityExtensions.InstantiateAsChild(LockedMovesGrid, MoveTilePrefab);
                     RosterMovesTileScript tile = tileGO.GetComponent<RosterMovesTileScript>();
                     tile.gameObject.SetActive(true);
                     tile.unlocked = unequippedAbility.unlocked;
@@ -395,7 +395,7 @@ public class RosterSuperstarMovesController : UITabScreen {
             MoveMaxedOutBlock.SetActive(false);
             LockedBlock.SetActive(true);
 
-            GameObject unlockReq = UnlockRequirementGrid.InstantiateAsChild(RequirementPrefab);
+            GameObject unlockReq = UnityExtensions.InstantiateAsChild(UnlockRequirementGrid, RequirementPrefab);
             RosterMovesRequirementTileScript unlockTokenTile = unlockReq.GetComponent<RosterMovesRequirementTileScript>();
             unlockTokenTile.gameObject.SetActive(true);
             unlockTokenTile.val_RequirementText.text = LORNETIALocalization.Get("!!MOVES_REQ_JAEGER_RARITY");
@@ -435,7 +435,7 @@ public class RosterSuperstarMovesController : UITabScreen {
                 {
                     int playerQuantity = PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount(tokenReq.CurrencyID);
 
-                    GameObject tokenReqGo = UpgradeTokenGrid.InstantiateAsChild(UpgradeTokenPrefab);
+                    GameObject tokenReqGo = UnityExtensions.InstantiateAsChild(UpgradeTokenGrid, UpgradeTokenPrefab);
                     RosterMovesTokenTileScript tokenTile = tokenReqGo.GetComponent<RosterMovesTokenTileScript>();
                     tokenTile.gameObject.SetActive(true);
 
@@ -480,7 +480,7 @@ public class RosterSuperstarMovesController : UITabScreen {
                             break;
                     }
 
-                    GameObject requirementGo = UpgradeRequirementGrid.InstantiateAsChild(RequirementPrefab);
+                    GameObject requirementGo = UnityExtensions.InstantiateAsChild(UpgradeRequirementGrid, RequirementPrefab);
                     requirementGo.GetComponent<RosterMovesRequirementTileScript>().RarityStarGroup.SetActive(false);
                     requirementGo.gameObject.SetActive(true);
                     // Each value is read as an int, with 1 as the default when it cannot be read.

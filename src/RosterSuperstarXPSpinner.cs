@@ -145,7 +145,7 @@ public class RosterSuperstarXPSpinner : MonoBehaviour
         screenInfo.Add( "target_currencyList", inventoryItems );
         // The currently shown currency is passed alongside the full list of XP currencies so the
         // item screen can focus it.
-        screenInfo.Add( "target_currency", new RewardEntry( currency.ID, null) );
+        screenInfo.Add( "target_currency", new RewardEntry( currency.ID, null ) );
         Singleton<UIManager>.Instance.QueuePush( "frontEnd_find_item", screenInfo );
     }
 }

@@ -1554,7 +1554,7 @@ namespace MisaFen
         return;
       }
 
-      if (!Instance.IsUsingAssetBundles()) {
+      if (!LORNETIAResourceManager.Instance.IsUsingAssetBundles()) {
         return;
       }
 
@@ -1569,7 +1569,7 @@ namespace MisaFen
         return;
       }
 
-      if (!Instance.IsUsingAssetBundles()) {
+      if (!LORNETIAResourceManager.Instance.IsUsingAssetBundles()) {
         return;
       }
 
