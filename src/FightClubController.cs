@@ -236,7 +236,7 @@ public class FightClubController : UIScreen
         ScreenInfo info = new ScreenInfo();
         info.Add(FightClubModalsScript.infoModalMode, FightClubModalsScript.modalModes.leaveConfirm);
         info.Add(FightClubModalsScript.infoGoHome, goHome);
-        info.Add(FightClubModalsScript.infoConfirmCallback, () => OnClickLeave(false));
+        info.Add(FightClubModalsScript.infoConfirmCallback, (Action)(() => OnClickLeave(false)));
         Singleton<UIManager>.Instance.QueuePush(MODALS_PREFAB, info);
         return true;
     }

@@ -743,7 +743,7 @@ public class RedirectToModeSelect : Redirect
     public RedirectToModeSelect(LeagueData league = null)
     {
         this.league = league;
-        this.mode = league == null ? null : (league.QuestLine == QuestLineEnum.Main) ? ModeSelectPVEController.Mode.PVE : ModeSelectPVEController.Mode.LTE;
+        this.mode = league == null ? null : (ModeSelectPVEController.Mode?)((league.QuestLine == QuestLineEnum.Main) ? ModeSelectPVEController.Mode.PVE : ModeSelectPVEController.Mode.LTE);
     }
 
     public RedirectToModeSelect(ModeSelectPVEController.Mode mode)

@@ -556,7 +556,7 @@ public class GameAchievementDataDataManager : DataManager<GameAchievementDataDat
 		
 		// The score is the combined talent of all wrestlers, widened to long as submitScore
 		// expects.
-		Prime31.PlayGameServices.submitScore( managedId, totalTalent);
+		Prime31.PlayGameServices.submitScore( managedId, (long)totalTalent );
     }
     
     

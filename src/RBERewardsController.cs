@@ -108,7 +108,7 @@ public class RBERewardsController : PopupContentScreen
             // Leaderboard entries are sorted by LeaderboardMin, highest first, and this happens
             // even in milestone mode. The sort must finish before the indexing below.
             mSegmentData.LeaderboardReward.LeaderboardEntries.Sort((RBELeaderboardEntry a, RBELeaderboardEntry b) => b.LeaderboardMin.CompareTo(a.LeaderboardMin));
-            rBERewardTileCell.BoardEntry = ((mPanelMode != RBEPanelMode.Milestone) ? mSegmentData.LeaderboardReward.LeaderboardEntries[entryIndex] : mSegmentData.MilestoneReward.MilestoneEntries[entryIndex]);
+            rBERewardTileCell.BoardEntry = ((mPanelMode != RBEPanelMode.Milestone) ? ((RBEBoardEntry)mSegmentData.LeaderboardReward.LeaderboardEntries[entryIndex]) : ((RBEBoardEntry)mSegmentData.MilestoneReward.MilestoneEntries[entryIndex]));
             rBERewardTileCell.DataPopulateCallback = PopulateRewardEntryTile;
             rBERewardTileCell.RewardCount = ((mPanelMode != RBEPanelMode.Milestone) ? mSegmentData.LeaderboardReward.LeaderboardEntries[entryIndex].RewardEntries.Count : mSegmentData.MilestoneReward.MilestoneEntries[entryIndex].RewardEntries.Count);
             rBERewardTileCell.PanelMode = mPanelMode;

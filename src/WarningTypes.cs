@@ -3,5 +3,5 @@
 /// </summary>
 public enum WarningTypes
 {
-    CONSUMABLE = PlayerData.DisableWarningType.Consumable,
+    CONSUMABLE = (int)WPPlayerData.DisableWarningType.Consumable,
 }
