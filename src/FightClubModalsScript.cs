@@ -193,7 +193,7 @@ public class FightClubModalsScript : PopupContentScreen
 
 			// Buys whole store bundles only. Example: 7 tickets needed, bundle of 5, gives
 			// ceil(7/5) = 2 purchases, so 10 tickets bought.
-			var numPurchases = Mathf.CeilToInt(numTicketsNeeded / (float)ticketStoreData.CurrencyCountTo);
+			var numPurchases = Mathf.CeilToInt((float)numTicketsNeeded / (float)ticketStoreData.CurrencyCountTo);
 			var numTicketsPurchasing = ticketStoreData.CurrencyCountTo * numPurchases;
 
 			var ticketCurrencyName = LORNETIALocalization.Get(currentFightCard.Data.TicketCurrency.CurrencyName).ToUpper();
@@ -615,7 +615,7 @@ public class FightClubModalsScript : PopupContentScreen
 			return;
 		}
 
-		var numPurchases = Mathf.CeilToInt(numTicketsRequired / (float)ticketStoreData.CurrencyCountTo);
+		var numPurchases = Mathf.CeilToInt((float)numTicketsRequired / (float)ticketStoreData.CurrencyCountTo);
 
 		var sourceCurrencyAvail = PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrencyAmount(ticketStoreData.CurrencyConvertFrom);
 

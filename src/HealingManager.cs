@@ -60,7 +60,7 @@ public class HealingManager : Singleton<HealingManager>
                 int hardCurrencyPerUnit = healthPackData.CurrencyCountFrom;
                 // Converts packs to currency at the store's from/to rate; the cast truncates, e.g.
                 // 3 packs at 10 per 4 gives 7.
-                hcRequired = (int)(healthPacksToBePurchased * (float)hardCurrencyPerUnit / healthPackData.CurrencyCountTo);
+                hcRequired = (int)((float)healthPacksToBePurchased * (float)hardCurrencyPerUnit / (float)healthPackData.CurrencyCountTo);
             }
         }
 

@@ -707,7 +707,7 @@ public class HealthInfoGroup : MonoBehaviour
             else
             {
                 // Player does not have health pack. Dragon Coins to convert to health pack confirmation modal!
-                StoreData store = DataManager<StoreDataManager, StoreData>.Instance.GetData(MiscParams.Upsell_HealthPack);
+                StoreData store = DataManager<StoreDataManager, StoreData>.Instance.GetData(MiscParams.Upsell_HealthPack) as StoreData;
                 // With no upsell store entry configured the click does nothing.
                 if (store != null)
                 {

@@ -1513,7 +1513,7 @@ public class MainMenuController : Singleton<MainMenuController>
         newInfo.Add("contract_data", contractData);
         newInfo.Add("offer_data", offerData);
         newInfo.Add("onclick", cb);
-        newInfo.Add("onclick_param", cbParam != null ? cbParam : offerData);
+        newInfo.Add("onclick_param", cbParam != null ? cbParam : (object)offerData);
 
         UIManager.Instance.QueuePush(UIPrefabs.GetPrefab<UIScreen>("frontEnd_cash_contract_details"), newInfo);
     }

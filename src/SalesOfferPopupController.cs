@@ -196,7 +196,7 @@ public class SalesOfferPopupController : UIScreen
 		// update the price
 		if (productList != null && mOffer != null)
 		{
-			StoreData storeItem = DataManager<StoreDataManager, StoreData>.Instance.GetData(mOffer.HardCurrencyPackageID);
+			StoreData storeItem = DataManager<StoreDataManager, StoreData>.Instance.GetData(mOffer.HardCurrencyPackageID) as StoreData;
 
 			if (storeItem != null)
 			{
