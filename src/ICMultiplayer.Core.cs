@@ -65,9 +65,6 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
     public WPAnalyticsTransaction OnGoingTransaction;
 
     #region events
-    private Action bcl;
-    private Action bco;
-    private Action<List<RewardEntry>> bcp;
     private Action<string, OffersData, string> bdh;
     private Action<LeaderboardType, WPLeaderboard> onLeaderboard;
     private Action<WrestlerItem> onWrestlerUnlocked;
@@ -77,31 +74,17 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
     /// <summary>
     /// Raised by inventory updates (true for partial); nothing listens to it.
     /// </summary>
-    private Action<bool> bcm;
+    private Action<bool> onInventoryUpdate;
 
-    public event Action onProcessGetPVP { add { bcl += value; } remove { bcl -= value; } }
-    public event Action onGetAllWrestlers { add { bco += value; } remove { bco -= value; } }
-    public event Action<List<RewardEntry>> onProcessSimBattleUpdate { add { bcp += value; } remove { bcp -= value; } }
+    public event Action onProcessGetPVP;
+    public event Action onGetAllWrestlers;
+    public event Action<List<RewardEntry>> onProcessSimBattleUpdate;
     public event Action<LeaderboardType, WPLeaderboard> onProcessLeaderboard { add { onLeaderboard += value; } remove { onLeaderboard -= value; } }
     public event Action<WrestlerItem> onEvoWrestler { add { onWrestlerUnlocked += value; } remove { onWrestlerUnlocked -= value; } }
     public event Action<List<GrabBagOpenData>, WPAnalyticsTransaction> onProcessGrabBagOpen { add { onProcessGrabbagOpen += value; } remove { onProcessGrabbagOpen -= value; } }
     public event Action<List<GrabBagPurchasableData>> onProcessGrabBagPurchasable { add { onProcessGrabbagPurchasable += value; } remove { onProcessGrabbagPurchasable -= value; } }
     public event Action<List<GrabBagOpenData>, WPAnalyticsTransaction> onProcessMissionRewardGrabBagOpen;
 
-    // The alliance handlers raise the alliance events under these names.
-    private Action<AllianceProcessResult> bcu { get { return onProcessPlayerAlliance; } }
-    private Action bcv { get { return onProcessUpdateAllianceData; } }
-    private Action<AllianceUserData, int> bcw { get { return onProcessSetMemberRank; } }
-    private Action<AllianceUserData, string> bcx { get { return onProcessSetMemberRankV2; } }
-    private Action<string> bcy { get { return onProcessAllianceApplicationReceived; } }
-    private Action<string, string> bcz { get { return onProcessApproveAllianceInviteSent; } }
-    private Action<string> bda { get { return onProcessRejectAllianceInviteSent; } }
-    private Action<string, string> bdb { get { return onProcessAllianceJoinRequestAccepted; } }
-    private Action<AllianceUserData> bdc { get { return onProcessAddAllianceMember; } }
-    private Action<string, string, bool> bdd { get { return onProcessRemoveAllianceMember; } }
-    private Action<string, string> bde { get { return onProcessTransferOwnership; } }
-    private Action<List<AllianceData>> bdf { get { return onProcessOtherAlliances; } }
-    private Action<List<AllianceData>> bdg { get { return onProcessOpenAlliances; } }
     #endregion
 
     #region replies and messages

@@ -92,8 +92,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 		oData.talent = Convert.ToInt32 (opponentDataRaw ["talent"]);
         oData.elo = Convert.ToInt32 (opponentDataRaw["elo"]);
 
-        string leagueName = Convert.ToString (opponentDataRaw ["league_id"]);
-        oData.currentLeagueName = leagueName;
+        oData.currentLeagueName = Convert.ToString (opponentDataRaw ["league_id"]);
 
         var eloExpected = (Dictionary<string, System.Object>)opponentDataRaw["elos_expected"];
         oData.rankpointWinDelta = Convert.ToInt32 (eloExpected ["p1_win_delta"]);
@@ -153,18 +152,18 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 			newData.ID = Convert.ToString (wData ["ID"]);
 			newData.level = Convert.ToInt32 (wData ["level"]);
 
-			string w = "GearLvl";
-			if (wData.ContainsKey(w))
+			string key = "GearLvl";
+			if (wData.ContainsKey(key))
 			{
-				newData.gearLevel = Convert.ToInt32 (wData [w]);
+				newData.gearLevel = Convert.ToInt32 (wData [key]);
 			}
 			newData.cards = ReadOpponentItemsList (cardList);
 			newData.badges = ReadOpponentItemsList (badgeList);
 
-            w = "GearSlots";
-            if (wData.ContainsKey(w))
+            key = "GearSlots";
+            if (wData.ContainsKey(key))
 			{
-                newData.gearSlots = DeserializeBoolArray(wData[w]);
+                newData.gearSlots = DeserializeBoolArray(wData[key]);
 			}
 			else
 			{
@@ -209,15 +208,15 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 	/// Accepts either a JSON list (each element converted to bool) or a bool array; null yields an
 	/// empty array rather than null.
 	/// </summary>
-	public bool[] DeserializeBoolArray(System.Object obj)
+	public bool[] DeserializeBoolArray(System.Object value)
     {
         List<bool> boolList = new List<bool>();
         
-        if (obj != null)
+        if (value != null)
 		{
-            if (obj is List<System.Object>)
+            if (value is List<System.Object>)
             {
-                List<System.Object> dataList = (List<System.Object>)obj;
+                List<System.Object> dataList = (List<System.Object>)value;
 
                 for (int i = 0; i < dataList.Count; ++i)
                 {
@@ -226,7 +225,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
             }
             else
             {
-                bool[] boolArray = (bool[])obj;
+                bool[] boolArray = (bool[])value;
 
                 for (int i = 0; i < boolArray.Length; ++i)
                 {
@@ -348,8 +347,8 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
         }
 
         // The callback fires on both success and failure so waiting UI is always released.
-        if (bcl != null) {
-        	bcl();
+        if (onProcessGetPVP != null) {
+        	onProcessGetPVP();
         }
 	}
 
@@ -382,13 +381,12 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 		}
 		
 		Dictionary<string,System.Object> dataDic = (Dictionary<string,System.Object>)dataEnumerator.Current;
-		string serialized = Convert.ToString (dataDic ["wrestler_data"]);
-		List<System.Object> wrestlerDataList = (List<System.Object>)Json.Deserialize (serialized);
+		List<System.Object> wrestlerDataList = (List<System.Object>)Json.Deserialize (Convert.ToString (dataDic ["wrestler_data"]));
 
 		PlayerInfoScript.Instance.SaveData.ResourcesData.DeserializeWrestlers (wrestlerDataList);
 
 		// The wrestler-list callback runs after the roster is rebuilt, so it sees the new data.
-		if(bco!=null)bco();
+		if(onGetAllWrestlers!=null)onGetAllWrestlers();
 
         // A faction feud update is queued only when the feature is on, a feud is running and the
         // player belongs to an alliance with a real id.
@@ -607,9 +605,8 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 			return;
 		}
 
-		string check = Convert.ToString (dataEnumerator.Current);
 		// A payload of "0" means nothing changed; the list cast is done only otherwise.
-		if (check != "0") {
+		if (Convert.ToString (dataEnumerator.Current) != "0") {
 			bool success = false;
 			List<System.Object> dataList = (List<System.Object>)dataEnumerator.Current;
 
@@ -650,10 +647,10 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 
         PlayerInfoScript.Instance.SaveData.ResourcesData.ProcessUpdateInventory (dataDic, transaction);
 
-		if (bcm != null)
+		if (onInventoryUpdate != null)
 		{
 			// false marks a full inventory refresh; the partial handler passes true.
-			bcm (false);
+			onInventoryUpdate (false);
 		}
 	}
 
@@ -678,9 +675,9 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 
         PlayerInfoScript.Instance.SaveData.ResourcesData.ProcessUpdateInventory (dataDic, OnGoingTransaction);
 
-		if (bcm != null)
+		if (onInventoryUpdate != null)
 		{
-			bcm (true);
+			onInventoryUpdate (true);
 		}
 	}
 
@@ -733,7 +730,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 			Dictionary<string,System.Object> dataBefore = dataDic["Before"] as Dictionary<string,System.Object>;
 			Dictionary<string,System.Object> dataAfter = dataDic["After"] as Dictionary<string,System.Object>;
 
-			WrestlerItem w = PlayerInfoScript.Instance.SaveData.ResourcesData.GetWrestler(wid);
+			WrestlerItem wrestler = PlayerInfoScript.Instance.SaveData.ResourcesData.GetWrestler(wid);
 
 			sb.Append (wid);
 			sb.AppendLine();
@@ -744,22 +741,22 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer> {
 			DateTime dtBefore = TFUtils.ServerTimestamp (injuredTimeBefore*1000);
 			long injuredTimeAfter = TFUtils.LoadLong (dataAfter, "HPInjuredTime");
 			DateTime dtAfter = TFUtils.ServerTimestamp (injuredTimeAfter*1000);
-			string i1 = injuredTimeBefore!=0 ? dtBefore.ToString("yy/MM/dd HH:mm") : "0";
-			string i2 = injuredTimeAfter!=0 ? dtAfter.ToString("yy/MM/dd HH:mm") : "0";
-			sb.AppendFormat ("HPInjuredTime: {0} to {1}", i1, i2);
+			string timeBefore = injuredTimeBefore!=0 ? dtBefore.ToString("yy/MM/dd HH:mm") : "0";
+			string timeAfter = injuredTimeAfter!=0 ? dtAfter.ToString("yy/MM/dd HH:mm") : "0";
+			sb.AppendFormat ("HPInjuredTime: {0} to {1}", timeBefore, timeAfter);
 			sb.AppendLine();
 
 			injuredTimeBefore = TFUtils.LoadLong (dataBefore, "HPUpdateTime");
 			dtBefore = TFUtils.ServerTimestamp (injuredTimeBefore*1000);
 			injuredTimeAfter = TFUtils.LoadLong (dataAfter, "HPUpdateTime");
 			dtAfter = TFUtils.ServerTimestamp (injuredTimeAfter*1000);
-			i1 = injuredTimeBefore!=0 ? dtBefore.ToString("yy/MM/dd HH:mm") : "0";
-			i2 = injuredTimeAfter!=0 ? dtAfter.ToString("yy/MM/dd HH:mm") : "0";
-			sb.AppendFormat ("HPUpdateTime: {0} to {1}", i1, i2);
+			timeBefore = injuredTimeBefore!=0 ? dtBefore.ToString("yy/MM/dd HH:mm") : "0";
+			timeAfter = injuredTimeAfter!=0 ? dtAfter.ToString("yy/MM/dd HH:mm") : "0";
+			sb.AppendFormat ("HPUpdateTime: {0} to {1}", timeBefore, timeAfter);
 			sb.AppendLine();
 
 			// Shows server before and after HP next to the client's current HP for comparison.
-			sb.AppendFormat("CurrentHP: {0} to {1} vs {2}", dataBefore["CurrentHP"], dataAfter["CurrentHP"], w.GetCurrentHP ());
+			sb.AppendFormat("CurrentHP: {0} to {1} vs {2}", dataBefore["CurrentHP"], dataAfter["CurrentHP"], wrestler.GetCurrentHP ());
 			sb.AppendLine();
 
 			sb.AppendLine();

@@ -476,7 +476,7 @@ public class StatsPanelController : MonoBehaviour
 
         // The fill is the HP fraction, e.g. 30 of 120 gives 0.25. Float division by a cap of 0
         // gives NaN or infinity rather than an exception.
-        _bar.fillAmount = (float)current / (float)cap;
+        _bar.fillAmount = current / (float)cap;
 
         // At full HP only the number is shown ("120") and false is returned. Otherwise the text
         // reads "30 / 120" and true is returned, meaning the wrestler is below cap.
@@ -579,8 +579,7 @@ public class StatsPanelController : MonoBehaviour
                         continue;
                     }
 
-                    GameObject g = EraAndStableTileGrid.transform.InstantiateAsChild(EraAndStableTilePrefab);
-                    EraAndStableTileScript script = g.GetComponent<EraAndStableTileScript>();
+                    EraAndStableTileScript script = EraAndStableTileGrid.transform.InstantiateAsChild(EraAndStableTilePrefab).GetComponent<EraAndStableTileScript>();
                     script.Populate(item);
                 }
             }
@@ -665,8 +664,7 @@ public class StatsPanelController : MonoBehaviour
         // The conversion to Color32 maps each channel to 0–255, and alpha is dropped. For example,
         // (1, 0, 0) gives "FF0000".
         Color32 color32 = (Color32)color;
-        string hex = color32.r.ToString("X2") + color32.g.ToString("X2") + color32.b.ToString("X2");
-        return hex;
+        return color32.r.ToString("X2") + color32.g.ToString("X2") + color32.b.ToString("X2");
     }
 
     public void PlayLevelUpVFX()
