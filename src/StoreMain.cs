@@ -497,9 +497,10 @@ public class StoreMain : UIScreen
 			if (currentTabType != TabType.Offers)
 				return;
 
-			// Stays true only while no offer has matched a product. Cash tiles are added as a
-			// fallback only when there are no offer tiles and no grab bags.
-			bool noMatches = true;
+			// The name is the reverse of its meaning: it stays true only while no offer has
+			// matched a product. Cash tiles are added as a fallback only when there are no offer
+			// tiles and no grab bags.
+			bool anyMatches = true;
 			for (int i = 0; productList != null && i < activeOffers.Count; ++i)
 			{
 				if(activeOffers[i] != null && activeOffers[i].offersData != null && activeOffers[i].offersData.HardCurrencyPackageID != null)
@@ -515,7 +516,7 @@ public class StoreMain : UIScreen
 							SetProductForOffer(offer, product);
 							AddOffersTile(offer, offer.StartDate, offer.EndDate, product.priceFormatted, i);
 							allFeaturedOffers.Add(offer.ID);
-							noMatches = false;
+							anyMatches = false;
 						}
 					}
 				}
@@ -523,7 +524,7 @@ public class StoreMain : UIScreen
 
 			if (mGrabBagTiles.Count == 0)
 			{
-				if (noMatches)
+				if (anyMatches)
 					AddCashTiles(true, true);
 			}
 		}
