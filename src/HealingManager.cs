@@ -28,7 +28,7 @@ public class HealingManager : Singleton<HealingManager>
                 amountRequired = amountRequired + 1;
             }
 
-            healthPacksRequired += (int)Mathf.Ceil(amountRequired / (float)MiscParams.HealthPackHealAmount);
+            healthPacksRequired += (int)Mathf.Ceil((float)amountRequired / (float)MiscParams.HealthPackHealAmount);
         }
 
         return healthPacksRequired;
