@@ -33,7 +33,7 @@ public class FactionFeudMatchSummaryTileScript : MonoBehaviour
         var maxHP = thisWrestler.HP;
         // Both operands are cast to float so the division keeps its fraction, e.g. 45 of 60 HP
         // gives 0.75 rather than 0.
-        var healthPercentage = HP / (float)maxHP;
+        var healthPercentage = (float)HP / (float)maxHP;
         healthBar.fillAmount = healthPercentage;
         val_hitPoints.text = HP.ToString() + "/" + maxHP.ToString();
         MisaFen.LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadOnDemandLooseTextureToImage(thisWrestler.PortraitTextureBig, wrestlerPortrait);
