@@ -883,7 +883,7 @@ public class WrestlerFightController : Singleton<WrestlerFightController>
         }
 
         // The P2 camera table is consulted only for strikes while player index 1 drives the turn.
-        if(animType == (int)AnimationType.Strike && WPGame.Instance.GetCurrentPlayerIndex() == 1) //Strike + attacked by P2
+        if((int)animType == (int)AnimationType.Strike && WPGame.Instance.GetCurrentPlayerIndex() == 1) //Strike + attacked by P2
         {
             if (isCharacterKaiju)
             {
