@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using MisaFen;
-using MiniJSON;
+using IC.MiniJSON;
 
 public partial class ICMultiplayer : Singleton<ICMultiplayer>
 {
