@@ -1210,7 +1210,7 @@ public class WrestlerItem
 			return false;
 		}
 
-		if (modifier == (int)GemModifier.None)
+		if ((int)modifier == (int)GemModifier.None)
 		{
 			return false;
 		}
