@@ -991,7 +991,7 @@ public class GachaDetailController : UIScreen
 		int cashAmount = resourceData.GetCurrencyAmount(cashData.ID);
 		// The division is integer division, so the count is already rounded down before the float
 		// cast. For example, 250 held at a cost of 100 gives 2. The count is capped at 40.
-		int tokenBoxCount = Mathf.FloorToInt(cashAmount/gachaEventData.Cost);
+		int tokenBoxCount = Mathf.FloorToInt((float)(cashAmount/gachaEventData.Cost));
         tokenBoxCount = Mathf.Min(40, tokenBoxCount);
         
 		// temp hard code
