@@ -21,18 +21,18 @@ public class GrabBagOpenData
 
     public GrabBagOpenData(Dictionary<string, object> data)
     {
-        object value;
+        object obj;
 
-        bagID = data.TryGetValue("bag_id", out value) ? Convert.ToString(value) : string.Empty;
-        remainingStock = data.TryGetValue("remaining_stock", out value) ? Convert.ToInt32(value) : 0;
+        bagID = data.TryGetValue("bag_id", out obj) ? Convert.ToString(obj) : string.Empty;
+        remainingStock = data.TryGetValue("remaining_stock", out obj) ? Convert.ToInt32(obj) : 0;
         // The && short-circuits, so Convert.ToBoolean runs only when is_token is present.
-        isToken = data.TryGetValue("is_token", out value) && Convert.ToBoolean(value);
-        itemID = data.TryGetValue("item_id", out value) ? Convert.ToString(value) : string.Empty;
-        amount = data.TryGetValue("amount", out value) ? Convert.ToInt32(value) : 0;
-        convertedToItemID = data.TryGetValue("converted_to", out value) ? Convert.ToString(value) : string.Empty;
-        convertedToAmount = data.TryGetValue("converted_to_amount", out value) ? Convert.ToInt32(value) : 0;
+        isToken = data.TryGetValue("is_token", out obj) && Convert.ToBoolean(obj);
+        itemID = data.TryGetValue("item_id", out obj) ? Convert.ToString(obj) : string.Empty;
+        amount = data.TryGetValue("amount", out obj) ? Convert.ToInt32(obj) : 0;
+        convertedToItemID = data.TryGetValue("converted_to", out obj) ? Convert.ToString(obj) : string.Empty;
+        convertedToAmount = data.TryGetValue("converted_to_amount", out obj) ? Convert.ToInt32(obj) : 0;
 
-        var posterUsageID = data.TryGetValue("poster_usage", out value) ? Convert.ToInt32(value) : 0;
+        var posterUsageID = data.TryGetValue("poster_usage", out obj) ? Convert.ToInt32(obj) : 0;
         switch (posterUsageID)
         {
             case 0:
@@ -40,7 +40,7 @@ public class GrabBagOpenData
                 break;
         }
 
-        balance = data.TryGetValue("balance", out value) ? Convert.ToInt32(value) : 0;
+        balance = data.TryGetValue("balance", out obj) ? Convert.ToInt32(obj) : 0;
     }
 }
 
@@ -54,19 +54,19 @@ public class GrabBagPurchasableData
 
     public GrabBagPurchasableData(Dictionary<string, object> data)
     {
-        object value;
-        bagID = data.TryGetValue("bag_id", out value) ? Convert.ToString(value) : string.Empty;
-        remainingStock = data.TryGetValue("remaining_stock", out value) ? Convert.ToInt32(value) : 0;
-        isToken = data.TryGetValue("is_token", out value) && Convert.ToBoolean(value);
+        object obj;
+        bagID = data.TryGetValue("bag_id", out obj) ? Convert.ToString(obj) : string.Empty;
+        remainingStock = data.TryGetValue("remaining_stock", out obj) ? Convert.ToInt32(obj) : 0;
+        isToken = data.TryGetValue("is_token", out obj) && Convert.ToBoolean(obj);
 
-        string dateText = TFUtils.LoadString(data, "start", string.Empty);
+        string value = TFUtils.LoadString(data, "start", string.Empty);
         // A missing or empty date leaves the field null. DateTime.Parse reads the invariant culture
         // and throws FormatException on unreadable text, which aborts the whole constructor.
-        if (!string.IsNullOrEmpty(dateText))
-            StartDate = DateTime.Parse(dateText, CultureInfo.InvariantCulture);
+        if (!string.IsNullOrEmpty(value))
+            StartDate = DateTime.Parse(value, CultureInfo.InvariantCulture);
 
-        dateText = TFUtils.LoadString(data, "end", string.Empty);
-        if (!string.IsNullOrEmpty(dateText))
-            EndDate = DateTime.Parse(dateText, CultureInfo.InvariantCulture);
+        value = TFUtils.LoadString(data, "end", string.Empty);
+        if (!string.IsNullOrEmpty(value))
+            EndDate = DateTime.Parse(value, CultureInfo.InvariantCulture);
     }
 }
