@@ -193,12 +193,13 @@ public class MapThemeData : LoadableData
     }
 
     /// <summary>
-    /// Runs the load coroutine synchronously by stepping it to the end on the calling thread. If a
-    /// wait on the loading flag is needed, this spins until the flag clears.
+    /// Runs the load coroutine synchronously by stepping it to the end on the calling thread. While
+    /// another load of this theme holds the loading flag, nothing can clear it during the stepping,
+    /// so this returns the bundle as it is (null until that load ends) instead of waiting.
     /// </summary>
     public AssetBundle LoadMapAssetBundle()
     {
-        if (mapAssetBundle == null)
+        if (mapAssetBundle == null && !loading)
         {
             IEnumerator coroutineLoad = LoadMapAssetBundleCoroutine();
             while (coroutineLoad.MoveNext()) { }
