@@ -107,8 +107,8 @@ public class PVEStackCountManager : MisaFen.Singleton<PVEStackCountManager>
     }
 
     /// <summary>
-    /// True when any unseen entry past the first one belongs to a book with a Leo quest line
-    /// league; tutorial entries are purged as a side effect.
+    /// True when any unseen entry belongs to a book with a Leo quest line league; tutorial entries
+    /// are purged as a side effect.
     /// </summary>
     public bool IsMainCampaignUnseen()
     {
@@ -122,8 +122,7 @@ public class PVEStackCountManager : MisaFen.Singleton<PVEStackCountManager>
             {
                 for (int j = 0; j < leagueListby.Count; j++)
                 {
-                    // i != 0 skips the first list entry entirely.
-                    if (i != 0 && leagueListby[j].QuestLine == QuestLineEnum.Main)
+                    if (leagueListby[j].QuestLine == QuestLineEnum.Main)
                     {
                         // Tutorial and FTUE entries never count as unseen; they are only collected
                         // for removal.
@@ -159,8 +158,7 @@ public class PVEStackCountManager : MisaFen.Singleton<PVEStackCountManager>
             {
                 for (int j = 0; j < leagueListby.Count; j++)
                 {
-                    // Also skips index 0, the same as the main campaign check.
-                    if (i != 0 && leagueListby[j].LimitedTimeLeague)
+                    if (leagueListby[j].LimitedTimeLeague)
                     {
                         return true;
                     }

@@ -98,6 +98,19 @@ namespace Game.Tests
             ToastController.Instance.Stop("SimpleText");
             ToastController.ShowSimpleText("!!FF_MSG_MATCH_FOUND");
             Assert.True(GameHost.RunWall(() => ToastController.Instance.description.text == nextToast, 10), "toast after a stop not shown");
+
+            // every chapter map seen (as each map's screen marks it); clearing chapter A's last quest
+            // unlocks chapter B, then the one unseen map: the Battle tab's campaign button shows "!"
+            PVEStackCountManager unseen = Singleton<PVEStackCountManager>.Instance;
+            foreach (string league in new[] { "League_Book_1_A", "League_Book_1_B", "League_Book_1_C" })
+            {
+                while (unseen.GetIsUnseen("Book_1", league, 0)) unseen.RemoveSeenMap("Book_1", league, 0);
+            }
+            PlayerInfoScript.Instance.SaveData.PVEProgressionData.AddQuestToCompList(0, DataManager<QuestDataManager, QuestData>.Instance.GetData("Q_Book_1_A_005"), 3);
+            Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.FightModal), "battle tab");
+            FightModeSelectController_R3 hub = GameHost.Top<FightModeSelectController_R3>();
+            Assert.True(hub.StackSpawners[0].gameObject.activeSelf, "campaign badge hidden");
+            Assert.Equal("!", hub.StackSpawners[0].GetComponentInChildren<StackBubbleController>().stackCounter.text);
         }
 
         [Fact]
