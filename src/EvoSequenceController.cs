@@ -171,14 +171,16 @@ public class EvoSequenceController : Singleton<EvoSequenceController> {
 
 		text = PlayerPrefs.GetString(NEW_PROMOTES_KEY);
 		if (!string.IsNullOrEmpty(text)){
-			newPromotes = JsonUtility.FromJson<Dictionary<string, Dictionary<string,object>>> (text);
+			foreach (KeyValuePair<string, object> promote in (Dictionary<string, object>)MiniJSON.Json.Deserialize (text)){
+				newPromotes[promote.Key] = (Dictionary<string, object>)promote.Value;
+			}
 		}
 	}
 	void SaveToPlayerPrefs(){
 		// Activates are stored as one comma-joined string and split on load. A group ID containing
 		// the separator would come back as several entries.
 		PlayerPrefs.SetString (NEW_ACTIVATES_KEY, string.Join (SEPARATOR.ToString (), newActivates.ToArray ()));
-		PlayerPrefs.SetString (NEW_PROMOTES_KEY, JsonUtility.ToJson(newPromotes));
+		PlayerPrefs.SetString (NEW_PROMOTES_KEY, MiniJSON.Json.Serialize(newPromotes));
 		PlayerPrefs.Save ();
 	}
 

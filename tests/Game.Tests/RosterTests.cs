@@ -705,6 +705,21 @@ namespace Game.Tests
             Assert.NotNull(GameServer.Game.Wrestler(Account, "W_Horizon_Brave_4"));
             Assert.Null(GameServer.Game.Wrestler(Account, WRESTLER));
             Assert.Equal(100, Account.Currencies["SoftCurrency"]);
+
+            // The promote's presentation stays pending through the game's reload (a new controller
+            // reads it back from PlayerPrefs), with the wrestler as it was before.
+            List<string> scenes = new List<string>();
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => scenes.Add(scene.name);
+            SessionManager.Instance.theSession.ReloadGame();
+            Assert.True(GameHost.RunWall(() => scenes.Contains("FrontEndScene") && MainMenuController.HasInstance && MainMenuController.IsMainInitDone && !LoadingScreenController.HasInstance && GameHost.Settled(), 40), "reloaded");
+            // The skin screen's preview of the alternative skin asks the controller about the group.
+            OpenHub("W_Horizon_Brave_4").OnClickSkins();
+            Assert.True(GameHost.RunWall(() => UIManager.Instance.TopScreen() is RosterSkinSelectController && GameHost.Settled()), "skin screen");
+            Array.Find(UIManager.Instance.TopScreen().GetComponentsInChildren<RosterSkinSelectTileScript>(), t => t.gameObject.activeSelf && t.skinVisual.ID == "SV_Horizon_Brave_Alt").OnClick();
+            Assert.True(GameHost.RunWall(() => GameHost.Settled() && !ICMultiplayer.Instance.IsBlocked()), "preview");
+            WrestlerItem before;
+            Assert.True(EvoSequenceController.Instance.TryGetPrevWrestler(Resources.GetWrestler("W_Horizon_Brave_4").Form.GroupID, out before));
+            Assert.Equal(WRESTLER, before.Form.ID);
         }
     }
 }
