@@ -38,9 +38,8 @@ namespace MisaFen
                 return;
             }
 
-            // A full cache rejects every request unless eviction is allowed, even for users
-            // already cached.
-            if (portraitCache.Count >= PORTRAIT_CACHE_SIZE && !unloadOldestPortraitIfNecessary)
+            // A full cache rejects a user not yet cached unless eviction is allowed.
+            if (portraitCache.Count >= PORTRAIT_CACHE_SIZE && !unloadOldestPortraitIfNecessary && GetCachedPortrait(facebookUserID) == null)
             {
                 if (callback != null) callback(null, "portrait cache is full");
                 return;
