@@ -43,9 +43,8 @@ public class TourTileScript : MonoBehaviour
 		{
 			this.UpdateTimeLock();
 		}
-		// If Progress is null the fallback branch still reads Progress.TotalStars, so
-		// Cell.Progress must be set before Populate runs.
-		this.ProgressionText.text = ((this.Cell.Progress != null) ? string.Format("{0} / {1}", this.Cell.Progress.CurrentStars, this.Cell.Progress.TotalStars) : ("0 / " + this.Cell.Progress.TotalStars.ToString()));
+		// A cell with no progress entry shows "0 / 0", the stars of an empty StarProgress.
+		this.ProgressionText.text = ((this.Cell.Progress != null) ? string.Format("{0} / {1}", this.Cell.Progress.CurrentStars, this.Cell.Progress.TotalStars) : "0 / 0");
 		if (this.Cell.BossWrestler != null)
 		{
 			LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadOnDemandLooseTextureToImage(this.Cell.BossWrestler.PortraitTextureBig, this.PortraitImage, null, null, false, true, null);
