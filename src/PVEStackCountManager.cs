@@ -30,7 +30,11 @@ public class PVEStackCountManager : MisaFen.Singleton<PVEStackCountManager>
             string[] mapsStrArr = unseenMapsStr.Split(',');
             foreach (var item in mapsStrArr)
             {
-                unseenMaps.Add(item);
+                // Entries added before Start were saved with the list and are already held.
+                if (!unseenMaps.Contains(item))
+                {
+                    unseenMaps.Add(item);
+                }
             }
         }
 

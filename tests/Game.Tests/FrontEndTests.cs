@@ -104,7 +104,8 @@ namespace Game.Tests
             PVEStackCountManager unseen = Singleton<PVEStackCountManager>.Instance;
             foreach (string league in new[] { "League_Book_1_A", "League_Book_1_B", "League_Book_1_C" })
             {
-                while (unseen.GetIsUnseen("Book_1", league, 0)) unseen.RemoveSeenMap("Book_1", league, 0);
+                unseen.RemoveSeenMap("Book_1", league, 0);
+                Assert.False(unseen.GetIsUnseen("Book_1", league, 0), league);
             }
             PlayerInfoScript.Instance.SaveData.PVEProgressionData.AddQuestToCompList(0, DataManager<QuestDataManager, QuestData>.Instance.GetData("Q_Book_1_A_005"), 3);
             Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.FightModal), "battle tab");
