@@ -280,7 +280,8 @@ public class BuffData
 
 	/// <summary>
 	/// Fills the &lt;gem_type&gt;, &lt;move_color&gt;, &lt;val1&gt; and &lt;val2&gt; placeholders.
-	/// Percent values are shown times 100 and rounded, so 0.25 shows as 25.
+	/// A percent buff's first value is shown times 100 and rounded, so 0.25 shows as 25. The second
+	/// value is already a whole percent (IsActive reads 30 as 30%) and is shown as it is.
 	/// </summary>
 	public void ReplaceDescription(ref string _desc)
 	{
@@ -313,7 +314,6 @@ public class BuffData
 		float val1 = Value;
 		if (ParamType == BuffParamType.Percent) val1 *= 100;
 		float val2 = Value2;
-		if (ParamType == BuffParamType.Percent) val2 *= 100;
 
 		_desc = _desc.Replace("<val1>", Mathf.RoundToInt(val1).ToString());
 		_desc = _desc.Replace("<val2>", Mathf.RoundToInt(val2).ToString());

@@ -289,6 +289,12 @@ namespace Game.Tests
             Assert.Contains("+5% move damage", texts);
             Assert.Contains("+5% health", texts);
             Assert.DoesNotContain(texts, t => t.Contains("<"));
+            // A percent buff's second value is a whole percent (a 30% chance to regain health).
+            BuffData regen = new BuffData { Value = 0.1f, Value2 = 30 };
+            regen.RegisterBuffData("Health_Regen_Perc");
+            string regenText = "<val2>% chance: +<val1>% health";
+            regen.ReplaceDescription(ref regenText);
+            Assert.Equal("30% chance: +10% health", regenText);
             Assert.Empty(exceptions);
         }
 
