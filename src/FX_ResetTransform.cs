@@ -19,7 +19,9 @@ public class FX_ResetTransform : MonoBehaviour
 
     void Update()
     {
-        // Keeps the object at the world origin every frame, whatever resetPosition says.
+        // Keeps the object at the world origin every frame while resetPosition is set.
+        if (resetPosition == true){
         transform.position = new Vector3 (0,0,0);
+        }
     }
 }
