@@ -28,8 +28,8 @@ public class HealthBarNotchIcon : MonoBehaviour
 	public void Init(bool iconVisible, bool greyIcon, bool maxVisible, bool launchFX, PlayerState _owner = null, bool hideConnector = false)
 	{
 		owner = _owner;
-		// 0 is hidden, 1 is shown and 2 is maxed; a visible grey icon gives 2.
-		int state = ((iconVisible && (maxVisible || greyIcon)) ? 2 : (iconVisible ? 1 : 0));
+		// 0 is hidden, 1 is shown and 2 is maxed; only a visible maxed icon gives 2.
+		int state = ((iconVisible && maxVisible) ? 2 : (iconVisible ? 1 : 0));
 		// A repeated call with the same state does nothing, so the tween and sound never replay.
 		if (shown != state)
 		{
