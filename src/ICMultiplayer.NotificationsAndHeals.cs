@@ -98,10 +98,16 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>{
         AddNotifications((List<object>)resultRaw["user_notifies"], ref notifyList, ref autoAckNotifyIds);
         AddNotifications((List<object>)resultRaw["broadcasts"], ref notifyList, ref autoAckNotifyIds);
         
-        // With nothing to show, the method returns before the auto-acknowledge step, so ids
-        // gathered in this reply are not queued.
+        // With nothing to show, the ids gathered in this reply are queued before the method
+        // returns.
         if (notifyList.Count <= 0)
+        {
+            if (autoAckNotifyIds.Count > 0) {
+                pendingAckNotifyIds.AddRange(autoAckNotifyIds);
+                StartCoroutine(CoroutineProcessPendingNotifyAcks());
+            }
             return;
+        }
 
         // Only the newest league change in this reply is kept. Older ones are dropped, since only
         // the latest league state is worth showing.

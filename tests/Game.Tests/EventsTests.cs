@@ -562,6 +562,10 @@ namespace Game.Tests
             MailManager mail = Singleton<MailManager>.Instance;
             Assert.True(Run(cb => mail.FetchMailbox("Inbox", cb)));
             Assert.True(Run(cb => mail.FetchMailbox("PVP", cb)));
+            // A reply of notifications holding only a general reward (not shown) still acknowledges it.
+            player.Notifications.Add(new JsonObject { ["id"] = "n1", ["notify_id"] = "GeneralReward", ["ts"] = GameServer.CallContext.Now + 1, ["rewards"] = new JsonArray { "SoftCurrency:250" } });
+            Assert.True(Run(cb => ICMultiplayer.Instance.RetrieveNotifications(cb)));
+            Assert.True(GameHost.RunWall(() => player.Notifications.Count == 0, 5), "general reward acknowledged");
 
             // The player takes the day's reward popup away, then opens the mail from the main
             // menu's mail button and its Messages tab (the tab button's event): the message's tile.
