@@ -132,9 +132,8 @@ public class RBERewardsTileScript : MonoBehaviour
         // Set reward prize image bigger than normal.
         foreach (Transform tf in rewardGrid.transform)
         {
-            // Multiplies the current scale, so calling Populate again on pooled tiles compounds
-            // it: 1.3 then 1.69.
-            tf.localScale *= prizeImageScale;
+            // Set rather than multiplied, so pooled tiles populated again keep one enlargement.
+            tf.localScale = Vector3.one * prizeImageScale;
         }
 
         RefreshOverlay(isFocus);
