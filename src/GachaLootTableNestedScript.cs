@@ -190,6 +190,11 @@ public class GachaLootTableNestedScript : MonoBehaviour
 				case GachaRewardType.JumpHawk:
 					category = "!!FC_TICKETS";
 					break;
+				case GachaRewardType.GrabBag:
+				case GachaRewardType.GachaToken:
+					// The inventory's Loot section, which lists bag and gacha tokens.
+					category = "!!GEM_LOOT";
+					break;
 			}
 
 			// Types not listed above keep the previous category and so get no header of their own.

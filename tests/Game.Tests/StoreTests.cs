@@ -711,6 +711,17 @@ namespace Game.Tests
                 Assert.Equal(3, table.GetComponentInChildren<ScrollerController>().GetData().Length);
                 table.OnClickBack();
                 Assert.True(GameHost.RunWall(() => TopName() == GachaDetailController.PREFAB_NAME && GameHost.Settled(), 10), TopName());
+
+                // With a bag token and a gacha token in place of its health pack and cash, the
+                // details' reward list shows each under a header of its own.
+                RewardEntry[] possible = DataManager<GachaEventDataManager, GachaEventData>.Instance.GetData(main.tileRoot.GetChild(0).GetComponent<GachaTileScript>().GetGachaID()).WeightTable.AllPossibleRewards;
+                possible[Array.FindIndex(possible, r => r.GetItemID() == "HealthPack")] = new RewardEntry("BagToken_Basic:1");
+                possible[Array.FindIndex(possible, r => r.GetItemID() == "HardCurrency")] = new RewardEntry("GachaToken_Daily:1");
+                Assert.True(BottomMenuController.Instance.OnClickButton(MenuType.Gacha));
+                GameHost.Top<GachaMainController>().tileRoot.GetChild(0).GetComponent<GachaTileScript>().OnClick();
+                Transform grid = GameHost.Top<GachaDetailController>().GetComponentInChildren<GachaLootTableNestedScript>().RewardGrid.transform;
+                List<string> rows = Enumerable.Range(0, grid.childCount).Select(i => grid.GetChild(i).GetComponent<GachaRewardTileScript>() != null ? "tile" : grid.GetChild(i).GetComponentInChildren<TMPro.TextMeshProUGUI>().text).ToList();
+                Assert.Equal(new[] { "Possible XP Items", "tile", "Possible Loot", "tile", "Possible Coins", "tile", "Possible Loot", "tile" }, rows);
             }
             finally
             {
