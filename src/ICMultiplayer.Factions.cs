@@ -72,12 +72,11 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 			AllianceUserData allianceUserData = AllianceManager.Instance.GetAllianceUserData(SessionManager.Instance.PlayerID);
 			string userRoleString = string.Empty;
 			int userRank = -1;
-			// Everything below runs only when the rank value arrives as a string role. Because of
-			// this guard, the integer-rank branch further down is reached only with an empty role
-			// string.
-			if (allianceUserData != null && null != allianceRank as string)
+			// The rank value arrives either as a string role or as a number; a number leaves the
+			// role string empty and takes the integer-rank branch further down.
+			if (allianceUserData != null && null != allianceRank)
 			{
-				userRoleString = (string)allianceRank;
+				userRoleString = allianceRank as string ?? string.Empty;
 
 				if (allianceUserData.Role != userRoleString)
 				{
@@ -114,7 +113,7 @@ public partial class ICMultiplayer : Singleton<ICMultiplayer>
 				}
 				else
 				{
-					userRank = (int)allianceRank;
+					userRank = Convert.ToInt32(allianceRank);
 					userDataDict["rank"] = userRank;
 				}
 				// The literal "[]" skips JSON parsing and yields an empty list. Any other value is
