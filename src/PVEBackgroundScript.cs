@@ -91,11 +91,12 @@ public class PVEBackgroundScript : MonoBehaviour
         topSectionRoot.transform.SetParent(topRoot.transform);
         topSectionRoot.GetComponent<RectTransform>().localPosition = Vector3.zero;
 
-        // factionFeud is dereferenced for colours before the null check that guards the logo
-        // below.
+        // With no current feud only the top section is placed; colours and art need the feud.
         FactionFeudData factionFeud = FactionFeudManager.Instance.curFactionFeud;
-
-        
+        if (factionFeud == null)
+        {
+            return;
+        }
 
         fightCardColorize(factionFeud.primaryColor1, factionFeud.primaryColor2, factionFeud.secondaryColor1, factionFeud.secondaryColor2);
 
