@@ -2511,9 +2511,9 @@ public class PVPOffensiveSSController : UIScreen
 
         for (int i = 0; i < playerWrestlerCount; i++)
         {
-            // Indexes PlayerWrestlers with the team size, so PlayerWrestlers must hold at least
-            // that many entries.
-            WrestlerItem player = PlayerInfoScript.Instance.StateData.PlayerWrestlers[i];
+            // The feud team's wrestlers become the current ones; the battle state is filled from
+            // it only in LoadBattleSceneFF.
+            WrestlerItem player = GetWrestlers()[i];
             if (player != null)
             {
                 PlayerInfoScript.Instance.SaveData.ResourcesData.SetCurrentWrestler(player, i);

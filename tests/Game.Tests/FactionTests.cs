@@ -715,8 +715,11 @@ namespace Game.Tests
                 // loads the feud battle, which the player wins over the rival's whole line-up.
                 feud.OnClickBattle();
                 Assert.True(GameHost.RunWall(() => Top<PVPOffensiveSSController>() != null && GameHost.Settled(), 10));
+                WrestlerItem lead = Top<PVPOffensiveSSController>().GetWrestlers()[0];
                 Top<PVPOffensiveSSController>().OnClickMatchMake();
                 Assert.True(GameHost.RunWall(() => WPGame.HasInstance && WPGame.Instance.GetCurrentGameState() == GameState.P1Turn, 30), "no feud battle");
+                // (the feud team's lead is now the player's current wrestler, as a battle's lead is)
+                Assert.Equal(lead.Form.ID, PlayerInfoScript.Instance.SaveData.ResourcesData.GetCurrentWrestler().Form.ID);
                 Assert.Equal(rival.PlayerId, FactionFeudManager.Instance.curOpponentMatchup.members.Single(m => m.IsClaimed(0)).ID);
                 WPGame game = WPGame.Instance;
                 // A team fight: the player taps the team's portrait and tags the second wrestler in
