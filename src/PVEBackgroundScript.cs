@@ -52,6 +52,7 @@ public class PVEBackgroundScript : MonoBehaviour
         if (OTALogoImage != null && !string.IsNullOrEmpty(currentFightCard.Data.BattleHubImageOTA))
         {
             LORNETIAResourceManager.Instance.LoadOnDemandLooseTextureToImage(currentFightCard.Data.BattleHubImageOTA, OTALogoImage, null, null, retryOnError: false, true, loadTextureCallbackParam: null, fadeInTime: 0.5f);
+            OTALogoImage.gameObject.SetActive(true);
         }
         else if (OTALogoImage != null)
         {
