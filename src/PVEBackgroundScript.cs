@@ -28,6 +28,8 @@ public class PVEBackgroundScript : MonoBehaviour
     public GameObject[] AccentColor2;
     public Image [] LightGradients;
     public Image [] DarkGradients;
+    private Color[] lightGradientColors;
+    private Color[] darkGradientColors;
 
     private void Start()
     {
@@ -123,8 +125,8 @@ public class PVEBackgroundScript : MonoBehaviour
     }
 
     /// <summary>
-    /// The gradients are adjusted from their current colour rather than set outright, so each call
-    /// shifts them again.
+    /// The gradients are adjusted from the colour they had before the first call, so repeated calls
+    /// give the same result.
     /// </summary>
     private void fightCardColorize(Color primaryColor1,Color primaryColor2,Color secondaryColor1, Color secondaryColor2)
     {
@@ -133,14 +135,16 @@ public class PVEBackgroundScript : MonoBehaviour
         fightCardColorizeArray(AccentColor1, secondaryColor1);
         fightCardColorizeArray(AccentColor2, secondaryColor2);
 
-        foreach (var gradient in LightGradients)
+        lightGradientColors = lightGradientColors ?? System.Array.ConvertAll(LightGradients, gradient => gradient.color);
+        darkGradientColors = darkGradientColors ?? System.Array.ConvertAll(DarkGradients, gradient => gradient.color);
+        for (int i = 0; i < LightGradients.Length; i++)
         {
             // Light gradients are shifted by +0.666 in luminance and dark ones by -0.72.
-            gradient.color = gradient.color.ModulateLuminanceByPercent(0.666f);
+            LightGradients[i].color = lightGradientColors[i].ModulateLuminanceByPercent(0.666f);
         }
-        foreach (var gradient in DarkGradients)
+        for (int i = 0; i < DarkGradients.Length; i++)
         {
-            gradient.color = gradient.color.ModulateLuminanceByPercent(-0.72f, false);
+            DarkGradients[i].color = darkGradientColors[i].ModulateLuminanceByPercent(-0.72f, false);
         }
     }
 
