@@ -34,6 +34,8 @@ public class FightCardSelectTile : ModeSelectPVETile
     public Image[] AccentColor1Images;
     public Image[] AccentColor2Images;
     public Image[] DarkFades;
+    private Color? chainLinkColor;
+    private Color[] darkFadeColors;
 
     public GameObject SimEventStarCountJoinedGroup;
     public GameObject SimEventAvailableObject;
@@ -144,18 +146,19 @@ public class FightCardSelectTile : ModeSelectPVETile
 
             if (ChainLink != null)
             {
-                // This modulates the image's own current colour, not a card colour. Repeated
-                // Populate calls on one tile compound the effect.
-                ChainLink.color = HSVColorUtility.ModulateColorForGrayscale(ChainLink.color, 0.5f);
+                // This modulates the image's own colour from before the first Populate, not a card
+                // colour, so repeated Populate calls on one tile give the same result.
+                chainLinkColor = chainLinkColor ?? ChainLink.color;
+                ChainLink.color = HSVColorUtility.ModulateColorForGrayscale(chainLinkColor.Value, 0.5f);
             }
 
-            foreach (var image in DarkFades)
+            darkFadeColors = darkFadeColors ?? Array.ConvertAll(DarkFades, image => image != null ? image.color : Color.clear);
+            for (int i = 0; i < DarkFades.Length; i++)
             {
-                if(image != null)
+                if(DarkFades[i] != null)
                 {
-                    // This also starts from the existing colour, so every Populate darkens these
-                    // images again by the same percentage.
-                    image.color = HSVColorUtility.ModulateLuminanceByPercent(image.color, -0.72f);
+                    // This also starts from the colour before the first Populate.
+                    DarkFades[i].color = HSVColorUtility.ModulateLuminanceByPercent(darkFadeColors[i], -0.72f);
                 }
             }
 
