@@ -251,9 +251,8 @@ public class MapThemeData : LoadableData
                 loading = false;
             }
         }
-        // Skipped while another load holds the flag, so in that case the callback may get a null
-        // map bundle.
-        if (mapAssetBundle == null && !loading)
+        // Like the texture step, waits for any load in progress before loading the map bundle.
+        if (mapAssetBundle == null)
         {
             AssetBundle ab = LORNETIASingleton<LORNETIAAssetBundleManager>.Instance.GetAssetBundleByName(assetBundleName);
             if (ab != null)
@@ -272,7 +271,7 @@ public class MapThemeData : LoadableData
         }
         // A failure is reported only when loading from on-demand packages and the map bundle is
         // still null.
-        if (!loading && LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadSSFromODB() == true && mapAssetBundle == null)
+        if (LORNETIASingleton<LORNETIAResourceManager>.Instance.LoadSSFromODB() == true && mapAssetBundle == null)
         {
             LORNETIASingleton<LORNETIAAssetBundleManager>.Instance.ODBLoadFailedCallback(ODBPackageType.MAP, ID, assetBundleName);
         }
