@@ -497,22 +497,26 @@ namespace MisaFen
 
 
         bool loadProfileAvatar = false;
+        int profilePictureRetries = 0;
         private void FB_LoadProfileAvatar()
         {
             if (!FB.IsLoggedIn) return;
 
+            profilePictureRetries = 0;
             this.LoadPicture(FBUtil.GetPictureURL("me", 128, 128), ProfilePictureCallback);
         }
 
         /// <summary>
-        /// A null texture triggers an immediate retry with no limit or delay. Every success appends
-        /// a new cache entry, even if one already exists for this user.
+        /// A null texture triggers an immediate retry, at most as many times as the front end's
+        /// downloads retry. Every success appends a new cache entry, even if one already exists for
+        /// this user.
         /// </summary>
         private void ProfilePictureCallback(Texture texture)
         {
             if (texture == null)
             {
-                this.LoadPicture(FBUtil.GetPictureURL("me", 128, 128), ProfilePictureCallback);
+                if (profilePictureRetries++ < KFFWWWManager.MAX_WWW_RETRIES_FRONTEND)
+                    this.LoadPicture(FBUtil.GetPictureURL("me", 128, 128), ProfilePictureCallback);
                 return;
             }
 
