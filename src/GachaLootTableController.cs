@@ -107,6 +107,16 @@ public class GachaLootTableController : PopupContentScreen
 					{
 						switch(reward.ItemRewarded.Currency.CurrencyCategory)
 						{
+							case CurrencyCategoryEnum.GachaToken:
+							{
+								PopulateReward(scrollerData, GachaRewardType.GachaToken, reward, reward.Amount);
+							}
+							break;
+							case CurrencyCategoryEnum.FightCardToken:
+							{
+								PopulateReward(scrollerData, GachaRewardType.JumpHawk, reward, reward.Amount);
+							}
+							break;
 							case CurrencyCategoryEnum.NormalCurrency:
 							{
 								if (string.Equals(reward.ItemRewarded.Currency.ID, "HardCurrency"))
@@ -117,6 +127,26 @@ public class GachaLootTableController : PopupContentScreen
 								{
 									PopulateReward(scrollerData, GachaRewardType.SoftCurrency, reward, reward.Amount);
 								}
+							}
+							break;
+							case CurrencyCategoryEnum.CharacterShard:
+							{
+								PopulateReward(scrollerData, GachaRewardType.Shard, reward, reward.Amount);
+							}
+							break;
+							case CurrencyCategoryEnum.CharacterXPCurrency:
+							{
+								PopulateReward(scrollerData, GachaRewardType.Firmware, reward, reward.Amount);
+							}
+							break;
+							case CurrencyCategoryEnum.AbilityToken:
+							{
+								PopulateReward(scrollerData, GachaRewardType.ResearchToken, reward, reward.Amount);
+							}
+							break;
+							case CurrencyCategoryEnum.Gear:
+							{
+								PopulateReward(scrollerData, GachaRewardType.Gear, reward, reward.Amount);
 							}
 							break;
 							case CurrencyCategoryEnum.HealthPack:

@@ -704,11 +704,11 @@ namespace Game.Tests
                 main.tileRoot.GetChild(0).GetComponent<GachaTileScript>().OnClick();
                 Assert.True(GameHost.RunWall(() => TopName() == GachaDetailController.PREFAB_NAME && GameHost.Settled(), 10), TopName());
 
-                // Its info button lists what the event can give of the kinds the table shows (db_GachaWeights
-                // WT_Gacha_Basic: coins, cash and a health pack; not the character XP).
+                // Its info button lists all the event can give (db_GachaWeights WT_Gacha_Basic: coins,
+                // cash, a health pack and the character XP).
                 ((GachaDetailController)UIManager.Instance.TopScreen()).OnClickInfoButton();
                 GachaLootTableController table = GameHost.Top<GachaLootTableController>();
-                Assert.Equal(3, table.GetComponentInChildren<ScrollerController>().GetData().Length);
+                Assert.Equal(4, table.GetComponentInChildren<ScrollerController>().GetData().Length);
                 table.OnClickBack();
                 Assert.True(GameHost.RunWall(() => TopName() == GachaDetailController.PREFAB_NAME && GameHost.Settled(), 10), TopName());
 
@@ -722,6 +722,9 @@ namespace Game.Tests
                 Transform grid = GameHost.Top<GachaDetailController>().GetComponentInChildren<GachaLootTableNestedScript>().RewardGrid.transform;
                 List<string> rows = Enumerable.Range(0, grid.childCount).Select(i => grid.GetChild(i).GetComponent<GachaRewardTileScript>() != null ? "tile" : grid.GetChild(i).GetComponentInChildren<TMPro.TextMeshProUGUI>().text).ToList();
                 Assert.Equal(new[] { "Possible XP Items", "tile", "Possible Loot", "tile", "Possible Coins", "tile", "Possible Loot", "tile" }, rows);
+                // Its info button lists the gacha token too.
+                GameHost.Top<GachaDetailController>().OnClickInfoButton();
+                Assert.Contains(GameHost.Top<GachaLootTableController>().GetComponentInChildren<ScrollerController>().GetData(), d => ((GachaRewardTileData)d).type == GachaRewardType.GachaToken);
             }
             finally
             {
