@@ -111,6 +111,7 @@ public class AbilityFillTileScript : MonoBehaviour
 	public Transform FlyingTarget;
 
     private UITweener[] tweens;
+    private float mDisplaceTime;
 
     private float mTargetValue;
     private float mDisplayedValue;
@@ -309,8 +310,8 @@ public class AbilityFillTileScript : MonoBehaviour
     void DisplaceDisplayAnimations()
     {
         // Each slot delays its battle tweens by a further 0.2 seconds, so slot 0 gets 0, slot 3
-        // gets 0.6, and the tiles animate in a cascade. The delay is added to the existing value,
-        // so calling Init again on the same tile adds it again.
+        // gets 0.6, and the tiles animate in a cascade. Only the change from the displacement
+        // applied by the previous Init is added, so calling Init again keeps the same delays.
         float displaceTime = (this.Slot * 2.0f / 10.0f);
             
         for(int i=0;i<DisplacedTweensForBattle.Length;i++)
@@ -319,9 +320,10 @@ public class AbilityFillTileScript : MonoBehaviour
 
             foreach (var tween in tweens)
             {
-                tween.delay += displaceTime;
+                tween.delay += displaceTime - mDisplaceTime;
             }
         }
+        mDisplaceTime = displaceTime;
     }
 
     public void ShowMoveLevel()

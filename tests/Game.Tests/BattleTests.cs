@@ -199,6 +199,17 @@ namespace Game.Tests
             DragAMatchingSwap(GemType.Loot);
             Assert.True(GameHost.RunWall(() => (int)game.Teams[0].lootGemCount > 0 && State != GameState.P1PlayingMove, 30), "no loot gems, state " + State);
 
+            // The tray's tiles populated again, as on a tag, keep the delay of their battle tweens.
+            AbilityFillTileScript tile = tray.TileScripts[1];
+            GameObject displaced = new GameObject("Displaced");
+            displaced.transform.SetParent(tile.transform, false);
+            TweenScale tween = displaced.AddComponent<TweenScale>();
+            tile.DisplacedTweensForBattle = new[] { displaced.AddComponent<UITweenController>() };
+            BattleHudController.Instance.PopulateMoveTiles(PlayerType.User);
+            float delay = tween.delay;
+            BattleHudController.Instance.PopulateMoveTiles(PlayerType.User);
+            Assert.Equal(delay, tween.delay);
+
             Assert.Empty(exceptions);
         }
 
