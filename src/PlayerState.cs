@@ -1306,8 +1306,8 @@ public class PlayerState
 	{
 		Eliminated = false;
 		HP = MaxHP;
-		// Revives the fighter at full MaxHP, and the later health calculations in UpdateStats
-		// start from that value.
-		_MatchStartHP = MaxHP;
+		// Revives the fighter at full MaxHP. The start HP that UpdateStats and the match's damage
+		// report work from becomes the wrestler's full HP before health boosts, as Init's is.
+		_MatchStartHP = Wrestler.HP;
 	}
 }

@@ -306,6 +306,15 @@ namespace Game.Tests
             string regenText = "<val2>% chance: +<val1>% health";
             regen.ReplaceDescription(ref regenText);
             Assert.Equal("30% chance: +10% health", regenText);
+
+            // Revived to full HP and winning at once, the user reports no damage taken for the
+            // match: the HP it started from again is counted without the coach's bonus.
+            GameServer.Player account = System.Linq.Enumerable.Single(GameServer.PlayerStore.All);
+            WPGame.Instance.ApplyDamage(user, 100);
+            user.Resurrect();
+            GameHost.WearDownTheOpponentsAndPlayTheFinisher(WPGame.Instance);
+            Assert.True(GameHost.RunWall(() => (State == GameState.P1Victory || State == GameState.WaitForRetry) && account.OpenMatch == null, 30), "no win, state " + State);
+            Assert.Equal(user.Wrestler.HP_BASE, GameServer.Blueprints.Int(GameServer.Game.Wrestler(account, "W_Saber_Athena_3"), "CurrentHP"));
             Assert.Empty(exceptions);
         }
 
