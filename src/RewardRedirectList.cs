@@ -507,6 +507,12 @@ public class RewardRedirectList : MonoBehaviour
 		{
 			// Day data is looked up by the day count as a string key.
 			DailyRewardData dailyRewardData = DataManager<DailyRewardDataManager, DailyRewardData>.Instance.GetData(dailyCount.ToString(), true);
+			// A day without a row (before the first reward, or past the table's end) gives nothing.
+			if (dailyRewardData == null)
+			{
+				++dailyCount;
+				continue;
+			}
 			foreach (DailyRewardEntry dailyRewardEntry in dailyRewardData.DailyRewardEntries)
 			{
 				foreach (RewardEntry rewardEntry in dailyRewardEntry.RewardEntries)

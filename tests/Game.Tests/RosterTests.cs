@@ -474,6 +474,18 @@ namespace Game.Tests
             Assert.Equal(new[] { 10, gems }, new[] { Account.Currencies["SoftCurrency"], Account.Currencies["HardCurrency"] });
             Assert.Equal(string.Empty, (string)GameServer.Game.Wrestler(Account, WRESTLER)["TrainingID"]);
         }
+        /// <summary>
+        /// Before the player has claimed a daily reward, the find popup still lists the days ahead
+        /// (health packs: day 1).
+        /// </summary>
+        [Fact]
+        public void TheFindPopupListsTheDailyRewardBeforeTheFirstIsClaimed()
+        {
+            GameHost.EnterFrontEnd();
+            FindItemController.OpenFindPopup("HealthPack", false, 1);
+            Assert.True(FindItem("HealthPack").redirectList.LINK_COUNT > 0, "no place to find health packs");
+        }
+
         [Fact]
         public void InventoryTabListsTheLootTheServerHoldsAndEachItemOpensItsPopup()
         {
