@@ -42,7 +42,7 @@ public class RewardRedirectList : MonoBehaviour
 	/// <summary>
 	/// The returned count is taken right after the coroutine starts, so it only covers sources
 	/// added before the first yield (offers); read LINK_COUNT once IsPopulating is false for the
-	/// full total.
+	/// full total, which PVP tiles whose data comes later still join.
 	/// </summary>
 	public int Populate( string itemID, float configureWidth = -1f )
 	{
@@ -87,7 +87,8 @@ public class RewardRedirectList : MonoBehaviour
 	
 		yield return StartCoroutine(PopulateRedirectToLTTours());
 		
-		// Must run after every source is added and before the scroller gets the data.
+		// Must run after every source is added and before the scroller gets the data; PVP tiles
+		// whose data comes later are sorted in by OnGetPVPData.
 		SortUnlockedTileFirst();
 		
 		int count = 0;
@@ -839,6 +840,18 @@ public class RewardRedirectList : MonoBehaviour
 				FindDialoguePVPLinkData linkData = new FindDialoguePVPLinkData(pvpLeaderBoardEntry);
 				linkData.bModeLocked = modeLocked;
 				AddLinkData(linkData);
+			}
+		}
+
+		// Data that comes after the populate pass has sorted the list and handed it to the
+		// scroller is sorted in and handed over again.
+		if (!IsPopulating)
+		{
+			SortUnlockedTileFirst();
+			if( mMultiScroller != null )
+			{
+				mMultiScroller.SetData( mItemList.ToArray() );
+				mMultiScroller.Reset();
 			}
 		}
 	}

@@ -258,6 +258,30 @@ namespace Game.Tests
             GameHost.Top<PVPHubPanel>();
         }
 
+        /// <summary>
+        /// Soft currency is the first fame milestone's prize and the player's league's
+        /// (PVP_Silver): the find popup lists both, also when the player's PVP data comes after
+        /// the other places are listed (the server held from the grab bags' reply on, as a slow
+        /// network would).
+        /// </summary>
+        [Fact]
+        public void TheFindPopupListsThePvpPrizesThatGiveTheItemWhenTheyComeLate()
+        {
+            GameHost.EnterFrontEnd();
+            EnterPvpHub("Me");
+            bool held = false;
+            ICMultiplayer.Instance.onProcessGrabBagPurchasable += bags => held = held || System.Threading.Monitor.TryEnter(GameServer.PlayerStore.Lock);
+            FindItemController.OpenFindPopup("SoftCurrency", false, 1);
+            FindItemController find = null;
+            bool listed = GameHost.RunWall(() => (find = UIManager.Instance.TopScreen() as FindItemController) != null && held && !find.redirectList.IsPopulating);
+            if (held)
+            {
+                System.Threading.Monitor.Exit(GameServer.PlayerStore.Lock);
+            }
+            Assert.True(listed, "find item");
+            Assert.True(GameHost.RunWall(() => find.GetComponentsInChildren<FindDialogueLinkTileScript>().Count(t => t.Data is FindDialoguePVPLinkData) == 2, 5), "PVP tiles");
+        }
+
         [Fact]
         public void ARedSuperstarAgainstABlueDefenceGetsTheClassBonusAndItsTeamsLinkInBattle()
         {
