@@ -123,9 +123,8 @@ public class SidebarLinkButton : SidebarButton
             }
         }
 
-        // Set even when the button is hidden, so the list keeps this button instead of destroying
-        // it.
-        isDataSet = true;
+        // Set only while there is data, so the list removes a button whose link was dropped.
+        isDataSet = data != null;
     }
 
     /// <summary>

@@ -113,6 +113,20 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => State != GameState.P1Turn, 5), "the swap was not taken");
         }
 
+        /// <summary>
+        /// The map's sidebar drops a link with under 30 seconds left (the server's clock 15 s
+        /// before the gacha link's end, db_SidebarLinks 2037-12-31): its button goes, not shown
+        /// empty.
+        /// </summary>
+        [Fact]
+        public void TheMapsSidebarDropsALinkThatEndsWithinHalfAMinute()
+        {
+            GameHost.EnterFrontEnd();
+            TFUtils.ServerTimeDiff = new DateTime(2037, 12, 30, 23, 59, 45) - DateTime.UtcNow;
+            MapCylinderStackController map = OpenMap();
+            Assert.True(GameHost.RunWall(() => map.sidebarController.GetComponentsInChildren<SidebarLinkButtonScript>(true).Length == 0, 5), "button kept");
+        }
+
         [Fact]
         public void ABattleWithConsumablesTheAbilityTrayALootGemAndAGemMarkingAbilityRunsWithNoException()
         {
