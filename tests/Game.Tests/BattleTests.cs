@@ -113,6 +113,20 @@ namespace Game.Tests
             Assert.True(GameHost.RunWall(() => State != GameState.P1Turn, 5), "the swap was not taken");
         }
 
+        /// <summary>
+        /// The map's sidebar drops a link with under 30 seconds left (the server's clock 15 s
+        /// before the gacha link's end, db_SidebarLinks 2037-12-31): its button goes, not shown
+        /// empty.
+        /// </summary>
+        [Fact]
+        public void TheMapsSidebarDropsALinkThatEndsWithinHalfAMinute()
+        {
+            GameHost.EnterFrontEnd();
+            TFUtils.ServerTimeDiff = new DateTime(2037, 12, 30, 23, 59, 45) - DateTime.UtcNow;
+            MapCylinderStackController map = OpenMap();
+            Assert.True(GameHost.RunWall(() => map.sidebarController.GetComponentsInChildren<SidebarLinkButtonScript>(true).Length == 0, 5), "button kept");
+        }
+
         [Fact]
         public void ABattleWithConsumablesTheAbilityTrayALootGemAndAGemMarkingAbilityRunsWithNoException()
         {
@@ -198,6 +212,17 @@ namespace Game.Tests
             }
             DragAMatchingSwap(GemType.Loot);
             Assert.True(GameHost.RunWall(() => (int)game.Teams[0].lootGemCount > 0 && State != GameState.P1PlayingMove, 30), "no loot gems, state " + State);
+
+            // The tray's tiles populated again, as on a tag, keep the delay of their battle tweens.
+            AbilityFillTileScript tile = tray.TileScripts[1];
+            GameObject displaced = new GameObject("Displaced");
+            displaced.transform.SetParent(tile.transform, false);
+            TweenScale tween = displaced.AddComponent<TweenScale>();
+            tile.DisplacedTweensForBattle = new[] { displaced.AddComponent<UITweenController>() };
+            BattleHudController.Instance.PopulateMoveTiles(PlayerType.User);
+            float delay = tween.delay;
+            BattleHudController.Instance.PopulateMoveTiles(PlayerType.User);
+            Assert.Equal(delay, tween.delay);
 
             Assert.Empty(exceptions);
         }
@@ -295,6 +320,15 @@ namespace Game.Tests
             string regenText = "<val2>% chance: +<val1>% health";
             regen.ReplaceDescription(ref regenText);
             Assert.Equal("30% chance: +10% health", regenText);
+
+            // Revived to full HP and winning at once, the user reports no damage taken for the
+            // match: the HP it started from again is counted without the coach's bonus.
+            GameServer.Player account = System.Linq.Enumerable.Single(GameServer.PlayerStore.All);
+            WPGame.Instance.ApplyDamage(user, 100);
+            user.Resurrect();
+            GameHost.WearDownTheOpponentsAndPlayTheFinisher(WPGame.Instance);
+            Assert.True(GameHost.RunWall(() => (State == GameState.P1Victory || State == GameState.WaitForRetry) && account.OpenMatch == null, 30), "no win, state " + State);
+            Assert.Equal(user.Wrestler.HP_BASE, GameServer.Blueprints.Int(GameServer.Game.Wrestler(account, "W_Saber_Athena_3"), "CurrentHP"));
             Assert.Empty(exceptions);
         }
 
